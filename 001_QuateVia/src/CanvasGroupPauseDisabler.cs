@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class CanvasGroupPauseDisabler : BaseItemPauseDisabler
+{
+    [SerializeField] private CanvasGroup canvasGroup;
+
+    private float alphaBeforePause;
+    private bool interactable;
+    private bool blockRaycasts;
+
+    public override void SetTrialItemsVisible(GameObject itemsHolder, List<BaseTrialObject> itemObjects, bool visible)
+    {
+        // Saved values are kept in fields, so hide and show calls must alternate; two hides in a
+        // row overwrite the saved alpha with zero.
+        if ( itemsHolder != null )
+        {
+            if ( !visible )
+            {
+                alphaBeforePause = canvasGroup.alpha;
+                interactable = canvasGroup.interactable;
+                blockRaycasts = canvasGroup.blocksRaycasts;
+                // Only alpha is changed on hide; interactable and raycast blocking are saved but
+                // left as they are until show restores them.
+                canvasGroup.alpha = 0.0f;
+            }
+            else
+            {
+                canvasGroup.alpha = alphaBeforePause;
+                canvasGroup.interactable = interactable;
+                canvasGroup.blocksRaycasts = blockRaycasts;
+            }
+        }
+    }
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+/// <summary>
+/// Callback that receives the chosen Color.
+/// </summary>
+public delegate void ColorChooseListener(Color color);

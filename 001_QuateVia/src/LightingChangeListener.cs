@@ -1,0 +1,5 @@
+using UnityEngine;
+/// <summary>
+/// Callback that receives the LightmapManager.
+/// </summary>
+public delegate void LightingChangeListener(LightmapManager manager);

@@ -1,0 +1,28 @@
+using System.Collections;
+using System.Collections.Generic;
+using GraphoGame.collection;
+using GraphoGame.level;
+using QuateVia.sound;
+using GraphoGame.trial;
+using GraphoGame.scene;
+using QuateVia.statistics.trial;
+using QuateVia.utils;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace QuateVia.ingame
+{
+    public class JoinDemoTrialBehaviour : BaseTrialBehaviour
+    {
+        /// <summary>
+        /// Replaces the base end animation. It only resets the trial items and waits one frame
+        /// before the trial ends.
+        /// </summary>
+        protected override IEnumerator PlayTrialEndAnimationRoutine()
+        {
+            baseModule.trialItemFactory.ResetTrialItems();
+            yield return null;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace QuateVia.playerselector
+{
+    /// <summary>
+    /// None is zero, before any load begins.
+    /// </summary>
+    public enum LoadingStatus
+    {
+        None,
+        Loading,
+        Loaded,
+        FailedFromServer
+    }
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+/// <summary>
+/// Callback with no arguments and no result.
+/// </summary>
+public delegate void ScheduledEventMethod();

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker component that SheepQuestLock finds with FindObjectOfType.
+/// </summary>
+public class SheepQuestIntro : MonoBehaviour
+{
+
+}

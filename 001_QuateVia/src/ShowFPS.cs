@@ -1,0 +1,17 @@
+using QuateVia;
+using Quatevia.debug;
+using UnityEngine;
+
+public class ShowFPS : MonoBehaviour
+{
+    void Start()
+    {
+        var d = Game.PersistentObject.GetComponentInChildrenRecursive<DebugCommands>();
+        if (d != null)
+        {
+            // This toggles rather than enables, so a second ShowFPS would switch the meter off
+            // again.
+            d.ToggleFPSMeter();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace QuateVia
+{
+	/// <summary>
+	/// Callback that takes no arguments.
+	/// </summary>
+	public delegate void DefaultDelegate();
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace QuateVia
+{
+	/// <summary>
+	/// Callback that passes one GameObject.
+	/// </summary>
+	public delegate void DefaultGameObjectDelegate(GameObject gameObject);
+}

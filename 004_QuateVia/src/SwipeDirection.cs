@@ -1,0 +1,10 @@
+/// <summary>
+/// DIAGONAL is value 0, so it is the default.
+/// </summary>
+public enum SwipeDirection {
+	DIAGONAL,
+	UP,
+	DOWN,
+	LEFT,
+	RIGHT
+}

@@ -1,0 +1,72 @@
+/// <summary>
+/// Values are saved by number, so inserting a member renumbers every implicit value after it.
+/// </summary>
+public enum SceneName
+{
+	none,
+	NaggingScreen,
+	/// <summary>
+	/// Value 2 is unused, so numbering resumes at 3.
+	/// </summary>
+	PlayerSelector = 3,
+	Credits = 4,
+	MapScreen,
+	NewPlayerForm,
+	NewPlayerFormResearch,
+	PlayerAvatarCustomization,
+	ListLevelSelector,
+	StarsLevelSelector,
+	DeskLevelSelector,
+	RewardScreen,
+	LetterSoundTest,
+	ClassicGame,
+	PlainClassicGame,
+	BaseWritingGame,
+	StoryGame,
+	MemoryTaskColours,
+	QuestionnaireGame,
+	PhonologyTestLarge,
+	PhonologyTest,
+	QuizGame,
+	AuditoryDetection,
+	JoinDemo,
+	ShootingRangeGame,
+	PirateGame,
+	/// <summary>
+	/// Value 27 is unused, so FrogGame onward counts from 28.
+	/// </summary>
+	BalloonGame = 28,
+	FrogGame,
+	DiggingGame,
+	FlowGame,
+	LadderGame,
+	StarGame,
+	ShopScreen,
+	StickerBook,
+	LoginScreen,
+	LearnedLettersScreen,
+	SentenceForming,
+	SoundTest,
+	Analysis,
+	PlayerManager,
+	InfoScreen,
+	SpeedFeedbackScreen,
+	LicenseScreen,
+	SelectionDemo,
+	SegmentationTask,
+	SectionPicking,
+	DialogueGame,
+	FlashlightGame,
+	FlashingTextGame,
+	FireworksReward,
+	PictureMatchingGame,
+	Karaoke,
+	FreestyleForming,
+	MinimalPairDemo,
+	IslandsLevelSelector,
+	MicrophoneRecorderGame,
+	TempleGame,
+	PictureLocationGame,
+	AdventureMapLevelSelector,
+	AnalysisTool
+}
