@@ -1,0 +1,53 @@
+// Stand-in for the Unity engine: not Unity's code. Written from the calls that the game makes.
+namespace UnityEngine
+{
+    /// <summary>Immediate-mode drawing: takes the calls and draws nothing.</summary>
+    public sealed class GL
+    {
+        public const int TRIANGLES = 4;
+        public const int TRIANGLE_STRIP = 5;
+        public const int QUADS = 7;
+        public const int LINES = 1;
+        public const int LINE_STRIP = 2;
+
+        public static void Begin(int mode)
+        {
+        }
+
+        public static void End()
+        {
+        }
+
+        public static void Vertex3(float x, float y, float z)
+        {
+        }
+
+        public static void Vertex(Vector3 v)
+        {
+        }
+
+        public static void TexCoord2(float x, float y)
+        {
+        }
+
+        public static void Color(Color c)
+        {
+        }
+
+        public static void PushMatrix()
+        {
+        }
+
+        public static void PopMatrix()
+        {
+        }
+
+        public static void LoadOrtho()
+        {
+        }
+
+        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor)
+        {
+        }
+    }
+}

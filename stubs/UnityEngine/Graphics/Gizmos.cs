@@ -1,0 +1,39 @@
+// Stand-in for the Unity engine: not Unity's code. Written from the calls that the game makes.
+namespace UnityEngine
+{
+    /// <summary>Editor drawing: does nothing outside the editor, and here.</summary>
+    public sealed class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+
+        public static void DrawLine(Vector3 from, Vector3 to)
+        {
+        }
+
+        public static void DrawWireCube(Vector3 center, Vector3 size)
+        {
+        }
+
+        public static void DrawCube(Vector3 center, Vector3 size)
+        {
+        }
+
+        public static void DrawWireSphere(Vector3 center, float radius)
+        {
+        }
+
+        public static void DrawSphere(Vector3 center, float radius)
+        {
+        }
+
+        public static void DrawRay(Vector3 from, Vector3 direction)
+        {
+        }
+
+        public static void DrawIcon(Vector3 center, string name)
+        {
+        }
+    }
+}

@@ -1,0 +1,99 @@
+// Stand-in for the Unity engine: not Unity's code. Written from the calls that the game makes.
+namespace UnityEngine
+{
+    /// <summary>A render target that holds its size and format; nothing is drawn into it.</summary>
+    public class RenderTexture : Texture
+    {
+        private bool m_Created;
+
+        public RenderTexture(int width, int height, int depth)
+            : this(width, height, depth, RenderTextureFormat.Default)
+        {
+        }
+
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+            : this(width, height, depth, format, RenderTextureReadWrite.Default)
+        {
+        }
+
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
+        {
+            m_Width = width;
+            m_Height = height;
+            this.depth = depth;
+            this.format = format;
+        }
+
+        /// <summary>The render texture that ReadPixels reads from; null for the screen.</summary>
+        public static RenderTexture active { get; set; }
+
+        public int depth { get; set; }
+
+        public RenderTextureFormat format { get; set; }
+
+        public int antiAliasing { get; set; } = 1;
+
+        public bool Create()
+        {
+            m_Created = true;
+            return true;
+        }
+
+        public void Release()
+        {
+            m_Created = false;
+        }
+
+        public bool IsCreated()
+        {
+            return m_Created;
+        }
+
+        public static RenderTexture GetTemporary(int width, int height)
+        {
+            return GetTemporary(width, height, 0, RenderTextureFormat.Default);
+        }
+
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
+        {
+            return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default);
+        }
+
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
+        {
+            RenderTexture texture = new RenderTexture(width, height, depthBuffer, format);
+            texture.Create();
+            return texture;
+        }
+
+        public static void ReleaseTemporary(RenderTexture temp)
+        {
+            if (temp != null)
+            {
+                temp.Release();
+            }
+        }
+    }
+
+    public enum RenderTextureFormat
+    {
+        ARGB32 = 0,
+        Depth = 1,
+        ARGBHalf = 2,
+        RGB565 = 4,
+        ARGB4444 = 5,
+        ARGB1555 = 6,
+        Default = 7,
+        DefaultHDR = 9,
+        ARGBFloat = 11,
+        RFloat = 14,
+        R8 = 16,
+    }
+
+    public enum RenderTextureReadWrite
+    {
+        Default = 0,
+        Linear = 1,
+        sRGB = 2,
+    }
+}

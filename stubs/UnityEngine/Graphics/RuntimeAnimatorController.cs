@@ -1,0 +1,24 @@
+// Stand-in for the Unity engine: not Unity's code. Written from the calls that the game makes.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// An animator controller: the stand-in knows its clips (for clip lengths and clip infos) and
+    /// its declared parameters, both lists that a loader or test may fill.
+    /// </summary>
+    public class RuntimeAnimatorController : Object
+    {
+        internal readonly List<AnimationClip> Clips = new List<AnimationClip>();
+        internal readonly List<AnimatorControllerParameter> Parameters = new List<AnimatorControllerParameter>();
+
+        protected RuntimeAnimatorController()
+        {
+        }
+
+        public AnimationClip[] animationClips
+        {
+            get { return Clips.ToArray(); }
+        }
+    }
+}

@@ -1,0 +1,37 @@
+// Stand-in for the Unity engine: not Unity's code. Written from the calls that the game makes.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    /// <summary>Holds its mesh, bones and blend-shape weights; nothing is skinned.</summary>
+    public class SkinnedMeshRenderer : Renderer
+    {
+        private readonly Dictionary<int, float> m_BlendShapeWeights = new Dictionary<int, float>();
+
+        public Mesh sharedMesh { get; set; }
+
+        public Transform[] bones { get; set; } = new Transform[0];
+
+        public Transform rootBone { get; set; }
+
+        public bool updateWhenOffscreen { get; set; }
+
+        public Bounds localBounds { get; set; }
+
+        public void SetBlendShapeWeight(int index, float value)
+        {
+            m_BlendShapeWeights[index] = value;
+        }
+
+        public float GetBlendShapeWeight(int index)
+        {
+            float value;
+            return m_BlendShapeWeights.TryGetValue(index, out value) ? value : 0f;
+        }
+
+        internal override Bounds LocalBounds
+        {
+            get { return sharedMesh != null ? sharedMesh.bounds : localBounds; }
+        }
+    }
+}

@@ -1,0 +1,146 @@
+// Stand-in for the Unity engine: not Unity's code. Written from the calls that the game makes.
+namespace UnityEngine
+{
+    /// <summary>
+    /// A rectangle of a texture with a pivot (in pixels) and a pixels-per-unit scale; its bounds
+    /// follow from those as in Unity. A blank sprite (missing art) is 100 × 100 pixels of a white
+    /// texture at 100 pixels per unit, pivot in the centre.
+    /// </summary>
+    public sealed class Sprite : Object
+    {
+        private Texture2D m_Texture;
+        private Rect m_Rect;
+        private Vector2 m_Pivot;
+        private float m_PixelsPerUnit;
+        private Vector4 m_Border;
+
+        /// <summary>A blank placeholder sprite (missing art).</summary>
+        internal Sprite()
+        {
+            m_Texture = new Texture2D(100, 100, TextureFormat.RGBA32, false);
+            m_Texture.SetSizeAndPixels(100, 100, WhitePixels(100 * 100));
+            m_Rect = new Rect(0f, 0f, 100f, 100f);
+            m_Pivot = new Vector2(50f, 50f);
+            m_PixelsPerUnit = 100f;
+        }
+
+        private static Color32[] WhitePixels(int count)
+        {
+            Color32[] pixels = new Color32[count];
+            for (int i = 0; i < count; i++)
+            {
+                pixels[i] = new Color32(255, 255, 255, 255);
+            }
+            return pixels;
+        }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+        {
+            return Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight, Vector4.zero);
+        }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+        {
+            return Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
+        }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude)
+        {
+            return Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero);
+        }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType)
+        {
+            return Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
+        }
+
+        /// <summary>pivot is relative to the rectangle (0..1), as Unity takes it.</summary>
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
+        {
+            if (texture == null)
+            {
+                throw new System.ArgumentNullException("texture");
+            }
+            Sprite sprite = new Sprite();
+            sprite.m_Texture = texture;
+            sprite.m_Rect = rect;
+            sprite.m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height);
+            sprite.m_PixelsPerUnit = pixelsPerUnit;
+            sprite.m_Border = border;
+            return sprite;
+        }
+
+        public Texture2D texture
+        {
+            get { return m_Texture; }
+        }
+
+        public Rect rect
+        {
+            get { return m_Rect; }
+        }
+
+        public Rect textureRect
+        {
+            get { return m_Rect; }
+        }
+
+        public Vector2 textureRectOffset
+        {
+            get { return Vector2.zero; }
+        }
+
+        /// <summary>The pivot in pixels from the rectangle's bottom-left corner.</summary>
+        public Vector2 pivot
+        {
+            get { return m_Pivot; }
+        }
+
+        public float pixelsPerUnit
+        {
+            get { return m_PixelsPerUnit; }
+        }
+
+        public Vector4 border
+        {
+            get { return m_Border; }
+        }
+
+        public bool packed
+        {
+            get { return false; }
+        }
+
+        /// <summary>Local bounds: the rectangle in units, placed so that the pivot is at the origin.</summary>
+        public Bounds bounds
+        {
+            get
+            {
+                float ppu = m_PixelsPerUnit > 0f ? m_PixelsPerUnit : 100f;
+                Vector3 size = new Vector3(m_Rect.width / ppu, m_Rect.height / ppu, 0.2f);
+                Vector3 center = new Vector3((m_Rect.width * 0.5f - m_Pivot.x) / ppu, (m_Rect.height * 0.5f - m_Pivot.y) / ppu, 0f);
+                return new Bounds(center, size);
+            }
+        }
+    }
+
+    public enum SpriteMeshType
+    {
+        FullRect = 0,
+        Tight = 1,
+    }
+
+    public enum SpriteAlignment
+    {
+        Center = 0,
+        TopLeft = 1,
+        TopCenter = 2,
+        TopRight = 3,
+        LeftCenter = 4,
+        RightCenter = 5,
+        BottomLeft = 6,
+        BottomCenter = 7,
+        BottomRight = 8,
+        Custom = 9,
+    }
+}

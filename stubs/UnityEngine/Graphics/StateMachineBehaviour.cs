@@ -1,0 +1,35 @@
+// Stand-in for the Unity engine: not Unity's code. Written from the calls that the game makes.
+namespace UnityEngine
+{
+    /// <summary>A script on an animator state. The stand-in has no state machine to call it from.</summary>
+    public abstract class StateMachineBehaviour : ScriptableObject
+    {
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+
+        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+
+        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+
+        public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+
+        public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash)
+        {
+        }
+
+        public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash)
+        {
+        }
+    }
+}
