@@ -31,10 +31,6 @@ namespace UnityEngine
 
         public WrapMode wrapMode { get; set; } = WrapMode.Default;
 
-        public bool animatePhysics { get; set; }
-
-        public AnimationCullingType cullingType { get; set; } = AnimationCullingType.AlwaysAnimate;
-
         /// <summary>The state of the clip with that name, or null when there is none.</summary>
         public AnimationState this[string name]
         {
@@ -88,37 +84,7 @@ namespace UnityEngine
             m_States.Add(new AnimationState(this, clip, newName));
         }
 
-        public void RemoveClip(string clipName)
-        {
-            AnimationState state = Find(clipName);
-            if (state != null)
-            {
-                m_States.Remove(state);
-            }
-        }
-
-        public void RemoveClip(AnimationClip clip)
-        {
-            m_States.RemoveAll(state => state.clip == clip);
-        }
-
-        public int GetClipCount()
-        {
-            return m_States.Count;
-        }
-
-        public AnimationClip GetClip(string name)
-        {
-            AnimationState state = Find(name);
-            return state != null ? state.clip : null;
-        }
-
-        public bool Play()
-        {
-            return Play(PlayMode.StopSameLayer);
-        }
-
-        public bool Play(PlayMode mode)
+        public bool Play(PlayMode mode = PlayMode.StopSameLayer)
         {
             if (m_Clip == null)
             {
@@ -127,12 +93,7 @@ namespace UnityEngine
             return Play(m_Clip.name, mode);
         }
 
-        public bool Play(string animation)
-        {
-            return Play(animation, PlayMode.StopSameLayer);
-        }
-
-        public bool Play(string animation, PlayMode mode)
+        public bool Play(string animation, PlayMode mode = PlayMode.StopSameLayer)
         {
             AnimationState state = Find(animation);
             if (state == null)
@@ -160,32 +121,13 @@ namespace UnityEngine
             return true;
         }
 
-        public void CrossFade(string animation)
-        {
-            Play(animation, PlayMode.StopSameLayer);
-        }
-
-        public void CrossFade(string animation, float fadeLength)
-        {
-            Play(animation, PlayMode.StopSameLayer);
-        }
-
-        public void CrossFade(string animation, float fadeLength, PlayMode mode)
+        public void CrossFade(string animation, float fadeLength = 0.3f, PlayMode mode = PlayMode.StopSameLayer)
         {
             Play(animation, mode);
         }
 
-        public AnimationState PlayQueued(string animation)
-        {
-            return PlayQueued(animation, QueueMode.CompleteOthers, PlayMode.StopSameLayer);
-        }
-
-        public AnimationState PlayQueued(string animation, QueueMode queue)
-        {
-            return PlayQueued(animation, queue, PlayMode.StopSameLayer);
-        }
-
-        public AnimationState PlayQueued(string animation, QueueMode queue, PlayMode mode)
+        public AnimationState PlayQueued(string animation, QueueMode queue = QueueMode.CompleteOthers,
+            PlayMode mode = PlayMode.StopSameLayer)
         {
             AnimationState source = Find(animation);
             if (source == null)
@@ -284,11 +226,5 @@ namespace UnityEngine
     {
         CompleteOthers = 0,
         PlayNow = 2,
-    }
-
-    public enum AnimationCullingType
-    {
-        AlwaysAnimate = 0,
-        BasedOnRenderers = 1,
     }
 }

@@ -24,13 +24,11 @@ namespace UnityEngine
         /// <summary>The clip's length in seconds (read-only in Unity's API).</summary>
         internal float Length { get; set; }
 
-        public float frameRate { get; set; } = 60f;
-
         public WrapMode wrapMode { get; set; } = WrapMode.Default;
 
         public bool legacy { get; set; }
 
-        public bool isLooping
+        internal bool IsLooping
         {
             get { return wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong; }
         }
@@ -47,12 +45,6 @@ namespace UnityEngine
                 }
                 m_Events.Sort((a, b) => a.time.CompareTo(b.time));
             }
-        }
-
-        public void AddEvent(AnimationEvent evt)
-        {
-            m_Events.Add(evt);
-            m_Events.Sort((a, b) => a.time.CompareTo(b.time));
         }
 
         /// <summary>Poses nothing: the clip holds no curves.</summary>

@@ -44,8 +44,6 @@ namespace UnityEngine
 
         public AnimatorCullingMode cullingMode { get; set; } = AnimatorCullingMode.AlwaysAnimate;
 
-        public AnimatorUpdateMode updateMode { get; set; } = AnimatorUpdateMode.Normal;
-
         public bool fireEvents { get; set; } = true;
 
         public bool logWarnings { get; set; } = true;
@@ -53,19 +51,6 @@ namespace UnityEngine
         public bool isInitialized
         {
             get { return isActiveAndEnabled; }
-        }
-
-        public int layerCount
-        {
-            get
-            {
-                int count = 1;
-                foreach (int layer in m_LayerWeights.Keys)
-                {
-                    count = System.Math.Max(count, layer + 1);
-                }
-                return count;
-            }
         }
 
         /// <summary>The parameters set so far (and those the controller declares).</summary>
@@ -92,18 +77,10 @@ namespace UnityEngine
                     parameter.name = name ?? string.Empty;
                     parameter.NameHash = pair.Key;
                     parameter.type = pair.Value;
-                    parameter.defaultFloat = GetFloat(pair.Key);
-                    parameter.defaultInt = GetInteger(pair.Key);
-                    parameter.defaultBool = pair.Value != AnimatorControllerParameterType.Trigger && GetBool(pair.Key);
                     result.Add(parameter);
                 }
                 return result.ToArray();
             }
-        }
-
-        public int parameterCount
-        {
-            get { return parameters.Length; }
         }
 
         /// <summary>The CRC-32 of the name, as Unity hashes state and parameter names.</summary>
@@ -136,10 +113,6 @@ namespace UnityEngine
             SetFloat(Named(name, AnimatorControllerParameterType.Float), value);
         }
 
-        public void SetFloat(string name, float value, float dampTime, float deltaTime)
-        {
-            SetFloat(name, value);
-        }
 
         public void SetFloat(int id, float value)
         {
@@ -147,10 +120,6 @@ namespace UnityEngine
             m_Floats[id] = value;
         }
 
-        public void SetFloat(int id, float value, float dampTime, float deltaTime)
-        {
-            SetFloat(id, value);
-        }
 
         public float GetFloat(string name)
         {
@@ -240,11 +209,6 @@ namespace UnityEngine
             }
         }
 
-        public bool IsParameterControlledByCurve(int id)
-        {
-            return false;
-        }
-
         // --- layers -------------------------------------------------------------------------------
 
         public void SetLayerWeight(int layerIndex, float weight)
@@ -252,33 +216,9 @@ namespace UnityEngine
             m_LayerWeights[layerIndex] = weight;
         }
 
-        public float GetLayerWeight(int layerIndex)
-        {
-            float weight;
-            if (m_LayerWeights.TryGetValue(layerIndex, out weight))
-            {
-                return weight;
-            }
-            return layerIndex == 0 ? 1f : 0f;
-        }
-
-        public string GetLayerName(int layerIndex)
+        private static string LayerName(int layerIndex)
         {
             return layerIndex == 0 ? "Base Layer" : "Layer " + layerIndex;
-        }
-
-        public int GetLayerIndex(string layerName)
-        {
-            if (layerName == "Base Layer")
-            {
-                return 0;
-            }
-            int index;
-            if (layerName != null && layerName.StartsWith("Layer ") && int.TryParse(layerName.Substring(6), out index))
-            {
-                return index;
-            }
-            return -1;
         }
 
         // --- states -------------------------------------------------------------------------------
@@ -311,7 +251,7 @@ namespace UnityEngine
                 int dot = name.LastIndexOf('.');
                 state.ShortName = dot >= 0 ? name.Substring(dot + 1) : name;
                 state.ShortNameHash = StringToHash(state.ShortName);
-                state.FullPathHash = dot >= 0 ? StringToHash(name) : StringToHash(GetLayerName(layer) + "." + name);
+                state.FullPathHash = dot >= 0 ? StringToHash(name) : StringToHash(LayerName(layer) + "." + name);
             }
             else
             {
@@ -328,69 +268,26 @@ namespace UnityEngine
             m_States[layer < 0 ? 0 : layer] = MakeState(layer < 0 ? 0 : layer, name, hash, normalizedTime);
         }
 
-        public void Play(string stateName)
-        {
-            Enter(-1, stateName, 0, 0f);
-        }
-
-        public void Play(string stateName, int layer)
-        {
-            Enter(layer, stateName, 0, 0f);
-        }
-
-        public void Play(string stateName, int layer, float normalizedTime)
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
             Enter(layer, stateName, 0, normalizedTime);
         }
 
-        public void Play(int stateNameHash)
-        {
-            Enter(-1, null, stateNameHash, 0f);
-        }
-
-        public void Play(int stateNameHash, int layer)
-        {
-            Enter(layer, null, stateNameHash, 0f);
-        }
-
-        public void Play(int stateNameHash, int layer, float normalizedTime)
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
             Enter(layer, null, stateNameHash, normalizedTime);
         }
 
-        public void CrossFade(string stateName, float normalizedTransitionDuration)
-        {
-            Enter(-1, stateName, 0, 0f);
-        }
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer)
-        {
-            Enter(layer, stateName, 0, 0f);
-        }
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset)
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1,
+            float normalizedTimeOffset = float.NegativeInfinity, float normalizedTransitionTime = 0f)
         {
             Enter(layer, stateName, 0, normalizedTimeOffset);
         }
 
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration)
-        {
-            Enter(-1, null, stateHashName, 0f);
-        }
-
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer)
-        {
-            Enter(layer, null, stateHashName, 0f);
-        }
-
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset)
+        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1,
+            float normalizedTimeOffset = float.NegativeInfinity, float normalizedTransitionTime = 0f)
         {
             Enter(layer, null, stateHashName, normalizedTimeOffset);
-        }
-
-        public bool HasState(int layerIndex, int stateID)
-        {
-            return true;
         }
 
         /// <summary>No transitions are run: never in one.</summary>
@@ -425,12 +322,7 @@ namespace UnityEngine
                 ? state.StartNormalizedTime + elapsed / length
                 : state.StartNormalizedTime + 1f + elapsed;
             return new AnimatorStateInfo(state.FullPathHash, state.ShortNameHash, normalizedTime, length, speed,
-                clip != null && clip.isLooping);
-        }
-
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
-        {
-            return new AnimatorStateInfo();
+                clip != null && clip.IsLooping);
         }
 
         public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex)
@@ -444,92 +336,30 @@ namespace UnityEngine
             return clip != null ? new[] { new AnimatorClipInfo(clip, 1f) } : new AnimatorClipInfo[0];
         }
 
-        public int GetCurrentAnimatorClipInfoCount(int layerIndex)
-        {
-            return GetCurrentAnimatorClipInfo(layerIndex).Length;
-        }
-
-        // --- IK (held, not solved) ----------------------------------------------------------------
-
-        private readonly Dictionary<AvatarIKGoal, Vector3> m_IKPositions = new Dictionary<AvatarIKGoal, Vector3>();
-        private readonly Dictionary<AvatarIKGoal, Quaternion> m_IKRotations = new Dictionary<AvatarIKGoal, Quaternion>();
-        private readonly Dictionary<AvatarIKGoal, float> m_IKPositionWeights = new Dictionary<AvatarIKGoal, float>();
-        private readonly Dictionary<AvatarIKGoal, float> m_IKRotationWeights = new Dictionary<AvatarIKGoal, float>();
-        private Vector3 m_LookAtPosition;
-        private float m_LookAtWeight;
+        // --- IK (taken, not solved) --------------------------------------------------------------
 
         public void SetLookAtPosition(Vector3 lookAtPosition)
         {
-            m_LookAtPosition = lookAtPosition;
         }
 
-        public void SetLookAtWeight(float weight)
+        public void SetLookAtWeight(float weight, float bodyWeight = 0f, float headWeight = 1f, float eyesWeight = 0f, float clampWeight = 0.5f)
         {
-            m_LookAtWeight = weight;
-        }
-
-        public void SetLookAtWeight(float weight, float bodyWeight)
-        {
-            m_LookAtWeight = weight;
-        }
-
-        public void SetLookAtWeight(float weight, float bodyWeight, float headWeight)
-        {
-            m_LookAtWeight = weight;
-        }
-
-        public void SetLookAtWeight(float weight, float bodyWeight, float headWeight, float eyesWeight)
-        {
-            m_LookAtWeight = weight;
-        }
-
-        public void SetLookAtWeight(float weight, float bodyWeight, float headWeight, float eyesWeight, float clampWeight)
-        {
-            m_LookAtWeight = weight;
         }
 
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition)
         {
-            m_IKPositions[goal] = goalPosition;
-        }
-
-        public Vector3 GetIKPosition(AvatarIKGoal goal)
-        {
-            Vector3 value;
-            return m_IKPositions.TryGetValue(goal, out value) ? value : Vector3.zero;
         }
 
         public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation)
         {
-            m_IKRotations[goal] = goalRotation;
-        }
-
-        public Quaternion GetIKRotation(AvatarIKGoal goal)
-        {
-            Quaternion value;
-            return m_IKRotations.TryGetValue(goal, out value) ? value : Quaternion.identity;
         }
 
         public void SetIKPositionWeight(AvatarIKGoal goal, float value)
         {
-            m_IKPositionWeights[goal] = value;
-        }
-
-        public float GetIKPositionWeight(AvatarIKGoal goal)
-        {
-            float value;
-            return m_IKPositionWeights.TryGetValue(goal, out value) ? value : 0f;
         }
 
         public void SetIKRotationWeight(AvatarIKGoal goal, float value)
         {
-            m_IKRotationWeights[goal] = value;
-        }
-
-        public float GetIKRotationWeight(AvatarIKGoal goal)
-        {
-            float value;
-            return m_IKRotationWeights.TryGetValue(goal, out value) ? value : 0f;
         }
 
         // --- evaluation ---------------------------------------------------------------------------
@@ -556,13 +386,6 @@ namespace UnityEngine
         AlwaysAnimate = 0,
         CullUpdateTransforms = 1,
         CullCompletely = 2,
-    }
-
-    public enum AnimatorUpdateMode
-    {
-        Normal = 0,
-        AnimatePhysics = 1,
-        UnscaledTime = 2,
     }
 
     public enum AvatarIKGoal

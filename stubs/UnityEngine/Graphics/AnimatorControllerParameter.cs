@@ -19,12 +19,6 @@ namespace UnityEngine
         }
 
         public AnimatorControllerParameterType type { get; set; }
-
-        public float defaultFloat { get; set; }
-
-        public int defaultInt { get; set; }
-
-        public bool defaultBool { get; set; }
     }
 
     public enum AnimatorControllerParameterType

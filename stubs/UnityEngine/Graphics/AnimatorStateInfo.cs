@@ -28,11 +28,6 @@ namespace UnityEngine
             return hash == m_FullPathHash || hash == m_ShortNameHash;
         }
 
-        public bool IsTag(string tag)
-        {
-            return false;
-        }
-
         public int fullPathHash
         {
             get { return m_FullPathHash; }
@@ -48,11 +43,6 @@ namespace UnityEngine
             get { return m_FullPathHash; }
         }
 
-        public int tagHash
-        {
-            get { return 0; }
-        }
-
         public float normalizedTime
         {
             get { return m_NormalizedTime; }
@@ -66,11 +56,6 @@ namespace UnityEngine
         public float speed
         {
             get { return m_Speed; }
-        }
-
-        public float speedMultiplier
-        {
-            get { return 1f; }
         }
 
         public bool loop

@@ -8,14 +8,5 @@ namespace UnityEngine
         {
         }
 
-        public bool isValid
-        {
-            get { return true; }
-        }
-
-        public bool isHuman
-        {
-            get { return false; }
-        }
     }
 }

@@ -37,16 +37,6 @@ namespace UnityEngine
             m_Count = count;
         }
 
-        public void EraseSwapBack(int index)
-        {
-            if (index < 0 || index >= m_Count)
-            {
-                return;
-            }
-            m_Spheres[index] = m_Spheres[m_Count - 1];
-            m_Count--;
-        }
-
         /// <summary>True when the sphere is in front of the target camera and overlaps its view.</summary>
         public bool IsVisible(int index)
         {

@@ -25,11 +25,6 @@ namespace UnityEngine
             get { return m_IsVisible; }
         }
 
-        public bool wasVisible
-        {
-            get { return m_WasVisible; }
-        }
-
         public bool hasBecomeVisible
         {
             get { return m_IsVisible && !m_WasVisible; }

@@ -4,11 +4,7 @@ namespace UnityEngine
     /// <summary>Immediate-mode drawing: takes the calls and draws nothing.</summary>
     public sealed class GL
     {
-        public const int TRIANGLES = 4;
-        public const int TRIANGLE_STRIP = 5;
         public const int QUADS = 7;
-        public const int LINES = 1;
-        public const int LINE_STRIP = 2;
 
         public static void Begin(int mode)
         {
@@ -22,10 +18,6 @@ namespace UnityEngine
         {
         }
 
-        public static void Vertex(Vector3 v)
-        {
-        }
-
         public static void TexCoord2(float x, float y)
         {
         }
@@ -34,20 +26,5 @@ namespace UnityEngine
         {
         }
 
-        public static void PushMatrix()
-        {
-        }
-
-        public static void PopMatrix()
-        {
-        }
-
-        public static void LoadOrtho()
-        {
-        }
-
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor)
-        {
-        }
     }
 }

@@ -12,12 +12,5 @@ namespace UnityEngine
         {
         }
 
-        public static void DrawTexture(Rect screenRect, Texture texture)
-        {
-        }
-
-        public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation)
-        {
-        }
     }
 }

@@ -4,7 +4,6 @@ namespace UnityEngine
     /// <summary>Holds a light's settings; nothing is lit.</summary>
     public sealed class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Point;
 
         public Color color { get; set; } = Color.white;
 
@@ -12,23 +11,10 @@ namespace UnityEngine
 
         public float range { get; set; } = 10f;
 
-        public float spotAngle { get; set; } = 30f;
-
         public LightShadows shadows { get; set; } = LightShadows.None;
-
-        public float shadowStrength { get; set; } = 1f;
 
         public int cullingMask { get; set; } = -1;
 
-        public float bounceIntensity { get; set; } = 1f;
-    }
-
-    public enum LightType
-    {
-        Spot = 0,
-        Directional = 1,
-        Point = 2,
-        Area = 3,
     }
 
     public enum LightShadows

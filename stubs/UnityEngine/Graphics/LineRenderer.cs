@@ -56,8 +56,6 @@ namespace UnityEngine
 
         public float endWidth { get; set; } = 1f;
 
-        public float widthMultiplier { get; set; } = 1f;
-
         public Color startColor { get; set; } = Color.white;
 
         public Color endColor { get; set; } = Color.white;
@@ -65,14 +63,6 @@ namespace UnityEngine
         public bool useWorldSpace { get; set; } = true;
 
         public bool loop { get; set; }
-
-        public int numCapVertices { get; set; }
-
-        public int numCornerVertices { get; set; }
-
-        public LineTextureMode textureMode { get; set; }
-
-        public LineAlignment alignment { get; set; }
 
         internal override Bounds LocalBounds
         {
@@ -91,19 +81,5 @@ namespace UnityEngine
                 return local;
             }
         }
-    }
-
-    public enum LineTextureMode
-    {
-        Stretch = 0,
-        Tile = 1,
-        DistributePerSegment = 2,
-        RepeatPerSegment = 3,
-    }
-
-    public enum LineAlignment
-    {
-        View = 0,
-        TransformZ = 1,
     }
 }

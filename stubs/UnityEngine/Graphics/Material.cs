@@ -79,27 +79,6 @@ namespace UnityEngine
             set { m_RenderQueue = value; }
         }
 
-        public string[] shaderKeywords
-        {
-            get { return new List<string>(m_Keywords).ToArray(); }
-            set
-            {
-                m_Keywords.Clear();
-                if (value != null)
-                {
-                    foreach (string keyword in value)
-                    {
-                        m_Keywords.Add(keyword);
-                    }
-                }
-            }
-        }
-
-        public int passCount
-        {
-            get { return 1; }
-        }
-
         public bool HasProperty(string name)
         {
             return HasProperty(Shader.PropertyToID(name));
@@ -268,22 +247,12 @@ namespace UnityEngine
             return m_Offsets.TryGetValue(nameID, out value) ? value : Vector2.zero;
         }
 
-        public void SetTextureScale(string name, Vector2 value)
-        {
-            SetTextureScale(Shader.PropertyToID(name), value);
-        }
-
-        public void SetTextureScale(int nameID, Vector2 value)
+        private void SetTextureScale(int nameID, Vector2 value)
         {
             m_Scales[nameID] = value;
         }
 
-        public Vector2 GetTextureScale(string name)
-        {
-            return GetTextureScale(Shader.PropertyToID(name));
-        }
-
-        public Vector2 GetTextureScale(int nameID)
+        private Vector2 GetTextureScale(int nameID)
         {
             Vector2 value;
             return m_Scales.TryGetValue(nameID, out value) ? value : Vector2.one;
@@ -297,11 +266,6 @@ namespace UnityEngine
         public void DisableKeyword(string keyword)
         {
             m_Keywords.Remove(keyword);
-        }
-
-        public bool IsKeywordEnabled(string keyword)
-        {
-            return m_Keywords.Contains(keyword);
         }
 
         public void CopyPropertiesFromMaterial(Material mat)

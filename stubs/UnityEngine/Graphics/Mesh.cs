@@ -13,7 +13,6 @@ namespace UnityEngine
         private Vector3[] m_Vertices = new Vector3[0];
         private int[] m_Triangles = new int[0];
         private Vector2[] m_Uv = new Vector2[0];
-        private Vector2[] m_Uv2 = new Vector2[0];
         private Vector3[] m_Normals = new Vector3[0];
         private Vector4[] m_Tangents = new Vector4[0];
         private Color32[] m_Colors = new Color32[0];
@@ -69,12 +68,6 @@ namespace UnityEngine
             set { m_Uv = Copy(value); }
         }
 
-        public Vector2[] uv2
-        {
-            get { return Copy(m_Uv2); }
-            set { m_Uv2 = Copy(value); }
-        }
-
         public Vector3[] normals
         {
             get { return Copy(m_Normals); }
@@ -121,11 +114,6 @@ namespace UnityEngine
             set { m_Bounds = value; }
         }
 
-        public int subMeshCount
-        {
-            get { return 1; }
-        }
-
         public int blendShapeCount
         {
             get { return 0; }
@@ -141,7 +129,6 @@ namespace UnityEngine
             m_Vertices = new Vector3[0];
             m_Triangles = new int[0];
             m_Uv = new Vector2[0];
-            m_Uv2 = new Vector2[0];
             m_Normals = new Vector3[0];
             m_Tangents = new Vector4[0];
             m_Colors = new Color32[0];
@@ -187,46 +174,6 @@ namespace UnityEngine
         public void SetVertices(List<Vector3> inVertices)
         {
             vertices = inVertices.ToArray();
-        }
-
-        public void SetTriangles(int[] triangles, int submesh)
-        {
-            this.triangles = triangles;
-        }
-
-        public void SetTriangles(List<int> triangles, int submesh)
-        {
-            this.triangles = triangles.ToArray();
-        }
-
-        public void SetUVs(int channel, List<Vector2> uvs)
-        {
-            if (channel == 0)
-            {
-                uv = uvs.ToArray();
-            }
-            else if (channel == 1)
-            {
-                uv2 = uvs.ToArray();
-            }
-        }
-
-        public void SetColors(List<Color> inColors)
-        {
-            colors = inColors.ToArray();
-        }
-
-        public void SetNormals(List<Vector3> inNormals)
-        {
-            normals = inNormals.ToArray();
-        }
-
-        public void MarkDynamic()
-        {
-        }
-
-        public void UploadMeshData(bool markNoLongerReadable)
-        {
         }
 
         public void CombineMeshes(CombineInstance[] combine)
@@ -285,14 +232,5 @@ namespace UnityEngine
             m_Colors = allColors ? colors.ToArray() : new Color32[0];
             RecalculateBounds();
         }
-    }
-
-    public enum MeshTopology
-    {
-        Triangles = 0,
-        Quads = 2,
-        Lines = 3,
-        LineStrip = 4,
-        Points = 5,
     }
 }

@@ -31,7 +31,6 @@ namespace UnityEngine
                     if (m_SharedMesh != null)
                     {
                         copy.CombineMeshes(new[] { new CombineInstance { mesh = m_SharedMesh, transform = Matrix4x4.identity } }, true, false);
-                        copy.uv2 = m_SharedMesh.uv2;
                         copy.tangents = m_SharedMesh.tangents;
                         copy.bounds = m_SharedMesh.bounds;
                         copy.name = m_SharedMesh.name + " Instance";

@@ -8,7 +8,7 @@ namespace UnityEngine
         {
             private Vector3 m_Position;
             private Vector3 m_Velocity;
-            private Vector3 m_Rotation3D;
+            private float m_Rotation;
             private float m_StartSize;
             private float m_StartLifetime;
             private Color32 m_StartColor;
@@ -28,14 +28,8 @@ namespace UnityEngine
 
             public float rotation
             {
-                get { return m_Rotation3D.z; }
-                set { m_Rotation3D = new Vector3(0f, 0f, value); }
-            }
-
-            public Vector3 rotation3D
-            {
-                get { return m_Rotation3D; }
-                set { m_Rotation3D = value; }
+                get { return m_Rotation; }
+                set { m_Rotation = value; }
             }
 
             public float startSize

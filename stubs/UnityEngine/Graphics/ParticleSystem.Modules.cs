@@ -25,12 +25,6 @@ namespace UnityEngine
                 set { m_System.m_Loop = value; }
             }
 
-            public bool prewarm
-            {
-                get { return m_System.m_Prewarm; }
-                set { m_System.m_Prewarm = value; }
-            }
-
             public bool playOnAwake
             {
                 get { return m_System.m_PlayOnAwake; }
@@ -41,12 +35,6 @@ namespace UnityEngine
             {
                 get { return m_System.m_StartDelay; }
                 set { m_System.m_StartDelay = value; }
-            }
-
-            public float startDelayMultiplier
-            {
-                get { return m_System.m_StartDelay.Multiplier; }
-                set { m_System.m_StartDelay.Multiplier = value; }
             }
 
             public MinMaxCurve startLifetime
@@ -85,12 +73,6 @@ namespace UnityEngine
                 set { m_System.m_StartSize.Multiplier = value; }
             }
 
-            public MinMaxCurve startRotation
-            {
-                get { return m_System.m_StartRotation; }
-                set { m_System.m_StartRotation = value; }
-            }
-
             public MinMaxGradient startColor
             {
                 get { return m_System.m_StartColor; }
@@ -109,22 +91,10 @@ namespace UnityEngine
                 set { m_System.m_GravityModifier.Multiplier = value; }
             }
 
-            public ParticleSystemSimulationSpace simulationSpace
-            {
-                get { return m_System.m_SimulationSpace; }
-                set { m_System.m_SimulationSpace = value; }
-            }
-
             public float simulationSpeed
             {
                 get { return m_System.m_SimulationSpeed; }
                 set { m_System.m_SimulationSpeed = value; }
-            }
-
-            public ParticleSystemScalingMode scalingMode
-            {
-                get { return m_System.m_ScalingMode; }
-                set { m_System.m_ScalingMode = value; }
             }
 
             public int maxParticles
@@ -149,24 +119,6 @@ namespace UnityEngine
                 get { return m_System.m_EmissionEnabled; }
                 set { m_System.m_EmissionEnabled = value; }
             }
-
-            public MinMaxCurve rateOverTime
-            {
-                get { return m_System.m_RateOverTime; }
-                set { m_System.m_RateOverTime = value; }
-            }
-
-            public float rateOverTimeMultiplier
-            {
-                get { return m_System.m_RateOverTime.Multiplier; }
-                set { m_System.m_RateOverTime.Multiplier = value; }
-            }
-
-            public MinMaxCurve rateOverDistance
-            {
-                get { return m_System.m_RateOverDistance; }
-                set { m_System.m_RateOverDistance = value; }
-            }
         }
 
         /// <summary>The noise settings; a view on the system.</summary>
@@ -183,12 +135,6 @@ namespace UnityEngine
             {
                 get { return m_System.m_NoiseEnabled; }
                 set { m_System.m_NoiseEnabled = value; }
-            }
-
-            public MinMaxCurve strength
-            {
-                get { return m_System.m_NoiseStrength; }
-                set { m_System.m_NoiseStrength = value; }
             }
 
             public float strengthMultiplier

@@ -14,24 +14,18 @@ namespace UnityEngine
         // main module
         internal float m_Duration = 5f;
         internal bool m_Loop = true;
-        internal bool m_Prewarm;
         internal bool m_PlayOnAwake = true;
         internal MinMaxCurve m_StartDelay = 0f;
         internal MinMaxCurve m_StartLifetime = 5f;
         internal MinMaxCurve m_StartSpeed = 5f;
         internal MinMaxCurve m_StartSize = 1f;
-        internal MinMaxCurve m_StartRotation = 0f;
         internal MinMaxGradient m_StartColor = Color.white;
         internal MinMaxCurve m_GravityModifier = 0f;
-        internal ParticleSystemSimulationSpace m_SimulationSpace = ParticleSystemSimulationSpace.Local;
         internal float m_SimulationSpeed = 1f;
-        internal ParticleSystemScalingMode m_ScalingMode = ParticleSystemScalingMode.Local;
         internal int m_MaxParticles = 1000;
 
         // emission module
         internal bool m_EmissionEnabled = true;
-        internal MinMaxCurve m_RateOverTime = 10f;
-        internal MinMaxCurve m_RateOverDistance = 0f;
 
         // noise module
         internal bool m_NoiseEnabled;
@@ -117,11 +111,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isEmitting
-        {
-            get { return isPlaying && m_EmissionEnabled; }
-        }
-
         public bool isStopped
         {
             get
@@ -129,11 +118,6 @@ namespace UnityEngine
                 Refresh();
                 return !m_Playing && !m_Paused && Particles.Count == 0;
             }
-        }
-
-        public bool isPaused
-        {
-            get { return m_Paused; }
         }
 
         public int particleCount
@@ -306,34 +290,15 @@ namespace UnityEngine
         StopEmitting = 1,
     }
 
-    public enum ParticleSystemSimulationSpace
-    {
-        Local = 0,
-        World = 1,
-        Custom = 2,
-    }
-
-    public enum ParticleSystemScalingMode
-    {
-        Hierarchy = 0,
-        Local = 1,
-        Shape = 2,
-    }
-
     public enum ParticleSystemCurveMode
     {
         Constant = 0,
-        Curve = 1,
-        TwoCurves = 2,
         TwoConstants = 3,
     }
 
     public enum ParticleSystemGradientMode
     {
         Color = 0,
-        Gradient = 1,
         TwoColors = 2,
-        TwoGradients = 3,
-        RandomColor = 4,
     }
 }

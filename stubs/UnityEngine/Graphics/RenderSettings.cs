@@ -14,18 +14,10 @@ namespace UnityEngine
 
         public static AmbientMode ambientMode { get; set; } = AmbientMode.Skybox;
 
-        public static float ambientIntensity { get; set; } = 1f;
-
-        public static bool fog { get; set; }
-
         public static Color fogColor { get; set; } = new Color(0.5f, 0.5f, 0.5f, 1f);
 
         public static float fogStartDistance { get; set; }
 
         public static float fogEndDistance { get; set; } = 300f;
-
-        public static float fogDensity { get; set; } = 0.01f;
-
-        public static Material skybox { get; set; }
     }
 }

@@ -12,11 +12,6 @@ namespace UnityEngine
         }
 
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
-            : this(width, height, depth, format, RenderTextureReadWrite.Default)
-        {
-        }
-
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
         {
             m_Width = width;
             m_Height = height;
@@ -31,8 +26,6 @@ namespace UnityEngine
 
         public RenderTextureFormat format { get; set; }
 
-        public int antiAliasing { get; set; } = 1;
-
         public bool Create()
         {
             m_Created = true;
@@ -44,22 +37,7 @@ namespace UnityEngine
             m_Created = false;
         }
 
-        public bool IsCreated()
-        {
-            return m_Created;
-        }
-
-        public static RenderTexture GetTemporary(int width, int height)
-        {
-            return GetTemporary(width, height, 0, RenderTextureFormat.Default);
-        }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
-        {
-            return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default);
-        }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
         {
             RenderTexture texture = new RenderTexture(width, height, depthBuffer, format);
             texture.Create();
@@ -88,12 +66,5 @@ namespace UnityEngine
         ARGBFloat = 11,
         RFloat = 14,
         R8 = 16,
-    }
-
-    public enum RenderTextureReadWrite
-    {
-        Default = 0,
-        Linear = 1,
-        sRGB = 2,
     }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
         private static readonly Dictionary<string, int> s_PropertyIds = new Dictionary<string, int>();
-        private static readonly List<string> s_PropertyNames = new List<string>();
 
         internal Shader()
         {
@@ -46,34 +45,16 @@ namespace UnityEngine
                 int id;
                 if (!s_PropertyIds.TryGetValue(name, out id))
                 {
-                    id = s_PropertyNames.Count;
-                    s_PropertyNames.Add(name);
+                    id = s_PropertyIds.Count;
                     s_PropertyIds[name] = id;
                 }
                 return id;
             }
         }
 
-        internal static string IDToPropertyName(int id)
-        {
-            lock (s_PropertyIds)
-            {
-                return id >= 0 && id < s_PropertyNames.Count ? s_PropertyNames[id] : null;
-            }
-        }
-
-        public bool isSupported
-        {
-            get { return true; }
-        }
-
         public int renderQueue
         {
             get { return 2000; }
-        }
-
-        public static void WarmupAllShaders()
-        {
         }
     }
 }

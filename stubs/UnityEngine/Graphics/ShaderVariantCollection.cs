@@ -10,16 +10,6 @@ namespace UnityEngine
 
         public bool isWarmedUp { get; private set; }
 
-        public int shaderCount
-        {
-            get { return 0; }
-        }
-
-        public int variantCount
-        {
-            get { return 0; }
-        }
-
         public void WarmUp()
         {
             isWarmedUp = true;

@@ -14,10 +14,6 @@ namespace UnityEngine
 
         public Transform rootBone { get; set; }
 
-        public bool updateWhenOffscreen { get; set; }
-
-        public Bounds localBounds { get; set; }
-
         public void SetBlendShapeWeight(int index, float value)
         {
             m_BlendShapeWeights[index] = value;
@@ -31,7 +27,7 @@ namespace UnityEngine
 
         internal override Bounds LocalBounds
         {
-            get { return sharedMesh != null ? sharedMesh.bounds : localBounds; }
+            get { return sharedMesh != null ? sharedMesh.bounds : base.LocalBounds; }
         }
     }
 }

@@ -12,7 +12,6 @@ namespace UnityEngine
         private Rect m_Rect;
         private Vector2 m_Pivot;
         private float m_PixelsPerUnit;
-        private Vector4 m_Border;
 
         /// <summary>A blank placeholder sprite (missing art).</summary>
         internal Sprite()
@@ -36,26 +35,11 @@ namespace UnityEngine
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight, Vector4.zero);
-        }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
-        {
-            return Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
-        }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude)
-        {
-            return Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero);
-        }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType)
-        {
-            return Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
+            return Create(texture, rect, pivot, 100f);
         }
 
         /// <summary>pivot is relative to the rectangle (0..1), as Unity takes it.</summary>
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
             if (texture == null)
             {
@@ -66,7 +50,6 @@ namespace UnityEngine
             sprite.m_Rect = rect;
             sprite.m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height);
             sprite.m_PixelsPerUnit = pixelsPerUnit;
-            sprite.m_Border = border;
             return sprite;
         }
 
@@ -85,11 +68,6 @@ namespace UnityEngine
             get { return m_Rect; }
         }
 
-        public Vector2 textureRectOffset
-        {
-            get { return Vector2.zero; }
-        }
-
         /// <summary>The pivot in pixels from the rectangle's bottom-left corner.</summary>
         public Vector2 pivot
         {
@@ -99,16 +77,6 @@ namespace UnityEngine
         public float pixelsPerUnit
         {
             get { return m_PixelsPerUnit; }
-        }
-
-        public Vector4 border
-        {
-            get { return m_Border; }
-        }
-
-        public bool packed
-        {
-            get { return false; }
         }
 
         /// <summary>Local bounds: the rectangle in units, placed so that the pivot is at the origin.</summary>
@@ -122,12 +90,6 @@ namespace UnityEngine
                 return new Bounds(center, size);
             }
         }
-    }
-
-    public enum SpriteMeshType
-    {
-        FullRect = 0,
-        Tight = 1,
     }
 
     public enum SpriteAlignment

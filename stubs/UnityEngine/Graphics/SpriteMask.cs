@@ -6,14 +6,6 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
 
-        public float alphaCutoff { get; set; } = 0.2f;
-
-        public bool isCustomRangeActive { get; set; }
-
-        public int frontSortingOrder { get; set; }
-
-        public int backSortingOrder { get; set; }
-
         internal override Bounds LocalBounds
         {
             get { return sprite != null ? sprite.bounds : base.LocalBounds; }

@@ -14,10 +14,6 @@ namespace UnityEngine
 
         public float characterSize { get; set; } = 1f;
 
-        public float lineSpacing { get; set; } = 1f;
-
-        public float tabSize { get; set; } = 4f;
-
         public float offsetZ { get; set; }
 
         public bool richText { get; set; } = true;

@@ -33,7 +33,6 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
             format = textureFormat;
-            mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
             Allocate(width, height);
             // A new texture in Unity is filled with a grey that is not defined; white-ish grey here.
             Fill(new Color32(205, 205, 205, 205));
@@ -69,14 +68,7 @@ namespace UnityEngine
 
         public TextureFormat format { get; private set; }
 
-        public int mipmapCount { get; private set; }
-
-        public bool isReadable
-        {
-            get { return true; }
-        }
-
-        /// <summary>The last bytes given to LoadImage or LoadRawTextureData.</summary>
+        /// <summary>The last bytes given to LoadImage.</summary>
         internal byte[] ImageBytes { get; private set; }
 
         public override int width
@@ -165,11 +157,6 @@ namespace UnityEngine
             return GetPixels(0, 0, m_Width, m_Height);
         }
 
-        public Color[] GetPixels(int miplevel)
-        {
-            return GetPixels();
-        }
-
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
             Color[] result = new Color[blockWidth * blockHeight];
@@ -188,11 +175,6 @@ namespace UnityEngine
             return (Color32[])m_Pixels.Clone();
         }
 
-        public Color32[] GetPixels32(int miplevel)
-        {
-            return GetPixels32();
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= m_Width || y >= m_Height)
@@ -204,36 +186,14 @@ namespace UnityEngine
 
         public void SetPixels(Color[] colors)
         {
-            SetPixels(0, 0, m_Width, m_Height, colors);
-        }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++)
+            for (int i = 0; i < colors.Length && i < m_Pixels.Length; i++)
             {
-                for (int i = 0; i < blockWidth; i++)
-                {
-                    SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-                }
+                m_Pixels[i] = colors[i];
             }
         }
 
-        public void SetPixels32(Color32[] colors)
-        {
-            int count = Math.Min(colors.Length, m_Pixels.Length);
-            Array.Copy(colors, m_Pixels, count);
-        }
-
         /// <summary>Uploads nothing: the pixels are already where Get reads them.</summary>
-        public void Apply()
-        {
-        }
-
-        public void Apply(bool updateMipmaps)
-        {
-        }
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
+        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
         {
         }
 
@@ -241,7 +201,7 @@ namespace UnityEngine
         /// Reads from the active render texture; nothing renders, so the pixels read are clear
         /// (transparent black).
         /// </summary>
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
         {
             int w = (int)source.width;
             int h = (int)source.height;
@@ -254,46 +214,12 @@ namespace UnityEngine
             }
         }
 
-        public void ReadPixels(Rect source, int destX, int destY)
-        {
-            ReadPixels(source, destX, destY, true);
-        }
-
         public bool Resize(int width, int height)
         {
             Allocate(width, height);
             return true;
         }
 
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            this.format = format;
-            Allocate(width, height);
-            return true;
-        }
-
-        public void LoadRawTextureData(byte[] data)
-        {
-            ImageBytes = data;
-            int count = Math.Min(m_Pixels.Length, data.Length / 4);
-            for (int i = 0; i < count; i++)
-            {
-                m_Pixels[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]);
-            }
-        }
-
-        public byte[] GetRawTextureData()
-        {
-            byte[] data = new byte[m_Pixels.Length * 4];
-            for (int i = 0; i < m_Pixels.Length; i++)
-            {
-                data[i * 4] = m_Pixels[i].r;
-                data[i * 4 + 1] = m_Pixels[i].g;
-                data[i * 4 + 2] = m_Pixels[i].b;
-                data[i * 4 + 3] = m_Pixels[i].a;
-            }
-            return data;
-        }
     }
 
     public enum TextureFormat

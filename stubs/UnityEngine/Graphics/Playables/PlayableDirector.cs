@@ -144,15 +144,6 @@ namespace UnityEngine.Playables
             }
         }
 
-        public void Resume()
-        {
-            if (m_Playing && m_State == PlayState.Paused)
-            {
-                m_State = PlayState.Playing;
-                m_Clock = Clock;
-            }
-        }
-
         public void Stop()
         {
             if (!m_Playing)
@@ -166,14 +157,6 @@ namespace UnityEngine.Playables
             {
                 stopped(this);
             }
-        }
-
-        public void Evaluate()
-        {
-        }
-
-        public void RebuildGraph()
-        {
         }
 
         public void SetGenericBinding(Object key, Object value)
@@ -191,12 +174,5 @@ namespace UnityEngine.Playables
             return key != null && m_Bindings.TryGetValue(key, out value) ? value : null;
         }
 
-        public void ClearGenericBinding(Object key)
-        {
-            if (key != null)
-            {
-                m_Bindings.Remove(key);
-            }
-        }
     }
 }

@@ -60,19 +60,5 @@ namespace UnityEngine.Timeline
             }
         }
 
-        public int outputTrackCount
-        {
-            get { return Tracks.Count; }
-        }
-
-        public IEnumerable<TrackAsset> GetOutputTracks()
-        {
-            return Tracks.ToArray();
-        }
-
-        public IEnumerable<TrackAsset> GetRootTracks()
-        {
-            return Tracks.ToArray();
-        }
     }
 }

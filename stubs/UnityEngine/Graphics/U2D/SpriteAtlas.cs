@@ -16,21 +16,6 @@ namespace UnityEngine.U2D
         {
         }
 
-        public int spriteCount
-        {
-            get { return Sprites.Count; }
-        }
-
-        public bool isVariant
-        {
-            get { return false; }
-        }
-
-        public string tag
-        {
-            get { return name; }
-        }
-
         public Sprite GetSprite(string name)
         {
             foreach (Sprite sprite in Sprites)
@@ -48,14 +33,5 @@ namespace UnityEngine.U2D
             return blank;
         }
 
-        public int GetSprites(Sprite[] sprites)
-        {
-            int count = System.Math.Min(sprites.Length, Sprites.Count);
-            for (int i = 0; i < count; i++)
-            {
-                sprites[i] = Sprites[i];
-            }
-            return count;
-        }
     }
 }
