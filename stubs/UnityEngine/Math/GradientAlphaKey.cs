@@ -1,0 +1,15 @@
+// Stand-in for the Unity engine (UnityEngine.GradientAlphaKey): not Unity's code.
+namespace UnityEngine
+{
+    public struct GradientAlphaKey
+    {
+        public float alpha;
+        public float time;
+
+        public GradientAlphaKey(float alpha, float time)
+        {
+            this.alpha = alpha;
+            this.time = time;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for the Unity engine (UnityEngine.GradientColorKey): not Unity's code.
+namespace UnityEngine
+{
+    public struct GradientColorKey
+    {
+        public Color color;
+        public float time;
+
+        public GradientColorKey(Color col, float time)
+        {
+            color = col;
+            this.time = time;
+        }
+    }
+}
