@@ -5,7 +5,6 @@ using QuateVia.sound;
 using QuateVia.player;
 using QuateVia.playerselector;
 using Localization;
-using DG.DynamicLocalization;
 using QuateVia.levelselector;
 using Game = GraphoGame.Game;
 using QuateVia.levels;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Pathfinding.Ionic.Zip;
 using SaveDataSerializer;
 using UnityEngine;
 using System.Linq;

@@ -1,4 +1,3 @@
-using GoKitLite;
 
 using ObjectPool;
 

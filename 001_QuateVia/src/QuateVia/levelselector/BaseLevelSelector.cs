@@ -1,13 +1,11 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using JSON;
 using QuateVia;
 using QuateVia.game;
 using QuateVia.player;
 using QuateVia.levels;
 using Localization;
-using DG.DynamicLocalization;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;

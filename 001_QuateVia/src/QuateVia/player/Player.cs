@@ -16,7 +16,6 @@ using QuateVia.player.alerts;
 using QuateVia.player.stats.CurrentPlayerKnowledge;
 using QuateVia.Protobuf.Player;
 using QuateVia.user;
-using JSON;
 using PlayerManagement;
 using ProtoBuf;
 using UnityEngine;

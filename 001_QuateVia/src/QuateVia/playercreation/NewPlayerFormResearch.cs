@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using uPromise;
 using QuateVia.ui.menus;
 using QuateVia.connection;
 using UnityEngine.Serialization;

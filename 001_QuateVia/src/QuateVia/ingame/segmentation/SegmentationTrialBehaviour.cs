@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using FMODUnity;
 using QuateVia.ingame.gameplay.trialbehaviours;
 using QuateVia.ingame.tasks.rulintarina.lipsikko;
 using UnityEngine;

@@ -2,7 +2,6 @@ using QuateVia.ValtaNix.serialization;
 using QuateVia.player;
 using QuateVia.Protobuf.GameObject;
 using UnityEngine;
-using VacuumShaders.TerrainToMesh;
 
 namespace QuateVia.map.serialization
 {

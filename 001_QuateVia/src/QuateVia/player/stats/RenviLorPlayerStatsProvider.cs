@@ -1,4 +1,3 @@
-using FullSerializer;
 using QuateVia.ingame;
 using QuateVia.levels;
 using QuateVia.player.alerts;
