@@ -1,0 +1,29 @@
+// Stand-in for the Unity engine (UnityEngine.ContextMenu): not Unity's code. Read by the editor in Unity;
+// kept here for the declarations that carry it.
+using System;
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+    public sealed class ContextMenu : Attribute
+    {
+        public readonly string menuItem;
+        public readonly bool validate;
+        public readonly int priority;
+
+        public ContextMenu(string itemName) : this(itemName, false)
+        {
+        }
+
+        public ContextMenu(string itemName, bool isValidateFunction) : this(itemName, isValidateFunction, 1000000)
+        {
+        }
+
+        public ContextMenu(string itemName, bool isValidateFunction, int priority)
+        {
+            menuItem = itemName;
+            validate = isValidateFunction;
+            this.priority = priority;
+        }
+    }
+}

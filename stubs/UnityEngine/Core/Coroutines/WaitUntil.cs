@@ -1,0 +1,20 @@
+// Stand-in for the Unity engine (UnityEngine.WaitUntil): not Unity's code.
+using System;
+
+namespace UnityEngine
+{
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        private readonly Func<bool> m_Predicate;
+
+        public WaitUntil(Func<bool> predicate)
+        {
+            m_Predicate = predicate;
+        }
+
+        public override bool keepWaiting
+        {
+            get { return !m_Predicate(); }
+        }
+    }
+}
