@@ -37,17 +37,6 @@ namespace UnityEngine
             Encapsulate(bounds.center + bounds.extents);
         }
 
-        public void Expand(float amount)
-        {
-            amount *= 0.5f;
-            m_Extents += new Vector3(amount, amount, amount);
-        }
-
-        public void Expand(Vector3 amount)
-        {
-            m_Extents += amount * 0.5f;
-        }
-
         public bool Intersects(Bounds bounds)
         {
             Vector3 aMin = min, aMax = max, bMin = bounds.min, bMax = bounds.max;
@@ -62,67 +51,6 @@ namespace UnityEngine
             return point.x >= aMin.x && point.x <= aMax.x
                 && point.y >= aMin.y && point.y <= aMax.y
                 && point.z >= aMin.z && point.z <= aMax.z;
-        }
-
-        public Vector3 ClosestPoint(Vector3 point)
-        {
-            Vector3 aMin = min, aMax = max;
-            return new Vector3(
-                Mathf.Clamp(point.x, aMin.x, aMax.x),
-                Mathf.Clamp(point.y, aMin.y, aMax.y),
-                Mathf.Clamp(point.z, aMin.z, aMax.z));
-        }
-
-        public float SqrDistance(Vector3 point)
-        {
-            return (ClosestPoint(point) - point).sqrMagnitude;
-        }
-
-        public bool IntersectRay(Ray ray)
-        {
-            float distance;
-            return IntersectRay(ray, out distance);
-        }
-
-        public bool IntersectRay(Ray ray, out float distance)
-        {
-            // Slab test; a ray starting inside hits at distance 0.
-            Vector3 o = ray.origin;
-            Vector3 d = ray.direction;
-            Vector3 aMin = min, aMax = max;
-            float tMin = float.NegativeInfinity;
-            float tMax = float.PositiveInfinity;
-            for (int i = 0; i < 3; i++)
-            {
-                if (Math.Abs(d[i]) < 1e-12f)
-                {
-                    if (o[i] < aMin[i] || o[i] > aMax[i])
-                    {
-                        distance = 0f;
-                        return false;
-                    }
-                }
-                else
-                {
-                    float t1 = (aMin[i] - o[i]) / d[i];
-                    float t2 = (aMax[i] - o[i]) / d[i];
-                    if (t1 > t2)
-                    {
-                        float t = t1;
-                        t1 = t2;
-                        t2 = t;
-                    }
-                    tMin = Math.Max(tMin, t1);
-                    tMax = Math.Min(tMax, t2);
-                }
-            }
-            if (tMax < 0f || tMin > tMax)
-            {
-                distance = 0f;
-                return false;
-            }
-            distance = Math.Max(tMin, 0f);
-            return true;
         }
 
         public static bool operator ==(Bounds lhs, Bounds rhs)

@@ -61,20 +61,6 @@ namespace UnityEngine
             }
         }
 
-        public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
-
-        public float maxColorComponent { get { return Mathf.Max(Mathf.Max(r, g), b); } }
-
-        public Color linear
-        {
-            get { return new Color(Mathf.GammaToLinearSpace(r), Mathf.GammaToLinearSpace(g), Mathf.GammaToLinearSpace(b), a); }
-        }
-
-        public Color gamma
-        {
-            get { return new Color(Mathf.LinearToGammaSpace(r), Mathf.LinearToGammaSpace(g), Mathf.LinearToGammaSpace(b), a); }
-        }
-
         public static Color Lerp(Color a, Color b, float t)
         {
             t = Mathf.Clamp01(t);
@@ -84,89 +70,6 @@ namespace UnityEngine
         public static Color LerpUnclamped(Color a, Color b, float t)
         {
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-        }
-
-        public static Color HSVToRGB(float H, float S, float V)
-        {
-            return HSVToRGB(H, S, V, true);
-        }
-
-        public static Color HSVToRGB(float H, float S, float V, bool hdr)
-        {
-            Color result = white;
-            if (S == 0f)
-            {
-                result.r = V;
-                result.g = V;
-                result.b = V;
-            }
-            else if (V == 0f)
-            {
-                result.r = 0f;
-                result.g = 0f;
-                result.b = 0f;
-            }
-            else
-            {
-                float h = H * 6f;
-                int sector = (int)Mathf.Floor(h);
-                float f = h - sector;
-                float p = V * (1f - S);
-                float q = V * (1f - S * f);
-                float t = V * (1f - S * (1f - f));
-                switch (sector)
-                {
-                    case -1: result.r = V; result.g = p; result.b = q; break;
-                    case 0: result.r = V; result.g = t; result.b = p; break;
-                    case 1: result.r = q; result.g = V; result.b = p; break;
-                    case 2: result.r = p; result.g = V; result.b = t; break;
-                    case 3: result.r = p; result.g = q; result.b = V; break;
-                    case 4: result.r = t; result.g = p; result.b = V; break;
-                    case 5: result.r = V; result.g = p; result.b = q; break;
-                    case 6: result.r = V; result.g = t; result.b = p; break;
-                }
-                if (!hdr)
-                {
-                    result.r = Mathf.Clamp01(result.r);
-                    result.g = Mathf.Clamp01(result.g);
-                    result.b = Mathf.Clamp01(result.b);
-                }
-            }
-            return result;
-        }
-
-        public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
-        {
-            float max = Mathf.Max(rgbColor.r, Mathf.Max(rgbColor.g, rgbColor.b));
-            float min = Mathf.Min(rgbColor.r, Mathf.Min(rgbColor.g, rgbColor.b));
-            float delta = max - min;
-            V = max;
-            if (max <= 0f || delta <= 0f)
-            {
-                H = 0f;
-                S = 0f;
-                return;
-            }
-            S = delta / max;
-            float h;
-            if (rgbColor.r >= max)
-            {
-                h = (rgbColor.g - rgbColor.b) / delta;
-            }
-            else if (rgbColor.g >= max)
-            {
-                h = 2f + (rgbColor.b - rgbColor.r) / delta;
-            }
-            else
-            {
-                h = 4f + (rgbColor.r - rgbColor.g) / delta;
-            }
-            h /= 6f;
-            if (h < 0f)
-            {
-                h += 1f;
-            }
-            H = h;
         }
 
         public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }

@@ -43,15 +43,6 @@ namespace UnityEngine
             return mask;
         }
 
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer >= 32)
-            {
-                return "";
-            }
-            return LayerNames[layer] ?? "";
-        }
-
         public static int NameToLayer(string layerName)
         {
             if (string.IsNullOrEmpty(layerName))
@@ -68,18 +59,5 @@ namespace UnityEngine
             return -1;
         }
 
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string name in layerNames)
-            {
-                int layer = NameToLayer(name);
-                if (layer != -1)
-                {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
-        }
     }
 }

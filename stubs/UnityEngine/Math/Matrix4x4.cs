@@ -105,27 +105,6 @@ namespace UnityEngine
             return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
         }
 
-        public Vector4 GetRow(int index)
-        {
-            return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-        }
-
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x;
-            this[1, index] = column.y;
-            this[2, index] = column.z;
-            this[3, index] = column.w;
-        }
-
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x;
-            this[index, 1] = row.y;
-            this[index, 2] = row.z;
-            this[index, 3] = row.w;
-        }
-
         public Vector3 MultiplyPoint(Vector3 point)
         {
             float x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
@@ -170,11 +149,6 @@ namespace UnityEngine
             return m;
         }
 
-        public static Matrix4x4 Rotate(Quaternion q)
-        {
-            return TRS(Vector3.zero, q, Vector3.one);
-        }
-
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
             float x2 = q.x * 2f, y2 = q.y * 2f, z2 = q.z * 2f;
@@ -201,11 +175,6 @@ namespace UnityEngine
             return m;
         }
 
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
-        {
-            this = TRS(pos, q, s);
-        }
-
         public Matrix4x4 transpose
         {
             get
@@ -216,16 +185,6 @@ namespace UnityEngine
                 t.m20 = m02; t.m21 = m12; t.m22 = m22; t.m23 = m32;
                 t.m30 = m03; t.m31 = m13; t.m32 = m23; t.m33 = m33;
                 return t;
-            }
-        }
-
-        public float determinant
-        {
-            get
-            {
-                double[] a = ToArray(this);
-                double[] inv;
-                return (float)Invert(a, out inv);
             }
         }
 
@@ -246,16 +205,6 @@ namespace UnityEngine
                 }
                 return m;
             }
-        }
-
-        public static Matrix4x4 Inverse(Matrix4x4 m)
-        {
-            return m.inverse;
-        }
-
-        public static Matrix4x4 Transpose(Matrix4x4 m)
-        {
-            return m.transpose;
         }
 
         private static double[] ToArray(Matrix4x4 m)

@@ -61,20 +61,17 @@ namespace UnityEngine
             return minInclusive;
         }
 
-        public static Vector3 onUnitSphere
+        private static Vector3 OnUnitSphere()
         {
-            get
-            {
-                float z = Range(-1f, 1f);
-                float angle = Range(0f, Mathf.PI * 2f);
-                float r = Mathf.Sqrt(Math.Max(0f, 1f - z * z));
-                return new Vector3(r * Mathf.Cos(angle), r * Mathf.Sin(angle), z);
-            }
+            float z = Range(-1f, 1f);
+            float angle = Range(0f, Mathf.PI * 2f);
+            float r = Mathf.Sqrt(Math.Max(0f, 1f - z * z));
+            return new Vector3(r * Mathf.Cos(angle), r * Mathf.Sin(angle), z);
         }
 
         public static Vector3 insideUnitSphere
         {
-            get { return onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0); }
+            get { return OnUnitSphere() * (float)Math.Pow(value, 1.0 / 3.0); }
         }
 
         public static Vector2 insideUnitCircle

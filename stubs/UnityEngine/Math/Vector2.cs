@@ -16,9 +16,6 @@ namespace UnityEngine
         private static readonly Vector2 downVector = new Vector2(0f, -1f);
         private static readonly Vector2 leftVector = new Vector2(-1f, 0f);
         private static readonly Vector2 rightVector = new Vector2(1f, 0f);
-        private static readonly Vector2 positiveInfinityVector = new Vector2(float.PositiveInfinity, float.PositiveInfinity);
-        private static readonly Vector2 negativeInfinityVector = new Vector2(float.NegativeInfinity, float.NegativeInfinity);
-
         public Vector2(float x, float y)
         {
             this.x = x;
@@ -31,9 +28,6 @@ namespace UnityEngine
         public static Vector2 down { get { return downVector; } }
         public static Vector2 left { get { return leftVector; } }
         public static Vector2 right { get { return rightVector; } }
-        public static Vector2 positiveInfinity { get { return positiveInfinityVector; } }
-        public static Vector2 negativeInfinity { get { return negativeInfinityVector; } }
-
         public float this[int index]
         {
             get
@@ -158,13 +152,6 @@ namespace UnityEngine
             return (float)Math.Acos(dot) * Mathf.Rad2Deg;
         }
 
-        public static float SignedAngle(Vector2 from, Vector2 to)
-        {
-            float unsignedAngle = Angle(from, to);
-            float sign = Mathf.Sign(from.x * to.y - from.y * to.x);
-            return unsignedAngle * sign;
-        }
-
         public static Vector2 ClampMagnitude(Vector2 vector, float maxLength)
         {
             float sqrMag = vector.sqrMagnitude;
@@ -174,17 +161,6 @@ namespace UnityEngine
                 return new Vector2(vector.x / mag * maxLength, vector.y / mag * maxLength);
             }
             return vector;
-        }
-
-        public static Vector2 Reflect(Vector2 inDirection, Vector2 inNormal)
-        {
-            float factor = -2f * Dot(inNormal, inDirection);
-            return new Vector2(factor * inNormal.x + inDirection.x, factor * inNormal.y + inDirection.y);
-        }
-
-        public static Vector2 Perpendicular(Vector2 inDirection)
-        {
-            return new Vector2(-inDirection.y, inDirection.x);
         }
 
         public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime)

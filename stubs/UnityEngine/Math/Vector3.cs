@@ -18,9 +18,6 @@ namespace UnityEngine
         private static readonly Vector3 rightVector = new Vector3(1f, 0f, 0f);
         private static readonly Vector3 forwardVector = new Vector3(0f, 0f, 1f);
         private static readonly Vector3 backVector = new Vector3(0f, 0f, -1f);
-        private static readonly Vector3 positiveInfinityVector = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-        private static readonly Vector3 negativeInfinityVector = new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
-
         public Vector3(float x, float y, float z)
         {
             this.x = x;
@@ -43,9 +40,6 @@ namespace UnityEngine
         public static Vector3 right { get { return rightVector; } }
         public static Vector3 forward { get { return forwardVector; } }
         public static Vector3 back { get { return backVector; } }
-        public static Vector3 positiveInfinity { get { return positiveInfinityVector; } }
-        public static Vector3 negativeInfinity { get { return negativeInfinityVector; } }
-
         public float this[int index]
         {
             get
@@ -178,16 +172,6 @@ namespace UnityEngine
             return (float)Math.Acos(dot) * Mathf.Rad2Deg;
         }
 
-        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-        {
-            float unsignedAngle = Angle(from, to);
-            float cx = from.y * to.z - from.z * to.y;
-            float cy = from.z * to.x - from.x * to.z;
-            float cz = from.x * to.y - from.y * to.x;
-            float sign = Mathf.Sign(axis.x * cx + axis.y * cy + axis.z * cz);
-            return unsignedAngle * sign;
-        }
-
         public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
         {
             float sqrMag = vector.sqrMagnitude;
@@ -219,12 +203,6 @@ namespace UnityEngine
             }
             float dot = Dot(vector, planeNormal);
             return new Vector3(vector.x - planeNormal.x * dot / sqrMag, vector.y - planeNormal.y * dot / sqrMag, vector.z - planeNormal.z * dot / sqrMag);
-        }
-
-        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
-        {
-            float factor = -2f * Dot(inNormal, inDirection);
-            return new Vector3(factor * inNormal.x + inDirection.x, factor * inNormal.y + inDirection.y, factor * inNormal.z + inDirection.z);
         }
 
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
