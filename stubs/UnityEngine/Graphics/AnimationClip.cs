@@ -47,6 +47,11 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Takes a curve for a property; the stand-in keeps no curves, so nothing moves.</summary>
+        public void SetCurve(string relativePath, System.Type type, string propertyName, AnimationCurve curve)
+        {
+        }
+
         /// <summary>Poses nothing: the clip holds no curves.</summary>
         public void SampleAnimation(GameObject go, float time)
         {

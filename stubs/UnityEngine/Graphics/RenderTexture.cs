@@ -6,6 +6,12 @@ namespace UnityEngine
     {
         private bool m_Created;
 
+        /// <summary>A blank placeholder (missing art): 256 × 256.</summary>
+        internal RenderTexture()
+            : this(256, 256, 24, RenderTextureFormat.Default)
+        {
+        }
+
         public RenderTexture(int width, int height, int depth)
             : this(width, height, depth, RenderTextureFormat.Default)
         {

@@ -23,6 +23,14 @@ namespace UnityEngine
             m_PixelsPerUnit = 100f;
         }
 
+        private Sprite(Texture2D texture, Rect rect, Vector2 pivotInPixels, float pixelsPerUnit)
+        {
+            m_Texture = texture;
+            m_Rect = rect;
+            m_Pivot = pivotInPixels;
+            m_PixelsPerUnit = pixelsPerUnit;
+        }
+
         private static Color32[] WhitePixels(int count)
         {
             Color32[] pixels = new Color32[count];
@@ -45,12 +53,7 @@ namespace UnityEngine
             {
                 throw new System.ArgumentNullException("texture");
             }
-            Sprite sprite = new Sprite();
-            sprite.m_Texture = texture;
-            sprite.m_Rect = rect;
-            sprite.m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height);
-            sprite.m_PixelsPerUnit = pixelsPerUnit;
-            return sprite;
+            return new Sprite(texture, rect, new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit);
         }
 
         public Texture2D texture
