@@ -1,7 +1,7 @@
 // TEMPORARY local scaffold, never committed.
 namespace UnityEngine
 {
-    public partial class Object { public string name { get; set; } }
+    public partial class Object { public string name { get; set; } public static T[] FindObjectsOfType<T>() => null; }
     public partial class Component { public Transform transform => null; public GameObject gameObject => null; public T GetComponent<T>() => default; public T[] GetComponentsInChildren<T>(bool b) => null; public bool CompareTag(string t) => false; }
     public partial class Behaviour { public bool enabled { get; set; } public bool isActiveAndEnabled => true; }
     public sealed partial class GameObject { public bool activeInHierarchy => true; }

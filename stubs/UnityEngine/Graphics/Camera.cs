@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: not Unity's code. Written from the calls that the game makes.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -10,18 +11,8 @@ namespace UnityEngine
     /// </summary>
     public sealed class Camera : Behaviour
     {
-        private static readonly List<Camera> s_Cameras = new List<Camera>();
-
         private float m_Aspect = -1f;
         private Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
-
-        public Camera()
-        {
-            lock (s_Cameras)
-            {
-                s_Cameras.Add(this);
-            }
-        }
 
         /// <summary>The first enabled camera tagged "MainCamera", or null.</summary>
         public static Camera main
@@ -66,15 +57,10 @@ namespace UnityEngine
             get { return allCameras.Length; }
         }
 
+        /// <summary>The cameras of the loaded scenes, by depth.</summary>
         private static List<Camera> Live()
         {
-            lock (s_Cameras)
-            {
-                s_Cameras.RemoveAll(c => c == null);
-                List<Camera> live = new List<Camera>(s_Cameras);
-                live.Sort((a, b) => a.depth.CompareTo(b.depth));
-                return live;
-            }
+            return FindObjectsOfType<Camera>().OrderBy(camera => camera.depth).ToList();
         }
 
         public bool orthographic { get; set; }
