@@ -4,7 +4,7 @@ namespace UnityEngine
     /// <summary>A humanoid or generic rig description; the stand-in holds none.</summary>
     public class Avatar : Object
     {
-        private Avatar()
+        internal Avatar()
         {
         }
 

@@ -12,7 +12,7 @@ namespace UnityEngine
         internal readonly List<AnimationClip> Clips = new List<AnimationClip>();
         internal readonly List<AnimatorControllerParameter> Parameters = new List<AnimatorControllerParameter>();
 
-        protected RuntimeAnimatorController()
+        protected internal RuntimeAnimatorController()
         {
         }
 
