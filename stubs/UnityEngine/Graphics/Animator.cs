@@ -15,14 +15,14 @@ namespace UnityEngine
         /// <summary>The name of the state a layer is in before anything is played.</summary>
         internal const string EntryStateName = "Idle";
 
-        private readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
-        private readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
-        private readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
-        private readonly Dictionary<int, int> m_Triggers = new Dictionary<int, int>();
-        private readonly Dictionary<int, string> m_ParameterNames = new Dictionary<int, string>();
-        private readonly Dictionary<int, AnimatorControllerParameterType> m_ParameterTypes = new Dictionary<int, AnimatorControllerParameterType>();
-        private readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
-        private readonly Dictionary<int, LayerState> m_States = new Dictionary<int, LayerState>();
+        private readonly PropertyTable<int, float> m_Floats = new PropertyTable<int, float>();
+        private readonly PropertyTable<int, int> m_Ints = new PropertyTable<int, int>();
+        private readonly PropertyTable<int, bool> m_Bools = new PropertyTable<int, bool>();
+        private readonly PropertyTable<int, int> m_Triggers = new PropertyTable<int, int>();
+        private readonly PropertyTable<int, string> m_ParameterNames = new PropertyTable<int, string>();
+        private readonly PropertyTable<int, AnimatorControllerParameterType> m_ParameterTypes = new PropertyTable<int, AnimatorControllerParameterType>();
+        private readonly PropertyTable<int, float> m_LayerWeights = new PropertyTable<int, float>();
+        private readonly PropertyTable<int, LayerState> m_States = new PropertyTable<int, LayerState>();
         private float m_ManualTime;
 
         private sealed class LayerState
@@ -69,14 +69,16 @@ namespace UnityEngine
                         }
                     }
                 }
-                foreach (KeyValuePair<int, AnimatorControllerParameterType> pair in m_ParameterTypes)
+                foreach (int id in m_ParameterTypes.Keys)
                 {
                     string name;
-                    m_ParameterNames.TryGetValue(pair.Key, out name);
+                    m_ParameterNames.TryGetValue(id, out name);
+                    AnimatorControllerParameterType type;
+                    m_ParameterTypes.TryGetValue(id, out type);
                     AnimatorControllerParameter parameter = new AnimatorControllerParameter();
                     parameter.name = name ?? string.Empty;
-                    parameter.NameHash = pair.Key;
-                    parameter.type = pair.Value;
+                    parameter.NameHash = id;
+                    parameter.type = type;
                     result.Add(parameter);
                 }
                 return result.ToArray();

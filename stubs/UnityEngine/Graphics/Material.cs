@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine: not Unity's code. Written from the calls that the game makes.
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
     /// <summary>
@@ -12,20 +10,21 @@ namespace UnityEngine
         private static readonly int s_Color = Shader.PropertyToID("_Color");
         private static readonly int s_MainTex = Shader.PropertyToID("_MainTex");
 
-        private readonly Dictionary<int, Color> m_Colors = new Dictionary<int, Color>();
-        private readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
-        private readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
-        private readonly Dictionary<int, Vector4> m_Vectors = new Dictionary<int, Vector4>();
-        private readonly Dictionary<int, Texture> m_Textures = new Dictionary<int, Texture>();
-        private readonly Dictionary<int, Vector2> m_Offsets = new Dictionary<int, Vector2>();
-        private readonly Dictionary<int, Vector2> m_Scales = new Dictionary<int, Vector2>();
-        private readonly HashSet<string> m_Keywords = new HashSet<string>();
+        private readonly PropertyTable<int, Color> m_Colors = new PropertyTable<int, Color>();
+        private readonly PropertyTable<int, float> m_Floats = new PropertyTable<int, float>();
+        private readonly PropertyTable<int, int> m_Ints = new PropertyTable<int, int>();
+        private readonly PropertyTable<int, Vector4> m_Vectors = new PropertyTable<int, Vector4>();
+        private readonly PropertyTable<int, Texture> m_Textures = new PropertyTable<int, Texture>();
+        private readonly PropertyTable<int, Vector2> m_Offsets = new PropertyTable<int, Vector2>();
+        private readonly PropertyTable<int, Vector2> m_Scales = new PropertyTable<int, Vector2>();
+        private readonly PropertyTable<string, bool> m_Keywords = new PropertyTable<string, bool>();
         private int m_RenderQueue = -1;
 
         /// <summary>A blank placeholder material (missing art): white, with the standard shader.</summary>
         internal Material()
             : this(Shader.Find("Standard"))
         {
+            name = "Default-Material";
         }
 
         public Material(Shader shader)
@@ -260,7 +259,7 @@ namespace UnityEngine
 
         public void EnableKeyword(string keyword)
         {
-            m_Keywords.Add(keyword);
+            m_Keywords[keyword] = true;
         }
 
         public void DisableKeyword(string keyword)
@@ -281,18 +280,13 @@ namespace UnityEngine
             Copy(mat.m_Textures, m_Textures);
             Copy(mat.m_Offsets, m_Offsets);
             Copy(mat.m_Scales, m_Scales);
-            m_Keywords.Clear();
-            m_Keywords.UnionWith(mat.m_Keywords);
+            m_Keywords.CopyFrom(mat.m_Keywords);
             m_RenderQueue = mat.m_RenderQueue;
         }
 
-        private static void Copy<T>(Dictionary<int, T> from, Dictionary<int, T> to)
+        private static void Copy<T>(PropertyTable<int, T> from, PropertyTable<int, T> to)
         {
-            to.Clear();
-            foreach (KeyValuePair<int, T> pair in from)
-            {
-                to[pair.Key] = pair.Value;
-            }
+            to.CopyFrom(from);
         }
 
         /// <summary>Draws nothing; true, as a pass that is ready.</summary>

@@ -15,7 +15,11 @@ namespace UnityEngine
         private static readonly Dictionary<int, string> s_LayerNames = new Dictionary<int, string> { { 0, "Default" } };
 
         private Material[] m_Materials;
-        private bool[] m_Instanced;
+        /// <summary>
+        /// Per material slot, the instance id of the renderer that made its own copy there (0 for
+        /// none): a clone made by Instantiate shares the material and copies it again on first use.
+        /// </summary>
+        private int[] m_InstanceOwner;
         private int m_SortingLayerID;
 
         public bool enabled { get; set; } = true;
@@ -67,10 +71,65 @@ namespace UnityEngine
 
         public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
 
-        /// <summary>True while the renderer is enabled on an active object: there is no culling.</summary>
+        /// <summary>
+        /// True while the renderer is enabled on an active object and its bounds reach into the
+        /// view of an enabled camera.
+        /// </summary>
         public bool isVisible
         {
-            get { return enabled && gameObject.activeInHierarchy; }
+            get
+            {
+                if (!enabled || !gameObject.activeInHierarchy)
+                {
+                    return false;
+                }
+                Bounds world = bounds;
+                foreach (Camera camera in Camera.allCameras)
+                {
+                    if (InView(camera, world))
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            }
+        }
+
+        private static bool InView(Camera camera, Bounds world)
+        {
+            Vector3 min = world.min;
+            Vector3 max = world.max;
+            float left = float.PositiveInfinity;
+            float right = float.NegativeInfinity;
+            float bottom = float.PositiveInfinity;
+            float top = float.NegativeInfinity;
+            float near = float.PositiveInfinity;
+            float far = float.NegativeInfinity;
+            for (int i = 0; i < 8; i++)
+            {
+                Vector3 corner = new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z);
+                Vector3 v = camera.WorldToViewportPoint(corner);
+                near = Mathf.Min(near, v.z);
+                far = Mathf.Max(far, v.z);
+                if (v.z <= 0f && !camera.orthographic)
+                {
+                    continue;
+                }
+                left = Mathf.Min(left, v.x);
+                right = Mathf.Max(right, v.x);
+                bottom = Mathf.Min(bottom, v.y);
+                top = Mathf.Max(top, v.y);
+            }
+            if (far < camera.nearClipPlane || near > camera.farClipPlane)
+            {
+                return false;
+            }
+            if (float.IsPositiveInfinity(left))
+            {
+                // Every corner is behind a perspective camera, though the box reaches its near plane.
+                return true;
+            }
+            return right >= 0f && left <= 1f && top >= 0f && bottom <= 1f;
         }
 
         private void EnsureMaterials()
@@ -78,7 +137,7 @@ namespace UnityEngine
             if (m_Materials == null)
             {
                 m_Materials = new Material[] { new Material() };
-                m_Instanced = new bool[1];
+                m_InstanceOwner = new int[1];
             }
         }
 
@@ -95,10 +154,10 @@ namespace UnityEngine
                 if (m_Materials.Length == 0)
                 {
                     m_Materials = new Material[1];
-                    m_Instanced = new bool[1];
+                    m_InstanceOwner = new int[1];
                 }
                 m_Materials[0] = value;
-                m_Instanced[0] = false;
+                m_InstanceOwner[0] = 0;
             }
         }
 
@@ -112,7 +171,7 @@ namespace UnityEngine
             set
             {
                 m_Materials = value != null ? (Material[])value.Clone() : new Material[0];
-                m_Instanced = new bool[m_Materials.Length];
+                m_InstanceOwner = new int[m_Materials.Length];
             }
         }
 
@@ -125,7 +184,7 @@ namespace UnityEngine
                 if (m_Materials.Length == 0)
                 {
                     m_Materials = new Material[1];
-                    m_Instanced = new bool[1];
+                    m_InstanceOwner = new int[1];
                 }
                 return Instance(0);
             }
@@ -149,16 +208,16 @@ namespace UnityEngine
 
         private Material Instance(int index)
         {
-            if (!m_Instanced[index])
+            if (m_InstanceOwner[index] != GetInstanceID())
             {
                 Material source = m_Materials[index];
                 Material copy = source != null ? new Material(source) : new Material();
-                if (source != null)
+                if (source != null && !source.name.EndsWith(" (Instance)"))
                 {
                     copy.name = source.name + " (Instance)";
                 }
                 m_Materials[index] = copy;
-                m_Instanced[index] = true;
+                m_InstanceOwner[index] = GetInstanceID();
             }
             return m_Materials[index];
         }

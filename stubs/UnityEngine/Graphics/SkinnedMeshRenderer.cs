@@ -1,12 +1,10 @@
 // Stand-in for the Unity engine: not Unity's code. Written from the calls that the game makes.
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
     /// <summary>Holds its mesh, bones and blend-shape weights; nothing is skinned.</summary>
     public class SkinnedMeshRenderer : Renderer
     {
-        private readonly Dictionary<int, float> m_BlendShapeWeights = new Dictionary<int, float>();
+        private readonly PropertyTable<int, float> m_BlendShapeWeights = new PropertyTable<int, float>();
 
         public Mesh sharedMesh { get; set; }
 

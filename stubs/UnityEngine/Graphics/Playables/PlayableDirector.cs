@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: not Unity's code. Written from the calls that the game makes.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine.Playables
 {
@@ -12,7 +11,7 @@ namespace UnityEngine.Playables
     /// </summary>
     public class PlayableDirector : Behaviour
     {
-        private readonly Dictionary<Object, Object> m_Bindings = new Dictionary<Object, Object>();
+        private readonly PropertyTable<Object, Object> m_Bindings = new PropertyTable<Object, Object>();
         private PlayState m_State = PlayState.Paused;
         private bool m_Playing;
         private double m_Time;

@@ -15,7 +15,9 @@ namespace UnityEngine
     /// </summary>
     internal static class GraphicsAssets
     {
+#pragma warning disable CA2255 // The stand-in registers its factories when the assembly loads.
         [ModuleInitializer]
+#pragma warning restore CA2255
         internal static void Register()
         {
             Assets.RegisterFactory(typeof(Texture), (path, file) => Named(LoadTexture(file) ?? new Texture2D(), path));
