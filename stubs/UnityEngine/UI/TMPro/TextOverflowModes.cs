@@ -1,0 +1,14 @@
+// Stand-in for TextMesh Pro (TMPro): not Unity's code.
+namespace TMPro
+{
+    public enum TextOverflowModes
+    {
+        Overflow = 0,
+        Ellipsis = 1,
+        Masking = 2,
+        Truncate = 3,
+        ScrollRect = 4,
+        Page = 5,
+        Linked = 6
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the Unity engine (UnityEngine.EventSystems): not Unity's code.
+namespace UnityEngine.EventSystems
+{
+    public interface IDragHandler : IEventSystemHandler
+    {
+        void OnDrag(PointerEventData eventData);
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the Unity engine (UnityEngine.EventSystems): not Unity's code.
+namespace UnityEngine.EventSystems
+{
+    public interface IPointerClickHandler : IEventSystemHandler
+    {
+        void OnPointerClick(PointerEventData eventData);
+    }
+}

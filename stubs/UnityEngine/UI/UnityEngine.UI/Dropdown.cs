@@ -1,0 +1,187 @@
+// Stand-in for the Unity engine (UnityEngine.UI): not Unity's code.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    /// <summary>
+    /// A list of options with one chosen. Setting value to a new index (clamped to the options)
+    /// raises onValueChanged and shows the option in captionText. The stand-in opens no list.
+    /// </summary>
+    public class Dropdown : Selectable
+    {
+        [Serializable]
+        public class OptionData
+        {
+            [SerializeField] private string m_Text;
+            [SerializeField] private Sprite m_Image;
+
+            public OptionData()
+            {
+            }
+
+            public OptionData(string text)
+            {
+                this.text = text;
+            }
+
+            public OptionData(Sprite image)
+            {
+                this.image = image;
+            }
+
+            public OptionData(string text, Sprite image)
+            {
+                this.text = text;
+                this.image = image;
+            }
+
+            public string text
+            {
+                get { return m_Text; }
+                set { m_Text = value; }
+            }
+
+            public Sprite image
+            {
+                get { return m_Image; }
+                set { m_Image = value; }
+            }
+        }
+
+        [Serializable]
+        public class DropdownEvent : UnityEvent<int>
+        {
+        }
+
+        [SerializeField] private Text m_CaptionText;
+        [SerializeField] private Image m_CaptionImage;
+        [SerializeField] private int m_Value;
+        [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
+        [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
+
+        protected Dropdown()
+        {
+        }
+
+        public Text captionText
+        {
+            get { return m_CaptionText; }
+            set
+            {
+                m_CaptionText = value;
+                RefreshShownValue();
+            }
+        }
+
+        public Image captionImage
+        {
+            get { return m_CaptionImage; }
+            set
+            {
+                m_CaptionImage = value;
+                RefreshShownValue();
+            }
+        }
+
+        public List<OptionData> options
+        {
+            get { return m_Options; }
+            set
+            {
+                m_Options = value;
+                RefreshShownValue();
+            }
+        }
+
+        public DropdownEvent onValueChanged
+        {
+            get { return m_OnValueChanged; }
+            set { m_OnValueChanged = value; }
+        }
+
+        public int value
+        {
+            get { return m_Value; }
+            set { Set(value, true); }
+        }
+
+        public void SetValueWithoutNotify(int input)
+        {
+            Set(input, false);
+        }
+
+        private void Set(int input, bool sendCallback)
+        {
+            if (input == m_Value || options.Count == 0)
+            {
+                return;
+            }
+            m_Value = Mathf.Clamp(input, 0, options.Count - 1);
+            RefreshShownValue();
+            if (sendCallback)
+            {
+                m_OnValueChanged.Invoke(m_Value);
+            }
+        }
+
+        protected override void Start()
+        {
+            base.Start();
+            RefreshShownValue();
+        }
+
+        /// <summary>Shows the chosen option's text and image in the caption.</summary>
+        public void RefreshShownValue()
+        {
+            OptionData data = s_NoOptionData;
+            if (options.Count > 0)
+            {
+                data = options[Mathf.Clamp(m_Value, 0, options.Count - 1)];
+            }
+            if (m_CaptionText != null)
+            {
+                m_CaptionText.text = data != null && data.text != null ? data.text : string.Empty;
+            }
+            if (m_CaptionImage != null)
+            {
+                m_CaptionImage.sprite = data != null ? data.image : null;
+                m_CaptionImage.enabled = m_CaptionImage.sprite != null;
+            }
+        }
+
+        private static readonly OptionData s_NoOptionData = new OptionData();
+
+        public void AddOptions(List<OptionData> options)
+        {
+            this.options.AddRange(options);
+            RefreshShownValue();
+        }
+
+        public void AddOptions(List<string> options)
+        {
+            foreach (string option in options)
+            {
+                this.options.Add(new OptionData(option));
+            }
+            RefreshShownValue();
+        }
+
+        public void AddOptions(List<Sprite> options)
+        {
+            foreach (Sprite option in options)
+            {
+                this.options.Add(new OptionData(option));
+            }
+            RefreshShownValue();
+        }
+
+        public void ClearOptions()
+        {
+            options.Clear();
+            m_Value = 0;
+            RefreshShownValue();
+        }
+    }
+}
