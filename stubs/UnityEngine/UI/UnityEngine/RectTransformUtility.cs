@@ -32,7 +32,7 @@ namespace UnityEngine
             {
                 return false;
             }
-            worldPoint = ray.GetPoint(distance);
+            worldPoint = ray.origin + ray.direction * distance;
             return true;
         }
 
