@@ -20,6 +20,7 @@ namespace UnityEngine
         {
             if (other != null)
             {
+                font = other.font;
                 fontSize = other.fontSize;
                 fixedWidth = other.fixedWidth;
                 fixedHeight = other.fixedHeight;
@@ -27,6 +28,8 @@ namespace UnityEngine
                 contentOffset = other.contentOffset;
             }
         }
+
+        public Font font { get; set; }
 
         public int fontSize { get; set; }
 

@@ -71,6 +71,11 @@ namespace UnityEngine
         {
             get { return 0; }
         }
+
+        public static bool SupportsRenderTextureFormat(RenderTextureFormat format)
+        {
+            return true;
+        }
     }
 
     public enum DeviceType

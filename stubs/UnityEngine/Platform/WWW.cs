@@ -13,6 +13,7 @@ namespace UnityEngine
     public class WWW : CustomYieldInstruction, IDisposable
     {
         private readonly UnityWebRequest request;
+        private Texture2D loadedTexture;
 
         public WWW(string url)
         {
@@ -143,6 +144,29 @@ namespace UnityEngine
                     headers["STATUS"] = "HTTP/1.1 " + request.responseCode + " " + UnityWebRequest.ReasonPhrase(request.responseCode);
                 }
                 return headers;
+            }
+        }
+
+        /// <summary>The downloaded image as a texture (made once); null while running or when nothing came.</summary>
+        public Texture2D texture
+        {
+            get
+            {
+                if (!request.isDone)
+                {
+                    return null;
+                }
+                if (loadedTexture == null)
+                {
+                    byte[] data = bytes;
+                    if (data.Length == 0)
+                    {
+                        return null;
+                    }
+                    loadedTexture = new Texture2D(2, 2);
+                    loadedTexture.LoadImage(data);
+                }
+                return loadedTexture;
             }
         }
 
