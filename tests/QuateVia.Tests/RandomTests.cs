@@ -13,5 +13,36 @@ namespace QuateVia.Tests
             Assert.Equal(581869302L, twister.genrand_int32());
             Assert.Equal(3890346734L, twister.genrand_int32());
         }
+
+        [Fact]
+        public void HashRandomReplaysTheSameSequenceForTheSameInputs()
+        {
+            // HashRandom hashes (call index, progress 1, progress 2) with xxHash under the seed.
+            var a = new HashRandom(1234, 5, 6);
+            var b = new HashRandom(1234, 5, 6);
+            var first = new uint[8];
+            for (int i = 0; i < first.Length; i++)
+            {
+                first[i] = a.Next();
+                Assert.Equal(first[i], b.Next());
+            }
+            Assert.True(new System.Collections.Generic.HashSet<uint>(first).Count > 1);
+
+            a.Reset(5, 6);
+            Assert.Equal(first[0], a.Next());
+
+            var otherSeed = new HashRandom(4321, 5, 6);
+            var otherProgress = new HashRandom(1234, 5, 7);
+            Assert.NotEqual(first[0], otherSeed.Next());
+            Assert.NotEqual(first[0], otherProgress.Next());
+
+            for (int i = 0; i < 200; i++)
+            {
+                int r = a.Range(3, 9);
+                Assert.InRange(r, 3, 8);
+                float v = a.Value();
+                Assert.InRange(v, 0f, 1f);
+            }
+        }
     }
 }

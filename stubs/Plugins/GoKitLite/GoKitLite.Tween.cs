@@ -20,6 +20,9 @@ namespace Prime31.GoKitLite
             internal bool timeScaleIndependent;
             internal bool paused;
             internal bool removed;
+            internal bool completed;
+            internal Tween previous;
+            internal GoKitLite owner;
             internal Func<float, float, float> easeFunction = GoKitLiteEasing.Quadratic.EaseInOut;
             internal Action<Transform> completionHandler;
             internal readonly Action<float> apply;
@@ -75,6 +78,19 @@ namespace Prime31.GoKitLite
             }
 
             /// <summary>Runs on unscaled time, so a paused game (timeScale 0) does not stop it.</summary>
+            /// <summary>
+            /// Chains a property tween that begins when this one ends (and is dropped if this one is
+            /// stopped before its end). Returns the chained tween, which takes this one's time
+            /// scale and transform.
+            /// </summary>
+            public Tween next(float duration, ITweenable property)
+            {
+                var chained = owner.propertyTween(transform, property, duration);
+                chained.previous = this;
+                chained.timeScaleIndependent = timeScaleIndependent;
+                return chained;
+            }
+
             public Tween setTimeScaleIndependent()
             {
                 timeScaleIndependent = true;

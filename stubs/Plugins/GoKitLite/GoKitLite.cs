@@ -66,6 +66,18 @@ namespace Prime31.GoKitLite
                 if (tween.removed || tween.paused)
                     continue;
 
+                if (tween.previous != null)
+                {
+                    if (!tween.previous.removed)
+                        continue;
+                    if (!tween.previous.completed)
+                    {
+                        Remove(tween);
+                        continue;
+                    }
+                    tween.previous = null;
+                }
+
                 if (tween.TargetDestroyed)
                 {
                     Remove(tween);
@@ -87,8 +99,10 @@ namespace Prime31.GoKitLite
 
         void Complete(Tween tween)
         {
+            tween.previous = null;
             tween.Begin();
             tween.apply(1f);
+            tween.completed = true;
             Remove(tween);
             if (tween.completionHandler != null)
                 tween.completionHandler(tween.transform);
@@ -103,6 +117,7 @@ namespace Prime31.GoKitLite
         Tween Add(Transform trans, float duration, Action begin, Action<float> apply)
         {
             var tween = new Tween(++_lastId, trans, duration, begin, apply);
+            tween.owner = this;
             _tweens.Add(tween);
             return tween;
         }

@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using QuateVia.RobotRunner;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace QuateVia.Tests
+{
+    /// <summary>JSON that the game writes with JSONObject (the stand-in over Newtonsoft.Json) reads back.</summary>
+    [Collection("Engine")]
+    public class JsonTests
+    {
+        public JsonTests()
+        {
+            Engine.Reset();
+            Engine.LogToConsole = false;
+        }
+
+        [Fact]
+        public void RobotReportFileReadsBack()
+        {
+            var report = new RobotReport
+            {
+                succeeded = true,
+                startTime = new DateTime(2024, 3, 1, 10, 0, 0),
+                endTime = new DateTime(2024, 3, 1, 10, 5, 30),
+                runTime = TimeSpan.FromSeconds(330),
+                projectPath = "C:\\robots\\\"quoted\" path",
+                projectName = "Ääkköset ja \"lainaus\"\nrivi",
+                logEntries = new List<LogEntry>
+                {
+                    new LogEntry { type = LogType.Warning, timeStamp = new DateTime(2024, 3, 1, 10, 1, 0), message = "first", stackTrace = "at A()\nat B()" },
+                    new LogEntry { type = LogType.Error, timeStamp = new DateTime(2024, 3, 1, 10, 2, 0), message = "second", stackTrace = "" },
+                },
+            };
+
+            string path = Path.Combine(Path.GetTempPath(), "robot-report-" + Guid.NewGuid().ToString("N") + ".json");
+            try
+            {
+                report.Serialize(path);
+                var read = RobotReport.Deserialize(path);
+
+                Assert.True(read.succeeded);
+                Assert.Equal(report.startTime, read.startTime);
+                Assert.Equal(report.endTime, read.endTime);
+                Assert.Equal(report.runTime, read.runTime);
+                Assert.Equal(report.projectPath, read.projectPath);
+                Assert.Equal(report.projectName, read.projectName);
+                Assert.Equal(2, read.logEntries.Count);
+                Assert.Equal(LogType.Warning, read.logEntries[0].type);
+                Assert.Equal("at A()\nat B()", read.logEntries[0].stackTrace);
+                Assert.Equal(report.logEntries[1].timeStamp, read.logEntries[1].timeStamp);
+                Assert.Equal("second", read.logEntries[1].message);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
