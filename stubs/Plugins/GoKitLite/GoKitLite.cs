@@ -88,12 +88,23 @@ namespace Prime31.GoKitLite
                 if (tween.elapsed < tween.delay)
                     continue;
 
-                tween.Begin();
                 float t = tween.elapsed - tween.delay;
                 if (t >= tween.duration)
+                {
                     Complete(tween);
-                else
+                    continue;
+                }
+                try
+                {
+                    tween.Begin();
                     tween.apply(tween.easeFunction(t, tween.duration));
+                }
+                catch (Exception e)
+                {
+                    // A tween whose target can no longer be read or set is dropped, once.
+                    Remove(tween);
+                    Debug.LogException(e);
+                }
             }
         }
 
