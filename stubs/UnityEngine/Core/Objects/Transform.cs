@@ -187,6 +187,20 @@ namespace UnityEngine
             return CoreMath.InverseScale(CoreMath.Rotate(CoreMath.Inverse(m_LocalRotation), v), m_LocalScale);
         }
 
+        public Matrix4x4 localToWorldMatrix
+        {
+            get
+            {
+                Matrix4x4 local = Matrix4x4.TRS(localPosition, m_LocalRotation, m_LocalScale);
+                return m_Parent == null ? local : m_Parent.localToWorldMatrix * local;
+            }
+        }
+
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get { return localToWorldMatrix.inverse; }
+        }
+
         // ---- moving ----
 
         public void Translate(Vector3 translation)
