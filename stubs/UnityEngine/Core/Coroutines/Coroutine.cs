@@ -26,7 +26,7 @@ namespace UnityEngine
         internal bool m_Finished;
         internal WaitKind m_Wait;
         internal int m_WaitFrame;
-        internal float m_WaitUntil;
+        internal double m_WaitUntil;
         internal Coroutine m_WaitFor;
         internal AsyncOperation m_WaitOperation;
 

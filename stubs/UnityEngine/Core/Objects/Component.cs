@@ -19,6 +19,12 @@ namespace UnityEngine
         /// <summary>Start was sent.</summary>
         internal bool m_Started;
 
+        public Component()
+        {
+            // A component made by AddComponent knows its GameObject already in its constructor.
+            m_GameObject = Lifecycle.s_ConstructingOwner;
+        }
+
         public GameObject gameObject
         {
             get { return m_GameObject; }

@@ -11,13 +11,13 @@ namespace UnityEngine
         private static float s_TimeScale = 1f;
         private static readonly Stopwatch s_FrameClock = new Stopwatch();
 
-        internal static float s_Time;
+        internal static double s_Time;
         internal static float s_DeltaTime;
-        internal static float s_UnscaledTime;
+        internal static double s_UnscaledTime;
         internal static float s_UnscaledDeltaTime;
-        internal static float s_FixedTime;
-        internal static float s_FixedUnscaledTime;
-        internal static float s_LevelLoadTime;
+        internal static double s_FixedTime;
+        internal static double s_FixedUnscaledTime;
+        internal static double s_LevelLoadTime;
         internal static int s_FrameCount;
         internal static bool s_InFixedStep;
         internal static double s_RealtimeBase;
@@ -25,7 +25,7 @@ namespace UnityEngine
 
         public static float time
         {
-            get { return s_InFixedStep ? s_FixedTime : s_Time; }
+            get { return (float)(s_InFixedStep ? s_FixedTime : s_Time); }
         }
 
         public static float deltaTime
@@ -35,7 +35,7 @@ namespace UnityEngine
 
         public static float unscaledTime
         {
-            get { return s_UnscaledTime; }
+            get { return (float)s_UnscaledTime; }
         }
 
         public static float unscaledDeltaTime
@@ -48,14 +48,19 @@ namespace UnityEngine
             get { return s_SmoothDeltaTime; }
         }
 
+        internal static double TimeDouble
+        {
+            get { return s_InFixedStep ? s_FixedTime : s_Time; }
+        }
+
         public static float fixedTime
         {
-            get { return s_FixedTime; }
+            get { return (float)s_FixedTime; }
         }
 
         public static float fixedUnscaledTime
         {
-            get { return s_FixedUnscaledTime; }
+            get { return (float)s_FixedUnscaledTime; }
         }
 
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -80,7 +85,7 @@ namespace UnityEngine
 
         public static float timeSinceLevelLoad
         {
-            get { return s_Time - s_LevelLoadTime; }
+            get { return (float)(s_Time - s_LevelLoadTime); }
         }
 
         public static float realtimeSinceStartup

@@ -13,7 +13,7 @@ namespace UnityEngine.StandIn
         private struct DelayedDestroy
         {
             public Object Target;
-            public float Time;
+            public double Time;
         }
 
         internal static readonly List<SceneData> s_Scenes = new List<SceneData>();
@@ -472,7 +472,7 @@ namespace UnityEngine.StandIn
         {
             if (delay > 0f)
             {
-                s_DelayedDestroy.Add(new DelayedDestroy { Target = obj, Time = Time.time + delay });
+                s_DelayedDestroy.Add(new DelayedDestroy { Target = obj, Time = Time.TimeDouble + delay });
             }
             else if (!s_PendingDestroy.Contains(obj))
             {
@@ -485,7 +485,7 @@ namespace UnityEngine.StandIn
         {
             for (int i = s_DelayedDestroy.Count - 1; i >= 0; i--)
             {
-                if (s_DelayedDestroy[i].Time <= Time.time)
+                if (s_DelayedDestroy[i].Time <= Time.TimeDouble + 1e-6)
                 {
                     Object target = s_DelayedDestroy[i].Target;
                     s_DelayedDestroy.RemoveAt(i);

@@ -186,7 +186,7 @@ namespace UnityEngine.StandIn
 
         internal static bool IsSerialized(FieldInfo f)
         {
-            if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized)
+            if (f.IsStatic || f.IsInitOnly || f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0)
             {
                 return false;
             }
@@ -215,7 +215,7 @@ namespace UnityEngine.StandIn
             {
                 return true;
             }
-            return !t.IsAbstract && !t.IsInterface && t.IsSerializable && !IsDelegate(t)
+            return !t.IsAbstract && !t.IsInterface && IsSerializableAttributed(t) && !IsDelegate(t)
                 && !(t.IsGenericType && typeof(IDictionary).IsAssignableFrom(t));
         }
 
@@ -226,6 +226,11 @@ namespace UnityEngine.StandIn
                 return false;
             }
             return IsSerializableType(t);
+        }
+
+        private static bool IsSerializableAttributed(Type t)
+        {
+            return (t.Attributes & TypeAttributes.Serializable) != 0;
         }
 
         private static bool IsDelegate(Type t)
@@ -305,7 +310,7 @@ namespace UnityEngine.StandIn
                 CopyFields(value, copy, map, depth + 1);
                 return copy;
             }
-            if (t.IsSerializable && !t.IsAbstract)
+            if (IsSerializableAttributed(t) && !t.IsAbstract)
             {
                 object copy = NewInstance(t);
                 if (copy == null)
@@ -366,7 +371,7 @@ namespace UnityEngine.StandIn
                 return Activator.CreateInstance(declared);
             }
             if (!declared.IsValueType && !typeof(Object).IsAssignableFrom(declared) && !declared.IsAbstract
-                && !declared.IsInterface && declared.IsSerializable && declared.Assembly != s_EngineAssembly && !IsDelegate(declared))
+                && !declared.IsInterface && IsSerializableAttributed(declared) && declared.Assembly != s_EngineAssembly && !IsDelegate(declared))
             {
                 return NewInstance(declared);
             }

@@ -12,7 +12,7 @@ namespace UnityEngine.StandIn
         {
             public MonoBehaviour Owner;
             public string Method;
-            public float Time;
+            public double Time;
             public float Rate;
             public bool Cancelled;
         }
@@ -94,7 +94,7 @@ namespace UnityEngine.StandIn
                 if (seconds != null)
                 {
                     co.m_Wait = Coroutine.WaitKind.Seconds;
-                    co.m_WaitUntil = Time.time + seconds.m_Seconds;
+                    co.m_WaitUntil = Time.TimeDouble + seconds.m_Seconds;
                     return;
                 }
                 if (yielded is WaitForEndOfFrame)
@@ -170,7 +170,7 @@ namespace UnityEngine.StandIn
                 case Coroutine.WaitKind.NextFrame:
                     return Time.frameCount > co.m_WaitFrame;
                 case Coroutine.WaitKind.Seconds:
-                    return Time.frameCount > co.m_WaitFrame && Time.time >= co.m_WaitUntil;
+                    return Time.frameCount > co.m_WaitFrame && Time.TimeDouble >= co.m_WaitUntil - 1e-6;
                 case Coroutine.WaitKind.Operation:
                     return co.m_WaitOperation.isDone;
                 default:
@@ -273,7 +273,7 @@ namespace UnityEngine.StandIn
             {
                 return;
             }
-            s_Invokes.Add(new InvokeEntry { Owner = owner, Method = method, Time = Time.time + delay, Rate = rate });
+            s_Invokes.Add(new InvokeEntry { Owner = owner, Method = method, Time = Time.TimeDouble + delay, Rate = rate });
         }
 
         internal static void CancelInvoke(MonoBehaviour owner, string method)
@@ -302,7 +302,7 @@ namespace UnityEngine.StandIn
 
         internal static void RunInvokes()
         {
-            float now = Time.time;
+            double now = Time.TimeDouble + 1e-6;
             foreach (InvokeEntry e in s_Invokes.ToArray())
             {
                 if (e.Cancelled || e.Time > now)
