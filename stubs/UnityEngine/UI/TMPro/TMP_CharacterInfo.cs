@@ -13,10 +13,8 @@ namespace TMPro
         public int vertexIndex;
         public int materialReferenceIndex;
         public bool isVisible;
-        public float pointSize;
         public float xAdvance;
         public float ascender;
-        public float baseLine;
         public float descender;
         public Vector3 bottomLeft;
         public Vector3 topLeft;

@@ -17,8 +17,7 @@ namespace TMPro
         public class OptionData
         {
             [SerializeField] private string m_Text;
-            [SerializeField] private Sprite m_Image;
-
+    
             public OptionData()
             {
             }
@@ -28,27 +27,10 @@ namespace TMPro
                 this.text = text;
             }
 
-            public OptionData(Sprite image)
-            {
-                this.image = image;
-            }
-
-            public OptionData(string text, Sprite image)
-            {
-                this.text = text;
-                this.image = image;
-            }
-
             public string text
             {
                 get { return m_Text; }
                 set { m_Text = value; }
-            }
-
-            public Sprite image
-            {
-                get { return m_Image; }
-                set { m_Image = value; }
             }
         }
 
@@ -58,7 +40,6 @@ namespace TMPro
         }
 
         [SerializeField] private TMP_Text m_CaptionText;
-        [SerializeField] private Image m_CaptionImage;
         [SerializeField] private int m_Value;
         [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
@@ -73,16 +54,6 @@ namespace TMPro
             set
             {
                 m_CaptionText = value;
-                RefreshShownValue();
-            }
-        }
-
-        public Image captionImage
-        {
-            get { return m_CaptionImage; }
-            set
-            {
-                m_CaptionImage = value;
                 RefreshShownValue();
             }
         }
@@ -109,11 +80,6 @@ namespace TMPro
             set { Set(value, true); }
         }
 
-        public void SetValueWithoutNotify(int input)
-        {
-            Set(input, false);
-        }
-
         private void Set(int input, bool sendCallback)
         {
             if (input == m_Value || options.Count == 0)
@@ -134,7 +100,7 @@ namespace TMPro
             RefreshShownValue();
         }
 
-        /// <summary>Shows the chosen option's text and image in the caption.</summary>
+        /// <summary>Shows the chosen option's text in the caption.</summary>
         public void RefreshShownValue()
         {
             OptionData data = s_NoOptionData;
@@ -145,11 +111,6 @@ namespace TMPro
             if (m_CaptionText != null)
             {
                 m_CaptionText.text = data != null && data.text != null ? data.text : string.Empty;
-            }
-            if (m_CaptionImage != null)
-            {
-                m_CaptionImage.sprite = data != null ? data.image : null;
-                m_CaptionImage.enabled = m_CaptionImage.sprite != null;
             }
         }
 
@@ -164,15 +125,6 @@ namespace TMPro
         public void AddOptions(List<string> options)
         {
             foreach (string option in options)
-            {
-                this.options.Add(new OptionData(option));
-            }
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<Sprite> options)
-        {
-            foreach (Sprite option in options)
             {
                 this.options.Add(new OptionData(option));
             }

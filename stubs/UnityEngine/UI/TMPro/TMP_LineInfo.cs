@@ -5,13 +5,10 @@ namespace TMPro
     public struct TMP_LineInfo
     {
         public int characterCount;
-        public int visibleCharacterCount;
         public int spaceCount;
         public int wordCount;
         public int firstCharacterIndex;
-        public int firstVisibleCharacterIndex;
         public int lastCharacterIndex;
-        public int lastVisibleCharacterIndex;
         public float length;
         public float lineHeight;
         public float ascender;

@@ -6,8 +6,6 @@ namespace TMPro
     {
         public TMP_Text textComponent;
         public int hashCode;
-        public int linkIdFirstCharacterIndex;
-        public int linkIdLength;
         public int linkTextfirstCharacterIndex;
         public int linkTextLength;
 
@@ -16,18 +14,6 @@ namespace TMPro
         public string GetLinkID()
         {
             return linkId ?? string.Empty;
-        }
-
-        /// <summary>The characters the link covers.</summary>
-        public string GetLinkText()
-        {
-            var chars = new char[linkTextLength];
-            TMP_CharacterInfo[] info = textComponent.textInfo.characterInfo;
-            for (int i = 0; i < linkTextLength && linkTextfirstCharacterIndex + i < info.Length; i++)
-            {
-                chars[i] = info[linkTextfirstCharacterIndex + i].character;
-            }
-            return new string(chars);
         }
     }
 }

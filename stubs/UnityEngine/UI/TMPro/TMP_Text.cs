@@ -41,6 +41,11 @@ namespace TMPro
         [SerializeField] protected TextRenderFlags m_renderMode = TextRenderFlags.Render;
 
         private Material m_fontMaterial;
+
+        internal float LineSpacing
+        {
+            get { return m_lineSpacing; }
+        }
         private TMP_TextInfo m_textInfo;
         private bool m_layoutDirty = true;
 
@@ -146,16 +151,6 @@ namespace TMPro
             }
         }
 
-        public float fontSizeMax
-        {
-            get { return m_fontSizeMax; }
-            set
-            {
-                m_fontSizeMax = value;
-                SetLayoutDirty();
-            }
-        }
-
         public bool enableAutoSizing
         {
             get { return m_enableAutoSizing; }
@@ -202,16 +197,6 @@ namespace TMPro
             set
             {
                 m_wordSpacing = value;
-                SetLayoutDirty();
-            }
-        }
-
-        public float lineSpacing
-        {
-            get { return m_lineSpacing; }
-            set
-            {
-                m_lineSpacing = value;
                 SetLayoutDirty();
             }
         }

@@ -10,8 +10,6 @@ namespace TMPro
         public int wordCount;
         public int linkCount;
         public int lineCount;
-        public int pageCount;
-        public int materialCount;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
         public TMP_WordInfo[] wordInfo = new TMP_WordInfo[0];
         public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];

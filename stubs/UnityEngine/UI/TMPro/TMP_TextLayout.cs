@@ -27,7 +27,6 @@ namespace TMPro
         private struct LinkSpan
         {
             public string id;
-            public int idIndex;
             public int first;
             public int length;
         }
@@ -62,7 +61,7 @@ namespace TMPro
 
             float charAdvance = fontSize * CharWidth + text.characterSpacing * fontSize * 0.01f;
             float spaceAdvance = charAdvance + text.wordSpacing * fontSize * 0.01f;
-            float lineHeight = fontSize * LineHeight + text.lineSpacing * fontSize * 0.01f;
+            float lineHeight = fontSize * LineHeight + text.LineSpacing * fontSize * 0.01f;
             float ascender = fontSize * Ascender;
             float descender = fontSize * Descender;
 
@@ -132,7 +131,6 @@ namespace TMPro
             info.characterInfo = new TMP_CharacterInfo[count + 8];
             info.lineCount = lineCount;
             info.lineInfo = new TMP_LineInfo[lineCount];
-            info.materialCount = 1;
 
             // Line widths without trailing white space, and the area to align in.
             var lineWidths = new float[lineCount];
@@ -219,8 +217,6 @@ namespace TMPro
                 ci.pageNumber = paged ? l / linesPerPage : 0;
                 ci.materialReferenceIndex = 0;
                 ci.isVisible = visible;
-                ci.pointSize = fontSize;
-                ci.baseLine = baseline;
                 ci.ascender = baseline + ascender;
                 ci.descender = baseline + descender;
                 ci.bottomLeft = new Vector3(penX, baseline + descender, 0f);
@@ -245,7 +241,6 @@ namespace TMPro
                 info.characterInfo[i] = ci;
                 penX += advances[i];
             }
-            info.pageCount = lineCount == 0 ? 0 : (paged ? (lineCount + linesPerPage - 1) / linesPerPage : 1);
 
             // Lines.
             for (int l = 0; l < lineCount; l++)
@@ -256,28 +251,12 @@ namespace TMPro
                 li.firstCharacterIndex = first;
                 li.lastCharacterIndex = last;
                 li.characterCount = last - first + 1;
-                li.firstVisibleCharacterIndex = -1;
-                li.lastVisibleCharacterIndex = -1;
                 for (int i = first; i <= last && i < count; i++)
                 {
-                    if (info.characterInfo[i].isVisible)
-                    {
-                        if (li.firstVisibleCharacterIndex < 0)
-                        {
-                            li.firstVisibleCharacterIndex = i;
-                        }
-                        li.lastVisibleCharacterIndex = i;
-                        li.visibleCharacterCount++;
-                    }
-                    else if (info.characterInfo[i].character == ' ')
+                    if (info.characterInfo[i].character == ' ')
                     {
                         li.spaceCount++;
                     }
-                }
-                if (li.firstVisibleCharacterIndex < 0)
-                {
-                    li.firstVisibleCharacterIndex = first;
-                    li.lastVisibleCharacterIndex = first;
                 }
                 int pageLine = paged ? l % linesPerPage : l;
                 li.baseline = top - pageLine * lineHeight - ascender;
@@ -327,8 +306,6 @@ namespace TMPro
                     textComponent = text,
                     linkId = span.id,
                     hashCode = span.id.GetHashCode(),
-                    linkIdFirstCharacterIndex = span.idIndex,
-                    linkIdLength = span.id.Length,
                     linkTextfirstCharacterIndex = span.first,
                     linkTextLength = span.length
                 };
@@ -392,7 +369,7 @@ namespace TMPro
                                 {
                                     id = tag.Substring(eq + 1).Trim().Trim('"', '\'');
                                 }
-                                links.Add(new LinkSpan { id = id, idIndex = i + 1 + (eq >= 0 ? eq + 1 : 0), first = glyphs.Count, length = 0 });
+                                links.Add(new LinkSpan { id = id, first = glyphs.Count, length = 0 });
                                 openLink = links.Count - 1;
                             }
                             else if (lowerTag == "/link" && openLink >= 0)

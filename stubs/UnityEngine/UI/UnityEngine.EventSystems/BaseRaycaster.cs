@@ -28,12 +28,6 @@ namespace UnityEngine.EventSystems
             get { return int.MinValue; }
         }
 
-        /// <summary>Orders the raycasters' hits after sortOrderPriority: higher comes first.</summary>
-        public virtual int renderOrderPriority
-        {
-            get { return int.MinValue; }
-        }
-
         protected override void OnEnable()
         {
             base.OnEnable();
@@ -52,7 +46,7 @@ namespace UnityEngine.EventSystems
         public override string ToString()
         {
             return "Name: " + gameObject + "\neventCamera: " + eventCamera + "\nsortOrderPriority: "
-                + sortOrderPriority + "\nrenderOrderPriority: " + renderOrderPriority;
+                + sortOrderPriority;
         }
     }
 }

@@ -15,7 +15,6 @@ namespace UnityEngine.EventSystems
         private static readonly List<EventSystem> m_EventSystems = new List<EventSystem>();
 
         [SerializeField] private GameObject m_FirstSelected;
-        [SerializeField] private bool m_sendNavigationEvents = true;
         [SerializeField] private int m_DragThreshold = 10;
 
         private GameObject m_CurrentSelected;
@@ -42,23 +41,11 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public bool sendNavigationEvents
-        {
-            get { return m_sendNavigationEvents; }
-            set { m_sendNavigationEvents = value; }
-        }
-
         /// <summary>How far, in pixels, the pointer moves before a press becomes a drag.</summary>
         public int pixelDragThreshold
         {
             get { return m_DragThreshold; }
             set { m_DragThreshold = value; }
-        }
-
-        public GameObject firstSelectedGameObject
-        {
-            get { return m_FirstSelected; }
-            set { m_FirstSelected = value; }
         }
 
         public GameObject currentSelectedGameObject
@@ -119,7 +106,7 @@ namespace UnityEngine.EventSystems
 
         /// <summary>
         /// The hits of every enabled raycaster at the pointer's position, best first: raycasters
-        /// by sortOrderPriority and renderOrderPriority, then sortingLayer, sortingOrder, depth
+        /// by sortOrderPriority, then sortingLayer, sortingOrder, depth
         /// (higher first), distance (nearer first) and the order they were found.
         /// </summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
@@ -145,10 +132,6 @@ namespace UnityEngine.EventSystems
                     if (lhs.module.sortOrderPriority != rhs.module.sortOrderPriority)
                     {
                         return rhs.module.sortOrderPriority.CompareTo(lhs.module.sortOrderPriority);
-                    }
-                    if (lhs.module.renderOrderPriority != rhs.module.renderOrderPriority)
-                    {
-                        return rhs.module.renderOrderPriority.CompareTo(lhs.module.renderOrderPriority);
                     }
                 }
             }

@@ -13,7 +13,6 @@ namespace UnityEngine.EventSystems
         public int sortingLayer;
         public int sortingOrder;
         public Vector3 worldPosition;
-        public Vector3 worldNormal;
         public Vector2 screenPosition;
 
         public GameObject gameObject
@@ -36,7 +35,6 @@ namespace UnityEngine.EventSystems
             depth = 0;
             sortingLayer = 0;
             sortingOrder = 0;
-            worldNormal = Vector3.zero;
             worldPosition = Vector3.zero;
             screenPosition = Vector2.zero;
         }

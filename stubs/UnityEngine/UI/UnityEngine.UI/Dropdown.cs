@@ -15,8 +15,7 @@ namespace UnityEngine.UI
         public class OptionData
         {
             [SerializeField] private string m_Text;
-            [SerializeField] private Sprite m_Image;
-
+    
             public OptionData()
             {
             }
@@ -26,27 +25,10 @@ namespace UnityEngine.UI
                 this.text = text;
             }
 
-            public OptionData(Sprite image)
-            {
-                this.image = image;
-            }
-
-            public OptionData(string text, Sprite image)
-            {
-                this.text = text;
-                this.image = image;
-            }
-
             public string text
             {
                 get { return m_Text; }
                 set { m_Text = value; }
-            }
-
-            public Sprite image
-            {
-                get { return m_Image; }
-                set { m_Image = value; }
             }
         }
 
@@ -56,7 +38,6 @@ namespace UnityEngine.UI
         }
 
         [SerializeField] private Text m_CaptionText;
-        [SerializeField] private Image m_CaptionImage;
         [SerializeField] private int m_Value;
         [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
@@ -71,16 +52,6 @@ namespace UnityEngine.UI
             set
             {
                 m_CaptionText = value;
-                RefreshShownValue();
-            }
-        }
-
-        public Image captionImage
-        {
-            get { return m_CaptionImage; }
-            set
-            {
-                m_CaptionImage = value;
                 RefreshShownValue();
             }
         }
@@ -107,11 +78,6 @@ namespace UnityEngine.UI
             set { Set(value, true); }
         }
 
-        public void SetValueWithoutNotify(int input)
-        {
-            Set(input, false);
-        }
-
         private void Set(int input, bool sendCallback)
         {
             if (input == m_Value || options.Count == 0)
@@ -132,7 +98,7 @@ namespace UnityEngine.UI
             RefreshShownValue();
         }
 
-        /// <summary>Shows the chosen option's text and image in the caption.</summary>
+        /// <summary>Shows the chosen option's text in the caption.</summary>
         public void RefreshShownValue()
         {
             OptionData data = s_NoOptionData;
@@ -143,11 +109,6 @@ namespace UnityEngine.UI
             if (m_CaptionText != null)
             {
                 m_CaptionText.text = data != null && data.text != null ? data.text : string.Empty;
-            }
-            if (m_CaptionImage != null)
-            {
-                m_CaptionImage.sprite = data != null ? data.image : null;
-                m_CaptionImage.enabled = m_CaptionImage.sprite != null;
             }
         }
 
@@ -162,15 +123,6 @@ namespace UnityEngine.UI
         public void AddOptions(List<string> options)
         {
             foreach (string option in options)
-            {
-                this.options.Add(new OptionData(option));
-            }
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<Sprite> options)
-        {
-            foreach (Sprite option in options)
             {
                 this.options.Add(new OptionData(option));
             }

@@ -42,10 +42,10 @@ namespace UnityEngine.UI
             set { m_RaycastTarget = value; }
         }
 
-        /// <summary>The material set on the graphic; without one the default UI material (null here).</summary>
+        /// <summary>The material set on the graphic (null: the default UI material).</summary>
         public virtual Material material
         {
-            get { return m_Material != null ? m_Material : defaultMaterial; }
+            get { return m_Material; }
             set
             {
                 if (m_Material == value)
@@ -55,16 +55,6 @@ namespace UnityEngine.UI
                 m_Material = value;
                 SetMaterialDirty();
             }
-        }
-
-        public virtual Material defaultMaterial
-        {
-            get { return null; }
-        }
-
-        public virtual Material materialForRendering
-        {
-            get { return material; }
         }
 
         public virtual Texture mainTexture

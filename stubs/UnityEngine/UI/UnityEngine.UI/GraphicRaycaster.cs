@@ -13,33 +13,11 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects
-        {
-            None = 0,
-            TwoD = 1,
-            ThreeD = 2,
-            All = 3
-        }
-
-        [SerializeField] private bool m_IgnoreReversedGraphics = true;
-        [SerializeField] private BlockingObjects m_BlockingObjects = BlockingObjects.None;
 
         private Canvas m_Canvas;
 
         protected GraphicRaycaster()
         {
-        }
-
-        public bool ignoreReversedGraphics
-        {
-            get { return m_IgnoreReversedGraphics; }
-            set { m_IgnoreReversedGraphics = value; }
-        }
-
-        public BlockingObjects blockingObjects
-        {
-            get { return m_BlockingObjects; }
-            set { m_BlockingObjects = value; }
         }
 
         private Canvas canvas
@@ -100,7 +78,7 @@ namespace UnityEngine.UI
             for (int depth = 0; depth < drawn.Count; depth++)
             {
                 Graphic graphic = drawn[depth];
-                if (!graphic.raycastTarget || graphic.canvasRenderer.cull)
+                if (!graphic.raycastTarget)
                 {
                     continue;
                 }
@@ -142,8 +120,7 @@ namespace UnityEngine.UI
                     depth = hit.Value,
                     sortingLayer = c.sortingLayerID,
                     sortingOrder = c.sortingOrder,
-                    worldPosition = go.transform.position,
-                    worldNormal = -go.transform.forward
+                    worldPosition = go.transform.position
                 };
                 resultAppendList.Add(result);
             }

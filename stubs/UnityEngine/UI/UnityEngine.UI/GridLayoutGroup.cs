@@ -4,19 +4,6 @@ namespace UnityEngine.UI
     /// <summary>Lays its children out in a grid in Unity; the stand-in holds the settings.</summary>
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner
-        {
-            UpperLeft = 0,
-            UpperRight = 1,
-            LowerLeft = 2,
-            LowerRight = 3
-        }
-
-        public enum Axis
-        {
-            Horizontal = 0,
-            Vertical = 1
-        }
 
         public enum Constraint
         {
@@ -25,8 +12,6 @@ namespace UnityEngine.UI
             FixedRowCount = 2
         }
 
-        [SerializeField] protected Corner m_StartCorner = Corner.UpperLeft;
-        [SerializeField] protected Axis m_StartAxis = Axis.Horizontal;
         [SerializeField] protected Vector2 m_CellSize = new Vector2(100, 100);
         [SerializeField] protected Vector2 m_Spacing = Vector2.zero;
         [SerializeField] protected Constraint m_Constraint = Constraint.Flexible;
@@ -34,18 +19,6 @@ namespace UnityEngine.UI
 
         protected GridLayoutGroup()
         {
-        }
-
-        public Corner startCorner
-        {
-            get { return m_StartCorner; }
-            set { m_StartCorner = value; }
-        }
-
-        public Axis startAxis
-        {
-            get { return m_StartAxis; }
-            set { m_StartAxis = value; }
         }
 
         public Vector2 cellSize

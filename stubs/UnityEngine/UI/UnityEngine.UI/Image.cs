@@ -82,12 +82,6 @@ namespace UnityEngine.UI
             set { m_PreserveAspect = value; }
         }
 
-        public bool fillCenter
-        {
-            get { return m_FillCenter; }
-            set { m_FillCenter = value; }
-        }
-
         public FillMethod fillMethod
         {
             get { return m_FillMethod; }
@@ -99,24 +93,6 @@ namespace UnityEngine.UI
         {
             get { return m_FillAmount; }
             set { m_FillAmount = Mathf.Clamp01(value); }
-        }
-
-        public bool fillClockwise
-        {
-            get { return m_FillClockwise; }
-            set { m_FillClockwise = value; }
-        }
-
-        public int fillOrigin
-        {
-            get { return m_FillOrigin; }
-            set { m_FillOrigin = value; }
-        }
-
-        public float alphaHitTestMinimumThreshold
-        {
-            get { return m_AlphaHitTestMinimumThreshold; }
-            set { m_AlphaHitTestMinimumThreshold = value; }
         }
 
         public override Texture mainTexture

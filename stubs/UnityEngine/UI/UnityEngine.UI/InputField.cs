@@ -113,11 +113,6 @@ namespace UnityEngine.UI
             set { SetText(value, true); }
         }
 
-        public void SetTextWithoutNotify(string input)
-        {
-            SetText(input, false);
-        }
-
         public SubmitEvent onEndEdit
         {
             get { return m_OnEndEdit; }
@@ -158,26 +153,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public LineType lineType
-        {
-            get { return m_LineType; }
-            set
-            {
-                m_LineType = value;
-                SetToCustomIfContentTypeIsNot(ContentType.Standard, ContentType.Autocorrected);
-            }
-        }
-
-        public CharacterValidation characterValidation
-        {
-            get { return m_CharacterValidation; }
-            set
-            {
-                m_CharacterValidation = value;
-                SetToCustom();
-            }
-        }
-
         public int characterLimit
         {
             get { return m_CharacterLimit; }
@@ -188,25 +163,10 @@ namespace UnityEngine.UI
             }
         }
 
-        public char asteriskChar
-        {
-            get { return m_AsteriskChar; }
-            set
-            {
-                m_AsteriskChar = value;
-                UpdateLabel();
-            }
-        }
-
         public bool readOnly
         {
             get { return m_ReadOnly; }
             set { m_ReadOnly = value; }
-        }
-
-        public bool multiLine
-        {
-            get { return m_LineType == LineType.MultiLineNewline || m_LineType == LineType.MultiLineSubmit; }
         }
 
         public bool isFocused
@@ -230,13 +190,13 @@ namespace UnityEngine.UI
             }
         }
 
-        public int selectionAnchorPosition
+        private int selectionAnchorPosition
         {
             get { return m_CaretPosition; }
             set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); }
         }
 
-        public int selectionFocusPosition
+        private int selectionFocusPosition
         {
             get { return m_CaretSelectPosition; }
             set { m_CaretSelectPosition = Mathf.Clamp(value, 0, m_Text.Length); }
@@ -253,19 +213,6 @@ namespace UnityEngine.UI
             {
                 selectionAnchorPosition = position;
                 selectionFocusPosition = position;
-            }
-        }
-
-        public void MoveTextStart(bool shift)
-        {
-            if (shift)
-            {
-                selectionFocusPosition = 0;
-            }
-            else
-            {
-                selectionAnchorPosition = 0;
-                selectionFocusPosition = 0;
             }
         }
 

@@ -25,12 +25,6 @@ namespace UnityEngine.UI
             set { m_IgnoreLayout = value; }
         }
 
-        public virtual float minWidth
-        {
-            get { return m_MinWidth; }
-            set { m_MinWidth = value; }
-        }
-
         public virtual float minHeight
         {
             get { return m_MinHeight; }
@@ -47,18 +41,6 @@ namespace UnityEngine.UI
         {
             get { return m_PreferredHeight; }
             set { m_PreferredHeight = value; }
-        }
-
-        public virtual float flexibleWidth
-        {
-            get { return m_FlexibleWidth; }
-            set { m_FlexibleWidth = value; }
-        }
-
-        public virtual float flexibleHeight
-        {
-            get { return m_FlexibleHeight; }
-            set { m_FlexibleHeight = value; }
         }
     }
 }

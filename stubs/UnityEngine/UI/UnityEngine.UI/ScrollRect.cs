@@ -71,22 +71,10 @@ namespace UnityEngine.UI
             set { m_MovementType = value; }
         }
 
-        public bool inertia
-        {
-            get { return m_Inertia; }
-            set { m_Inertia = value; }
-        }
-
         public float decelerationRate
         {
             get { return m_DecelerationRate; }
             set { m_DecelerationRate = value; }
-        }
-
-        public float scrollSensitivity
-        {
-            get { return m_ScrollSensitivity; }
-            set { m_ScrollSensitivity = value; }
         }
 
         public RectTransform viewport

@@ -38,7 +38,7 @@ namespace UnityEngine.UI
             set { Set(value, true); }
         }
 
-        public virtual void SetValueWithoutNotify(float input)
+        internal void SetValueWithoutNotify(float input)
         {
             Set(input, false);
         }

@@ -81,11 +81,6 @@ namespace UnityEngine.UI
             set { Set(value, true); }
         }
 
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
-        }
-
         /// <summary>The value as a fraction of the range, 0 when the range is empty.</summary>
         public float normalizedValue
         {

@@ -59,18 +59,6 @@ namespace UnityEngine.UI
             set { m_Alignment = value; }
         }
 
-        public float lineSpacing
-        {
-            get { return m_LineSpacing; }
-            set { m_LineSpacing = value; }
-        }
-
-        public bool supportRichText
-        {
-            get { return m_RichText; }
-            set { m_RichText = value; }
-        }
-
         /// <summary>An estimate: the longest line at half the font size a character.</summary>
         public virtual float preferredWidth
         {

@@ -79,7 +79,7 @@ namespace UnityEngine.UI
         }
 
         /// <summary>Without allowSwitchOff, turns the first toggle on when none is.</summary>
-        public void EnsureValidState()
+        private void EnsureValidState()
         {
             if (!allowSwitchOff && !AnyTogglesOn() && m_Toggles.Count != 0)
             {

@@ -6,11 +6,6 @@ namespace UnityEngine.UI
     {
         private int m_VertCount;
 
-        public int currentVertCount
-        {
-            get { return m_VertCount; }
-        }
-
         public void Clear()
         {
             m_VertCount = 0;

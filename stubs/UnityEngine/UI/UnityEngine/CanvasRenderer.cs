@@ -12,9 +12,6 @@ namespace UnityEngine
         private Texture m_Texture;
         private Mesh m_Mesh;
 
-        /// <summary>Whether the renderer is culled (not drawn and not hit).</summary>
-        public bool cull { get; set; }
-
         public void SetColor(Color color)
         {
             m_Color = color;
@@ -41,21 +38,9 @@ namespace UnityEngine
             m_Texture = texture;
         }
 
-        public Material GetMaterial()
-        {
-            return m_Material;
-        }
-
         public void SetMesh(Mesh mesh)
         {
             m_Mesh = mesh;
-        }
-
-        public void Clear()
-        {
-            m_Mesh = null;
-            m_Material = null;
-            m_Texture = null;
         }
     }
 }
