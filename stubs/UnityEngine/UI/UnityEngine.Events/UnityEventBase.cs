@@ -12,7 +12,20 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        private readonly List<Delegate> m_Calls = new List<Delegate>();
+        [NonSerialized] private List<Delegate> m_Calls;
+
+        /// <summary>The runtime listeners (not copied by Instantiate, as in Unity).</summary>
+        private List<Delegate> calls
+        {
+            get
+            {
+                if (m_Calls == null)
+                {
+                    m_Calls = new List<Delegate>();
+                }
+                return m_Calls;
+            }
+        }
 
         internal void AddCall(Delegate call)
         {
@@ -20,7 +33,7 @@ namespace UnityEngine.Events
             {
                 throw new ArgumentNullException("call");
             }
-            m_Calls.Add(call);
+            calls.Add(call);
         }
 
         internal void RemoveCall(Delegate call)
@@ -29,12 +42,12 @@ namespace UnityEngine.Events
             {
                 return;
             }
-            m_Calls.RemoveAll(c => c.Equals(call));
+            calls.RemoveAll(c => c.Equals(call));
         }
 
         internal Delegate[] GetCalls()
         {
-            return m_Calls.ToArray();
+            return calls.ToArray();
         }
 
         public int GetPersistentEventCount()
@@ -49,7 +62,7 @@ namespace UnityEngine.Events
 
         public void RemoveAllListeners()
         {
-            m_Calls.Clear();
+            calls.Clear();
         }
 
         public override string ToString()
