@@ -140,12 +140,12 @@ namespace UnityEngine
 
         private float TargetWidth
         {
-            get { return targetTexture != null ? targetTexture.width : GraphicsScreen.Width; }
+            get { return targetTexture != null ? targetTexture.width : Screen.width; }
         }
 
         private float TargetHeight
         {
-            get { return targetTexture != null ? targetTexture.height : GraphicsScreen.Height; }
+            get { return targetTexture != null ? targetTexture.height : Screen.height; }
         }
 
         /// <summary>Draws nothing.</summary>

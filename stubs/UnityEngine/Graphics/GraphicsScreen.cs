@@ -8,12 +8,12 @@ namespace UnityEngine
     {
         internal static int Width
         {
-            get { return 1920; }
+            get { return Screen.width; }
         }
 
         internal static int Height
         {
-            get { return 1080; }
+            get { return Screen.height; }
         }
     }
 }
