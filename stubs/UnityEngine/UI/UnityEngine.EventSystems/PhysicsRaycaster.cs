@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
-    /// <summary>Raycasts the 3D colliders through the camera on its object (no hits until the stand-in has Physics.Raycast).</summary>
+    /// <summary>Raycasts the 3D colliders through the camera on its object: the nearest hit.</summary>
     [AddComponentMenu("Event/Physics Raycaster")]
     [RequireComponent(typeof(Camera))]
     public class PhysicsRaycaster : BaseRaycaster
@@ -33,7 +33,25 @@ namespace UnityEngine.EventSystems
             {
                 return;
             }
-            // The 3D physics queries (Physics.Raycast) are not in the stand-in yet: no hits.
+            Ray ray = cam.ScreenPointToRay(eventData.position);
+            float maxDistance = cam.farClipPlane - cam.nearClipPlane;
+            RaycastHit hit;
+            if (!Physics.Raycast(ray, out hit, maxDistance))
+            {
+                return;
+            }
+            var result = new RaycastResult
+            {
+                gameObject = hit.collider.gameObject,
+                module = this,
+                distance = hit.distance,
+                worldPosition = hit.point,
+                screenPosition = eventData.position,
+                index = resultAppendList.Count,
+                sortingLayer = 0,
+                sortingOrder = 0
+            };
+            resultAppendList.Add(result);
         }
     }
 }
