@@ -78,7 +78,7 @@ namespace UnityEngine.UI
             for (int depth = 0; depth < drawn.Count; depth++)
             {
                 Graphic graphic = drawn[depth];
-                if (!graphic.raycastTarget)
+                if (!graphic.raycastTarget || graphic.rectTransform == null)
                 {
                     continue;
                 }
