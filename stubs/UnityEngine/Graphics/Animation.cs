@@ -31,6 +31,15 @@ namespace UnityEngine
 
         public WrapMode wrapMode { get; set; } = WrapMode.Default;
 
+        /// <summary>Engine message: plays the default clip when enabled, if set to play automatically.</summary>
+        private void OnEnable()
+        {
+            if (playAutomatically && m_Clip != null)
+            {
+                Play(m_Clip.name, PlayMode.StopSameLayer);
+            }
+        }
+
         /// <summary>The state of the clip with that name, or null when there is none.</summary>
         public AnimationState this[string name]
         {

@@ -6,7 +6,8 @@ namespace UnityEngine
     /// <summary>
     /// A particle system that simulates nothing but keeps its state: the module settings (main,
     /// emission, noise) hold what the game sets; Play/Stop/Pause drive isPlaying (a system that
-    /// does not loop stops by itself after its duration and the particles' lifetime, as in Unity);
+    /// does not loop stops by itself after its duration and the particles' lifetime, as in Unity;
+    /// one set to play on awake plays from the time its object goes live);
     /// Emit adds particles that live their start lifetime, which particleCount counts.
     /// </summary>
     public sealed partial class ParticleSystem : Component
@@ -85,6 +86,15 @@ namespace UnityEngine
             {
                 m_PlayStart = Time.time - value / (m_SimulationSpeed > 0f ? m_SimulationSpeed : 1f);
                 m_PausedTime = value;
+            }
+        }
+
+        /// <summary>Engine message: a system set to play on awake starts when its object goes live.</summary>
+        private void Awake()
+        {
+            if (m_PlayOnAwake)
+            {
+                PlayThis();
             }
         }
 

@@ -7,7 +7,7 @@ namespace UnityEngine.Playables
     /// Plays a playable asset in time; nothing it drives moves. time runs from Play with
     /// Time.time (or Time.unscaledTime), held while paused. At the end of the asset the
     /// extrapolation mode decides: None stops (state Paused, time 0, stopped raised), Hold keeps
-    /// the last time, Loop wraps. The end is seen whenever time, state or duration is read.
+    /// the last time, Loop wraps. The end is seen each frame (and whenever time or state is read).
     /// </summary>
     public class PlayableDirector : Behaviour
     {
@@ -59,6 +59,21 @@ namespace UnityEngine.Playables
                 m_Time = value;
                 m_Clock = Clock;
             }
+        }
+
+        /// <summary>Engine message: plays the asset when the object goes live, if set to.</summary>
+        private void Awake()
+        {
+            if (playOnAwake && playableAsset != null)
+            {
+                Play();
+            }
+        }
+
+        /// <summary>Engine message, each frame: time moves on, and the end of the asset is acted on.</summary>
+        private void Update()
+        {
+            Advance();
         }
 
         private float Clock
