@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine.Vector3Int): not Unity's code.
+// Stand-in for the Unity engine (UnityEngine.Vector3Int): not Unity's code. No file of the game
+// uses it; it keeps the members of a value type.
 using System;
 
 namespace UnityEngine
@@ -20,14 +21,8 @@ namespace UnityEngine
         public int y { get { return m_Y; } set { m_Y = value; } }
         public int z { get { return m_Z; } set { m_Z = value; } }
 
-        public static Vector3Int zero { get { return new Vector3Int(0, 0, 0); } }
-
-        public static Vector3Int operator +(Vector3Int a, Vector3Int b) { return new Vector3Int(a.m_X + b.m_X, a.m_Y + b.m_Y, a.m_Z + b.m_Z); }
-        public static Vector3Int operator -(Vector3Int a, Vector3Int b) { return new Vector3Int(a.m_X - b.m_X, a.m_Y - b.m_Y, a.m_Z - b.m_Z); }
         public static bool operator ==(Vector3Int lhs, Vector3Int rhs) { return lhs.m_X == rhs.m_X && lhs.m_Y == rhs.m_Y && lhs.m_Z == rhs.m_Z; }
         public static bool operator !=(Vector3Int lhs, Vector3Int rhs) { return !(lhs == rhs); }
-
-        public static implicit operator Vector3(Vector3Int v) { return new Vector3(v.m_X, v.m_Y, v.m_Z); }
 
         public override bool Equals(object other)
         {

@@ -113,6 +113,10 @@ namespace UnityEngine.AI
 
         public bool Warp(Vector3 newPosition)
         {
+            if (!isActiveAndEnabled)
+            {
+                return false;
+            }
             ResetPath();
             transform.position = newPosition;
             return true;
