@@ -16,6 +16,7 @@ namespace UnityEngine.Playables
         private bool m_Playing;
         private double m_Time;
         private float m_Clock;
+        private bool m_TimeSet;
 
         public event Action<PlayableDirector> played;
 
@@ -58,6 +59,7 @@ namespace UnityEngine.Playables
             {
                 m_Time = value;
                 m_Clock = Clock;
+                m_TimeSet = true;
             }
         }
 
@@ -115,10 +117,11 @@ namespace UnityEngine.Playables
             {
                 return;
             }
-            if (!m_Playing)
+            if (!m_Playing && !m_TimeSet)
             {
                 m_Time = initialTime;
             }
+            m_TimeSet = false;
             m_Playing = true;
             m_State = PlayState.Playing;
             m_Clock = Clock;
@@ -167,6 +170,7 @@ namespace UnityEngine.Playables
             m_Playing = false;
             m_State = PlayState.Paused;
             m_Time = initialTime;
+            m_TimeSet = false;
             if (stopped != null)
             {
                 stopped(this);
