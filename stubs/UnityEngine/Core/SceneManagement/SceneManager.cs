@@ -3,17 +3,18 @@
 // fill it. A load asked for during a frame happens at the start of the next frame (LoadScene) or a
 // frame later (LoadSceneAsync); a single load destroys the objects not kept by DontDestroyOnLoad.
 using System;
+using UnityEngine.Events;
 using UnityEngine.StandIn;
 
 namespace UnityEngine.SceneManagement
 {
     public class SceneManager
     {
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
-        public static event Action<Scene> sceneUnloaded;
+        public static event UnityAction<Scene> sceneUnloaded;
 
-        public static event Action<Scene, Scene> activeSceneChanged;
+        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         public static int sceneCount
         {
@@ -173,7 +174,7 @@ namespace UnityEngine.SceneManagement
 
         internal static void RaiseSceneLoaded(Scene scene, LoadSceneMode mode)
         {
-            Action<Scene, LoadSceneMode> handler = sceneLoaded;
+            UnityAction<Scene, LoadSceneMode> handler = sceneLoaded;
             if (handler != null)
             {
                 handler(scene, mode);
@@ -182,7 +183,7 @@ namespace UnityEngine.SceneManagement
 
         internal static void RaiseSceneUnloaded(Scene scene)
         {
-            Action<Scene> handler = sceneUnloaded;
+            UnityAction<Scene> handler = sceneUnloaded;
             if (handler != null)
             {
                 handler(scene);
@@ -191,7 +192,7 @@ namespace UnityEngine.SceneManagement
 
         internal static void RaiseActiveSceneChanged(Scene previous, Scene next)
         {
-            Action<Scene, Scene> handler = activeSceneChanged;
+            UnityAction<Scene, Scene> handler = activeSceneChanged;
             if (handler != null)
             {
                 handler(previous, next);
