@@ -1,10 +1,10 @@
-// Stand-in for the Unity engine (UnityEngine.SerializeField): not Unity's code. Read by the editor in Unity;
-// kept here for the declarations that carry it.
+// Stand-in for the Unity engine (UnityEngine.SerializeField): not Unity's code. Marks a non-public
+// field as saved with its object: Instantiate and the prefab files copy such fields. Like the
+// engine's, it has no AttributeUsage, so it is accepted on any declaration.
 using System;
 
 namespace UnityEngine
 {
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute
     {
     }

@@ -38,13 +38,23 @@ namespace UnityEngine
         public Vector2 anchorMin
         {
             get { return m_AnchorMin; }
-            set { m_AnchorMin = value; Changed(); }
+            set
+            {
+                Vector2 before = RectSize();
+                m_AnchorMin = value;
+                Changed(before);
+            }
         }
 
         public Vector2 anchorMax
         {
             get { return m_AnchorMax; }
-            set { m_AnchorMax = value; Changed(); }
+            set
+            {
+                Vector2 before = RectSize();
+                m_AnchorMax = value;
+                Changed(before);
+            }
         }
 
         public Vector2 anchoredPosition
@@ -67,7 +77,12 @@ namespace UnityEngine
         public Vector2 sizeDelta
         {
             get { return m_SizeDelta; }
-            set { m_SizeDelta = value; Changed(); }
+            set
+            {
+                Vector2 before = RectSize();
+                m_SizeDelta = value;
+                Changed(before);
+            }
         }
 
         public Vector2 pivot
@@ -103,13 +118,14 @@ namespace UnityEngine
             }
             set
             {
+                Vector2 before = RectSize();
                 Vector2 min = offsetMin;
                 Vector2 delta = CoreMath.V2(value.x - min.x, value.y - min.y);
                 m_SizeDelta.x -= delta.x;
                 m_SizeDelta.y -= delta.y;
                 m_AnchoredPosition.x += delta.x * (1f - m_Pivot.x);
                 m_AnchoredPosition.y += delta.y * (1f - m_Pivot.y);
-                Changed();
+                Changed(before);
             }
         }
 
@@ -123,13 +139,14 @@ namespace UnityEngine
             }
             set
             {
+                Vector2 before = RectSize();
                 Vector2 max = offsetMax;
                 Vector2 delta = CoreMath.V2(value.x - max.x, value.y - max.y);
                 m_SizeDelta.x += delta.x;
                 m_SizeDelta.y += delta.y;
                 m_AnchoredPosition.x += delta.x * m_Pivot.x;
                 m_AnchoredPosition.y += delta.y * m_Pivot.y;
-                Changed();
+                Changed(before);
             }
         }
 
@@ -167,15 +184,17 @@ namespace UnityEngine
 
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
+            Vector2 before = RectSize();
             int i = (int)axis;
             Vector2 parentSize = ParentSize();
             float fromAnchors = (Get(m_AnchorMax, i) - Get(m_AnchorMin, i)) * Get(parentSize, i);
             Set(ref m_SizeDelta, i, size - fromAnchors);
-            Changed();
+            Changed(before);
         }
 
         public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
         {
+            Vector2 before = RectSize();
             int axis = (edge == Edge.Top || edge == Edge.Bottom) ? 1 : 0;
             bool end = edge == Edge.Top || edge == Edge.Right;
             float anchor = end ? 1f : 0f;
@@ -184,7 +203,7 @@ namespace UnityEngine
             Set(ref m_SizeDelta, axis, size);
             float p = Get(m_Pivot, axis);
             Set(ref m_AnchoredPosition, axis, end ? -inset - size * (1f - p) : inset + size * p);
-            Changed();
+            Changed(before);
         }
 
         public void ForceUpdateRectTransforms()
@@ -249,6 +268,46 @@ namespace UnityEngine
         private void Changed()
         {
             hasChanged = true;
+        }
+
+        private void Changed(Vector2 sizeBefore)
+        {
+            hasChanged = true;
+            Vector2 now = RectSize();
+            if (now.x != sizeBefore.x || now.y != sizeBefore.y)
+            {
+                DimensionsChanged(now.x != sizeBefore.x, now.y != sizeBefore.y);
+            }
+        }
+
+        /// <summary>OnRectTransformDimensionsChange to this object, and to the children whose size follows it.</summary>
+        internal void DimensionsChanged(bool width, bool height)
+        {
+            GameObject go = gameObject;
+            if (go != null && go.activeInHierarchy)
+            {
+                foreach (Component c in go.m_Components.ToArray())
+                {
+                    if (!c.m_Destroyed && c.m_Awoken && c.m_EnabledSent)
+                    {
+                        MessageMethods.Send(c, "OnRectTransformDimensionsChange");
+                    }
+                }
+            }
+            foreach (Transform child in m_Children.ToArray())
+            {
+                RectTransform rt = child as RectTransform;
+                if (rt == null)
+                {
+                    continue;
+                }
+                bool w = width && rt.m_AnchorMin.x != rt.m_AnchorMax.x;
+                bool h = height && rt.m_AnchorMin.y != rt.m_AnchorMax.y;
+                if (w || h)
+                {
+                    rt.DimensionsChanged(w, h);
+                }
+            }
         }
 
         private static float Get(Vector2 v, int i)

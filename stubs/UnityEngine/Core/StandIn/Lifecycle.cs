@@ -362,6 +362,8 @@ namespace UnityEngine.StandIn
             GameObject go = t.m_GameObject;
             bool was = go.activeInHierarchy;
             SceneData scene = t.root.m_GameObject.m_Scene;
+            RectTransform rect = t as RectTransform;
+            Vector2 sizeBefore = rect != null ? rect.RectSize() : default(Vector2);
             if (t.m_Parent != null)
             {
                 t.m_Parent.m_Children.Remove(t);
@@ -393,6 +395,14 @@ namespace UnityEngine.StandIn
             else if (was && !now)
             {
                 Deactivate(go);
+            }
+            if (rect != null)
+            {
+                Vector2 sizeAfter = rect.RectSize();
+                if (sizeAfter.x != sizeBefore.x || sizeAfter.y != sizeBefore.y)
+                {
+                    rect.DimensionsChanged(sizeAfter.x != sizeBefore.x, sizeAfter.y != sizeBefore.y);
+                }
             }
         }
 
