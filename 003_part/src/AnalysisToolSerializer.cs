@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using QuateVia.protobuf.analysis;
+using QuateVia.Protobuf.Analysis;
 using ProtoBuf;
 using ProtoBuf.Meta;
 
@@ -23,7 +23,7 @@ public sealed class AnalysisToolSerializer : TypeModel
         TypeModel.ThrowUnexpectedSubtype(typeof (ProtoAnalysisPlayer), obj.GetType());
       long num1 = obj.playerID;
       // playerID is written even when zero, unlike excludeFromAnalysis below.
-      ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+      ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
       ProtoWriter.WriteInt64(num1, writer);
       string researchCode = obj.researchCode;
       // A null string is omitted, and the reader then leaves the member as it was.
@@ -50,7 +50,7 @@ public sealed class AnalysisToolSerializer : TypeModel
       bool excludeFromAnalysis = obj.excludeFromAnalysis;
       if (!excludeFromAnalysis)
         return;
-      ProtoWriter.WriteFieldHeader(4, WireType.Varint, writer);
+      ProtoWriter.WriteFieldHeader(4, WireType.Variant, writer);
       ProtoWriter.WriteBoolean(excludeFromAnalysis, writer);
     }
 
@@ -159,11 +159,11 @@ public sealed class AnalysisToolSerializer : TypeModel
       if ((object) obj.GetType() != (object) typeof (ProtoAnalysisSession))
         TypeModel.ThrowUnexpectedSubtype(typeof (ProtoAnalysisSession), obj.GetType());
       long num1 = obj.timeStamp;
-      ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+      ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
       ProtoWriter.WriteInt64(num1, writer);
       // A negative Int32 is sign-extended to 64 bits on the wire, so -1 takes 10 bytes.
       int num2 = obj.logVersion;
-      ProtoWriter.WriteFieldHeader(2, WireType.Varint, writer);
+      ProtoWriter.WriteFieldHeader(2, WireType.Variant, writer);
       ProtoWriter.WriteInt32(num2, writer);
       List<ProtoAnalysisVirtualSession> virtualSessions = obj.virtualSessions;
       if (virtualSessions != null)
@@ -181,7 +181,7 @@ public sealed class AnalysisToolSerializer : TypeModel
       // Field 4 follows the list. The reader dispatches by field number, so the order of fields in
       // the stream does not matter to it.
       int num3 = obj.versionCode;
-      ProtoWriter.WriteFieldHeader(4, WireType.Varint, writer);
+      ProtoWriter.WriteFieldHeader(4, WireType.Variant, writer);
       ProtoWriter.WriteInt32(num3, writer);
     }
 
@@ -292,7 +292,7 @@ public sealed class AnalysisToolSerializer : TypeModel
         return;
       foreach (long num in levelTimeStamps)
       {
-        ProtoWriter.WriteFieldHeader(2, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(2, WireType.Variant, writer);
         ProtoWriter.WriteInt64(num, writer);
       }
     }
@@ -361,7 +361,7 @@ public sealed class AnalysisToolSerializer : TypeModel
             else
             {
               SubItemToken token = ProtoReader.StartSubItem(reader);
-              while (ProtoReader.HasSubValue(WireType.Varint, reader))
+              while (ProtoReader.HasSubValue(WireType.Variant, reader))
               {
                 long num2 = reader.ReadInt64();
                 levelTimeStamps1.Add(num2);
@@ -444,7 +444,7 @@ public sealed class AnalysisToolSerializer : TypeModel
       }
       // timeStamp and endTimeStamp are always written, zero included.
       long num1 = obj.timeStamp;
-      ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+      ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
       ProtoWriter.WriteInt64(num1, writer);
       List<ProtoAnalysisLogEvent> logEvents = obj.logEvents;
       if (logEvents != null)
@@ -458,7 +458,7 @@ public sealed class AnalysisToolSerializer : TypeModel
         }
       }
       long num2 = obj.endTimeStamp;
-      ProtoWriter.WriteFieldHeader(3, WireType.Varint, writer);
+      ProtoWriter.WriteFieldHeader(3, WireType.Variant, writer);
       ProtoWriter.WriteInt64(num2, writer);
     }
 
@@ -590,7 +590,7 @@ public sealed class AnalysisToolSerializer : TypeModel
         TypeModel.ThrowUnexpectedSubtype(typeof (ProtoAnalysisLevel), obj.GetType());
       // logVersion is always written. Like any Int32, a negative value takes 10 bytes.
       int num1 = obj.logVersion;
-      ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+      ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
       ProtoWriter.WriteInt32(num1, writer);
       string levelName = obj.levelName;
       if (levelName != null)
@@ -628,13 +628,13 @@ public sealed class AnalysisToolSerializer : TypeModel
       // The reader then keeps whatever value the instance already holds.
       if (num2 != 0)
       {
-        ProtoWriter.WriteFieldHeader(6, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(6, WireType.Variant, writer);
         ProtoWriter.WriteInt32(num2, writer);
       }
       int num3 = obj.analysisMethod;
       if (num3 != 0)
       {
-        ProtoWriter.WriteFieldHeader(7, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(7, WireType.Variant, writer);
         ProtoWriter.WriteInt32(num3, writer);
       }
       string analysisType = obj.analysisType;
@@ -860,10 +860,10 @@ public sealed class AnalysisToolSerializer : TypeModel
       if ((object) obj.GetType() != (object) typeof (ProtoAnalysisLogEvent))
         TypeModel.ThrowUnexpectedSubtype(typeof (ProtoAnalysisLogEvent), obj.GetType());
       long num1 = obj.timeStamp;
-      ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+      ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
       ProtoWriter.WriteInt64(num1, writer);
       int num2 = obj.eventType;
-      ProtoWriter.WriteFieldHeader(2, WireType.Varint, writer);
+      ProtoWriter.WriteFieldHeader(2, WireType.Variant, writer);
       ProtoWriter.WriteInt32(num2, writer);
       Dictionary<string, string> eventParameters = obj.eventParameters;
       // Because of the early return, any field appended after the parameters would be skipped
@@ -973,7 +973,7 @@ public sealed class AnalysisToolSerializer : TypeModel
         ProtoWriter.WriteString(name, writer);
       }
       bool isTarget = obj.isTarget;
-      ProtoWriter.WriteFieldHeader(2, WireType.Varint, writer);
+      ProtoWriter.WriteFieldHeader(2, WireType.Variant, writer);
       ProtoWriter.WriteBoolean(isTarget, writer);
     }
 

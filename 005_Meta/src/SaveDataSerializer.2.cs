@@ -7,6 +7,7 @@ using ProtoBuf;
 
 #pragma warning disable 1591, 0612
 #pragma warning disable 618
+namespace SaveDataSerializer {
 public sealed partial class SaveDataSerializer : TypeModel
 {
 		#region Read ProtoAvatarSettings
@@ -783,3 +784,4 @@ public sealed partial class SaveDataSerializer : TypeModel
 }
 #pragma warning restore 1591, 0612
 #pragma warning restore 618
+}

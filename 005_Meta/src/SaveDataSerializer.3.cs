@@ -6,10 +6,10 @@ using ProtoBuf.Meta;
 using QuateVia.Protobuf.Player;
 using QuateVia.Protobuf.User;
 using QuateVia.Protobuf;
-using AnalysisData.Protobuf;
 
 //Serializer file with custom serialization code for
 //the most frequently used client objects - saved games and user login
+namespace SaveDataSerializer {
 public sealed partial class SaveDataSerializer : TypeModel
 {
     private static void Write(ProtoPlayerGroup obj, ProtoWriter dest) {
@@ -22,18 +22,18 @@ public sealed partial class SaveDataSerializer : TypeModel
         }
         List<long> tmpPlayerIDs = obj.playerIDs; if(tmpPlayerIDs!=null) {
             foreach(long obj2 in tmpPlayerIDs) {
-                ProtoWriter.WriteFieldHeader(2, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(2, WireType.Variant, dest);
                 ProtoWriter.WriteInt64(obj2, dest);
             }
         }
         // groupID is always written, even when zero, unlike the optional fields, so readers always
         // see an explicit ID.
         long tmpGroupID = obj.groupID;
-        ProtoWriter.WriteFieldHeader(3, WireType.Varint, dest);
+        ProtoWriter.WriteFieldHeader(3, WireType.Variant, dest);
         ProtoWriter.WriteInt64(tmpGroupID, dest);
         // isShared is written only when true; a missing field leaves the default false on read.
         bool tmpIsShared = obj.isShared; if(tmpIsShared) {
-            ProtoWriter.WriteFieldHeader(4, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(4, WireType.Variant, dest);
             ProtoWriter.WriteBoolean(tmpIsShared, dest);
         }
     }
@@ -65,7 +65,7 @@ public sealed partial class SaveDataSerializer : TypeModel
                     // Packed form: read varints until the sub-item's length is used up, then close
                     // the sub-item so the reader is positioned after it.
                     SubItemToken subTokenPlayerIDs = ProtoReader.StartSubItem(source);
-                    while(ProtoReader.HasSubValue(WireType.Varint, source)) colTmp.Add(source.ReadInt64());
+                    while(ProtoReader.HasSubValue(WireType.Variant, source)) colTmp.Add(source.ReadInt64());
                     ProtoReader.EndSubItem(subTokenPlayerIDs, source);
                 }
                 // colTmp differs from colTmpOrig only when a fresh list was made because the
@@ -110,11 +110,11 @@ public sealed partial class SaveDataSerializer : TypeModel
         // Numeric fields equal to zero are left out to keep the output small, so on read they keep
         // whatever value the object had before, normally zero for a new object.
         long tmpTotalPlayTime = obj.totalPlayTime; if(tmpTotalPlayTime!=((long)0)) {
-            ProtoWriter.WriteFieldHeader(2, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(2, WireType.Variant, dest);
             ProtoWriter.WriteInt64(tmpTotalPlayTime, dest);
         }
         long tmpTotalLevelTime = obj.totalLevelTime; if(tmpTotalLevelTime!=((long)0)) {
-            ProtoWriter.WriteFieldHeader(3, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(3, WireType.Variant, dest);
             ProtoWriter.WriteInt64(tmpTotalLevelTime, dest);
         }
         // The percentage is stored as a 4-byte fixed float, so it costs 4 bytes plus the header
@@ -124,7 +124,7 @@ public sealed partial class SaveDataSerializer : TypeModel
             ProtoWriter.WriteSingle(tmpTotalCorrectPercentage, dest);
         }
         long tmpTimeStamp = obj.timeStamp; if(tmpTimeStamp!=((long)0)) {
-            ProtoWriter.WriteFieldHeader(5, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(5, WireType.Variant, dest);
             ProtoWriter.WriteInt64(tmpTimeStamp, dest);
         }
         Dictionary<string, string> tmpStringsMap = obj.stringsMap; if(tmpStringsMap!=null) {
@@ -137,7 +137,7 @@ public sealed partial class SaveDataSerializer : TypeModel
             }
         }
         int tmpPlayerStatsDataVersion = obj.playerStatsDataVersion; if(tmpPlayerStatsDataVersion!=0) {
-            ProtoWriter.WriteFieldHeader(7, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(7, WireType.Variant, dest);
             ProtoWriter.WriteInt32(tmpPlayerStatsDataVersion, dest);
         }
         Dictionary<string, byte[]> tmpVaryingData = obj.varyingData; if(tmpVaryingData!=null) {
@@ -242,7 +242,7 @@ public sealed partial class SaveDataSerializer : TypeModel
         // userID, userType and timeStamp are written unconditionally, so these three are present
         // in every serialized user even when zero.
         long tmpUserID = obj.userID;
-        ProtoWriter.WriteFieldHeader(1, WireType.Varint, dest);
+        ProtoWriter.WriteFieldHeader(1, WireType.Variant, dest);
         ProtoWriter.WriteInt64(tmpUserID, dest);
         string tmpUserName = obj.userName; if(tmpUserName!=null) {
             ProtoWriter.WriteFieldHeader(2, WireType.String, dest);
@@ -258,24 +258,24 @@ public sealed partial class SaveDataSerializer : TypeModel
         }
         // userType is a single byte, so only values 0 to 255 round-trip.
         byte tmpUserType = obj.userType;
-        ProtoWriter.WriteFieldHeader(5, WireType.Varint, dest);
+        ProtoWriter.WriteFieldHeader(5, WireType.Variant, dest);
         ProtoWriter.WriteByte(tmpUserType, dest);
         // IDs are written unpacked, one header per value, while the reader also accepts the packed
         // form.
         List<long> tmpPlayerIDs = obj.playerIDs; if(tmpPlayerIDs!=null) {
             foreach(long obj2 in tmpPlayerIDs) {
-                ProtoWriter.WriteFieldHeader(6, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(6, WireType.Variant, dest);
                 ProtoWriter.WriteInt64(obj2, dest);
             }
         }
         List<long> tmpGameIDs = obj.gameIDs; if(tmpGameIDs!=null) {
             foreach(long obj2 in tmpGameIDs) {
-                ProtoWriter.WriteFieldHeader(7, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(7, WireType.Variant, dest);
                 ProtoWriter.WriteInt64(obj2, dest);
             }
         }
         long tmpTimeStamp = obj.timeStamp;
-        ProtoWriter.WriteFieldHeader(8, WireType.Varint, dest);
+        ProtoWriter.WriteFieldHeader(8, WireType.Variant, dest);
         ProtoWriter.WriteInt64(tmpTimeStamp, dest);
         // A null entry in playerGroupNames is passed straight to WriteString; entries are read
         // back in the order written.
@@ -296,7 +296,7 @@ public sealed partial class SaveDataSerializer : TypeModel
         // currentPlayerGroupID, defaultGroupID and archivedGroupID treat zero as unset and skip
         // it, so an ID of zero cannot be told apart from none.
         long tmpCurrentPlayerGroupID = obj.currentPlayerGroupID; if(tmpCurrentPlayerGroupID!=((long)0)) {
-            ProtoWriter.WriteFieldHeader(12, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(12, WireType.Variant, dest);
             ProtoWriter.WriteInt64(tmpCurrentPlayerGroupID, dest);
         }
         List<ProtoPlayerGroupRights> tmpPlayerGroupRights = obj.playerGroupRights; if(tmpPlayerGroupRights!=null) {
@@ -308,11 +308,11 @@ public sealed partial class SaveDataSerializer : TypeModel
             }
         }
         long tmpDefaultGroupID = obj.defaultGroupID; if(tmpDefaultGroupID!=((long)0)) {
-            ProtoWriter.WriteFieldHeader(14, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(14, WireType.Variant, dest);
             ProtoWriter.WriteInt64(tmpDefaultGroupID, dest);
         }
         long tmpArchivedGroupID = obj.archivedGroupID; if(tmpArchivedGroupID!=((long)0)) {
-            ProtoWriter.WriteFieldHeader(15, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(15, WireType.Variant, dest);
             ProtoWriter.WriteInt64(tmpArchivedGroupID, dest);
         }
     }
@@ -362,7 +362,7 @@ public sealed partial class SaveDataSerializer : TypeModel
                     } while(source.TryReadFieldHeader(fieldNumber2));
                 } else {
                     SubItemToken subTokenPlayerIDs = ProtoReader.StartSubItem(source);
-                    while(ProtoReader.HasSubValue(WireType.Varint, source)) colTmp.Add(source.ReadInt64());
+                    while(ProtoReader.HasSubValue(WireType.Variant, source)) colTmp.Add(source.ReadInt64());
                     ProtoReader.EndSubItem(subTokenPlayerIDs, source);
                 }
                 // Same rule as the group reader: a list existing before the read is extended in
@@ -378,7 +378,7 @@ public sealed partial class SaveDataSerializer : TypeModel
                     } while(source.TryReadFieldHeader(fieldNumber2));
                 } else {
                     SubItemToken subTokenGameIDs = ProtoReader.StartSubItem(source);
-                    while(ProtoReader.HasSubValue(WireType.Varint, source)) colTmp.Add(source.ReadInt64());
+                    while(ProtoReader.HasSubValue(WireType.Variant, source)) colTmp.Add(source.ReadInt64());
                     ProtoReader.EndSubItem(subTokenGameIDs, source);
                 }
                 colTmp = colTmp == colTmpOrig ? null : colTmp; if(colTmp != null) obj.gameIDs = colTmp;
@@ -461,4 +461,5 @@ public sealed partial class SaveDataSerializer : TypeModel
         if(obj==null) {ProtoReader.NoteObject(obj = new ProtoUser(), source);}
         return obj;
     }
+}
 }

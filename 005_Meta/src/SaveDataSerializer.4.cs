@@ -6,6 +6,7 @@ using QuateVia.Protobuf.Logging;
 using QuateVia.Protobuf.User;
 using ProtoBuf.Meta;
 
+namespace SaveDataSerializer {
 public sealed partial class SaveDataSerializer : TypeModel
 {
 	private static void Write(QuateVia.Protobuf.User.ProtoUsersSave obj, global::ProtoBuf.ProtoWriter writer)
@@ -21,7 +22,7 @@ public sealed partial class SaveDataSerializer : TypeModel
 		// field 1 as 0, so the value survives the round trip either way.
 		if (savedUserID != 0L)
 		{
-			global::ProtoBuf.ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.Varint, writer);
+			global::ProtoBuf.ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.Variant, writer);
 			global::ProtoBuf.ProtoWriter.WriteInt64(savedUserID, writer);
 		}
 		// Field 2 carries the dictionary form of the user list and field 3 the list form; both are
@@ -201,10 +202,10 @@ public sealed partial class SaveDataSerializer : TypeModel
 			global::ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.User.ProtoUserAutoLogin), obj.GetType());
 		}
 		long gameID = obj.gameID;
-		global::ProtoBuf.ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.Varint, writer);
+		global::ProtoBuf.ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.Variant, writer);
 		global::ProtoBuf.ProtoWriter.WriteInt64(gameID, writer);
 		long userID = obj.userID;
-		global::ProtoBuf.ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.Varint, writer);
+		global::ProtoBuf.ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.Variant, writer);
 		global::ProtoBuf.ProtoWriter.WriteInt64(userID, writer);
 	}
 
@@ -277,15 +278,15 @@ public sealed partial class SaveDataSerializer : TypeModel
 			global::ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.User.ProtoPlayerGroupRights), obj.GetType());
 		}
 		long userID = obj.userID;
-		global::ProtoBuf.ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.Varint, writer);
+		global::ProtoBuf.ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.Variant, writer);
 		global::ProtoBuf.ProtoWriter.WriteInt64(userID, writer);
 		long groupID = obj.groupID;
-		global::ProtoBuf.ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.Varint, writer);
+		global::ProtoBuf.ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.Variant, writer);
 		global::ProtoBuf.ProtoWriter.WriteInt64(groupID, writer);
 		// rightsType is stored as a plain Int32 varint; a negative value takes ten bytes on the
 		// wire.
 		int rightsType = obj.rightsType;
-		global::ProtoBuf.ProtoWriter.WriteFieldHeader(3, global::ProtoBuf.WireType.Varint, writer);
+		global::ProtoBuf.ProtoWriter.WriteFieldHeader(3, global::ProtoBuf.WireType.Variant, writer);
 		global::ProtoBuf.ProtoWriter.WriteInt32(rightsType, writer);
 	}
 
@@ -371,24 +372,24 @@ public sealed partial class SaveDataSerializer : TypeModel
 			global::ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Analysis.ProtoAnalysisData), obj.GetType());
 		}
 		long playerID = obj.playerID;
-		global::ProtoBuf.ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.Varint, writer);
+		global::ProtoBuf.ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.Variant, writer);
 		global::ProtoBuf.ProtoWriter.WriteInt64(playerID, writer);
 		long totalTrialTime = obj.totalTrialTime;
 		if (totalTrialTime != 0L)
 		{
-			global::ProtoBuf.ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.Varint, writer);
+			global::ProtoBuf.ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.Variant, writer);
 			global::ProtoBuf.ProtoWriter.WriteInt64(totalTrialTime, writer);
 		}
 		long totalLevelTime = obj.totalLevelTime;
 		if (totalLevelTime != 0L)
 		{
-			global::ProtoBuf.ProtoWriter.WriteFieldHeader(3, global::ProtoBuf.WireType.Varint, writer);
+			global::ProtoBuf.ProtoWriter.WriteFieldHeader(3, global::ProtoBuf.WireType.Variant, writer);
 			global::ProtoBuf.ProtoWriter.WriteInt64(totalLevelTime, writer);
 		}
 		long totalGameTime = obj.totalGameTime;
 		if (totalGameTime != 0L)
 		{
-			global::ProtoBuf.ProtoWriter.WriteFieldHeader(4, global::ProtoBuf.WireType.Varint, writer);
+			global::ProtoBuf.ProtoWriter.WriteFieldHeader(4, global::ProtoBuf.WireType.Variant, writer);
 			global::ProtoBuf.ProtoWriter.WriteInt64(totalGameTime, writer);
 		}
 		// Fields 5 to 7 each write one submessage per dictionary entry. Key order follows
@@ -458,7 +459,7 @@ public sealed partial class SaveDataSerializer : TypeModel
 		long totalTrialSelectableTime = obj.totalTrialSelectableTime;
 		if (totalTrialSelectableTime != 0L)
 		{
-			global::ProtoBuf.ProtoWriter.WriteFieldHeader(10, global::ProtoBuf.WireType.Varint, writer);
+			global::ProtoBuf.ProtoWriter.WriteFieldHeader(10, global::ProtoBuf.WireType.Variant, writer);
 			global::ProtoBuf.ProtoWriter.WriteInt64(totalTrialSelectableTime, writer);
 		}
 	}
@@ -733,4 +734,5 @@ public sealed partial class SaveDataSerializer : TypeModel
 		}
 		return obj;
 	}
+}
 }

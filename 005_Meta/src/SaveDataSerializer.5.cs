@@ -6,6 +6,7 @@ using QuateVia.Protobuf;
 using QuateVia.Protobuf.Logging;
 using QuateVia.Protobuf.Player;
 using QuateVia.Protobuf.GameObject;
+namespace SaveDataSerializer {
 public sealed partial class SaveDataSerializer : TypeModel {
     /// <summary>
     /// Builds the level lazily: the instance is created at the first field header, whatever its
@@ -741,4 +742,5 @@ public sealed partial class SaveDataSerializer : TypeModel {
         }
         return instance;
     }
+}
 }

@@ -2,6 +2,7 @@ using System;
 using ProtoBuf;
 using System.Collections.Generic;
 
+namespace SaveDataSerializer {
 public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 {
     /// <summary>
@@ -66,13 +67,22 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
     public SaveDataSerializer()
     {
     }
+
+    /// <summary>
+    /// The number of a type from the table above, or -1 for a type that this model does not know.
+    /// </summary>
+    protected override int GetKeyImpl(Type key)
+    {
+        int value;
+        return knownTypes.TryGetValue(key, out value) ? value : -1;
+    }
     
     /// <summary>
     /// Writes value with the routine chosen by key. A key with no case writes nothing and raises no
     /// error. The cast throws InvalidCastException when value is not of the type the key names. For
     /// the pair keys 32 to 39, a null value also throws, since null cannot be unboxed to a struct.
     /// </summary>
-    protected internal void Serialize(int key, object value, ProtoWriter dest)
+    protected override void Serialize(int key, object value, ProtoWriter dest)
     {
         switch(key)
         {
@@ -126,7 +136,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
     /// unknown key returns null rather than throwing, so callers must check the result. The pair
     /// keys and key 21 go through helpers that deal with a null value before any cast.
     /// </summary>
-    protected internal object Deserialize(int key, object value, ProtoReader source)
+    protected override object Deserialize(int key, object value, ProtoReader source)
     {
         switch(key)
         {
@@ -246,4 +256,5 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
     {
         return value == null ? (object)Read(new KeyValuePair<System.String, QuateVia.Protobuf.Player.ProtoPlayedLevel>(), source) : Read((KeyValuePair<System.String, QuateVia.Protobuf.Player.ProtoPlayedLevel>)value, source);
     }
+}
 }

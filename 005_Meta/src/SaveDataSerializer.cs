@@ -4,6 +4,7 @@ using ProtoBuf.Meta;
 using ProtoBuf;
 using ProtoBuf.Serializers;
 
+namespace SaveDataSerializer {
 public sealed partial class SaveDataSerializer : TypeModel {
     private static readonly Dictionary<Type, int> knownTypes;
 
@@ -623,4 +624,5 @@ public sealed partial class SaveDataSerializer : TypeModel {
         }
         return CreateIfNull(a, b);
     }
+}
 }

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using QuateVia.Protobuf.Analysis;
 using QuateVia.Protobuf.Player;
+using ProtoBuf;
+using ProtoBuf.Meta;
 
-namespace ProtoBuf.Meta
+namespace SaveDataSerializer
 {
     public sealed partial class SaveDataSerializer :TypeModel
 	{
