@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using QuateVia.levelselector;
 using QuateVia.player;
 using QuateVia.sound;
-using QuateVia.Protobuf.Player.ProtoStickerBook;
+using static QuateVia.Protobuf.Player.ProtoStickerBook;
 using QuateVia.Protobuf.GameObject;
 using QuateVia.ValtaNix.serialization;
 using Prime31.GoKitLite;

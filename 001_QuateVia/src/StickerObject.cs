@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using QuateVia.Protobuf.Player.ProtoStickerBook;
+using static QuateVia.Protobuf.Player.ProtoStickerBook;
 using QuateVia.ValtaNix.serialization;
 using QuateVia.sound;
 using Prime31.GoKitLite;

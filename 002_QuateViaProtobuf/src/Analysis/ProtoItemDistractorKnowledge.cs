@@ -6,6 +6,15 @@ namespace QuateVia.Protobuf.Analysis {
   [ProtoContract]
   public class ProtoItemDistractorKnowledge {
 
+    /// <summary>
+    /// protobuf-net needs this parameterless constructor to create instances when loading.
+    /// </summary>
+    public ProtoItemDistractorKnowledge() {}
+
+    public ProtoItemDistractorKnowledge(string itemName) {
+      this.itemName = itemName;
+    }
+
     [ProtoMember(1, IsRequired = false)]
     [DefaultValue(null)]
     public string itemName;
@@ -32,6 +41,16 @@ namespace QuateVia.Protobuf.Analysis {
 
     [ProtoMember(7, IsRequired = false)]
     [DefaultValue(null)]
-    public Dictionary<string, ProtoDistractorData> distractorData;
+    /// <summary>
+    /// An empty map is not written; loading reads into this one, so it is never null.
+    /// </summary>
+    public Dictionary<string, ProtoDistractorData> distractorData = new Dictionary<string, ProtoDistractorData>();
+
+    /// <summary>
+    /// True once the item has been seen in a trial, as target or as distractor.
+    /// </summary>
+    public bool HasData() {
+      return timesAppearedAsTarget > 0 || timesAppearedAsDistractorInAllTrials > 0;
+    }
   }
 }

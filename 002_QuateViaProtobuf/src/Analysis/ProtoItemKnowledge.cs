@@ -5,6 +5,15 @@ namespace QuateVia.Protobuf.Analysis {
   [ProtoContract]
   public class ProtoItemKnowledge {
 
+    /// <summary>
+    /// protobuf-net needs this parameterless constructor to create instances when loading.
+    /// </summary>
+    public ProtoItemKnowledge() {}
+
+    public ProtoItemKnowledge(string itemName) {
+      this.itemName = itemName;
+    }
+
     [ProtoMember(1, IsRequired = false)]
     [DefaultValue(null)]
     public string itemName;

@@ -14,5 +14,18 @@ namespace QuateVia.Protobuf.Analysis {
 
     [ProtoMember(2, IsRequired = true)]
     public long totalModuleTime;
+
+    /// <summary>
+    /// The module's time; the callers key the map by module name.
+    /// </summary>
+    public static explicit operator long(ProtoModuleTime moduleTime) {
+      return moduleTime.totalModuleTime;
+    }
+
+    public static explicit operator ProtoModuleTime(long totalModuleTime) {
+      ProtoModuleTime moduleTime = new ProtoModuleTime();
+      moduleTime.totalModuleTime = totalModuleTime;
+      return moduleTime;
+    }
   }
 }

@@ -100,7 +100,7 @@ namespace QuateVia.Protobuf.Player {
     /// Argument order differs from the field order; protobuf-net does not use this constructor when
     /// loading.
     /// </summary>
-    public ProtoPlayedLevelResult(short correct, short wrong, long time) {
+    public ProtoPlayedLevelResult(short correct, short wrong, long time = -1) {
       this.correct = correct;
       this.wrong = wrong;
       this.timeStamp = time;
