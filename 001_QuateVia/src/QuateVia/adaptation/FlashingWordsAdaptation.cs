@@ -9,7 +9,6 @@ using QuateVia.ingame.pictureclick;
 using QuateVia.ingame.wordclick;
 using QuateVia.player;
 using QuateVia.Protobuf.Logging;
-using QuateVia.Protobuf.Progress;
 
 namespace QuateVia.adaptation {
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using QuateVia.ingame;
 using QuateVia.ingame.wordclick;
-using QuateVia.Protobuf.Progress;
 
 namespace QuateVia.adaptation {
     public class LetterAdaptationItemDistractor
