@@ -100,8 +100,8 @@ namespace UnityEngine.AI
             if (!agents.Contains(this))
             {
                 agents.Add(this);
-                NavMeshAgentDriver.Ensure();
             }
+            NavMeshAgentDriver.Ensure();
             return true;
         }
 

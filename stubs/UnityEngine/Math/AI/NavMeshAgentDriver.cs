@@ -6,14 +6,14 @@ namespace UnityEngine.AI
     {
         private static NavMeshAgentDriver instance;
 
-        /// <summary>Has the frame loop tick the agents (once; later calls do nothing).</summary>
+        /// <summary>Has the frame loop tick the agents (again after an Engine.Reset dropped the operation).</summary>
         internal static void Ensure()
         {
             if (instance == null)
             {
                 instance = new NavMeshAgentDriver();
-                instance.Track();
             }
+            instance.Track();
         }
 
         internal override bool IsDoneNow()
