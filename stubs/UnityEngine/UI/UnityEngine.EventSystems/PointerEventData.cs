@@ -85,6 +85,12 @@ namespace UnityEngine.EventSystems
 
         public GameObject lastPress { get; private set; }
 
+        /// <summary>The camera of the raycaster that found the object under the pointer (null for an overlay canvas).</summary>
+        public Camera enterEventCamera
+        {
+            get { return pointerCurrentRaycast.module == null ? null : pointerCurrentRaycast.module.eventCamera; }
+        }
+
         public override string ToString()
         {
             var sb = new StringBuilder();
