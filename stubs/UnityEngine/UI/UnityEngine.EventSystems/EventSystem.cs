@@ -143,7 +143,7 @@ namespace UnityEngine.EventSystems
             {
                 return rhs.sortingOrder.CompareTo(lhs.sortingOrder);
             }
-            if (lhs.depth != rhs.depth && lhs.module == rhs.module)
+            if (lhs.depth != rhs.depth)
             {
                 return rhs.depth.CompareTo(lhs.depth);
             }

@@ -37,12 +37,24 @@ namespace UnityEngine.UI
         {
             get
             {
-                if (canvas != null && canvas.renderMode == RenderMode.ScreenSpaceOverlay)
+                if (canvas != null && SortingCanvas(canvas).renderMode == RenderMode.ScreenSpaceOverlay)
                 {
-                    return canvas.sortingOrder;
+                    return SortingCanvas(canvas).sortingOrder;
                 }
                 return base.sortOrderPriority;
             }
+        }
+
+        /// <summary>The canvas whose sorting applies: the nearest one up from c that overrides sorting, else the root.</summary>
+        private static Canvas SortingCanvas(Canvas c)
+        {
+            Canvas current = c;
+            while (current != null && !current.overrideSorting && !current.isRootCanvas)
+            {
+                Transform parent = current.transform.parent;
+                current = parent != null ? parent.GetComponentInParent<Canvas>() : null;
+            }
+            return current != null ? current : c;
         }
 
         /// <summary>No camera for an overlay canvas (or a camera canvas without one), else the canvas's camera.</summary>
@@ -118,8 +130,8 @@ namespace UnityEngine.UI
                     screenPosition = pointerPosition,
                     index = resultAppendList.Count,
                     depth = hit.Value,
-                    sortingLayer = c.sortingLayerID,
-                    sortingOrder = c.sortingOrder,
+                    sortingLayer = SortingCanvas(c).sortingLayerID,
+                    sortingOrder = SortingCanvas(c).sortingOrder,
                     worldPosition = go.transform.position
                 };
                 resultAppendList.Add(result);
