@@ -5,53 +5,70 @@ namespace UnityEngine.EventSystems
 {
     /// <summary>
     /// The stand-in's pointer processing (not Unity API), run by the current EventSystem each
-    /// frame: the left mouse button and position from Input, sent to the UI the way Unity's
-    /// standalone input module does.
+    /// frame: the touches from Input (pointerId = fingerId) or, without touches, the left mouse
+    /// button and position (pointerId -1), sent to the UI the way Unity's standalone input module
+    /// does.
     /// </summary>
     internal sealed class PointerInput
     {
         private const float DoubleClickTime = 0.3f;
+        private const int MousePointerId = -1;
 
         private readonly EventSystem m_EventSystem;
         private readonly List<RaycastResult> m_RaycastResults = new List<RaycastResult>();
-        private PointerEventData m_Data;
-        private bool m_HasPosition;
+        private readonly Dictionary<int, PointerEventData> m_Pointers = new Dictionary<int, PointerEventData>();
 
         internal PointerInput(EventSystem eventSystem)
         {
             m_EventSystem = eventSystem;
         }
 
+        /// <summary>One frame: the touches when there are any, else the mouse.</summary>
         internal void Process()
         {
-            if (m_Data == null)
+            int touchCount = Input.touchCount;
+            if (touchCount > 0)
             {
-                m_Data = new PointerEventData(m_EventSystem);
-                m_Data.pointerId = -1;
+                for (int i = 0; i < touchCount; i++)
+                {
+                    ProcessTouch(Input.GetTouch(i));
+                }
+                return;
             }
-            PointerEventData data = m_Data;
-            data.Reset();
+            ProcessMouse();
+        }
 
+        private PointerEventData GetPointer(int id, out bool created)
+        {
+            PointerEventData data;
+            created = !m_Pointers.TryGetValue(id, out data);
+            if (created)
+            {
+                data = new PointerEventData(m_EventSystem);
+                data.pointerId = id;
+                m_Pointers[id] = data;
+            }
+            return data;
+        }
+
+        private void ProcessMouse()
+        {
+            bool created;
+            PointerEventData data = GetPointer(MousePointerId, out created);
+            data.Reset();
             Vector2 position = Input.mousePosition;
-            data.delta = m_HasPosition ? position - data.position : Vector2.zero;
+            data.delta = created ? Vector2.zero : position - data.position;
             data.position = position;
-            m_HasPosition = true;
             data.scrollDelta = Input.mouseScrollDelta;
             data.button = PointerEventData.InputButton.Left;
+            RaycastResult first = Raycast(data);
 
-            m_EventSystem.RaycastAll(data, m_RaycastResults);
-            RaycastResult first = FindFirstRaycast(m_RaycastResults);
-            data.pointerCurrentRaycast = first;
-            m_RaycastResults.Clear();
-
-            bool pressed = Input.GetMouseButtonDown(0);
             bool released = Input.GetMouseButtonUp(0);
-
-            ProcessPress(data, pressed, released);
+            ProcessPress(data, Input.GetMouseButtonDown(0), released);
             if (!released)
             {
                 HandlePointerExitAndEnter(data, first.gameObject);
-                ProcessDrag(data);
+                ProcessDrag(data, Input.GetMouseButton(0));
             }
 
             if (data.scrollDelta.sqrMagnitude > 0f)
@@ -61,28 +78,65 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        /// <summary>Ends a press or drag in progress and leaves the hovered objects (the EventSystem is disabled).</summary>
-        internal void Release()
+        /// <summary>A touch is a pointer of its fingerId: pressed when it begins, released (and gone) when it ends.</summary>
+        private void ProcessTouch(Touch touch)
         {
-            if (m_Data == null)
+            bool created;
+            PointerEventData data = GetPointer(touch.fingerId, out created);
+            data.Reset();
+            Vector2 position = touch.position;
+            data.delta = created ? Vector2.zero : position - data.position;
+            data.position = position;
+            data.scrollDelta = Vector2.zero;
+            data.button = PointerEventData.InputButton.Left;
+            RaycastResult first = Raycast(data);
+
+            bool pressed = touch.phase == TouchPhase.Began;
+            bool released = touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled;
+            if (pressed)
             {
+                HandlePointerExitAndEnter(data, first.gameObject);
+            }
+            ProcessPress(data, pressed, released);
+            if (released)
+            {
+                HandlePointerExitAndEnter(data, null);
+                m_Pointers.Remove(touch.fingerId);
                 return;
             }
-            PointerEventData data = m_Data;
-            if (data.pointerPress != null)
+            ProcessDrag(data, true);
+        }
+
+        private RaycastResult Raycast(PointerEventData data)
+        {
+            m_EventSystem.RaycastAll(data, m_RaycastResults);
+            RaycastResult first = FindFirstRaycast(m_RaycastResults);
+            data.pointerCurrentRaycast = first;
+            m_RaycastResults.Clear();
+            return first;
+        }
+
+        /// <summary>Ends the presses and drags in progress and leaves the hovered objects (the EventSystem is disabled).</summary>
+        internal void Release()
+        {
+            foreach (PointerEventData data in new List<PointerEventData>(m_Pointers.Values))
             {
-                ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+                if (data.pointerPress != null)
+                {
+                    ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+                }
+                if (data.pointerDrag != null && data.dragging)
+                {
+                    ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
+                }
+                data.eligibleForClick = false;
+                data.pointerPress = null;
+                data.rawPointerPress = null;
+                data.pointerDrag = null;
+                data.dragging = false;
+                HandlePointerExitAndEnter(data, null);
             }
-            if (data.pointerDrag != null && data.dragging)
-            {
-                ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
-            }
-            data.eligibleForClick = false;
-            data.pointerPress = null;
-            data.rawPointerPress = null;
-            data.pointerDrag = null;
-            data.dragging = false;
-            HandlePointerExitAndEnter(data, null);
+            m_Pointers.Clear();
         }
 
         private static RaycastResult FindFirstRaycast(List<RaycastResult> candidates)
@@ -171,9 +225,9 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        private void ProcessDrag(PointerEventData data)
+        private void ProcessDrag(PointerEventData data, bool held)
         {
-            if (data.pointerDrag == null || !Input.GetMouseButton(0))
+            if (data.pointerDrag == null || !held)
             {
                 return;
             }
