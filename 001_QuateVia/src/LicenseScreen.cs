@@ -10,6 +10,7 @@ public class LicenseScreen : MonoBehaviour
     public InputField input;
     public Button okButton;
     public const string LICENSE_TIME_FORMAT = "yyyy/MM/dd HH:mm:ss";
+    public ServerSettings licenseServerSettings = new ServerSettings("https", "license.example", 443, "activate");
 
     private static bool licenseValid = false;
     private static bool licenseChecked;
@@ -32,7 +33,7 @@ public class LicenseScreen : MonoBehaviour
         string key = input.text;
         form.AddField("key", key);
 
-        WWW www = new WWW("https://license.example/activate", form);
+        WWW www = new WWW(licenseServerSettings.ServerURL, form);
 
         yield return www;
 

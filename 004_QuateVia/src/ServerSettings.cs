@@ -15,8 +15,19 @@ public class ServerSettings
 		_serverName 		= name;
 		_serverPort 		= port;
 		_serverPath 		= path;
+		// The environment variable QUATEVIA_SERVER_ADDRESS (for example "http://127.0.0.1:8080")
+		// points every server at that one address, such as the server stand-in; each keeps its path.
+		Uri address;
+		if( Uri.TryCreate( Environment.GetEnvironmentVariable( SERVER_ADDRESS_VARIABLE ), UriKind.Absolute, out address ) )
+		{
+			_serverProtocol 	= address.Scheme;
+			_serverName 		= address.Host;
+			_serverPort 		= address.Port;
+		}
 		SetServerAddress();
 	}
+
+	public const string SERVER_ADDRESS_VARIABLE = "QUATEVIA_SERVER_ADDRESS";
 
 	public string ServerProtocol
 	{

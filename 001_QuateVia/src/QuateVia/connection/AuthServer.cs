@@ -8,7 +8,7 @@ namespace QuateVia.connection {
     /// <summary>
     /// Connection to the authentication server: registration, logins, tokens and passwords.
     /// </summary>
-    public class AuthServer : ZalnenorServerConnection {
+    public class AuthServer : GraphoServerConnection {
 
         private static AuthServer connection;
 
@@ -58,24 +58,24 @@ namespace QuateVia.connection {
         }
 
         public void RegisterUser(string email, string password, RegisterUserCallback callback) {
-            ZalnenorRequestPacket packet = new ZalnenorRequestPacket(ZalnenorServerCommands.REGISTER_USER);
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.REGISTER_USER);
             packet.AddParameter(email);
             packet.AddParameter(password);
             packet.AddParameter("REGISTRATION_KEY_PLACEHOLDER");
             packet.AddParameter(config.Locale.ToString());
-            Send(null, packet, (ZalnenorResponsePacket response, ZalnenorStatusCode serverResult) => {
+            Send(null, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
                 if (response == null) {
                     Loom.QueueOnMainThread(() => callback(RegisterUserResult.connectiondown));
                     return;
                 }
-                if (serverResult != ZalnenorStatusCode.OK) {
-                    if (serverResult == ZalnenorStatusCode.UserAlreadyExists) {
+                if (serverResult != GraphoStatusCode.OK) {
+                    if (serverResult == GraphoStatusCode.UserAlreadyExists) {
                         Loom.QueueOnMainThread(() => callback(RegisterUserResult.userexists));
-                    } else if (serverResult == ZalnenorStatusCode.PasswordNotGoodEnough) {
+                    } else if (serverResult == GraphoStatusCode.PasswordNotGoodEnough) {
                         Loom.QueueOnMainThread(() => callback(RegisterUserResult.passwordbad));
-                    } else if (serverResult == ZalnenorStatusCode.InvalidLogin) {
+                    } else if (serverResult == GraphoStatusCode.InvalidLogin) {
                         Loom.QueueOnMainThread(() => callback(RegisterUserResult.usernamebad));
-                    } else if (serverResult == ZalnenorStatusCode.BruteForceIP || serverResult == ZalnenorStatusCode.BruteForceUser) {
+                    } else if (serverResult == GraphoStatusCode.BruteForceIP || serverResult == GraphoStatusCode.BruteForceUser) {
                         Loom.QueueOnMainThread(() => callback(RegisterUserResult.bruteforced));
                     } else {
                         Loom.QueueOnMainThread(() => callback(RegisterUserResult.otherfailure));
@@ -92,35 +92,35 @@ namespace QuateVia.connection {
         }
 
         public void LoginWithPassword(string userName, string password, string deviceID, bool permanentLogin, LoginCallback callback) {
-            ZalnenorRequestPacket packet = new ZalnenorRequestPacket(ZalnenorServerCommands.LOGIN_USER);
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.LOGIN_USER);
             packet.AddParameter(userName);
             packet.AddParameter(password);
             packet.AddParameter(deviceID);
             packet.AddParameter(permanentLogin);
             packet.AddParameter((long)config.gameID);
             packet.AddParameter(config.GameName);
-            Send(null, packet, (ZalnenorResponsePacket response, ZalnenorStatusCode serverResult) => {
+            Send(null, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
                 // A missing response or a default status both count as no connection, so the
                 // caller gets NoConnection with zero seconds.
-                if (response == null || serverResult == default(ZalnenorStatusCode)) {
-                    Loom.QueueOnMainThread(() => callback(ZalnenorStatusCode.NoConnection, 0L));
+                if (response == null || serverResult == default(GraphoStatusCode)) {
+                    Loom.QueueOnMainThread(() => callback(GraphoStatusCode.NoConnection, 0L));
                     return;
                 }
                 // Only a PasswordAbuse reply carries a wait time, read as the first parameter; any
                 // other failure passes the status on with zero seconds.
-                if (serverResult == ZalnenorStatusCode.PasswordAbuse) {
+                if (serverResult == GraphoStatusCode.PasswordAbuse) {
                     long secondsLeft = response.GetNextParameter<long>();
                     Loom.QueueOnMainThread(() => callback(serverResult, secondsLeft));
                     return;
                 }
-                if (serverResult != ZalnenorStatusCode.OK && serverResult != ZalnenorStatusCode.PasswordOkRequireChange) {
+                if (serverResult != GraphoStatusCode.OK && serverResult != GraphoStatusCode.PasswordOkRequireChange) {
                     Loom.QueueOnMainThread(() => callback(serverResult, 0L));
                     return;
                 }
                 // The id stays -1 only on paths that have already returned, so every user matched
                 // below has a real server id.
                 long userId = -1L;
-                if (serverResult == ZalnenorStatusCode.OK || serverResult == ZalnenorStatusCode.PasswordOkRequireChange) {
+                if (serverResult == GraphoStatusCode.OK || serverResult == GraphoStatusCode.PasswordOkRequireChange) {
                     userId = response.GetNextParameter<long>();
                 }
                 // The local user is looked up by id first, then by e-mail. A name mismatch is
@@ -160,10 +160,10 @@ namespace QuateVia.connection {
                 UserHandler.Instance.SelectUser(userId);
                 // PasswordOkRequireChange still logs the user in; it is passed through so the
                 // caller can ask for a new password.
-                if (serverResult == ZalnenorStatusCode.PasswordOkRequireChange) {
+                if (serverResult == GraphoStatusCode.PasswordOkRequireChange) {
                     Loom.QueueOnMainThread(() => callback(serverResult, 0L));
                 } else {
-                    Loom.QueueOnMainThread(() => callback(ZalnenorStatusCode.OK, 0L));
+                    Loom.QueueOnMainThread(() => callback(GraphoStatusCode.OK, 0L));
                 }
             }, 20f, 0, true);
         }
@@ -186,18 +186,18 @@ namespace QuateVia.connection {
             // token either, there is nothing to refresh with.
             if (user.AuthToken == null || user.AuthToken.Length <= 1) {
                 if (user.RefreshToken == null) {
-                    listener(ZalnenorStatusCode.InvalidRefreshToken);
+                    listener(GraphoStatusCode.InvalidRefreshToken);
                     return;
                 }
                 GetAuthToken(user, listener);
             } else {
-                listener(ZalnenorStatusCode.OK);
+                listener(GraphoStatusCode.OK);
             }
         }
 
         internal void GetAuthToken(User user, AuthListener listener) {
             if (!ServerConnectionAvailable) {
-                listener(ZalnenorStatusCode.NoConnection);
+                listener(GraphoStatusCode.NoConnection);
                 return;
             }
             if (Game.IsDebugBuild) {
@@ -210,22 +210,22 @@ namespace QuateVia.connection {
                 HandleRelog(user, listener);
                 return;
             }
-            ZalnenorRequestPacket packet = new ZalnenorRequestPacket(ZalnenorServerCommands.GET_AUTH_TOKEN);
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.GET_AUTH_TOKEN);
             packet.AddParameter(user.RefreshToken);
             packet.AddParameter((long)config.gameID);
-            Send(null, packet, (ZalnenorResponsePacket response, ZalnenorStatusCode serverResult) => {
-                if (response == null || serverResult == default(ZalnenorStatusCode)) {
+            Send(null, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                if (response == null || serverResult == default(GraphoStatusCode)) {
                     // A lost connection resets the retry count, so going offline is not counted as
                     // an auth failure.
                     authCheckCount = 0;
-                    listener(ZalnenorStatusCode.NoConnection);
+                    listener(GraphoStatusCode.NoConnection);
                     return;
                 }
-                if (serverResult != ZalnenorStatusCode.OK) {
+                if (serverResult != GraphoStatusCode.OK) {
                     Debug.Log("Could not get auth token " + serverResult);
                     // Only a rejected refresh token leads to a password prompt; other errors go
                     // straight to the listener.
-                    if (serverResult == ZalnenorStatusCode.InvalidRefreshToken) {
+                    if (serverResult == GraphoStatusCode.InvalidRefreshToken) {
                         Debug.LogWarning("Invalid refresh token");
                         HandleRelog(user, listener);
                         return;
@@ -235,7 +235,7 @@ namespace QuateVia.connection {
                 }
                 user.AuthToken = response.GetNextParameter<string>();
                 Debug.Log("Auth token fetched");
-                listener(ZalnenorStatusCode.OK);
+                listener(GraphoStatusCode.OK);
             }, 20f, 0, true);
         }
 
@@ -255,7 +255,7 @@ namespace QuateVia.connection {
                     ProgressDialogUI.RestoreDialog();
                     if (canceled) {
                         Debug.LogWarning("Relogging canceled");
-                        listener(ZalnenorStatusCode.InvalidRefreshToken);
+                        listener(GraphoStatusCode.InvalidRefreshToken);
                     } else {
                         Debug.Log("Attempting to relog");
                         // A progress dialog is opened here only if none is showing, and only a
@@ -265,18 +265,18 @@ namespace QuateVia.connection {
                             ProgressDialogUI.ShowProgressDialog(null, true, false);
                         }
                         QueueNetworkCall(() => {
-                            LoginWithPassword(user.UserName, password, Ekapeli.deviceName, permanent, (ZalnenorStatusCode result, long secondsLeftToLoginAgain) => {
+                            LoginWithPassword(user.UserName, password, Ekapeli.deviceName, permanent, (GraphoStatusCode result, long secondsLeftToLoginAgain) => {
                                 if (!existingDialog) {
                                     ProgressDialogUI.CloseProgressDialog();
                                 }
                                 // Both successful login results count as a refreshed session for
                                 // the listener.
-                                if (result == ZalnenorStatusCode.OK || result == ZalnenorStatusCode.PasswordOkRequireChange) {
+                                if (result == GraphoStatusCode.OK || result == GraphoStatusCode.PasswordOkRequireChange) {
                                     Debug.Log("Relogging succeeded");
-                                    listener(ZalnenorStatusCode.OK);
+                                    listener(GraphoStatusCode.OK);
                                 } else {
                                     Debug.LogWarning("Relogging failed " + result);
-                                    listener(ZalnenorStatusCode.InvalidRefreshToken);
+                                    listener(GraphoStatusCode.InvalidRefreshToken);
                                 }
                             });
                         }, 10d);
@@ -292,13 +292,13 @@ namespace QuateVia.connection {
             if (string.IsNullOrEmpty(user.RefreshToken)) {
                 throw new ArgumentException("No refresh token on user " + user.UserID);
             }
-            ZalnenorRequestPacket packet = new ZalnenorRequestPacket(ZalnenorServerCommands.REMOVE_REFRESH_TOKEN);
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.REMOVE_REFRESH_TOKEN);
             // The auth token and then the refresh token are sent, in that order.
             packet.AddParameter(user.AuthToken);
             packet.AddParameter(user.RefreshToken);
-            Send(user, packet, (ZalnenorResponsePacket response, ZalnenorStatusCode serverResult) => {
-                if (response == null || serverResult == default(ZalnenorStatusCode)) {
-                    Loom.QueueOnMainThread(() => callback(user, ZalnenorStatusCode.NoConnection));
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                if (response == null || serverResult == default(GraphoStatusCode)) {
+                    Loom.QueueOnMainThread(() => callback(user, GraphoStatusCode.NoConnection));
                     return;
                 }
                 // Any reply, even an error status, resets the retry counter.
@@ -311,11 +311,11 @@ namespace QuateVia.connection {
             if (string.IsNullOrEmpty(user.RefreshToken)) {
                 throw new ArgumentException("No refresh token on user " + user.UserID);
             }
-            ZalnenorRequestPacket packet = new ZalnenorRequestPacket(ZalnenorServerCommands.LIST_LOGINS);
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.LIST_LOGINS);
             packet.AddParameter(user.AuthToken);
-            Send(user, packet, (ZalnenorResponsePacket response, ZalnenorStatusCode serverResult) => {
-                if (response == null || serverResult == default(ZalnenorStatusCode)) {
-                    Loom.QueueOnMainThread(() => callback(user, ZalnenorStatusCode.NoConnection, null));
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                if (response == null || serverResult == default(GraphoStatusCode)) {
+                    Loom.QueueOnMainThread(() => callback(user, GraphoStatusCode.NoConnection, null));
                     return;
                 }
                 AuthSuccess();
@@ -340,7 +340,7 @@ namespace QuateVia.connection {
             if (string.IsNullOrEmpty(user.RefreshToken)) {
                 throw new ArgumentException("No refresh token on user " + user.UserID);
             }
-            ZalnenorRequestPacket packet = new ZalnenorRequestPacket(ZalnenorServerCommands.REMOVE_LOGINS);
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.REMOVE_LOGINS);
             packet.AddParameter(user.AuthToken);
             // Each login is identified by its device name and login date, written after the count
             // in that order.
@@ -349,9 +349,9 @@ namespace QuateVia.connection {
                 packet.AddParameter(login.deviceName);
                 packet.AddParameter(login.loginDate);
             }
-            Send(user, packet, (ZalnenorResponsePacket response, ZalnenorStatusCode serverResult) => {
-                if (response == null || serverResult == default(ZalnenorStatusCode)) {
-                    Loom.QueueOnMainThread(() => callback(user, ZalnenorStatusCode.NoConnection));
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                if (response == null || serverResult == default(GraphoStatusCode)) {
+                    Loom.QueueOnMainThread(() => callback(user, GraphoStatusCode.NoConnection));
                     return;
                 }
                 AuthSuccess();
@@ -360,29 +360,29 @@ namespace QuateVia.connection {
         }
 
         public void ChangePassword(User user, string currentPassword, string newPassword, bool logOutDevices, ChangePasswordCallback callback) {
-            ZalnenorRequestPacket packet = new ZalnenorRequestPacket(ZalnenorServerCommands.CHANGE_PASSWORD);
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.CHANGE_PASSWORD);
             packet.AddParameter(user.AuthToken);
             // The new password is written before the current one, which is the order the server
             // reads them in.
             packet.AddParameter(newPassword);
             packet.AddParameter(currentPassword);
             packet.AddParameter(logOutDevices);
-            Send(user, packet, (ZalnenorResponsePacket response, ZalnenorStatusCode serverResult) => {
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
                 // Only a missing response counts as connection down here; a default status falls
                 // through to otherfailure.
                 if (response == null) {
                     Loom.QueueOnMainThread(() => callback(ChangePasswordResult.connectiondown));
                     return;
                 }
-                if (serverResult == ZalnenorStatusCode.InvalidLogin) {
+                if (serverResult == GraphoStatusCode.InvalidLogin) {
                     Loom.QueueOnMainThread(() => callback(ChangePasswordResult.oldPasswordFailure));
                     return;
                 }
-                if (serverResult == ZalnenorStatusCode.PasswordNotGoodEnough) {
+                if (serverResult == GraphoStatusCode.PasswordNotGoodEnough) {
                     Loom.QueueOnMainThread(() => callback(ChangePasswordResult.passwordNotComplexEnough));
                     return;
                 }
-                if (serverResult != ZalnenorStatusCode.OK) {
+                if (serverResult != GraphoStatusCode.OK) {
                     Loom.QueueOnMainThread(() => callback(ChangePasswordResult.otherfailure));
                     return;
                 }
@@ -391,17 +391,17 @@ namespace QuateVia.connection {
         }
 
         public void RequestNewPasswordToEmail(string email, RequestPasswordCallback callback) {
-            ZalnenorRequestPacket packet = new ZalnenorRequestPacket(ZalnenorServerCommands.REQUEST_PASSWORD_EMAIL);
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.REQUEST_PASSWORD_EMAIL);
             packet.AddParameter(email);
             packet.AddParameter(config.Locale.ToString());
-            Send(null, packet, (ZalnenorResponsePacket response, ZalnenorStatusCode serverResult) => {
+            Send(null, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
                 if (response == null) {
                     Loom.QueueOnMainThread(() => callback(RequestPasswordResult.connectiondown));
                     return;
                 }
                 // Any status other than OK, including a default one, is reported as otherfailure
                 // without telling apart the reasons.
-                if (serverResult != ZalnenorStatusCode.OK) {
+                if (serverResult != GraphoStatusCode.OK) {
                     Loom.QueueOnMainThread(() => callback(RequestPasswordResult.otherfailure));
                     return;
                 }
@@ -410,21 +410,21 @@ namespace QuateVia.connection {
         }
 
         public void VerifyPassword(User user, string password, VerifyPasswordCallback callback) {
-            ZalnenorRequestPacket packet = new ZalnenorRequestPacket(ZalnenorServerCommands.VALIDATE_PASSWORD);
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.VALIDATE_PASSWORD);
             packet.AddParameter(user.AuthToken);
             packet.AddParameter(password);
-            Send(user, packet, (ZalnenorResponsePacket response, ZalnenorStatusCode serverResult) => {
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
                 if (response == null) {
                     Loom.QueueOnMainThread(() => callback(VerifyPasswordResult.connectiondown));
                     return;
                 }
-                if (serverResult == ZalnenorStatusCode.InvalidLogin) {
+                if (serverResult == GraphoStatusCode.InvalidLogin) {
                     Loom.QueueOnMainThread(() => callback(VerifyPasswordResult.passwordwrong));
                     return;
                 }
                 // Any failure other than a wrong password is reported to the caller as
                 // connectiondown.
-                if (serverResult != ZalnenorStatusCode.OK) {
+                if (serverResult != GraphoStatusCode.OK) {
                     Loom.QueueOnMainThread(() => callback(VerifyPasswordResult.connectiondown));
                     return;
                 }
@@ -443,7 +443,7 @@ namespace QuateVia.connection {
             connection = null;
         }
 
-        internal delegate void AuthListener(ZalnenorStatusCode result);
+        internal delegate void AuthListener(GraphoStatusCode result);
 
         public delegate void ChangePasswordCallback(ChangePasswordResult result);
 
@@ -455,9 +455,9 @@ namespace QuateVia.connection {
             oldPasswordFailure = 4,
         }
 
-        public delegate void ListLoginsCallback(User user, ZalnenorStatusCode result, List<SavedLogin> logins);
+        public delegate void ListLoginsCallback(User user, GraphoStatusCode result, List<SavedLogin> logins);
 
-        public delegate void LoginCallback(ZalnenorStatusCode result, long secondsLeftToLoginAgain);
+        public delegate void LoginCallback(GraphoStatusCode result, long secondsLeftToLoginAgain);
 
         public delegate void RegisterUserCallback(RegisterUserResult result);
 
@@ -471,9 +471,9 @@ namespace QuateVia.connection {
             otherfailure = 6,
         }
 
-        public delegate void RemoveLoginCallback(User user, ZalnenorStatusCode result);
+        public delegate void RemoveLoginCallback(User user, GraphoStatusCode result);
 
-        public delegate void RemoveRefreshTokenCallback(User user, ZalnenorStatusCode result);
+        public delegate void RemoveRefreshTokenCallback(User user, GraphoStatusCode result);
 
         public delegate void RequestPasswordCallback(RequestPasswordResult result);
 

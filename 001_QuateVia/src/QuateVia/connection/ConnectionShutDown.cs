@@ -14,7 +14,7 @@ namespace QuateVia.connection {
             DontDestroyOnLoad(this);
         }
 
-        public void RegisterConnection(ZalnenorServerConnection connection) {
+        public void RegisterConnection(GraphoServerConnection connection) {
             if (connections == null) {
                 connections = new List<WeakReference>();
             }
@@ -31,19 +31,19 @@ namespace QuateVia.connection {
                 foreach (WeakReference reference in connections) {
                     // A connection that has already been collected is skipped.
                     if (reference != null && reference.IsAlive && reference.Target != null) {
-                        ZalnenorServerConnection connection = (ZalnenorServerConnection)reference.Target;
+                        GraphoServerConnection connection = (GraphoServerConnection)reference.Target;
                         connection.ShutDownQueue();
                     }
                 }
                 foreach (WeakReference reference in connections) {
                     if (reference != null && reference.IsAlive && reference.Target != null) {
-                        ZalnenorServerConnection connection = (ZalnenorServerConnection)reference.Target;
+                        GraphoServerConnection connection = (GraphoServerConnection)reference.Target;
                         connection.WaitUntilAllCallsFinish();
                     }
                 }
                 foreach (WeakReference reference in connections) {
                     if (reference != null && reference.IsAlive && reference.Target != null) {
-                        ZalnenorServerConnection connection = (ZalnenorServerConnection)reference.Target;
+                        GraphoServerConnection connection = (GraphoServerConnection)reference.Target;
                         connection.ShutDown();
                     }
                 }

@@ -44,7 +44,7 @@ namespace QuateVia.login
 		{
 			// Closed first on every outcome, so the result dialog never sits under the spinner.
 			ProgressDialogUI.CloseProgressDialog();
-			if (result == AuthServer.RequestPasswordResult.Mailed)
+			if (result == AuthServer.RequestPasswordResult.succeeded)
 			{
 				MenuManager.Instance.ShowMessageDialog(null, Language.Get("loginscreen_retrievePassSucceeded", "Servers"),
 				() =>

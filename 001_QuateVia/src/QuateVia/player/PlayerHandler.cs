@@ -1,6 +1,6 @@
 using QuateVia.adaptation;
 using QuateVia.connection;
-using QuateVia.connection.GraphoServerConnection;
+using static QuateVia.connection.GraphoServerConnection;
 using QuateVia.files;
 using QuateVia.game;
 using QuateVia.game.Logging;

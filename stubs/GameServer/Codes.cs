@@ -1,0 +1,43 @@
+// Stand-in for the game's server: not its code. The byte values are those of the game's
+// GraphoServerCommands and GraphoStatusCode, which both sides must agree on.
+namespace GameServerStandIn
+{
+    /// <summary>The commands that the game's connection classes send.</summary>
+    public enum Command : byte
+    {
+        GetTime = 0x7F,
+        RegisterUser = 0x01,
+        LoginUser = 0x02,
+        GetAuthToken = 0x03,
+        RemoveRefreshToken = 0x04,
+        ChangePassword = 0x05,
+        RequestPasswordEmail = 0x06,
+        ValidatePassword = 0x07,
+        ListLogins = 0x08,
+        RemoveLogins = 0x09,
+        GetPlayerToken = 0x37,
+        SendLogsV2 = 0x53,
+        GetLogsV2 = 0x54,
+    }
+
+    /// <summary>The status byte of a reply.</summary>
+    public enum Status : byte
+    {
+        OK = 0x01,
+        UnknownFailure = 0x02,
+        PasswordNotGoodEnough = 0x03,
+        UserAlreadyExists = 0x04,
+        InvalidAuthToken = 0x06,
+        InvalidRefreshToken = 0x07,
+        InvalidLogin = 0x08,
+        InvalidPlayerID = 0x09,
+        BruteForceUser = 0x13,
+        InvalidPlayerToken = 0x16,
+        TooMuchData = 0x17,
+        ExpiredPlayerToken = 0x18,
+        InvalidProtocolVersion = 0x19,
+        InvalidCommand = 0x1A,
+        InvalidGameID = 0x1C,
+        InvalidEmail = 0x21,
+    }
+}
