@@ -15,6 +15,7 @@ namespace GameServerStandIn
         ValidatePassword = 0x07,
         ListLogins = 0x08,
         RemoveLogins = 0x09,
+        RegisterPlayer = 0x28,
         GetPlayerToken = 0x37,
         SendLogsV2 = 0x53,
         GetLogsV2 = 0x54,

@@ -1,12 +1,11 @@
 // Stand-in for the game's server: not its code.
 using System;
-using System.Threading;
 
 namespace GameServerStandIn
 {
     /// <summary>
     /// dotnet run --project stubs/GameServer -- 8080
-    /// Runs the stand-in on http://127.0.0.1:8080 until Ctrl+C. Point the game at it with
+    /// Runs the stand-in on http://127.0.0.1:8080 until Ctrl+C or SIGTERM. Point the game at it with
     /// QUATEVIA_SERVER_ADDRESS=http://127.0.0.1:8080.
     /// </summary>
     public static class Program
@@ -21,14 +20,7 @@ namespace GameServerStandIn
             StandInServer server = new StandInServer();
             server.Start(port);
             Console.WriteLine("Game server stand-in listening on " + server.Address + " (QUATEVIA_SERVER_ADDRESS=" + server.Address + ")");
-            ManualResetEventSlim stop = new ManualResetEventSlim();
-            Console.CancelKeyPress += (sender, e) =>
-            {
-                e.Cancel = true;
-                stop.Set();
-            };
-            stop.Wait();
-            server.Stop();
+            server.WaitForShutdown();
             return 0;
         }
     }

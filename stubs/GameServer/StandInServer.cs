@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace GameServerStandIn
@@ -34,7 +35,7 @@ namespace GameServerStandIn
         {
             { "authclient", new[] { Command.GetTime, Command.RegisterUser, Command.LoginUser, Command.GetAuthToken, Command.RemoveRefreshToken,
                 Command.ChangePassword, Command.RequestPasswordEmail, Command.ValidatePassword, Command.ListLogins, Command.RemoveLogins } },
-            { "gameclient", new[] { Command.GetTime, Command.GetPlayerToken } },
+            { "gameclient", new[] { Command.GetTime, Command.RegisterPlayer, Command.GetPlayerToken } },
             { "logclient", new[] { Command.GetTime, Command.SendLogsV2, Command.GetLogsV2 } },
         };
 
@@ -55,6 +56,7 @@ namespace GameServerStandIn
         private readonly List<string> licenceKeys = new List<string>();
         private readonly List<string> passwordEmails = new List<string>();
         private long nextUserID = 1000;
+        private long nextPlayerID = 50000;
 
         private WebApplication app;
 
@@ -86,6 +88,13 @@ namespace GameServerStandIn
                 app.DisposeAsync().AsTask().GetAwaiter().GetResult();
                 app = null;
             }
+        }
+
+        /// <summary>Blocks until the process is told to stop (Ctrl+C or SIGTERM), then stops.</summary>
+        public void WaitForShutdown()
+        {
+            app.WaitForShutdownAsync().GetAwaiter().GetResult();
+            Stop();
         }
 
         /// <summary>A free port on 127.0.0.1, for tests.</summary>
@@ -237,6 +246,7 @@ namespace GameServerStandIn
                         case Command.ValidatePassword: return ValidatePassword(request);
                         case Command.ListLogins: return ListLogins(request);
                         case Command.RemoveLogins: return RemoveLogins(request);
+                        case Command.RegisterPlayer: return RegisterPlayer(request);
                         case Command.GetPlayerToken: return GetPlayerToken(request);
                         case Command.SendLogsV2: return SendLogs(request);
                         case Command.GetLogsV2: return GetLogs(request);
@@ -435,6 +445,34 @@ namespace GameServerStandIn
                 refreshTokens.Remove(key);
             }
             return Reply(Status.OK);
+        }
+
+        // REGISTER_PLAYER: auth token, local player ID, name, gender, research code, excluded from
+        //   analysis, group count, group IDs -> the player's ID on the server
+        private Packet RegisterPlayer(Packet request)
+        {
+            Account account = Authenticate(request.Next<string>());
+            request.Next<long>();
+            string name = request.Next<string>();
+            request.Next<int>();
+            request.Next<string>();
+            request.Next<bool>();
+            int groups = request.Next<int>();
+            for (int i = 0; i < groups; i++)
+            {
+                request.Next<long>();
+            }
+            if (account == null)
+            {
+                return Reply(Status.InvalidAuthToken);
+            }
+            if (string.IsNullOrWhiteSpace(name))
+            {
+                return Reply(Status.InvalidPlayerID);
+            }
+            long playerID = nextPlayerID++;
+            account.playerIDs.Add(playerID);
+            return Reply(Status.OK).Add(playerID);
         }
 
         // GET_PLAYER_TOKEN: auth token, game ID -> player token, count, player IDs

@@ -1,3 +1,4 @@
+using QuateVia.player;
 using QuateVia.user;
 using System.Collections.Generic;
 using UnityEngine;
@@ -83,6 +84,43 @@ namespace QuateVia.connection {
         }
 
         /// <summary>
+        /// Registers a local player on the server for the current user, in the given player
+        /// groups. The server answers with the player's new ID; the callback gets the old and the
+        /// new ID and runs on the main thread.
+        /// </summary>
+        public void RegisterPlayer(Player player, List<long> playerGroupsToAddTo, RegisterPlayerCallback callback) {
+            User user = UserHandler.Instance.CurrentUser;
+            long oldPlayerID = player.playerID;
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.REGISTER_PLAYER);
+            packet.AddParameter(user.AuthToken);
+            packet.AddParameter(oldPlayerID);
+            packet.AddParameter(player.playerName);
+            packet.AddParameter((int)player.gender);
+            packet.AddParameter(player.ResearchCode);
+            packet.AddParameter(player.excludedFromAnalysis);
+            packet.AddParameter(playerGroupsToAddTo.Count);
+            foreach (long groupID in playerGroupsToAddTo) {
+                packet.AddParameter(groupID);
+            }
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                if (response == null || serverResult == default(GraphoStatusCode)) {
+                    GraphoStatusCode result = serverResult == default(GraphoStatusCode) ? GraphoStatusCode.NoConnection : serverResult;
+                    Loom.QueueOnMainThread(() => callback(result, player, oldPlayerID, oldPlayerID));
+                    return;
+                }
+                if (serverResult != GraphoStatusCode.OK) {
+                    Debug.Log("Could not register player " + serverResult);
+                    Loom.QueueOnMainThread(() => callback(serverResult, player, oldPlayerID, oldPlayerID));
+                    return;
+                }
+                long newPlayerID = response.GetNextParameter<long>();
+                // A player token fetched before this player existed has no rights for it.
+                user.playerToken = null;
+                Loom.QueueOnMainThread(() => callback(GraphoStatusCode.OK, player, oldPlayerID, newPlayerID));
+            }, 20f, 0, true);
+        }
+
+        /// <summary>
         /// Only clears the static instance, so hasInstance and ConnectionAvailable turn false.
         /// </summary>
         public override void ShutDown() {
@@ -90,5 +128,7 @@ namespace QuateVia.connection {
         }
 
         public delegate void GetPlayerTokenCallback(GraphoStatusCode result, User user);
+
+        public delegate void RegisterPlayerCallback(GraphoStatusCode result, Player player, long oldPlayerID, long newPlayerID);
     }
 }
