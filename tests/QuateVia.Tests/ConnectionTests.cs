@@ -3,15 +3,19 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using GameServerStandIn;
+using QuateVia.connection;
+using UnityEngine.StandIn;
 using Xunit;
 
 namespace QuateVia.Tests
 {
     /// <summary>
     /// The server stand-in (stubs/GameServer) answers in the packets' format from what it has been
-    /// sent. These tests speak to it over HTTP on a free port; ConnectionTests.GameClasses.cs holds
-    /// the tests that go through the game's own connection classes.
+    /// sent. These tests speak to it over HTTP on a free port, with its own packets and with the
+    /// game's GraphoRequestPacket and GraphoResponsePacket; ConnectionTests.GameClasses.cs holds
+    /// the tests that go through the game's connection classes.
     /// </summary>
     public partial class ConnectionTests : IDisposable
     {
@@ -164,6 +168,117 @@ namespace QuateVia.Tests
             empty.Add(new StringContent(""), "feedback");
             Assert.False(http.PostAsync(server.Address + "/feedback", empty).Result.IsSuccessStatusCode);
             Assert.Single(server.Feedback);
+        }
+
+        /// <summary>
+        /// Sends the game's own request packet as the game's connections do and reads the reply
+        /// with the game's own response packet.
+        /// </summary>
+        private GraphoResponsePacket Send(string path, int protocolVersion, GraphoRequestPacket request)
+        {
+            ByteArrayContent content = new ByteArrayContent(request.GetPacket(protocolVersion));
+            HttpResponseMessage reply = http.PostAsync(server.Address + "/" + path, content).Result;
+            Assert.True(reply.IsSuccessStatusCode);
+            return new GraphoResponsePacket(reply.Content.ReadAsByteArrayAsync().Result, request.GetCommand(), protocolVersion);
+        }
+
+        private static GraphoRequestPacket GameRequest(GraphoServerCommands command, params object[] parameters)
+        {
+            GraphoRequestPacket request = new GraphoRequestPacket(command);
+            foreach (object parameter in parameters)
+            {
+                switch (parameter)
+                {
+                    case string text: request.AddParameter(text); break;
+                    case long number: request.AddParameter(number); break;
+                    case int number: request.AddParameter(number); break;
+                    case bool flag: request.AddParameter(flag); break;
+                    case byte[] bytes: request.AddParameter(bytes); break;
+                    default: throw new ArgumentException(parameter.GetType().Name);
+                }
+            }
+            return request;
+        }
+
+        [Fact]
+        public void TheGamesPacketsRegisterAndLogInAUserAtTheStandIn()
+        {
+            GraphoResponsePacket registered = Send("authclient", 4, GameRequest(GraphoServerCommands.REGISTER_USER, "reader@school.example", "kissa123", "REGISTRATION_KEY_PLACEHOLDER", "SHORT_CODE_FI"));
+            Assert.True(registered.IsValid);
+            Assert.Equal(GraphoStatusCode.OK, registered.serverResult);
+            long userID = registered.GetNextParameter<long>();
+
+            GraphoResponsePacket again = Send("authclient", 4, GameRequest(GraphoServerCommands.REGISTER_USER, "reader@school.example", "koira456", "REGISTRATION_KEY_PLACEHOLDER", "SHORT_CODE_FI"));
+            Assert.Equal(GraphoStatusCode.UserAlreadyExists, again.serverResult);
+
+            GraphoResponsePacket refused = Send("authclient", 4, GameRequest(GraphoServerCommands.LOGIN_USER, "reader@school.example", "koira456", "classroom-pc", true, 1L, "Ekapeli-Alku"));
+            Assert.Equal(GraphoStatusCode.InvalidLogin, refused.serverResult);
+            Assert.False(refused.HasMoreParameters);
+
+            GraphoResponsePacket login = Send("authclient", 4, GameRequest(GraphoServerCommands.LOGIN_USER, "reader@school.example", "kissa123", "classroom-pc", true, 1L, "Ekapeli-Alku"));
+            Assert.Equal(GraphoStatusCode.OK, login.serverResult);
+            Assert.Equal(userID, login.GetNextParameter<long>());
+            login.GetNextParameter<string>();
+            string authToken = login.GetNextParameter<string>();
+
+            // The reply to LIST_LOGINS is long enough to come gzipped, dates included.
+            GraphoResponsePacket logins = Send("authclient", 4, GameRequest(GraphoServerCommands.LIST_LOGINS, authToken));
+            Assert.Equal(GraphoStatusCode.OK, logins.serverResult);
+            Assert.Equal(1, logins.GetNextParameter<int>());
+            Assert.Equal("classroom-pc", logins.GetNextParameter<string>());
+            DateTime loginDate = logins.GetNextParameter<DateTime>();
+            Assert.InRange(loginDate, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+        }
+
+        [Fact]
+        public void TheGamesPacketsCarryAGzippedLogToTheStandIn()
+        {
+            Register("reader@school.example", "kissa123");
+            Packet login = Login("reader@school.example", "kissa123");
+            login.Next<long>();
+            login.Next<string>();
+            string authToken = login.Next<string>();
+            long playerID = Send("gameclient", 3, GameRequest(GraphoServerCommands.REGISTER_PLAYER, authToken, -1L, "Pekka", 1, "", false, 0)).GetNextParameter<long>();
+            string playerToken = Send("gameclient", 3, GameRequest(GraphoServerCommands.GET_PLAYER_TOKEN, authToken, 1L)).GetNextParameter<string>();
+
+            byte[] log = Encoding.UTF8.GetBytes(new string('a', 5000));
+            GraphoResponsePacket sent = Send("logclient", 2, GameRequest(GraphoServerCommands.SEND_LOGS_V2, playerToken, playerID, 1, "Level_1.json", log));
+            Assert.Equal(GraphoStatusCode.OK, sent.serverResult);
+            Assert.Equal(log, server.LogContent(playerID, "Level_1.json"));
+
+            GraphoResponsePacket wrongVersion = Send("logclient", 1, GameRequest(GraphoServerCommands.GET_TIME));
+            Assert.Equal(GraphoStatusCode.InvalidProtocolVersion, wrongVersion.serverResult);
+        }
+
+        [Fact]
+        public void ServerSettingsFollowTheServerAddressSetting()
+        {
+            ServerSettings unchanged = new ServerSettings("https", "auth-1.example", 443, "authclient");
+            Assert.Equal("https://auth-1.example:443/authclient", unchanged.ServerURL);
+            try
+            {
+                Environment.SetEnvironmentVariable(ServerSettings.SERVER_ADDRESS_VARIABLE, server.Address);
+                ServerSettings pointed = new ServerSettings("https", "auth-1.example", 443, "authclient");
+                Assert.Equal(server.Address + "/authclient", pointed.ServerURL);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(ServerSettings.SERVER_ADDRESS_VARIABLE, null);
+            }
+        }
+
+        [Fact]
+        public void LoomRunsActionsQueuedFromOtherThreadsOnTheMainThread()
+        {
+            Engine.Reset();
+            Loom.Initialize();
+            int mainThread = Thread.CurrentThread.ManagedThreadId;
+            int ranOn = 0;
+            Thread other = Loom.RunAsync(() => Loom.QueueOnMainThread(() => ranOn = Thread.CurrentThread.ManagedThreadId));
+            other.Join();
+            Assert.Equal(0, ranOn);
+            Engine.Step();
+            Assert.Equal(mainThread, ranOn);
         }
     }
 }
