@@ -2,7 +2,6 @@ using balpha;
 using QuateVia;
 using QuateVia.adaptation;
 using QuateVia.connection;
-using QuateVia.connection.GameServer;
 using QuateVia.game.Logging;
 using QuateVia.ingame;
 using QuateVia.levels;

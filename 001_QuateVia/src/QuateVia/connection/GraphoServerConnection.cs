@@ -47,7 +47,7 @@ namespace QuateVia.connection {
         /// </summary>
         private int pendingImportantSends;
 
-        private ServerConnectionStatus status = ServerConnectionStatus.UNKNOWN;
+        private volatile ServerConnectionStatus status = ServerConnectionStatus.UNKNOWN;
 
         /// <summary>
         /// The protocol version byte that starts every packet to and from this server.
@@ -66,12 +66,6 @@ namespace QuateVia.connection {
         public bool ServerConnectionAvailable {
             get {
                 return status == ServerConnectionStatus.ONLINE;
-            }
-        }
-
-        public ServerConnectionStatus ConnectionStatus {
-            get {
-                return status;
             }
         }
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using GraphoGame.analysis.api;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 
