@@ -211,7 +211,7 @@ namespace QuateVia.Tests
             }), 10);
             Assert.True(RunFramesUntil(() => registered != null));
             Assert.Equal(GraphoStatusCode.OK, registered);
-            player.playerID = playerID;
+            player = new Player(playerID);
 
             DirectoryInfo unsynched = DataStorage.Instance.GetUnsynchedLogsDir(playerID);
             unsynched.Create();
@@ -251,6 +251,7 @@ namespace QuateVia.Tests
             Assert.True(RunFramesUntil(() => server.LicenceKeys.Count == 1));
             Engine.Step(10);
             Assert.Equal("ABCD-1234", server.LicenceKeys[0]);
+            Assert.False(LicenseScreen.LicenseCodeSet());
             Assert.True(string.IsNullOrEmpty(PlayerPrefs.GetString("LicenseKey", null)));
         }
     }
