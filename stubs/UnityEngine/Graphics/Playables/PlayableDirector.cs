@@ -7,7 +7,7 @@ namespace UnityEngine.Playables
     /// Plays a playable asset in time; nothing it drives moves. time runs from Play with
     /// Time.time (or Time.unscaledTime), held while paused. At the end of the asset the
     /// extrapolation mode decides: None stops (state Paused, time 0, stopped raised), Hold keeps
-    /// the last time, Loop wraps. The end is seen whenever time, state or duration is read.
+    /// the last time, Loop wraps. The end is seen each frame (and whenever time or state is read).
     /// </summary>
     public class PlayableDirector : Behaviour
     {
@@ -16,6 +16,7 @@ namespace UnityEngine.Playables
         private bool m_Playing;
         private double m_Time;
         private float m_Clock;
+        private bool m_TimeSet;
 
         public event Action<PlayableDirector> played;
 
@@ -58,7 +59,23 @@ namespace UnityEngine.Playables
             {
                 m_Time = value;
                 m_Clock = Clock;
+                m_TimeSet = true;
             }
+        }
+
+        /// <summary>Engine message: plays the asset when the object goes live, if set to.</summary>
+        private void Awake()
+        {
+            if (playOnAwake && playableAsset != null)
+            {
+                Play();
+            }
+        }
+
+        /// <summary>Engine message, each frame: time moves on, and the end of the asset is acted on.</summary>
+        private void Update()
+        {
+            Advance();
         }
 
         private float Clock
@@ -100,10 +117,11 @@ namespace UnityEngine.Playables
             {
                 return;
             }
-            if (!m_Playing)
+            if (!m_Playing && !m_TimeSet)
             {
                 m_Time = initialTime;
             }
+            m_TimeSet = false;
             m_Playing = true;
             m_State = PlayState.Playing;
             m_Clock = Clock;
@@ -152,6 +170,7 @@ namespace UnityEngine.Playables
             m_Playing = false;
             m_State = PlayState.Paused;
             m_Time = initialTime;
+            m_TimeSet = false;
             if (stopped != null)
             {
                 stopped(this);
