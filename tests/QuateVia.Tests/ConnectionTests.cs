@@ -1,0 +1,284 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using GameServerStandIn;
+using QuateVia.connection;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace QuateVia.Tests
+{
+    /// <summary>
+    /// The server stand-in (stubs/GameServer) answers in the packets' format from what it has been
+    /// sent. These tests speak to it over HTTP on a free port, with its own packets and with the
+    /// game's GraphoRequestPacket and GraphoResponsePacket; ConnectionTests.GameClasses.cs holds
+    /// the tests that go through the game's connection classes.
+    /// </summary>
+    public partial class ConnectionTests : IDisposable
+    {
+        private const byte AuthVersion = 4;
+        private const byte GameVersion = 3;
+        private const byte LogVersion = 2;
+
+        private readonly StandInServer server = new StandInServer();
+        private readonly HttpClient http = new HttpClient();
+        private readonly int port;
+
+        public ConnectionTests()
+        {
+            port = StandInServer.FreePort();
+            server.Start(port);
+        }
+
+        public void Dispose()
+        {
+            DisposeGameClasses();
+            server.Stop();
+            http.Dispose();
+        }
+
+        partial void DisposeGameClasses();
+
+        private Packet Call(string path, byte version, Command command, params object[] parameters)
+        {
+            Packet request = new Packet { ProtocolVersion = version, Code = (byte)command };
+            foreach (object parameter in parameters)
+            {
+                request.Add(parameter);
+            }
+            ByteArrayContent content = new ByteArrayContent(request.ToBytes());
+            HttpResponseMessage reply = http.PostAsync(server.Address + "/" + path, content).Result;
+            Assert.True(reply.IsSuccessStatusCode);
+            return Packet.Parse(reply.Content.ReadAsByteArrayAsync().Result);
+        }
+
+        private Packet Register(string email, string password)
+        {
+            return Call("authclient", AuthVersion, Command.RegisterUser, email, password, "REGISTRATION_KEY_PLACEHOLDER", "SHORT_CODE_FI");
+        }
+
+        private Packet Login(string email, string password)
+        {
+            return Call("authclient", AuthVersion, Command.LoginUser, email, password, "device", true, 1L, "Ekapeli-Alku");
+        }
+
+        [Fact]
+        public void StandInRegistersAndLogsInAUserItWasSent()
+        {
+            Packet registered = Register("reader@school.example", "kissa123");
+            Assert.Equal((byte)Status.OK, registered.Code);
+            long userID = registered.Next<long>();
+
+            Packet login = Login("reader@school.example", "kissa123");
+            Assert.Equal((byte)Status.OK, login.Code);
+            Assert.Equal(userID, login.Next<long>());
+            string refreshToken = login.Next<string>();
+            string authToken = login.Next<string>();
+            Assert.NotEqual(refreshToken, authToken);
+
+            Packet valid = Call("authclient", AuthVersion, Command.ValidatePassword, authToken, "kissa123");
+            Assert.Equal((byte)Status.OK, valid.Code);
+            Packet renewed = Call("authclient", AuthVersion, Command.GetAuthToken, refreshToken, 1L);
+            Assert.Equal((byte)Status.OK, renewed.Code);
+            Assert.NotEqual(authToken, renewed.Next<string>());
+        }
+
+        [Fact]
+        public void StandInRefusesWhatItWasNotSent()
+        {
+            Assert.Equal((byte)Status.OK, Register("reader@school.example", "kissa123").Code);
+            Assert.Equal((byte)Status.UserAlreadyExists, Register("reader@school.example", "koira456").Code);
+            Assert.Equal((byte)Status.PasswordNotGoodEnough, Register("other@school.example", "short").Code);
+            Assert.Equal((byte)Status.InvalidLogin, Register("not-an-address", "kissa123").Code);
+            Assert.Equal((byte)Status.InvalidLogin, Login("reader@school.example", "koira456").Code);
+            Assert.Equal((byte)Status.InvalidLogin, Login("nobody@school.example", "kissa123").Code);
+            Assert.Equal((byte)Status.InvalidRefreshToken, Call("authclient", AuthVersion, Command.GetAuthToken, "made-up", 1L).Code);
+            Assert.Equal((byte)Status.InvalidProtocolVersion, Call("authclient", 1, Command.GetTime).Code);
+            Assert.Equal((byte)Status.InvalidCommand, Call("logclient", LogVersion, Command.LoginUser, "a", "b").Code);
+        }
+
+        [Fact]
+        public void StandInLocksAUserAfterRepeatedBadPasswords()
+        {
+            Register("reader@school.example", "kissa123");
+            for (int i = 1; i < StandInServer.FailedLoginsBeforeLock; i++)
+            {
+                Assert.Equal((byte)Status.InvalidLogin, Login("reader@school.example", "wrong" + i).Code);
+            }
+            Assert.Equal((byte)Status.BruteForceUser, Login("reader@school.example", "wrong").Code);
+            Assert.Equal((byte)Status.BruteForceUser, Login("reader@school.example", "kissa123").Code);
+        }
+
+        [Fact]
+        public void StandInKeepsTheLogsOfAPlayerThatTheTokenCovers()
+        {
+            Register("reader@school.example", "kissa123");
+            Packet login = Login("reader@school.example", "kissa123");
+            login.Next<long>();
+            login.Next<string>();
+            string authToken = login.Next<string>();
+            Packet player = Call("gameclient", GameVersion, Command.RegisterPlayer, authToken, -1L, "Pekka", 1, "", false, 0);
+            Assert.Equal((byte)Status.OK, player.Code);
+            long playerID = player.Next<long>();
+            Packet token = Call("gameclient", GameVersion, Command.GetPlayerToken, authToken, 1L);
+            string playerToken = token.Next<string>();
+            Assert.Equal(1, token.Next<int>());
+            Assert.Equal(playerID, token.Next<long>());
+
+            byte[] log = Encoding.UTF8.GetBytes("{\"events\":[1,2,3]}");
+            Assert.Equal((byte)Status.InvalidPlayerToken, Call("logclient", LogVersion, Command.SendLogsV2, "made-up", playerID, 1, "Level_1.json", log).Code);
+            Assert.Equal((byte)Status.InvalidPlayerID, Call("logclient", LogVersion, Command.SendLogsV2, playerToken, playerID + 1, 1, "Level_1.json", log).Code);
+            Assert.Equal((byte)Status.OK, Call("logclient", LogVersion, Command.SendLogsV2, playerToken, playerID, 1, "Level_1.json", log).Code);
+            Assert.Equal(new[] { "Level_1.json" }, server.LogNames(playerID));
+            Assert.Equal(log, server.LogContent(playerID, "Level_1.json"));
+
+            Packet back = Call("logclient", LogVersion, Command.GetLogsV2, playerToken, playerID, "", 10);
+            Assert.Equal(1, back.Next<int>());
+            Assert.Equal("Level_1.json", back.Next<string>());
+            Assert.Equal(log, back.Next<byte[]>());
+
+            server.ExpireTokens();
+            Assert.Equal((byte)Status.ExpiredPlayerToken, Call("logclient", LogVersion, Command.SendLogsV2, playerToken, playerID, 1, "Level_2.json", log).Code);
+        }
+
+        [Fact]
+        public void StandInLicenceServerRefusesEveryKey()
+        {
+            FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { { "key", "ABCD-1234" } });
+            string answer = http.PostAsync(server.Address + "/activate", form).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains("<result>0</result>", answer);
+            Assert.Equal(new[] { "ABCD-1234" }, server.LicenceKeys);
+        }
+
+        [Fact]
+        public void StandInKeepsFeedbackFormsAndRefusesAnEmptyOne()
+        {
+            MultipartFormDataContent form = new MultipartFormDataContent();
+            form.Add(new StringContent("The letters are too small"), "feedback");
+            form.Add(new StringContent("teacher@school.example"), "email");
+            form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes("log line")), "log", "log.txt");
+            Assert.True(http.PostAsync(server.Address + "/feedback", form).Result.IsSuccessStatusCode);
+            Assert.Equal("The letters are too small", server.Feedback[0]["feedback"]);
+            Assert.Equal("log line", server.Feedback[0]["log"]);
+
+            MultipartFormDataContent empty = new MultipartFormDataContent();
+            empty.Add(new StringContent(""), "feedback");
+            Assert.False(http.PostAsync(server.Address + "/feedback", empty).Result.IsSuccessStatusCode);
+            Assert.Single(server.Feedback);
+        }
+
+        /// <summary>
+        /// Sends the game's own request packet as the game's connections do and reads the reply
+        /// with the game's own response packet.
+        /// </summary>
+        private GraphoResponsePacket Send(string path, int protocolVersion, GraphoRequestPacket request)
+        {
+            ByteArrayContent content = new ByteArrayContent(request.GetPacket(protocolVersion));
+            HttpResponseMessage reply = http.PostAsync(server.Address + "/" + path, content).Result;
+            Assert.True(reply.IsSuccessStatusCode);
+            return new GraphoResponsePacket(reply.Content.ReadAsByteArrayAsync().Result, request.GetCommand(), protocolVersion);
+        }
+
+        private static GraphoRequestPacket GameRequest(GraphoServerCommands command, params object[] parameters)
+        {
+            GraphoRequestPacket request = new GraphoRequestPacket(command);
+            foreach (object parameter in parameters)
+            {
+                switch (parameter)
+                {
+                    case string text: request.AddParameter(text); break;
+                    case long number: request.AddParameter(number); break;
+                    case int number: request.AddParameter(number); break;
+                    case bool flag: request.AddParameter(flag); break;
+                    case byte[] bytes: request.AddParameter(bytes); break;
+                    default: throw new ArgumentException(parameter.GetType().Name);
+                }
+            }
+            return request;
+        }
+
+        [Fact]
+        public void TheGamesPacketsRegisterAndLogInAUserAtTheStandIn()
+        {
+            GraphoResponsePacket registered = Send("authclient", 4, GameRequest(GraphoServerCommands.REGISTER_USER, "reader@school.example", "kissa123", "REGISTRATION_KEY_PLACEHOLDER", "SHORT_CODE_FI"));
+            Assert.True(registered.IsValid);
+            Assert.Equal(GraphoStatusCode.OK, registered.serverResult);
+            long userID = registered.GetNextParameter<long>();
+
+            GraphoResponsePacket again = Send("authclient", 4, GameRequest(GraphoServerCommands.REGISTER_USER, "reader@school.example", "koira456", "REGISTRATION_KEY_PLACEHOLDER", "SHORT_CODE_FI"));
+            Assert.Equal(GraphoStatusCode.UserAlreadyExists, again.serverResult);
+
+            GraphoResponsePacket refused = Send("authclient", 4, GameRequest(GraphoServerCommands.LOGIN_USER, "reader@school.example", "koira456", "classroom-pc", true, 1L, "Ekapeli-Alku"));
+            Assert.Equal(GraphoStatusCode.InvalidLogin, refused.serverResult);
+            Assert.False(refused.HasMoreParameters);
+
+            GraphoResponsePacket login = Send("authclient", 4, GameRequest(GraphoServerCommands.LOGIN_USER, "reader@school.example", "kissa123", "classroom-pc", true, 1L, "Ekapeli-Alku"));
+            Assert.Equal(GraphoStatusCode.OK, login.serverResult);
+            Assert.Equal(userID, login.GetNextParameter<long>());
+            login.GetNextParameter<string>();
+            string authToken = login.GetNextParameter<string>();
+
+            // The reply to LIST_LOGINS is long enough to come gzipped, dates included.
+            GraphoResponsePacket logins = Send("authclient", 4, GameRequest(GraphoServerCommands.LIST_LOGINS, authToken));
+            Assert.Equal(GraphoStatusCode.OK, logins.serverResult);
+            Assert.Equal(1, logins.GetNextParameter<int>());
+            Assert.Equal("classroom-pc", logins.GetNextParameter<string>());
+            DateTime loginDate = logins.GetNextParameter<DateTime>();
+            Assert.InRange(loginDate, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+        }
+
+        [Fact]
+        public void TheGamesPacketsCarryAGzippedLogToTheStandIn()
+        {
+            Register("reader@school.example", "kissa123");
+            Packet login = Login("reader@school.example", "kissa123");
+            login.Next<long>();
+            login.Next<string>();
+            string authToken = login.Next<string>();
+            long playerID = Send("gameclient", 3, GameRequest(GraphoServerCommands.REGISTER_PLAYER, authToken, -1L, "Pekka", 1, "", false, 0)).GetNextParameter<long>();
+            string playerToken = Send("gameclient", 3, GameRequest(GraphoServerCommands.GET_PLAYER_TOKEN, authToken, 1L)).GetNextParameter<string>();
+
+            byte[] log = Encoding.UTF8.GetBytes(new string('a', 5000));
+            GraphoResponsePacket sent = Send("logclient", 2, GameRequest(GraphoServerCommands.SEND_LOGS_V2, playerToken, playerID, 1, "Level_1.json", log));
+            Assert.Equal(GraphoStatusCode.OK, sent.serverResult);
+            Assert.Equal(log, server.LogContent(playerID, "Level_1.json"));
+
+            GraphoResponsePacket wrongVersion = Send("logclient", 1, GameRequest(GraphoServerCommands.GET_TIME));
+            Assert.Equal(GraphoStatusCode.InvalidProtocolVersion, wrongVersion.serverResult);
+        }
+
+        [Fact]
+        public void ServerSettingsFollowTheServerAddressSetting()
+        {
+            ServerSettings unchanged = new ServerSettings("https", "auth-1.example", 443, "authclient");
+            Assert.Equal("https://auth-1.example:443/authclient", unchanged.ServerURL);
+            try
+            {
+                Environment.SetEnvironmentVariable(ServerSettings.SERVER_ADDRESS_VARIABLE, server.Address);
+                ServerSettings pointed = new ServerSettings("https", "auth-1.example", 443, "authclient");
+                Assert.Equal(server.Address + "/authclient", pointed.ServerURL);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(ServerSettings.SERVER_ADDRESS_VARIABLE, null);
+            }
+        }
+
+        [Fact]
+        public void LoomRunsActionsQueuedFromOtherThreadsOnTheMainThread()
+        {
+            Engine.Reset();
+            Loom.Initialize();
+            int mainThread = Thread.CurrentThread.ManagedThreadId;
+            int ranOn = 0;
+            Thread other = Loom.RunAsync(() => Loom.QueueOnMainThread(() => ranOn = Thread.CurrentThread.ManagedThreadId));
+            other.Join();
+            Assert.Equal(0, ranOn);
+            Engine.Step();
+            Assert.Equal(mainThread, ranOn);
+        }
+    }
+}
