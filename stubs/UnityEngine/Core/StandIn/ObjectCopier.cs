@@ -300,6 +300,32 @@ namespace UnityEngine.StandIn
                 }
                 return list;
             }
+            IDictionary dictionary = value as IDictionary;
+            if (dictionary != null && t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Dictionary<,>))
+            {
+                Type[] args = t.GetGenericArguments();
+                IDictionary copy = (IDictionary)Activator.CreateInstance(t);
+                foreach (DictionaryEntry entry in dictionary)
+                {
+                    object key = CopyValue(entry.Key, args[0], map, depth + 1, false);
+                    if (key != null)
+                    {
+                        copy[key] = CopyValue(entry.Value, args[1], map, depth + 1, false);
+                    }
+                }
+                return copy;
+            }
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(HashSet<>))
+            {
+                Type element = t.GetGenericArguments()[0];
+                object copy = Activator.CreateInstance(t);
+                MethodInfo add = t.GetMethod("Add");
+                foreach (object item in (IEnumerable)value)
+                {
+                    add.Invoke(copy, new[] { CopyValue(item, element, map, depth + 1, false) });
+                }
+                return copy;
+            }
             if (t.Assembly == s_EngineAssembly)
             {
                 if (t.IsValueType && t.IsPrimitive == false && !HasObjectReferences(t))

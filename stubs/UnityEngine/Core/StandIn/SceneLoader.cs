@@ -163,13 +163,6 @@ namespace UnityEngine.StandIn
             if (mode == LoadSceneMode.Single)
             {
                 SceneManager.RaiseActiveSceneChanged(previousActive.Handle, scene.Handle);
-                foreach (Component c in Lifecycle.s_Components.ToArray())
-                {
-                    if (!c.m_Destroyed && c.m_GameObject.activeInHierarchy && c.IsEnabledForMessages)
-                    {
-                        MessageMethods.Send(c, "OnLevelWasLoaded", buildIndex, true);
-                    }
-                }
             }
             SceneManager.RaiseSceneLoaded(scene.Handle, mode);
         }
