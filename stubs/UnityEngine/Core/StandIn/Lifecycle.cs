@@ -13,7 +13,7 @@ namespace UnityEngine.StandIn
         private struct DelayedDestroy
         {
             public Object Target;
-            public float Time;
+            public double Time;
         }
 
         internal static readonly List<SceneData> s_Scenes = new List<SceneData>();
@@ -362,6 +362,8 @@ namespace UnityEngine.StandIn
             GameObject go = t.m_GameObject;
             bool was = go.activeInHierarchy;
             SceneData scene = t.root.m_GameObject.m_Scene;
+            RectTransform rect = t as RectTransform;
+            Vector2 sizeBefore = rect != null ? rect.RectSize() : default(Vector2);
             if (t.m_Parent != null)
             {
                 t.m_Parent.m_Children.Remove(t);
@@ -393,6 +395,14 @@ namespace UnityEngine.StandIn
             else if (was && !now)
             {
                 Deactivate(go);
+            }
+            if (rect != null)
+            {
+                Vector2 sizeAfter = rect.RectSize();
+                if (sizeAfter.x != sizeBefore.x || sizeAfter.y != sizeBefore.y)
+                {
+                    rect.DimensionsChanged(sizeAfter.x != sizeBefore.x, sizeAfter.y != sizeBefore.y);
+                }
             }
         }
 
@@ -472,7 +482,7 @@ namespace UnityEngine.StandIn
         {
             if (delay > 0f)
             {
-                s_DelayedDestroy.Add(new DelayedDestroy { Target = obj, Time = Time.time + delay });
+                s_DelayedDestroy.Add(new DelayedDestroy { Target = obj, Time = Time.TimeDouble + delay });
             }
             else if (!s_PendingDestroy.Contains(obj))
             {
@@ -485,7 +495,7 @@ namespace UnityEngine.StandIn
         {
             for (int i = s_DelayedDestroy.Count - 1; i >= 0; i--)
             {
-                if (s_DelayedDestroy[i].Time <= Time.time)
+                if (s_DelayedDestroy[i].Time <= Time.TimeDouble + 1e-6)
                 {
                     Object target = s_DelayedDestroy[i].Target;
                     s_DelayedDestroy.RemoveAt(i);

@@ -186,7 +186,7 @@ namespace UnityEngine.StandIn
 
         internal static bool IsSerialized(FieldInfo f)
         {
-            if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized)
+            if (f.IsStatic || f.IsInitOnly || f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0)
             {
                 return false;
             }
@@ -215,7 +215,7 @@ namespace UnityEngine.StandIn
             {
                 return true;
             }
-            return !t.IsAbstract && !t.IsInterface && t.IsSerializable && !IsDelegate(t)
+            return !t.IsAbstract && !t.IsInterface && IsSerializableAttributed(t) && !IsDelegate(t)
                 && !(t.IsGenericType && typeof(IDictionary).IsAssignableFrom(t));
         }
 
@@ -226,6 +226,11 @@ namespace UnityEngine.StandIn
                 return false;
             }
             return IsSerializableType(t);
+        }
+
+        private static bool IsSerializableAttributed(Type t)
+        {
+            return (t.Attributes & TypeAttributes.Serializable) != 0;
         }
 
         private static bool IsDelegate(Type t)
@@ -295,6 +300,32 @@ namespace UnityEngine.StandIn
                 }
                 return list;
             }
+            IDictionary dictionary = value as IDictionary;
+            if (dictionary != null && t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Dictionary<,>))
+            {
+                Type[] args = t.GetGenericArguments();
+                IDictionary copy = (IDictionary)Activator.CreateInstance(t);
+                foreach (DictionaryEntry entry in dictionary)
+                {
+                    object key = CopyValue(entry.Key, args[0], map, depth + 1, false);
+                    if (key != null)
+                    {
+                        copy[key] = CopyValue(entry.Value, args[1], map, depth + 1, false);
+                    }
+                }
+                return copy;
+            }
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(HashSet<>))
+            {
+                Type element = t.GetGenericArguments()[0];
+                object copy = Activator.CreateInstance(t);
+                MethodInfo add = t.GetMethod("Add");
+                foreach (object item in (IEnumerable)value)
+                {
+                    add.Invoke(copy, new[] { CopyValue(item, element, map, depth + 1, false) });
+                }
+                return copy;
+            }
             if (t.Assembly == s_EngineAssembly)
             {
                 if (t.IsValueType && t.IsPrimitive == false && !HasObjectReferences(t))
@@ -305,7 +336,7 @@ namespace UnityEngine.StandIn
                 CopyFields(value, copy, map, depth + 1);
                 return copy;
             }
-            if (t.IsSerializable && !t.IsAbstract)
+            if (IsSerializableAttributed(t) && !t.IsAbstract)
             {
                 object copy = NewInstance(t);
                 if (copy == null)
@@ -366,7 +397,7 @@ namespace UnityEngine.StandIn
                 return Activator.CreateInstance(declared);
             }
             if (!declared.IsValueType && !typeof(Object).IsAssignableFrom(declared) && !declared.IsAbstract
-                && !declared.IsInterface && declared.IsSerializable && declared.Assembly != s_EngineAssembly && !IsDelegate(declared))
+                && !declared.IsInterface && IsSerializableAttributed(declared) && declared.Assembly != s_EngineAssembly && !IsDelegate(declared))
             {
                 return NewInstance(declared);
             }

@@ -100,8 +100,8 @@ namespace UnityEngine.AI
             if (!agents.Contains(this))
             {
                 agents.Add(this);
-                NavMeshAgentDriver.Ensure();
             }
+            NavMeshAgentDriver.Ensure();
             return true;
         }
 
@@ -113,6 +113,10 @@ namespace UnityEngine.AI
 
         public bool Warp(Vector3 newPosition)
         {
+            if (!isActiveAndEnabled)
+            {
+                return false;
+            }
             ResetPath();
             transform.position = newPosition;
             return true;

@@ -13,33 +13,11 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects
-        {
-            None = 0,
-            TwoD = 1,
-            ThreeD = 2,
-            All = 3
-        }
-
-        [SerializeField] private bool m_IgnoreReversedGraphics = true;
-        [SerializeField] private BlockingObjects m_BlockingObjects = BlockingObjects.None;
 
         private Canvas m_Canvas;
 
         protected GraphicRaycaster()
         {
-        }
-
-        public bool ignoreReversedGraphics
-        {
-            get { return m_IgnoreReversedGraphics; }
-            set { m_IgnoreReversedGraphics = value; }
-        }
-
-        public BlockingObjects blockingObjects
-        {
-            get { return m_BlockingObjects; }
-            set { m_BlockingObjects = value; }
         }
 
         private Canvas canvas
@@ -59,12 +37,24 @@ namespace UnityEngine.UI
         {
             get
             {
-                if (canvas != null && canvas.renderMode == RenderMode.ScreenSpaceOverlay)
+                if (canvas != null && SortingCanvas(canvas).renderMode == RenderMode.ScreenSpaceOverlay)
                 {
-                    return canvas.sortingOrder;
+                    return SortingCanvas(canvas).sortingOrder;
                 }
                 return base.sortOrderPriority;
             }
+        }
+
+        /// <summary>The canvas whose sorting applies: the nearest one up from c that overrides sorting, else the root.</summary>
+        private static Canvas SortingCanvas(Canvas c)
+        {
+            Canvas current = c;
+            while (current != null && !current.overrideSorting && !current.isRootCanvas)
+            {
+                Transform parent = current.transform.parent;
+                current = parent != null ? parent.GetComponentInParent<Canvas>() : null;
+            }
+            return current != null ? current : c;
         }
 
         /// <summary>No camera for an overlay canvas (or a camera canvas without one), else the canvas's camera.</summary>
@@ -100,7 +90,7 @@ namespace UnityEngine.UI
             for (int depth = 0; depth < drawn.Count; depth++)
             {
                 Graphic graphic = drawn[depth];
-                if (!graphic.raycastTarget || graphic.canvasRenderer.cull)
+                if (!graphic.raycastTarget || graphic.rectTransform == null)
                 {
                     continue;
                 }
@@ -140,10 +130,9 @@ namespace UnityEngine.UI
                     screenPosition = pointerPosition,
                     index = resultAppendList.Count,
                     depth = hit.Value,
-                    sortingLayer = c.sortingLayerID,
-                    sortingOrder = c.sortingOrder,
-                    worldPosition = go.transform.position,
-                    worldNormal = -go.transform.forward
+                    sortingLayer = SortingCanvas(c).sortingLayerID,
+                    sortingOrder = SortingCanvas(c).sortingOrder,
+                    worldPosition = go.transform.position
                 };
                 resultAppendList.Add(result);
             }
