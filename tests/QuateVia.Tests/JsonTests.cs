@@ -8,7 +8,6 @@ using Xunit;
 namespace QuateVia.Tests
 {
     /// <summary>JSON that the game writes with JSONObject (the stand-in over Newtonsoft.Json) reads back.</summary>
-    [Collection("Engine")]
     public class JsonTests
     {
         public JsonTests()

@@ -10,7 +10,6 @@ namespace QuateVia.Tests
     /// The game's path-following avatar (an AIPath of the Pathfinding stand-in) walks to its
     /// target over frames at its speed.
     /// </summary>
-    [Collection("Engine")]
     public class PathfindingTests
     {
         public PathfindingTests()

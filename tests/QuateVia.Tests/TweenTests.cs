@@ -12,7 +12,6 @@ namespace QuateVia.Tests
     /// The game's tweens (the GoKitLite stand-in) run over the stand-in's frames: a component's
     /// tween moves over its time, ends on its end value and calls its completion handler.
     /// </summary>
-    [Collection("Engine")]
     public class TweenTests
     {
         public TweenTests()
