@@ -72,6 +72,33 @@ namespace QuateVia.Tests
         }
 
         [Fact]
+        public void CoinStackerFadesTheTopCoinBeforeRemovingIt()
+        {
+            var prefab = new GameObject("Coin");
+            prefab.AddComponent<SpriteRenderer>();
+            var stacker = new GameObject("Stacker").AddComponent<CoinStacker>();
+            stacker.coinPrefab = prefab;
+            stacker.CoinCount = 4;
+
+            // One stack of four; the fade takes the top coin (the last placed).
+            Transform stack = stacker.transform.GetChild(0);
+            GameObject top = stack.GetChild(stack.childCount - 1).gameObject;
+            Material material = top.GetComponent<SpriteRenderer>().material;
+            material.SetColor("_Color", Color.white);
+
+            stacker.StartCoroutine(stacker.FadeCoins(1, 0.5f));
+            Engine.RunFor(0.25f);
+            Assert.InRange(material.GetColor("_Color").a, 0.3f, 0.7f);
+            Assert.False(top == null);
+            Assert.Equal(4, stacker.CoinCount);
+
+            Engine.RunFor(0.4f);
+            Assert.Equal(0f, material.GetColor("_Color").a, 4);
+            Assert.True(top == null);
+            Assert.Equal(3, stacker.CoinCount);
+        }
+
+        [Fact]
         public void ParallaxScrollerTweensItemsToTheirShareOfTheWay()
         {
             var go = new GameObject("Parallax");
