@@ -110,7 +110,11 @@ namespace UnityEngine
                 }
             }
             string file = ResourceFiles.FindByStem(path);
-            if (type == typeof(TextAsset) || (wantsObject && file != null && Assets.FactoryFor(typeof(Object)) == null))
+            if (wantsObject && file != null)
+            {
+                type = TypeOfFile(file);
+            }
+            if (type == typeof(TextAsset))
             {
                 if (file == null)
                 {
@@ -134,6 +138,34 @@ namespace UnityEngine
                 }
             }
             return wantsObject ? null : Assets.Placeholder(type, path);
+        }
+
+        /// <summary>What Resources.Load(path) without a type makes of a file: by its extension.</summary>
+        private static Type TypeOfFile(string file)
+        {
+            string name;
+            switch (Path.GetExtension(file).ToLowerInvariant())
+            {
+                case ".png":
+                case ".jpg":
+                case ".jpeg":
+                case ".tga":
+                case ".psd":
+                case ".gif":
+                case ".bmp":
+                    name = "UnityEngine.Texture2D";
+                    break;
+                case ".wav":
+                case ".ogg":
+                case ".mp3":
+                case ".aif":
+                case ".aiff":
+                    name = "UnityEngine.AudioClip";
+                    break;
+                default:
+                    return typeof(TextAsset);
+            }
+            return TypeFinder.Find(name) ?? typeof(TextAsset);
         }
 
         public static Object[] LoadAll(string path)

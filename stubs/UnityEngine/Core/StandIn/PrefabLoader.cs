@@ -138,6 +138,10 @@ namespace UnityEngine.StandIn
                     Component c;
                     if (typeof(Transform).IsAssignableFrom(type))
                     {
+                        if (type == typeof(RectTransform) && !(go.transform is RectTransform))
+                        {
+                            Lifecycle.AddComponent(go, typeof(RectTransform));
+                        }
                         c = go.transform;
                     }
                     else
@@ -178,6 +182,11 @@ namespace UnityEngine.StandIn
 
         private static void AddRequired(GameObject go, Type type)
         {
+            if (type == typeof(RectTransform) && !(go.transform is RectTransform))
+            {
+                Lifecycle.AddComponent(go, typeof(RectTransform));
+                return;
+            }
             if (type != null && !type.IsAbstract && !typeof(Transform).IsAssignableFrom(type) && go.GetComponent(type) == null)
             {
                 Lifecycle.CreateComponent(go, type);
