@@ -77,16 +77,6 @@ namespace UnityEngine
             return m_GameObject.GetComponent(type);
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            return m_GameObject.TryGetComponent(out component);
-        }
-
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            return m_GameObject.TryGetComponent(type, out component);
-        }
-
         public Component GetComponentInChildren(Type t)
         {
             return m_GameObject.GetComponentInChildren(t);
@@ -172,26 +162,6 @@ namespace UnityEngine
             m_GameObject.GetComponentsInChildren(includeInactive, result);
         }
 
-        public Component[] GetComponentsInParent(Type t)
-        {
-            return m_GameObject.GetComponentsInParent(t);
-        }
-
-        public Component[] GetComponentsInParent(Type t, bool includeInactive)
-        {
-            return m_GameObject.GetComponentsInParent(t, includeInactive);
-        }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            return m_GameObject.GetComponentsInParent<T>();
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            return m_GameObject.GetComponentsInParent<T>(includeInactive);
-        }
-
         public void SendMessage(string methodName)
         {
             m_GameObject.SendMessage(methodName);
@@ -230,26 +200,6 @@ namespace UnityEngine
         public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
         {
             m_GameObject.SendMessageUpwards(methodName, value, options);
-        }
-
-        public void BroadcastMessage(string methodName)
-        {
-            m_GameObject.BroadcastMessage(methodName);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter)
-        {
-            m_GameObject.BroadcastMessage(methodName, parameter);
-        }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options)
-        {
-            m_GameObject.BroadcastMessage(methodName, options);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            m_GameObject.BroadcastMessage(methodName, parameter, options);
         }
 
         /// <summary>Whether the frame loop should send this component its messages now.</summary>

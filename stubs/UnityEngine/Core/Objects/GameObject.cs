@@ -181,18 +181,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
-
         public Component[] GetComponents(Type type)
         {
             List<Component> results = new List<Component>();
@@ -364,56 +352,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public Component[] GetComponentsInParent(Type type)
-        {
-            return GetComponentsInParent(type, false);
-        }
-
-        public Component[] GetComponentsInParent(Type type, bool includeInactive)
-        {
-            List<Component> results = new List<Component>();
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                GameObject go = t.m_GameObject;
-                if (includeInactive || go.activeInHierarchy)
-                {
-                    foreach (Component c in go.m_Components)
-                    {
-                        if (!c.m_Destroyed && type.IsInstanceOfType(c))
-                        {
-                            results.Add(c);
-                        }
-                    }
-                }
-            }
-            return results.ToArray();
-        }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            return GetComponentsInParent<T>(false);
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            List<T> results = new List<T>();
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                GameObject go = t.m_GameObject;
-                if (includeInactive || go.activeInHierarchy)
-                {
-                    foreach (Component c in go.m_Components)
-                    {
-                        if (!c.m_Destroyed && c is T found)
-                        {
-                            results.Add(found);
-                        }
-                    }
-                }
-            }
-            return results.ToArray();
-        }
-
         /// <summary>This object and its descendants, depth first; inactive branches only when asked.</summary>
         internal IEnumerable<GameObject> Walk(bool includeInactive)
         {
@@ -483,31 +421,6 @@ namespace UnityEngine
             for (Transform t = m_Transform; t != null; t = t.m_Parent)
             {
                 received |= MessageMethods.SendToObject(t.m_GameObject, methodName, value);
-            }
-            MessageMethods.CheckReceiver(this, methodName, received, options);
-        }
-
-        public void BroadcastMessage(string methodName)
-        {
-            BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter)
-        {
-            BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options)
-        {
-            BroadcastMessage(methodName, null, options);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            bool received = false;
-            foreach (GameObject go in new List<GameObject>(Walk(false)))
-            {
-                received |= MessageMethods.SendToObject(go, methodName, parameter);
             }
             MessageMethods.CheckReceiver(this, methodName, received, options);
         }

@@ -21,10 +21,6 @@ namespace UnityEngine
             Vertical = 1
         }
 
-        public delegate void ReapplyDrivenProperties(RectTransform driven);
-
-        public static event ReapplyDrivenProperties reapplyDrivenProperties;
-
         private Vector2 m_AnchorMin = CoreMath.V2(0.5f, 0.5f);
         private Vector2 m_AnchorMax = CoreMath.V2(0.5f, 0.5f);
         private Vector2 m_AnchoredPosition;
@@ -204,10 +200,6 @@ namespace UnityEngine
             float p = Get(m_Pivot, axis);
             Set(ref m_AnchoredPosition, axis, end ? -inset - size * (1f - p) : inset + size * p);
             Changed(before);
-        }
-
-        public void ForceUpdateRectTransforms()
-        {
         }
 
         internal void CopyRectFrom(RectTransform source)

@@ -22,8 +22,6 @@ namespace UnityEngine
 
         public bool hasChanged { get; set; } = true;
 
-        public int hierarchyCapacity { get; set; } = 64;
-
         // ---- local values ----
 
         public Vector3 localPosition
@@ -150,35 +148,14 @@ namespace UnityEngine
             return ParentToLocal(p);
         }
 
-        public Vector3 InverseTransformPoint(float x, float y, float z)
-        {
-            return InverseTransformPoint(CoreMath.V3(x, y, z));
-        }
-
         public Vector3 TransformDirection(Vector3 direction)
         {
             return CoreMath.Rotate(rotation, direction);
         }
 
-        public Vector3 TransformDirection(float x, float y, float z)
-        {
-            return TransformDirection(CoreMath.V3(x, y, z));
-        }
-
         public Vector3 InverseTransformDirection(Vector3 direction)
         {
             return CoreMath.Rotate(CoreMath.Inverse(rotation), direction);
-        }
-
-        public Vector3 InverseTransformDirection(float x, float y, float z)
-        {
-            return InverseTransformDirection(CoreMath.V3(x, y, z));
-        }
-
-        public Vector3 TransformVector(Vector3 vector)
-        {
-            Vector3 v = CoreMath.Rotate(m_LocalRotation, CoreMath.Scale(m_LocalScale, vector));
-            return m_Parent == null ? v : m_Parent.TransformVector(v);
         }
 
         public Vector3 InverseTransformVector(Vector3 vector)

@@ -12,19 +12,11 @@ namespace UnityEngine
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
-        public delegate void LowMemoryCallback();
-
         public static event LogCallback logMessageReceived;
 
         public static event LogCallback logMessageReceivedThreaded;
 
         public static event Action quitting;
-
-        public static event Func<bool> wantsToQuit;
-
-        public static event Action<bool> focusChanged;
-
-        public static event LowMemoryCallback lowMemory;
 
         public static string persistentDataPath
         {
@@ -46,11 +38,6 @@ namespace UnityEngine
             get { return Engine.DataFolder("Data/StreamingAssets"); }
         }
 
-        public static string consoleLogPath
-        {
-            get { return string.Empty; }
-        }
-
         public static RuntimePlatform platform
         {
             get { return Engine.Platform; }
@@ -70,34 +57,14 @@ namespace UnityEngine
             get { return Engine.Platform == RuntimePlatform.Android || Engine.Platform == RuntimePlatform.IPhonePlayer; }
         }
 
-        public static bool isConsolePlatform
-        {
-            get { return false; }
-        }
-
         public static bool isPlaying
         {
             get { return true; }
         }
 
-        public static bool isFocused
-        {
-            get { return Engine.s_Focused; }
-        }
-
-        public static bool isBatchMode
-        {
-            get { return false; }
-        }
-
         public static string version
         {
             get { return Engine.Version; }
-        }
-
-        public static string unityVersion
-        {
-            get { return "2019.4.40f1"; }
         }
 
         public static string productName
@@ -113,16 +80,6 @@ namespace UnityEngine
         public static string identifier
         {
             get { return Engine.Identifier; }
-        }
-
-        public static string bundleIdentifier
-        {
-            get { return Engine.Identifier; }
-        }
-
-        public static string installerName
-        {
-            get { return string.Empty; }
         }
 
         public static SystemLanguage systemLanguage
@@ -142,11 +99,6 @@ namespace UnityEngine
         public static void Quit()
         {
             Engine.RequestQuit(0);
-        }
-
-        public static void Quit(int exitCode)
-        {
-            Engine.RequestQuit(exitCode);
         }
 
         public static void OpenURL(string url)
@@ -187,18 +139,6 @@ namespace UnityEngine
             SceneManager.LoadScene(index, LoadSceneMode.Additive);
         }
 
-        [Obsolete("Use SceneManager.GetActiveScene")]
-        public static string loadedLevelName
-        {
-            get { return SceneManager.GetActiveScene().name; }
-        }
-
-        [Obsolete("Use SceneManager.GetActiveScene")]
-        public static int loadedLevel
-        {
-            get { return SceneManager.GetActiveScene().buildIndex; }
-        }
-
         // ---- for the stand-in ----
 
         internal static void RaiseLog(string message, LogType type, Exception exception)
@@ -220,44 +160,9 @@ namespace UnityEngine
             }
         }
 
-        internal static bool AskWantsToQuit()
-        {
-            Func<bool> handler = wantsToQuit;
-            if (handler == null)
-            {
-                return true;
-            }
-            foreach (Func<bool> each in handler.GetInvocationList())
-            {
-                if (!each())
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
-
         internal static void RaiseQuitting()
         {
             Action handler = quitting;
-            if (handler != null)
-            {
-                handler();
-            }
-        }
-
-        internal static void RaiseFocusChanged(bool focus)
-        {
-            Action<bool> handler = focusChanged;
-            if (handler != null)
-            {
-                handler(focus);
-            }
-        }
-
-        internal static void RaiseLowMemory()
-        {
-            LowMemoryCallback handler = lowMemory;
             if (handler != null)
             {
                 handler();
@@ -269,9 +174,6 @@ namespace UnityEngine
             logMessageReceived = null;
             logMessageReceivedThreaded = null;
             quitting = null;
-            wantsToQuit = null;
-            focusChanged = null;
-            lowMemory = null;
         }
     }
 }

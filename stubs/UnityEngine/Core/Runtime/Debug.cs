@@ -21,8 +21,6 @@ namespace UnityEngine
             get { return Engine.IsDebugBuild; }
         }
 
-        public static bool developerConsoleVisible { get; set; }
-
         public static void Log(object message)
         {
             s_Logger.Log(LogType.Log, message);
@@ -51,16 +49,6 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context)
         {
             s_Logger.Log(LogType.Warning, message, context);
-        }
-
-        public static void LogWarningFormat(string format, params object[] args)
-        {
-            s_Logger.LogFormat(LogType.Warning, format, args);
-        }
-
-        public static void LogWarningFormat(Object context, string format, params object[] args)
-        {
-            s_Logger.LogFormat(LogType.Warning, context, format, args);
         }
 
         public static void LogError(object message)
@@ -93,53 +81,6 @@ namespace UnityEngine
             s_Logger.LogException(exception, context);
         }
 
-        public static void LogAssertion(object message)
-        {
-            s_Logger.Log(LogType.Assert, message);
-        }
-
-        public static void LogAssertion(object message, Object context)
-        {
-            s_Logger.Log(LogType.Assert, message, context);
-        }
-
-        public static void LogAssertionFormat(string format, params object[] args)
-        {
-            s_Logger.LogFormat(LogType.Assert, format, args);
-        }
-
-        public static void Assert(bool condition)
-        {
-            if (!condition)
-            {
-                s_Logger.Log(LogType.Assert, "Assertion failed");
-            }
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition)
-            {
-                s_Logger.Log(LogType.Assert, message);
-            }
-        }
-
-        public static void Assert(bool condition, object message, Object context)
-        {
-            if (!condition)
-            {
-                s_Logger.Log(LogType.Assert, message, context);
-            }
-        }
-
-        public static void AssertFormat(bool condition, string format, params object[] args)
-        {
-            if (!condition)
-            {
-                s_Logger.LogFormat(LogType.Assert, format, args);
-            }
-        }
-
         public static void DrawLine(Vector3 start, Vector3 end)
         {
         }
@@ -153,30 +94,6 @@ namespace UnityEngine
         }
 
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest)
-        {
-        }
-
-        public static void Break()
-        {
-        }
-
-        public static void ClearDeveloperConsole()
         {
         }
 

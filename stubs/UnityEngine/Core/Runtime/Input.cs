@@ -10,29 +10,14 @@ namespace UnityEngine
             return StandIn.InputDriver.IsHeld(key);
         }
 
-        public static bool GetKey(string name)
-        {
-            return StandIn.InputDriver.IsHeld(StandIn.InputDriver.KeyFromName(name));
-        }
-
         public static bool GetKeyDown(KeyCode key)
         {
             return StandIn.InputDriver.WentDown(key);
         }
 
-        public static bool GetKeyDown(string name)
-        {
-            return StandIn.InputDriver.WentDown(StandIn.InputDriver.KeyFromName(name));
-        }
-
         public static bool GetKeyUp(KeyCode key)
         {
             return StandIn.InputDriver.WentUp(key);
-        }
-
-        public static bool GetKeyUp(string name)
-        {
-            return StandIn.InputDriver.WentUp(StandIn.InputDriver.KeyFromName(name));
         }
 
         public static bool GetMouseButton(int button)
@@ -50,30 +35,14 @@ namespace UnityEngine
             return StandIn.InputDriver.WentUp(KeyCode.Mouse0 + button);
         }
 
-        public static bool GetButton(string buttonName)
-        {
-            return StandIn.InputDriver.ButtonHeld(buttonName);
-        }
-
         public static bool GetButtonDown(string buttonName)
         {
             return StandIn.InputDriver.ButtonDown(buttonName);
         }
 
-        public static bool GetButtonUp(string buttonName)
-        {
-            return StandIn.InputDriver.ButtonUp(buttonName);
-        }
-
         public static float GetAxis(string axisName)
         {
             return StandIn.InputDriver.Axis(axisName);
-        }
-
-        public static float GetAxisRaw(string axisName)
-        {
-            float v = StandIn.InputDriver.Axis(axisName);
-            return v > 0f ? 1f : (v < 0f ? -1f : 0f);
         }
 
         public static void ResetInputAxes()
@@ -89,11 +58,6 @@ namespace UnityEngine
         public static Vector2 mouseScrollDelta
         {
             get { return StandIn.InputDriver.s_ScrollDelta; }
-        }
-
-        public static bool mousePresent
-        {
-            get { return true; }
         }
 
         public static bool anyKey
@@ -126,25 +90,12 @@ namespace UnityEngine
             return StandIn.InputDriver.s_Touches[index];
         }
 
-        public static bool touchSupported
-        {
-            get { return StandIn.InputDriver.TouchSupported; }
-        }
-
         public static bool multiTouchEnabled { get; set; } = true;
-
-        public static bool simulateMouseWithTouches { get; set; } = true;
 
         public static DeviceOrientation deviceOrientation
         {
             get { return StandIn.InputDriver.DeviceOrientation; }
         }
 
-        public static string compositionString
-        {
-            get { return string.Empty; }
-        }
-
-        public static Vector2 compositionCursorPos { get; set; }
     }
 }

@@ -58,17 +58,7 @@ namespace UnityEngine
             get { return (float)s_FixedTime; }
         }
 
-        public static float fixedUnscaledTime
-        {
-            get { return (float)s_FixedUnscaledTime; }
-        }
-
         public static float fixedDeltaTime { get; set; } = 0.02f;
-
-        public static float fixedUnscaledDeltaTime
-        {
-            get { return fixedDeltaTime; }
-        }
 
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
 
@@ -92,18 +82,6 @@ namespace UnityEngine
         {
             get { return (float)(s_RealtimeBase + s_FrameClock.Elapsed.TotalSeconds); }
         }
-
-        public static double realtimeSinceStartupAsDouble
-        {
-            get { return s_RealtimeBase + s_FrameClock.Elapsed.TotalSeconds; }
-        }
-
-        public static bool inFixedTimeStep
-        {
-            get { return s_InFixedStep; }
-        }
-
-        public static int captureFramerate { get; set; }
 
         /// <summary>Starts a frame: simulated time moves by the step; real time by at least the step.</summary>
         internal static void BeginFrame(float step)

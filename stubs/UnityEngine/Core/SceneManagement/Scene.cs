@@ -44,16 +44,6 @@ namespace UnityEngine.SceneManagement
             get { SceneData d = Data; return d != null && d.IsLoaded; }
         }
 
-        public bool isDirty
-        {
-            get { return false; }
-        }
-
-        public int rootCount
-        {
-            get { SceneData d = Data; return d != null ? d.Roots.Count : 0; }
-        }
-
         public bool IsValid()
         {
             return Data != null;

@@ -21,11 +21,6 @@ namespace UnityEngine.SceneManagement
             get { return Lifecycle.s_Scenes.Count; }
         }
 
-        public static int sceneCountInBuildSettings
-        {
-            get { return Engine.BuildScenes.Count; }
-        }
-
         public static Scene GetActiveScene()
         {
             return Lifecycle.s_ActiveScene.Handle;
@@ -62,18 +57,6 @@ namespace UnityEngine.SceneManagement
             foreach (SceneData s in Lifecycle.s_Scenes)
             {
                 if (s.Name == name)
-                {
-                    return s.Handle;
-                }
-            }
-            return default(Scene);
-        }
-
-        public static Scene GetSceneByBuildIndex(int buildIndex)
-        {
-            foreach (SceneData s in Lifecycle.s_Scenes)
-            {
-                if (s.BuildIndex == buildIndex)
                 {
                     return s.Handle;
                 }
@@ -126,24 +109,9 @@ namespace UnityEngine.SceneManagement
             return SceneLoader.QueueUnload(GetSceneByName(sceneName));
         }
 
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex)
-        {
-            return SceneLoader.QueueUnload(GetSceneByBuildIndex(sceneBuildIndex));
-        }
-
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             return SceneLoader.QueueUnload(scene);
-        }
-
-        public static Scene CreateScene(string sceneName)
-        {
-            return SceneLoader.CreateEmpty(sceneName);
-        }
-
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            SceneLoader.MoveToScene(go, scene);
         }
 
         // ---- for the stand-in ----

@@ -28,7 +28,6 @@
 //                                  from the file), the log, scene and quit events, QuitRequested.
 //   Engine.LogToConsole            false silences the console (logMessageReceived still fires).
 //   Engine.SendApplicationPause(b) / SendApplicationFocus(b): OnApplicationPause/OnApplicationFocus.
-//   Engine.LowMemory()             Application.lowMemory.
 // Data and files
 //   Engine.DataRoot                root of persistentDataPath (<root>/persistent), temporaryCachePath
 //                                  (<root>/cache), dataPath (<root>/Data), streamingAssetsPath
@@ -57,7 +56,6 @@ namespace UnityEngine.StandIn
         private static string s_ResourcesRoot;
         private static int s_MainThreadId = Thread.CurrentThread.ManagedThreadId;
         private static bool s_InFrame;
-        internal static bool s_Focused = true;
 
         public static float FrameDeltaTime { get; set; } = 1f / 60f;
 
@@ -336,14 +334,7 @@ namespace UnityEngine.StandIn
 
         public static void SendApplicationFocus(bool focused)
         {
-            s_Focused = focused;
             SendToEveryComponent("OnApplicationFocus", focused);
-            Application.RaiseFocusChanged(focused);
-        }
-
-        public static void LowMemory()
-        {
-            Application.RaiseLowMemory();
         }
 
         private static void SendToEveryComponent(string message, object argument)
@@ -374,7 +365,7 @@ namespace UnityEngine.StandIn
 
         private static void DoQuit()
         {
-            if (QuitRequested || !Application.AskWantsToQuit())
+            if (QuitRequested)
             {
                 return;
             }
@@ -416,7 +407,6 @@ namespace UnityEngine.StandIn
             QuitRequested = false;
             s_QuitPending = false;
             ExitCode = 0;
-            s_Focused = true;
             LogToConsole = log;
         }
     }

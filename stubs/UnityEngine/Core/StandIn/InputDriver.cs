@@ -6,9 +6,9 @@
 //       frame, up the frame after)
 //   InputDriver.PressMouse(button) / ReleaseMouse(button) / ClickMouse(button)
 //   InputDriver.SetMousePosition(Vector3), SetScrollDelta(Vector2)
-//   InputDriver.SetTouches(params Touch[])  (kept until changed), TouchSupported
+//   InputDriver.SetTouches(params Touch[])  (kept until changed)
 //   InputDriver.SetAxis(name, value)  (GetAxis; "Horizontal"/"Vertical" also follow the arrow keys)
-//   InputDriver.PressButton(name) / ReleaseButton(name) / TapButton(name)  (GetButton*: a virtual
+//   InputDriver.PressButton(name) / ReleaseButton(name) / TapButton(name)  (GetButtonDown: a virtual
 //       button; "Submit" also follows Return, "Cancel" Escape, "Fire1" the left mouse button)
 //   InputDriver.TypeText(text)  (Input.inputString for the next frame)
 //   InputDriver.DeviceOrientation
@@ -52,8 +52,6 @@ namespace UnityEngine.StandIn
         internal static string s_InputString = string.Empty;
         internal static Touch[] s_Touches = new Touch[0];
         private static string s_TypedPending = string.Empty;
-
-        public static bool TouchSupported { get; set; }
 
         public static DeviceOrientation DeviceOrientation { get; set; } = DeviceOrientation.LandscapeLeft;
 
@@ -150,7 +148,6 @@ namespace UnityEngine.StandIn
                 s_InputString = string.Empty;
                 s_TypedPending = string.Empty;
                 s_Touches = new Touch[0];
-                TouchSupported = false;
                 DeviceOrientation = DeviceOrientation.LandscapeLeft;
             }
         }
@@ -266,22 +263,10 @@ namespace UnityEngine.StandIn
             }
         }
 
-        internal static bool ButtonHeld(string name)
-        {
-            KeyCode key = ButtonKey(name);
-            return s_ButtonsHeld.Contains(name) || (key != KeyCode.None && s_Held.Contains(key));
-        }
-
         internal static bool ButtonDown(string name)
         {
             KeyCode key = ButtonKey(name);
             return s_ButtonsDown.Contains(name) || (key != KeyCode.None && s_Down.Contains(key));
-        }
-
-        internal static bool ButtonUp(string name)
-        {
-            KeyCode key = ButtonKey(name);
-            return s_ButtonsUp.Contains(name) || (key != KeyCode.None && s_Up.Contains(key));
         }
 
         internal static float Axis(string name)
@@ -321,57 +306,5 @@ namespace UnityEngine.StandIn
             }
         }
 
-        /// <summary>Input.GetKey(string): the engine's key names ("a", "space", "left shift", "[1]", …).</summary>
-        internal static KeyCode KeyFromName(string name)
-        {
-            if (string.IsNullOrEmpty(name))
-            {
-                throw new ArgumentException("Input Key named: " + name + " is unknown");
-            }
-            string n = name.ToLowerInvariant();
-            if (n.Length == 1 && n[0] >= 'a' && n[0] <= 'z')
-            {
-                return (KeyCode)n[0];
-            }
-            if (n.Length == 1 && n[0] >= '0' && n[0] <= '9')
-            {
-                return KeyCode.Alpha0 + (n[0] - '0');
-            }
-            if (n.Length == 3 && n[0] == '[' && n[2] == ']' && char.IsDigit(n[1]))
-            {
-                return KeyCode.Keypad0 + (n[1] - '0');
-            }
-            switch (n)
-            {
-                case "space": return KeyCode.Space;
-                case "return": return KeyCode.Return;
-                case "enter": return KeyCode.KeypadEnter;
-                case "escape": return KeyCode.Escape;
-                case "tab": return KeyCode.Tab;
-                case "backspace": return KeyCode.Backspace;
-                case "delete": return KeyCode.Delete;
-                case "up": return KeyCode.UpArrow;
-                case "down": return KeyCode.DownArrow;
-                case "left": return KeyCode.LeftArrow;
-                case "right": return KeyCode.RightArrow;
-                case "left shift": return KeyCode.LeftShift;
-                case "right shift": return KeyCode.RightShift;
-                case "left ctrl": return KeyCode.LeftControl;
-                case "right ctrl": return KeyCode.RightControl;
-                case "left alt": return KeyCode.LeftAlt;
-                case "right alt": return KeyCode.RightAlt;
-                case "left cmd": return KeyCode.LeftCommand;
-                case "right cmd": return KeyCode.RightCommand;
-                case "mouse 0": return KeyCode.Mouse0;
-                case "mouse 1": return KeyCode.Mouse1;
-                case "mouse 2": return KeyCode.Mouse2;
-            }
-            KeyCode parsed;
-            if (Enum.TryParse(name, true, out parsed))
-            {
-                return parsed;
-            }
-            throw new ArgumentException("Input Key named: " + name + " is unknown");
-        }
     }
 }
