@@ -23,9 +23,12 @@
 //   Engine.BuildScenes             scene names in build order (buildIndex); empty = any name loads.
 //   Engine.SceneBuilders[name]     an action that fills a scene when it loads (scenes load empty).
 // Test support
-//   Engine.Reset()                 destroys every object, clears coroutines, invokes, scenes (one
-//                                  empty scene "Main"), Time, input, the PlayerPrefs cache (read again
-//                                  from the file), the log, scene and quit events, QuitRequested.
+//   Engine.Reset()                 destroys every object (OnDisable/OnDestroy are sent), clears
+//                                  coroutines, invokes, posted actions, pending scene loads, scenes
+//                                  (one empty scene "Main"), Time, input, the PlayerPrefs cache (read
+//                                  again from the file), the Resources cache, the handlers of
+//                                  Application.logMessageReceived(Threaded)/quitting and of the
+//                                  SceneManager events, QuitRequested.
 //   Engine.LogToConsole            false silences the console (logMessageReceived still fires).
 //   Engine.SendApplicationPause(b) / SendApplicationFocus(b): OnApplicationPause/OnApplicationFocus.
 // Data and files
@@ -38,8 +41,9 @@
 //                                  UNITY_STANDIN_RESOURCES, else <program folder>/Resources.
 // Platform values: Platform (LinuxPlayer), ProductName, CompanyName, Version, Identifier,
 //   SystemLanguage, InternetReachability, IsDebugBuild.
-// Input is set through UnityEngine.StandIn.InputDriver; placeholders for missing assets through
-// UnityEngine.StandIn.Assets.
+// Input is set through UnityEngine.StandIn.InputDriver; assets that Resources.Load makes are
+// registered through UnityEngine.StandIn.Assets; prefab files are read by
+// UnityEngine.StandIn.PrefabLoader (PrefabLoader.Build makes a template from JSON in a test).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
