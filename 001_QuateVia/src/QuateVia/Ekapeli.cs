@@ -224,7 +224,7 @@ namespace QuateVia {
             // Scaled time is held near zero rather than stopped while the scene loads. It goes
             // back to TimeScale only after the load completes.
             Time.timeScale = 0.001f;
-            gameState = GameState.LoadingLevel;
+            gameState = GameState.LOADING_MODULE;
             // This frame lets the loading dialog render and the closed menus take effect before
             // the GUI stacks are reset and the load starts.
             yield return null;
@@ -238,7 +238,7 @@ namespace QuateVia {
             Time.timeScale = TimeScale;          
             InvokeSceneStarted(sceneName);
             GInput.inputEnabled = true;
-            gameState = GameState.Running;
+            gameState = GameState.RUNNING;
             if (testRobotActive) {
                 HandleRobotSceneChange();
             }

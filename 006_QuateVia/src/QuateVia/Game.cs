@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using UnityEngine.Assertions;
-using QuateVia.Logging;
 using QuateVia;
 
 namespace QuateVia
@@ -9,7 +8,7 @@ namespace QuateVia
 	[DisallowMultipleComponent]
 	public abstract class Game : MonoBehaviour
 	{
- 		protected enum GameState { NONE, INITIALIZED, RUNNING, LOADING_MODULE, EXITED };
+ 		protected enum GameState { NONE, INITIALIZED, RUNNING, LOADING_MODULE, EXITED, Starting, Initializing };
  		/// <summary>
  		/// Shared by every Game instance. Once EXITED is set, the Exited setter never changes it
  		/// back.
