@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Threading;
-using QuateVia.Callbacks;
 using QuateVia.compression;
 using QuateVia.encryption;
-using QuateVia.Exceptions;
 
 namespace QuateVia.files
 {
