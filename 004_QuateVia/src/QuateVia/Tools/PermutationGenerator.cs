@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System;
-using ValtaNix;
+using QuateVia.ValtaNix;
 
 namespace QuateVia.Tools
 {

@@ -24,7 +24,7 @@ namespace QuateVia.compression
         {
             // 65001 is the UTF-8 code page, so non-ASCII entry names keep their characters. The
             // setting is static and shared with everything else using SharpZipLib.
-            ZipConstants.DefaultCodePage = 65001;
+            ZipStrings.CodePage = 65001;
         }
 
         public ZipFileCreator()

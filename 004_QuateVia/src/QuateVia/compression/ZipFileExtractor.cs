@@ -14,7 +14,7 @@ namespace QuateVia.compression
         {
             // Same process-wide UTF-8 code page as ZipFileCreator, so names written there read
             // back intact.
-            ZipConstants.DefaultCodePage = 65001;
+            ZipStrings.CodePage = 65001;
         }
 
         public ZipFileExtractor()

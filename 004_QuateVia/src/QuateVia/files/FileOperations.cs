@@ -422,7 +422,7 @@ namespace QuateVia.files
 		public static void CheckDiskFullException(System.Exception e)
 		{
 			bool diskFullListenerIsSet = false;
-			if (e.Message.Contains("Disk full"))//System.IO.IOException was thrown because of disk full while performing file operations
+			if (e.Message.Contains("Disk full") || e.Message.Contains("No space left on device"))//System.IO.IOException was thrown because of disk full while performing file operations
 			{
 				UnityEngine.Debug.LogWarning("DISK FULL! Invoking DiskFullListener");
 				if (FileOperations.DiskFullListener != null)

@@ -3,7 +3,6 @@ using System.IO;
 using UnityEngine;
 using STA.Settings;
 
-using QuateVia.utils;
 using QuateVia.files;
 
 namespace QuateVia.files
@@ -215,7 +214,7 @@ public class LocalSettingsManager
 		{
 			bool usualResDefault = false;
 			// This default applies only until a value has been saved; a stored value always wins.
-			if (QuateVia.utils.ScreenDPI.DPI > 400f) // For high dpi screens, default to optimal res. 
+			if (ScreenDPI.DPI > 400f) // For high dpi screens, default to optimal res. 
 				usualResDefault = true;
 
 			return iniFile.GetValue("GraphicsSettings", "optimalRes", usualResDefault); 

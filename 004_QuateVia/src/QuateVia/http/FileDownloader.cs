@@ -6,7 +6,7 @@ using System.Threading;
 using QuateVia.updater;
 using QuateVia.files;
 using QuateVia.encryption;
-using Loom = GraphoGame.Loom;
+using Loom = QuateVia.Loom;
 using UnityEngine;
 
 namespace QuateVia.http {
