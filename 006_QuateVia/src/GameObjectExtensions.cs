@@ -225,12 +225,6 @@ public static class GameObjectExtensions
         return EventDispatcher.ExistsEventListener<T>(gameObject);
     }
 
-    public static void AddChild(this GameObject gameObject, GameObject o)
-    {
-        // Setting parent keeps the child's world position.
-        o.transform.parent = gameObject.transform;
-    }
-
     public static void SetEventListenersEnabled(this GameObject gameObject, bool value)
     {
         EventDispatcher eventDispatcher = gameObject.GetComponent<EventDispatcher>();
@@ -449,6 +443,46 @@ public static class GameObjectExtensions
         }
     }
 
+    /// <summary>
+    /// The active gameObject of the scenes whose name is name ignoring case, else the first whose
+    /// name contains it ignoring case; null if none.
+    /// </summary>
+    public static GameObject FindApproximate(this string name)
+    {
+        Transform[] transforms = Object.FindObjectsOfType<Transform>();
+        Transform result = FindApproximate(transforms, name, null);
+        return result != null ? result.gameObject : null;
+    }
+
+    /// <summary>
+    /// As FindApproximate(name), among the descendants of the transform, inactive ones too.
+    /// </summary>
+    public static GameObject FindApproximate(this Transform transform, string name)
+    {
+        Transform[] transforms = transform.GetComponentsInChildren<Transform>(true);
+        Transform result = FindApproximate(transforms, name, transform);
+        return result != null ? result.gameObject : null;
+    }
+
+    private static Transform FindApproximate(Transform[] transforms, string name, Transform except)
+    {
+        foreach (Transform t in transforms)
+        {
+            if (t != except && string.Equals(t.name, name, System.StringComparison.OrdinalIgnoreCase))
+            {
+                return t;
+            }
+        }
+        foreach (Transform t in transforms)
+        {
+            if (t != except && t.name.IndexOf(name, System.StringComparison.OrdinalIgnoreCase) >= 0)
+            {
+                return t;
+            }
+        }
+        return null;
+    }
+
     //Finds and returns a gameObject, creates a new one if not found.
     public static GameObject FindOrCreateGameObject(string name)
     {
@@ -460,16 +494,6 @@ public static class GameObjectExtensions
             obj = new GameObject(name);
         }
         return obj;
-    }
-
-    public static T AddOrGetComponent<T>(this GameObject gameObject) where T : Component
-    {
-        T result = gameObject.GetComponent<T>();
-        if (result == null)
-        {
-            result = gameObject.AddComponent<T>();
-        }
-        return result;
     }
 
     public static T GetComponentOnlyInChildren<T>(this GameObject gameObject) where T : Component

@@ -1,4 +1,3 @@
-using GameObjectExtension;
 using QuateVia.ingame.sectionpicking;
 using GraphoGame.scenes;
 using QuateVia.sound;

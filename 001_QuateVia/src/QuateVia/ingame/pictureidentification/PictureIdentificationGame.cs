@@ -11,7 +11,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using QuateVia.ingame.sectionpicking;
 using QuateVia.ingame.lettertracing;
-using GameObjectExtension;
 using UnityEngine.Events;
 using QuateVia.levels;
 
