@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using Localization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
