@@ -483,6 +483,23 @@ public static class GameObjectExtensions
         return null;
     }
 
+    /// <summary>
+    /// The first T of the loaded scenes, on inactive objects too when includeInactive; null if none.
+    /// </summary>
+    public static T FindObjectOfType<T>(bool includeInactive) where T : Component
+    {
+        T[] found = Object.FindObjectsOfType<T>(includeInactive);
+        return found.Length > 0 ? found[0] : null;
+    }
+
+    /// <summary>
+    /// Appends every T of the loaded scenes, on inactive objects too when includeInactive, to results.
+    /// </summary>
+    public static void FindObjectsOfType<T>(bool includeInactive, System.Collections.Generic.List<T> results) where T : Component
+    {
+        results.AddRange(Object.FindObjectsOfType<T>(includeInactive));
+    }
+
     //Finds and returns a gameObject, creates a new one if not found.
     public static GameObject FindOrCreateGameObject(string name)
     {
@@ -596,7 +613,7 @@ public static class GameObjectExtensions
         return instance;
     }
 
-	public static bool IsVisibleToPlayer(this GameObject gameObject, bool checkAlpha)
+	public static bool IsVisibleToPlayer(this GameObject gameObject, bool checkAlpha = false)
     {
         if (GameObjectExtensions.alwaysVisibleToPlayer)
         {

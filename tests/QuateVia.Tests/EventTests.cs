@@ -154,6 +154,7 @@ namespace QuateVia.Tests
         [InlineData("unclickable")]
         [InlineData("listeners disabled")]
         [InlineData("removed all")]
+        [InlineData("input off")]
         public void AClickIsNotSentWhenTheObjectIsSwitchedOff(string how)
         {
             GameObject box = Box("Box", Vector3.zero);
@@ -173,8 +174,18 @@ namespace QuateVia.Tests
                 case "removed all":
                     box.RemoveEventListeners();
                     break;
+                case "input off":
+                    GInput.inputEnabled = false;
+                    break;
             }
-            ClickMouseAt(ScreenPointOf(box));
+            try
+            {
+                ClickMouseAt(ScreenPointOf(box));
+            }
+            finally
+            {
+                GInput.inputEnabled = true;
+            }
 
             // Only clicks rest on clickability; the press itself is still reported then.
             Assert.Equal(how == "unclickable" ? new[] { "down" } : new string[0], ran);

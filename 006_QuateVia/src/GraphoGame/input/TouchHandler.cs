@@ -5,11 +5,11 @@ using UnityEngine.EventSystems;
 namespace GraphoGame.input
 {
     /// <summary>
-    /// Reads the pointers from Input every frame (the touches, else the left mouse button) and
-    /// sends each EventDispatcher that registered itself the mouse events of the pointer on it:
-    /// enter/exit/over, down, up, click (a press released over the dispatcher it started on, when
-    /// no drag came of it) and drag start/update/end (a press that moved past the dispatcher's drag
-    /// threshold, when it listens to drags).
+    /// Reads the pointers from Input every frame while GInput.inputEnabled (the touches, else the
+    /// left mouse button) and sends each EventDispatcher that registered itself the mouse events of
+    /// the pointer on it: enter/exit/over, down, up, click (a press released over the dispatcher it
+    /// started on, when no drag came of it) and drag start/update/end (a press that moved past the
+    /// dispatcher's drag threshold, when it listens to drags).
     /// The dispatcher under a pointer is found from the UI first (the EventSystem's raycasters):
     /// a UI element over the pointer takes it, and gives it to the first dispatcher on it or its
     /// parents, else to none. Otherwise the cameras cast a ray through the pointer, the one in front
@@ -120,6 +120,11 @@ namespace GraphoGame.input
 
         private void Update()
         {
+            // While the game's input is off (a modal dialog, a scene load), pointers reach no one.
+            if (!GInput.inputEnabled)
+            {
+                return;
+            }
             ReadTouches();
             for (int i = 0; i < this.frameTouches.Count; i++)
             {
