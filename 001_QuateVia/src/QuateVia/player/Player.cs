@@ -4,19 +4,17 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using System.Text;
 using System.Text.RegularExpressions;
-using Ekapeli;
+using static QuateVia.Ekapeli;
 using QuateVia.Analysis;
 using QuateVia.avatar;
-using GraphoGame.extending;
 using QuateVia.files;
 using QuateVia.game;
 using QuateVia.ValtaNix.core;
 using QuateVia.ValtaNix.serialization;
 using QuateVia.player.alerts;
-using QuateVia.player.stats.CurrentPlayerKnowledge;
+using static QuateVia.player.stats.CurrentPlayerKnowledge;
 using QuateVia.Protobuf.Player;
 using QuateVia.user;
-using PlayerManagement;
 using ProtoBuf;
 using UnityEngine;
 
@@ -301,7 +299,7 @@ namespace QuateVia.player
 				var files = logDir.GetFiles();
 				if (includeSessionLogs) return files;
 				
-				var levelFilePrefix = Logging.GameLogType.Level.ToString();
+				var levelFilePrefix = game.Logging.GameLogType.Level.ToString();
 				var levelFiles = new List<FileInfo>();
 				if (files != null && files.Length > 0)
 				{
@@ -1068,7 +1066,7 @@ namespace QuateVia.player
 										{
 											foreach (FileInfo file in logFiles)
 											{
-												Logging.GameLog.ChangePlayerID(file, oldPlayerID, newPlayerID, oldResearchCode,
+												game.Logging.GameLog.ChangePlayerID(file, oldPlayerID, newPlayerID, oldResearchCode,
 													newResearchCode);
 											}
 										}
@@ -1099,7 +1097,7 @@ namespace QuateVia.player
 										AnalysisData currentAnalysisData = AnalysisData.LoadFromFile(baseFile);
 										currentAnalysisData.PlayerID = newPlayerID;
 										FileOperations.WriteBinaryFileAuto(currentAnalysisData.Serialize(), baseFile,
-											FileFlags.DontConcatenate);
+											FileOperations.DefaultFileFlags);
 										break;
 									case "avatarsettings.proto":
 										PlayerAvatarSettings avatarSettings = PlayerAvatarSettings.LoadFromFile(baseFile);

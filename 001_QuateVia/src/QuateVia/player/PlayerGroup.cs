@@ -220,7 +220,7 @@ namespace QuateVia.player{
             FileInfo groupFile = GetFileName();
             byte[] bytes = Serialize();
 
-            FileOperations.WriteBinaryFileAuto(bytes, groupFile, FileFlags.BACKUP | FileFlags.SECONDARYSTORAGE);
+            FileOperations.WriteBinaryFileAuto(bytes, groupFile, FileOperations.DefaultFileFlags);
 
             ErrorLog.LogWithoutConsole("PlayerGroup file saved to "+groupFile.FullName);
         }
@@ -308,7 +308,7 @@ namespace QuateVia.player{
                 proto.playerIDs.Remove(oldID);
                 proto.playerIDs.Add(newID);
                 byte[] bytes = ProtoSerializer.SerializeProtoObject(proto);
-                FileOperations.WriteBinaryFileAuto(bytes, file, FileFlags.BACKUP | FileFlags.SECONDARYSTORAGE);
+                FileOperations.WriteBinaryFileAuto(bytes, file, FileOperations.DefaultFileFlags);
             }
         }
 

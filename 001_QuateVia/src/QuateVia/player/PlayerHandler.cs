@@ -61,7 +61,7 @@ namespace QuateVia.player
                 }
                 Loom.QueueOnMainThread(() => {
                     Analytics.SetUserId(prefix+"_" + value.playerID);
-                    Analytics.SetUserGender(value.gender == Player.Gender.Male ? Gender.Male : Gender.Female);
+                    Analytics.SetUserGender(value.gender == Gender.boy ? UnityEngine.Analytics.Gender.Male : UnityEngine.Analytics.Gender.Female);
                 });
                 // Session times restart on every assignment, even if the same player is assigned
                 // again.
@@ -482,7 +482,7 @@ namespace QuateVia.player
 
                 // Lower is also the value returned when the setting is missing. So both an unset
                 // case and an explicit Lower are replaced by the game's default letter case.
-                if(player.progress.GetSetting(ProgressID.letterCase, ItemCase.Lower) == ItemCase.Lower)
+                if(player.progress.GetSetting(ProgressID.letterCase, ItemCase.LowerCase) == ItemCase.LowerCase)
                 {
                     //Load default case setting.
                     player.progress.SetSetting(ProgressID.letterCase, QuateVia.game.GameSettings.textSettings.letterCase);
@@ -537,7 +537,7 @@ namespace QuateVia.player
                                     archiveGroup.SaveToFile();
                                 }
 
-                                if (player.progress.GetSetting(ProgressID.letterCase, ItemCase.Lower) == ItemCase.Lower)
+                                if (player.progress.GetSetting(ProgressID.letterCase, ItemCase.LowerCase) == ItemCase.LowerCase)
                                 {
                                     //Load default case setting.
                                     player.progress.SetSetting(ProgressID.letterCase, QuateVia.game.GameSettings.textSettings.letterCase);
@@ -746,7 +746,7 @@ namespace QuateVia.player
             }
             FileInfo playerFile = GetPlayerFile(player.playerID);
             
-            FileOperations.WriteBinaryFileAuto(player.Serialize(), playerFile, FileFlags.UseBackups | FileFlags.BufferAndCache);
+            FileOperations.WriteBinaryFileAuto(player.Serialize(), playerFile, FileOperations.DefaultFileFlags);
         }
 
         public static void LoadPlayerLogsFromServer(Player player, BoolDelegate logDownloadUpdate, BoolDelegate callback)

@@ -463,9 +463,9 @@ namespace QuateVia.player {
         }
 
         public ItemCase GetLetterCase() {
-            ItemCase itemCase = GetSetting(ProgressID.letterCase, ItemCase.Unset);
+            ItemCase itemCase = GetSetting(ProgressID.letterCase, ItemCase.Undefined);
 
-            if (itemCase != ItemCase.Unset)
+            if (itemCase != ItemCase.Undefined)
                 return itemCase;
 
             // The first read copies the game-wide letter case and persists it, so later changes to

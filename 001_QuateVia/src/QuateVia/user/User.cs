@@ -152,7 +152,7 @@ namespace QuateVia.user
         /// </summary>
         public byte[] Serialize()
         {
-            return GraphoTools.serialization.ProtoSerializer.SerializeProtoObject<ProtoUser>(protoData);
+            return ValtaNix.serialization.ProtoSerializer.SerializeProtoObject<ProtoUser>(protoData);
         }
 
         public void UserLoggedOut()

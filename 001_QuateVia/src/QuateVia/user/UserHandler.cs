@@ -181,7 +181,7 @@ namespace QuateVia.user
 				protoSave.users.Add(user);
 			}
 			byte[] bytes = QuateVia.ValtaNix.serialization.ProtoSerializer.SerializeProtoObject<ProtoUsersSave>(protoSave);
-			FileOperations.WriteBinaryFileAuto(bytes, usersFile, FileFlags.SYNC | FileFlags.OVERWRITE);
+			FileOperations.WriteBinaryFileAuto(bytes, usersFile, FileOperations.DefaultFileFlags);
 			Debug.Log("Users file saved to " + usersFile.FullName);
 		}
 
