@@ -1,5 +1,4 @@
 using Quatevia.debug;
-using Quatevia.logging;
 using QuateVia;
 using QuateVia.adaptation;
 using QuateVia.Analysis;

@@ -1,4 +1,4 @@
-using BaseTrialGame;
+using static QuateVia.ingame.BaseTrialGame;
 
 namespace QuateVia.ingame
 {
