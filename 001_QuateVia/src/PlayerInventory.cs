@@ -96,15 +96,15 @@ public class PlayerInventory : IGraphoSerializable {
 
                 QuateVia.player.PlayerHandler.CurrentPlayer.progress.AddToList<TutorialKey>(QuateVia.player.ProgressID.playerTutorial,
                     TutorialKey.FirstUsableAcquired,
-                    shouldMarkProgressSafe: true);
+                    unique: true);
             } else if (card.cardCategory == CardCategory.WEARABLE) {
                 QuateVia.player.PlayerHandler.CurrentPlayer.progress.AddToList<TutorialKey>(QuateVia.player.ProgressID.playerTutorial,
                     TutorialKey.FirstWearableAcquired,
-                    shouldMarkProgressSafe: true);
+                    unique: true);
             } else if (card.cardCategory == CardCategory.PETS) {
                 QuateVia.player.PlayerHandler.CurrentPlayer.progress.AddToList<TutorialKey>(QuateVia.player.ProgressID.playerTutorial,
                     TutorialKey.FirstPetAcquired,
-                    shouldMarkProgressSafe: true);
+                    unique: true);
             }
         }
     }

@@ -15,7 +15,7 @@ public class PlayerManagerButton : MonoBehaviour
 			{
 				switch (result)
 				{
-					case PasswordChecker.PasswordResult.Success:
+					case PasswordChecker.PasswordResult.OK:
 						// Lets the player manager skip asking again. Any other result leaves the
 						// menu closed.
 						PlayerManager.PasswordVerifiedPriorEntering = true;

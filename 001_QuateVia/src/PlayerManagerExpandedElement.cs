@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using QuateVia.player.stats;
 using QuateVia.player.alerts;
-using QuateVia.player.progress;
 using Prime31.GoKitLite;
 
 
@@ -111,7 +110,7 @@ public class PlayerManagerExpandedElement : PlayerManagerElement
 		private GraphData graph;
 		private float height;
 
-		public GraphRow(string prefabName, GraphData graph, float height) : base(prefabName)
+		public GraphRow(string prefabName, GraphData graph, float height = 1f) : base(prefabName)
 		{
 			this.graph = graph;
 			this.height = height;

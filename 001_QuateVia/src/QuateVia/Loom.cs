@@ -14,6 +14,8 @@ namespace QuateVia {
 
         private static readonly List<Action> queued = new List<Action>();
 
+        private static readonly List<KeyValuePair<DateTime, Action>> delayed = new List<KeyValuePair<DateTime, Action>>();
+
         private readonly List<Action> running = new List<Action>();
 
         public static Loom Current {
@@ -46,6 +48,16 @@ namespace QuateVia {
         }
 
         /// <summary>
+        /// The action runs in the first Update of the main thread once the delay has passed
+        /// (measured in real time, so it can be queued from any thread).
+        /// </summary>
+        public static void QueueOnMainThread(Action action, float delaySeconds) {
+            lock (queued) {
+                delayed.Add(new KeyValuePair<DateTime, Action>(DateTime.UtcNow.AddSeconds(delaySeconds), action));
+            }
+        }
+
+        /// <summary>
         /// Runs the action on a new background thread, which is returned already started.
         /// </summary>
         public static Thread RunAsync(Action action) {
@@ -59,6 +71,14 @@ namespace QuateVia {
             lock (queued) {
                 running.AddRange(queued);
                 queued.Clear();
+                DateTime now = DateTime.UtcNow;
+                for (int i = 0; i < delayed.Count; i++) {
+                    if (delayed[i].Key <= now) {
+                        running.Add(delayed[i].Value);
+                        delayed.RemoveAt(i);
+                        i--;
+                    }
+                }
             }
             // The actions run outside the lock, so an action may queue more; those run in the
             // next Update.

@@ -1,6 +1,11 @@
+using QuateVia.Analysis;
+using QuateVia.files;
 using QuateVia.player;
+using QuateVia.Protobuf.User;
 using QuateVia.user;
+using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 
 namespace QuateVia.connection {
@@ -8,9 +13,17 @@ namespace QuateVia.connection {
     /// Connection to the game server: players, their game data and the player tokens that log
     /// sends carry.
     /// </summary>
-    public class GameServer : GraphoServerConnection {
+    public class GameServer : GraphoServerConnection.ILogServer {
 
         private static GameServer connection;
+
+        /// <summary>
+        /// Byte budget per minilog upload batch: 1024 * 200 = 204,800 bytes.
+        /// </summary>
+        private const int MINILOG_BATCH_BYTES = 1024 * 200;
+
+        private const string ANALYSIS_DATA_FILE = "analysisdata";
+        private const string AVATAR_SETTINGS_FILE = "avatarsettings.proto";
 
         protected override int ProtocolVersion {
             get {
@@ -121,6 +134,301 @@ namespace QuateVia.connection {
         }
 
         /// <summary>
+        /// Sends the player's profile and game data: [auth token, player ID, force, the server
+        /// data version and time stamp that the local data builds on, local points, then the
+        /// player, progress, analysis data and avatar settings, each serialized or null when not
+        /// loaded]. Both OK and GameStateConflict answer with the server's [data version, time
+        /// stamp, points]; after OK they become the player's known server data. The callback runs
+        /// on the worker thread.
+        /// </summary>
+        public void SetGameState(Player player, SetGameStateCallback callback, bool force = false) {
+            User user = UserHandler.Instance.CurrentUser;
+            int localDataVersion = player.CurrentKnownServerDataVersion;
+            DateTime localDataTimeStamp = player.CurrentKnownServerDataTimeStamp;
+            long localGraphoPoints = player.LocalGraphoPoints;
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.SET_GAME_STATE);
+            packet.AddParameter(user.AuthToken);
+            packet.AddParameter(player.playerID);
+            packet.AddParameter(force);
+            packet.AddParameter(localDataVersion);
+            packet.AddParameter(localDataTimeStamp);
+            packet.AddParameter(localGraphoPoints);
+            packet.AddParameter(player.Serialize());
+            packet.AddParameter(player.progress != null ? player.progress.Serialize() : null);
+            packet.AddParameter(player.analysisData != null ? player.analysisData.Serialize() : null);
+            packet.AddParameter(player.avatarSettings != null ? player.avatarSettings.Serialize() : null);
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                GraphoStatusCode result = response == null || serverResult == default(GraphoStatusCode) ? GraphoStatusCode.NoConnection : serverResult;
+                int serverDataVersion = 0;
+                DateTime serverDataTimeStamp = DateTime.MinValue;
+                long serverGraphoPoints = 0;
+                if (result == GraphoStatusCode.OK || result == GraphoStatusCode.GameStateConflict) {
+                    serverDataVersion = response.GetNextParameter<int>();
+                    serverDataTimeStamp = response.GetNextParameter<DateTime>();
+                    serverGraphoPoints = response.GetNextParameter<long>();
+                }
+                if (result == GraphoStatusCode.OK) {
+                    player.CurrentKnownServerDataVersion = serverDataVersion;
+                    player.CurrentKnownServerDataTimeStamp = serverDataTimeStamp;
+                    player.ServerGraphoPoints = serverGraphoPoints;
+                }
+                if (callback != null) {
+                    callback(result, player, localDataVersion, localDataTimeStamp, localGraphoPoints, serverDataVersion, serverDataTimeStamp, serverGraphoPoints);
+                }
+            }, 30f, 1, true);
+        }
+
+        /// <summary>
+        /// Downloads the player's game data: [auth token, player ID] is answered with [data
+        /// version, time stamp, points, then the player, progress, analysis data and avatar
+        /// settings, each serialized or null]. The data is written over the local files and loaded
+        /// into the player. The callback runs on the main thread.
+        /// </summary>
+        public void GetGameState(Player player, GetGameStateCallback callback) {
+            User user = UserHandler.Instance.CurrentUser;
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.GET_GAME_STATE);
+            packet.AddParameter(user.AuthToken);
+            packet.AddParameter(player.playerID);
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                GraphoStatusCode result = response == null || serverResult == default(GraphoStatusCode) ? GraphoStatusCode.NoConnection : serverResult;
+                if (result != GraphoStatusCode.OK) {
+                    Debug.Log("Could not get game state of player " + player.playerID + ": " + result);
+                    Loom.QueueOnMainThread(() => callback(result, player));
+                    return;
+                }
+                int serverDataVersion = response.GetNextParameter<int>();
+                DateTime serverDataTimeStamp = response.GetNextParameter<DateTime>();
+                long serverGraphoPoints = response.GetNextParameter<long>();
+                byte[] playerData = response.GetNextParameter<byte[]>();
+                byte[] progressData = response.GetNextParameter<byte[]>();
+                byte[] analysisData = response.GetNextParameter<byte[]>();
+                byte[] avatarData = response.GetNextParameter<byte[]>();
+                Loom.QueueOnMainThread(() => {
+                    try {
+                        long playerID = player.playerID;
+                        if (playerData != null && playerData.Length > 0) {
+                            player.Deserialize(playerData);
+                        }
+                        WriteGameFile(playerID, PlayerProgress.PROGRESS_FILE_NAME, progressData);
+                        WriteGameFile(playerID, ANALYSIS_DATA_FILE, analysisData);
+                        WriteGameFile(playerID, AVATAR_SETTINGS_FILE, avatarData);
+                        player.CurrentKnownServerDataVersion = serverDataVersion;
+                        player.CurrentKnownServerDataTimeStamp = serverDataTimeStamp;
+                        player.LoadedServerDataTimeStamp = serverDataTimeStamp;
+                        player.ServerGraphoPoints = serverGraphoPoints;
+                        player.LocalGraphoPoints = serverGraphoPoints;
+                        PlayerHandler.SavePlayerToDisk(player);
+                        player.LoadLocalData();
+                        callback(GraphoStatusCode.OK, player);
+                    } catch (Exception e) {
+                        Debug.LogException(e);
+                        callback(GraphoStatusCode.UnknownFailure, player);
+                    }
+                });
+            }, 60f, 1, false);
+        }
+
+        private static void WriteGameFile(long playerID, string fileName, byte[] data) {
+            if (data == null || data.Length == 0) {
+                return;
+            }
+            FileOperations.WriteBinaryFileAuto(data, DataStorage.Instance.GetPlayerGameFile(playerID, fileName), FileOperations.DefaultFileFlags);
+        }
+
+        /// <summary>
+        /// Sends the player's unsynched minilogs with the player token; a token without rights
+        /// for the player is fetched again first. Sent files move to the synched folder.
+        /// </summary>
+        public void SendMinilogs(Player player, SendLogsCallback callback) {
+            User user = UserHandler.Instance.CurrentUser;
+            if (user.playerToken == null || !user.playerToken.HasRightsForPlayer(player.playerID)) {
+                GetPlayerToken(user, (GraphoStatusCode result, User callbackUser) => {
+                    if (result == GraphoStatusCode.OK && callbackUser.playerToken.HasRightsForPlayer(player.playerID)) {
+                        SendMinilogs(player, callback);
+                    } else if (callback != null) {
+                        Loom.QueueOnMainThread(() => callback(result == GraphoStatusCode.OK ? GraphoStatusCode.InvalidPlayerToken : result, callbackUser, player));
+                    }
+                });
+                return;
+            }
+            HashSet<FileInfo> files = new HashSet<FileInfo>();
+            player.MiniLogs.GetUnsynchedMiniLogFiles(files);
+            SendLogs(GraphoServerCommands.SEND_MINILOGS, files, callback, player, MiniLogs.UNSYNCHED_MINILOGS_DIR, MiniLogs.SYNCHED_MINILOGS_DIR, false, user, user.playerToken, MINILOG_BATCH_BYTES);
+        }
+
+        /// <summary>
+        /// Downloads the player's minilogs after the cursor into the synched minilogs folder and
+        /// loads the new ones into the player's minilogs.
+        /// </summary>
+        public override void GetLogs(Player player, string cursor, GetLogsCallback callback, BoolDelegate logDownloadUpdate = null) {
+            var dir = DataStorage.Instance.GetPlayerGameDir(player.playerID, MiniLogs.SYNCHED_MINILOGS_DIR);
+            var downloadedLogs = new List<FileInfo>();
+            GetLogsInternal(player, downloadedLogs, cursor, (GraphoStatusCode result, Player p, string nextCursor) => {
+                if (result == GraphoStatusCode.OK && downloadedLogs.Count > 0) {
+                    p.MiniLogs.NewLogsLoaded(downloadedLogs);
+                }
+                callback(result, p, nextCursor);
+            }, logDownloadUpdate, 400, GraphoServerCommands.GET_MINILOGS, false, dir, UserHandler.Instance.CurrentUser.playerToken, 0, 100);
+        }
+
+        /// <summary>
+        /// Asks the server whether a research code is valid for this game: [auth token, game ID,
+        /// code]. The callback gets the server's answer on the worker thread.
+        /// </summary>
+        public void ValidatePlayerCode(User user, string playerCode, StatusCallback callback) {
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.VALIDATE_PLAYER_CODE);
+            packet.AddParameter(user.AuthToken);
+            packet.AddParameter((long)config.gameID);
+            packet.AddParameter(playerCode);
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                callback(response == null || serverResult == default(GraphoStatusCode) ? GraphoStatusCode.NoConnection : serverResult);
+            }, 20f, 0, false);
+        }
+
+        /// <summary>
+        /// Fetches the current user's player groups and their players: [auth token, game ID] is
+        /// answered with [status byte, group count, then per group its ID, name, shared flag,
+        /// player count and player IDs]. The groups become the user's groups and are saved; the
+        /// players are the loaded or new local players of those IDs, whose profiles
+        /// UpdatePlayerProfiles then fetches. The callback runs on the main thread.
+        /// </summary>
+        public void GetGroupsAndPlayers(GetGroupsAndPlayersCallback callback) {
+            User user = UserHandler.Instance.CurrentUser;
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.GET_PLAYERGROUPS_AND_PLAYERS);
+            packet.AddParameter(user.AuthToken);
+            packet.AddParameter((long)config.gameID);
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                GraphoStatusCode result = response == null || serverResult == default(GraphoStatusCode) ? GraphoStatusCode.NoConnection : serverResult;
+                if (result != GraphoStatusCode.OK) {
+                    Loom.QueueOnMainThread(() => callback(result, 0, null, null));
+                    return;
+                }
+                byte statusByte = response.GetNextParameter<byte>();
+                int groupCount = response.GetNextParameter<int>();
+                var groups = new List<KeyValuePair<ProtoPlayerGroupRights, List<long>>>(groupCount);
+                var groupNames = new List<string>(groupCount);
+                var sharedGroups = new List<bool>(groupCount);
+                for (int i = 0; i < groupCount; i++) {
+                    var rights = new ProtoPlayerGroupRights();
+                    rights.userID = user.UserID;
+                    rights.groupID = response.GetNextParameter<long>();
+                    groupNames.Add(response.GetNextParameter<string>());
+                    sharedGroups.Add(response.GetNextParameter<bool>());
+                    int playerCount = response.GetNextParameter<int>();
+                    var playerIDs = new List<long>(playerCount);
+                    for (int j = 0; j < playerCount; j++) {
+                        playerIDs.Add(response.GetNextParameter<long>());
+                    }
+                    groups.Add(new KeyValuePair<ProtoPlayerGroupRights, List<long>>(rights, playerIDs));
+                }
+                Loom.QueueOnMainThread(() => {
+                    var players = new List<Player>();
+                    var allRights = new List<ProtoPlayerGroupRights>(groups.Count);
+                    foreach (var entry in groups) {
+                        allRights.Add(entry.Key);
+                    }
+                    user.playerGroupRights = allRights;
+                    user.PlayerGroupNames = groupNames;
+                    for (int i = 0; i < groups.Count; i++) {
+                        PlayerGroup group = user.LoadPlayerGroup(groups[i].Key.groupID);
+                        if (group == null) {
+                            group = user.CreatePlayerGroup(groups[i].Key.groupID, groupNames[i]);
+                        }
+                        group.groupName = groupNames[i];
+                        group.isShared = sharedGroups[i];
+                        foreach (long playerID in groups[i].Value) {
+                            Player player = PlayerHandler.LoadPlayer(playerID);
+                            if (player == null) {
+                                player = new Player(playerID);
+                                PlayerHandler.CachePlayer(player);
+                            }
+                            group.AddPlayer(player);
+                            if (!players.Contains(player)) {
+                                players.Add(player);
+                            }
+                        }
+                        group.SaveToFile();
+                    }
+                    callback(GraphoStatusCode.OK, statusByte, players, groupNames);
+                });
+            }, 30f, 1, false);
+        }
+
+        /// <summary>
+        /// Fetches the profiles of the players: [auth token, count, player IDs] is answered with
+        /// [count, then each serialized player]. Each profile is loaded into the player of that
+        /// ID (a new one when none is given or loaded) and saved. The callback runs on the main
+        /// thread with the updated players.
+        /// </summary>
+        public void UpdatePlayerProfiles(List<Player> players, UpdatePlayerProfilesCallback callback) {
+            User user = UserHandler.Instance.CurrentUser;
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.GET_PLAYER_PROFILES);
+            packet.AddParameter(user.AuthToken);
+            packet.AddParameter(players.Count);
+            foreach (Player player in players) {
+                packet.AddParameter(player.playerID);
+            }
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                GraphoStatusCode result = response == null || serverResult == default(GraphoStatusCode) ? GraphoStatusCode.NoConnection : serverResult;
+                if (result != GraphoStatusCode.OK) {
+                    Loom.QueueOnMainThread(() => callback(result, null));
+                    return;
+                }
+                int count = response.GetNextParameter<int>();
+                var profiles = new List<byte[]>(count);
+                for (int i = 0; i < count; i++) {
+                    profiles.Add(response.GetNextParameter<byte[]>());
+                }
+                Loom.QueueOnMainThread(() => {
+                    var updatedPlayers = new List<Player>(count);
+                    foreach (byte[] profile in profiles) {
+                        Player loaded = new Player();
+                        loaded.Deserialize(profile);
+                        Player player = players.Find(p => p.playerID == loaded.playerID) ?? PlayerHandler.LoadPlayer(loaded.playerID);
+                        if (player == null) {
+                            player = loaded;
+                        } else if (player != loaded) {
+                            player.Deserialize(profile);
+                        }
+                        player.ProfileLoadedFromServerTimeStamp = DateTime.UtcNow;
+                        PlayerHandler.CachePlayer(player);
+                        PlayerHandler.SavePlayerToDisk(player);
+                        updatedPlayers.Add(player);
+                    }
+                    user.lastPlayerProfileUpdateOnServer = DateTime.UtcNow;
+                    callback(GraphoStatusCode.OK, updatedPlayers);
+                });
+            }, 60f, 1, false);
+        }
+
+        /// <summary>
+        /// Fetches the user's settings stored for this game: [auth token, game ID] is answered with
+        /// [settings bytes]. The callback runs on the worker thread.
+        /// </summary>
+        public void getUserSettings(User user, UserSettingsCallback callback) {
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.GET_GAME_SETTINGS);
+            packet.AddParameter(user.AuthToken);
+            packet.AddParameter((long)config.gameID);
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                GraphoStatusCode result = response == null || serverResult == default(GraphoStatusCode) ? GraphoStatusCode.NoConnection : serverResult;
+                callback(result, result == GraphoStatusCode.OK ? response.GetNextParameter<byte[]>() : null);
+            }, 20f, 0, false);
+        }
+
+        /// <summary>
+        /// Stores the user's settings for this game: [auth token, game ID, settings bytes].
+        /// </summary>
+        public void setUserSettings(User user, byte[] data, StatusCallback callback) {
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.SET_GAME_SETTINGS);
+            packet.AddParameter(user.AuthToken);
+            packet.AddParameter((long)config.gameID);
+            packet.AddParameter(data);
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                callback(response == null || serverResult == default(GraphoStatusCode) ? GraphoStatusCode.NoConnection : serverResult);
+            }, 20f, 1, true);
+        }
+
+        /// <summary>
         /// Only clears the static instance, so hasInstance and ConnectionAvailable turn false.
         /// </summary>
         public override void ShutDown() {
@@ -130,5 +438,17 @@ namespace QuateVia.connection {
         public delegate void GetPlayerTokenCallback(GraphoStatusCode result, User user);
 
         public delegate void RegisterPlayerCallback(GraphoStatusCode result, Player player, long oldPlayerID, long newPlayerID);
+
+        public delegate void SetGameStateCallback(GraphoStatusCode result, Player player, int localDataVersion, DateTime localDataTimeStamp, long localGraphoPoints, int serverDataVersion, DateTime serverDataTimeStamp, long serverGraphoPoints);
+
+        public delegate void GetGameStateCallback(GraphoStatusCode result, Player player);
+
+        public delegate void StatusCallback(GraphoStatusCode result);
+
+        public delegate void GetGroupsAndPlayersCallback(GraphoStatusCode result, byte statusByte, List<Player> players, List<string> groupNames);
+
+        public delegate void UpdatePlayerProfilesCallback(GraphoStatusCode result, List<Player> updatedPlayers);
+
+        public delegate void UserSettingsCallback(GraphoStatusCode result, byte[] data);
     }
 }

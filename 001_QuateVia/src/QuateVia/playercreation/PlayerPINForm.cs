@@ -50,7 +50,7 @@ namespace QuateVia.playercreation {
 		void Start() {
 			creationForm = GameObject.FindObjectOfType<BasePlayerCreationForm>();
 			// The form is only used when PINs are set per machine; otherwise it hides itself.
-			if (game.GameSettings.playerCreation.PinSettingType != GameSessionData.PlayerPinSettingType.PerMachine) {
+			if (game.GameSettings.playerCreation.PinSettingType != player.PINType.Default) {
 				gameObject.SetActive(false);
 			}
 		}

@@ -303,7 +303,7 @@ namespace QuateVia.playerselector
 
 		private void HandleGroupFetchError(User user, GraphoStatusCode groupsResult, int tryCount)
 		{
-			if (groupsResult == GraphoStatusCode.NoServer)
+			if (groupsResult == GraphoStatusCode.NoConnection)
 			{
 				Debug.Log("No server connection");
 				RetryUpdatePlayerGroupsFromServer(user, tryCount);
@@ -422,7 +422,7 @@ namespace QuateVia.playerselector
 								Debug.Log("Invalid refresh token, logging out");
 								Ekapeli.EkapeliInstance.ActivateModule(SceneName.loginScene);
 							}
-							else if(result == GraphoStatusCode.NoServer)
+							else if(result == GraphoStatusCode.NoConnection)
 							{
 								loadingStatus = LoadingStatus.FailedFromServer;
 								// Only NoServer retries, with a growing wait. Other errors stop

@@ -268,7 +268,7 @@ namespace QuateVia.user
         internal void SaveAutoLogin(User user)
         {
 			ProtoUserAutoLogin autoLogin = new ProtoUserAutoLogin();
-			autoLogin.gameID = LaunchConfig.Instance.gameID;
+			autoLogin.gameID = (long)LaunchConfig.Instance.gameID;
 			autoLogin.userID = user.UserID;
 			this.autoLoginManager.SaveAutoLogin(autoLogin);
 		}

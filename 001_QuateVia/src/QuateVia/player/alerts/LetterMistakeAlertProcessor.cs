@@ -80,11 +80,11 @@ public class LetterMistakeAlertProcessor : IProcessPlayerData
 
         if (letterPerfUpperCaseTemp.Count > 0)
         {
-            ProcessTrial(ItemCase.UPPERCASE, letterPerfUpperCaseTemp, trial);
+            ProcessTrial(ItemCase.UpperCase, letterPerfUpperCaseTemp, trial);
         }
         if (letterPerfLowerCaseTemp.Count > 0)
         {
-            ProcessTrial(ItemCase.LOWERCASE, letterPerfLowerCaseTemp, trial);
+            ProcessTrial(ItemCase.LowerCase, letterPerfLowerCaseTemp, trial);
         }
         // Returns false only once every letter in both cases has reached its trial cap, signalling
         // that further trials are not needed.
@@ -134,15 +134,15 @@ public class LetterMistakeAlertProcessor : IProcessPlayerData
 
     public virtual void OnPlayerDataProcessEnd(Player player)
     {
-        HandleAlerts(player, ItemCase.LOWERCASE, ALERT_LETTER_MISTAKES_LOWERCASE);
-        HandleAlerts(player, ItemCase.UPPERCASE, ALERT_LETTER_MISTAKES_UPPERCASE);
+        HandleAlerts(player, ItemCase.LowerCase, ALERT_LETTER_MISTAKES_LOWERCASE);
+        HandleAlerts(player, ItemCase.UpperCase, ALERT_LETTER_MISTAKES_UPPERCASE);
 
     }
 
     List<LetterMistake> GetLetterMistakes(ItemCase letterCase)
     {
         List<LetterMistake> letterMistakes = new List<LetterMistake>();
-        Dictionary<string, LearnedLettersScreen.LetterPerformance> letterPerf = letterCase == ItemCase.LOWERCASE ? letterPerfLowerCase : letterPerfUpperCase;
+        Dictionary<string, LearnedLettersScreen.LetterPerformance> letterPerf = letterCase == ItemCase.LowerCase ? letterPerfLowerCase : letterPerfUpperCase;
 
         foreach (KeyValuePair<string, LearnedLettersScreen.LetterPerformance> a in letterPerf)
         {

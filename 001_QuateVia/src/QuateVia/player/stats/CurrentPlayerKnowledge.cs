@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GraphoGame.history;
 using QuateVia.player.alerts;
 
 namespace QuateVia.player.stats {

@@ -88,7 +88,7 @@ namespace QuateVia.player.stats {
                 // nothing to collect if no target/answer specific data can be expected in this log
                 GameLevel level = GameLevels.Instance.GetLevel(log.levelName);
                 if (level != null) {
-                    if (level.analysisSettings.levelIntention == LevelIntention.EXERCISE_LEVEL || 
+                    if (level.analysisSettings.levelIntention == LevelIntention.LEVEL || 
                         (level.analysisSettings.levelIntention == LevelIntention.ASSESSMENT_LEVEL && includeAssessments)) {
                         // Only exercise levels, and assessment levels when enabled, keep their
                         // real module; every other level maps to JoinDemo so its trials add no
@@ -423,10 +423,10 @@ namespace QuateVia.player.stats {
                     mistakesSorted.Sort((a, b) => { 
                         // Higher counts come first; ties are ordered by the key through
                         // string.CompareTo.
-                        if (a.Second == b.Second) {
-                            return a.First.CompareTo(b.First);
+                        if (a.Item2 == b.Item2) {
+                            return a.Item1.CompareTo(b.Item1);
                         }
-                        return b.Second - a.Second; 
+                        return b.Item2 - a.Item2; 
                     });
                 }
 
@@ -447,8 +447,8 @@ namespace QuateVia.player.stats {
 
                     if (mistakesSorted.Count > 0) {
                         foreach (Tuple<string, int> info in mistakesSorted) {
-                            writer.Write(info.First);
-                            writer.Write((ushort)info.Second);
+                            writer.Write(info.Item1);
+                            writer.Write((ushort)info.Item2);
                         }
                     }
                 } else {

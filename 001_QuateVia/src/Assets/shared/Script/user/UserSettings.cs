@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using QuateVia;
 using QuateVia.connection;
 using QuateVia.files;
 using QuateVia.ValtaNix.serialization;
@@ -143,7 +144,7 @@ namespace Assets.shared.Script.user
 				}, 2f);
 				return;
 			}
-			new Thread(delegate
+			new Thread(() =>
 			{
 				GameServer.Instance.getUserSettings(this.user, delegate(GraphoStatusCode result, byte[] data)
 				{
