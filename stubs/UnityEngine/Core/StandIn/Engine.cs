@@ -23,12 +23,14 @@
 //   Engine.BuildScenes             scene names in build order (buildIndex); empty = any name loads.
 //   Engine.SceneBuilders[name]     an action that fills a scene when it loads (scenes load empty).
 // Test support
-//   Engine.Reset()                 destroys every object, clears coroutines, invokes, scenes (one
-//                                  empty scene "Main"), Time, input, the PlayerPrefs cache (read again
-//                                  from the file), the log, scene and quit events, QuitRequested.
+//   Engine.Reset()                 destroys every object (OnDisable/OnDestroy are sent), clears
+//                                  coroutines, invokes, posted actions, pending scene loads, scenes
+//                                  (one empty scene "Main"), Time, input, the PlayerPrefs cache (read
+//                                  again from the file), the Resources cache, the handlers of
+//                                  Application.logMessageReceived(Threaded)/quitting and of the
+//                                  SceneManager events, QuitRequested.
 //   Engine.LogToConsole            false silences the console (logMessageReceived still fires).
 //   Engine.SendApplicationPause(b) / SendApplicationFocus(b): OnApplicationPause/OnApplicationFocus.
-//   Engine.LowMemory()             Application.lowMemory.
 // Data and files
 //   Engine.DataRoot                root of persistentDataPath (<root>/persistent), temporaryCachePath
 //                                  (<root>/cache), dataPath (<root>/Data), streamingAssetsPath
@@ -39,8 +41,9 @@
 //                                  UNITY_STANDIN_RESOURCES, else <program folder>/Resources.
 // Platform values: Platform (LinuxPlayer), ProductName, CompanyName, Version, Identifier,
 //   SystemLanguage, InternetReachability, IsDebugBuild.
-// Input is set through UnityEngine.StandIn.InputDriver; placeholders for missing assets through
-// UnityEngine.StandIn.Assets.
+// Input is set through UnityEngine.StandIn.InputDriver; assets that Resources.Load makes are
+// registered through UnityEngine.StandIn.Assets; prefab files are read by
+// UnityEngine.StandIn.PrefabLoader (PrefabLoader.Build makes a template from JSON in a test).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -57,7 +60,6 @@ namespace UnityEngine.StandIn
         private static string s_ResourcesRoot;
         private static int s_MainThreadId = Thread.CurrentThread.ManagedThreadId;
         private static bool s_InFrame;
-        internal static bool s_Focused = true;
 
         public static float FrameDeltaTime { get; set; } = 1f / 60f;
 
@@ -336,14 +338,7 @@ namespace UnityEngine.StandIn
 
         public static void SendApplicationFocus(bool focused)
         {
-            s_Focused = focused;
             SendToEveryComponent("OnApplicationFocus", focused);
-            Application.RaiseFocusChanged(focused);
-        }
-
-        public static void LowMemory()
-        {
-            Application.RaiseLowMemory();
         }
 
         private static void SendToEveryComponent(string message, object argument)
@@ -374,7 +369,7 @@ namespace UnityEngine.StandIn
 
         private static void DoQuit()
         {
-            if (QuitRequested || !Application.AskWantsToQuit())
+            if (QuitRequested)
             {
                 return;
             }
@@ -416,7 +411,6 @@ namespace UnityEngine.StandIn
             QuitRequested = false;
             s_QuitPending = false;
             ExitCode = 0;
-            s_Focused = true;
             LogToConsole = log;
         }
     }
