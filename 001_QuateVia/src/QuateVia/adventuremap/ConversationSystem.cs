@@ -494,7 +494,7 @@ namespace QuateVia.adventuremap
 			// Syllable marks apply only with the Finnish locale and the setting on. If there is no
 			// player or no progress data, marks are on by default.
 			bool hyphenateInput = GameSettings.adventureMapSettings.HyphenateConversationTexts
-				&& LaunchConfig.Instance.Locale == LanguageCode.FI
+				&& LaunchConfig.Instance.Locale == LanguageCode.SHORT_CODE_FI
 				&& (PlayerHandler.CurrentPlayer == null || PlayerHandler.CurrentPlayer.progress == null || PlayerHandler.CurrentPlayer.progress.SyllableMarksOn());
 
 			if (hyphenateInput)
