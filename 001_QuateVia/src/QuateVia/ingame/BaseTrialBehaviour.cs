@@ -492,7 +492,7 @@ namespace QuateVia.ingame
                 baseModule.replayButton.SetActive(false);
             }
 
-            if(baseModule.trialResult == TrialResult.NotStarted) {
+            if(baseModule.trialResult == TrialResult.Undetermined) {
 
                 // If there is no result for the trial
                 // it means that without calling baseModule.trialBehaviour.SetTrialItemsClickable(false)

@@ -22,7 +22,7 @@ using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using AudioType = QuateVia.adaptation.AudioType;
+using Reward = QuateVia.game.Reward;
 
 namespace QuateVia.ingame
 {
@@ -521,7 +521,7 @@ public abstract class BaseTrialGame : GameModule
         // The loading screen stays up, and cannot be closed, until the level has been set up.
         loadAnim.PreventShutting();
 
-        if (GameSettings.rewardSettings.levelSummary != Reward.LevelSummaryType.NeverShow && showLevelSummary)
+        if (GameSettings.rewardSettings.levelSummary != Reward.LevelSummaryType.None && showLevelSummary)
         {
             // Start loading level summary during the level
             StartCoroutine(LoadLevelSummaryRoutine());
@@ -3509,7 +3509,7 @@ public abstract class BaseTrialGame : GameModule
     {
         // Uses the same conditions that start the prefab load in InitLevel, plus demo levels, so
         // this never waits for a load that was not started.
-        if(!showLevelSummary || GameSettings.rewardSettings.levelSummary == Reward.LevelSummaryType.NeverShow || currentLevel.analysisSettings.levelIntention == LevelIntention.DEMO)
+        if(!showLevelSummary || GameSettings.rewardSettings.levelSummary == Reward.LevelSummaryType.None || currentLevel.analysisSettings.levelIntention == LevelIntention.DEMO)
         {
             yield break;
         }

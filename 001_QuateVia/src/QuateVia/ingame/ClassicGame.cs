@@ -44,7 +44,7 @@ namespace QuateVia.ingame {
 		protected override void Start(){
 			base.Start();
 			// Only the trial-background option starts play here, after a 0.2 second delay.
-			if(backgroundScenes == BackgroundOptions.BackgroundScenes.TrialBackground){ 
+			if(backgroundScenes == BackgroundScene.None){ 
 						UseTemplateBackground();
 				PlayLevelInstructionsAndStartTrial(0.2f);
 			}

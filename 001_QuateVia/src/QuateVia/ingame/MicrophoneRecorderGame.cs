@@ -63,7 +63,7 @@ namespace QuateVia.ingame
             // Ending the level also stops any running recording.
             LevelEndedEvent += () => StopPressed();
 
-            if (backgroundScenes == BackgroundScenes.Empty)
+            if (backgroundScenes == BackgroundScene.None)
             {
                 UseTemplateBackground();
                 PlayLevelInstructionsAndStartTrial(0.2f);

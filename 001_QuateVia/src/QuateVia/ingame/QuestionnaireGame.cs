@@ -226,9 +226,9 @@ namespace QuateVia.ingame
 			var item1 = button.GetComponent<TrialQuestionnaireObject>();
 			item1.ResetTrialObject();
 			item1.Item = item;
-			// Without an item, the trial object is marked Hidden.
-			item1.ItemState = item == null ? BaseTrialObject.TrialItemState.Hidden :
-				BaseTrialObject.TrialItemState.Normal;
+			// Without an item, the trial object is deactivated.
+			item1.ItemState = item == null ? BaseTrialObject.TrialItemState.DEACTIVATED :
+				BaseTrialObject.TrialItemState.ACTIVE;
 		}
 	}
 

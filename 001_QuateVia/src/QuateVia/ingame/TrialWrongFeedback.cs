@@ -9,5 +9,9 @@ namespace QuateVia.ingame
 		EndShowCorrect = 1,
 		ForceCorrect = 2,
 		DisableAnswer = 3,
+		/// <summary>
+		/// Ends the trial after a wrong answer without filling in the correct one (BaseWritingGame).
+		/// </summary>
+		RemoveStimAndSound = 4,
 	}
 }

@@ -2,7 +2,7 @@ using QuateVia.adaptation;
 using QuateVia.game;
 using QuateVia.game.Logging;
 using QuateVia.ingame;
-using QuateVia.ingame.BaseTrialGame;
+using static QuateVia.ingame.BaseTrialGame;
 using QuateVia.levels;
 using System;
 using System.Collections.Generic;

@@ -10,6 +10,7 @@ using QuateVia.game;
 using QuateVia.levels;
 using QuateVia.user;
 using QuateVia.sound;
+using Reward = QuateVia.game.Reward;
 
 namespace QuateVia.ingame.bubblegame {
 	/// <summary>

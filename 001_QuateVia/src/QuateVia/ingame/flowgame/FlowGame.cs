@@ -238,8 +238,8 @@ namespace QuateVia.ingame.flowgame {
                 var queuedTarget = eatingQueue.Dequeue();
                 worm.EatItem(queuedTarget.target, queuedTarget.isCorrect, queuedTarget.wormProgressIncrement);
                 // Items are eaten strictly one at a time, since the next dequeue waits until the
-                // worm is READY again.
-                while (worm.State != Worm.WormState.READY) {
+                // worm is IDLE again.
+                while (worm.State != Worm.WormState.IDLE) {
                     yield return null;
                 }
             }

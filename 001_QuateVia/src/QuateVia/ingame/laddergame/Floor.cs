@@ -121,9 +121,9 @@ namespace QuateVia.ingame.laddergame
         {
 			gameObject.SetActive(true);
 			// Wall creation
-			wallLeft = trialResources.CreateWall(IsLastFloor? TrialResources.WallType.Left : TrialResources.WallType.TwoFloorLeft, transform);
+			wallLeft = trialResources.CreateWall(IsLastFloor? TrialResources.WallType.WallTopLeft : TrialResources.WallType.WallLeft, transform);
 			wallLeft.SetObjectLayer(ObjectLayer.GameInstructions_01);
-			wallRight = trialResources.CreateWall(IsLastFloor? TrialResources.WallType.Right : TrialResources.WallType.TwoFloorRight, transform);
+			wallRight = trialResources.CreateWall(IsLastFloor? TrialResources.WallType.WallTopRight : TrialResources.WallType.WallRight, transform);
 			wallRight.SetObjectLayer(ObjectLayer.GameInstructions_01);
 
 			//fit walls on screen

@@ -83,7 +83,7 @@ namespace QuateVia.ingame.memorygame
 			// Destroyed from the end so child indices stay valid while removing.
 			for (int i = contentGrid.childCount - 1; i >= 0; i--) DestroyImmediate(contentGrid.GetChild(i).gameObject);
 
-            if (backgroundScenes == BaseTrialGame.BackgroundScenes.TemplateBackground)
+            if (backgroundScenes == BackgroundScene.None)
             {
                 UseTemplateBackground();
                 PlayLevelInstructionsAndStartTrial();

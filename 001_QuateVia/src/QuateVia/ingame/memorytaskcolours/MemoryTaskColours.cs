@@ -71,7 +71,7 @@ namespace QuateVia.ingame.memorytaskcolours
                         trialResult = TrialResult.Wrong;
                     }
                 }
-                else if (trialResult == TrialResult.Undecided)
+                else if (trialResult == TrialResult.Undetermined)
                 {
                     trialResult = TrialResult.Wrong;
 

@@ -5,6 +5,7 @@ using QuateVia.adaptation;
 using QuateVia.game;
 using UnityEngine;
 using UnityEngine.UI;
+using Reward = QuateVia.game.Reward;
 
 namespace QuateVia.ingame.scorebar {
     public class ScoreBarRadial : MonoBehaviour, ScoreBarSystem {
@@ -85,7 +86,7 @@ namespace QuateVia.ingame.scorebar {
                 case ScoreMeterProgressType.ALL:
                     // In ALL mode wrong and unanswered trials also move the meter. Any other
                     // result leaves it unchanged.
-                    if (result == TrialResult.CorrectOnFirst || result == TrialResult.Wrong || result == TrialResult.NotAnswered) {
+                    if (result == TrialResult.CorrectOnFirst || result == TrialResult.Wrong || result == TrialResult.Undetermined) {
 
                         CorrectClick();
                         // CurrentValue rises only when the IncreaseValue coroutine finishes, so
@@ -96,11 +97,11 @@ namespace QuateVia.ingame.scorebar {
 
                 case ScoreMeterProgressType.CORRECT_AND_INCORRECT:
                 case ScoreMeterProgressType.ONLY_CORRECT:
-                    if (result == TrialResult.CorrectOnFirst && correctFeedback != TrialCorrectFeedback.NONE) {
+                    if (result == TrialResult.CorrectOnFirst && correctFeedback != TrialCorrectFeedback.NoFeedback) {
                         CorrectClick();
                         valueBefore++;
                     }
-                    else if (result == TrialResult.Wrong && redFiller != null && wrongFeedback != TrialWrongFeedback.NONE && isMultipleChoiseTrial) {
+                    else if (result == TrialResult.Wrong && redFiller != null && wrongFeedback != TrialWrongFeedback.EndNoFeedback && isMultipleChoiseTrial) {
                         CurrentWrongValue += 1;
                     }
                     break;

@@ -8,6 +8,7 @@ using QuateVia.game;
 using QuateVia.levels;
 using QuateVia.sound;
 using UnityEngine;
+using Reward = QuateVia.game.Reward;
 
 namespace QuateVia.ingame.shootingrangegame {
     /// <summary>

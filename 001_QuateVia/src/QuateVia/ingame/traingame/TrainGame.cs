@@ -394,7 +394,7 @@ namespace QuateVia.ingame.traingame
 
 				if (correctAnswersInTrial >= correctAnswersRequired)
 				{
-					if (trialResult == TrialResult.None)
+					if (trialResult == TrialResult.Undetermined)
 						trialResult = TrialResult.CorrectOnFirst;
 
 					// A trial with at most one wrong answer still counts as correct on first try.
