@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Ekapeli;
+using static QuateVia.Ekapeli;
 using QuateVia;
 using QuateVia.adaptation;
 using QuateVia.levels;

@@ -1394,7 +1394,7 @@ public abstract class BaseTrialGame : GameModule
             scoreBar.LevelFinished();
         }
 
-        PlayerHandler.CurrentPlayer.ChangeZalnenorPointsCount(5000);
+        PlayerHandler.CurrentPlayer.ChangeGraphoPointsCount(5000);
 
         if (levelWasSkipped)
         {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using QuateVia.levels;
 using QuateVia.player;
 using QuateVia.adaptation;
-using QuateVia.inventory;
 using QuateVia.levelselector;
 
 namespace QuateVia.ingame
@@ -57,7 +56,7 @@ namespace QuateVia.ingame
             lastFinishedLevelInfo = new LastFinishedLevelInfo();
             lastFinishedLevelInfo.levelName = levelUnit.FullName;
             lastFinishedLevelInfo.previousBestResult = PlayerHandler.CurrentPlayer.playedLevels.GetBestResult(
-                fullName: lastFinishedLevelInfo.levelName);
+                levelName: lastFinishedLevelInfo.levelName);
 
             return StartLevelInternal(levelUnit);
         }

@@ -23,7 +23,7 @@ namespace QuateVia.ingame
             // Adding goes through RegisterEvent rather than +=, and its result is cast back to the
             // field type, so any rule it applies to repeat subscribers holds for every event here.
             // Removal uses plain -=.
-            add { _trialStartingEvent = (DefaultDelegate) _trialStartingEvent.RegisterEvent(value); }
+            add { _trialStartingEvent = (DefaultDelegate) DelegateHelper.RegisterEvent(_trialStartingEvent, value); }
             remove { _trialStartingEvent -= value; }
         }
         internal void InvokeTrialStartingEvent()
@@ -37,7 +37,7 @@ namespace QuateVia.ingame
         }
         internal event DefaultDelegate TrialActiveEvent
         {
-            add { _trialActiveEvent = (DefaultDelegate) _trialActiveEvent.RegisterEvent(value); }
+            add { _trialActiveEvent = (DefaultDelegate) DelegateHelper.RegisterEvent(_trialActiveEvent, value); }
             remove { _trialActiveEvent -= value; }
         }
         /// <summary>
@@ -53,7 +53,7 @@ namespace QuateVia.ingame
         }
         internal event DefaultDelegate TrialEndingEvent
         {
-            add { _trialEndingEvent = (DefaultDelegate) _trialEndingEvent.RegisterEvent(value); }
+            add { _trialEndingEvent = (DefaultDelegate) DelegateHelper.RegisterEvent(_trialEndingEvent, value); }
             remove { _trialEndingEvent -= value; }
         }
         internal void InvokeTrialEndingEvent()
@@ -65,7 +65,7 @@ namespace QuateVia.ingame
         }
         internal event DefaultDelegate TrialFinishedEvent
         {
-            add { _trialFinishedEvent = (DefaultDelegate) _trialFinishedEvent.RegisterEvent(value); }
+            add { _trialFinishedEvent = (DefaultDelegate) DelegateHelper.RegisterEvent(_trialFinishedEvent, value); }
             remove { _trialFinishedEvent -= value; }
         }
         internal void InvokeTrialFinishedEvent()
@@ -77,7 +77,7 @@ namespace QuateVia.ingame
         }
         internal event DefaultDelegate PostTrialFinishedEvent
         {
-            add { _postTrialFinishedEvent = (DefaultDelegate) _postTrialFinishedEvent.RegisterEvent(value); }
+            add { _postTrialFinishedEvent = (DefaultDelegate) DelegateHelper.RegisterEvent(_postTrialFinishedEvent, value); }
             remove { _postTrialFinishedEvent -= value; }
         }
         internal void InvokePostTrialFinishedEvent()
@@ -89,7 +89,7 @@ namespace QuateVia.ingame
         }
         internal event DefaultDelegate TrialTimeOutEvent
         {
-            add { _trialTimeOutEvent = (DefaultDelegate) _trialTimeOutEvent.RegisterEvent(value); }
+            add { _trialTimeOutEvent = (DefaultDelegate) DelegateHelper.RegisterEvent(_trialTimeOutEvent, value); }
             remove { _trialTimeOutEvent -= value; }
         }
         internal void InvokeTrialTimeOutEvent()
@@ -105,7 +105,7 @@ namespace QuateVia.ingame
         /// </summary>
         public event BoolDelegate ItemsClickableEvent
         {
-            add { _itemsClickableEvent = (BoolDelegate) _itemsClickableEvent.RegisterEvent(value); }
+            add { _itemsClickableEvent = (BoolDelegate) DelegateHelper.RegisterEvent(_itemsClickableEvent, value); }
             remove { _itemsClickableEvent -= value; }
         }
         internal void InvokeItemsClickableEvent(bool value)
