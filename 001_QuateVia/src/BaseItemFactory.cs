@@ -14,7 +14,7 @@ public abstract class BaseItemFactory : MonoBehaviour
     /// Returns the objects made for the trial; the two listeners receive item events and item
     /// removal events respectively.
     /// </summary>
-    public abstract IList<BaseTrialObject> GenerateTrial(Trial activeTrial, GameEventListener<QuateVia.game.BaseEvent> eventListener, GameEventListener<QuateVia.game.BaseEvent> removeItemListener);
+    public abstract IList<BaseTrialObject> GenerateTrial(Trial activeTrial, GameEventListener<QuateVia.game.BaseEvent> eventListener, GameEventListener<QuateVia.game.BaseEvent> removeItemListener = null);
     public abstract BaseTrialObject CreateItem(TrialItem item);
     public abstract void SetTrialItemsClickable(bool value);
     public abstract void ResetItemObject(BaseTrialObject trialObject);

@@ -90,7 +90,7 @@ public class LevelSummary : LevelSummaryBase
         {
             passedText.text = Language.Get("level_passed");
         }
-        else if (!resultStats.levelPassed && currentLevel != null && currentLevel.analysisSettings.levelIntention == LevelIntention.Engagement)
+        else if (!resultStats.levelPassed && currentLevel != null && currentLevel.analysisSettings.levelIntention == LevelIntention.LEVEL)
         {
             passedText.text = Language.Get("level_failed");
             

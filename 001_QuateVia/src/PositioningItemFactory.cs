@@ -43,7 +43,7 @@ public abstract class PositioningItemFactory : ItemFactory {
 
     public abstract List<BaseTrialObject> GenerateTrial(Trial activeTrial, LayoutParameter layout, GameEventListener<BaseEvent> eventListener, GameEventListener<BaseEvent> removeItemListener);
 
-    public List<BaseTrialObject> GenerateLineTrial(Trial activeTrial, int columnCount, GameEventListener<BaseEvent> eventListener, GameEventListener<BaseEvent> removeItemListener, bool customLayout = false) {
+    public List<BaseTrialObject> GenerateLineTrial(Trial activeTrial, int columnCount, GameEventListener<BaseEvent> eventListener, GameEventListener<BaseEvent> removeItemListener = null, bool customLayout = false) {
         LayoutParameter layout = new LayoutParameter();
         layout.orientation = this.overridingOrientation;
         // A zero override means the value given by the caller is used, and zero rows means no row

@@ -1129,7 +1129,7 @@ public abstract class BaseTrialGame : GameModule
     {
         // Only training levels, when in-game cards are enabled and the player owns at least one
         // such card.
-        if (adaptation.levelSettings.analysisSettings.levelIntention == LevelIntention.TRAINING_LEVEL && (GameSettings.cardSettings.availableCardCategories & CardCategory.INGAME) != 0)
+        if (adaptation.levelSettings.analysisSettings.levelIntention == LevelIntention.LEVEL && (GameSettings.cardSettings.availableCardCategories & CardCategory.INGAME) != 0)
         {
             PlayerInventory inventory = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.playerInventory, new PlayerInventory());
             List<CardInfo> ingameCards = inventory.GetCardsOfCategory(CardCategory.INGAME);
@@ -1951,7 +1951,7 @@ public abstract class BaseTrialGame : GameModule
             }
 
             // Add scheduled training level to the queue
-            PlayerHandler.CurrentPlayer.progress.AddToList(ProgressID.levelQueue, scheduledLevel);
+            PlayerHandler.CurrentPlayer.progress.AddToList(ProgressID.levelQueue, scheduledLevel, false);
             if(Game.IsDebugBuild)
                 Debug.Log("Queued training level " + scheduledLevel + ".");
             return true;
@@ -1998,7 +1998,7 @@ public abstract class BaseTrialGame : GameModule
 
         if (GameSettings.levelSelection.assessmentStreamName != null && GameSettings.levelSelection.assessmentStreamName.Equals(currentLevel.StreamName))
         {
-            PlayerHandler.CurrentPlayer.progress.SetSetting<int>(ProgressID.lastAssessment, PlayerHandler.CurrentPlayer.playedLevels.GetTimesTriedAllLevels(), DataChangeImportance.Normal);
+            PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.lastAssessment, PlayerHandler.CurrentPlayer.playedLevels.GetTimesTriedAllLevels(), DataChangeImportance.Normal);
         }
 
         Reward.RewardType rewardType = adaptation.RewardType;
@@ -2051,11 +2051,11 @@ public abstract class BaseTrialGame : GameModule
 
         // Fires once, when every level is passed and gameFinished has not been set yet. Fireworks
         // and then the credits are queued.
-        if (GameSettings.rewardSettings.showFireworksReward && PlayerHandler.CurrentPlayer.playedLevels.GetPassedPercentage(GameLevels.Instance) >= 1f && PlayerHandler.CurrentPlayer.progress.GetSetting<int>(ProgressID.gameFinished) <= 0)
+        if (GameSettings.rewardSettings.showFireworksReward && PlayerHandler.CurrentPlayer.playedLevels.GetPassedPercentage(GameLevels.Instance) >= 1f && PlayerHandler.CurrentPlayer.progress.GetSetting<int>(ProgressID.gameFinished, 0) <= 0)
         {
             Debug.Log("Game finished for the first time!");
 
-            PlayerHandler.CurrentPlayer.progress.SetSetting<int>(ProgressID.gameFinished, 1, DataChangeImportance.Normal);
+            PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.gameFinished, 1, DataChangeImportance.Normal);
 
             GameHandler.Instance.QueueModule(SceneName.FireworksReward);
             Credits.PreviousModuleType = BaseLevelSelector.DefaultLevelSelectorType;
@@ -2238,7 +2238,7 @@ public abstract class BaseTrialGame : GameModule
 
             List<AudioClip> clips = BaseSoundEngine.LoadClips(activeTrial.GetInstructions());
             int priority = 0;
-            trialSoundEngine.QueueSounds(clips, soundEndListener: listener, delay: delay, timeBetweenSounds: timeBetweenItemSounds, priority: priority);
+            trialSoundEngine.QueueSounds(clips, playedListener: listener, waitSecondsBeforePlaying: delay, waitBetweenSounds: timeBetweenItemSounds, priority: priority);
         }
         else if (soundListener != null)
         {
@@ -2551,7 +2551,7 @@ public abstract class BaseTrialGame : GameModule
 
                     int priority = 0;
                     
-                    trialSoundEngine.QueueSounds(clips, soundEndListener: callback, delay: 0f, timeBetweenSounds: 0.2f, priority: priority);
+                    trialSoundEngine.QueueSounds(clips, playedListener: callback, waitSecondsBeforePlaying: 0f, waitBetweenSounds: 0.2f, priority: priority);
                     callListenerNow = false;
                 }
             }
@@ -3085,9 +3085,9 @@ public abstract class BaseTrialGame : GameModule
         }
         if (r <= 0)
         {
-            // Without an override, the radius is 51 % of the item's width, including inactive
+            // Without an override, the radius is 51 % of the item's width, including its
             // children.
-            r = gameObject.GetBounds(includeInactive: true).size.x * 0.51f;
+            r = gameObject.GetBounds(recursive: true).size.x * 0.51f;
         }
 
         // Particles are moved 0.2 units along negative z from the item.
@@ -3398,7 +3398,7 @@ public abstract class BaseTrialGame : GameModule
 
         // Extend lifetime of level if player is slower than was expected
         if (!levelEnded && adaptation.levelSettings.passSettings.levelTimeOut > 0 && !adaptation.levelSettings.passSettings.strictLevelTimeOut
-            && !activeTrial.practiceTrial && currentLevel.analysisSettings.levelIntention == LevelIntention.TRAINING_LEVEL)
+            && !activeTrial.practiceTrial && currentLevel.analysisSettings.levelIntention == LevelIntention.LEVEL)
         {
             float expected = trialCountBehaviour.GetExpectedAverageTrialSelectableTime();
             
