@@ -168,7 +168,7 @@ public abstract class ItemFactory : BaseItemFactory {
 
     public void SetTrialItemEnabled (BaseTrialObject trialObject, bool value) {
         SetTrialItemParent (trialObject.transform, value);
-        trialObject.ItemState = value ? BaseTrialObject.TrialItemState.Default : BaseTrialObject.TrialItemState.Disabled;
+        trialObject.ItemState = value ? BaseTrialObject.TrialItemState.ACTIVE : BaseTrialObject.TrialItemState.DISABLED;
         trialObject.TextEnabled = value;
     }
 

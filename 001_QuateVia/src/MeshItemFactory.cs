@@ -28,7 +28,7 @@ public class MeshItemFactory : PositioningItemFactory {
         List<TrialItem> items = activeTrial.Items;
         for (int i = 0; i < items.Count; i++) {
             TrialItem itemT = items[i];
-            if (itemT.itemType == ItemType.TARGET || itemT.itemType == ItemType.TEXT || itemT.itemType == ItemType.DISTRACTOR) {
+            if (itemT.itemType == ItemType.SELECTION || itemT.itemType == ItemType.TEXT || itemT.itemType == ItemType.DISTRACTOR) {
                 itemToPlace.Add(itemT);
             }
         }
@@ -113,7 +113,7 @@ public class MeshItemFactory : PositioningItemFactory {
         }
         
         trialItem.tag = GameObjectType.INGAME.tag;
-        if (item.itemType == ItemType.TARGET || item.itemType == ItemType.DISTRACTOR) {
+        if (item.itemType == ItemType.SELECTION || item.itemType == ItemType.DISTRACTOR) {
             if (item.canClick && item.GetShowItemBackground()) {
                 // Assign the base material
                 var rendy = trialItem.GetComponent<Renderer>();

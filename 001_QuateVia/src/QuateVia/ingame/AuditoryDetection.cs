@@ -129,7 +129,7 @@ namespace QuateVia.ingame
                 targetTrialItem.ResetTrialObject();
                 targetTrialItem.Item = activeTrial.Items[i];
                 targetTrialItem.ItemState = BaseTrialObject.TrialItemState.ACTIVE;
-                trialItemFactory.SetTrialItemParent(targetTrialItem.transform);
+                trialItemFactory.SetTrialItemParent(targetTrialItem.transform, true);
             }
 
             return activeTrial.Items;

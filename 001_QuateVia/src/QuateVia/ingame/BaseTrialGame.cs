@@ -3194,10 +3194,15 @@ public abstract class BaseTrialGame : GameModule
     }
 
     /// <summary>
+    /// Default delay before the trial items are hidden and reset.
+    /// </summary>
+    protected const float DelayBeforeTrialItemReset = 0.66F;
+
+    /// <summary>
     /// Hide all trialitems after a delay
     /// </summary>
     /// <param name="delay">Hide delay</param>
-    internal virtual IEnumerator HideTrialItemsAfterDelay(bool showCorrect = true, float delay = 0.66F)
+    internal virtual IEnumerator HideTrialItemsAfterDelay(bool showCorrect = true, float delay = DelayBeforeTrialItemReset)
     {
         float removeTime = delay;
         // After a miss, when wrong feedback is shown, targets stay twice as long. Example: the

@@ -262,7 +262,7 @@ namespace QuateVia.ingame
                     continue;
                 }
 
-                if (item.itemType == ItemType.PREVIEW || item.itemType == ItemType.NORMAL)
+                if (item.itemType == ItemType.PREVIEW || item.itemType == ItemType.SELECTION)
                 {
                     parts.Add(item);
                 }

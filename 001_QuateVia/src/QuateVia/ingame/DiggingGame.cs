@@ -15,12 +15,9 @@ using Random = UnityEngine.Random;
 namespace QuateVia.ingame
 {
   using adaptation;
-  using analytics;
   using avatar;
   using digging;
   using game;
-  using zalnenor.shaders;
-  using zalnenor.ui;
   using levels;
   using player;
   using utils;

@@ -1,11 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using GraphoGame.collection;
-using GraphoGame.level;
 using QuateVia.sound;
-using GraphoGame.trial;
-using GraphoGame.scene;
-using QuateVia.statistics.trial;
 using QuateVia.utils;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using QuateVia.ingame;
 using QuateVia.game;
-using QuateVia.ingame.scene;
-using GraphoGame.Services;
 
 namespace QuateVia.ingame
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using GraphoGame.loc;
 using QuateVia.levelselector.map;
 using QuateVia.player;
 using QuateVia.ingame;

@@ -1,9 +1,5 @@
-using GraphoGame.collection;
-using GraphoGame.level;
 using QuateVia.levels;
 using QuateVia.sound;
-using GraphoGame.trial;
-using QuateVia.ui.button;
 using QuateVia.utils;
 using UnityEngine;
 using UnityEngine.SceneManagement;

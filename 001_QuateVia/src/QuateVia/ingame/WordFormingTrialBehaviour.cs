@@ -91,7 +91,7 @@ namespace QuateVia.ingame
 
 			// Runs after CreateInstruction has fully finished, because that routine clones
 			// game.answer[0].
-			baseModule.trialItemFactory.ResetActiveTrialItems();
+			(baseModule.trialItemFactory as ItemFactory).ResetActiveTrialItems();
 
 			Destroy(game.iconHolder);
 			game.answerSlots.Clear();

@@ -5,7 +5,6 @@ using System.Linq;
 using QuateVia.adaptation;
 using QuateVia.avatar;
 using QuateVia.game;
-using QuateVia.graphememe;
 using QuateVia.ingame.balloongame;
 using QuateVia.levels;
 using QuateVia.sound;
@@ -416,7 +415,7 @@ namespace QuateVia.ingame.balloongame {
 			balloons = new List<GameObject>();
 			LayoutParameter lp = new LayoutParameter();
 			lp.customLayout = true;
-			trialItemFactory.lastLayout = lp;
+			(trialItemFactory as PositioningItemFactory).lastLayout = lp;
 			int balloonsLeft = balloonsAtStart;
 			// Asking for the row count here also fixes BalloonRadius and BalloonScale, which
 			// CreateBalloon reads, so this must run before any balloon is created.
@@ -625,7 +624,7 @@ namespace QuateVia.ingame.balloongame {
 					trialObject.Item = items[i];
 					balloonTextObjects.Add(trialObject.text);
 					trialObject.text.text = trialObject.Item.RichText;
-					trialItemFactory.SetTrialItemEnabled(trialObject, true);
+					(trialItemFactory as ItemFactory).SetTrialItemEnabled(trialObject, true);
 
 					balloon.name = trialObject.Item.name;
 				}
@@ -711,7 +710,7 @@ namespace QuateVia.ingame.balloongame {
 			GameObject explosion = Instantiate(explosionPrefab, exploPos, targetBalloon.transform.rotation);
 			SoundEngine.Instance.Play(balloonPop, 1, 1);
 			Destroy(explosion, 1);
-			trialItemFactory.RemoveItemObject(targetBalloon.GetComponent<BaseTrialObject>());
+			(trialItemFactory as ItemFactory).RemoveItemObject(targetBalloon.GetComponent<BaseTrialObject>());
 			Destroy(targetBalloon);
 			if (applyExplosionForce) {
 				// Push falls off linearly in squared distance within 0.6. Example: at 0.3 the

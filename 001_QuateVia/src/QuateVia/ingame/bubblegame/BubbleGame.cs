@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
 using QuateVia.adaptation;
-using QuateVia.config;
-using QuateVia.connect;
 using QuateVia.game;
 using QuateVia.levels;
 using QuateVia.user;

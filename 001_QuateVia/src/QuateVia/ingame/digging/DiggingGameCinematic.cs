@@ -1,5 +1,4 @@
 using System.Collections;
-using GraphoGameData;
 using Prime31.GoKitLite;
 using UnityEngine;
 

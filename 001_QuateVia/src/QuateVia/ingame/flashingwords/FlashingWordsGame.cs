@@ -159,7 +159,7 @@ namespace QuateVia.ingame.flashingwords
                         wordText.text = item.RichText;
                         wordText.enabled = false;
                         break;
-                    case ItemType.ANSWER:
+                    case ItemType.SELECTION:
                         var cat = flashAdaptation.GetCategory(item.name);
 						if (cat == null)
 						{

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using Database.Stimuli;
 using QuateVia.ingame.sentenceforming;
-using Screens.Settings;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

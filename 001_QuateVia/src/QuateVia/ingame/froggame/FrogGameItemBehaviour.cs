@@ -41,7 +41,7 @@ namespace QuateVia.ingame.froggame
 			base.CorrectItemClicked (gameItem);
 			if(Answered != null)
 				Answered(true);
-			baseModule.trialItemFactory.SetTrialItemParent(gameItem.transform);
+			baseModule.trialItemFactory.SetTrialItemParent(gameItem.transform, false);
 			StartCoroutine (((FrogGame)baseModule).CorrectFlowerAnimRoutine (gameItem));
 		}
 
@@ -50,7 +50,7 @@ namespace QuateVia.ingame.froggame
 			base.WrongItemClicked (gameItem);
 			if(Answered != null)
 				Answered(false);
-			baseModule.trialItemFactory.SetTrialItemParent(gameItem.transform);
+			baseModule.trialItemFactory.SetTrialItemParent(gameItem.transform, false);
 			if(baseModule.trialBehaviour.feedback.HasWrongTrialFeedback)
 			{
 				if(baseModule.trialBehaviour.feedback.wrong != TrialWrongFeedback.DisableAnswer)
@@ -62,7 +62,7 @@ namespace QuateVia.ingame.froggame
 					{
 						if (!activeTrialObject.Item.isTarget)
 						{
-							baseModule.trialItemFactory.SetTrialItemParent(activeTrialObject.transform);
+							baseModule.trialItemFactory.SetTrialItemParent(activeTrialObject.transform, false);
 						}
 					}
 				}
@@ -93,7 +93,7 @@ namespace QuateVia.ingame.froggame
 
 		protected internal override void DisableTrialItem (BaseTrialObject itemObject, float fadeTime, float delay)
 		{
-            baseModule.trialItemFactory.SetTrialItemParent(itemObject.transform);
+            baseModule.trialItemFactory.SetTrialItemParent(itemObject.transform, false);
 			base.DisableTrialItem (itemObject, fadeTime, delay);
 		}
 

@@ -1,6 +1,5 @@
 using QuateVia.game;
 using QuateVia.ingame.imagetrial;
-using QuateVia.sceneactor;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

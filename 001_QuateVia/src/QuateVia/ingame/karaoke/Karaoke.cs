@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using QuateVia.adaptation;
 using QuateVia.ingame.flashlight;
-using QuateVia.ingame.vocabularySound;
 using QuateVia.sound;
 using QuateVia.levels;
 using QuateVia.game;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using QuateVia.ingame.dialogue;
 
 namespace QuateVia.ingame.laddergame {
     /// <summary>

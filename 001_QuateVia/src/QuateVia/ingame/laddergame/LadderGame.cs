@@ -207,7 +207,7 @@ namespace QuateVia.ingame.laddergame {
             item.canClick = true;
             var probe = trialItemFactory.CreateItem(item);
             probe.gameObject.RemoveEventListeners<ItemAppearEvent>();
-            if (item.itemType == ItemType.TARGET || item.itemType == ItemType.DISTRACTOR) {
+            if (item.itemType == ItemType.SELECTION || item.itemType == ItemType.DISTRACTOR) {
                 if (item.canClick) {
                     probe.gameObject.AddEventListener<MouseClickedEvent>(itemBehaviour.ItemClicked);
                 }

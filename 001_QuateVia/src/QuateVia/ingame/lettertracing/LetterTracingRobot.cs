@@ -1,5 +1,4 @@
 using QuateVia.ingame.sectionpicking;
-using GraphoGame.scenes;
 using QuateVia.sound;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using System.Collections;
-using GraphoCommon.dataformat;
 using QuateVia.sound;
 using UnityEngine;
 

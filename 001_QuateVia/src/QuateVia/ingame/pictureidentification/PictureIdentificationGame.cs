@@ -1,10 +1,6 @@
 using QuateVia.adaptation;
 using QuateVia.Analysis;
-using GraphoGame.Core;
-using GraphoGame.DataModel;
 using QuateVia.game;
-using GraphoGame.Logging.Data;
-using GraphoGame.sectionpicking;
 using QuateVia.sound;
 using System.Collections.Generic;
 using UnityEngine;

@@ -5,10 +5,7 @@ using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using QuateVia.levels.items;
-using QuateVia.sound.effects;
 using System;
-using GraphoCore.DataLib.Text;
 
 namespace QuateVia.ingame.quizgame
 {
@@ -152,7 +149,7 @@ namespace QuateVia.ingame.quizgame
                 titleTextHolder.SetActive(true);
             }
 
-            List<UITrialObject> trialObjectsToColor = trialItemFactory.GenerateGridTrial(items, grid, true);
+            List<UITrialObject> trialObjectsToColor = (trialItemFactory as UIItemFactory).GenerateGridTrial(items, grid, true);
 
             List<TMPro.TMP_Text> texts = new List<TMPro.TMP_Text>(trialObjectsToColor.Count);
             //Change item background color to white

@@ -1,4 +1,3 @@
-using GraphoGame.Datastructures;
 
 namespace QuateVia.ingame.scorebar
 {

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using QuateVia.adaptation;
-using GraphoGame.common;
 using QuateVia.ingame;
 using QuateVia.ingame.sentenceforming;
 using QuateVia.levels;

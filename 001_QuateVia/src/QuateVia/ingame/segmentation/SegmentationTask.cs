@@ -17,7 +17,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-using UnityTools;
 
 namespace QuateVia.ingame.segmentation
 {

@@ -1,7 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using QuateVia.ingame.gameplay.trialbehaviours;
-using QuateVia.ingame.tasks.rulintarina.lipsikko;
 using UnityEngine;
 
 namespace QuateVia.ingame.segmentation

@@ -79,7 +79,7 @@ namespace QuateVia.ingame.sentenceforming
             for (int i = 0; i < trialItems.Count; i++)
             {
                 TrialItem item = trialItems[i];
-				if (item.itemType == ItemType.NORMAL || item.itemType == ItemType.DISTRACTOR)
+				if (item.itemType == ItemType.SELECTION || item.itemType == ItemType.DISTRACTOR)
 					this.trialItemFactory.CreateItem(item);
 				else if (item.itemType == ItemType.PREVIEW)
 				    ((SentenceItemFactory)this.trialItemFactory).AddWordHolder();

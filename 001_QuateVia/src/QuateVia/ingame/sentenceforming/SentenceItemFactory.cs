@@ -29,7 +29,7 @@ namespace QuateVia.ingame.sentenceforming
 		/// </summary>
 		public override BaseTrialObject CreateItem(TrialItem item)
         {
-			if (item.itemType != ItemType.NORMAL && item.itemType != ItemType.DISTRACTOR)
+			if (item.itemType != ItemType.SELECTION && item.itemType != ItemType.DISTRACTOR)
 			{
 				Debug.LogWarning("Cannot create item from ItemType " + item.itemType + "(" + item.name + ")");
 				return null;
@@ -53,7 +53,7 @@ namespace QuateVia.ingame.sentenceforming
             }
 			// Each NORMAL word gets one empty slot and distractors get none, so the slot count
 			// always equals the number of correct words.
-			if (item.itemType == ItemType.NORMAL)
+			if (item.itemType == ItemType.SELECTION)
             {
 				AddWordHolder();
             }

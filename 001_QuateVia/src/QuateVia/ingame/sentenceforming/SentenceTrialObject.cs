@@ -1,6 +1,5 @@
 using UnityEngine;
 using QuateVia.adaptation;
-using QuateVia.ingame.books;
 
 namespace QuateVia.ingame.sentenceforming
 {
