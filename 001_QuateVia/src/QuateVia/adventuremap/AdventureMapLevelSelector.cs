@@ -1,5 +1,3 @@
-using Ekapeli;
-using QuateVia.adventuremap.quests;
 using QuateVia.adventuremap.serialization;
 using QuateVia.avatar;
 using QuateVia.avatar.items;
@@ -920,10 +918,10 @@ namespace QuateVia.adventuremap
 				Vector3 coinPos = (levelTransform != null) ? levelTransform.position : avatarPos;
 
 				collectibleRewards.SpawnCollectibles(
-					fromID: AdventureState.Instance.LastCoinCount,
-					coinCount: diff,
-					sourcePos: coinPos,
-					targetPos: avatarPos);
+					previousPlayerMoney: AdventureState.Instance.LastCoinCount,
+					count: diff,
+					levelPos: coinPos,
+					avatarPos: avatarPos);
 			}
 
 			//save again so that player gets the coins if gets disconnected while walking to collectible

@@ -142,7 +142,7 @@ public class AvatarNavigator : MonoBehaviour {
   }
 
   // only called when we know we want to move
-  public bool NavigateTo(Vector3 targetPos, MapObjectClickable clickedObject,
+  public bool NavigateTo(Vector3 targetPos, MapObjectClickable clickedObject = null,
                          float stoppingDistance = -1, DefaultDelegate navigationFinishedListener = null, float activationRadius = -1) {
     navigationTargetClickable = clickedObject;
 

@@ -115,7 +115,7 @@ namespace QuateVia.adventuremap
                 List<MapPath> mainRoutePaths = new List<MapPath>();
                 // Fills mainRoutePaths with the paths from the start portal to the end portal when
                 // a route exists.
-                if (!map.PathManager.IsNodeReachable(map.startPortalID, map.endPortalID, reachablePath: mainRoutePaths))
+                if (!map.PathManager.IsNodeReachable(map.startPortalID, map.endPortalID, routePaths: mainRoutePaths))
                 {
                     Debug.LogWarning("Cannot highlight main route through map!");
                     // portal cannot be reached
@@ -424,7 +424,7 @@ namespace QuateVia.adventuremap
                 if (pathStart.mapObjectID != pathEnd.mapObjectID)
                 {
                     List<MapPath> newGuidedPath = new List<MapPath>();
-                    if (AdventureMap.Instance.PathManager.IsNodeReachable(pathStart.mapObjectID, pathEnd.mapObjectID, reachablePath: newGuidedPath))
+                    if (AdventureMap.Instance.PathManager.IsNodeReachable(pathStart.mapObjectID, pathEnd.mapObjectID, routePaths: newGuidedPath))
                     {
                         arrowsPointToNode = pathEnd;
                         arrowsPointToNodeLastPosition = pathEnd.transform.position;

@@ -146,7 +146,7 @@ namespace QuateVia.adventuremap
 			QuestTrigger trigger = node.GetComponent<QuestTrigger>();
 			// Only quest-end triggers can block the level: never while a quest is active, and
 			// otherwise only when the quest is available.
-			if (trigger != null && trigger.TriggerType == QuestTrigger.TriggerTypes.QuestEnd)
+			if (trigger != null && trigger.TriggerType == QuestTrigger.QuestTriggerType.QuestGate)
 			{
 				if (AdventureState.Instance.QuestState.HasActiveQuest)
 				{
@@ -220,7 +220,7 @@ namespace QuateVia.adventuremap
 		private void Update()
 		{
 			// Respawning only happens while free roaming is restricted.
-			if(Game.game.GameSettings.adventureMapSettings.RestrictPlayerFreeRoaming)
+			if(game.GameSettings.adventureMapSettings.RestrictPlayerFreeRoaming)
 			{
 				levelNodeSpawnTimer -= Time.deltaTime;
 				if(levelNodeSpawnTimer <= 0f)

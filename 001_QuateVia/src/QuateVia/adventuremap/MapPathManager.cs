@@ -170,7 +170,7 @@ namespace QuateVia.adventuremap
 
             foreach (var path in connectedPaths)
             {
-                if (path.type != MapPathType.GroundPath) { continue; }
+                if (path.type != MapPathType.LevelPath) { continue; }
                 if (levelPaths.HasFinishedPath(path)) { continue; }
 
                 float arcLength = path.ApproximateLength();
@@ -468,7 +468,7 @@ namespace QuateVia.adventuremap
 
                 // Ground paths start with the closed color; finished paths are recolored with the
                 // open color below.
-                newLine.endColor = newLine.startColor = path.type == MapPathType.GroundPath ? MapPath.CLOSED_PATH_COLOR : MapPath.OPEN_PATH_COLOR;
+                newLine.endColor = newLine.startColor = path.type == MapPathType.LevelPath ? MapPath.CLOSED_PATH_COLOR : MapPath.OPEN_PATH_COLOR;
                 path.pathLineRenderer = newLine;
 
                 float length = path.ApproximateLength();

@@ -16,5 +16,6 @@ namespace QuateVia.adventuremap
 		FluffNode = 7,
 		PetSurpriseNode = 8,
 		Collectible = 9,
+		JukeboxNode = 10,
 	}
 }

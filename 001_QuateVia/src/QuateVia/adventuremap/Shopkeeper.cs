@@ -1,7 +1,6 @@
 using System.Collections;
 using System.IO;
 using QuateVia.adventuremap.serialization;
-using PersonalSettings;
 using UnityEngine;
 
 namespace QuateVia.adventuremap

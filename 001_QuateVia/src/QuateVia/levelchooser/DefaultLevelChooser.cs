@@ -53,7 +53,7 @@ namespace QuateVia.levelchooser {
             // When more than one generic level is wanted, that many deep copies are made, so each
             // copy can get its own generic module. For example, a preferredCount of 3 gives 3
             // copies and drops the original.
-            if ((int) level.settings.moduleSettings.gameModule == (int) Const.ModuleName.GENERIC) {
+            if ((int) level.settings.moduleSettings.gameModule == (int) IngameModule.Generic) {
                 if (preferredCount > 1) {
                     // Make duplicates for generic modules, so each generic module gets its own module
                     for (int i = 0; i < preferredCount; i++) {
@@ -104,7 +104,7 @@ namespace QuateVia.levelchooser {
 			if (preferredCount > 1 && levels.Count == 1) {
 				GameLevel gameLevel = levels [0];
 
-				if ((int) gameLevel.settings.moduleSettings.gameModule == (int) Const.ModuleName.GENERIC) {
+				if ((int) gameLevel.settings.moduleSettings.gameModule == (int) IngameModule.Generic) {
 					int newLevels = preferredCount-1;
 					for (int i = 0; i < newLevels; i++) {
 						GameLevel newLevel = gameLevel.DeepCopy ();

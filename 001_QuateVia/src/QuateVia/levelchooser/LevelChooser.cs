@@ -13,7 +13,7 @@ namespace QuateVia.levelchooser
         /// <summary>
         /// preferredCount is a target for how many levels to return.
         /// </summary>
-        List<GameLevel> FindNextPlayLevels(int preferredCount, IGenericModuleChooser genericModuleChooser, string[] restrictToLevels);
+        List<GameLevel> FindNextPlayLevels(int preferredCount, IGenericModuleChooser genericModuleChooser, string[] restrictToLevels = null);
         //whether it can not read letters like pseudo words, prohibited letters, or sub-analysis of more letters  
         bool CanRead(ContentType content);
         bool CanSkipLevelsAfterTries();

@@ -4,10 +4,8 @@ using System.Linq;
 using QuateVia.levels;
 using QuateVia.Analysis;
 using QuateVia.ingame;
-using QuateVia.stats;
 using QuateVia.levelselector;
 using QuateVia.levelchooser;
-using QuateVia.level;
 using QuateVia.player;
 using QuateVia.utils;
 

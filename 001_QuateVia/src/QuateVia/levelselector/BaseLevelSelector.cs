@@ -232,6 +232,14 @@ namespace QuateVia.levelselector
             return true;
         }
 
+        /// <summary>
+        /// Makes the screen choose its next play levels again; screens that keep chosen levels
+        /// override this.
+        /// </summary>
+        internal virtual void RecreateNextPlayLevels(bool forceRecreate = false)
+        {
+        }
+
     /// <summary>
     /// Finds the next levels to play.
     /// </summary>

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using QuateVia.levels;
 using System.Collections.Generic;
-using QuateVia.ValtaNix.Localization;
+using QuateVia.ZalnenorTools.Localization;
 using TMPro;
 using game = QuateVia.game;
 using QuateVia;

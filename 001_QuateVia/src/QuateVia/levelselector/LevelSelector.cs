@@ -9,8 +9,8 @@ namespace QuateVia.levelselector
 	/// </summary>
 	public interface IGenericModuleChooser
 	{
-		void ChooseGenericModules(List<levels.GameLevel> availableLevels, System.Random random = null);
-		void ChooseGenericModule(levels.GameLevel level, System.Random random = null);
+		void ChooseGenericModules(List<levels.GameLevel> levels, System.Random random = null);
+		void ChooseGenericModule(levels.GameLevel gameLevel, System.Random random = null);
 	}
 
 	/// <summary>

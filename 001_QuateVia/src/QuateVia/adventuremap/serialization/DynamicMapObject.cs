@@ -59,7 +59,7 @@ namespace QuateVia.adventuremap.serialization
                     bw.Write(DYNAMIC_OBJ_VERSION);
                     // Written as a second byte so the base class data can be versioned separately
                     // from this header.
-                    bw.Write(SAVEABLEOBJ_VERSION);
+                    bw.Write(SAVEABLE_OBJ_VERSION);
                     // save prefab path
                     bw.Write(prefabPath);
                     bw.Write(mapObjectID);
@@ -92,7 +92,7 @@ namespace QuateVia.adventuremap.serialization
                         Debug.LogWarning("Loading newer data version (DynamicMapObject), may not work..");
                     }
                     int baseVersion = reader.ReadByte();
-                    if (baseVersion > SAVEABLEOBJ_VERSION)
+                    if (baseVersion > SAVEABLE_OBJ_VERSION)
                     {
                         Debug.LogWarning("Loading newer data version (SaveableMapObject), may not work..");
                     }

@@ -1,5 +1,3 @@
-using QuateVia.sticker;
-using QuateViaData;
 using ProtoBuf;
 using UnityEngine;
 

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using QuateVia.player;
-using QuateVia.adventuremap.editor;
 using QuateVia;
 
 namespace QuateVia.adventuremap.serialization
@@ -258,7 +257,7 @@ namespace QuateVia.adventuremap.serialization
 					if (trigger == null)
 						Debug.LogWarning("Didn't find QuestTrigger in end gate object " + endGate);
 					// Force end gate to spawn
-					else if (trigger.TriggerType == QuestTrigger.QuestTriggerType.QuestLock && trigger.TriggerUsed == false) {
+					else if (trigger.TriggerType == QuestTrigger.QuestTriggerType.QuestGate && trigger.TriggerUsed == false) {
 						Log("Force quest lock to spawn..");
 						trigger.GetComponent<MapRandomNode>().OnActivate();
 					}
@@ -488,25 +487,25 @@ namespace QuateVia.adventuremap.serialization
 			}
 
 			public void NotifyReadyToStart() {
-				NotifyQuestObjects(q => q.onQuestReadyToStart());
+				NotifyQuestObjects(q => q.onQuestReadyToStart.Invoke());
 			}
 
 			public void NotifyKeyCollected() {
-				NotifyQuestObjects(q => q.onKeyCollected());
+				NotifyQuestObjects(q => q.onKeyCollected.Invoke());
 				if (keyCollectedEvent != null)
 					keyCollectedEvent();
 			}
 
 			public void NotifyAllKeysCollected() {
-				NotifyQuestObjects(q => q.onAllKeysCollected());
+				NotifyQuestObjects(q => q.onAllKeysCollected.Invoke());
 			}
 
 			public void NotifyNeedToVisitLock() {
-				NotifyQuestObjects(q => q.onNeedToOpenLock());
+				NotifyQuestObjects(q => q.onNeedToOpenLock.Invoke());
 			}
 
 			public void NotifyQuestCompleted() {
-				NotifyQuestObjects(q => q.onQuestCompleted());
+				NotifyQuestObjects(q => q.onQuestCompleted.Invoke());
 			}
 
 			void HandleQuestPhaseChanged() {
@@ -716,13 +715,13 @@ namespace QuateVia.adventuremap.serialization
 				if (debug)
 					Debug.DrawLine(path.from.transform.position + Vector3.up, path.to.transform.position + Vector3.up, Color.white, 5f);
 
-				if (otherNode.Type == NodeType.MapNode || otherNode.Type == NodeType.RandomNode) {
+				if (otherNode.Type == NodeType.EmptyNode || otherNode.Type == NodeType.RandomNode) {
 
-					if (otherNode.Type != NodeType.MapNode) {
+					if (otherNode.Type != NodeType.EmptyNode) {
 						QuestTrigger trigger = otherNode.GetComponent<QuestTrigger>();
 						if (trigger != null) {
 							// Don't pass locks or quest starts!
-							if (trigger.TriggerType == QuestTrigger.QuestTriggerType.QuestLock)
+							if (trigger.TriggerType == QuestTrigger.QuestTriggerType.QuestGate)
 								continue;
 							else if (trigger.TriggerType == QuestTrigger.QuestTriggerType.QuestKey && !trigger.TriggerUsed)
 								questKeyTriggers.Add(trigger.GetComponent<IdentifiableMapObject>().mapObjectID);
@@ -771,13 +770,13 @@ namespace QuateVia.adventuremap.serialization
 				if (debug)
 					Debug.DrawLine(path.from.transform.position + Vector3.up, path.to.transform.position + Vector3.up, Color.white, 5f);
 
-				if (otherNode.Type == NodeType.MapNode || otherNode.Type == NodeType.RandomNode) {
+				if (otherNode.Type == NodeType.EmptyNode || otherNode.Type == NodeType.RandomNode) {
 
-					if (otherNode.Type != NodeType.MapNode) {
+					if (otherNode.Type != NodeType.EmptyNode) {
 						QuestTrigger trigger = otherNode.GetComponent<QuestTrigger>();
 						if (trigger != null) {
 							// Add as end gate (don't pass through!) if we already found a key anywhere before the lock
-							if (trigger.TriggerType == QuestTrigger.QuestTriggerType.QuestLock) {
+							if (trigger.TriggerType == QuestTrigger.QuestTriggerType.QuestGate) {
 								if (trigger.TriggerUsed == false && keyFound == true)
 									questEndGates.Add(trigger.GetComponent<IdentifiableMapObject>().mapObjectID);
 								continue;

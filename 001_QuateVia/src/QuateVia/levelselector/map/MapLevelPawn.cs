@@ -1,4 +1,3 @@
-using QuateVia.ValtaNix.common;
 using QuateVia.ingame;
 using QuateVia.levels;
 using UnityEngine;

@@ -63,6 +63,14 @@ namespace QuateVia.levelselector.map
             return createdPawns;
         }
 
+        /// <summary>
+        /// Level pawns are made for the levels chosen to be played, never picked at random by id.
+        /// </summary>
+        public override List<string> GetIds()
+        {
+            return new List<string>();
+        }
+
         public override MapPawn CreatePawn<T>(T id)
         {
             if (id.GetType() == typeof(string))

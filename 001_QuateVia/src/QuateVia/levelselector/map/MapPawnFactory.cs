@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using QuateVia.game;
-using GraphoTools;
 using UnityEngine;
 
 namespace QuateVia.levelselector.map

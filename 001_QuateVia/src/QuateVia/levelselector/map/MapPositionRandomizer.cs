@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GraphoTools;
 using UnityEngine;
 
 namespace QuateVia.levelselector.map

@@ -3,18 +3,14 @@ using QuateVia.avatar;
 using QuateVia.avatar.items;
 using QuateVia.game;
 using QuateVia.ingame;
-using QuateVia.level;
 using QuateVia.levels;
-using QuateVia.levels.path;
 using QuateVia.levelselector.map;
 using QuateVia.player;
 using QuateVia.sound;
 using QuateVia.treasure;
 using QuateVia.ui.menus;
-using QuateVia.util;
 using Pathfinding;
 using Prime31.GoKitLite;
-using PrivateAreaManagement;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -203,7 +199,7 @@ namespace QuateVia.levelselector.map
 
         protected override void Start()
         {
-            PlayerData playerProgress = PlayerHandler.CurrentPlayer;
+            Player playerProgress = PlayerHandler.CurrentPlayer;
             if (!playerProgress.progress.GetSetting(ProgressID.hasPlayed, false))
             {
                 // give "new player" reward only if not skipping

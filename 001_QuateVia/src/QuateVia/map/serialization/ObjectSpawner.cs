@@ -5,7 +5,7 @@ namespace QuateVia.map.serialization {
 		public string spawnPrefabPath;
 
 		public void Spawn() {
-			var go = QuateVia.map.serialization.DynamicMapObject.Instantiate(spawnPrefabPath);
+			var go = QuateVia.map.serialization.IslandsDynamicMapObject.Instantiate(spawnPrefabPath);
 			// Throws if no object named PossibleParent exists in the scene.
 			go.transform.parent = GameObject.Find("PossibleParent").transform;
 		}
