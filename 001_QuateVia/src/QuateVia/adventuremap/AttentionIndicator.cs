@@ -42,7 +42,7 @@ namespace QuateVia.adventuremap
         void Awake()
         {
             if (HeadTransform == null)
-                HeadTransform = transform.FindApproximate("Head");
+                HeadTransform = transform.FindApproximate("Head")?.transform;
         }
 
         void Start()
@@ -87,7 +87,7 @@ namespace QuateVia.adventuremap
             if (speechBubble == null)
                 speechBubble = Instantiate(AttentionObject);
             if (HeadTransform == null)
-                HeadTransform = transform.FindApproximate("Head");
+                HeadTransform = transform.FindApproximate("Head")?.transform;
             if (HeadTransform != null)
                 speechBubble.transform.SetParent(HeadTransform, false);
             else

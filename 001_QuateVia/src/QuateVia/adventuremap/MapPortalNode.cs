@@ -84,7 +84,7 @@ namespace QuateVia.adventuremap
 			SetPortalType((PortalType)bytes[0]);
 
 			// A back portal is hidden when there is no earlier map to return to.
-			if (gameObject.activeSelf && portalType == PortalType.Start && !AdventureState.Instance.HasEarlierMapHistory)
+			if (gameObject.activeSelf && portalType == PortalType.Start && !serialization.AdventureState.Instance.HasEarlierMapHistory)
 			{
 				if (Game.IsDebugBuild)
 					UnityEngine.Debug.Log("Deactivating portal " + gameObject + ", no earlier maps in map history..");

@@ -25,6 +25,13 @@ namespace QuateVia.levelchooser {
             return true;
         }
 
+        /// <summary>
+        /// The default chooser sets no limit on what the player can read.
+        /// </summary>
+        public virtual bool CanRead(ContentType content) {
+            return true;
+        }
+
         /// <inheritdoc />
 	    public virtual List<GameLevel> FindNextPlayLevels(int preferredCount, IGenericModuleChooser genericModuleChooser, string[] restrictToLevels) {
 			// Only null is supported here, and any other value throws.

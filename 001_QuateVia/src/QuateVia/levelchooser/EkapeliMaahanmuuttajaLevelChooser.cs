@@ -91,7 +91,7 @@ namespace QuateVia.levelchooser
 
             
             
-            if (nextPlayLevel.settings.moduleSettings.gameModule == ModuleSettingsForLevel.GameModule.Generic)
+            if (nextPlayLevel.settings.moduleSettings.gameModule == ingame.IngameModule.Generic)
             {
                 // Each copy gets its own module choice. After the story decrement, a count of 2
                 // drops to 1 and takes the single-level path.

@@ -104,7 +104,7 @@ namespace QuateVia.levelchooser
             {
                 return null;
             }
-            if (level2.settings.moduleSettings.gameModule == GameModule.GenericGame) {
+            if (level2.settings.moduleSettings.gameModule == IngameModule.Generic) {
                 // Generic-game levels are duplicated so that the module chooser can give each copy
                 // a different module; a single level gets one module in place.
                 if (preferredCount > 1)
@@ -221,7 +221,7 @@ namespace QuateVia.levelchooser
             }
             if(preferredCount > 1 && randomLevels.Count == 1) { 
                 GameLevel level = randomLevels[0];
-                if (level.settings.moduleSettings.gameModule == GameModule.GenericGame) {
+                if (level.settings.moduleSettings.gameModule == IngameModule.Generic) {
                     for (int i = 1; i < preferredCount; i++)
                     {
                         GameLevel copy = level.DeepCopy();

@@ -92,7 +92,7 @@ namespace QuateVia.levelchooser
             }
 
             
-            if (playLevel.settings.moduleSettings.gameModule == GameModule.GenericGame)
+            if (playLevel.settings.moduleSettings.gameModule == ingame.IngameModule.Generic)
             {
                 if(preferredCount > 1)
                 {

@@ -35,7 +35,7 @@ namespace QuateVia.levelchooser
 			return false;
 		}
 
-		public override bool NeedToAlwaysHaveLevels()
+		public bool NeedToAlwaysHaveLevels()
 		{
 			return this.GiveRandomLevelsAtEnd;
 		}
@@ -66,7 +66,7 @@ namespace QuateVia.levelchooser
 				return null;
 			}
 
-			if( selectedLevel.settings.moduleSettings.gameModule == GameModule.RANDOM)
+			if( selectedLevel.settings.moduleSettings.gameModule == IngameModule.Generic)
 			{
 				if(preferredCount > 1)
 				{

@@ -20,7 +20,7 @@ namespace QuateVia.levelselector.map {
 						}
 
 						EventDispatcher e = value.GetComponentInChildren<EventDispatcher>();
-						e.gameObject.AddEventListener(ForwardClickEvent);
+						e.gameObject.AddEventListener<QuateVia.game.MouseClickedEvent>(ForwardClickEvent);
 						treasureChest.transform.position = UnityEngine.Vector3.zero;
 					}
 				} else {

@@ -1,7 +1,6 @@
 using QuateVia;
 using QuateVia.Analysis;
 using QuateVia.ingame;
-using GraphoGame.levelmap;
 using QuateVia.levels;
 using QuateVia.sound;
 using SaveDataSerializer;
