@@ -423,10 +423,10 @@ namespace QuateVia.player.stats {
                     mistakesSorted.Sort((a, b) => { 
                         // Higher counts come first; ties are ordered by the key through
                         // string.CompareTo.
-                        if (a.Item2 == b.Item2) {
-                            return a.Item1.CompareTo(b.Item1);
+                        if (a.Second == b.Second) {
+                            return a.First.CompareTo(b.First);
                         }
-                        return b.Item2 - a.Item2; 
+                        return b.Second - a.Second; 
                     });
                 }
 
@@ -447,8 +447,8 @@ namespace QuateVia.player.stats {
 
                     if (mistakesSorted.Count > 0) {
                         foreach (Tuple<string, int> info in mistakesSorted) {
-                            writer.Write(info.Item1);
-                            writer.Write((ushort)info.Item2);
+                            writer.Write(info.First);
+                            writer.Write((ushort)info.Second);
                         }
                     }
                 } else {
