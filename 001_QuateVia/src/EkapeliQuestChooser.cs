@@ -8,7 +8,7 @@ public class EkapeliQuestChooser : QuestChooser
         if (QuateVia.player.PlayerHandler.CurrentPlayer != null && QuateVia.player.PlayerHandler.CurrentPlayer.progress != null)
         {
             var readingLevel = QuateVia.player.PlayerHandler.CurrentPlayer.progress.GetReadingLevelSetting();
-            if (readingLevel == Quatevia.levels.ReadingLevelSetting.Letters)
+            if (readingLevel == QuateVia.levels.ReadingLevelSetting.Letters)
             {
                 return null;
             }

@@ -63,7 +63,7 @@ public class SpelEttAdaptation : AdaptationBase
     TrialContentInfo infoPrevious = new TrialContentInfo();
     TrialContentInfo infoCurrent = new TrialContentInfo();
 
-    ContentRegularityType lastTrialType = ContentRegularityType.UNKNOWN;
+    ContentRegularityType lastTrialType = ContentRegularityType.TYPE_REGULAR;
 
     int trialsLeft = -1;
     

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.IO;
 using UnityEngine.SceneManagement;
-using GraphoGame.scenes;
-using GraphoGame.controller;
 using QuateVia.ingame;
 using QuateVia;
 using QuateVia.adaptation.dimension;

@@ -274,7 +274,7 @@ namespace QuateVia.Analysis
                     }
                     else
                     {
-                        FileOperations.WriteBinaryFileAuto(bytes, file, FileFlags.BACKUP_OLD_FILE);
+                        FileOperations.WriteBinaryFileAuto(bytes, file);
                     }
                 }
             }

@@ -253,7 +253,7 @@ namespace QuateVia.Analysis
                 // overwrites its file.
                 string fileName = string.Format("{0}/{1}{2}", UNSYNCHED_MINILOGS_DIR, miniLog.startDate, MINILOG_EXTENSION);
                 FileInfo file = DataStorage.Instance.GetPlayerGameFile(playerID, fileName);
-                FileOperations.WriteBinaryFileAuto(data, file, FileFlags.BACKUP_OLD_FILE);
+                FileOperations.WriteBinaryFileAuto(data, file);
             }
             catch (DiskFullException ex)
             {

@@ -465,7 +465,7 @@ namespace QuateVia.Analysis {
         public LevelStars GetLevelStars(GameLevel level, bool passed, ProtoPlayedLevelResult bestResult = null) {
             LevelStars state = new LevelStars();
 
-            if (level.settings.analysisSettings.levelIntention == LevelIntention.GAME_LEVEL) {
+            if (level.settings.analysisSettings.levelIntention == LevelIntention.LEVEL) {
                 // games have all the three stars
                 state.maxStars = 3;
             } else if (level.settings.analysisSettings.levelIntention == LevelIntention.ASSESSMENT_LEVEL) {

@@ -448,9 +448,9 @@ namespace QuateVia.adaptation
         {
             get
             {
-                // The level's value wins; Undefined falls back to the game-wide UI setting.
+                // The level's value wins; GAME_DEFAULT falls back to the game-wide UI setting.
                 ScoreMeterType scoreMeterType = levelSettings.rewardSettings.scoreMeterType;
-                if (scoreMeterType == ScoreMeterType.Undefined)
+                if (scoreMeterType == ScoreMeterType.GAME_DEFAULT)
                 {
                     return QuateVia.game.GameSettings.uiSettings.ScoreMeterType;
                 }
@@ -467,9 +467,9 @@ namespace QuateVia.adaptation
         {
             get
             {
-                // The level's value wins; Undefined falls back to the game-wide UI setting.
+                // The level's value wins; GAME_DEFAULT falls back to the game-wide UI setting.
                 ScoreMeterProgressType type = levelSettings.rewardSettings.scoreMeterProgressType;
-                if (type == ScoreMeterProgressType.Undefined)
+                if (type == ScoreMeterProgressType.GAME_DEFAULT)
                 {
                     return QuateVia.game.GameSettings.uiSettings.ScoreMeterProgressType;
                 }
@@ -486,9 +486,9 @@ namespace QuateVia.adaptation
         {
             get
             {
-                // The level's value wins; UNDEFINED falls back to the game-wide default reward.
+                // The level's value wins; GameDefault falls back to the game-wide default reward.
                 RewardType type = levelSettings.rewardSettings.rewardType;
-                if (type == RewardType.UNDEFINED)
+                if (type == RewardType.GameDefault)
                 {
                     return QuateVia.game.GameSettings.rewardSettings.defaultReward;
                 }
@@ -603,13 +603,13 @@ namespace QuateVia.adaptation
 
         protected internal virtual ItemCase GetItemCase()
         {
-            // Precedence from lowest to highest: the FirstCharacterBig default, the level's
+            // Precedence from lowest to highest: the Automatic default, the level's
             // override, then the player's saved setting when the level allows changing case. The
-            // player setting itself defaults to FirstCharacterBig, so when changes are allowed it
+            // player setting itself defaults to Automatic, so when changes are allowed it
             // replaces the level override even if the player never chose a case.
             bool allowChangeItemCase = levelSettings.itemSettings.allowChangeItemCase;
 
-            ItemCase itemCase = ItemCase.FirstCharacterBig;
+            ItemCase itemCase = ItemCase.Automatic;
             if (levelSettings.itemSettings.overrideItemCase != ItemCase.Undefined)
             {
                 itemCase = levelSettings.itemSettings.overrideItemCase;
@@ -617,7 +617,7 @@ namespace QuateVia.adaptation
 
             if (allowChangeItemCase && PlayerHandler.CurrentPlayer != null)
             {
-                itemCase = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.itemCase, ItemCase.FirstCharacterBig);
+                itemCase = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.itemCase, ItemCase.Automatic);
             }
 
             return itemCase;
@@ -1033,7 +1033,7 @@ namespace QuateVia.adaptation
                 text = plainTextAfterTagParse.Trim('"');
             }
 
-            // Case is applied with the current culture, unlike HandleCase. FirstCharacterBig and
+            // Case is applied with the current culture, unlike HandleCase. Automatic and
             // other values leave the text as written.
             switch (itemCase)
             {
@@ -1043,7 +1043,7 @@ namespace QuateVia.adaptation
                 case ItemCase.UpperCase:
                     text = text.ToUpper();
                     break;
-                case ItemCase.FirstCharacterBig:
+                case ItemCase.Automatic:
                     break;
             }
 
@@ -1189,11 +1189,11 @@ namespace QuateVia.adaptation
         /// <param name="letterCaseSetting">Letter case setting.</param>
         internal static string HandleCase(string itemText, ItemCase letterCaseSetting)
         {
-            // Uses the invariant culture. OriginalCase, FirstCharacterBig and any other value
+            // Uses the invariant culture. Undefined, Automatic and any other value
             // return the text unchanged.
             switch (letterCaseSetting)
             {
-                case ItemCase.OriginalCase:
+                case ItemCase.Undefined:
                     return itemText;
                 case ItemCase.LowerCase:
                     return itemText.ToLowerInvariant();

@@ -1,6 +1,4 @@
 using UnityEngine;
-using GraphoGame.environment;
-using GraphoGame.dataloggers;
 
 namespace QuateVia.adaptation {
   /// <summary>

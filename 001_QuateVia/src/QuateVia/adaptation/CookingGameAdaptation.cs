@@ -5,12 +5,8 @@ using System.Linq;
 using UnityEngine;
 using QuateVia.levels;
 using QuateVia.stringutils;
-using QuateVia.ai;
 using QuateVia.ingame;
 using QuateVia.Analysis;
-using QuateVia.stats;
-using ScullyRelational;
-using QuateViaEditor;
 using QuateVia.Protobuf.Logging;
 using QuateVia.player;
 
@@ -229,7 +225,7 @@ namespace QuateVia.adaptation
 			trialItem.FindImage( levelSettings.trialSettings.imageFolder);
 			trialItem.isTarget = isTarget;
 			// Ingredients become stimuli and every other type becomes user controlled.
-			trialItem.itemType = item.type == RecipeItemType.Ingredient ? ItemType.STIMULUS : ItemType.USER_CONTROLLED;
+			trialItem.itemType = item.type == RecipeItemType.Ingredient ? ItemType.MODEL : ItemType.SELECTION;
 			return trialItem;
 		}
 

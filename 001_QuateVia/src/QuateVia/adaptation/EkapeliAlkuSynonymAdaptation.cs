@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using QuateVia.levels;
 using QuateVia.Analysis;
-using QuateVia.stats;
 using UnityEngine;
 using QuateVia.ingame;
 using QuateVia.player;

@@ -25,7 +25,7 @@ namespace QuateVia.adaptation
 
 		private IList<WordAdaptationWord> content;
 		private int trialsLeft = -1;
-		public ItemCase letterCaseSetting = ItemCase.none;
+		public ItemCase letterCaseSetting = ItemCase.Undefined;
 		private int index = 0;
 		private Trial trial;
 		private bool continueOnWrong; 
@@ -81,7 +81,7 @@ namespace QuateVia.adaptation
 						// HARD steps forward 10 to 19 words, clamped to the last word.
 						trialIndex = Mathf.Min(content.Count - 1, trialIndex + UnityEngine.Random.Range(10, 20));
 						break;
-					case TrialDifficulty.NORMAL:
+					case TrialDifficulty.DEFAULT:
 					default:
 						break;
 				}

@@ -5,8 +5,6 @@ using System.IO;
 using QuateVia;
 using QuateVia.ingame;
 using QuateVia.ingame.flashingwords;
-using QuateVia.ingame.pictureclick;
-using QuateVia.ingame.wordclick;
 using QuateVia.player;
 using QuateVia.Protobuf.Logging;
 

@@ -82,7 +82,7 @@ namespace QuateVia.adaptation
 			trialsLeft = levelSettings.adaptationSettings.trialCount;
 
 			// Default by letter case
-			letterCaseSetting = ItemCase.DEFAULT;
+			letterCaseSetting = ItemCase.Undefined;
 
 			// Forced by player
 			if (player.PlayerHandler.CurrentPlayer != null && player.PlayerHandler.CurrentPlayer.progress != null) {
@@ -212,44 +212,44 @@ namespace QuateVia.adaptation
 
 				// A forced case is dropped once every letter is known in that case; an empty
 				// content list also drops it.
-				if(letterCaseSetting == ItemCase.LOWER && knownLowerCases == parsedContent.Count) {
-					letterCaseSetting = ItemCase.DEFAULT;
+				if(letterCaseSetting == ItemCase.LowerCase && knownLowerCases == parsedContent.Count) {
+					letterCaseSetting = ItemCase.Undefined;
 				}
-				if(letterCaseSetting == ItemCase.UPPER && knownUpperCases == parsedContent.Count) {
-					letterCaseSetting = ItemCase.DEFAULT;
+				if(letterCaseSetting == ItemCase.UpperCase && knownUpperCases == parsedContent.Count) {
+					letterCaseSetting = ItemCase.Undefined;
 				}
 
 				// Figure out the right letter case if game fails to do so
-				if(letterCaseSetting == ItemCase.DEFAULT) {
+				if(letterCaseSetting == ItemCase.Undefined) {
 
 					// If much more upper cases are known, go to lower case
 					if(knownUpperCases-knownLowerCases >= 3 && knownUpperCases > 5) {
-						letterCaseSetting = ItemCase.LOWER;
+						letterCaseSetting = ItemCase.LowerCase;
 					}
 					// If player knows all letters of both cases equally, choose randomly
 					else if(knownUpperCases == parsedContent.Count) {
 						if(UnityEngine.Random.value < 0.5f) {
-							letterCaseSetting = ItemCase.UPPER;
+							letterCaseSetting = ItemCase.UpperCase;
 						}
 						else {
-							letterCaseSetting = ItemCase.LOWER;
+							letterCaseSetting = ItemCase.LowerCase;
 						}
 					}
 					else {
-						letterCaseSetting = ItemCase.UPPER;
+						letterCaseSetting = ItemCase.UpperCase;
 					}
 
 					// If changed from previous adaption, remind the player about the new instruction sound
 					if(previousLetterCaseSetting != default(ItemCase) && previousLetterCaseSetting != letterCaseSetting) {
-						if(letterCaseSetting == ItemCase.LOWER)	overrideInstructionSound = "sound/lowercase_instruction";
-						else if(letterCaseSetting == ItemCase.UPPER) overrideInstructionSound = "sound/uppercase_instruction";
+						if(letterCaseSetting == ItemCase.LowerCase)	overrideInstructionSound = "sound/lowercase_instruction";
+						else if(letterCaseSetting == ItemCase.UpperCase) overrideInstructionSound = "sound/uppercase_instruction";
 					}
 
 					LearnedLettersScreen.letterCaseSetting = letterCaseSetting;
 					previousLetterCaseSetting = letterCaseSetting;
 				}
 
-				var customAlert = player.PlayerHandler.CurrentPlayer.Alerts.GetAlert(letterCaseSetting == ItemCase.LOWER ? "letterMistakesLower" : "letterMistakes");
+				var customAlert = player.PlayerHandler.CurrentPlayer.Alerts.GetAlert(letterCaseSetting == ItemCase.LowerCase ? "letterMistakesLower" : "letterMistakes");
 				if(customAlert != null && customAlert.IsCustomAlert) {
 					extraTrainingPairs = customAlert as player.alerts.LetterMistakesAlert;
 				}

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using QuateVia.ingame;
-using QuateVia.ingame.wordclick;
 
 namespace QuateVia.adaptation {
     public class LetterAdaptationItemDistractor

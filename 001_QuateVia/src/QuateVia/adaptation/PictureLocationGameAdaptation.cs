@@ -263,7 +263,7 @@ namespace QuateVia.adaptation
 
         private Trial Addhint(LocationBackground possibleBack, string hint)
         {
-            if (QuateVia.player.PlayerHandler.CurrentPlayer.progress.GetLetterCase().Equals(ItemCase.Uppercase))
+            if (QuateVia.player.PlayerHandler.CurrentPlayer.progress.GetLetterCase().Equals(ItemCase.UpperCase))
                 hint = hint.ToUpperInvariant();
         
             trial.TextInstruction = HandleTextSpacingForHyphenation(hint);
@@ -289,7 +289,7 @@ namespace QuateVia.adaptation
                 x = HandleTextSpacingForHyphenation(start.hintLines[UnityEngine.Random.Range(1, start.hintLines.Count)]);
             }
 
-            if (QuateVia.player.PlayerHandler.CurrentPlayer.progress.GetLetterCase().Equals(ItemCase.Uppercase))
+            if (QuateVia.player.PlayerHandler.CurrentPlayer.progress.GetLetterCase().Equals(ItemCase.UpperCase))
                 x = x.ToUpperInvariant();
 
             return x;
@@ -383,7 +383,7 @@ namespace QuateVia.adaptation
         /// </summary>
         public override void EndAdaptation(ProtoMiniLog log, LevelResult result)
         {
-            if (result == LevelResult.Won)
+            if (result == LevelResult.Passed)
             {
                 if (progressIndex == 0)
                 {
@@ -612,7 +612,7 @@ namespace QuateVia.adaptation
                         } else if ((name) == "DISTRACTORS"){
                             distractors = b;
                         } else {
-                            backgrounds.Add(b);
+                            this.backgrounds.Add(b);
                         }
                     }
                     else if (s.StartsWith("DPre:"))

@@ -166,10 +166,10 @@ namespace QuateVia.adaptation
 
             switch (itemCase)
             {
-                case ItemCase.Lowercase:
+                case ItemCase.LowerCase:
                     word = word.ToLower();
                     break;
-                case ItemCase.Uppercase:
+                case ItemCase.UpperCase:
                     word = word.ToUpper();
                     break;
             }

@@ -122,7 +122,7 @@ namespace QuateVia.adaptation
                     var modelStrBuilder = new StringBuilder();
                     foreach (var item in set)
                     {
-                        if (item.itemType == ItemType.NORMAL || item.itemType == ItemType.PREVIEW)
+                        if (item.itemType == ItemType.SELECTION || item.itemType == ItemType.PREVIEW)
                         {
                             if (modelStrBuilder.Length > 0)
                             {

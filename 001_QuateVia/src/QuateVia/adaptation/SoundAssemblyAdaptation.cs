@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using GraphoGame.data;
 using QuateVia.ingame;
 using QuateVia.ingame.soundassembly;
 using QuateVia.player;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using QuateVia.ingame;
-using QuateVia.reward;
-using EnumExtension;
 using UnityEngine;
 using QuateVia.adaptation;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using QuateVia.adaptation.generation;
 using UnityEngine;
 
 namespace QuateVia.adaptation {

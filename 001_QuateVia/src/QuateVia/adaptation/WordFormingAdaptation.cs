@@ -1,11 +1,10 @@
 using System.Collections.Generic;
 using System;
-using GraphoGame.dataobjects;
 
 namespace QuateVia.adaptation
 {
 	using ingame;
-	using GraphoGame.stringutils;
+	using QuateVia.stringutils;
 	using System.Text;
 
 	public class WordFormingAdaptation : AdaptationBase
@@ -201,7 +200,7 @@ namespace QuateVia.adaptation
 					StringBuilder tmpString = new StringBuilder();
 					foreach (var set in ctList)
 					{
-						if (set.itemType == ItemType.PREVIEW || set.itemType == ItemType.TARGET)
+						if (set.itemType == ItemType.PREVIEW || set.itemType == ItemType.SELECTION)
 						{
 							tmpString.Append(set.PlainText);
 						}

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GraphoGame.dataobjects;
 using QuateVia.game;
 using UnityEngine.Assertions;
 using UnityEngine;

@@ -4,7 +4,6 @@ using QuateVia.adaptation.dimension;
 using QuateVia.game.Reward;
 using QuateVia.levelchooser;
 using QuateVia.levels;
-using Quatevia.levels;
 
 namespace QuateVia.game
 {
@@ -144,7 +143,7 @@ namespace QuateVia.game
 
                     if (gameID == GameID.EKAPELI_MAAHANMUUTTAJA)
                     {
-                        textSettings.letterCase = ItemCase.ALL_UPPER;
+                        textSettings.letterCase = ItemCase.UpperCase;
                         // This replaces the levelSelection created at line 56. The constructor
                         // arguments name the streams the chooser uses, and they must match stream
                         // names in the level data.
@@ -156,7 +155,7 @@ namespace QuateVia.game
                     }
                     else if (gameID == GameID.SPEL_ETT)
                     {
-                        textSettings.letterCase = ItemCase.ALL_LOWER;
+                        textSettings.letterCase = ItemCase.LowerCase;
                         // SPEL_ETT uses the adventure map with its own chooser and stream names,
                         // unlike the MAP selector of the other branches.
                         levelSelection = new LevelSelectionSettings( LevelSelectorType.ADVENTURE_MAP, levelChooser: new SpelEttLevelChooser("letters", "words"));
@@ -168,7 +167,7 @@ namespace QuateVia.game
                     }
                     else
                     {
-                        textSettings.letterCase = ItemCase.ALL_LOWER;
+                        textSettings.letterCase = ItemCase.LowerCase;
                         adventureMapSettings.collectProgress = true;
                         // For the three adventure IDs this selection is replaced again at line
                         // 176. Only SPELLO_EKAPELI keeps the MAP selector from here.
@@ -268,7 +267,7 @@ namespace QuateVia.game
                 // force that, and ingame registration is off.
                 case GameID.SPELLO_PELI:
                 case GameID.SPELLO_EKAPELI_SPINNER:
-                    textSettings.letterCase = ItemCase.FIRST_UPPER;
+                    textSettings.letterCase = ItemCase.Automatic;
                     uiSettings.ShowFeedbackScreen = false;
 
                     onlineSettings.allowIngameRegistration = false;
@@ -341,7 +340,7 @@ namespace QuateVia.game
                 // Logs are sent after every level.
                 case GameID.SPELLO_LAPSET:
                 case GameID.SPELLO_LAPSET_ONLINE:
-                    textSettings.letterCase = ItemCase.ALL_LOWER;
+                    textSettings.letterCase = ItemCase.LowerCase;
                     uiSettings.ShowFeedbackScreen = true;
 
                     onlineSettings.AllowLocalMode = false;
@@ -399,7 +398,7 @@ namespace QuateVia.game
                 // This case duplicates the SPELLO_LAPSET settings except for the sound folder. A
                 // change in one needs repeating in the other.
                 case GameID.SPELLO_LAPSET_TEST:
-                    textSettings.letterCase = ItemCase.ALL_LOWER;
+                    textSettings.letterCase = ItemCase.LowerCase;
                     uiSettings.ShowFeedbackScreen = true;
 
                     onlineSettings.AllowLocalMode = false;
@@ -455,7 +454,7 @@ namespace QuateVia.game
                 // The local variant is the mirror image: local mode is forced and registration is
                 // off. Logs are still flagged for sending after each level.
                 case GameID.SPELLO_LAPSET_LOCAL:
-                    textSettings.letterCase = ItemCase.ALL_LOWER;
+                    textSettings.letterCase = ItemCase.LowerCase;
                     uiSettings.ShowFeedbackScreen = false;
 
                     onlineSettings.AllowLocalMode = true;
@@ -533,7 +532,7 @@ namespace QuateVia.game
                     uiSettings.showPlayerInfoMenu = true;
 
                     uiSettings.itemTextBraceReplacement1 = "<color=#850000>";
-                    textSettings.letterCase = ItemCase.ALL_LOWER;
+                    textSettings.letterCase = ItemCase.LowerCase;
 
                     // MAP selection uses a chooser whose pre-assessment stream name must match the
                     // level data.
@@ -655,7 +654,7 @@ namespace QuateVia.game
 				// The demo variant uses the desk selector and removes only the FACES cards.
 				// Logging leaves miniLogs and sendLogs at their defaults.
 				case GameID.GRAPHOGAME_DEMO:
-                    textSettings.letterCase = ItemCase.ALL_LOWER;
+                    textSettings.letterCase = ItemCase.LowerCase;
                     uiSettings.ShowFeedbackScreen = true;
                     uiSettings.instructorType = InstructorType.Pelican;
 
@@ -682,7 +681,7 @@ namespace QuateVia.game
                 // and quests.
                 case GameID.READ_ALL:
                 case GameID.READ_ALL_NO_QUESTS:
-                    textSettings.letterCase = ItemCase.ALL_LOWER;
+                    textSettings.letterCase = ItemCase.LowerCase;
                     uiSettings.ShowFeedbackScreen = true;
                     uiSettings.instructorType = InstructorType.Starling;
 
@@ -758,7 +757,7 @@ namespace QuateVia.game
                 // shows no score meter, turns logging off and unlocks every card category and
                 // feature.
                 case GameID.GRAPHOGAME:
-                    textSettings.letterCase = ItemCase.FIRST_UPPER;
+                    textSettings.letterCase = ItemCase.Automatic;
                     uiSettings.ShowFeedbackScreen = false;
 
                     onlineSettings.allowIngameRegistration = false;
@@ -823,7 +822,7 @@ namespace QuateVia.game
                     break;
                 // TESTDEMO2 allows a test player and hides the sticker book. The reward is None.
                 case GameID.TESTDEMO2:
-                    textSettings.letterCase = ItemCase.ALL_LOWER;
+                    textSettings.letterCase = ItemCase.LowerCase;
                     uiSettings.ShowFeedbackScreen = true;
                     uiSettings.instructorType = InstructorType.Starling;
                     uiSettings.showAvatarInPlayerSelector = false;
@@ -852,7 +851,7 @@ namespace QuateVia.game
                     generalSettings.defaultSoundFolder = "sound/kirjain-aanne";
                     break;
                 case GameID.MONILUKUTAITO:
-                    textSettings.letterCase = ItemCase.ALL_LOWER;
+                    textSettings.letterCase = ItemCase.LowerCase;
                     uiSettings.ShowFeedbackScreen = true;
                     uiSettings.instructorType = InstructorType.Pelican;
 
@@ -879,7 +878,7 @@ namespace QuateVia.game
                     generalSettings.defaultSoundFolder = "sound/kirjain-aanne";
                     break;
                 case GameID.GRAPHOGAME_DEMO_LOCAL:
-                    textSettings.letterCase = ItemCase.ALL_LOWER;
+                    textSettings.letterCase = ItemCase.LowerCase;
                     uiSettings.ShowFeedbackScreen = true;
                     uiSettings.instructorType = InstructorType.Pelican;
 
@@ -904,7 +903,7 @@ namespace QuateVia.game
                 // expiration and the session time.
                 case GameID.LIST_EXPIRING:
                 case GameID.STARS_SESSION:
-                    textSettings.letterCase = ItemCase.ALL_LOWER;
+                    textSettings.letterCase = ItemCase.LowerCase;
                     uiSettings.ShowFeedbackScreen = false;
 
                     levelSelection = new LevelSelectionSettings(LevelSelectorType.LIST);

@@ -1,7 +1,5 @@
 using UnityEngine;
-using QuateVia.user.serializer;
 using QuateVia.Protobuf.User;
-using GraphoGame.priority;
 using QuateVia.sound;
 
 namespace QuateVia.game
@@ -13,7 +11,7 @@ namespace QuateVia.game
         /// </summary>
         public float maxSessionTime = 0;
 
-        public Quatevia.levels.ReadingLevelSetting[] ReadingLevelSettingsAvailable;
+        public QuateVia.levels.ReadingLevelSetting[] ReadingLevelSettingsAvailable;
 
         /// <summary>
         /// -1 is the default value; callers should treat it as "not set".

@@ -1,5 +1,4 @@
 using QuateVia;
-using GraphoGame.core.multiuser.server;
 namespace QuateVia.game
 {
 	public class OnlineSettings

@@ -14,7 +14,7 @@ namespace QuateVia.game
     {
         public static UnityEngine.Object GetInstruction(InstructionSound instructionSound)
         {
-            if (instructionSound == InstructionSound.NONE)
+            if (instructionSound == InstructionSound.UNDETERMINED)
                 return null;
 
             string path = "\\sound\\interface\\" + instructionSound + ".ogg";
@@ -51,7 +51,7 @@ namespace QuateVia.game
 
         public static RandomSound CreateInstruction(InstructionSound instructionSound)
         {
-            if (instructionSound == InstructionSound.NONE)
+            if (instructionSound == InstructionSound.UNDETERMINED)
                 return null;
             return ResourceList.Instance.GetRandomSound("sound\\interface\\", instructionSound.ToString());
         }

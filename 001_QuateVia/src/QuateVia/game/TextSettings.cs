@@ -4,7 +4,7 @@ namespace QuateVia.game
 {
     public class TextSettings      
     {
-        public ItemCase letterCase = ItemCase.LOWER_AND_UPPERCASE;
+        public ItemCase letterCase = ItemCase.CaseSensitive;
         
         /// <summary>
         /// Both flags default to false until they are set internally.

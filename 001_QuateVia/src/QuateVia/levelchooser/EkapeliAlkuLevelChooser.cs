@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using QuateVia.adaptation;
 using Graphogame.adaptation;
-using Quatevia.levels;
 using Graphogame.player;
 using Graphogame.utility;
 using Localization;

@@ -9,7 +9,6 @@ using UnityEngine;
 using QuateVia.player;
 using QuateVia.ui.menus;
 using QuateVia.game;
-using GraphoGame.rewards;
 
 namespace QuateVia.levels
 {

@@ -2,7 +2,7 @@ using QuateVia;
 using QuateVia.game;
 using QuateVia.levelchooser;
 
-namespace Quatevia.levels
+namespace QuateVia.levels
 {
     public class LevelSelectionSettings
     {

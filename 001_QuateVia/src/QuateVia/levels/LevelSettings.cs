@@ -9,6 +9,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
+using Reward = QuateVia.game.Reward;
 
 namespace QuateVia.levels
 {

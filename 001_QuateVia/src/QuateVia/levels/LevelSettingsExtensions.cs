@@ -1,9 +1,6 @@
 using QuateVia.adaptation;
-using QuateVia.dataconfig;
 using QuateVia.game;
-using QuateVia.game.Ads;
 using QuateVia.game.Logging;
-using QuateVia.gamedataconfig;
 using QuateVia.ingame;
 using QuateVia.ingame.balloongame;
 using QuateVia.ingame.bubblegame;
@@ -11,6 +8,7 @@ using QuateVia.ingame.flashingwords;
 using QuateVia.ingame.freestyleforming;
 using QuateVia.ingame.laddergame;
 using QuateVia.ingame.sentenceforming;
+using Reward = QuateVia.game.Reward;
 
 namespace QuateVia.levels
 {
@@ -767,7 +765,7 @@ namespace QuateVia.levels
                     // The letter adaptation and its extra distractor letters apply only when no
                     // adaptation was chosen yet. The timing and pass values below are always
                     // overwritten, whatever adaptation is in place.
-                    if (settings.adaptationSettings.adaptation == AdaptationType.Default)
+                    if (settings.adaptationSettings.adaptation == AdaptationType.UNDEFINED)
                     {
                         settings.adaptationSettings.adaptation = AdaptationType.LetterAdaptation;
 
@@ -795,7 +793,7 @@ namespace QuateVia.levels
                         
                     // Fills in an adaptation only when none was chosen, so a module-specific
                     // choice made earlier wins over this game default.
-                    if (settings.adaptationSettings.adaptation == AdaptationType.Default)
+                    if (settings.adaptationSettings.adaptation == AdaptationType.UNDEFINED)
                     {
                         settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
                     }
@@ -836,7 +834,7 @@ namespace QuateVia.levels
                 case GameID.Show5MaxMistakes:
                 case GameID.ShowThemeText:
                 case GameID.MysteryWords:
-                    if (settings.adaptationSettings.adaptation == AdaptationType.Default)
+                    if (settings.adaptationSettings.adaptation == AdaptationType.UNDEFINED)
                     {
                         settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
                     }
@@ -891,7 +889,7 @@ namespace QuateVia.levels
                     settings.moduleSettings.AddModuleParam(BaseTrialGame.BaseModuleParams.CorrectOnFirstItemSound, "sound/effects/pop0.wav");
                     settings.moduleSettings.AddModuleParam(BaseTrialGame.BaseModuleParams.WrongItemSound, "sound/effects/wrong.wav");
 
-                    if (settings.adaptationSettings.adaptation == AdaptationType.Default)
+                    if (settings.adaptationSettings.adaptation == AdaptationType.UNDEFINED)
                     {
                         settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
                     }
@@ -964,7 +962,7 @@ namespace QuateVia.levels
 
                     // The trial count and the pass rule are set only together with the default
                     // adaptation. A level that already has an adaptation keeps its own pass rule.
-                    if (settings.adaptationSettings.adaptation == AdaptationType.Default)
+                    if (settings.adaptationSettings.adaptation == AdaptationType.UNDEFINED)
                     {
                         settings.adaptationSettings.adaptation = AdaptationType.GeneralDimensionAdaptation;
                         settings.adaptationSettings.trialCount = 10;

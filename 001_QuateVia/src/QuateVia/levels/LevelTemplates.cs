@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using QuateVia.adaptation;
-using QuateVia.adaptation.category;
 using QuateVia.adaptation.dimension;
 using QuateVia.adaptation.generaldimension;
-using QuateVia.adaptation.letter;
-using QuateVia.adaptation.letter.spelett;
 using QuateVia.game;
 using QuateVia.game.Logging;
 using QuateVia.game.Reward;
@@ -496,9 +493,9 @@ namespace QuateVia.levels
 
                     settings.trialSettings.allowedSoundReplays = 1; //press once pass
                     settings.itemSettings.allowChangeItemCase = false;
-                    // Item case is locked to Grapho1, and allowChangeItemCase is disabled so it
+                    // Item case is locked to upper case, and allowChangeItemCase is disabled so it
                     // cannot be switched.
-                    settings.itemSettings.overrideItemCase = ItemCase.Grapho1;
+                    settings.itemSettings.overrideItemCase = ItemCase.UpperCase;
                     break;
 
                 case "LetterSoundTest2_ReadAll":
@@ -1173,9 +1170,7 @@ namespace QuateVia.levels
                 case "AuditoryDetectionTest":
                     settings.SetBaseSettings(IngameModule.AuditoryDetection);
                     settings.adaptationSettings.trialCount = 33;
-                    // The global:: prefix selects the AuditoryDetectionAdaptation at the top level
-                    // namespace, not one under GraphoGame.
-                    settings.adaptationSettings.AddAdaptationParam(global::AuditoryDetectionAdaptation.AdaptationParams.useTestSounds, true);
+                    settings.adaptationSettings.AddAdaptationParam(AuditoryDetectionAdaptation.AdaptationParams.useTestSounds, true);
                     break;  
 
                 default:

@@ -1,6 +1,6 @@
 using System;
 
-namespace Quatevia.levels
+namespace QuateVia.levels
 {
 	/// <summary>
 	/// This enum defines what logging level to use to save in the logs.

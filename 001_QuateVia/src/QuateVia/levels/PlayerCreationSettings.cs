@@ -1,6 +1,5 @@
-using GraphoGame.core.control;
 using QuateVia.player;
-namespace Quatevia.levels
+namespace QuateVia.levels
 {
 	public class PlayerCreationSettings
 	{

@@ -1,4 +1,4 @@
-namespace Quatevia.levels
+namespace QuateVia.levels
 {
 	/// <summary>
 	/// Use this enum to define a task subject e.g. a group of phenome / letters / words / sentences

@@ -10,7 +10,7 @@ using QuateVia.files;
 using QuateVia.game;
 using QuateVia.Protobuf.Player;
 using QuateVia.adaptation;
-using Quatevia.levels;
+using QuateVia.levels;
 using UnityEngine.Assertions;
 
 namespace QuateVia.player {

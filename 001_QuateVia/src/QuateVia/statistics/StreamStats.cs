@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using GraphoGame.analysis.leveldata;
-using GraphoGame.analysis.statistics;
 using QuateVia.levels;
 using QuateVia.Protobuf.Logging;
 using QuateVia.player;

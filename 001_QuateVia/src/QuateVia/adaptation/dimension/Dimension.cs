@@ -449,7 +449,7 @@ namespace QuateVia.adaptation.dimension
 		protected bool CanAsk(ContentData contentData)
 		{
 			// No requirement
-			if(requirementType == RequirementType.noClue)
+			if(requirementType == RequirementType.knowsNothing)
 				return true;
 
 			// Check if the alphabet requirement is met

@@ -4,7 +4,6 @@ using UnityEngine;
 using QuateVia.ingame;
 using QuateVia.levels;
 using QuateVia.player;
-using GraphoGame.uiElement;
 using QuateVia.Protobuf.Logging;
 using QuateVia;
 

@@ -570,7 +570,7 @@ namespace QuateVia.adaptation.generaldimension {
 		}
 
 		protected bool CanAsk(ContentData contentData) {
-			if (requirementType == RequirementType.none) {
+			if (requirementType == RequirementType.knowsNothing) {
 				return true;
 			} else if (requirementType == RequirementType.knowsCharacters) {
 				// With the Letters dimension switched off, character requirements are skipped

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using QuateVia.adaptation.dimension;
+using QuateVia.Analysis;
 using QuateVia.ingame;
 using Protobuf = QuateVia.Protobuf;
 

@@ -297,7 +297,7 @@ namespace QuateVia.game.Logging
             parameters.Add(new LogEventParameter("trialCorrectFeedback", trialCorrectFeedback.ToString()));
             parameters.Add(new LogEventParameter("repeatSoundAfterWrong", repeatSoundAfterWrong.ToString()));
 
-            if (level.analysisSettings.levelIntention != LevelIntention.UNDEFINED)
+            if (level.analysisSettings.levelIntention != LevelIntention.LEVEL)
             {
                 parameters.Add(new LogEventParameter("levelIntention", level.analysisSettings.levelIntention.ToString()));
             }
@@ -309,7 +309,7 @@ namespace QuateVia.game.Logging
             {
                 parameters.Add(new LogEventParameter("analysisMethod", level.analysisSettings.analysisMethod.ToString()));
             }
-            if (level.analysisSettings.contentType != ContentType.UNDEFINED)
+            if (level.analysisSettings.contentType != ContentType.Undefined)
             {
                 parameters.Add(new LogEventParameter("contentType", level.analysisSettings.contentType.ToString()));
             }
@@ -406,7 +406,7 @@ namespace QuateVia.game.Logging
         {
             try
             {
-                if (logType == GameLogType.System)
+                if (logType == GameLogType.Session)
                 {
                     switch (eventType)
                     {
@@ -713,9 +713,9 @@ namespace QuateVia.game.Logging
             {
                 logRoot.AddField("researchCode", researchCode);
             }
-            // Only System logs carry device info. A log switched to Level by StartLevel leaves it
+            // Only Session logs carry device info. A log switched to Level by StartLevel leaves it
             // out.
-            if (logType == GameLogType.System)
+            if (logType == GameLogType.Session)
             {
                 JSONObject systemInfoJSON = new JSONObject(JSONObject.Type.OBJECT);
                 LogFields(systemInfoJSON, GetSystemInfo());

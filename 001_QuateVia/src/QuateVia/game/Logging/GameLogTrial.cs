@@ -27,12 +27,12 @@ namespace QuateVia.game.Logging
         public void LogTrialValues(QuateVia.adaptation.Trial trial, List<QuateVia.adaptation.TrialItem> trialItems)
         {
 
-            if (trial.contentType != QuateVia.levels.ContentType.UNDEFINED)
+            if (trial.contentType != QuateVia.adaptation.ContentType.Undefined)
             {
                 parameters.Add(new LogEventParameter("contentType", trial.contentType.ToString()));
             }
 
-            if (trial.ItemCase != QuateVia.adaptation.ItemCase.UNDEFINED)
+            if (trial.ItemCase != QuateVia.adaptation.ItemCase.Undefined)
             {
                 parameters.Add(new LogEventParameter("itemCase", trial.ItemCase.ToString()));
             }
@@ -76,7 +76,7 @@ namespace QuateVia.game.Logging
             logItem.image = item.Image;
             logItem.target = item.isTarget;
 
-            if (item.itemType != QuateVia.levels.ItemType.UNDEFINED)
+            if (item.itemType != QuateVia.adaptation.ItemType.SELECTION)
             {
                 logItem.type = item.itemType.ToString();
             }

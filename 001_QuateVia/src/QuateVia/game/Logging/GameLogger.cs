@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using QuateVia.adaptation;
 using QuateVia.connection;
-using QuateVia.dataexport;
 using QuateVia.ingame;
 using QuateVia.levels;
 using QuateVia.user;
@@ -317,7 +316,7 @@ namespace QuateVia.game.Logging {
 
 		public void TrialItemsClickable(bool value) {
 			if (levelLog != null) {
-				GameLogEventType eventTypes = value ? GameLogEventType.TrialItemsClickable : GameLogEventType.TrialItemsNotClickable;
+				GameLogEventType eventTypes = value ? GameLogEventType.TrialItemsSelectable : GameLogEventType.TrialItemsUnselectable;
 				levelLog.LogTrialEvent(eventTypes);
 			}
 		}

@@ -1,4 +1,3 @@
-using GraphoGame.config;
 namespace QuateVia.game.Reward
 {
 	public class RewardSettings
