@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Threading;
-using QuateVia.Callbacks;
 using QuateVia.compression;
 using QuateVia.encryption;
-using QuateVia.Exceptions;
 
 namespace QuateVia.files
 {
@@ -424,7 +422,7 @@ namespace QuateVia.files
 		public static void CheckDiskFullException(System.Exception e)
 		{
 			bool diskFullListenerIsSet = false;
-			if (e.Message.Contains("Disk full"))//System.IO.IOException was thrown because of disk full while performing file operations
+			if (e.Message.Contains("Disk full") || e.Message.Contains("No space left on device"))//System.IO.IOException was thrown because of disk full while performing file operations
 			{
 				UnityEngine.Debug.LogWarning("DISK FULL! Invoking DiskFullListener");
 				if (FileOperations.DiskFullListener != null)
