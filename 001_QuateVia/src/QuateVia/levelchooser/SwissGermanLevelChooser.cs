@@ -4,10 +4,8 @@ using System.Linq;
 using QuateVia.levels;
 using QuateVia.Analysis;
 using QuateVia.ingame;
-using QuateVia.stats;
 using QuateVia.levelselector;
 using QuateVia.levelchooser;
-using QuateVia.level;
 using QuateVia.player;
 using QuateVia.utils;
 
@@ -37,7 +35,7 @@ namespace QuateVia.levelchooser
 			return false;
 		}
 
-		public override bool NeedToAlwaysHaveLevels()
+		public bool NeedToAlwaysHaveLevels()
 		{
 			return this.GiveRandomLevelsAtEnd;
 		}
@@ -68,7 +66,7 @@ namespace QuateVia.levelchooser
 				return null;
 			}
 
-			if( selectedLevel.settings.moduleSettings.gameModule == GameModule.RANDOM)
+			if( selectedLevel.settings.moduleSettings.gameModule == IngameModule.Generic)
 			{
 				if(preferredCount > 1)
 				{
