@@ -4,12 +4,11 @@ using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
 using QuateVia.adaptation;
-using QuateVia.config;
-using QuateVia.connect;
 using QuateVia.game;
 using QuateVia.levels;
 using QuateVia.user;
 using QuateVia.sound;
+using Reward = QuateVia.game.Reward;
 
 namespace QuateVia.ingame.bubblegame {
 	/// <summary>
