@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using UnityEngine.Rendering;
 using UnityEngine.EventSystems;
 
+#if false // left out: CardCategory.cs, CardFeature.cs, CardPermanentType.cs and CardPriceCategory.cs hold the enums that the callers use
 [Serializable]
 public enum CardCategory
 {
@@ -50,6 +51,7 @@ public enum CardPriceCategory
     SEASONAL,
     EVENT_REWARD
 }
+#endif
 
 public struct CardInfo
 {

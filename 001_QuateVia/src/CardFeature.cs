@@ -20,4 +20,5 @@ public enum CardFeature : int {
 	MapExtra = 1 << 12,
 	NotForSale = 1 << 15,
     Colorable = 1 << 16,
+    ALL = ~0,
 }

@@ -1,7 +1,5 @@
 using QuateVia;
 using QuateVia.avatar;
-using QuateVia.avatar.settings;
-using QuateVia.Progress;
 using QuateVia.sound;
 using TMPro;
 using UnityEngine;

@@ -1,7 +1,4 @@
 using UnityEngine;
-using GraphoGame.localization;
-using GraphoGame.utility;
-using GraphoGame.udev;
 using QuateVia.game;
 using QuateVia.adaptation;
 
@@ -12,14 +9,14 @@ public class ItemCaseCardBehaviour : ExpiringTrialCardBehaviour
         get { return cardUsed; }
     }
 
-    public ItemCase changeTextCaseTo = ItemCase.UPPER_CASE;
+    public ItemCase changeTextCaseTo = ItemCase.UpperCase;
 
     private bool cardUsed = false;
 
 	void Awake ()
     {
 	    // Any other case value makes the card do nothing, while it can still be used.
-	    if (changeTextCaseTo != ItemCase.UPPER_CASE && changeTextCaseTo != ItemCase.LOWER_CASE)
+	    if (changeTextCaseTo != ItemCase.UpperCase && changeTextCaseTo != ItemCase.LowerCase)
         {
             Debug.LogWarning("'Change Text Case To' should be either UPPER_CASE or LOWER_CASE.");
         }
@@ -51,7 +48,7 @@ public class ItemCaseCardBehaviour : ExpiringTrialCardBehaviour
 
     private void ProcessTrialItemTexts()
     {
-        if (changeTextCaseTo != ItemCase.UPPER_CASE && changeTextCaseTo != ItemCase.LOWER_CASE)
+        if (changeTextCaseTo != ItemCase.UpperCase && changeTextCaseTo != ItemCase.LowerCase)
         {
             return;
         }
@@ -103,11 +100,11 @@ public class ItemCaseCardBehaviour : ExpiringTrialCardBehaviour
             }
             switch (changeTextCaseTo)
             {
-                case ItemCase.UPPER_CASE:
+                case ItemCase.UpperCase:
                     // Invariant casing gives the same result on any device culture.
                     text2 = text2.ToUpperInvariant();
                     break;
-                case ItemCase.LOWER_CASE:
+                case ItemCase.LowerCase:
                     text2 = text2.ToLowerInvariant();
                     break;
                 default:

@@ -1,7 +1,4 @@
 using UnityEngine;
-using GraphoGame.localization;
-using GraphoGame.utility;
-using GraphoGame.udev;
 
 public class MagnifyingGlassCardBehaviour : ExpiringTrialCardBehaviour
 {

@@ -93,7 +93,7 @@ public class ShopContents : MonoBehaviour {
 
         if (GameSettings.shopSettings.progressType == ShopSettings.ProgressType.Dynamic) {
             DynamicShop(sellableCards, availableCards);
-        } else if (GameSettings.shopSettings.progressType == ShopSettings.ProgressType.PassedLevelTimesFraction ||
+        } else if (GameSettings.shopSettings.progressType == ShopSettings.ProgressType.PassedLevelsPercentage ||
                    GameSettings.shopSettings.progressType == ShopSettings.ProgressType.PassedLevelCountPercentage) {
             LinearShop(sellableCards, availableCards);
         } else if (GameSettings.shopSettings.progressType == ShopSettings.ProgressType.RandomAndFull) {
@@ -127,7 +127,7 @@ public class ShopContents : MonoBehaviour {
         }
 
         var playerInv = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.playerInventory, (PlayerInventory)null);
-        var playerInvIds = playerInv?.GetCardPrefabIDsList(permanentsOnly: false);
+        var playerInvIds = playerInv?.GetCardPrefabIDsList(permanentOnly: false);
 
         var ids = new List<int>(cardIDs.Count);
         foreach (int key in cardIDs) {
@@ -209,7 +209,7 @@ public class ShopContents : MonoBehaviour {
         ConvertCardPrices(sellableCards);
 
         float progress = 0;
-        if (GameSettings.shopSettings.progressType == ShopSettings.ProgressType.PassedLevelTimesFraction) {
+        if (GameSettings.shopSettings.progressType == ShopSettings.ProgressType.PassedLevelsPercentage) {
             progress = PlayerHandler.CurrentPlayer.playedLevels.GetPassedPercentage(GameLevels.Instance);
         } else if (GameSettings.shopSettings.progressType == ShopSettings.ProgressType.PassedLevelCountPercentage) {
             progress = Mathf.Min(1, PlayerHandler.CurrentPlayer.playedLevels.GetTimesPassed() / GameSettings.shopSettings.passedLevelsTarget);
@@ -291,7 +291,7 @@ public class ShopContents : MonoBehaviour {
         }
 
         var playerInv = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.playerInventory, (PlayerInventory)null);
-        var playerInvIds = playerInv?.GetCardPrefabIDsList(permanentsOnly: false);
+        var playerInvIds = playerInv?.GetCardPrefabIDsList(permanentOnly: false);
 
         int hiddenItems = 0;
         int savedShopProgress = ids.Count;
@@ -435,8 +435,8 @@ public class ShopContents : MonoBehaviour {
     /// <summary>
     /// The "buying" value is passed on as the cash-awareness flag for adaptive pricing.
     /// </summary>
-    public static int ConvertCardPrice(int originalPrice, string priceID, CardPriceCategory priceCategory, bool buying) {
-        if (GameSettings.shopSettings.priceSystem == ShopSettings.ShopPriceType.None || priceCategory == CardPriceCategory.NONE) {
+    public static int ConvertCardPrice(int originalPrice, string priceID = null, CardPriceCategory priceCategory = CardPriceCategory.NORMAL, bool buying = true) {
+        if (GameSettings.shopSettings.priceSystem == ShopSettings.ShopPriceType.Fixed || priceCategory == CardPriceCategory.NONE) {
             // Example: price 7 with multiplier 1.5 gives 10.5, which rounds to 11. The result is
             // never below 1.
             return Math.Max(1, (int)Math.Round((double)(originalPrice * GameSettings.shopSettings.shopPriceMultiplier), MidpointRounding.AwayFromZero));
@@ -550,7 +550,7 @@ public class ShopContents : MonoBehaviour {
         }
         
         var playerInv = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.playerInventory, (PlayerInventory)null);
-        var playerInvIds = playerInv?.GetCardPrefabIDsList(permanentsOnly: true);
+        var playerInvIds = playerInv?.GetCardPrefabIDsList(permanentOnly: true);
 
         self.currentCards.Clear();
         for (int i = 0; i < self.transform.childCount; ++i) {

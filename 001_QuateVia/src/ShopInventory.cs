@@ -1,13 +1,9 @@
 using QuateVia;
-using GraphoGame.Card;
 using QuateVia.game;
-using GraphoGame.New;
 using QuateVia.player;
-using JetBrains.Annotations;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using wc.utilities;
 
 public class ShopInventory : MonoBehaviour
 {

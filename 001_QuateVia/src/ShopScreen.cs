@@ -1,15 +1,12 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GraphoGame.email;
 using QuateVia.player;
 using QuateVia.adventuremap;
 using QuateVia.avatar.items;
 using QuateVia.avatar;
-using GraphoGame.analysis;
-using GraphoGame.common;
+using QuateVia;
 using QuateVia.game;
 using QuateVia.ui.menus;
-using GraphoGame.utility;
 using QuateVia.pets;
 using QuateVia.ui;
 using UnityEngine.Events;
@@ -63,7 +60,7 @@ public class ShopScreen : GameModule {
     }
 
     void Awake() {
-        if (GameSettings.shopSettings.shopSystem != ShopSettings.ShopSystem.GROCERY) {
+        if (GameSettings.shopSettings.shopSystem != ShopSettings.ShopSystemType.AppearingShopkeeper) {
             shopKeeper.SetActive(false);
         }
         cardSelector.CardInstaBuyListeners += CardInstaBuy;

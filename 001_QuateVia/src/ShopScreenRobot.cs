@@ -1,5 +1,4 @@
 using QuateVia;
-using JetBrains.Annotations;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

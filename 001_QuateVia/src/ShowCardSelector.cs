@@ -2,7 +2,6 @@ using Prime31;
 using UnityEngine;
 using UnityEngine.UI;
 
-using GraphoGame.common;
 using System.Collections;
 using System.Collections.Generic;
 using QuateVia.avatar.items;

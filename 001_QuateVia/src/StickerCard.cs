@@ -21,7 +21,7 @@ public class StickerCard : InventoryCardBehaviour
 
     public override bool Use()
     {
-        StickerBook sb = PlayerHandler.CurrentPlayer.progress.GetSetting<StickerBook>(ProgressID.stickerBook);
+        StickerBook sb = PlayerHandler.CurrentPlayer.progress.GetSetting<StickerBook>(ProgressID.stickerBook, null);
         // A player with no sticker book yet gets a new one, which is saved along with the pending
         // sticker.
         if (sb == null)

@@ -5,7 +5,6 @@ using QuateVia.player;
 using QuateVia.sound;
 using UnityEngine;
 using UnityEngine.UI;
-using QuateVia.player.experimental;
 
 /// <summary>
 /// Switches between desk and shop views by toggling two object groups, and creates one price-tagged
@@ -217,7 +216,7 @@ public class StickerShop : MonoBehaviour {
         sticker.priceTag.SetActive(true);
 
         sticker.transform.SetParent(stickerContainer.transform, false);
-        sticker.PositionAndScale(Vector3.zero, Vector3.one, sprite);
+        sticker.PositionAndScale(Vector3.zero, Vector3.one, sprite, false);
 
         sticker.SetBuyable(GetStickerPrice(id, maxPrice), id);
         return sticker;

@@ -1,4 +1,3 @@
-using GraphoGame.audio;
 using QuateVia.sound;
 using System;
 using UnityEngine;

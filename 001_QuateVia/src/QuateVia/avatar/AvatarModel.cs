@@ -22,7 +22,9 @@ namespace QuateVia.avatar
 		Angry,
 		Surprised,
 		Nervous,
-		Furious
+		Furious,
+		Evil,
+		Tired
 	}
 
 	public enum EyeBrowModel

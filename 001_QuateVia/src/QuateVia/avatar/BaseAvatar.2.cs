@@ -5,7 +5,6 @@ using UnityEngine;
 
 using QuateVia.avatar.customization;
 using QuateVia.player;
-using QuateViaData;
 using QuateVia.ingame.stargame;
 
 namespace QuateVia.avatar
@@ -17,6 +16,7 @@ namespace QuateVia.avatar
     [System.Flags]
     public enum AvatarSlot
     {
+        none = 0,
         hair = 1,
         hat = 2,
         shirt = 4,

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using QuateVia.avatar.items;
 using QuateVia.game;
+using QuateVia.player;
 using UnityEngine;
 
 namespace QuateVia.avatar
@@ -799,7 +800,7 @@ namespace QuateVia.avatar
                 return;
             }
             SkinnedMeshRenderer headMesh = headModel.GetComponent<SkinnedMeshRenderer>();
-            if (avatarCustomization.Gender == Gender.male)
+            if (avatarCustomization.Gender == Gender.boy)
             {
                 // Blend shape index 5 (Morphs.Girl) is 0 for male and 100 for the full female
                 // shape.

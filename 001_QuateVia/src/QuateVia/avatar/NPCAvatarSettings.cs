@@ -13,7 +13,7 @@ namespace QuateVia.avatar
 	{
 		[SerializeField]
 		[PropertyBackingField("Gender")]
-		private Gender _gender = Gender.Male;
+		private Gender _gender = Gender.boy;
 		/// <summary>
 		/// Every setter raises its change event even when the value is unchanged.
 		/// </summary>

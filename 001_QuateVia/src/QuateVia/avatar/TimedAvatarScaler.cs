@@ -106,7 +106,7 @@ namespace QuateVia.avatar
 			else
 			{
 				bool applyScale = true;
-				Vector3 scaleMul = _protoData.targetScaleMul.ProtoToVec3();
+				Vector3 scaleMul = ProtoConversion.ProtoToVec3(_protoData.targetScaleMul);
 				if (lastGameModule != null)
 				{
 					// The game module may change the multiplier through ref, or veto the scaling
@@ -148,7 +148,7 @@ namespace QuateVia.avatar
             if (_protoData == null)
                 _protoData = new ProtoTimedAvatarScaler();
 
-			_protoData.targetScaleMul = targetScaleMul.Vec3ToProto();
+			_protoData.targetScaleMul = ProtoConversion.Vec3ToProto(targetScaleMul);
 			_protoData.durationInMinutes = durationInMinutes;
 			_protoData.avatarBodyPart = (byte)targetBodyPart;
 			this.transitionDuration = transitionDuration;
@@ -222,7 +222,7 @@ namespace QuateVia.avatar
 			PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.avatarScalerData, _protoData, DataChangeImportance.Normal);
     
             bool applyScale= true;
-            Vector3 scaleMul = _protoData.targetScaleMul.ProtoToVec3();
+            Vector3 scaleMul = ProtoConversion.ProtoToVec3(_protoData.targetScaleMul);
             lastGameModule = global::GameModule.FindModule();
             if (lastGameModule != null)
             {

@@ -1,5 +1,4 @@
 using QuateVia.avatar.items;
-using GraphoGame.sharedengine.core;
 using QuateVia.sound;
 using System;
 using System.Collections;

@@ -95,7 +95,7 @@ namespace QuateVia.pets
 				// Normalised progress through the blink runs from 0 to 1, and the curve is scaled
 				// to Unity's 0 to 100 weight range.
 				float t = 1f - Mathf.Clamp01(timer / blinkDuration);
-				SetBlendShapes(blinkCurve.Evaluate(t) * 100f);
+				SetBlendShapes(blinkCurve.curve.Evaluate(t) * 100f);
 			}
 			else
 			{

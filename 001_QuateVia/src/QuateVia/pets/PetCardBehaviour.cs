@@ -26,7 +26,7 @@ namespace QuateVia.pets
         {
             PlayerProgress progress = PlayerHandler.CurrentPlayer.progress;
 
-            int currentPetId = progress.GetSetting<int>(ProgressID.PlayerCurrentPetID);
+            int currentPetId = progress.GetSetting<int>(ProgressID.PlayerCurrentPetID, 0);
 
             // remove pet
             if(currentPetId == Card.prefabID)

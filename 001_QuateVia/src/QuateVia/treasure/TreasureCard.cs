@@ -2,7 +2,6 @@ using Prime31.GoKitLite;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using QuateVia.core;
 using QuateVia.player;
 
 namespace QuateVia.treasure

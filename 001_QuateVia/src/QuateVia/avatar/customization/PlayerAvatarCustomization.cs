@@ -1,5 +1,5 @@
 using QuateVia.connection;
-using QuateVia.connection.GameServer;
+using Localization;
 using QuateVia.playercreation;
 using QuateVia.player;
 using UnityEngine;

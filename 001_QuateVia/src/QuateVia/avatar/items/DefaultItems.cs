@@ -31,7 +31,7 @@ namespace QuateVia.avatar.items
 					return DefaultItems.DEFAULT_FEET;
 				case AvatarSlot.hair:
 					// Any gender other than Male gets the female hair.
-					return gender == Gender.Male ? DefaultItems.DEFAULT_HAIR_MALE : DefaultItems.DEFAULT_HAIR_FEMALE;
+					return gender == Gender.boy ? DefaultItems.DEFAULT_HAIR_MALE : DefaultItems.DEFAULT_HAIR_FEMALE;
 				case AvatarSlot.hands:
 					return DefaultItems.DEFAULT_HANDS;
 				case AvatarSlot.pants:
