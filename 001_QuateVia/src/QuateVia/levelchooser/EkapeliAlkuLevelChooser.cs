@@ -4,7 +4,6 @@ using QuateVia.player;
 using System;
 using System.Collections.Generic;
 using QuateVia.adaptation;
-using Quatevia.levels;
 using Localization;
 using UnityEngine;
 using Random = UnityEngine.Random;
