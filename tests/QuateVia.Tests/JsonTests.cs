@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.Json;
 using QuateVia.RobotRunner;
 using UnityEngine.StandIn;
 using Xunit;
@@ -14,6 +15,49 @@ namespace QuateVia.Tests
         {
             Engine.Reset();
             Engine.LogToConsole = false;
+        }
+
+        [Fact]
+        public void ErrorLogWritesItsLogsAsJson()
+        {
+            var previousConfig = LaunchConfig.Instance;
+            LaunchConfig.Instance = new LaunchConfig(GameID.Ekapeli_Alku);
+            try
+            {
+                CheckLogsAsJson(new UnityEngine.GameObject("ErrorLog").AddComponent<ErrorLog>());
+            }
+            finally
+            {
+                LaunchConfig.Instance = previousConfig;
+            }
+        }
+
+        private static void CheckLogsAsJson(ErrorLog errorLog)
+        {
+            errorLog.LogHandler("Texture \"grass\" not found\nin level 3", null, UnityEngine.LogType.Warning);
+            errorLog.LogHandler("Level started", null, UnityEngine.LogType.Log);
+
+            string json = errorLog.GetErrorLog(0);
+
+            // Valid JSON for any reader: an array of the two logs.
+            using (var document = JsonDocument.Parse(json))
+            {
+                var logs = document.RootElement;
+                Assert.Equal(JsonValueKind.Array, logs.ValueKind);
+                Assert.Equal(2, logs.GetArrayLength());
+                Assert.Equal("Warning", logs[0].GetProperty("type").GetString());
+                Assert.Equal("Texture \"grass\" not found\nin level 3", logs[0].GetProperty("log").GetString());
+                Assert.Matches(@"^\d{4}-\d{2}-\d{2} \d{2}:\d{2}:\d{2}:\d{3}$", logs[0].GetProperty("time").GetString());
+                Assert.False(logs[0].TryGetProperty("trace", out _));
+                Assert.Equal("Log", logs[1].GetProperty("type").GetString());
+            }
+
+            // And for the game's own reader, JSONObject.
+            var read = new JSONObject(json, false);
+            Assert.Equal(2, read.Count);
+            string text = null;
+            Assert.True(read.list[1].GetField(ref text, "log"));
+            Assert.Equal("Level started", text);
         }
 
         [Fact]
