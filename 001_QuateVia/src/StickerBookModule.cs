@@ -142,11 +142,11 @@ public class StickerBookModule : GameModule
 	{
 		switch (dir)
 		{
-			case SwipeDirection.Left:
+			case SwipeDirection.LEFT:
 				if (this.nextPageButton.gameObject.activeSelf)
 					TurnPage(1);
 				break;
-			case SwipeDirection.Right:
+			case SwipeDirection.RIGHT:
 				if (this.previousPageButton.gameObject.activeSelf)
 					TurnPage(-1);
 				break;

@@ -5,7 +5,7 @@ namespace QuateVia
 {
     public static class DelegateHelper
     {
-        public static Delegate RegisterEvent(Delegate eventHandler, Delegate newListener)
+        public static Delegate RegisterEvent(this Delegate eventHandler, Delegate newListener)
         {
             if (eventHandler != null)
             {

@@ -8,6 +8,15 @@ namespace QuateVia
 		game,
 		manual,
 		system,
-		automatic
+		automatic,
+		/// <summary>
+		/// Causes that the menus, screens and level selectors name.
+		/// </summary>
+		INGAME_PAUSE,
+		Menu,
+		Default,
+		ScreenShow,
+		LEVEL_SELECTOR,
+		AutoPause = automatic
 	}
 }

@@ -46,7 +46,7 @@ namespace QuateVia.user
             if (autoLogin != null)
             {
                 byte[] encodedData = ProtoSerializer.SerializeProtoObject(autoLogin);
-                FileOperations.WriteBinaryFileAuto(encodedData, autoLoginFile, FileFlags.ENCRYPTED);
+                FileOperations.WriteBinaryFileAuto(encodedData, autoLoginFile, FileFlags.Encryption);
                 this.currentAutoLogin = autoLogin;
             }
             else
