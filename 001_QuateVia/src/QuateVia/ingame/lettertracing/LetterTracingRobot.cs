@@ -1,6 +1,4 @@
-using GameObjectExtension;
 using QuateVia.ingame.sectionpicking;
-using GraphoGame.scenes;
 using QuateVia.sound;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,17 +1,12 @@
 using QuateVia.adaptation;
 using QuateVia.Analysis;
-using GraphoGame.Core;
-using GraphoGame.DataModel;
 using QuateVia.game;
-using GraphoGame.Logging.Data;
-using GraphoGame.sectionpicking;
 using QuateVia.sound;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using QuateVia.ingame.sectionpicking;
 using QuateVia.ingame.lettertracing;
-using GameObjectExtension;
 using UnityEngine.Events;
 using QuateVia.levels;
 
