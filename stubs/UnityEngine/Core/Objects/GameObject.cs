@@ -238,7 +238,7 @@ namespace UnityEngine
 
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            foreach (GameObject go in Walk(includeInactive))
+            foreach (GameObject go in SearchInChildren(includeInactive))
             {
                 Component c = go.GetComponent(type);
                 if (c != null)
@@ -256,7 +256,7 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive)
         {
-            foreach (GameObject go in Walk(includeInactive))
+            foreach (GameObject go in SearchInChildren(includeInactive))
             {
                 T c = go.GetComponent<T>();
                 if (c != null)
@@ -275,7 +275,7 @@ namespace UnityEngine
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
         {
             List<Component> results = new List<Component>();
-            foreach (GameObject go in Walk(includeInactive))
+            foreach (GameObject go in SearchInChildren(includeInactive))
             {
                 foreach (Component c in go.m_Components)
                 {
@@ -308,7 +308,7 @@ namespace UnityEngine
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
-            foreach (GameObject go in Walk(includeInactive))
+            foreach (GameObject go in SearchInChildren(includeInactive))
             {
                 foreach (Component c in go.m_Components)
                 {
@@ -412,6 +412,19 @@ namespace UnityEngine
                 }
             }
             return results.ToArray();
+        }
+
+        /// <summary>
+        /// What GetComponent(s)InChildren search: as Unity, the object itself always (inactive too),
+        /// then its descendants as Walk gives them.
+        /// </summary>
+        private IEnumerable<GameObject> SearchInChildren(bool includeInactive)
+        {
+            if (includeInactive || activeInHierarchy)
+            {
+                return Walk(includeInactive);
+            }
+            return m_Destroyed ? new GameObject[0] : new GameObject[] { this };
         }
 
         /// <summary>This object and its descendants, depth first; inactive branches only when asked.</summary>
