@@ -101,6 +101,34 @@ namespace QuateVia.Tests
             }
         }
 
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AUIElementTakesTheClickBeforeTheWorld(bool uiListens)
+        {
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            GameObject canvasObject = new GameObject("Canvas");
+            canvasObject.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+            canvasObject.AddComponent<UnityEngine.UI.GraphicRaycaster>();
+            GameObject panel = new GameObject("Panel");
+            panel.AddComponent<RectTransform>();
+            panel.transform.SetParent(canvasObject.transform, false);
+            panel.AddComponent<UnityEngine.UI.Image>();
+            ((RectTransform)panel.transform).sizeDelta = new Vector2(100f, 100f);
+            GameObject box = Box("Box", Vector3.zero);
+            List<string> clicked = new List<string>();
+            box.AddEventListener<MouseClickedEvent>(e => clicked.Add(e.sender.name));
+            if (uiListens)
+            {
+                panel.AddEventListener<MouseClickedEvent>(e => clicked.Add(e.sender.name));
+            }
+            Engine.Step();
+
+            ClickMouseAt(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
+
+            Assert.Equal(uiListens ? new[] { "Panel" } : new string[0], clicked);
+        }
+
         [Fact]
         public void TheFrontObjectTakesTheClick()
         {
