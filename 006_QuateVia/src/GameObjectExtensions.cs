@@ -225,6 +225,14 @@ public static class GameObjectExtensions
         return EventDispatcher.ExistsEventListener<T>(gameObject);
     }
 
+    /// <summary>
+    /// Registers a component that SetClickable switches on and off with the clicks of this gameObject.
+    /// </summary>
+    public static void RegisterClickableItemComponent(this GameObject gameObject, MonoBehaviour component)
+    {
+        EventDispatcher.RegisterClickableItemComponent(gameObject, component);
+    }
+
     public static void SetEventListenersEnabled(this GameObject gameObject, bool value)
     {
         EventDispatcher eventDispatcher = gameObject.GetComponent<EventDispatcher>();

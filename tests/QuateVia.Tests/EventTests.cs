@@ -221,6 +221,20 @@ namespace QuateVia.Tests
         }
 
         [Fact]
+        public void SetClickableSwitchesTheRegisteredComponentsWithTheClicks()
+        {
+            GameObject box = Box("Box", Vector3.zero);
+            PulseAnimation highlighter = box.AddComponent<PulseAnimation>();
+            box.RegisterClickableItemComponent(highlighter);
+
+            box.SetClickable(false);
+            Assert.False(highlighter.enabled);
+            box.SetClickable(true);
+            Assert.True(highlighter.enabled);
+            Assert.True(box.IsClickable());
+        }
+
+        [Fact]
         public void ADestroyedObjectGetsNoMoreEvents()
         {
             GameObject box = Box("Box", Vector3.zero);
