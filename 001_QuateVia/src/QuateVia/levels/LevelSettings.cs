@@ -2,13 +2,15 @@ using QuateVia.adaptation;
 using QuateVia.game;
 using QuateVia.game.Logging;
 using QuateVia.ingame;
-using QuateVia.ingame.BaseTrialGame;
+using static QuateVia.ingame.BaseTrialGame;
 using QuateVia.levels;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
+using Reward = QuateVia.game.Reward;
 
 namespace QuateVia.levels
 {

@@ -181,7 +181,7 @@ namespace QuateVia.user
 				protoSave.users.Add(user);
 			}
 			byte[] bytes = QuateVia.ValtaNix.serialization.ProtoSerializer.SerializeProtoObject<ProtoUsersSave>(protoSave);
-			FileOperations.WriteBinaryFileAuto(bytes, usersFile, FileFlags.SYNC | FileFlags.OVERWRITE);
+			FileOperations.WriteBinaryFileAuto(bytes, usersFile, FileOperations.DefaultFileFlags);
 			Debug.Log("Users file saved to " + usersFile.FullName);
 		}
 
@@ -268,7 +268,7 @@ namespace QuateVia.user
         internal void SaveAutoLogin(User user)
         {
 			ProtoUserAutoLogin autoLogin = new ProtoUserAutoLogin();
-			autoLogin.gameID = LaunchConfig.Instance.gameID;
+			autoLogin.gameID = (long)LaunchConfig.Instance.gameID;
 			autoLogin.userID = user.UserID;
 			this.autoLoginManager.SaveAutoLogin(autoLogin);
 		}

@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using QuateVia.adaptation;
 using QuateVia.avatar;
-using QuateVia.checkpoint;
 using QuateVia.game;
 using QuateVia.levels;
-using QuateVia.licence;
 using QuateVia.player;
 using QuateVia.sound;
 using Prime31.GoKitLite;
@@ -238,8 +236,8 @@ namespace QuateVia.ingame.flowgame {
                 var queuedTarget = eatingQueue.Dequeue();
                 worm.EatItem(queuedTarget.target, queuedTarget.isCorrect, queuedTarget.wormProgressIncrement);
                 // Items are eaten strictly one at a time, since the next dequeue waits until the
-                // worm is READY again.
-                while (worm.State != Worm.WormState.READY) {
+                // worm is IDLE again.
+                while (worm.State != Worm.WormState.IDLE) {
                     yield return null;
                 }
             }

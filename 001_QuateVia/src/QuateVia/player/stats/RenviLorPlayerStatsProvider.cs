@@ -88,7 +88,7 @@ namespace QuateVia.player.stats {
                 // nothing to collect if no target/answer specific data can be expected in this log
                 GameLevel level = GameLevels.Instance.GetLevel(log.levelName);
                 if (level != null) {
-                    if (level.analysisSettings.levelIntention == LevelIntention.EXERCISE_LEVEL || 
+                    if (level.analysisSettings.levelIntention == LevelIntention.LEVEL || 
                         (level.analysisSettings.levelIntention == LevelIntention.ASSESSMENT_LEVEL && includeAssessments)) {
                         // Only exercise levels, and assessment levels when enabled, keep their
                         // real module; every other level maps to JoinDemo so its trials add no
