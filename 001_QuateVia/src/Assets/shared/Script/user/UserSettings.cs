@@ -181,7 +181,7 @@ namespace Assets.shared.Script.user
 			}).Start();
 		}
 
-		public void SendToServer(bool force)
+		public void SendToServer(bool force = false)
 		{
 			// Normal sends wait until the server copy has been fetched, so local edits never
 			// overwrite newer server data unseen; force skips both checks.
