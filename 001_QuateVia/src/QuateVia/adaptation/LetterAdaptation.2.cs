@@ -143,7 +143,7 @@ namespace QuateVia.adaptation
 			// Show alert message if the player learned new letter
 			if (learnedLetters.Length > 0 && baseTrialGame != null)
 			{
-				LevelFeedback feedback = new LevelFeedback(LevelFeedback.LevelFeedbackID.LearnedLetter);
+				LevelFeedback feedback = new LevelFeedback(LevelFeedback.LevelFeedbackID.LearnedLetter, 0);
 				feedback.importance = LevelFeedback.LevelFeedbackImportance.Normal;
 				feedback.AddGenericGood();
 				feedback.texts.Add ("\n");
@@ -472,8 +472,8 @@ namespace QuateVia.adaptation
 			{
 				if (extraTrainingPairs != null)
 				{
-					float mistake1 = extraTrainingPairs.GetHighestMistake(item1.item.RichText);
-					float mistake2 = extraTrainingPairs.GetHighestMistake(item2.item.RichText);
+					float mistake1 = extraTrainingPairs.GetHighestMistake(item1.item.RichText, 0f);
+					float mistake2 = extraTrainingPairs.GetHighestMistake(item2.item.RichText, 0f);
 					// Sorting has a side effect: it marks items with any recorded mistake as in
 					// extra training, and GetCurrentLearningItems reads that flag only after its
 					// Sort has run.
@@ -512,7 +512,7 @@ namespace QuateVia.adaptation
 					if(letterPerformance.correctCount < requiredCorrectCount)
 						return false;
 
-					if (extraTrainingPairs != null && extraTrainingPairs.ContainsLetter(target.item.RichText))
+					if (extraTrainingPairs != null && extraTrainingPairs.ContainsLetter(target.item.RichText, 0f))
 						return false;
 
 					var mistakeRichTexts = new List<string>();

@@ -1479,7 +1479,7 @@ namespace QuateVia.adaptation
                 for (int s = 0; s < separators.Length; s++)
                 {
                     var esc = splitEscapes[s];
-                    buf1.Replace(esc.Item2, esc.Item1);
+                    buf1.Replace(esc.Second, esc.First);
                 }
 
                 buf0.Append(buf1);
@@ -1501,7 +1501,7 @@ namespace QuateVia.adaptation
                 for (int s = 0 ; s < splitEscapes.Count; s++)
                 {
                     var esc = splitEscapes[s];
-                    buf1.Replace(esc.Item1, esc.Item2);
+                    buf1.Replace(esc.First, esc.Second);
                 }
 
                 result[i] = buf1.ToString();

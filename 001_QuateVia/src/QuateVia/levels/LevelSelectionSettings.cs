@@ -22,7 +22,7 @@ namespace QuateVia.levels
         /// A null levelChooser is replaced with DefaultLevelChooser, so levelChooser is never null
         /// after this constructor. The parameterless constructor leaves it null.
         /// </summary>
-        public LevelSelectionSettings(LevelSelectorType levelSelectorType, string levelStream, string assessmentStream, int repeatAssessmentAfterLevels, bool loopLevels, 
+        public LevelSelectionSettings(LevelSelectorType levelSelectorType, string levelStream = null, string assessmentStream = null, int repeatAssessmentAfterLevels = 0, bool loopLevels = false, 
             LevelChooser levelChooser = null)
         {
             this.levelSelector = levelSelectorType;

@@ -20,7 +20,7 @@ namespace QuateVia.levels
         /// <summary>
         /// Get the overidden level icon either for game modes
         /// </summary>
-        static public string GetOverrideLevelIcon(IngameModule gameModule)
+        static public string GetOverrideLevelIcon(this IngameModule gameModule)
         {
             switch (gameModule)
             {

@@ -64,7 +64,7 @@ namespace QuateVia.adaptation.dimension {
     private System.Collections.Generic.List<QuateVia.DefaultDelegate> triggerListeners;
 
     public DimensionTrigger(string name, ContentType contentType,
-                            float knowledgeTrigger, int dimensionTrigger,
+                            float knowledgeTrigger = -1, int dimensionTrigger = -1,
                             params string[] queueLevels) {
       this.name = name;
       this.contentType = contentType;

@@ -500,6 +500,12 @@ namespace QuateVia.adaptation.dimension
 		/// Structures whose name starts with "M" use the listed instances as distractors instead of
 		/// generated ones, skipping the one matching the target text.
 		/// </summary>
+		public IList<TrialItem> GetDistractors(IList<ContentData> adjustedContentDimension, TrialItem target,
+			ContentData content, float percentage)
+		{
+			return GetDistractors(adjustedContentDimension, target, content);
+		}
+
 		public virtual IList<TrialItem> GetDistractors(IList<ContentData> adjustedContentDimension, TrialItem target,
 			ContentData content)
 		{

@@ -201,7 +201,7 @@ namespace QuateVia.adaptation.generaldimension {
             
 			// The shown count is raised before distractors are built, so the leaf selection in
 			// later calls already sees this trial.
-			PlayerKnowledge.IncreaseShownCount (target);
+			PlayerKnowledge.IncreaseShownCount (target, 1);
             
 			Trial trial = new Trial ();
             

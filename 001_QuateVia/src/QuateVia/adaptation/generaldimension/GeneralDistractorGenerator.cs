@@ -49,6 +49,14 @@ public class GeneralDistractorGenerator : DistractorGenerator {
         }
     }
 
+    /// <summary>
+    /// Without a correct percentage, the distractors are chosen as for a target answered right
+    /// every time.
+    /// </summary>
+    public IList<TrialItem> GetDistractors(IList<ContentData> adjustedContentDimension, TrialItem target, ContentData content) {
+        return GetDistractors(adjustedContentDimension, target, content, 1f);
+    }
+
     public IList<TrialItem> GetDistractors(IList<ContentData> adjustedContentDimension, TrialItem target, ContentData content, float percentage) {
         int distractors2 = PlayerKnowledge.GetDistractorsCount(content.content);
 
