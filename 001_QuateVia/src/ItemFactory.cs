@@ -136,7 +136,7 @@ public abstract class ItemFactory : BaseItemFactory {
             var trialObject = activeTrialObjects[i];
             // Items whose Item cannot be clicked keep their current state.
             if (trialObject.Item != null && trialObject.Item.canClick) {
-                trialObject.ItemState = value ? BaseTrialObject.TrialItemState.Default : BaseTrialObject.TrialItemState.Disabled;
+                trialObject.ItemState = value ? BaseTrialObject.TrialItemState.ACTIVE : BaseTrialObject.TrialItemState.DISABLED;
             }
         }
     }

@@ -1,7 +1,4 @@
-using Shell;
-using Story;
 using QuateVia;
-using GraphoGame.analytics;
 using UnityEngine;
 
 /// <summary>

@@ -6,7 +6,6 @@ using QuateVia;
 using QuateVia.ingame;
 using QuateVia.adaptation;
 using QuateVia.levels;
-using GraphoGame.hci;
 using QuateVia.sound;
 using QuateVia.game;
 using Prime31.GoKitLite;

@@ -1,10 +1,6 @@
 using QuateVia.adaptation;
-using QuateVia.adaptation.game;
 using QuateVia.game;
 using QuateVia.ingame;
-using ZalnenorUnity;
-using ZalnenorUnity.Tools;
-using ZalnenorUnity.Tools.AssortmentTools;
 using System;
 using System.Collections.Generic;
 using TMPro;

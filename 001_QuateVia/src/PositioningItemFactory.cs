@@ -248,8 +248,8 @@ public abstract class PositioningItemFactory : ItemFactory {
             }
 
             bool useLineLength;
-            if (layout.orientation == LayoutOrientation.AUTO) {
-                // AUTO picks whichever direction allows the bigger items, and horizontal wins a
+            if (layout.orientation == LayoutOrientation.AUTOMATIC) {
+                // AUTOMATIC picks whichever direction allows the bigger items, and horizontal wins a
                 // tie.
                 useLineLength = biggestCalcSize >= biggestCalcSizeVert;
             }

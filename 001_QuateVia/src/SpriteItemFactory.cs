@@ -52,7 +52,7 @@ public class SpriteItemFactory : PositioningItemFactory
         for (int i = 0; i < trialItems.Count; i++)
         {
             var item = trialItems[i];
-            if (item.itemType == ItemType.CORRECT || item.itemType == ItemType.TEXT || item.itemType == ItemType.DISTRACTOR)
+            if (item.itemType == ItemType.SELECTION || item.itemType == ItemType.TEXT || item.itemType == ItemType.DISTRACTOR)
             {
                 itemsToPlace.Add(item);
             }

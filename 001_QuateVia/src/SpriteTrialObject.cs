@@ -3,7 +3,6 @@ using UnityEngine;
 using QuateVia;
 using QuateVia.adaptation;
 using QuateVia.game;
-using GraphoGame.graphics;
 
 [RequireComponent(typeof(SpriteRenderer))]
 public class SpriteTrialObject : TrialObject

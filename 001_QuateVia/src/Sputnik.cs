@@ -1,7 +1,7 @@
 using Prime31.GoKitLite;
-using ZalnenorGame.game;
-using ZalnenorGame.sound;
-using ZalnenorGame.ingame.stargame;
+using QuateVia.game;
+using QuateVia.sound;
+using QuateVia.ingame.stargame;
 using UnityEngine;
 
 public class Sputnik : MonoBehaviour {

@@ -2,17 +2,15 @@ using System;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Zalnenor;
-using ZalnenorGame;
-using ZalnenorGame.avatar;
-using ZalnenorGame.adaptation;
-using ZalnenorGame.exercise;
-using ZalnenorGame.game;
-using ZalnenorGame.sound;
-using ZalnenorGame.ingame;
-using ZalnenorGame.ingame.stargame;
-using ZalnenorGame.levels;
-using ZalnenorGame.player;
+using QuateVia;
+using QuateVia.avatar;
+using QuateVia.adaptation;
+using QuateVia.game;
+using QuateVia.sound;
+using QuateVia.ingame;
+using QuateVia.ingame.stargame;
+using QuateVia.levels;
+using QuateVia.player;
 using Prime31.GoKitLite;
 
 public class StarGame : BaseTrialGame {

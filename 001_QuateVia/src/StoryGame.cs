@@ -11,7 +11,6 @@ using QuateVia.adaptation;
 using QuateVia;
 using QuateVia.game;
 using QuateVia.levels;
-using GraphoGame.Collections;
 using QuateVia.game.Logging;
 using QuateVia.player;
 using TMPro;

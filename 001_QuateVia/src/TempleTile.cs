@@ -5,8 +5,6 @@ using Prime31.GoKitLite;
 using QuateVia.ingame;
 using QuateVia.sound;
 using Random = UnityEngine.Random;
-using GraphoCore.data;
-using Localization;
 
 public class TempleTile : MonoBehaviour {
 

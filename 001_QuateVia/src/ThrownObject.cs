@@ -1,6 +1,6 @@
 using UnityEngine;
 using Prime31.GoKitLite;
-using ZalnenorGame.sound;
+using QuateVia.sound;
 
 public class ThrownObject : MonoBehaviour {
 	

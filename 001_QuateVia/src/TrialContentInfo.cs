@@ -1,4 +1,3 @@
-using GraphoGame.data;
 
 /// <summary>
 /// Flags describing which regular item kinds a trial's content holds.

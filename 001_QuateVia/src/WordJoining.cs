@@ -2,7 +2,6 @@ using QuateVia;
 using QuateVia.adaptation;
 using QuateVia.ingame;
 using QuateVia.levels;
-using GraphoGame.scenes;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using GraphoGame.scoring;
 using QuateVia.sound;
 using UnityEngine;
 

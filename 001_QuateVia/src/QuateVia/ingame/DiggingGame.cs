@@ -1,5 +1,4 @@
 
-using ObjectPool;
 
 using System;
 using System.Collections;

@@ -10,7 +10,6 @@ using QuateVia.game;
 using QuateVia.levels;
 using QuateVia.sound;
 using UnityEngine;
-using ItemHolder = global::ItemHolder;
 
 #endregion
 
