@@ -481,7 +481,7 @@ public class Grid : MonoBehaviour
 				break;
 			case AnchorPoint.BOTTOM_RIGHT:
 				anchorPoint = new Vector2(-gridSize.x, gridSize.y) + new Vector2(-cellSize.x * 0.5f, cellSize.y * 0.5f);
-				offset += new Vector2(-margins.right, -margins.top);
+				offset += new Vector2(-margins.right, margins.bottom);
 				break;
 		}
 

@@ -394,7 +394,7 @@ namespace QuateVia.adventuremap
 		public void UseShopCard(Card shopCard)
 		{
 			Debug.Log("Using shop card " + shopCard);
-			if (GameSettings.shopSettings.shopSystem == ShopSystemType.SINGLE_SHOPS)
+			if (GameSettings.shopSettings.shopSystem == ShopSettings.ShopSystemType.AppearingShopkeeper)
 			{
 				ShopScreen.shopInventory = singleShopInventory;
 				SaveAndChangeScene(SceneName.SCENE_GAME_SHOP, allowCancel: false, zoomTransition: true, zoomTarget : AvatarNavigator.Instance.transform.position);
@@ -413,7 +413,7 @@ namespace QuateVia.adventuremap
 			}
 
 			//only whole avatar scaling is allowed in map, not per body part
-			AvatarAnimationAudio.GiantMode = bodyPart == AvatarBodyPart.BODY 
+			AvatarAnimationAudio.GiantMode = bodyPart == AvatarBodyPart.Avatar 
 				&& scaleMul.x > 1f && scaleMul.y > 1f && scaleMul.z > 1f;
 
 			if (this.revertAvatarScaleButton != null)
@@ -826,7 +826,7 @@ namespace QuateVia.adventuremap
 			{
 				PointsCounter.Increase (1000);
 
-				if (GameSettings.shopSettings.shopSystem == ShopSystemType.SINGLE_SHOPS && levelNodeTransform != null)
+				if (GameSettings.shopSettings.shopSystem == ShopSettings.ShopSystemType.AppearingShopkeeper && levelNodeTransform != null)
 				{
 					int playCount = PlayerHandler.CurrentPlayer.playedLevels.GetTimesPassed();
 					int minPlayCount = 8;

@@ -339,7 +339,7 @@ namespace QuateVia.levelchooser
                         {
                             return false;
                         }
-                        if (unit.settings.analysisSettings.levelIntention != LevelIntention.Practice)
+                        if (unit.settings.analysisSettings.levelIntention != LevelIntention.LEVEL)
                         {
                             return false;
                         }

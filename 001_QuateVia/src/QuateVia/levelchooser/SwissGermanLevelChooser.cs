@@ -19,7 +19,7 @@ namespace QuateVia.levelchooser
 	{
 		const int DEFAULT_SKIP_AFTER_TRIES = 5;
 
-		List<string> streamNames = null;
+		IList<string> streamNames = null;
 		private GameLevelStream currentStream;
 		int startStreamIndex = 0;
 

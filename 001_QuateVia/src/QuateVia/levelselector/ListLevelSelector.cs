@@ -248,7 +248,7 @@ namespace QuateVia.levelselector
         {
             // In list mode this menu is the top level, so leaving it goes to player selection;
             // otherwise another level selector is opened.
-            if (game.GameSettings.levelSelection.levelSelector == LevelSelectorType.List)
+            if (game.GameSettings.levelSelection.levelSelector == LevelSelectorType.LIST)
             {
                 PlayerSelector.StartPlayerSelector();
             }
@@ -262,7 +262,7 @@ namespace QuateVia.levelselector
 
         protected internal override void ProcessLevelCheat()
         {
-            if (game.GameSettings.levelSelection.levelSelector != LevelSelectorType.List)
+            if (game.GameSettings.levelSelection.levelSelector != LevelSelectorType.LIST)
             {
                 return;
             }

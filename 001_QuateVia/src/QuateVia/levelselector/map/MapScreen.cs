@@ -446,7 +446,7 @@ namespace QuateVia.levelselector.map
             if (Game.IsDebugBuild) ErrorLog.LogInfo($"OnAvatarScale: {scaleMul}, body part: {bodyPart}");
             // Giant mode requires the whole avatar scaled up on all three axes; any other scale
             // turns it off.
-            GiantMode = bodyPart == AvatarBodyPart.COMPLETE_AVATAR && scaleMul.x > 1 && scaleMul.y > 1 && scaleMul.z > 1;
+            GiantMode = bodyPart == AvatarBodyPart.Avatar && scaleMul.x > 1 && scaleMul.y > 1 && scaleMul.z > 1;
 
             if (revertAvatarScaleButton != null)
             {
