@@ -66,6 +66,18 @@ namespace Prime31.GoKitLite
                 if (tween.removed || tween.paused)
                     continue;
 
+                if (tween.previous != null)
+                {
+                    if (!tween.previous.removed)
+                        continue;
+                    if (!tween.previous.completed)
+                    {
+                        Remove(tween);
+                        continue;
+                    }
+                    tween.previous = null;
+                }
+
                 if (tween.TargetDestroyed)
                 {
                     Remove(tween);
@@ -76,19 +88,32 @@ namespace Prime31.GoKitLite
                 if (tween.elapsed < tween.delay)
                     continue;
 
-                tween.Begin();
                 float t = tween.elapsed - tween.delay;
                 if (t >= tween.duration)
+                {
                     Complete(tween);
-                else
+                    continue;
+                }
+                try
+                {
+                    tween.Begin();
                     tween.apply(tween.easeFunction(t, tween.duration));
+                }
+                catch (Exception e)
+                {
+                    // A tween whose target can no longer be read or set is dropped, once.
+                    Remove(tween);
+                    Debug.LogException(e);
+                }
             }
         }
 
         void Complete(Tween tween)
         {
+            tween.previous = null;
             tween.Begin();
             tween.apply(1f);
+            tween.completed = true;
             Remove(tween);
             if (tween.completionHandler != null)
                 tween.completionHandler(tween.transform);
@@ -103,6 +128,7 @@ namespace Prime31.GoKitLite
         Tween Add(Transform trans, float duration, Action begin, Action<float> apply)
         {
             var tween = new Tween(++_lastId, trans, duration, begin, apply);
+            tween.owner = this;
             _tweens.Add(tween);
             return tween;
         }
