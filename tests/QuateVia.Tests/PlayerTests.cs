@@ -16,7 +16,7 @@ namespace QuateVia.Tests
     /// Players: the login and registration forms' checks of what is typed, and a player's stats
     /// saved with the player's progress overview.
     /// </summary>
-    public class PlayerTests
+    public partial class PlayerTests
     {
         private static void StartEngine()
         {
