@@ -101,6 +101,34 @@ namespace QuateVia.Tests
             }
         }
 
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AUIElementTakesTheClickBeforeTheWorld(bool uiListens)
+        {
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            GameObject canvasObject = new GameObject("Canvas");
+            canvasObject.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+            canvasObject.AddComponent<UnityEngine.UI.GraphicRaycaster>();
+            GameObject panel = new GameObject("Panel");
+            panel.AddComponent<RectTransform>();
+            panel.transform.SetParent(canvasObject.transform, false);
+            panel.AddComponent<UnityEngine.UI.Image>();
+            ((RectTransform)panel.transform).sizeDelta = new Vector2(100f, 100f);
+            GameObject box = Box("Box", Vector3.zero);
+            List<string> clicked = new List<string>();
+            box.AddEventListener<MouseClickedEvent>(e => clicked.Add(e.sender.name));
+            if (uiListens)
+            {
+                panel.AddEventListener<MouseClickedEvent>(e => clicked.Add(e.sender.name));
+            }
+            Engine.Step();
+
+            ClickMouseAt(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
+
+            Assert.Equal(uiListens ? new[] { "Panel" } : new string[0], clicked);
+        }
+
         [Fact]
         public void TheFrontObjectTakesTheClick()
         {
@@ -190,6 +218,20 @@ namespace QuateVia.Tests
             // Only clicks rest on clickability; the press itself is still reported then.
             Assert.Equal(how == "unclickable" ? new[] { "down" } : new string[0], ran);
             Assert.Equal(how != "unclickable", box.IsClickable());
+        }
+
+        [Fact]
+        public void SetClickableSwitchesTheRegisteredComponentsWithTheClicks()
+        {
+            GameObject box = Box("Box", Vector3.zero);
+            PulseAnimation highlighter = box.AddComponent<PulseAnimation>();
+            box.RegisterClickableItemComponent(highlighter);
+
+            box.SetClickable(false);
+            Assert.False(highlighter.enabled);
+            box.SetClickable(true);
+            Assert.True(highlighter.enabled);
+            Assert.True(box.IsClickable());
         }
 
         [Fact]
