@@ -6,6 +6,7 @@ using QuateVia.player;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Localization;
 
 namespace QuateVia.adaptation
 {

@@ -6,6 +6,7 @@ using QuateVia;
 using QuateVia.player;
 using System.Linq;
 using QuateVia.Protobuf.Logging;
+using Localization;
 
 namespace QuateVia.adaptation
 {

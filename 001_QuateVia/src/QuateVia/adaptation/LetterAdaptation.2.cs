@@ -6,6 +6,7 @@ using QuateVia.game;
 using QuateVia.player;
 using System.Globalization;
 using UnityEngine;
+using Localization;
 
 namespace QuateVia.adaptation
 {

@@ -4,6 +4,7 @@ using QuateVia.adaptation.dimension;
 using QuateVia.game.Reward;
 using QuateVia.levelchooser;
 using QuateVia.levels;
+using Localization;
 
 namespace QuateVia.game
 {

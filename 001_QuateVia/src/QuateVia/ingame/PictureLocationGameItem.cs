@@ -11,7 +11,7 @@ namespace QuateVia.ingame {
 		public PictureLocationGame gameModule;
 		public PictureLocationGame.PictureLocationGameBackground slot;
 
-		public PictureLocationGameAdaptation.LocationItem itemModel;
+		public adaptation.PictureLocationGameAdaptation.LocationItem itemModel;
 
 		private Vector2 dragOffset;
 		public bool movable;

@@ -7,7 +7,7 @@ using QuateVia.ingame;
 using QuateVia.levels;
 using QuateVia.levelselector;
 using QuateVia.player;
-using GraphoGame.stringutils;
+using QuateVia.stringutils;
 
 namespace QuateVia.levelchooser {
 

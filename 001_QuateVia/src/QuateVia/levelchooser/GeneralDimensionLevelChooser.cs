@@ -3,7 +3,7 @@ using QuateVia.ingame;
 using QuateVia.levels;
 using QuateVia.levelselector;
 using QuateVia.Protobuf.Analysis;
-using GraphoGame.stringutils;
+using QuateVia.stringutils;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

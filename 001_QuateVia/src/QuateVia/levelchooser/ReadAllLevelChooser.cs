@@ -4,7 +4,6 @@ using QuateVia.levels;
 using QuateVia.levelselector;
 using QuateVia.Protobuf.Logging;
 using QuateVia.Protobuf.Player;
-using GraphoGame.stringutils;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

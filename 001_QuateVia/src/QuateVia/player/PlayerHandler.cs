@@ -5,7 +5,7 @@ using QuateVia.files;
 using QuateVia.game;
 using QuateVia.game.Logging;
 using QuateVia.playerselector;
-using GraphoGame.stringutils;
+using QuateVia.stringutils;
 using QuateVia.ui.menus;
 using QuateVia.user;
 using System;

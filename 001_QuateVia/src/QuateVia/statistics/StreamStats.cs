@@ -116,9 +116,9 @@ namespace QuateVia.statistics {
 			for (int j = 0; j < stream.streamLevels.Count; j++) {
 				var level = stream.streamLevels[j];
 				
-				// Only phonics levels count, and writing, word-forming and sentence-forming
-				// modules are excluded even when marked phonics.
-				if (level.settings.analysisSettings.levelIntention == AnalysisSettings.LevelIntention.Phonics
+				// Only practice levels (LEVEL) count, and writing, word-forming and sentence-forming
+				// modules are excluded even then.
+				if (level.settings.analysisSettings.levelIntention == LevelIntention.LEVEL
 				    && level.moduleSettings.gameModule != IngameModule.BaseWritingGame
 				    && level.moduleSettings.gameModule != IngameModule.WordFormingGame
 				    && level.moduleSettings.gameModule != IngameModule.SentenceForming) {
