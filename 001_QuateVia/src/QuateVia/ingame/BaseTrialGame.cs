@@ -602,7 +602,7 @@ public abstract class BaseTrialGame : GameModule
                 Game.Instance.PauseEvent -= OnPause;
             }
 
-            Game.SetPaused(false);
+            Game.SetPaused(false, PauseCause.game);
         }
     }
 
@@ -1672,7 +1672,7 @@ public abstract class BaseTrialGame : GameModule
             // go through ProcessSkipping.
             superSkip = super;
 
-            Game.SetPaused(false);
+            Game.SetPaused(false, PauseCause.game);
             SoundEngine.Instance.SetPaused(false);
             SkipLevel(!super);
         }
@@ -1833,7 +1833,7 @@ public abstract class BaseTrialGame : GameModule
             DestroyScoreBar();
         }
 
-        Game.SetPaused(false);
+        Game.SetPaused(false, PauseCause.game);
 
         levelResult = LevelResult.Quit;
         levelResultParams.Add(new LogEventParameter(LevelResultParams.ParamKey.LevelEndType, LevelResultParams.LevelEndType.Aborted));
@@ -3292,7 +3292,7 @@ public abstract class BaseTrialGame : GameModule
         } 
         else 
         {
-            Game.SetPaused(true, PauseCause.Menu);
+            Game.SetPaused(true, PauseCause.manual);
             MenuManager.Instance.SwitchMenu("Pause Menu");
         }
         return true;
