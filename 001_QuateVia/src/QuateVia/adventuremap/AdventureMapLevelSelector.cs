@@ -512,7 +512,7 @@ namespace QuateVia.adventuremap
 				GoKitLite.instance.stopAllTweens (false);
 			}
 
-			Game.SetPaused (false, PauseCause.LEVEL_SELECTOR);
+			Game.SetPaused (false, PauseCause.game);
 
 			if (ConversationSystem.HasInstance)
 			{

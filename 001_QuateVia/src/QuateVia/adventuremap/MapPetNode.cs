@@ -7,6 +7,7 @@ using QuateVia.game;
 using QuateVia.player;
 using QuateVia.pets;
 using UnityEngine;
+using Localization;
 
 #pragma warning disable 649
 

@@ -3,6 +3,7 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Localization;
 
 namespace QuateVia.adventuremap
 {

@@ -7,7 +7,7 @@ using QuateVia.ingame;
 using QuateVia.levels;
 using QuateVia.levelselector;
 using QuateVia.player;
-using GraphoGame.stringutils;
+using QuateVia.stringutils;
 
 namespace QuateVia.levelchooser {
 
@@ -176,7 +176,7 @@ namespace QuateVia.levelchooser {
                 // The limit is a comma-separated list of "Dimension|percent" pairs. For example,
                 // "X|50" requires a value of at least 50 for dimension X in the latest adaptation
                 // state. With no states recorded, the level is disallowed.
-                string dimRequirementsStr = level.moduleSettings.GetModuleParam<string>(BaseTrialGame.BaseModuleParams.DimensionLimit);
+                string dimRequirementsStr = level.moduleSettings.GetModuleParam<string>(BaseTrialGame.BaseModuleParams.DimensionLimit, null);
                 if (dimRequirementsStr != null) {
                     string[] dimRequirementS = dimRequirementsStr.Split(',');
                     foreach (string dimRequirement in dimRequirementS) {

@@ -3,7 +3,7 @@ using QuateVia.ingame;
 using QuateVia.levels;
 using QuateVia.levelselector;
 using QuateVia.Protobuf.Analysis;
-using GraphoGame.stringutils;
+using QuateVia.stringutils;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -262,7 +262,7 @@ namespace QuateVia.levelchooser
             }
             try
             {
-                var dimLimit = level.moduleSettings.GetModuleParam<string>(BaseTrialGame.BaseModuleParams.DimensionLimit);            
+                var dimLimit = level.moduleSettings.GetModuleParam<string>(BaseTrialGame.BaseModuleParams.DimensionLimit, null);            
                 if (dimLimit != null)
                 {
                     // The format is "ContentType|limit" pairs separated by commas, for example

@@ -4,7 +4,7 @@ using QuateVia.levels;
 using QuateVia.levelselector;
 using QuateVia.Protobuf.Logging;
 using QuateVia.Protobuf.Player;
-using GraphoGame.stringutils;
+using QuateVia.stringutils;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -7,6 +7,7 @@ using System.Text;
 using UnityEngine;
 using QuateVia.player;
 using QuateVia;
+using Localization;
 
 namespace QuateVia.adventuremap.serialization
 {
@@ -1035,10 +1036,10 @@ namespace QuateVia.adventuremap.serialization
 				// Fallback pauses the game and uses a message dialog, unpausing when it closes.
 				if (!conversationBegun) {
 					Debug.LogWarning("ConversationSystem not usable!");
-					Game.SetPaused(true);
+					Game.SetPaused(true, PauseCause.game);
 					Log("QUEST TEXT:\n<color=white>" + text + "</color>");
 					MenuManager.Instance.ShowMessageDialog("Quest updated", text, () => {
-						Game.SetPaused(false);
+						Game.SetPaused(false, PauseCause.game);
 						callbackDone = true;
 						if (conversationEndCallback != null)
 							conversationEndCallback();

@@ -167,9 +167,9 @@ namespace QuateVia.levelselector.map
             {
                 GoKitLite.instance.stopAllTweens();
             }
-            // Unpauses on destroy so the Default pause cause is not left set after leaving the
+            // Unpauses on destroy so the game pause cause is not left set after leaving the
             // map.
-            Game.SetPaused(false, PauseCause.Default);
+            Game.SetPaused(false, PauseCause.game);
             Instance = null;
 
             GInput.OnEscapePressedEvent -= OnEscPressed;
@@ -211,7 +211,7 @@ namespace QuateVia.levelselector.map
                 // chest.
                 treasureChestName = game.GameSettings.newPlayerReward.initialTreasureChestPrefab;
             }
-            Game.SetPaused(false, PauseCause.Default);
+            Game.SetPaused(false, PauseCause.game);
             base.Start();
 
             grid.Register(this);
@@ -262,17 +262,17 @@ namespace QuateVia.levelselector.map
         public void OpenMenu()
         {
             // The handler removes itself when menus close, so each OpenMenu pauses and unpauses
-            // once under the Menu cause.
+            // once under the manual cause.
             MenuManager.Instance.OnLeavingMenusListener += MenusClosed;
             EnableInputs = false;
-            Game.SetPaused(true, PauseCause.Menu);
+            Game.SetPaused(true, PauseCause.manual);
         }
 
         private void MenusClosed(GameObject lastMenu)
         {
             MenuManager.Instance.OnLeavingMenusListener -= MenusClosed;
             EnableInputs = true;
-            Game.SetPaused(false, PauseCause.Menu);
+            Game.SetPaused(false, PauseCause.manual);
         }
 
         IEnumerator UseCard(Card card)
