@@ -262,7 +262,7 @@ namespace QuateVia.levelchooser
             }
             try
             {
-                var dimLimit = level.moduleSettings.GetModuleParam<string>(BaseTrialGame.BaseModuleParams.DimensionLimit);            
+                var dimLimit = level.moduleSettings.GetModuleParam<string>(BaseTrialGame.BaseModuleParams.DimensionLimit, null);            
                 if (dimLimit != null)
                 {
                     // The format is "ContentType|limit" pairs separated by commas, for example
