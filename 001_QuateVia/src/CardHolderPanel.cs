@@ -4,6 +4,7 @@ using System.Linq;
 using Prime31.GoKitLite;
 using QuateVia.game;
 using QuateVia.ingame;
+using QuateVia.levels;
 using QuateVia.player;
 using QuateVia.sound;
 using UnityEngine;

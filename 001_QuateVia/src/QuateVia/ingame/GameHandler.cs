@@ -27,6 +27,11 @@ namespace QuateVia.ingame
 
         public static GameHandler Instance { get; private set; }
 
+        /// <summary>
+        /// Set when a level card is used; it runs once, when the next level starts.
+        /// </summary>
+        public Action ActiveLevelCardAction { get; set; }
+
         internal static void CreateInstance()
         {
             Instance = new GameHandler();
@@ -149,6 +154,11 @@ namespace QuateVia.ingame
 
         internal void CallLevelStartedEvent()
         {
+            if (ActiveLevelCardAction != null) {
+                Action levelCardAction = ActiveLevelCardAction;
+                ActiveLevelCardAction = null;
+                levelCardAction();
+            }
             if (_levelStartEvent != null) {
                 _levelStartEvent();
             }
