@@ -124,8 +124,8 @@ public class CardHolderPanel : MonoBehaviour {
 		gameModule = FindObjectOfType<BaseTrialGame> ();
 
 		// && binds tighter than ||. The panel hides when there are no cards, or when a game module
-		// exists and its level is not STANDARD.
-		if (unlockedCardCount <= 0 || gameModule != null && gameModule.currentLevel.analysisSettings.levelIntention != LevelIntention.STANDARD) 
+		// exists and its level is not a plain LEVEL.
+		if (unlockedCardCount <= 0 || gameModule != null && gameModule.currentLevel.analysisSettings.levelIntention != LevelIntention.LEVEL) 
 			gameObject.SetActive (false);
 
 		if (gameObject.activeSelf) {
