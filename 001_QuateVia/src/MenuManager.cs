@@ -548,7 +548,7 @@ public class MenuManager : MonoBehaviour
         {
             topMenu.SetActive(false);
         }
-        Game.SetPaused(false);
+        Game.SetPaused(false, PauseCause.Menu);
 
         GUIHandler.DisabledUIObjects = false;
 
@@ -565,7 +565,7 @@ public class MenuManager : MonoBehaviour
             OnTakeFeedbackScreenshot(false);
         }
 
-        Game.SetPaused(wasPaused);
+        Game.SetPaused(wasPaused, PauseCause.Menu);
         GUIHandler.DisabledUIObjects = true;
 
         if (topMenu)

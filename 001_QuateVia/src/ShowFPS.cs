@@ -1,5 +1,5 @@
 using QuateVia;
-using Quatevia.debug;
+using QuateVia.debug;
 using UnityEngine;
 
 public class ShowFPS : MonoBehaviour

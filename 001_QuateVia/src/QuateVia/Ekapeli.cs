@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Prime31.GoKitLite;
 
 using QuateVia.connection;
-using Quatevia.debug;
+using QuateVia.debug;
 using QuateVia.files;
 using QuateVia.ingame;
 using QuateVia.levels;

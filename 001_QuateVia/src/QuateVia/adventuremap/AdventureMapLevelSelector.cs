@@ -10,7 +10,7 @@ using QuateVia.pets;
 using QuateVia.player;
 using QuateVia.sound;
 using QuateVia.ui.menus;
-using Quatevia.debug;
+using QuateVia.debug;
 using Prime31.GoKitLite;
 using System;
 using System.Collections;

@@ -1,8 +1,9 @@
 using QuateVia;
+using QuateVia.playerselector;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace Quatevia.debug
+namespace QuateVia.debug
 {
     public class CheatScript : MonoBehaviour
     {

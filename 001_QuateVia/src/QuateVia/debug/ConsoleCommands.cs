@@ -7,10 +7,9 @@ using QuateVia.player;
 using QuateVia.user;
 using QuateVia.game;
 using QuateVia.playerselector;
-using GraphoGame.analysis;
 using QuateVia;
 
-namespace Quatevia.debug
+namespace QuateVia.debug
 {
 
 	/// <summary>

@@ -5,13 +5,12 @@ using System.Text;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System.Collections.Generic;
-using Quatevia.debug;
 using QuateVia;
 using QuateVia.playerselector;
 using QuateVia.player;
 using QuateVia.user;
 
-namespace Quatevia.debug
+namespace QuateVia.debug
 {
 
 	public class DebugConsole : MonoBehaviour

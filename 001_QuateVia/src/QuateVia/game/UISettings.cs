@@ -43,6 +43,11 @@ namespace QuateVia.game
         /// </summary>
         public bool showPlayerInfoMenu { get; internal set; }
 
+        /// <summary>
+        /// Parental gate question asked before parents' pages or not
+        /// </summary>
+        public bool askForParentalGate { get; internal set; }
+
         private bool _showAvatarInPlayerSelector = true;
         public bool showAvatarInPlayerSelector { get { return _showAvatarInPlayerSelector; } internal set { _showAvatarInPlayerSelector = value; } }
 

@@ -1,4 +1,4 @@
-using Quatevia.debug;
+using QuateVia.debug;
 using QuateVia;
 using QuateVia.adaptation;
 using QuateVia.Analysis;

@@ -101,6 +101,11 @@ namespace UnityEngine
             Engine.RequestQuit(0);
         }
 
+        public static void Quit(int exitCode)
+        {
+            Engine.RequestQuit(exitCode);
+        }
+
         public static void OpenURL(string url)
         {
         }

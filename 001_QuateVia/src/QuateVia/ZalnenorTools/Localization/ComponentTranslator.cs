@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Localization;
 
 namespace QuateVia.ZalnenorTools.Localization
 {
@@ -68,9 +69,9 @@ namespace QuateVia.ZalnenorTools.Localization
             {
                 if (string.IsNullOrEmpty(translationSheet))
                 {
-                    // An empty sheet is replaced by "ZalnenorUnity", and this change is kept in
+                    // An empty sheet is replaced by the default sheet, and this change is kept in
                     // the field.
-                    translationSheet = "ZalnenorUnity";
+                    translationSheet = Language.DEFAULT_SHEET;
                 }
 
                 return Language.Get(translationKey, translationSheet);

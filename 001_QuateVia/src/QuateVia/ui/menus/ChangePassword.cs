@@ -3,6 +3,7 @@ using static QuateVia.connection.AuthServer;
 using QuateVia.user;
 using UnityEngine;
 using UnityEngine.UI;
+using Localization;
 
 namespace QuateVia.ui.menus
 {

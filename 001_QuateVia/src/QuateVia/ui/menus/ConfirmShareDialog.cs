@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using QuateVia.connection;
 using QuateVia.player;
 using QuateVia.user;
+using Localization;
 
 namespace QuateVia.ui.menus
 {

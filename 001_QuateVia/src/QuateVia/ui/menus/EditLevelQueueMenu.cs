@@ -6,10 +6,8 @@ using QuateVia.levels;
 using System;
 using QuateVia.levelselector;
 using QuateVia.connection;
-using GraphoGame.levelplaying;
 using QuateVia.game;
-using QuateVia.ui.mainmenu;
-using QuateVia.ui.levelSelector;
+using Localization;
 
 namespace QuateVia.ui.menus
 {

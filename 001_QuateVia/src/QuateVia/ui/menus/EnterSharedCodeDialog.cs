@@ -7,6 +7,7 @@ using UnityEngine.UI;
 using QuateVia.connection;
 using QuateVia.player;
 using QuateVia.user;
+using Localization;
 
 namespace QuateVia.ui.menus
 {

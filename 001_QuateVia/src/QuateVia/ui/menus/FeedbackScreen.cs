@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using Assets.shared.Script.GBClient.Connection;
 using QuateVia.user;
 using TMPro;
+using Localization;
 
 namespace QuateVia.ui.menus
 {

@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Random = System.Random;
+using Localization;
 
 namespace QuateVia.ui.menus
 {

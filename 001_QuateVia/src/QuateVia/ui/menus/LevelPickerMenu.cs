@@ -4,6 +4,7 @@ using QuateVia.levelselector;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Localization;
 
 namespace QuateVia.ui.menus
 {

@@ -1,6 +1,7 @@
 using System;
 using QuateVia.user;
 using UnityEngine;
+using Localization;
 
 // This script checks if the current user needs entering one time passowrd when updating player progress.
 namespace QuateVia.ui.menus

@@ -6,6 +6,7 @@ using UnityEngine.Events;
 
 using QuateVia.connection;
 using QuateVia.player;
+using Localization;
 
 namespace QuateVia.ui.menus {
 	/// <summary>

@@ -6,6 +6,7 @@ using QuateVia.ui.menus;
 using QuateVia.user;
 using UnityEngine;
 using UnityEngine.UI;
+using Localization;
 
 namespace QuateVia.ui.menus
 {

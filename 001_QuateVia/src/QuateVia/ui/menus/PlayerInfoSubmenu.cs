@@ -1,9 +1,7 @@
 using QuateVia;
 using QuateVia.connection;
-using GraphoGame.content;
 using QuateVia.game;
 using QuateVia.player;
-using GraphoGame.proggie;
 using QuateVia.user;
 using UnityEngine;
 using QuateVia.ui.menus;

@@ -4,6 +4,7 @@ using QuateVia.files;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Localization;
 
 namespace QuateVia.ui.menus
 {

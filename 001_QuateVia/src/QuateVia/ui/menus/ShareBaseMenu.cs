@@ -2,6 +2,7 @@ using QuateVia.connection;
 using QuateVia.playerselector;
 using QuateVia.user;
 using UnityEngine;
+using Localization;
 
 namespace QuateVia.ui.menus
 {

@@ -9,6 +9,7 @@ using QuateVia;
 using QuateVia.connection;
 using QuateVia.login;
 using QuateVia.user;
+using Localization;
 
 namespace QuateVia.ui.menus {
 

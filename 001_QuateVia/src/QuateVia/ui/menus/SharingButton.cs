@@ -30,7 +30,7 @@ namespace QuateVia.ui.menus {
 				MenuManager.Instance.SwitchMenu("SharingSubmenu");
 			} else {
 				PasswordChecker.PasswordCheck(pwResult => {
-					if(pwResult == PasswordChecker.PasswordResult.PwCorrect) {
+					if(pwResult == PasswordChecker.PasswordResult.OK) {
 						MenuManager.Instance.SwitchMenu("SharingSubmenu");
 					}
 				});

@@ -25,7 +25,7 @@ namespace QuateVia.ui.menus
         {
             // The dialog type is set in the switch callback, after the dialog object exists.
             MenuManager.Instance.SwitchMenu("PendingSharesDialog", (GameObject dialog) => {
-                dialog.GetComponent<PendingSharesDialog>().Init(pendingShares ? PendingSharesDialog.ShareDialogType.Pending : PendingSharesDialog.ShareDialogType.Accepted);
+                dialog.GetComponent<PendingSharesDialog>().Init(pendingShares ? PendingSharesDialog.ShareDialogType.PendingShares : PendingSharesDialog.ShareDialogType.SentShares);
             });
         }
 
