@@ -15,6 +15,7 @@ using QuateVia.playerselector;
 using QuateVia.ui;
 using QuateVia.user;
 using QuateVia.sound;
+using Localization;
 
 namespace QuateVia {
     /// <summary>

@@ -288,7 +288,7 @@ namespace QuateVia.ui.menus
 
 
         public static ProgressDialogUI ShowProgressDialog(string title,
-            bool indeterminate, bool allowCancel)
+            bool indeterminate = true, bool allowCancel = false)
         {
             // Every call uses the same name, so SetParams replaces the existing entry instead of
             // adding a second bar.

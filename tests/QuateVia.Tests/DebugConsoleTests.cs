@@ -1,0 +1,106 @@
+// The jobs of the debug console (DebugConsole, ConsoleCommands) and of the cheats' Ctrl key commands
+// (DebugCommands). They come in, by defining DEBUG_CONSOLE_GAME_CLASSES, when Ekapeli (the start
+// issue) and with it DebugCommands, ConsoleCommands and DebugConsole are in the game's build. The
+// console is the prefab QuateVia/Resources/Prefabs/DebugConsole.
+#if DEBUG_CONSOLE_GAME_CLASSES
+using System;
+using System.IO;
+using QuateVia.debug;
+using QuateVia.game;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace QuateVia.Tests
+{
+    public class DebugConsoleTests
+    {
+        private static void StartGame()
+        {
+            Engine.Reset();
+            Engine.LogToConsole = false;
+            Engine.DataRoot = Path.Combine(Path.GetTempPath(), "quatevia-console-" + Guid.NewGuid().ToString("N"));
+            Engine.ResourcesRoot = FindResources();
+            GameSettings.LoadSettings(GameID.Ekapeli_Alku);
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            Ekapeli.CheatsEnabled = false;
+        }
+
+        private static string FindResources()
+        {
+            DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "QuateVia", "Resources")))
+            {
+                dir = dir.Parent;
+            }
+            return Path.Combine(dir.FullName, "QuateVia", "Resources");
+        }
+
+        /// <summary>
+        /// Opens the console; its input field's end of edit calls Submit, as the prefab's event does
+        /// in the game.
+        /// </summary>
+        private static DebugConsole OpenConsole()
+        {
+            DebugCommands.ShowDebugConsole();
+            DebugConsole console = DebugConsole.instance;
+            console.inputField.onEndEdit.AddListener(text => console.Submit());
+            Engine.Step(3);
+            return console;
+        }
+
+        private static void Type(string line)
+        {
+            InputDriver.TypeText(line);
+            Engine.Step();
+            InputDriver.TapKey(KeyCode.Return);
+            Engine.Step(3);
+        }
+
+        [Fact]
+        public void ATypedCommandIsAnsweredInTheConsole()
+        {
+            StartGame();
+            Game.PersistentObject.AddComponent<DebugCommands>();
+            DebugConsole console = OpenConsole();
+
+            Type("FPS");
+
+            Assert.EndsWith("> FPS</color>\nFPS info toggled", console.text.text);
+            Assert.Equal(string.Empty, console.inputField.text);
+        }
+
+        [Theory]
+        [InlineData("jump", "<color=\"red\">Command jump not found</color>")]
+        [InlineData("addCoins many", "Usage:\n\taddCoins [COIN_COUNT]\nOptions:\n\tCOIN_COUNT\tThe amount of silver coins.")]
+        [InlineData("deletePlayer 12", "Deleting players only available in PlayerSelector/PlayerManager!")]
+        public void UnknownCommandsWrongParametersAndTheWrongSceneAreAnswered(string line, string answer)
+        {
+            StartGame();
+            DebugConsole console = OpenConsole();
+
+            Type(line);
+
+            Assert.EndsWith("\n" + answer, console.text.text);
+        }
+
+        [Fact]
+        public void TheCtrlKeyCommandsWorkOnlyWhileCheatsAreOn()
+        {
+            StartGame();
+            new GameObject("Debug").AddComponent<DebugCommands>();
+
+            InputDriver.PressKey(KeyCode.LeftControl);
+            InputDriver.TapKey(KeyCode.D);
+            Engine.Step(2);
+            Assert.Null(DebugConsole.instance);
+
+            Ekapeli.CheatsEnabled = true;
+            InputDriver.TapKey(KeyCode.D);
+            Engine.Step(2);
+            Assert.NotNull(DebugConsole.instance);
+        }
+    }
+}
+#endif

@@ -1,0 +1,120 @@
+// The jobs of the menus (MenuManager's dialogs, the parental gate) and of the language (Language,
+// ComponentTranslator). The menu prefabs and the language sheets are the ones in
+// QuateVia/Resources (GUI/MenuPrefabs, Localization).
+using System;
+using System.IO;
+using Localization;
+using QuateVia.game;
+using QuateVia.ui.menus;
+using QuateVia.ZalnenorTools.Localization;
+using TMPro;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace QuateVia.Tests
+{
+    public class MenuTests
+    {
+        private static void StartEngine()
+        {
+            Engine.Reset();
+            Engine.LogToConsole = false;
+            Engine.DataRoot = Path.Combine(Path.GetTempPath(), "quatevia-menu-" + Guid.NewGuid().ToString("N"));
+            Engine.ResourcesRoot = FindResources();
+        }
+
+        private static string FindResources()
+        {
+            DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "QuateVia", "Resources")))
+            {
+                dir = dir.Parent;
+            }
+            return Path.Combine(dir.FullName, "QuateVia", "Resources");
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void TheConfirmDialogAnswersWithTheButtonPressedAndCloses(bool accept)
+        {
+            StartEngine();
+            bool? answer = null;
+
+            MenuManager.Instance.ShowConfirmDialog("Delete", "Delete the player?", result => answer = result);
+            GameObject menu = MenuManager.Instance.GetTopmostMenu();
+            ConfirmDialog dialog = menu.GetComponent<ConfirmDialog>();
+            Assert.Equal("Delete the player?", dialog.question.text);
+            if (accept)
+                dialog.Accept();
+            else
+                dialog.Cancel();
+
+            Assert.Equal(accept, answer);
+            Assert.False(menu.activeSelf);
+            Assert.False(MenuManager.Instance.InMenus());
+        }
+
+        [Fact]
+        public void AnErrorDialogOverAMessageDialogGoesBackToItAndCallsOnlyItsOwnListener()
+        {
+            StartEngine();
+            int messageClosed = 0, errorClosed = 0;
+
+            MenuManager.Instance.ShowMessageDialog("Saved", "The player was saved", () => messageClosed++);
+            GameObject message = MenuManager.Instance.GetTopmostMenu();
+            MenuManager.Instance.ShowErrorDialog("Error", "No connection", () => errorClosed++);
+            GameObject error = MenuManager.Instance.GetTopmostMenu();
+            Assert.NotSame(message, error);
+            Assert.False(message.activeSelf);
+            Assert.Equal("No connection", error.GetComponent<MessageDialogUI>().message.text);
+
+            error.GetComponent<MessageDialogUI>().CloseDialog();
+
+            Assert.Equal((0, 1), (messageClosed, errorClosed));
+            Assert.Same(message, MenuManager.Instance.GetTopmostMenu());
+            Assert.True(message.activeSelf);
+            message.GetComponent<MessageDialogUI>().CloseDialog();
+            Assert.Equal((1, 1), (messageClosed, errorClosed));
+            Assert.False(MenuManager.Instance.InMenus());
+        }
+
+        [Fact]
+        public void TheLanguageIsSwitchedAndTextsAreLookedUpInIt()
+        {
+            StartEngine();
+            GameObject label = new GameObject("Label");
+            Text text = label.AddComponent<Text>();
+            ComponentTranslator translator = label.AddComponent<ComponentTranslator>();
+            translator.SetTranslationKey("levelPicker_filterAllLevels");
+
+            Language.SwitchLanguage(LanguageCode.SHORT_CODE_FI);
+            translator.DoTranslation();
+            Assert.Equal("Kaikki tasot", text.text);
+            Assert.Equal(Language.DEFAULT_SHEET, translator.GetTranslationSheet());
+
+            Language.SwitchLanguage(LanguageCode.SHORT_CODE_EN);
+            translator.DoTranslation();
+            Assert.Equal("All levels", text.text);
+            Assert.Equal("assessment levels", Language.Get("levelPicker_filterAssessmentLevels"));
+        }
+
+        [Fact]
+        public void AKeyThatTheSheetLacksGivesTheKeyAndAnEmptyKeyGivesNoText()
+        {
+            StartEngine();
+            Language.SwitchLanguage(LanguageCode.SHORT_CODE_EN);
+            Assert.False(Language.Has("no_such_key"));
+            Assert.Equal("no_such_key", Language.Get("no_such_key"));
+            Assert.Equal("levelPicker_filterAllLevels", Language.Get("levelPicker_filterAllLevels", "NoSuchSheet"));
+
+            GameObject label = new GameObject("Label");
+            Text text = label.AddComponent<Text>();
+            text.text = "old";
+            label.AddComponent<ComponentTranslator>().DoTranslation();
+            Assert.Equal(string.Empty, text.text);
+        }
+    }
+}
