@@ -23,6 +23,7 @@ using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Reward = QuateVia.game.Reward;
+using Localization;
 
 namespace QuateVia.ingame
 {
