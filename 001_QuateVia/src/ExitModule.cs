@@ -6,7 +6,7 @@ using QuateVia.player;
 using QuateVia.playerselector;
 using Localization;
 using QuateVia.levelselector;
-using Game = GraphoGame.Game;
+using Game = QuateVia.Game;
 using QuateVia.levels;
 
 [DisallowMultipleComponent]

@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 using UnityUtils;
 using QuateVia.player;
 using GraphoGame.tutorial;
-using Game = GraphoGame.Game;
+using Game = QuateVia.Game;
 using UnityEngine.UI;
 
 /// <summary>

@@ -144,7 +144,7 @@ namespace QuateVia
 				return _instance._paused;
 			}
 		}
-		public static void SetPaused(bool value, PauseCause cause)
+		public static void SetPaused(bool value, PauseCause cause = PauseCause.game)
 		{
 			if (Exited)
 				return;
