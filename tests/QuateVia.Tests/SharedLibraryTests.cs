@@ -39,6 +39,7 @@ namespace QuateVia.Tests
         }
 
         private readonly string root;
+        private readonly LaunchConfig launchConfigBefore = LaunchConfig.Instance;
 
         public SharedLibraryTests()
         {
@@ -61,6 +62,8 @@ namespace QuateVia.Tests
         {
             Engine.Reset();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            LaunchConfig.Instance = launchConfigBefore;
+            SetStatic(typeof(LocalSettingsManager), "instance", null);
             try { Directory.Delete(root, true); } catch (IOException) { }
         }
 
