@@ -3,6 +3,7 @@ using QuateVia.ui.menus;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Localization;
 
 namespace QuateVia.login
 {
@@ -25,7 +26,7 @@ namespace QuateVia.login
 		{
 			Debug.Log("Retrieve pass");
 
-			ProgressDialogUI.ShowProgressDialog(null);
+			ProgressDialogUI.ShowProgressDialog(null, true, false);
 
 			AuthServer.Instance.QueueNetworkCall(() =>
 			{

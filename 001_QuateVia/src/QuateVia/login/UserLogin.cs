@@ -4,6 +4,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using Localization;
 
 namespace QuateVia.login
 {
@@ -32,7 +33,7 @@ namespace QuateVia.login
 
 		public void LoginButtonPressed()
 		{
-			ProgressDialogUI.ShowProgressDialog(Language.Get("login_wait", "Servers"));
+			ProgressDialogUI.ShowProgressDialog(Language.Get("login_wait", "Servers"), true, false);
 
 			// Read once when the button is pressed and captured by the queued call.
 			string devName = Ekapeli.deviceName;

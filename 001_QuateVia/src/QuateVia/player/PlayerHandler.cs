@@ -14,6 +14,7 @@ using System.IO;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.Analytics;
+using Localization;
 
 namespace QuateVia.player
 {
