@@ -497,7 +497,7 @@ namespace QuateVia.player
             }
             else
             {
-                ProgressDialogUI.ShowProgressDialog(Language.Get("playerCreationWait", "Servers"), true, false);
+                ProgressDialogUI.ShowProgressDialog(Localization.Language.Get("playerCreationWait", "Servers"), true, false);
                 
                 GameServer.Instance.QueueNetworkCall(delegate() 
                 {
@@ -725,7 +725,7 @@ namespace QuateVia.player
                                 ProgressDialogUI.CloseProgressDialog();
                                 // On failure, the callback waits until the error dialog is
                                 // dismissed.
-                                MenuManager.Instance.ShowErrorDialog(null, Language.Get("playerCreationFailed", "Servers") + registrationResult, delegate() {
+                                MenuManager.Instance.ShowErrorDialog(null, Localization.Language.Get("playerCreationFailed", "Servers") + registrationResult, delegate() {
                                     callback(registrationResult, registeredPlayer, oldPlayerID, resultNewPlayerID);
                                 });
                             }
