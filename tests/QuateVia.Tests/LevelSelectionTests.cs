@@ -4,6 +4,21 @@ using QuateVia.levelselector.map;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
+#if LEVEL_SELECTION_JOB_TESTS
+using System;
+using System.IO;
+using QuateVia.adventuremap;
+using QuateVia.adventuremap.serialization;
+using QuateVia.Analysis;
+using QuateVia.game;
+using QuateVia.levelchooser;
+using QuateVia.levels;
+using QuateVia.levelselector;
+using QuateVia.levelselector.stars;
+using QuateVia.player;
+using QuateVia.Protobuf.Player;
+using UnityEngine.UI;
+#endif
 
 namespace QuateVia.Tests
 {
@@ -158,5 +173,135 @@ namespace QuateVia.Tests
             Assert.Equal(1, creator.Count);
             Assert.Equal(1f, kept.Alpha);
         }
+
+#if LEVEL_SELECTION_JOB_TESTS
+        // The jobs' tests: the level choice, the stars and the adventure map's state. They go
+        // through AdventureMap, AdventureState, the level choosers, GameLevels, PlayerHandler and
+        // StarsLevelButton, which stand out of the build until the game's core (GameLevel,
+        // PlayerHandler and the files they need) compiles; then this symbol's #if goes.
+
+        static void StartWithPlayer()
+        {
+            Engine.Reset();
+            Engine.LogToConsole = false;
+            Engine.DataRoot = Path.Combine(Path.GetTempPath(), "quatevia-levelselection-" + Guid.NewGuid().ToString("N"));
+            PlayerHandler.CurrentPlayer = new Player(-7);
+        }
+
+        static GameLevels LoadLevels(params string[] names)
+        {
+            var levels = new GameLevels();
+            levels.Load(string.Join("\n", names.Select(name => "#" + name + "\ncontent:\na\n")), "test");
+            GameLevels.SetInstance(levels);
+            return levels;
+        }
+
+        [Fact]
+        public void TheLevelChooserPicksTheFirstLevelThePlayerHasNotPassedAndMayPlay()
+        {
+            StartWithPlayer();
+            GameSettings.LoadSettings(GameID.SPELLO_PELI);
+            LoadLevels("Letters:1", "Letters:2", "Letters:3");
+            LevelChooser chooser = GameSettings.levelSelection.levelChooser;
+            var modules = new DefaultGenericModuleChooser();
+
+            Assert.Equal("Letters:1", chooser.FindNextPlayLevels(1, modules).Single().FullName);
+
+            PlayerHandler.CurrentPlayer.playedLevels.AddTimes("Letters:1", 1, 1);
+            Assert.Equal("Letters:2", chooser.FindNextPlayLevels(1, modules).Single().FullName);
+
+            // Levels whose names start with a disallowed entry are skipped.
+            PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.disallowedLevels, new List<string> { "letters:2" });
+            Assert.Equal("Letters:3", chooser.FindNextPlayLevels(1, modules).Single().FullName);
+
+            PlayerHandler.CurrentPlayer.playedLevels.AddTimes("Letters:3", 1, 1);
+            Assert.Null(chooser.FindNextPlayLevels(1, modules));
+        }
+
+        [Theory]
+        [InlineData(false, 0, 0, 0)]
+        [InlineData(true, 0, 0, 1)]
+        [InlineData(true, 10, 0, 3)]
+        [InlineData(true, 17, 3, 2)]
+        [InlineData(true, 16, 4, 1)]
+        [InlineData(true, 2, 1, 2)]
+        public void ALevelButtonLightsTheStarsThePlayerEarned(bool passed, int correct, int wrong, int stars)
+        {
+            StartWithPlayer();
+            GameLevel level = LoadLevels("Letters:1").GetLevel("Letters:1");
+            var result = new ProtoPlayedLevelResult((short)correct, (short)wrong);
+            LevelStars earned = PlayerHandler.CurrentPlayer.playedLevels.GetLevelStars(level, passed, correct + wrong > 0 ? result : null);
+
+            var button = new GameObject("LevelButton").AddComponent<StarsLevelButton>();
+            button.stars = new Image[3];
+            for (int i = 0; i < 3; i++)
+            {
+                button.stars[i] = new GameObject("Star" + i).AddComponent<Image>();
+                button.stars[i].transform.SetParent(button.transform, false);
+                new GameObject("Glow").transform.SetParent(button.stars[i].transform, false);
+            }
+            button.gameObject.AddComponent<PulseAnimationSynched>();
+            button.ShowStars(earned);
+
+            Assert.Equal(3, earned.maxStars);
+            Assert.Equal(stars, earned.stars);
+            Assert.Equal(stars, button.stars.Count(star => star.color == button.starBrightColor));
+            // All three stars glow, and pulse, only when every star is earned.
+            Assert.Equal(stars == 3, button.stars[0].transform.GetChild(0).gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TheAdventureMapSavesItsObjectsAndLoadsThemBack()
+        {
+            StartWithPlayer();
+            var map = new GameObject("Map").AddComponent<AdventureMap>();
+            map.SaveName = "Forest_1";
+            var rock = new GameObject("Rock").AddComponent<SaveableMapObject>();
+            var bush = new GameObject("Bush").AddComponent<SaveableMapObject>();
+            Assert.NotEqual(0, rock.mapObjectID);
+            rock.transform.position = new Vector3(1f, 2f, 3f);
+            map.DeleteMapObject(bush.mapObjectID);
+            map.SaveContent();
+
+            // Back on the map: the scene's objects stand where the scene put them until the saved
+            // state is loaded.
+            rock.transform.position = Vector3.zero;
+            Assert.True(map.LoadContent());
+            Engine.Step();
+            Assert.Equal(new Vector3(1f, 2f, 3f), rock.transform.position);
+            Assert.True(bush == null);
+
+            map.SaveName = "Forest_2";
+            Assert.False(map.LoadContent());
+        }
+
+        [Fact]
+        public void TheAdventureStateKeepsTheMapHistoryAcrossASave()
+        {
+            StartWithPlayer();
+            AdventureState state = AdventureState.Instance;
+            state.Init();
+            state.AddMapToHistory("Forest");
+            state.AddMapToHistory("Desert");
+            Assert.True(state.TravelMapHistory(-1));
+            Assert.False(state.TravelMapHistory(-1));
+            Assert.Equal("Forest", state.CurrentMap);
+            Assert.False(state.HasEarlierMapHistory);
+            state.SaveState();
+
+            AdventureState.LoadState();
+            AdventureState loaded = AdventureState.Instance;
+            Assert.NotSame(state, loaded);
+            Assert.Equal("Forest_1", loaded.CurrentMapInstance);
+            // A return to a map is a new visit of the same map instance.
+            Assert.Equal("Forest_1_2", loaded.CurrentMapAndVisit);
+
+            // Going to a new map drops the maps ahead in the history.
+            loaded.AddMapToHistory("Lake");
+            Assert.Equal("Lake_3", loaded.CurrentMapInstance);
+            Assert.True(loaded.HasEarlierMapHistory);
+            Assert.False(loaded.TravelMapHistory(1));
+        }
+#endif
     }
 }
