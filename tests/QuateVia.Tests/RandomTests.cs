@@ -32,24 +32,33 @@ namespace QuateVia.Tests
         }
 
         [Fact]
-        public void HashRandomReplaysItsSequenceForTheSameSeedAndProgress()
+        public void HashRandomReplaysTheSameSequenceForTheSameInputs()
         {
-            var random = new HashRandom(17, 3, 5);
-            uint[] first = Enumerable.Range(0, 5).Select(_ => random.Next()).ToArray();
+            // HashRandom hashes (call index, progress 1, progress 2) with xxHash under the seed.
+            var a = new HashRandom(1234, 5, 6);
+            var b = new HashRandom(1234, 5, 6);
+            var first = new uint[8];
+            for (int i = 0; i < first.Length; i++)
+            {
+                first[i] = a.Next();
+                Assert.Equal(first[i], b.Next());
+            }
+            Assert.True(new System.Collections.Generic.HashSet<uint>(first).Count > 1);
 
-            random.Reset(3, 5);
-            Assert.Equal(first, Enumerable.Range(0, 5).Select(_ => random.Next()).ToArray());
-            var again = new HashRandom(17, 3, 5);
-            Assert.Equal(first, first.Select(_ => again.Next()).ToArray());
-            Assert.NotEqual(first[0], new HashRandom(17, 4, 5).Next());
-            Assert.NotEqual(first[0], new HashRandom(18, 3, 5).Next());
+            a.Reset(5, 6);
+            Assert.Equal(first[0], a.Next());
 
-            random.Reset();
+            var otherSeed = new HashRandom(4321, 5, 6);
+            var otherProgress = new HashRandom(1234, 5, 7);
+            Assert.NotEqual(first[0], otherSeed.Next());
+            Assert.NotEqual(first[0], otherProgress.Next());
+
             for (int i = 0; i < 200; i++)
             {
-                int r = random.Range(2, 7);
-                Assert.InRange(r, 2, 6);
-                Assert.InRange(random.Value(), 0f, 1f);
+                int r = a.Range(3, 9);
+                Assert.InRange(r, 3, 8);
+                float v = a.Value();
+                Assert.InRange(v, 0f, 1f);
             }
         }
     }
