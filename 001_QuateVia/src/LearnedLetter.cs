@@ -1,8 +1,6 @@
 using QuateVia.adaptation;
 using QuateVia.ingame;
-using GraphoGame.learn;
 using QuateVia.sound;
-using GraphoGame.stimulus;
 using UnityEngine;
 
 public class LearnedLetter : MonoBehaviour

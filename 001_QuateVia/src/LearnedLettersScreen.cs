@@ -3,15 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using QuateVia;
 using QuateVia.adaptation;
-using GraphoGame.Helpers;
 using QuateVia.ingame;
-using GraphoGame.learn;
-using GraphoGame.main;
 using QuateVia.player;
 using QuateVia.Protobuf.Analysis;
 using QuateVia.Protobuf.Logging;
 using QuateVia.sound;
-using GraphoGame.stimulus;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -71,19 +67,19 @@ public class LearnedLettersScreen : GameModule
         }
     }
 
-    public static ItemCase letterCaseSetting = ItemCase.NONE;
+    public static ItemCase letterCaseSetting = ItemCase.Undefined;
 
     private bool testMode = false;
 
     public void ChangeCase()
     {
         BackgroundClicked();
-        if (letterCaseSetting == ItemCase.LOWER)
+        if (letterCaseSetting == ItemCase.LowerCase)
         {
-            letterCaseSetting = ItemCase.UPPER;
+            letterCaseSetting = ItemCase.UpperCase;
         }
         else {
-            letterCaseSetting = ItemCase.LOWER;
+            letterCaseSetting = ItemCase.LowerCase;
         }
         Show();
     }
@@ -92,22 +88,22 @@ public class LearnedLettersScreen : GameModule
 
     private void Start()
     {
-        // A saved choice is kept only while the player's case setting is BOTH; any other setting
+        // A saved choice is kept only while the player's case setting is CaseSensitive; any other setting
         // overrides it.
-        if (letterCaseSetting == ItemCase.NONE || PlayerHandler.CurrentPlayer.progress.GetLetterCase() != ItemCase.BOTH)
+        if (letterCaseSetting == ItemCase.Undefined || PlayerHandler.CurrentPlayer.progress.GetLetterCase() != ItemCase.CaseSensitive)
         {
             letterCaseSetting = PlayerHandler.CurrentPlayer.progress.GetLetterCase();
         }
-        if (letterCaseSetting == ItemCase.BOTH)
+        if (letterCaseSetting == ItemCase.CaseSensitive)
         {
-            letterCaseSetting = ItemCase.UPPER;
+            letterCaseSetting = ItemCase.UpperCase;
         }
         Show();
     }
 
     internal static int GetLettersKnownInAnyCase()
     {
-        var targetLetters = game.GameSettings.generalSettings.letterScreenLetters;
+        var targetLetters = QuateVia.game.GameSettings.generalSettings.letterScreenLetters;
 
         int result = 0;
 
@@ -136,13 +132,13 @@ public class LearnedLettersScreen : GameModule
         if (testMode)  UnityEngine.Random.InitState(4123123);  //to make sure blinking is always the same for same num of letters
 
         // Queued before newLetters is cleared at the end of Show.
-        if (game.GameSettings.adventureMapSettings.collectProgress && newLetters.Count > 0)
+        if (QuateVia.game.GameSettings.adventureMapSettings.collectProgress && newLetters.Count > 0)
         {
             GameHandler.Instance.QueueModule(SceneName.ProgressFeedbackModule);
         }
 
         var miniLogs = PlayerHandler.CurrentPlayer.MiniLogs.miniLogs;
-        var targetLetters = game.GameSettings.generalSettings.letterScreenLetters;
+        var targetLetters = QuateVia.game.GameSettings.generalSettings.letterScreenLetters;
         //modify letters to upper/lower case if needed
         for (int i = 0; i < targetLetters.Length; i++)
             targetLetters[i] = HandleLetterCase(targetLetters[i]);
@@ -185,10 +181,10 @@ public class LearnedLettersScreen : GameModule
             LetterPerformance perf = letterPerformance[letter];
 
             float knowLevel;
-            if (letterCaseSetting == ItemCase.UPPER)
+            if (letterCaseSetting == ItemCase.UpperCase)
             {
                 knowLevel = PlayerKnowledge.GetItemKnowledge(letter.ToUpperInvariant());
-            } else if (letterCaseSetting == ItemCase.LOWER)
+            } else if (letterCaseSetting == ItemCase.LowerCase)
             {
                 knowLevel = PlayerKnowledge.GetItemKnowledge(letter.ToLowerInvariant());
             } else
@@ -323,11 +319,11 @@ public class LearnedLettersScreen : GameModule
 
     string HandleLetterCase(string letter)
     {
-        if(letterCaseSetting == ItemCase.LOWER)
+        if(letterCaseSetting == ItemCase.LowerCase)
         {
             return letter.ToLowerInvariant();
         }
-        else if(letterCaseSetting == ItemCase.UPPER || letterCaseSetting == ItemCase.BOTH)
+        else if(letterCaseSetting == ItemCase.UpperCase || letterCaseSetting == ItemCase.CaseSensitive)
         {
             return letter.ToUpperInvariant();
         } else
@@ -339,7 +335,7 @@ public class LearnedLettersScreen : GameModule
 
     string FilterLetterCase(string letter)
     {
-        if (letterCaseSetting == ItemCase.LOWER || letterCaseSetting == ItemCase.UPPER)
+        if (letterCaseSetting == ItemCase.LowerCase || letterCaseSetting == ItemCase.UpperCase)
         {
             // The case already matches the target letters; the displayed case is set in the text
             // object.
@@ -436,7 +432,7 @@ public class LearnedLettersScreen : GameModule
         if (letterObject == null) yield break;
         l.MarkAsKnown(true);
 
-        if (game.GameSettings.adventureMapSettings.collectProgress)
+        if (QuateVia.game.GameSettings.adventureMapSettings.collectProgress)
         {
             yield return new WaitForSeconds(1.5f);
             l.ShowPotion();

@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using QuateVia;
 using QuateVia.RobotRunner;
-using GraphoUnity.Util;
 using UnityEngine;
 using UnityEngine.UI;
-using Ekapeli = GraphoGame.Ekapeli;
+using Ekapeli = QuateVia.Ekapeli;
 using Random = UnityEngine.Random;
 
 public class Robot : MonoBehaviour {

@@ -40,7 +40,7 @@ namespace QuateVia.adaptation
         public string Image { get; set; }
         public string SoundFolder { get; set; }
         public ItemCase ItemCase { get; set; }
-        public IList<RandomSound> ItemSounds { get; set; }
+        public RandomSound[] ItemSounds { get; set; }
 
         public virtual bool isTarget { get; set; }
 
@@ -69,7 +69,7 @@ namespace QuateVia.adaptation
 
         public bool HasItemSound
         {
-            get { return ItemSounds != null && ItemSounds.Count > 0; }
+            get { return ItemSounds != null && ItemSounds.Length > 0; }
         }
 
         public RandomSound FirstItemSound
@@ -109,7 +109,7 @@ namespace QuateVia.adaptation
                 }
                 return false;
             }
-            ItemSounds = new List<RandomSound> { sound };
+            ItemSounds = new RandomSound[] { sound };
             return true;
         }
 

@@ -305,7 +305,7 @@ namespace QuateVia.game.Logging
             {
                 parameters.Add(new LogEventParameter("analysisType", level.analysisSettings.analysisType));
             }
-            if (level.analysisSettings.analysisMethod != AnalysisMethod.UNDEFINED)
+            if (level.analysisSettings.analysisMethod != AnalysisMethod.Default)
             {
                 parameters.Add(new LogEventParameter("analysisMethod", level.analysisSettings.analysisMethod.ToString()));
             }
