@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using Localization;
 using QuateVia.Analysis;
 using QuateVia.game;
 using QuateVia.ingame;

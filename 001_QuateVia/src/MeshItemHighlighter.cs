@@ -11,7 +11,7 @@ public class MeshItemHighlighter : ItemHighlighter {
 	/// Listeners are registered in Start, so they are set up once per component.
 	/// </summary>
 	private void Start() {
-		this.gameObject.RegisterClickableItemComponent((MonoBehaviour)this);
+		EventDispatcher.RegisterClickableItemComponent(this.gameObject, (MonoBehaviour)this);
 		this.gameObject.AddEventListener<MouseEnterEvent>((GameEventListener<MouseEnterEvent>)this.HandleMouseEnter);
 		this.gameObject.AddEventListener<MouseExitEvent>((GameEventListener<MouseExitEvent>)this.HandleMouseExit);
 	}

@@ -1,5 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
+using QuateVia.adaptation;
 using QuateVia.game;
 using QuateVia.game.Logging;
 using QuateVia.ingame;
@@ -85,7 +87,7 @@ public class PhonologyTestTrialBehaviour : BaseTrialBehaviour
 			}
 		} else {
 			TrialItem targetItem = module.activeTrial.firstTarget;
-			yield return StartCoroutine (module.PlaySounds (targetItem.ItemSounds));
+			yield return StartCoroutine (module.PlaySounds (targetItem.ItemSounds.ToArray()));
 		}
 
 		if (GameSettings.logging.fullLogs) {
@@ -144,7 +146,7 @@ public class PhonologyTestTrialBehaviour : BaseTrialBehaviour
 		if (module.HighlightItemDuringInstruction) {
 			spriteObject.IsDisabled=false;
 		}
-		yield return StartCoroutine (module.PlaySounds (trialObject.Item.ItemSounds));
+		yield return StartCoroutine (module.PlaySounds (trialObject.Item.ItemSounds.ToArray()));
 		if (module.HighlightItemDuringInstruction) {
 			spriteObject.IsDisabled=true;
 		}

@@ -161,7 +161,7 @@ public class PirateGameItemFactory : ItemFactory
             HotAirBalloon balloon = visibleBalloons[i];
             if (!balloon.IsFleeing && !balloon.IsDropping)
             {
-                balloon.StartFleeingAnimation(balloon.transform.position.x < 0 ? HotAirBalloon.Direction.Left : HotAirBalloon.Direction.Right);
+                balloon.StartFleeingAnimation(balloon.transform.position.x < 0 ? HotAirBalloon.Direction.LEFT : HotAirBalloon.Direction.RIGHT);
             }
 
             visibleBalloons.RemoveAt(i);

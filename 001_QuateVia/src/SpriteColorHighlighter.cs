@@ -47,7 +47,7 @@ public class SpriteColorHighlighter : ItemHighlighter {
 			this.gameObject.AddEventListener<MouseDownEvent>(this.HandleMouseDown);
 			this.gameObject.AddEventListener<MouseUpEvent>(this.HandleMouseUp);
 		}
-		this.gameObject.RegisterClickableItemComponent(this);
+		EventDispatcher.RegisterClickableItemComponent(this.gameObject, this);
 	}
 
     private void OnEnable() {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Animator = UnityEngine.Animator;
-using Avatar = QuateVia.avatar.Avatar;
 using EyeFollower = QuateVia.avatar.EyeFollower;
 
 public class StarGameAvatar : MonoBehaviour {

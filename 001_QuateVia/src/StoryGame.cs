@@ -145,7 +145,7 @@ public class StoryGame : QuateVia.ingame.BaseTrialGame
                     return level;
                 }
             case GameID.Demo:
-                return GameLevels.Instance.GetLevel("Stream 1:Level 1Demo", defaultToFirst: true);
+                return GameLevels.Instance.GetLevel("Stream 1:Level 1Demo");
             case GameID.StorysimplifiedNolocution:
                 {
                     level = new GameLevel("StoryGame");
@@ -231,7 +231,7 @@ public class StoryGame : QuateVia.ingame.BaseTrialGame
                 text = "<#000000>" + text.Replace("-", string.Empty);
             }
             /// Letter case
-            if (PlayerHandler.CurrentPlayer.progress.GetLetterCase() == ItemCase.UPPER_CASE)
+            if (PlayerHandler.CurrentPlayer.progress.GetLetterCase() == ItemCase.UpperCase)
             {
                 // Upper-casing runs after the tags are built; TextMeshPro treats hex color tags
                 // without regard to case.

@@ -167,7 +167,7 @@ public class WordFormingItem : SpriteTrialObject
                 int slotNumber = baseWritingGame.GetFreeAnswerSlot();
                 if(slotNumber != -1){
                     // move item from word bank to the first free slot
-                    baseWritingGame.MoveToAnswerSlot(this, slotNumber);
+                    baseWritingGame.MoveToAnswerSlot(this, slotNumber, true, true);
                 }
             }else{
                 // return to original slot
@@ -207,14 +207,14 @@ public class WordFormingItem : SpriteTrialObject
                         if (blockObject == null)
                         {
                             //if the slot is empty, move item there
-						    baseWritingGame.MoveToAnswerSlot(this, i);
+						    baseWritingGame.MoveToAnswerSlot(this, i, true, true);
                         }
                         else if(isObjectClickable)
                         {
                             //if the slot is not empty and the existing object is not disabled, return it to home slot and put the new in the slot
                         	WordFormingItem wordItem = blockObject.GetComponent<WordFormingItem>();
 							wordItem.StartCoroutine(wordItem.RevertToHomeSlot(0f));
-							baseWritingGame.MoveToAnswerSlot(this, i);
+							baseWritingGame.MoveToAnswerSlot(this, i, true, true);
 						}
 
                         break;

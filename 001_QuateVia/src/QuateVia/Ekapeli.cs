@@ -96,6 +96,13 @@ namespace QuateVia {
             get { return true; }
         }
 
+        /// <summary>
+        /// This build is not the Elsano edition; BackgroundSelector picks its background by it.
+        /// </summary>
+        public static bool Elsano {
+            get { return false; }
+        }
+
         public static string deviceName { get; set; }
 
         public static void CreateInstance() {

@@ -19,7 +19,7 @@ namespace QuateVia.ingame
 			var values = (AdaptationType[])Enum.GetValues(typeof(AdaptationType));
 			foreach (var value in values)
 			{
-				if (value == AdaptationType.NONE)
+				if (value == AdaptationType.UNDEFINED)
 				{
 					continue;
 				}
@@ -37,7 +37,7 @@ namespace QuateVia.ingame
 					// Only fields carrying TemplateAttribute are kept, and keys are boxed Enum
 					// values, so same-named values from different enums stay distinct.
 					knownTemplates.AddRange(nestedEnums.GetFields().Where(fieldInfo => Attribute.IsDefined(fieldInfo, typeof(TemplateAttribute)))
-						.Select(fieldInfo => new kd<Enum, TemplateAttribute>((Enum)fieldInfo.GetValue(null), (TemplateAttribute)Attribute.GetCustomAttribute(fieldInfo, typeof(TemplateAttribute))))
+						.Select(fieldInfo => new { Value = (Enum)fieldInfo.GetValue(null), Template = (TemplateAttribute)Attribute.GetCustomAttribute(fieldInfo, typeof(TemplateAttribute)) })
 						.ToDictionary(x => x.Value, x => x.Template.ValueType));
 				}
 				catch

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using QuateVia.adaptation;
 using UnityEngine;
 
 namespace QuateVia.ingame

@@ -1,6 +1,7 @@
 using QuateVia.sound;
 using System.Collections;
 using System.Collections.Generic;
+using QuateVia.adaptation;
 using UnityEngine;
 
 namespace QuateVia.ingame

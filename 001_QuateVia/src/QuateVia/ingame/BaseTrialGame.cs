@@ -12,6 +12,7 @@ using QuateVia.levelselector;
 using QuateVia.player;
 using QuateVia.sound;
 using QuateVia.ui;
+using Localization;
 using Prime31.GoKitLite;
 using System;
 using System.Collections;

@@ -336,7 +336,7 @@ namespace QuateVia.ingame
 
             // Create block items from letters
             PositioningItemFactory itemFactory = trialItemFactory as PositioningItemFactory;
-            List<BaseTrialObject> itemObjects = itemFactory.GenerateLineTrial(items, 0, itemBehaviour.ItemClicked);
+            List<BaseTrialObject> itemObjects = itemFactory.GenerateLineTrial(new Trial { Items = items }, 0, itemBehaviour.ItemClicked);
             // Preview parts are swapped back to their originalIndex so they keep their fixed place
             // in the word and are not sorted into a different slot.
             for (int i = 0; i < correctPartsOrder.Count; i++)

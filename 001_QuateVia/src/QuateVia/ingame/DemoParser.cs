@@ -70,7 +70,7 @@ if (!string.IsNullOrEmpty(level.settings.demoSettings.demoSequence)){
 							}
 							break;
 						case '#':
-							demoLevel = GameLevels.Instance.GetLevel(val, copy: true);
+							demoLevel = GameLevels.Instance.GetLevel(val)?.DeepCopy();
 							// The builder is never null, so a '#' level always gets the
 							// instruction text, which may be empty.
 							if (instructions != null){
@@ -111,7 +111,7 @@ if (!string.IsNullOrEmpty(level.settings.demoSettings.demoSequence)){
 }else if (!string.IsNullOrEmpty(level.settings.demoSettings.demoLevel)){
 				if (Game.IsDebugBuild) UnityEngine.Debug.Log("Add demo level: " + level.settings.demoSettings.demoLevel);
 
-				demoLevel = GameLevels.Instance.GetLevel(level.settings.demoSettings.demoLevel, copy: true);
+				demoLevel = GameLevels.Instance.GetLevel(level.settings.demoSettings.demoLevel)?.DeepCopy();
 				level.settings.demoSettings.demoLevel = null;
 
 }else if (!string.IsNullOrEmpty(level.settings.demoSettings.joinDemo)){

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using QuateVia.adaptation;
 using QuateVia.game;
 using QuateVia.levels;
@@ -203,7 +204,7 @@ namespace QuateVia.ingame
 		{
 			if (!string.IsNullOrEmpty (trialItem.presetSoundName)) {
 				trialItem.InitItemSound (true);
-				return trialItem.ItemSounds;
+				return trialItem.ItemSounds.ToArray();
 			}else{
 				return null;
 			}

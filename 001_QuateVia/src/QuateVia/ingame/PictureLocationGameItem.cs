@@ -1,3 +1,4 @@
+using QuateVia.adaptation;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

@@ -98,7 +98,7 @@ namespace QuateVia.ingame
 
             // The curve maps the 0..1 setting to a 0..1 blend between the minimum and maximum
             // characters per minute.
-            float value = scriptableCurve.Evaluate(setting);
+            float value = scriptableCurve.curve.Evaluate(setting);
             float speed = Mathf.Lerp(minMaxCPM.x, minMaxCPM.y, value);
 
             // Multiply by 60, since we're giving CPM

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using QuateVia.adaptation;
 using QuateVia.levels;
 using QuateVia.sound;
 using QuateVia.utils;
@@ -23,6 +25,18 @@ namespace QuateVia.ingame
             // Starts the level instructions and then the trial after a 0.2 s delay, as
             // MinimalPairDemo does.
             PlayLevelInstructionsAndStartTrial(.2f);
+        }
+
+        /// <summary>
+        /// Lays the trial's items out in a row through the factory, like the other selection
+        /// modules, and plays the trial instruction.
+        /// </summary>
+        protected internal override List<TrialItem> GenerateTrial()
+        {
+            SetTrialInstruction();
+            trialItemFactory.GenerateTrial(activeTrial, itemBehaviour.ItemClicked);
+            PlayTrialInstruction();
+            return activeTrial.Items;
         }
     }
 }

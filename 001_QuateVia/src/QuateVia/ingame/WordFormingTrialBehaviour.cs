@@ -39,7 +39,7 @@ namespace QuateVia.ingame
 
 			// Only letters from a judged answer are frozen, restyled and lined up. Otherwise
 			// answerO stays empty and no move or instruction follows.
-			if (feedback.correct != default(Correctness))
+			if (feedback.correct != default(TrialCorrectFeedback))
 			{
 				for (int i = 0; i < game.answer.Count; i++)
 				{

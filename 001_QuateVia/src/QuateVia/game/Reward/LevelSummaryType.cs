@@ -7,6 +7,10 @@ namespace QuateVia.game.Reward
 	{
 		None,
 		Stars,
-		CorrectAndWrong
+		CorrectAndWrong,
+		/// <summary>
+		/// Used while testing: FreestyleForming keeps its items on screen at the level end.
+		/// </summary>
+		TEST
 	}
 }

@@ -225,7 +225,7 @@ namespace QuateVia.ingame.balloongame {
 		}
 
 		public override bool OnAvatarScale(ref Vector3 scaleMul, AvatarBodyPart bodyPart) {
-			if (bodyPart == AvatarBodyPart.HEAD) {
+			if (bodyPart == AvatarBodyPart.Head) {
 				// Limits the avatar's head to 1.25 on each axis.
 				scaleMul.x = Mathf.Min(scaleMul.x, 1.25f);
 				scaleMul.y = Mathf.Min(scaleMul.y, 1.25f);
@@ -494,8 +494,8 @@ namespace QuateVia.ingame.balloongame {
 
 			//resolve closes rows to each balloon
 			var closestRowBalloons = new Dictionary<int, List<GameObject>>();
-			foreach (var balloon in balloons) {
-				float distSqr = Vector3.SqrMagnitude(balloon.transform.position - characterAnchor.transform.position);
+			foreach (var rowBalloon in balloons) {
+				float distSqr = Vector3.SqrMagnitude(rowBalloon.transform.position - characterAnchor.transform.position);
 				int closestRowIndex = -1;
 				for (int i = 0; i < rowDistances.Count; ++i) {
 					// Row boundaries lie halfway between neighbouring squared row distances. The
@@ -519,14 +519,14 @@ namespace QuateVia.ingame.balloongame {
 				// Keeps each bucket ordered by x, so index 0 is the leftmost balloon and the last
 				// index is the rightmost.
 				for (int i = 0; i < rowBucket.Count; ++i) {
-					if (balloon.transform.position.x < rowBucket[i].transform.position.x) {
-						rowBucket.Insert(i, balloon);
+					if (rowBalloon.transform.position.x < rowBucket[i].transform.position.x) {
+						rowBucket.Insert(i, rowBalloon);
 						foundPlace = true;
 						break;
 					}
 				}
 				if (!foundPlace) {
-					rowBucket.Add(balloon);
+					rowBucket.Add(rowBalloon);
 				}
 			}
 

@@ -352,7 +352,7 @@ namespace QuateVia.ingame.balloongame
             balloonGame.characterHanger.transform.rotation = Quaternion.identity;
             StartCoroutine(
                     balloonGame.aidingBird.EndDash(
-                        balloonGame.characterHanger.transform.position + Vector3.right * 0.3f + Vector3.up * 0.1f, 2.0f));
+                        balloonGame.characterHanger.transform.position + Vector3.right * 0.3f + Vector3.up * 0.1f, 2.0f, -1));
 
             GameObject wisp = GameObject.Find("WispFromCard");
             if ((bool)wisp)
@@ -364,7 +364,7 @@ namespace QuateVia.ingame.balloongame
 
             StartCoroutine(
                     balloonGame.aidingBird.EndDash(
-                        balloonGame.characterHanger.transform.position + Vector3.right * 0.3f + Vector3.up * 0.1f, 2.0f));
+                        balloonGame.characterHanger.transform.position + Vector3.right * 0.3f + Vector3.up * 0.1f, 2.0f, -1));
             
             GoKitLite.instance.localPositionTo(balloonGame.character.transform, 0.25f, Vector3.down * 0.0f + Vector3.back * 0.0f, false).setEaseFunction(GoKitLiteEasing.Linear.EaseNone);
             GoKitLite.instance.localRotationTo(balloonGame.character.transform, 0.25f, Vector3.up * 180.0f, false).setEaseFunction(GoKitLiteEasing.Linear.EaseNone);

@@ -407,7 +407,7 @@ namespace QuateVia.ingame.bubblegame {
 					if (levelSounds.correctItemSound != null) {
 						SoundEngine.Instance.Play(levelSounds.correctItemSound);
 					}
-					HighlightPoint(itemObject, true);
+					HighlightPoint(itemObject, true, false);
 					if (playerAvatar != null)
 						PlayerAvatarExpressions.Happiness += 0.6f;
 				}

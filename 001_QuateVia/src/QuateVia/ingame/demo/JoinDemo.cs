@@ -89,7 +89,7 @@ namespace QuateVia.ingame.demo
 				item.GetComponentInChildren<TextMeshPro>().sortingOrder = 1;
 			}
 
-			joinItems.NormalizeTextSize();
+			ItemTextResizer.NormalizeTextSize(joinItems);
 
 			for (int i = 0; i < itemCount; i++)
 			{

@@ -19,7 +19,7 @@ namespace QuateVia.ingame.digging
 
         public void PlayDiamondFoundMusic()
         {
-            SoundEngine.Instance.Play(diamondFound, volumeMultiplier: 0.75f);
+            SoundEngine.Instance.Play(diamondFound, volume: 0.75f);
         }
 
         public void PlayFootstepSound(int stepId)
@@ -27,14 +27,14 @@ namespace QuateVia.ingame.digging
             // stepId wraps around the clip array, so any non-negative step count is valid; an
             // empty array throws here.
             var clip = footStepSounds[stepId % footStepSounds.Length];
-            SoundEngine.Instance.Play(clip, volumeMultiplier: 0.5f);
+            SoundEngine.Instance.Play(clip, volume: 0.5f);
         }
 
         public IEnumerator PlayDirtDiggingSound(float soundDuration)
         {
             // The counter cycles through the dig clips in order, e.g. with three clips the fourth
             // dig reuses the first.
-            PlayingSound diggingSound = SoundEngine.Instance.PlayLoop(digSounds[diggingSoundCounter++ % digSounds.Length], volumeMultiplier: 0.3f);
+            PlayingSound diggingSound = SoundEngine.Instance.PlayLoop(digSounds[diggingSoundCounter++ % digSounds.Length], volume: 0.3f);
             float pitchChangeTimer = Random.Range(digPitchChangeIntervalMin, digPitchChangeIntervalMax);
 
             float startingTime = Time.time;
@@ -60,7 +60,7 @@ namespace QuateVia.ingame.digging
 
         public void PlayClankSound()
         {
-            SoundEngine.Instance.Play(shovelClong, volumeMultiplier: 0.25f, pitch:1.2f);
+            SoundEngine.Instance.Play(shovelClong, volume: 0.25f, pitch:1.2f);
         }
 
         public IEnumerator PlayRockDiggingSound(float soundDuration)

@@ -197,7 +197,7 @@ namespace QuateVia.ingame.flashingtext
         SetTrialInstruction();
         // Instruction audio is played only when some item has a sound, and is timed against the
         // same countdown.
-        PlayTrialInstruction(countdownTime: countdown.countdownTime);
+        PlayTrialInstruction(delay: countdown.countdownTime);
       }
       return items;
     }

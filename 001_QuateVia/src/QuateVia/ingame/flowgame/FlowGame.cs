@@ -95,7 +95,7 @@ namespace QuateVia.ingame.flowgame {
         public override bool OnAvatarScale(ref Vector3 scaleMul, AvatarBodyPart bodyPart) {
             // Not allow scaling the body too large
             if (scaleMul.x > 1 || scaleMul.y > 1 || scaleMul.z > 1) {
-                if (bodyPart == AvatarBodyPart.Body) {
+                if (bodyPart == AvatarBodyPart.Avatar) {
                     scaleMul.x = Mathf.Min(scaleMul.x, 1.25f);
                     scaleMul.y = Mathf.Min(scaleMul.y, 1.25f);
                     scaleMul.z = Mathf.Min(scaleMul.z, 1.25f);
@@ -117,10 +117,10 @@ namespace QuateVia.ingame.flowgame {
             };
 
             foreach (Tuple<GameObject, int> tup in objects) {
-                if (tup.prefab) {
-                    for (int i = 0; i < tup.count; i++) {
-                        GameObject obj = Instantiate(tup.prefab);
-                        obj.transform.parent = tup.prefab.transform.parent;
+                if (tup.First) {
+                    for (int i = 0; i < tup.Second; i++) {
+                        GameObject obj = Instantiate(tup.First);
+                        obj.transform.parent = tup.First.transform.parent;
                     }
                 }
             }

@@ -10,6 +10,7 @@ using QuateVia.levels;
 using QuateVia.sound;
 using UnityEngine;
 using UnityEngine.UI;
+using Reward = QuateVia.game.Reward;
 
 namespace QuateVia.ingame.freestyleforming
 {
@@ -55,7 +56,7 @@ namespace QuateVia.ingame.freestyleforming
             base.Awake();
             // The key comes from SentenceForming.ModuleParams, not this class's own enum, so both
             // modules read the same setting.
-            sentencePanel.rightToLeft = GetModuleParam<bool>(SentenceForming.ModuleParams.RightToLeft);
+            sentencePanel.rightToLeft = GetModuleParam<bool>(SentenceForming.ModuleParams.RightToLeft, false);
             sentencePanel.freestyle = true;
 
             freestyleMatches = new Dictionary<string, HintWord>();
@@ -382,7 +383,7 @@ namespace QuateVia.ingame.freestyleforming
         protected override IEnumerator PlayEndingAnimationRoutine()
         {
             // don't hide the units when testing
-            if (game.GameSettings.rewardSettings.levelSummary != LevelSummary.TEST)
+            if (game.GameSettings.rewardSettings.levelSummary != Reward.LevelSummaryType.TEST)
             {
                 // fade out unlocks canvas
                 CanvasGroup group = itemsCanvas.GetComponent<CanvasGroup>();

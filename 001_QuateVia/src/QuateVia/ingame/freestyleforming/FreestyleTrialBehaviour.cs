@@ -63,7 +63,7 @@ namespace QuateVia.ingame.freestyleforming
             }
 			else
 			{
-				yield return ((FreestyleForming)baseModule).sentencePanel.RemoveAll(Color.white);
+				yield return ((FreestyleForming)baseModule).sentencePanel.RemoveAll(Color.white, null);
 			}
 			yield return null;
 		}

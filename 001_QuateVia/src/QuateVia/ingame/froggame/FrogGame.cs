@@ -198,7 +198,7 @@ namespace QuateVia.ingame.froggame
         {
             base.Update();
 
-            if (Paused) return;
+            if (Game.Paused) return;
 
             frogSpriteRenderer.sprite = frogSprites[(byte)frogFrame];
             for (int i = 0; i < beesBeingEaten.Count; i++)

@@ -161,7 +161,7 @@ namespace QuateVia.ingame.hurdling
                     animTime += dt;
                     // The curve gives the height shape over normalized time; jumpHeight scales it,
                     // so a super jump peaks 1.5 times as high.
-                    pos.y = jumpCurve.Evaluate(Mathf.Clamp01(animTime / animDuration)) * jumpHeight;
+                    pos.y = jumpCurve.curve.Evaluate(Mathf.Clamp01(animTime / animDuration)) * jumpHeight;
 
                     if (animTime >= 0f && !soundPlayed) PlayJumpSound(false);
                     if (animTime >= animDuration)

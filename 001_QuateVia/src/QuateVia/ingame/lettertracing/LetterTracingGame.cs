@@ -103,7 +103,7 @@ namespace QuateVia.ingame.lettertracing
         protected override void Start()
         {
             base.Start();
-            if (backgroundScenes == BackgroundSceneType.DEFAULT)
+            if (backgroundScenes == BackgroundScene.None)
                 PlayLevelInstructionsAndStartTrial(0.2f);
 
             trialBehaviour.trialEvents.TrialEndingEvent += OnTrialEnding;

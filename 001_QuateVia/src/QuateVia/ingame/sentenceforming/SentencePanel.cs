@@ -91,7 +91,7 @@ namespace QuateVia.ingame.sentenceforming
 				for (int i = 0; i < this.wordHolders.Count; i++)
 				{
 					WordPosition holder = this.wordHolders [i];
-					if (holder.status == WordPosition.WordPositionStatus.Available)
+					if (holder.status == WordPosition.WordPositionStatus.Free)
 						return i;
 				}
 			}
@@ -103,7 +103,7 @@ namespace QuateVia.ingame.sentenceforming
             for (int i = 0; i < this.wordHolders.Count; i++)
             {
                 WordPosition holder = this.wordHolders [i];
-                if (holder.status == WordPosition.WordPositionStatus.Available)
+                if (holder.status == WordPosition.WordPositionStatus.Free)
                     return holder;
             }
             return null;
@@ -121,7 +121,7 @@ namespace QuateVia.ingame.sentenceforming
             for (int i = 0; i < this.wordHolders.Count; i++)
             {
                 WordPosition holder = this.wordHolders[i];
-                if (holder.status == WordPosition.WordPositionStatus.Available)
+                if (holder.status == WordPosition.WordPositionStatus.Free)
                     return this.freestyle && (i >= 2);
             }
 

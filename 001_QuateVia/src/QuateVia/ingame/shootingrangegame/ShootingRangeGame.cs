@@ -217,7 +217,7 @@ namespace QuateVia.ingame.shootingrangegame {
                 
                 Animator avatarAnimator = shootingAvatar.GetComponentInChildren<Animator>();
                 avatarAnimator.SetLayerWeight(1, 0f);
-                PlayVictorySequence(true, avatarAnimator, victoryAnimName: "Dance", standBy: true);
+                PlayVictorySequence(true, avatarAnimator, animationTriggerName: "Dance");
 
                 yield return new WaitForSeconds(2);
             }
@@ -349,7 +349,7 @@ namespace QuateVia.ingame.shootingrangegame {
             if (scaleMul.x > 1.0f || scaleMul.y > 1.0f || scaleMul.z > 1.0f) {
                 float limit = Mathf.Infinity;
                 switch (bodyPart) {
-                    case AvatarBodyPart.Body:
+                    case AvatarBodyPart.Avatar:
                         limit = 1.25f;
                         break;
                     case AvatarBodyPart.Head:

@@ -63,7 +63,7 @@ namespace QuateVia.ingame.traingame
 					transform.localRotation = Quaternion.identity;
 				}
 				else
-					transform.localEulerAngles = new Vector3(swingAnimCurve.Evaluate(time) * 5.0f, 0, 0);
+					transform.localEulerAngles = new Vector3(swingAnimCurve.curve.Evaluate(time) * 5.0f, 0, 0);
 			}
 		}
 
