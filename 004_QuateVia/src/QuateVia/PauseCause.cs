@@ -17,6 +17,8 @@ namespace QuateVia
 		Default,
 		ScreenShow,
 		LEVEL_SELECTOR,
+		SCREEN_MENU,
+		TEMPORARY,
 		AutoPause = automatic
 	}
 }
