@@ -8,6 +8,17 @@ namespace QuateVia
 		game,
 		manual,
 		system,
-		automatic
+		automatic,
+		/// <summary>
+		/// Causes that the menus, screens and level selectors name.
+		/// </summary>
+		INGAME_PAUSE,
+		Menu,
+		Default,
+		ScreenShow,
+		LEVEL_SELECTOR,
+		SCREEN_MENU,
+		TEMPORARY,
+		AutoPause = automatic
 	}
 }
