@@ -88,7 +88,7 @@ namespace QuateVia.Tests
         }
 
         [Fact]
-        public void ALevelCardIsUsedUpAndItsActionRunsWhenTheLevelStarts()
+        public void ALevelCardIsUsedUpAndItsActionWaitsForTheNextLevel()
         {
             Player player = StartGame();
             GiveCard(player, LEVEL_CARD);
@@ -139,6 +139,20 @@ namespace QuateVia.Tests
             Assert.Equal(PUPPY_CARD, PlayerPets.CurrentPlayerPetID);
             Assert.True(card.Use());
             Assert.Equal(0, PlayerPets.CurrentPlayerPetID);
+        }
+
+        [Fact]
+        public void NoMorePetsAreGivenOnceThePlayerHasEveryPet()
+        {
+            Player player = StartGame();
+            PlayerPets.ForceInit();
+            int owned;
+            Assert.True(PlayerPets.CanGivePets(player, out owned));
+
+            GiveCard(player, PUPPY_CARD);
+
+            Assert.False(PlayerPets.CanGivePets(player, out owned));
+            Assert.Equal(1, owned);
         }
 
         [Fact]
