@@ -68,7 +68,7 @@ public class CardHolderPanel : MonoBehaviour {
 	void UpdateOrientation() {
 		this.GetComponent<HorizontalLayoutGroup> ().enabled = orientation == PanelOrientation.HORIZONTAL;
 		this.GetComponent<VerticalLayoutGroup> ().enabled = orientation == PanelOrientation.VERTICAL;
-		this.GetComponent<ComponentDPIScaler> ().constraintDirection = orientation == PanelOrientation.HORIZONTAL ? ComponentDPIScaler.ConstraintDirection.Vertical : ComponentDPIScaler.ConstraintDirection.Horizontal;
+		this.GetComponent<ComponentDPIScaler> ().constraintDirection = orientation == PanelOrientation.HORIZONTAL ? ComponentDPIScaler.ConstraintDirection.Height : ComponentDPIScaler.ConstraintDirection.Width;
 	}
 
 	void Start() {

@@ -72,6 +72,14 @@ namespace QuateVia.ingame
             set { hourGlassObj.SetActive(value); }
         }
 
+        /// <summary>
+        /// Where the bar stands in the world, for effects shown over it.
+        /// </summary>
+        public Vector3 barPosition
+        {
+            get { return hourGlassObj.transform.position; }
+        }
+
         public virtual void StartHourglass(float seconds)
         {
             maxTime = seconds;
