@@ -229,9 +229,9 @@ public class CardHolderPanel : MonoBehaviour {
 		Vector3 rot = new Vector3 (0, 0, 10);
 
 		GoKitLite.Tween tween = GoKitLite.instance.localRotationTo (
-			target: iconTr,
+			trans: iconTr,
 			duration: 0.05f,
-			value: rot + currentRot
+			targetEulers: rot + currentRot
 		).setEaseFunction (GoKitLiteEasing.Linear.EaseNone);
 
 		iconTween = tween.getId ();
@@ -240,9 +240,9 @@ public class CardHolderPanel : MonoBehaviour {
 			rot.z = -rot.z;
 
 			tween = GoKitLite.instance.localRotationTo (
-				target: t,
+				trans: t,
 				duration: 0.1f,
-				value: rot + currentRot
+				targetEulers: rot + currentRot
 			).setEaseFunction (GoKitLiteEasing.Linear.EaseNone);
 			iconTween = tween.getId ();
 
@@ -250,9 +250,9 @@ public class CardHolderPanel : MonoBehaviour {
 				rot.z = 0;
 
 				tween = GoKitLite.instance.localRotationTo (
-					target: tr,
+					trans: tr,
 					duration: 0.05f,
-					value: rot + currentRot
+					targetEulers: rot + currentRot
 				).setEaseFunction (GoKitLiteEasing.Linear.EaseNone);
 
 				iconTween = tween.getId ();
@@ -305,9 +305,9 @@ public class CardHolderPanel : MonoBehaviour {
 
 		if (hide) {
 			tween = GoKitLite.instance.positionTo (
-				target: _transform,
+				trans: _transform,
 				duration: 0.75f,
-				value: pos
+				targetPosition: pos
 			).setDelay(delay).setEaseFunction (GoKitLiteEasing.Exponential.EaseOut);
 
 			tween.setCompletionHandler ((Transform t) => {
@@ -316,9 +316,9 @@ public class CardHolderPanel : MonoBehaviour {
 
 		} else {
 			tween = GoKitLite.instance.positionFrom (
-				target: _transform,
+				trans: _transform,
 				duration: 0.75f,
-				value: pos
+				fromPosition: pos
 			).setDelay(delay).setEaseFunction (GoKitLiteEasing.Exponential.EaseOut);
 		}
 
