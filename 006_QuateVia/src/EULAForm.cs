@@ -1,4 +1,5 @@
 using System;
+using Localization;
 using QuateVia;
 using TMPro;
 using UnityEngine;

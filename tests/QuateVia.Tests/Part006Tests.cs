@@ -22,9 +22,23 @@ namespace QuateVia.Tests
 
         public Part006Tests()
         {
+            Engine.ResourcesRoot = GameResources();
             Engine.Reset();
             dataRoot = Path.Combine(Path.GetTempPath(), "quatevia-006-" + Guid.NewGuid().ToString("N"));
             Engine.DataRoot = dataRoot;
+        }
+
+        /// <summary>
+        /// The game's Resources folder, QuateVia/Resources beside the solution.
+        /// </summary>
+        private static string GameResources()
+        {
+            DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "QuateVia.sln")))
+            {
+                dir = dir.Parent;
+            }
+            return Path.Combine(dir.FullName, "QuateVia", "Resources");
         }
 
         public void Dispose()
@@ -107,6 +121,38 @@ namespace QuateVia.Tests
             layout.LayoutText("One");
             Assert.Equal(2, root.transform.childCount);
             Assert.Equal(new[] { "One" }, PiecesOf(root.transform.GetChild(1)));
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void EULAFormShowsTheVersionAndKeepsTheAnswer(bool accept)
+        {
+            LaunchConfig.Instance = new LaunchConfig(GameID.Ekapeli_Alku);
+            TextMeshProUGUI text = new GameObject("EULA text").AddComponent<TextMeshProUGUI>();
+            text.text = "Licence of <VERSION_INFO>.";
+            EULAForm form = new GameObject("EULA").AddComponent<EULAForm>();
+            SetField(form, "eulaText", text);
+            List<string> answers = new List<string>();
+            form.onEulaAccepted.AddListener(() => answers.Add("accepted"));
+            form.onEulaDeclined.AddListener(() => answers.Add("declined"));
+            Engine.Step();
+
+            Assert.Equal("Licence of Ekapeli-Alku 1.0.", text.text);
+            Assert.False(EULAForm.IsEULAAccepted);
+
+            if (accept)
+            {
+                form.AcceptEULA();
+            }
+            else
+            {
+                form.DeclineEULA();
+            }
+            Assert.Equal(new[] { accept ? "accepted" : "declined" }, answers);
+            // The answer is in the saved prefs, read again after a restart.
+            Engine.Reset();
+            Assert.Equal(accept, EULAForm.IsEULAAccepted);
         }
 
         [Fact]
