@@ -8,8 +8,9 @@ namespace QuateVia.adaptation
     public enum ItemType
     {
         /// <summary>
-        /// Implicit values 0 to 6 in declaration order. Reordering changes the numbers.
+        /// Implicit values 0 to 7 in declaration order. Reordering changes the numbers. PARSED marks the
+        /// word parts that WordFormifyTool reads from a trial.
         /// </summary>
-        SELECTION, DISTRACTOR, MODEL, PREVIEW, TEXT, POSTVIEW, INSTRUCTION
+        SELECTION, DISTRACTOR, MODEL, PREVIEW, TEXT, POSTVIEW, INSTRUCTION, PARSED
     }
 }
