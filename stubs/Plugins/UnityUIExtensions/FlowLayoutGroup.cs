@@ -6,5 +6,8 @@ namespace UnityEngine.UI.Extensions
     public class FlowLayoutGroup : LayoutGroup
     {
         public float Spacing;
+
+        /// <summary>Rows fill from the right.</summary>
+        public bool rightToLeft;
     }
 }
