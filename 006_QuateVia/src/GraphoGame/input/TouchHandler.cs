@@ -201,7 +201,7 @@ namespace GraphoGame.input
                 case TouchPhase.Began:
                     state.pressed = target;
                     state.pressedCamera = camera;
-                    state.drag = new TouchDrag(touch.position, Time.time);
+                    state.drag = new TouchDrag(touch.position, Time.unscaledTime);
                     state.dragging = false;
                     if (target != null)
                     {
@@ -240,7 +240,7 @@ namespace GraphoGame.input
             {
                 return;
             }
-            state.drag.Add(touch.position, Time.time);
+            state.drag.Add(touch.position, Time.unscaledTime);
 
             EventDispatcher pressed = state.pressed;
             if (!IsLive(pressed))
@@ -283,7 +283,7 @@ namespace GraphoGame.input
             {
                 if (drag.lastTouchDrags[drag.lastTouchDrags.Count - 1].position != touch.position)
                 {
-                    drag.Add(touch.position, Time.time);
+                    drag.Add(touch.position, Time.unscaledTime);
                 }
                 pressed.NotifyDragEnded(drag, pressedCamera);
             }

@@ -13,17 +13,17 @@ namespace QuateVia.game
         public Vector3 dragStartPosition;
 
         /// <summary>
-        /// Time.time when the drag's press started.
+        /// Time.unscaledTime when the drag's press started.
         /// </summary>
         public float dragStartTime;
 
         /// <summary>
-        /// Time.time of the drag position this event reports.
+        /// Time.unscaledTime of the drag position this event reports.
         /// </summary>
         public float dragCurrentTime;
 
         /// <summary>
-        /// The average speed of the drag's recent movement, in pixels per second.
+        /// The average speed of the drag's recent movement, in pixels per (unscaled) second.
         /// </summary>
         public Vector2 dragSpeed;
     }
