@@ -4,7 +4,7 @@ using QuateVia.levels;
 using QuateVia.levelselector;
 using QuateVia.Protobuf.Logging;
 using QuateVia.Protobuf.Player;
-using GraphoGame.stringutils;
+using QuateVia.stringutils;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -339,7 +339,7 @@ namespace QuateVia.levelchooser
                         {
                             return false;
                         }
-                        if (unit.settings.analysisSettings.levelIntention != LevelIntention.Practice)
+                        if (unit.settings.analysisSettings.levelIntention != LevelIntention.LEVEL)
                         {
                             return false;
                         }
