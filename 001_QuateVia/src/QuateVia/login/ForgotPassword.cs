@@ -26,7 +26,7 @@ namespace QuateVia.login
 		{
 			Debug.Log("Retrieve pass");
 
-			ProgressDialogUI.ShowProgressDialog(null);
+			ProgressDialogUI.ShowProgressDialog(null, true, false);
 
 			AuthServer.Instance.QueueNetworkCall(() =>
 			{
