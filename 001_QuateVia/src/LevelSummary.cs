@@ -11,7 +11,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
-using Localization;
 
 /// <summary>
 /// Level end screen with stars, a coin count-up, a percentage score and feedback text. It destroys

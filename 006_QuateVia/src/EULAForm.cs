@@ -4,7 +4,6 @@ using QuateVia;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
-using Localization;
 
 public class EULAForm : MonoBehaviour
 {

@@ -24,7 +24,6 @@ using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Reward = QuateVia.game.Reward;
-using Localization;
 
 namespace QuateVia.ingame
 {
