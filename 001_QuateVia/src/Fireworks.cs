@@ -4,7 +4,6 @@ using Prime31.GoKitLite;
 using QuateVia.ui;
 using QuateVia.levelselector;
 using QuateVia.avatar;
-using UnityAnalyticsData;
 using System;
 using QuateVia.levelselector.map;
 

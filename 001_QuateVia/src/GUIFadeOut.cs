@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityUtils;
 
 [RequireComponent(typeof(Graphic))]
 public class GUIFadeOut : ItemFadeOut

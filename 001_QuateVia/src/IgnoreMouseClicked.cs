@@ -1,6 +1,4 @@
 using QuateVia.game;
-using GraphoGame.logging;
-using GraphoGame.utility;
 using UnityEngine;
 
 public class IgnoreMouseClicked : MonoBehaviour

@@ -1,4 +1,5 @@
 using UnityEngine;
+using QuateVia;
 
 // General module background performing scaling to fill the background.
 // With a sprite, the background is scaled to cover the camera view and placed

@@ -1,14 +1,10 @@
 using QuateVia;
 using QuateVia.game;
-using QuateVia.game.editor;
 using QuateVia.levels;
-using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
-using UnityUtils;
 using QuateVia.player;
-using GraphoGame.tutorial;
 using Game = QuateVia.Game;
 using UnityEngine.UI;
 

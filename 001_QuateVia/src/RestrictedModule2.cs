@@ -1,11 +1,11 @@
 using QuateVia;
 using QuateVia.game;
-using QuateVia.game.serialization;
 using QuateVia.player;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using game = QuateVia.game;
 using player = QuateVia.player;
+using Localization;
 
 /// <summary>
 /// Keeps a per-player budget of extra activity time that counts down while this is enabled and is

@@ -1,4 +1,4 @@
-using GraphoGame.Ekapeli;
+using static QuateVia.Ekapeli;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,6 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using game = QuateVia.game;
 
 public class TooltipPanel : MonoBehaviour, IPointerClickHandler
 {

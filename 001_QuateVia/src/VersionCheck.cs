@@ -4,6 +4,7 @@ using System.Xml;
 using System.IO;
 using System;
 using QuateVia;
+using game = QuateVia.game;
 
 public class VersionCheck : MonoBehaviour {
 
