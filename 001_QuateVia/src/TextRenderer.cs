@@ -279,8 +279,8 @@ public class TextRenderer
     {
         // Fractions are of the active bounds, with 0.5 meaning the centre; 0.75 of a 4 unit wide
         // object gives an offset of 1.
-        float offsetX = gameObject.GetBounds(activeOnly: true).size.x * (centerXOfWidth - 0.5f);
-        float offsetY = gameObject.GetBounds(activeOnly: true).size.y * (centerYOfHeight - 0.5f);
+        float offsetX = gameObject.GetBounds().size.x * (centerXOfWidth - 0.5f);
+        float offsetY = gameObject.GetBounds().size.y * (centerYOfHeight - 0.5f);
         SetText(gameObject, text, frontColor, textSizeWorldUnits, fontName, offsetX, offsetY);
     }
 # endregion
