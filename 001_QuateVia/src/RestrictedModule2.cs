@@ -1,6 +1,5 @@
 using QuateVia;
 using QuateVia.game;
-using QuateVia.game.serialization;
 using QuateVia.player;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
