@@ -1,10 +1,12 @@
 // Stand-in for the Unity player (the engine's executable): not Unity's code. It does the host's
 // part and no more: it opens the first scene, whose one object holds the game's
 // EkapeliInitializer, runs the frame loop until Application.Quit or the number of frames given on
-// the command line, and prints the log (the engine stand-in writes it to the console).
+// the command line, and prints the log (the engine stand-in writes it to the console). The user's
+// config folder (XDG_CONFIG_HOME) is <data folder>/config, where the game keeps its settings.
 //
 // usage: UnityPlayer [frames] [--scene NAME] [--realtime]
 using System;
+using System.IO;
 using UnityEngine;
 using UnityEngine.StandIn;
 
@@ -40,6 +42,10 @@ namespace UnityPlayer
                 Console.Error.WriteLine("The game's first scene object is not in the build: " + FirstSceneObject);
                 return 1;
             }
+            // The game keeps its settings and data in the user's config folder on a desktop
+            // player (DataStorage on Linux: ApplicationData, i.e. $XDG_CONFIG_HOME): the player
+            // gives it one under the application's data folder, beside persistentDataPath.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Engine.DataRoot, "config"));
             Engine.OpenScene(scene);
             new GameObject(initializer.Name).AddComponent(initializer);
             Engine.Run(frames);

@@ -15,6 +15,7 @@ using QuateVia.playerselector;
 using QuateVia.ui;
 using QuateVia.user;
 using QuateVia.sound;
+using Localization;
 
 namespace QuateVia {
     /// <summary>
@@ -263,7 +264,7 @@ namespace QuateVia {
                 Debug.Log("Robot is looping level " + robotLoopLevel.FullName);
                 // A Generic level is deep-copied so the module chooser alters the copy, not
                 // robotLoopLevel. Each loop then gets its own choice.
-                if (robotLoopLevel.moduleSettings.gameModule == BaseModuleSettings.GameModule.Generic) {
+                if (robotLoopLevel.moduleSettings.gameModule == IngameModule.Generic) {
                     GameLevel clone = robotLoopLevel.DeepCopy();
                     new DefaultGenericModuleChooser().ChooseGenericModule(clone);
                     GameHandler.Instance.StartLevel(clone);

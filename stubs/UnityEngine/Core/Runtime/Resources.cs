@@ -162,6 +162,9 @@ namespace UnityEngine
                 case ".aiff":
                     name = "UnityEngine.AudioClip";
                     break;
+                case ".mixer":
+                    name = "UnityEngine.Audio.AudioMixer";
+                    break;
                 default:
                     return typeof(TextAsset);
             }

@@ -21,7 +21,9 @@
 // string, bool, an enum's name or number, an array ([x,y,z] for vectors, [r,g,b,a] for colors, or a
 // list's items), an object (a [Serializable] class or struct, by field), {"ref": path} (an object of
 // this prefab: path from the prefab's root, "" for the root; with "type" a component of it, else
-// the field's type) or {"resource": path} (Resources.Load of the field's type). Serialized fields
+// the field's type), {"resource": path} (Resources.Load of the field's type) or
+// {"resource": mixerPath, "group": "Music"} (an AudioMixerGroup: the mixer's first group matching the
+// name, as AudioMixer.FindMatchingGroups gives them). Serialized fields
 // that the file leaves null come back as the engine makes them ("" / empty array or list / new
 // [Serializable] object).
 // ScriptableObject file: { "type": "QuateVia.StickerCollection", "name": "…", "fields": { … } }.
@@ -364,6 +366,13 @@ namespace UnityEngine.StandIn
             string resource = GetString(json, "resource");
             if (resource != null)
             {
+                string group = GetString(json, "group");
+                if (group != null)
+                {
+                    Audio.AudioMixer mixer = Resources.Load(resource, typeof(Audio.AudioMixer)) as Audio.AudioMixer;
+                    Audio.AudioMixerGroup[] groups = mixer != null ? mixer.FindMatchingGroups(group) : null;
+                    return groups != null && groups.Length > 0 ? groups[0] : null;
+                }
                 string typeName = GetString(json, "type");
                 Type assetType = typeName != null ? (TypeFinder.Find(typeName) ?? type) : type;
                 return ResolveResource(resource, assetType);

@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using QuateVia.files;
+using STA.Settings;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace QuateVia.Tests
+{
+    /// <summary>
+    /// The start: the player program (stubs/UnityPlayer) opens the first scene with
+    /// EkapeliInitializer and runs frames; the game keeps its settings under the data folder.
+    /// </summary>
+    public class StartTests : IDisposable
+    {
+        private readonly string root;
+        private readonly List<string> errors = new List<string>();
+
+        public StartTests()
+        {
+            Engine.Reset();
+            root = Path.Combine(Path.GetTempPath(), "quatevia-start-" + Guid.NewGuid().ToString("N"));
+            Engine.DataRoot = root;
+            Engine.LogToConsole = false;
+            Application.logMessageReceived += (message, stack, type) => {
+                if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+                {
+                    errors.Add(message);
+                }
+            };
+        }
+
+        public void Dispose()
+        {
+            Engine.Reset();
+            Engine.LogToConsole = true;
+            try { Directory.Delete(root, true); } catch (IOException) { }
+        }
+
+        [Fact]
+        public void PlayerStartsTheGameAndWritesItsSettingsUnderTheDataFolder()
+        {
+            int exitCode = UnityPlayer.Program.Main(new[] { "120" });
+
+            Assert.Equal(0, exitCode);
+            Assert.Empty(errors);
+            Assert.IsType<Ekapeli>(Game.Instance);
+            FileInfo settings = DataStorage.Instance.GetCommonFile("settings.ini");
+            Assert.StartsWith(Path.Combine(root, "config"), settings.FullName);
+            Assert.True(settings.Exists);
+            Assert.Equal(LocalSettingsManager.DefaultMusicVolume, (float)new INIFile(settings).GetValue("VolumeSettings", "musicVolume", -1.0));
+        }
+
+        [Fact]
+        public void SecondStartReadsTheSettingsBack()
+        {
+            UnityPlayer.Program.Main(new[] { "30" });
+            LocalSettingsManager.Instance.MusicVolume = 0.2f;
+            FileInfo settings = DataStorage.Instance.GetCommonFile("settings.ini");
+
+            // A second run is a new process: the game's singletons start empty.
+            string player = typeof(UnityPlayer.Program).Assembly.Location;
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            start.ArgumentList.Add(player);
+            start.ArgumentList.Add("30");
+            start.Environment["UNITY_STANDIN_DATA"] = root;
+            using (Process second = Process.Start(start))
+            {
+                string output = second.StandardOutput.ReadToEnd() + second.StandardError.ReadToEnd();
+                second.WaitForExit();
+                Assert.True(second.ExitCode == 0, output);
+                Assert.DoesNotContain("Exception", output);
+            }
+
+            // A start that found no settings file would have written the defaults again.
+            Assert.Equal(0.2f, (float)new INIFile(settings).GetValue("VolumeSettings", "musicVolume", -1.0), 3);
+        }
+    }
+}
