@@ -44,8 +44,11 @@ namespace UnityPlayer
             }
             // The game keeps its settings and data in the user's config folder on a desktop
             // player (DataStorage on Linux: ApplicationData, i.e. $XDG_CONFIG_HOME): the player
-            // gives it one under the application's data folder, beside persistentDataPath.
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Engine.DataRoot, "config"));
+            // gives it one under the application's data folder, beside persistentDataPath (.NET
+            // names the folder only if it exists, as a user's ~/.config does).
+            string configHome = Path.Combine(Engine.DataRoot, "config");
+            Directory.CreateDirectory(configHome);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
             Engine.OpenScene(scene);
             new GameObject(initializer.Name).AddComponent(initializer);
             Engine.Run(frames);

@@ -369,7 +369,7 @@ namespace UnityEngine.StandIn
                 string group = GetString(json, "group");
                 if (group != null)
                 {
-                    Audio.AudioMixer mixer = Resources.Load(resource, typeof(Audio.AudioMixer)) as Audio.AudioMixer;
+                    Audio.AudioMixer mixer = Resources.Load(resource) as Audio.AudioMixer;
                     Audio.AudioMixerGroup[] groups = mixer != null ? mixer.FindMatchingGroups(group) : null;
                     return groups != null && groups.Length > 0 ? groups[0] : null;
                 }
