@@ -4,6 +4,7 @@ using QuateVia.playerselector;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Localization;
 
 public class ConnectionWarnings : MonoBehaviour
 {

@@ -4,6 +4,7 @@ using QuateVia.adventuremap.serialization;
 using QuateVia.player;
 using System.Collections;
 using UnityEngine;
+using Localization;
 
 public class FindableMushroom : MonoBehaviour
 {

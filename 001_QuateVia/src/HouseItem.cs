@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Localization;
 
 [Serializable]
 public class HouseItem

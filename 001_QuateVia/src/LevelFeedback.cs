@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using QuateVia;
 using QuateVia.sound;
 using UnityEngine;
+using Localization;
 
 /// <summary>
 /// One kind of level feedback, holding parallel lists of texts and their sounds.

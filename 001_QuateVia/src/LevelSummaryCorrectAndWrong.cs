@@ -14,6 +14,7 @@ using QuateVia.adaptation.dimension;
 using QuateVia.Protobuf.Logging;
 using System;
 using TMPro;
+using Localization;
 
 /// <summary>
 /// Summary screen that slides in, counts wrong answers and then correct answers on sliders, drops

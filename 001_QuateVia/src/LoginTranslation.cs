@@ -1,6 +1,7 @@
 using QuateVia.user;
 using TMPro;
 using UnityEngine;
+using Localization;
 
 public class LoginTranslation : MonoBehaviour
 {

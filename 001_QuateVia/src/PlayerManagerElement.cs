@@ -7,6 +7,7 @@ using QuateVia.player.alerts;
 using QuateVia.game;
 using QuateVia.player;
 using QuateVia.ui.menus;
+using Localization;
 
 public class PlayerManagerElement : MonoBehaviour
 {

@@ -8,6 +8,7 @@ using UnityEngine.EventSystems;
 using QuateVia.player.stats;
 using QuateVia.player.alerts;
 using Prime31.GoKitLite;
+using Localization;
 
 
 public class PlayerManagerExpandedElement : PlayerManagerElement

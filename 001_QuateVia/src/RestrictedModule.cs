@@ -10,6 +10,7 @@ using Debug = UnityEngine.Debug;
 using QuateVia.levels;
 using game = QuateVia.game;
 using player = QuateVia.player;
+using Localization;
 
 /// <summary>
 /// Shows a countdown while total extra activity time nears the research limit and fires closeEvent

@@ -6,6 +6,7 @@ using UnityEngine;
 using Debug = UnityEngine.Debug;
 using game = QuateVia.game;
 using player = QuateVia.player;
+using Localization;
 
 /// <summary>
 /// Keeps a per-player budget of extra activity time that counts down while this is enabled and is

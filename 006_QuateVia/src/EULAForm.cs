@@ -3,6 +3,7 @@ using QuateVia;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using Localization;
 
 public class EULAForm : MonoBehaviour
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Localization;
 
 namespace QuateVia.adventuremap
 {

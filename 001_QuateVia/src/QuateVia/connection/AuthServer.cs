@@ -3,6 +3,7 @@ using QuateVia.user;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Localization;
 
 namespace QuateVia.connection {
     /// <summary>

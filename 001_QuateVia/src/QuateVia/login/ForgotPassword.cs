@@ -3,6 +3,7 @@ using QuateVia.ui.menus;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Localization;
 
 namespace QuateVia.login
 {

@@ -2,6 +2,7 @@ using QuateVia.connection;
 using QuateVia.ui.menus;
 using UnityEngine;
 using UnityEngine.UI;
+using Localization;
 
 // Controls the user registration in the login screen.
 namespace QuateVia.login 

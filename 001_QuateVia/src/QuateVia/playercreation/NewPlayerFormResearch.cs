@@ -5,6 +5,7 @@ using QuateVia.connection;
 using UnityEngine.Serialization;
 using QuateVia.game;
 using QuateVia.user;
+using Localization;
 
 namespace QuateVia.playercreation
 {

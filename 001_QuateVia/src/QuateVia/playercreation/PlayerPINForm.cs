@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
+using Localization;
 
 namespace QuateVia.playercreation {
 	public class PlayerPINForm : MonoBehaviour {

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using QuateVia.player;
 using TMPro;
+using Localization;
 
 namespace QuateVia.playerregistration
 {

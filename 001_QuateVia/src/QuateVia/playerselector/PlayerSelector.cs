@@ -19,6 +19,7 @@ using QuateVia.ui.menus;
 using QuateVia.user;
 using QuateVia.RobotRunner;
 using Prime31.GoKitLite;
+using Localization;
 
 namespace QuateVia.playerselector
 {

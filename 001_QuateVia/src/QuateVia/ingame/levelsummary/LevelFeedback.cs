@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using QuateVia.sound;
 using UnityEngine;
+using Localization;
 
 namespace QuateVia.ingame.levelsummary {
 

@@ -15,6 +15,7 @@ using QuateVia.Protobuf.Player;
 using UnityEngine.UI;
 using UnityEngine.Serialization;
 using GraphoGame.scenes;
+using Localization;
 
 namespace QuateVia.ingame.levelsummary
 {

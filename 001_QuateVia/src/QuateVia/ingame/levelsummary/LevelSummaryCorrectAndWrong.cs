@@ -10,6 +10,7 @@ using QuateVia.sound;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Localization;
 
 namespace QuateVia.ingame.levelsummary {
 	public class LevelSummaryCorrectAndWrong : LevelSummaryBase {

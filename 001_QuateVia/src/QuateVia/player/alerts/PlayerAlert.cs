@@ -8,6 +8,7 @@ using QuateVia.ValtaNix.serialization;
 using QuateVia.ValtaNix;
 using UnityEngine.Networking;
 using UnityEngine;
+using Localization;
 
 namespace QuateVia.player.alerts
 {

@@ -3,6 +3,7 @@ using QuateVia.player.alerts;
 using UnityEngine;
 using QuateVia.Protobuf.Logging;
 using QuateVia.adaptation;
+using Localization;
 
 namespace QuateVia.player.stats
 {
