@@ -1,3 +1,4 @@
+// Stand-in for the WaveLoader plug-in: not its code. Written from the game's callers.
 using System;
 using System.Text;
 using UnityEngine;

@@ -1,3 +1,4 @@
+// Stand-in for the INIFile plug-in (namespace STA.Settings): not its code. Written from the game's callers.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
