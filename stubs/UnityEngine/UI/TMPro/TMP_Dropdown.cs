@@ -1,8 +1,4 @@
 // Stand-in for TextMesh Pro (TMPro): not Unity's code.
-using System;
-using System.Collections.Generic;
-using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace TMPro
@@ -11,131 +7,11 @@ namespace TMPro
     /// A list of options with one chosen. Setting value to a new index (clamped to the options)
     /// raises onValueChanged and shows the option in captionText. The stand-in opens no list.
     /// </summary>
-    public class TMP_Dropdown : Selectable
+    public class TMP_Dropdown : DropdownBase<TMP_Text>
     {
-        [Serializable]
-        public class OptionData
+        protected override void ShowCaption(string caption)
         {
-            [SerializeField] private string m_Text;
-    
-            public OptionData()
-            {
-            }
-
-            public OptionData(string text)
-            {
-                this.text = text;
-            }
-
-            public string text
-            {
-                get { return m_Text; }
-                set { m_Text = value; }
-            }
-        }
-
-        [Serializable]
-        public class DropdownEvent : UnityEvent<int>
-        {
-        }
-
-        [SerializeField] private TMP_Text m_CaptionText;
-        [SerializeField] private int m_Value;
-        [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
-        [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
-
-        protected TMP_Dropdown()
-        {
-        }
-
-        public TMP_Text captionText
-        {
-            get { return m_CaptionText; }
-            set
-            {
-                m_CaptionText = value;
-                RefreshShownValue();
-            }
-        }
-
-        public List<OptionData> options
-        {
-            get { return m_Options; }
-            set
-            {
-                m_Options = value;
-                RefreshShownValue();
-            }
-        }
-
-        public DropdownEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
-
-        public int value
-        {
-            get { return m_Value; }
-            set { Set(value, true); }
-        }
-
-        private void Set(int input, bool sendCallback)
-        {
-            if (input == m_Value || options.Count == 0)
-            {
-                return;
-            }
-            m_Value = Mathf.Clamp(input, 0, options.Count - 1);
-            RefreshShownValue();
-            if (sendCallback)
-            {
-                m_OnValueChanged.Invoke(m_Value);
-            }
-        }
-
-        protected override void Start()
-        {
-            base.Start();
-            RefreshShownValue();
-        }
-
-        /// <summary>Shows the chosen option's text in the caption.</summary>
-        public void RefreshShownValue()
-        {
-            OptionData data = s_NoOptionData;
-            if (options.Count > 0)
-            {
-                data = options[Mathf.Clamp(m_Value, 0, options.Count - 1)];
-            }
-            if (m_CaptionText != null)
-            {
-                m_CaptionText.text = data != null && data.text != null ? data.text : string.Empty;
-            }
-        }
-
-        private static readonly OptionData s_NoOptionData = new OptionData();
-
-        public void AddOptions(List<OptionData> options)
-        {
-            this.options.AddRange(options);
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<string> options)
-        {
-            foreach (string option in options)
-            {
-                this.options.Add(new OptionData(option));
-            }
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            options.Clear();
-            m_Value = 0;
-            RefreshShownValue();
+            m_CaptionText.text = caption;
         }
     }
 }
