@@ -34,6 +34,11 @@ public class AvatarAnimationAdjuster : MonoBehaviour
 
     private bool moving;
 
+    public bool IsMoving
+    {
+        get { return moving; }
+    }
+
     [Header("Eye targeting")]
     public Transform eyeTarget;
     [SerializeField] private float randomLookAtOffset = 1f;

@@ -50,11 +50,11 @@ public class CharacterRandomizer : MonoBehaviour
         slotValues = (AvatarSlot[]) System.Enum.GetValues(typeof(AvatarSlot));
 
 
-        // Only AvatarDefaultFabric entries count as clothes colours; every other colour type goes
+        // Only Clothes entries count as clothes colours; every other colour type goes
         // to the hair list.
         foreach (ColorCardInfo info in ColorsMap.Instance.GetColors())
         {
-            if(info.colorType == ColorType.AvatarDefaultFabric)
+            if(info.colorType == ColorUnlockType.Clothes)
             {
                 clothesColors.Add(info);
             }

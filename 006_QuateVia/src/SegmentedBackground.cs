@@ -50,6 +50,16 @@ public class SegmentedBackground : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// The last segment of the strip, with the bounds worked out for it in Start.
+	/// </summary>
+	public Transform GetLastSegment(out Bounds segmentBounds)
+	{
+		int last = this.m_backgroundSegments.Count - 1;
+		segmentBounds = this.m_segmentBounds[last];
+		return this.m_backgroundSegments[last];
+	}
+
 	private List<Bounds> m_segmentBounds;
 
 	private float m_segmentWidthSum;

@@ -393,7 +393,10 @@ namespace QuateVia.adventuremap
 			}
 		}
 
-		public void ParseDialogue(string dialogue)
+		/// <summary>
+		/// False when the syntax is invalid; the dialogue is then left empty.
+		/// </summary>
+		public bool ParseDialogue(string dialogue)
 		{
 			// "+++" splits the text into an easy part before it and a sentence-level part after
 			// it, and the part is chosen by reading ability. Each part is parsed recursively, and
@@ -412,10 +415,9 @@ namespace QuateVia.adventuremap
 				}
 
 				if (sentences)
-					ParseDialogue(dialogue.Substring(levels + 3));
+					return ParseDialogue(dialogue.Substring(levels + 3));
 				else
-					ParseDialogue(dialogue.Substring(0, levels));
-				return;
+					return ParseDialogue(dialogue.Substring(0, levels));
 			}
 
 			dialogue = dialogue.Trim();
@@ -437,7 +439,7 @@ namespace QuateVia.adventuremap
 			if (lines == null || lines.Length <= 0 || lines.Length % 2 == 1)
 			{
 				Debug.LogError("Invaliding dialogue syntax:\n" + dialogue);
-				return;
+				return false;
 			}
 
 			for (int i = 0; i < lines.Length; i += 2)
@@ -511,6 +513,7 @@ namespace QuateVia.adventuremap
 			{
 				textBox.wordSpacingMul = 1f;
 			}
+			return true;
 		}
 
 		private void PrepareDialogue()

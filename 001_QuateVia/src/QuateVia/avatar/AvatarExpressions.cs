@@ -3,12 +3,10 @@ using UnityEngine;
 
 namespace QuateVia.avatar
 {
-	public class AvatarExpressions : MonoBehaviour
+	public class AvatarExpressions : BaseAvatarExpressions
 	{
-		[SerializeField, PropertyBackingField("Happiness", typeof(RangeAttribute), new object[] { -1f, 1f })]
-		private float _happiness;
 		public float HoldExpressionFor { get; set; }
-		public float Happiness
+		public override float Happiness
 		{
 			get
 			{
@@ -22,8 +20,6 @@ namespace QuateVia.avatar
 				UpdateSkin();
 			}
 		}
-	
-		public bool HoldExpression;
 	
 		[SerializeField]
 		private SkinnedMeshRenderer skin;
@@ -52,7 +48,7 @@ namespace QuateVia.avatar
 		// Update is called once per frame
 		public void Update()
 		{
-			if (HoldExpression) return;
+			if (holdExpression) return;
 			if (HoldExpressionFor > 0)
 			{
 				HoldExpressionFor -= Time.deltaTime;
@@ -70,6 +66,38 @@ namespace QuateVia.avatar
 				Happiness += Time.deltaTime * 0.4f;
 				if (Happiness > 0) Happiness = 0;
 			}
+		}
+
+		/// <summary>
+		/// The face has only the happy and sad shapes: the names that the base class's random
+		/// helpers use as happy (Smile, Laugh) or sad (Sad, Disappointed) show as full happiness or
+		/// sadness, held for the given time; any other name shows a neutral face.
+		/// </summary>
+		public override void SetCurrentExpression(string expressionName, float holdForSeconds)
+		{
+			ExpressionName expression;
+			if (!System.Enum.TryParse(expressionName, true, out expression))
+				expression = ExpressionName.Normal;
+			switch (expression)
+			{
+				case ExpressionName.Smile:
+				case ExpressionName.Laugh:
+					Happiness = 1;
+					break;
+				case ExpressionName.Sad:
+				case ExpressionName.Disappointed:
+					Happiness = -1;
+					break;
+				default:
+					Happiness = 0;
+					break;
+			}
+			HoldExpressionFor = holdForSeconds;
+		}
+
+		public override void SetCurrentExpression(string expressionName)
+		{
+			SetCurrentExpression(expressionName, DEFAULT_EXPRESSION_DURATION);
 		}
 	}
 }

@@ -362,7 +362,7 @@ namespace QuateVia.avatar
             }
         }
 
-        public GameObject WearItem(GameObject itemPrefab, bool saveToProfile, bool updateColors = true)
+        public GameObject WearItem(GameObject itemPrefab, bool saveToProfile = false, bool updateColors = true)
         {
             // Wear item
             GameObject itemtransform = Instantiate(itemPrefab) as GameObject;
@@ -491,7 +491,7 @@ namespace QuateVia.avatar
             return itemtransform;
         }
 
-        public bool UnWearItem(AvatarSlot slot, bool saveToProfile)
+        public bool UnWearItem(AvatarSlot slot, bool saveToProfile = false)
         {
             WearableItem wornItem;
             equippedItemsVisible.TryGetValue(slot, out wornItem);
@@ -922,6 +922,20 @@ namespace QuateVia.avatar
         public Animator GetAnimator()
         {
             return animator;
+        }
+
+        public GameObject GetHeadModel()
+        {
+            return headModel;
+        }
+
+        /// <summary>
+        /// The skin material that NewAvatarResources.ApplyMaterials shares among the new avatar's
+        /// heads, ears and body: the first material of the active head.
+        /// </summary>
+        public Material GetNewAvatarSkinMaterial()
+        {
+            return modelInstance.GetComponentInChildren<NewAvatarCustomization>().GetActiveHead().GetComponent<Renderer>().sharedMaterial;
         }
 
         private Animator animator;

@@ -5,15 +5,28 @@ using UnityEngine;
 
 namespace QuateVia.avatar
 {
-    public class NewAvatarExpressions : MonoBehaviour
+    public class NewAvatarExpressions : BaseAvatarExpressions
     {
         private string _currentExpression;
-        public bool holdExpression;
 
-        private const float DEFAULT_EXPRESSION_DURATION = 1.5f;
+        /// <summary>
+        /// A new expression is taken only after the current one has shown this many seconds;
+        /// clearing (a null or empty name) and timing out always apply.
+        /// </summary>
+        public float minExpressionDuration = 0f;
 
-        public void SetCurrentExpression(string expressionName, float holdForSeconds)
+        private float expressionSetTime = float.MinValue;
+
+        public override void SetCurrentExpression(string expressionName, float holdForSeconds)
         {
+            if (!String.IsNullOrEmpty(expressionName))
+            {
+                if (Time.time - expressionSetTime < minExpressionDuration)
+                {
+                    return;
+                }
+                expressionSetTime = Time.time;
+            }
             CurrentExpression = expressionName;
 
             // A null or empty name clears the expression without resetting the timer;
@@ -24,7 +37,7 @@ namespace QuateVia.avatar
             }
         }
         
-        public void SetCurrentExpression(string expressionName)
+        public override void SetCurrentExpression(string expressionName)
         {
             SetCurrentExpression(expressionName, DEFAULT_EXPRESSION_DURATION);
         }
@@ -52,8 +65,7 @@ namespace QuateVia.avatar
             }
         }
 
-        [SerializeField]
-        private float expressionTransitionTime = 0.25f;
+        public float expressionTransitionTime = 0.25f;
 
         [SerializeField]
         private SkinnedMeshRenderer headMesh;

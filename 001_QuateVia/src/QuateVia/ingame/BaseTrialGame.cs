@@ -3057,15 +3057,15 @@ public abstract class BaseTrialGame : GameModule
         }
     }
 
-    private AvatarExpressions playerAvatarExpressions;
-    protected AvatarExpressions PlayerAvatarExpressions
+    private BaseAvatarExpressions playerAvatarExpressions;
+    protected BaseAvatarExpressions PlayerAvatarExpressions
     {
         get
         {
             // Callers must check playerAvatar first, because this reads its components.
             if(playerAvatarExpressions == null)
             {
-                playerAvatarExpressions = playerAvatar.GetComponent<AvatarExpressions>();
+                playerAvatarExpressions = playerAvatar.GetComponent<BaseAvatarExpressions>();
                 if (playerAvatarExpressions == null)
                 {
                     playerAvatarExpressions = playerAvatar.gameObject.AddComponent<AvatarExpressions>();

@@ -1019,7 +1019,7 @@ namespace QuateVia.ingame
             ladder.AttachAvatar(playerAvatar, avatarAnimator, facingRight);
             ladder.ReelLadderUp(0.1f, 3f);
             PlayerAvatarExpressions.Happiness = +2f; // force smile when going up..
-            PlayerAvatarExpressions.HoldExpression = true;
+            PlayerAvatarExpressions.holdExpression = true;
 
             yield return new WaitForSeconds(0.1f);
             // The hand grips the attach point opposite the side the avatar is facing.

@@ -19,6 +19,7 @@ namespace QuateVia.pets
 
 		private float timer = 0;
 		private bool isBlinking = false;
+		private float closedTimer = 0;
 
 		private void Awake()
 		{
@@ -69,8 +70,23 @@ namespace QuateVia.pets
 			}
 		}
 		
+		/// <summary>
+		/// Holds the eyes shut for the given time; blinking goes on afterwards.
+		/// </summary>
+		public void CloseEyes(float duration)
+		{
+			closedTimer = duration;
+		}
+
 		private void LateUpdate()
 		{
+			if(closedTimer > 0)
+			{
+				closedTimer -= Time.deltaTime;
+				SetBlendShapes(100f);
+				return;
+			}
+
 			if(timer > 0)
 			{
 				timer -= Time.deltaTime;

@@ -69,7 +69,7 @@ namespace QuateVia.ingame.climbinggame
         }
 
 
-        public void AppearAnimation(float duration)
+        public void AppearAnimation(float duration = 1f)
         {
             // Scale is reset first so scaleFrom grows the stone from nearly zero back to full
             // size.

@@ -496,8 +496,9 @@ namespace QuateVia.ingame.climbinggame
 			}
 		}
 		
-		public void ItemSelected(BaseTrialObject item, bool correct)
+		public void ItemSelected(BaseTrialObject item)
 		{
+			bool correct = item.Item.isTarget;
 			// check if more than one possible choice
 			var possibleTargetsCnt = trialItemFactory.activeTrialObjects.CountHowMany(i => i.Item.isTarget && i.gameObject.IsClickable());
 

@@ -411,7 +411,7 @@ namespace QuateVia.ingame.cookinggame {
 				CorrectClicked(doneButton.gameObject);
 				foreach (var trialItem in trialItems) {
 					if (trialItem.IsSelected) {
-						HighlightPoint(trialItem.gameObject);
+						HighlightPoint(trialItem.gameObject, true, false);
 					}
 				}
 			} else {

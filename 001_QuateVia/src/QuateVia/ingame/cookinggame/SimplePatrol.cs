@@ -55,7 +55,7 @@ namespace QuateVia.ingame.cookinggame
                         patrolPoints[++currentPoint % patrolPoints.Count];
 
                     // Always turn to move direction or 50% probability
-                    movement.AllowRotationWhileIdling =
+                    movement.AllowRotationWhileMoving =
                         alwaysTurnWhenIdle || (Random.value > 0.5f ? true : false);
                 }
             }

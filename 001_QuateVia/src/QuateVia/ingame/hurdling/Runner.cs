@@ -420,7 +420,7 @@ namespace QuateVia.ingame.hurdling
             LookAt.SetCurrentLookAtTargetPos(transform.position + new Vector3(2f, 0.7f, 0f));
 
             facialExpressions.Happiness = -1f;
-            facialExpressions.HoldExpression = true;
+            facialExpressions.holdExpression = true;
 
             var eyeFollower = GetComponentInChildren<EyeFollower>();
             if (eyeFollower != null)
