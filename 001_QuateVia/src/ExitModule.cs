@@ -15,7 +15,7 @@ public class ExitModule : MonoBehaviour
     [SerializeField]
     private GameModule gameModule;
 
-    public SceneName SceneToStart = SceneName.Undefined;
+    public SceneName SceneToStart = SceneName.none;
 
     public bool exitInMenus = false;
 
@@ -70,7 +70,7 @@ public class ExitModule : MonoBehaviour
     /// </summary>
     public void DoExit()
     {
-        if (SceneToStart != SceneName.Undefined)
+        if (SceneToStart != SceneName.none)
         {
             Game.Instance.ActivateModule(SceneToStart);
         }

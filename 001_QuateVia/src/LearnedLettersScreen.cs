@@ -134,7 +134,7 @@ public class LearnedLettersScreen : GameModule
         // Queued before newLetters is cleared at the end of Show.
         if (QuateVia.game.GameSettings.adventureMapSettings.collectProgress && newLetters.Count > 0)
         {
-            GameHandler.Instance.QueueModule(SceneName.ProgressFeedbackModule);
+            GameHandler.Instance.QueueModule(SceneName.ProgressFeedback);
         }
 
         var miniLogs = PlayerHandler.CurrentPlayer.MiniLogs.miniLogs;

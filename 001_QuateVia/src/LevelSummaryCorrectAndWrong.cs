@@ -480,7 +480,7 @@ public class LevelSummaryCorrectAndWrong : LevelSummaryBase
                     if (potionActive[0] == false && correctSlider.normalizedValue > 0.6f)
                     {
                         // prevent progressfeedbackmodule unload as there might be a short period when its not loaded
-                        GameHandler.Instance.QueueModule(SceneName.ProgressFeedbackModule);
+                        GameHandler.Instance.QueueModule(SceneName.ProgressFeedback);
 
                         ActivatePotion(potion1, 0);
                     }

@@ -6,6 +6,6 @@ public class LicenseButton : MonoBehaviour
     public void ButtonClicked()
     {
         // Opens the open source licenses module.
-        QuateVia.Game.Instance.ActivateModule(SceneName.OpenSourceLicenses);
+        QuateVia.Game.Instance.ActivateModule(SceneName.LicenseScreen);
     }
 }

@@ -31,8 +31,8 @@ public class PingServer : MonoBehaviour
                         authPingEvent.Invoke(timeStamp, statusCode);
 
                     if(QuateVia.game.GameSettings.isGame && statusCode == GraphoStatusCode.OK
-                    && QuateVia.Ekapeli.EkapeliInstance.CurrentSceneName == SceneName.LoginScene)
-                        QuateVia.Ekapeli.EkapeliInstance.ActivateModule(SceneName.LoginScene);
+                    && QuateVia.Ekapeli.EkapeliInstance.CurrentSceneName == SceneName.LoginScreen)
+                        QuateVia.Ekapeli.EkapeliInstance.ActivateModule(SceneName.LoginScreen);
                 }),
             10d
         );
@@ -52,8 +52,8 @@ public class PingServer : MonoBehaviour
                         gamePingEvent.Invoke(timeStamp, statusCode);
 
                     if (QuateVia.game.GameSettings.isGame && statusCode == GraphoStatusCode.OK
-                    && QuateVia.Ekapeli.EkapeliInstance.CurrentSceneName == SceneName.LoginScene)
-                        QuateVia.Ekapeli.EkapeliInstance.ActivateModule(SceneName.LoginScene);
+                    && QuateVia.Ekapeli.EkapeliInstance.CurrentSceneName == SceneName.LoginScreen)
+                        QuateVia.Ekapeli.EkapeliInstance.ActivateModule(SceneName.LoginScreen);
                 }),
             10d
         );
@@ -73,8 +73,8 @@ public class PingServer : MonoBehaviour
                         logPingEvent.Invoke(timeStamp, statusCode);
 
                     if (QuateVia.game.GameSettings.isGame && statusCode == GraphoStatusCode.OK
-                    && QuateVia.Ekapeli.EkapeliInstance.CurrentSceneName == SceneName.LoginScene)
-                        QuateVia.Ekapeli.EkapeliInstance.ActivateModule(SceneName.LoginScene);
+                    && QuateVia.Ekapeli.EkapeliInstance.CurrentSceneName == SceneName.LoginScreen)
+                        QuateVia.Ekapeli.EkapeliInstance.ActivateModule(SceneName.LoginScreen);
                 }),
             10d
         );

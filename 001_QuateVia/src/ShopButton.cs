@@ -9,6 +9,6 @@ public class ShopButton : MonoBehaviour
         // Static handoff that the shop screen reads after its module is activated, so it must be
         // set before ActivateModule.
         ShopScreen.shopInventory = shopInventoryPrefab;
-        QuateVia.Game.Instance.ActivateModule(SceneName.ShopScene);
+        QuateVia.Game.Instance.ActivateModule(SceneName.ShopScreen);
     }
 }

@@ -10,6 +10,6 @@ public class ShopScreenToggle : MonoBehaviour
 	public void OnClick()
     {
         // Helps enable/disable shop screen from UI buttons
-        Game.Instance.ActivateModule(SceneName.Shop);
+        Game.Instance.ActivateModule(SceneName.ShopScreen);
     }
 } // ShopScreenToggle

@@ -191,7 +191,7 @@ public class SponsorScreen : MonoBehaviour
         if (QuateVia.game.GameSettings.onlineSettings.useServers && autoLogin == null)
         {
             // Online games - redirect to login page!
-            Game.Instance.ActivateModule(SceneName.ONLINE_LOGIN); 
+            Game.Instance.ActivateModule(SceneName.LoginScreen); 
         }
         else
         {

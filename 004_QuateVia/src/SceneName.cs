@@ -92,38 +92,5 @@ public enum SceneName  {
 	ProgressPotion,
 	StickerBookRewardScreen,
 	NaughtyMap,
-	SponsorScreen,
-	/// <summary>
-	/// Other names that callers use for the scenes above. They come last, so the numbers of the
-	/// scenes before them stay as they are.
-	/// </summary>
-	None = none,
-	NONE = none,
-	Undefined = none,
-	Login = LoginScreen,
-	LoginScene = LoginScreen,
-	loginScene = LoginScreen,
-	ONLINE_LOGIN = LoginScreen,
-	PlayerSelection = PlayerSelector,
-	playerSelectorScene = PlayerSelector,
-	Shop = ShopScreen,
-	ShopScene = ShopScreen,
-	SCENE_GAME_SHOP = ShopScreen,
-	Stickers = StickerBook,
-	AvatarCustomization = PlayerAvatarCustomization,
-	PlayerCreation = NewPlayerForm,
-	LearnedLetters = LearnedLettersScreen,
-	OpenSourceLicenses = LicenseScreen,
-	AdventureMapScreen = AdventureMapLevelSelector,
-	SCENE_ADVENTURE_MAP_MODULE = AdventureMapLevelSelector,
-	ProgressFeedbackModule = ProgressFeedback,
-	Questionnaire = QuestionnaireGame,
-	Segmentation = SegmentationTask,
-	ShootingRange = ShootingRangeGame,
-	SoundAssembly = SoundAssemblyGame,
-	FlashingText = FlashingTextGame,
-	FlashingWords = FlashingWordsGame,
-	LetterTracing = LetterTracingGame,
-	PictureMatching = PictureMatchingGame,
-	MicrophoneRecorder = MicrophoneRecorderGame
+	SponsorScreen
 };

@@ -138,7 +138,7 @@ namespace QuateVia.adaptation
 				}
 			}
 			if (newLearnedLetter && GameSettings.generalSettings.letterScreenLetters != null) {
-				GameHandler.Instance.QueueModule(SceneName.LearnedLetters);
+				GameHandler.Instance.QueueModule(SceneName.LearnedLettersScreen);
 			}
 
 			// Show alert message if the player learned new letter

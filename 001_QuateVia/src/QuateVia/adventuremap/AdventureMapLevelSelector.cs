@@ -397,7 +397,7 @@ namespace QuateVia.adventuremap
 			if (GameSettings.shopSettings.shopSystem == ShopSettings.ShopSystemType.AppearingShopkeeper)
 			{
 				ShopScreen.shopInventory = singleShopInventory;
-				SaveAndChangeScene(SceneName.SCENE_GAME_SHOP, allowCancel: false, zoomTransition: true, zoomTarget : AvatarNavigator.Instance.transform.position);
+				SaveAndChangeScene(SceneName.ShopScreen, allowCancel: false, zoomTransition: true, zoomTarget : AvatarNavigator.Instance.transform.position);
 			}
 			else
 			{
@@ -723,7 +723,7 @@ namespace QuateVia.adventuremap
 		{
 			AdventureState.Instance.DeleteState();
 
-			Game.Instance.ActivateModule(SceneName.SCENE_ADVENTURE_MAP_MODULE);
+			Game.Instance.ActivateModule(SceneName.AdventureMapLevelSelector);
 		}
 
 		private string ChooseNextMap()

@@ -38,7 +38,7 @@ namespace QuateVia.adventuremap
 				QuestState.DisplayQuestText("[R]Moi! Minä myyn mitä vaan. Tule katsomaan!", null, gameObject, delegate
 				{
 					AdventureMapLevelSelector.Instance.SaveAndChangeScene(
-						SceneName.Shop,
+						SceneName.ShopScreen,
 						false,
 						true,
 						AvatarNavigator.Instance.transform.position);
@@ -47,7 +47,7 @@ namespace QuateVia.adventuremap
 			else
 			{
 				AdventureMapLevelSelector.Instance.SaveAndChangeScene(
-					SceneName.Shop,
+					SceneName.ShopScreen,
 					false,
 					true,
 					AvatarNavigator.Instance.transform.position);

@@ -307,7 +307,7 @@ namespace QuateVia.debug
 			{
 				// Enum.Parse is case-sensitive and throws on an unknown name.
 				SceneName activateScene = (SceneName)System.Enum.Parse(typeof(SceneName), commandParams);
-				if (activateScene == SceneName.None)
+				if (activateScene == SceneName.none)
 					return "Cannot load scene 'none'.";
 
 				Game.Instance.ActivateModule (activateScene);

@@ -2003,7 +2003,7 @@ public abstract class BaseTrialGame : GameModule
         }
 
         Reward.RewardType rewardType = adaptation.RewardType;
-        SceneName nextScene = SceneName.None;
+        SceneName nextScene = SceneName.none;
 
         switch (rewardType)
         {

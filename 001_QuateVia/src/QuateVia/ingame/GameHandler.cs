@@ -99,7 +99,7 @@ namespace QuateVia.ingame
             currentLevel = null;
         }
 
-        protected internal void LevelFinished(SceneName nextModule = SceneName.NONE)
+        protected internal void LevelFinished(SceneName nextModule = SceneName.none)
         {
             UpdateLevelTime();
             PlayerHandler.CurrentPlayer.UpdateProgressOverviewTimes();
@@ -115,7 +115,7 @@ namespace QuateVia.ingame
                 return;
             }
 
-            if (nextModule != SceneName.NONE)
+            if (nextModule != SceneName.none)
             {
                 QueueModule(nextModule);
             }
@@ -139,13 +139,13 @@ namespace QuateVia.ingame
         /// </summary>
         public void StartNextModule()
         {
-            var nextModule = SceneName.NONE;
+            var nextModule = SceneName.none;
             if (queuedModules.Count > 0) {
                 nextModule = queuedModules[0];
                 queuedModules.RemoveAt(0);
             }
 
-            if (nextModule == SceneName.NONE) {
+            if (nextModule == SceneName.none) {
                 nextModule = BaseLevelSelector.DefaultLevelSelectorType;
             }
 

@@ -77,7 +77,7 @@ namespace QuateVia.ingame
 			case IngameModule.PirateGame:
 				return SceneName.PirateGame;
 			case IngameModule.ShootingRangeGame:
-				return SceneName.ShootingRange;
+				return SceneName.ShootingRangeGame;
 			case IngameModule.JoinDemo:
 				return SceneName.Demo;
 			// StoryDemo reuses the StoryGame scene and, below, the StoryGame class.
@@ -96,7 +96,7 @@ namespace QuateVia.ingame
 			// FluencyTest loads the Questionnaire scene and maps to QuestionnaireGame below, not
 			// to a class named after the test.
 			case IngameModule.FluencyTest:
-				return SceneName.Questionnaire;
+				return SceneName.QuestionnaireGame;
 			case IngameModule.MemoryTaskColours:
 				return SceneName.MemoryTaskColours;
 			case IngameModule.SentenceForming:
@@ -109,7 +109,7 @@ namespace QuateVia.ingame
 			case IngameModule.SelectionDemo:
 				return SceneName.SelectionDemo;
 			case IngameModule.SegmentationTask:
-				return SceneName.Segmentation;
+				return SceneName.SegmentationTask;
 			case IngameModule.SectionPicking:
 				return SceneName.SectionPicking;
 			case IngameModule.DialogueGame:
@@ -117,13 +117,13 @@ namespace QuateVia.ingame
 			case IngameModule.FlashlightGame:
 				return SceneName.FlashlightGame;
 			case IngameModule.FlashingTextGame:
-				return SceneName.FlashingText;
+				return SceneName.FlashingTextGame;
 			case IngameModule.PictureMatchingGame:
-				return SceneName.PictureMatching;
+				return SceneName.PictureMatchingGame;
 			case IngameModule.Karaoke:
 				return SceneName.Karaoke;
 			case IngameModule.MicrophoneRecorderGame:
-				return SceneName.MicrophoneRecorder;
+				return SceneName.MicrophoneRecorderGame;
 			case IngameModule.TempleGame:
 				return SceneName.TempleGame;
 			case IngameModule.PictureLocationGame:
@@ -131,15 +131,15 @@ namespace QuateVia.ingame
 			case IngameModule.AdventureMapLevelSelector:
 				return SceneName.AdventureMapLevelSelector;
 			case IngameModule.FlashingWordsGame:
-				return SceneName.FlashingWords;
+				return SceneName.FlashingWordsGame;
 			case IngameModule.BubbleGame:
 				return SceneName.BubbleGame;
             case IngameModule.SoundAssemblyGame:
-				return SceneName.SoundAssembly;
+				return SceneName.SoundAssemblyGame;
 			case IngameModule.MemoryGame:
 				return SceneName.MemoryGame;
 			case IngameModule.LetterTracingGame:
-				return SceneName.LetterTracing;
+				return SceneName.LetterTracingGame;
 			case IngameModule.HurdlingGame:
 				return SceneName.HurdlingGame;
 			// Generic is rejected with its own exception type rather than falling to default, so

@@ -5,7 +5,7 @@ namespace QuateVia.levels
 	{
 		public bool askPlayerCode;
 
-		public SceneName playerCreationScene = SceneName.PlayerCreation;
+		public SceneName playerCreationScene = SceneName.NewPlayerForm;
 
 		private PINType _pinSettingType = PINType.None;
 

@@ -19,7 +19,7 @@ namespace QuateVia.levelselector
     /// </summary>
     public abstract class BaseLevelSelector : GameModule
     {
-        private static SceneName overrideSelector = SceneName.Undefined;
+        private static SceneName overrideSelector = SceneName.none;
 
         private GameObject timeOutDialogue = null;
 
@@ -296,7 +296,7 @@ namespace QuateVia.levelselector
                 // rule.
                 SceneName targetType = overrideSelector;
 
-                if (targetType == SceneName.Undefined)
+                if (targetType == SceneName.none)
                 {
                     if (LaunchConfig.Instance.gameID == GameID.EKA_PELI_AVAUTUMINEN || LaunchConfig.Instance.gameID == GameID.EKAPELI_MAAHANMUUTTAJAT)
                     {
@@ -309,11 +309,11 @@ namespace QuateVia.levelselector
 
                             if (currentProgressNull || newLevelsCheat)
                             {
-                                targetType = SceneName.AdventureMapScreen;
+                                targetType = SceneName.AdventureMapLevelSelector;
                             }
                         }
                     }
-                    if (targetType == SceneName.Undefined)
+                    if (targetType == SceneName.none)
                     {
                         targetType = ResolveLevelSelector(game.GameSettings.levelSelection.levelSelector);
                     }
@@ -341,7 +341,7 @@ namespace QuateVia.levelselector
                 case LevelSelectorType.DESK:
                     return SceneName.DeskLevelSelector;
                 case LevelSelectorType.ADVENTURE_MAP:
-                    return SceneName.AdventureMapScreen;
+                    return SceneName.AdventureMapLevelSelector;
                 // Unknown selector types fall back to the list selector instead of failing.
                 default:
                     Debug.LogWarning("Level selector type " + selector + " not implemented, defaulting to ListLevelSelector");

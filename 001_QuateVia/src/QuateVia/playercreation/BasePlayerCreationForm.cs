@@ -87,7 +87,7 @@ namespace QuateVia.playercreation
             }
             else {
                 PlayerAvatarCustomization.SetPreviousModule(ModuleScene);
-                Game.Instance.ActivateModule(SceneName.AvatarCustomization);
+                Game.Instance.ActivateModule(SceneName.PlayerAvatarCustomization);
             }
         }
 

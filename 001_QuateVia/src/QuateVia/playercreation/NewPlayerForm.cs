@@ -46,7 +46,7 @@ namespace QuateVia.playercreation
 			SelectContentLanguage
 		};
 
-		protected override SceneName ModuleScene { get { return SceneName.PlayerCreation; } }
+		protected override SceneName ModuleScene { get { return SceneName.NewPlayerForm; } }
 
 		protected override void Awake()
 		{

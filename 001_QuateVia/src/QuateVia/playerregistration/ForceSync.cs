@@ -33,11 +33,11 @@ namespace QuateVia.playerregistration
 
             // The reload only happens while player selection is the active scene; elsewhere there
             // is nothing on screen to refresh.
-            if (reload && Ekapeli.EkapeliInstance.CurrentSceneName == SceneName.PlayerSelection)
+            if (reload && Ekapeli.EkapeliInstance.CurrentSceneName == SceneName.PlayerSelector)
             {               
                 UserHandler.Instance.CurrentUser.ResetCurrentPlayerGroup();             
                 PlayerSelector.ForcePlayersReload();
-                Game.Instance.ActivateModule(SceneName.PlayerSelection);
+                Game.Instance.ActivateModule(SceneName.PlayerSelector);
             }
         }
 

@@ -152,7 +152,7 @@ namespace QuateVia.playerselector
 				((Ekapeli)Game.Instance).SetTestRobotActive(false);
 			}
 
-			Game.Instance.ActivateModule(SceneName.playerSelectorScene);
+			Game.Instance.ActivateModule(SceneName.PlayerSelector);
 		}
 
 		void LoadPlayers()
@@ -312,7 +312,7 @@ namespace QuateVia.playerselector
 			else if (groupsResult == GraphoStatusCode.InvalidRefreshToken)
 			{
 				Debug.Log("Invalid refresh token, logging out");
-				Ekapeli.EkapeliInstance.ActivateModule(SceneName.loginScene);
+				Ekapeli.EkapeliInstance.ActivateModule(SceneName.LoginScreen);
 			}
 			else
 			{
@@ -421,7 +421,7 @@ namespace QuateVia.playerselector
 							else if (result == GraphoStatusCode.InvalidRefreshToken)
 							{
 								Debug.Log("Invalid refresh token, logging out");
-								Ekapeli.EkapeliInstance.ActivateModule(SceneName.loginScene);
+								Ekapeli.EkapeliInstance.ActivateModule(SceneName.LoginScreen);
 							}
 							else if(result == GraphoStatusCode.NoConnection)
 							{
@@ -579,7 +579,7 @@ namespace QuateVia.playerselector
 			{
 				// Something wrong with the application, local play is not allowed but we're anyway in the local user
 				Debug.LogWarning("Local play is disabled, need to login..");
-				Game.Instance.ActivateModule(SceneName.loginScene);
+				Game.Instance.ActivateModule(SceneName.LoginScreen);
 				return;
 			}
 			physicsDeltaTimeWas = Time.fixedDeltaTime;

@@ -45,11 +45,11 @@ namespace QuateVia.avatar.customization
 
 			// Zero means no previous module was set, so the screen returns to Login.
 			if ( nextModule == 0 )
-				nextModule = SceneName.Login;
+				nextModule = SceneName.LoginScreen;
 
 			// Returning to Login drops the half-created player so the next visit starts from
 			// scratch.
-			if ( nextModule == SceneName.Login )
+			if ( nextModule == SceneName.LoginScreen )
 				BasePlayerCreationForm.newPlayer = null;
 
 			Game.Instance.ActivateModule( nextModule );
@@ -100,7 +100,7 @@ namespace QuateVia.avatar.customization
 				BasePlayerCreationForm.newPlayer = null;
 				BasePlayerCreationForm.SelectedGroupsForNewPlayer.Clear();
 
-				nextModule = SceneName.Login;
+				nextModule = SceneName.LoginScreen;
 
 				ExitModule();
 			}
@@ -109,7 +109,7 @@ namespace QuateVia.avatar.customization
 				Debug.LogWarning( "Failed to create player " + result );
 
 				enabled = true;
-				nextModule = SceneName.Login;
+				nextModule = SceneName.LoginScreen;
 				// Hiding the choosers keeps them from being changed while the error dialog is
 				// open; closing the dialog leaves the screen.
 				colorChoosers.gameObject.SetActive( false );

@@ -7,7 +7,7 @@ namespace QuateVia.levelselector.map {
 		/// Opens the sticker screen directly without any visit bookkeeping.
 		/// </summary>
 		override public void Activate() {
-			Game.Instance.ActivateModule(SceneName.Stickers);
+			Game.Instance.ActivateModule(SceneName.StickerBook);
 		}
 	}
 }
