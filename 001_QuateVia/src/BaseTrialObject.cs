@@ -1,3 +1,4 @@
+using System.Collections;
 using QuateVia.adaptation;
 using QuateVia.sound;
 using TMPro;
@@ -108,6 +109,28 @@ public abstract class BaseTrialObject : MonoBehaviour
         }
 
         gameObject.SetActive( false );
+    }
+
+    /// <summary>
+    /// True when the object has an ItemFadeOut component for Fade.
+    /// </summary>
+    public bool IsFadeSupported()
+    {
+        return GetComponent<ItemFadeOut>() != null;
+    }
+
+    /// <summary>
+    /// Fades the object out through its ItemFadeOut, in the time that trial items take to fade,
+    /// and runs until the fade has ended.
+    /// </summary>
+    public IEnumerator Fade( float time = 0.6f )
+    {
+        ItemFadeOut fadeOut = GetComponent<ItemFadeOut>();
+        fadeOut.Fade( time );
+        while ( fadeOut.enabled )
+        {
+            yield return null;
+        }
     }
 
     public virtual void ResetTrialObject()

@@ -34,7 +34,7 @@ public abstract class ItemFactory : BaseItemFactory {
     /// <summary>
     /// Falls back to finding or creating a scene object by name when no holder is assigned.
     /// </summary>
-    protected Transform ItemsPoolHolder {
+    public Transform ItemsPoolHolder {
         get {
             if (_itemsPoolHolder == null) {
                 var go = GameObjectExtensions.FindOrCreateGameObject (TRIAL_ITEMS_POOL_NAME);
@@ -65,7 +65,7 @@ public abstract class ItemFactory : BaseItemFactory {
         protected set;
     }
 
-    private void Awake () {
+    protected virtual void Awake () {
         // Both lists exist only after Awake. ResetTrialItems checks for null, but the other
         // members do not.
         trialItemPool = new List<BaseTrialObject> (8);
@@ -116,6 +116,17 @@ public abstract class ItemFactory : BaseItemFactory {
                 }
             }
         }
+    }
+
+    /// <summary>
+    /// Creates one object for each item of the trial, in the trial's order.
+    /// </summary>
+    public override IList<BaseTrialObject> GenerateTrial (Trial activeTrial, GameEventListener<QuateVia.game.BaseEvent> eventListener, GameEventListener<QuateVia.game.BaseEvent> removeItemListener = null) {
+        List<BaseTrialObject> list = new List<BaseTrialObject> (activeTrial.Items.Count);
+        for (int i = 0; i < activeTrial.Items.Count; i++) {
+            list.Add (CreateItem (activeTrial.Items[i]));
+        }
+        return list;
     }
 
     public void ResetActiveTrialItems () {
@@ -178,5 +189,20 @@ public abstract class ItemFactory : BaseItemFactory {
     internal void RemoveItemObject (BaseTrialObject trialObject) {
         activeTrialObjects.Remove (trialObject);
         trialItemPool.Remove (trialObject);
+    }
+
+    /// <summary>
+    /// Destroys every pooled object, active ones too, and empties the pool, so CreateItem
+    /// instantiates new objects from the prefab.
+    /// </summary>
+    public void ClearPooledItemObjects () {
+        for (int i = 0; i < trialItemPool.Count; i++) {
+            BaseTrialObject trialObject = trialItemPool[i];
+            if (trialObject != null) {
+                activeTrialObjects.Remove (trialObject);
+                Destroy (trialObject.gameObject);
+            }
+        }
+        trialItemPool.Clear ();
     }
 }

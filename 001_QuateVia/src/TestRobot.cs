@@ -69,7 +69,7 @@ public class TestRobot : Robot
         StopAllCoroutines();
     }
 
-    void Start()
+    protected virtual void Start()
     {
         performanceChance = GetWeighedRandomVal();
         FindTrialBehaviour();

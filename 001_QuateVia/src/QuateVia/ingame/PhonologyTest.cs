@@ -200,7 +200,7 @@ namespace QuateVia.ingame
 			return itemFactory.GenerateLineTrial(activeTrial, MAX_COLUMN_COUNT, itemBehaviour.ItemClicked, null, false);
 		}
 
-		static RandomSound[] InitializeTrialSounds(TrialItem trialItem)
+		internal static RandomSound[] InitializeTrialSounds(TrialItem trialItem)
 		{
 			if (!string.IsNullOrEmpty (trialItem.presetSoundName)) {
 				trialItem.InitItemSound (true);

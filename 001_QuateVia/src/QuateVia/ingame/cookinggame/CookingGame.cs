@@ -240,12 +240,12 @@ namespace QuateVia.ingame.cookinggame {
 				GameObject obj = null;
 				CookingTrialObject trialObject = null;
 				var recipeItem = cookingAdaptation.GetRecipeItem(item.name);
-				if (item.itemType == ItemType.SPRITE) {
+				if (item.itemType == ItemType.MODEL) {
 					obj = Instantiate(ingredientButtonPrefab, ingredientsPanelTransform);
 					trialObject = obj.GetComponent<CookingTrialObject>();
 					ingredients.Add(trialObject);
 					trialObject.SetIcon(item.Image);
-				} else if (item.itemType == ItemType.MODEL) {
+				} else if (item.itemType == ItemType.SELECTION) {
 					obj = Instantiate(toolButtonPrefab, toolsPanelTransform);
 					trialObject = obj.GetComponent<CookingTrialObject>();
 					trialObject.toggle.group = toolToggleGroup;

@@ -165,7 +165,7 @@ namespace QuateVia.ingame.phonologytask
 
             itemFactory = (UIItemFactory) trialItemFactory;
 
-            // Kept so NONE answer buttons get the prefab colours back after being reused as
+            // Kept so SELECTION answer buttons get the prefab colours back after being reused as
             // previews.
             defaultButtonColors = itemFactory.ItemPrefab.GetComponent<Button>().colors;
 
@@ -244,7 +244,7 @@ namespace QuateVia.ingame.phonologytask
                 // Resolves the image path before the name is taken away below.
                 item.FindImage(adaptation.levelSettings.trialSettings.imageFolder);
 
-                if (item.itemType == ItemType.NONE ||
+                if (item.itemType == ItemType.SELECTION ||
                     item.itemType == ItemType.PREVIEW)
                 {
                     // Workaround: Have to remove sprite name to create item without it
@@ -273,7 +273,7 @@ namespace QuateVia.ingame.phonologytask
                     // handler twice.
                     button.onClick.AddListener(() => ItemClicked(itemObj));
 
-                    if (item.itemType == ItemType.NONE)
+                    if (item.itemType == ItemType.SELECTION)
                     {
                         itemObj.transform.SetParent(answerPanel, false);
                         

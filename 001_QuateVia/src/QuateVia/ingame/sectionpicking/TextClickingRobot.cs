@@ -28,7 +28,7 @@ namespace QuateVia.ingame.sectionpicking {
             }
         }
 
-        public void ClickUIObjectAtPosition(GameObject clickable, Vector2 uiPosition) {
+        public static void ClickUIObjectAtPosition(GameObject clickable, Vector2 uiPosition) {
             PointerEventData pointerData = new PointerEventData(EventSystem.current) // current can be null if not set
             {
                 position = uiPosition // required, eg. Input.mousePosition

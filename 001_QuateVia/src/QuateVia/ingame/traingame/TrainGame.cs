@@ -382,7 +382,7 @@ namespace QuateVia.ingame.traingame
 		{
 			if (correct)
 			{
-				CorrectClicked(item, 1, false, default(Vector3), true);
+				CorrectClicked(item, 1, false, default(Vector3));
 				correctAnswersInTrial++;
 
 				// Marker children start at 1, so the count is used directly as the child index

@@ -83,7 +83,7 @@ namespace QuateVia.ingame.traingame
 			// Text items are skipped here, so only non-text items get their rich text set through
 			// SetText.
 			if (item != null && item.itemType != ItemType.TEXT && !string.IsNullOrEmpty(item.RichText))
-				SetText(trialObject.gameObject, item.RichText, OverrideFont);
+				TextRenderer.SetText(trialObject.gameObject, item.RichText);
 
 			trialObject.tag = GameObjectType.INGAME.tag;
 
