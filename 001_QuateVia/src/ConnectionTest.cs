@@ -1,4 +1,3 @@
-using balpha;
 using QuateVia;
 using QuateVia.adaptation;
 using QuateVia.connection;

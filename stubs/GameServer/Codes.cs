@@ -16,7 +16,15 @@ namespace GameServerStandIn
         ListLogins = 0x08,
         RemoveLogins = 0x09,
         RegisterPlayer = 0x28,
+        GetPlayersOfGroup = 0x29,
         GetPlayerToken = 0x37,
+        GetPlayerIDsResearch = 0x39,
+        SharePlayerGroup = 0x3C,
+        UpdatePlayerGroup = 0x3D,
+        SharePlayers = 0x3E,
+        ConfirmShare = 0x3F,
+        ListPendingShares = 0x40,
+        ListCreatedShares = 0x42,
         SendLogsV2 = 0x53,
         GetLogsV2 = 0x54,
     }
@@ -32,6 +40,8 @@ namespace GameServerStandIn
         InvalidRefreshToken = 0x07,
         InvalidLogin = 0x08,
         InvalidPlayerID = 0x09,
+        InsufficientRights = 0x0A,
+        InvalidAuthCode = 0x11,
         BruteForceUser = 0x13,
         InvalidPlayerToken = 0x16,
         TooMuchData = 0x17,
@@ -39,6 +49,17 @@ namespace GameServerStandIn
         InvalidProtocolVersion = 0x19,
         InvalidCommand = 0x1A,
         InvalidGameID = 0x1C,
+        InvalidGroupName = 0x1F,
+        InvalidGroupID = 0x20,
         InvalidEmail = 0x21,
+    }
+
+    /// <summary>A user's rights to a player group: the values of the game's GroupRightsType.</summary>
+    public enum GroupRights
+    {
+        None = 0,
+        Owner = 1,
+        Modify = 2,
+        Play = 3,
     }
 }

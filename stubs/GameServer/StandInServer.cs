@@ -35,7 +35,8 @@ namespace GameServerStandIn
         {
             { "authclient", new[] { Command.GetTime, Command.RegisterUser, Command.LoginUser, Command.GetAuthToken, Command.RemoveRefreshToken,
                 Command.ChangePassword, Command.RequestPasswordEmail, Command.ValidatePassword, Command.ListLogins, Command.RemoveLogins } },
-            { "gameclient", new[] { Command.GetTime, Command.RegisterPlayer, Command.GetPlayerToken } },
+            { "gameclient", new[] { Command.GetTime, Command.RegisterPlayer, Command.GetPlayerToken, Command.GetPlayersOfGroup, Command.GetPlayerIDsResearch,
+                Command.UpdatePlayerGroup, Command.SharePlayers, Command.SharePlayerGroup, Command.ListPendingShares, Command.ListCreatedShares, Command.ConfirmShare } },
             { "logclient", new[] { Command.GetTime, Command.SendLogsV2, Command.GetLogsV2 } },
         };
 
@@ -50,6 +51,9 @@ namespace GameServerStandIn
         private readonly Dictionary<string, Login> refreshTokens = new Dictionary<string, Login>();
         private readonly Dictionary<string, Token> authTokens = new Dictionary<string, Token>();
         private readonly Dictionary<string, Token> playerTokens = new Dictionary<string, Token>();
+        private readonly Dictionary<long, StoredPlayer> players = new Dictionary<long, StoredPlayer>();
+        private readonly Dictionary<string, Group> groups = new Dictionary<string, Group>();
+        private readonly List<Share> shares = new List<Share>();
         private readonly Dictionary<long, List<StoredLog>> logs = new Dictionary<long, List<StoredLog>>();
         private readonly List<Dictionary<string, string>> feedback = new List<Dictionary<string, string>>();
         private readonly List<Dictionary<string, string>> errorReports = new List<Dictionary<string, string>>();
@@ -248,6 +252,14 @@ namespace GameServerStandIn
                         case Command.RemoveLogins: return RemoveLogins(request);
                         case Command.RegisterPlayer: return RegisterPlayer(request);
                         case Command.GetPlayerToken: return GetPlayerToken(request);
+                        case Command.GetPlayersOfGroup: return GetPlayersOfGroup(request);
+                        case Command.GetPlayerIDsResearch: return GetPlayerIDsResearch(request);
+                        case Command.UpdatePlayerGroup: return UpdatePlayerGroup(request);
+                        case Command.SharePlayers: return SharePlayers(request);
+                        case Command.SharePlayerGroup: return SharePlayerGroup(request);
+                        case Command.ListPendingShares: return ListPendingShares(request);
+                        case Command.ListCreatedShares: return ListCreatedShares(request);
+                        case Command.ConfirmShare: return ConfirmShare(request);
                         case Command.SendLogsV2: return SendLogs(request);
                         case Command.GetLogsV2: return GetLogs(request);
                     }
@@ -455,12 +467,13 @@ namespace GameServerStandIn
             request.Next<long>();
             string name = request.Next<string>();
             request.Next<int>();
-            request.Next<string>();
+            string researchCode = request.Next<string>();
             request.Next<bool>();
-            int groups = request.Next<int>();
-            for (int i = 0; i < groups; i++)
+            int groupCount = request.Next<int>();
+            List<long> groupIDs = new List<long>();
+            for (int i = 0; i < groupCount; i++)
             {
-                request.Next<long>();
+                groupIDs.Add(request.Next<long>());
             }
             if (account == null)
             {
@@ -472,6 +485,15 @@ namespace GameServerStandIn
             }
             long playerID = nextPlayerID++;
             account.playerIDs.Add(playerID);
+            players[playerID] = new StoredPlayer { name = name, researchCode = researchCode, dataTimeStamp = DateTime.UtcNow };
+            // The player joins the given groups that the user may change; others are left as they are.
+            foreach (long groupID in groupIDs)
+            {
+                if (groups.TryGetValue(GroupKey(account, groupID), out Group group) && CanModify(group, account))
+                {
+                    group.playerIDs.Add(playerID);
+                }
+            }
             return Reply(Status.OK).Add(playerID);
         }
 
@@ -487,12 +509,380 @@ namespace GameServerStandIn
             Token token = new Token { account = account, expires = DateTime.UtcNow + TokenLifetime };
             string value = NewToken();
             playerTokens[value] = token;
-            Packet reply = Reply(Status.OK).Add(value).Add(account.playerIDs.Count);
-            foreach (long id in account.playerIDs)
+            List<long> ids = PlayersOf(account).ToList();
+            Packet reply = Reply(Status.OK).Add(value).Add(ids.Count);
+            foreach (long id in ids)
             {
                 reply.Add(id);
             }
             return reply;
+        }
+
+        // GET_PLAYERS_OF_GROUP: auth token, group ID (0: all the user's players), own players only
+        //   -> count, then ID and data time stamp of each player
+        private Packet GetPlayersOfGroup(Packet request)
+        {
+            Account account = Authenticate(request.Next<string>());
+            long groupID = request.Next<long>();
+            bool ownPlayersOnly = request.Next<bool>();
+            if (account == null)
+            {
+                return Reply(Status.InvalidAuthToken);
+            }
+            IEnumerable<long> ids;
+            if (groupID == 0)
+            {
+                ids = ownPlayersOnly ? account.playerIDs : PlayersOf(account);
+            }
+            else
+            {
+                if (!groups.TryGetValue(GroupKey(account, groupID), out Group group) || RightsOf(group, account) == GroupRights.None)
+                {
+                    return Reply(Status.InvalidGroupID);
+                }
+                ids = ownPlayersOnly ? group.playerIDs.Where(account.playerIDs.Contains) : group.playerIDs;
+            }
+            List<long> list = ids.Distinct().ToList();
+            Packet reply = Reply(Status.OK).Add(list.Count);
+            foreach (long id in list)
+            {
+                reply.Add(id).Add(players[id].dataTimeStamp);
+            }
+            return reply;
+        }
+
+        // GET_PLAYER_IDS_RESEARCH: auth token, game ID, research code ("" for all codes)
+        //   -> own players only, count, player IDs. The stand-in has no research users, so every
+        //   user gets the players it registered, with the flag set.
+        private Packet GetPlayerIDsResearch(Packet request)
+        {
+            Account account = Authenticate(request.Next<string>());
+            request.Next<long>();
+            string researchCode = request.Next<string>();
+            if (account == null)
+            {
+                return Reply(Status.InvalidAuthToken);
+            }
+            List<long> ids = account.playerIDs.Where(id => researchCode.Length == 0 || string.Equals(players[id].researchCode, researchCode, StringComparison.OrdinalIgnoreCase)).ToList();
+            Packet reply = Reply(Status.OK).Add(true).Add(ids.Count);
+            foreach (long id in ids)
+            {
+                reply.Add(id);
+            }
+            return reply;
+        }
+
+        // UPDATE_PLAYERGROUP: auth token, group ID, group name, count, player IDs. A group that the
+        //   server does not know yet is made, owned by the sender.
+        private Packet UpdatePlayerGroup(Packet request)
+        {
+            Account account = Authenticate(request.Next<string>());
+            long groupID = request.Next<long>();
+            string name = request.Next<string>();
+            int count = request.Next<int>();
+            List<long> playerIDs = new List<long>();
+            for (int i = 0; i < count; i++)
+            {
+                playerIDs.Add(request.Next<long>());
+            }
+            if (account == null)
+            {
+                return Reply(Status.InvalidAuthToken);
+            }
+            if (groupID == 0)
+            {
+                return Reply(Status.InvalidGroupID);
+            }
+            if (string.IsNullOrWhiteSpace(name))
+            {
+                return Reply(Status.InvalidGroupName);
+            }
+            HashSet<long> allowed = PlayersOf(account);
+            if (!playerIDs.All(allowed.Contains))
+            {
+                return Reply(Status.InvalidPlayerID);
+            }
+            string key = GroupKey(account, groupID);
+            if (!groups.TryGetValue(key, out Group group))
+            {
+                group = new Group();
+                group.rights[account] = GroupRights.Owner;
+                groups[key] = group;
+            }
+            else if (!CanModify(group, account))
+            {
+                return Reply(Status.InsufficientRights);
+            }
+            group.name = name;
+            group.playerIDs = playerIDs.Distinct().ToList();
+            return Reply(Status.OK);
+        }
+
+        // SHARE_PLAYERS: auth token, sharer name, target email ("" for a share taken by its code),
+        //   count, player IDs -> auth code
+        private Packet SharePlayers(Packet request)
+        {
+            Account account = Authenticate(request.Next<string>());
+            string sharerName = request.Next<string>();
+            string targetEmail = request.Next<string>().Trim();
+            int count = request.Next<int>();
+            List<long> playerIDs = new List<long>();
+            for (int i = 0; i < count; i++)
+            {
+                playerIDs.Add(request.Next<long>());
+            }
+            if (account == null)
+            {
+                return Reply(Status.InvalidAuthToken);
+            }
+            if (!ShareTargetValid(account, targetEmail))
+            {
+                return Reply(Status.InvalidEmail);
+            }
+            HashSet<long> allowed = PlayersOf(account);
+            if (playerIDs.Count == 0 || !playerIDs.All(allowed.Contains))
+            {
+                return Reply(Status.InvalidPlayerID);
+            }
+            Share share = NewShare(account, sharerName, targetEmail);
+            share.playerIDs.AddRange(playerIDs.Distinct());
+            return Reply(Status.OK).Add(share.code);
+        }
+
+        // SHARE_PLAYERGROUP: auth token, sharer name, target email, count, then group ID and rights
+        //   of each -> auth code. A user gives at most the rights it has.
+        private Packet SharePlayerGroup(Packet request)
+        {
+            Account account = Authenticate(request.Next<string>());
+            string sharerName = request.Next<string>();
+            string targetEmail = request.Next<string>().Trim();
+            int count = request.Next<int>();
+            List<Tuple<long, GroupRights>> given = new List<Tuple<long, GroupRights>>();
+            for (int i = 0; i < count; i++)
+            {
+                given.Add(Tuple.Create(request.Next<long>(), (GroupRights)request.Next<int>()));
+            }
+            if (account == null)
+            {
+                return Reply(Status.InvalidAuthToken);
+            }
+            if (!ShareTargetValid(account, targetEmail))
+            {
+                return Reply(Status.InvalidEmail);
+            }
+            if (given.Count == 0)
+            {
+                return Reply(Status.InvalidGroupID);
+            }
+            List<Tuple<Group, GroupRights>> sharedGroups = new List<Tuple<Group, GroupRights>>();
+            foreach (Tuple<long, GroupRights> entry in given)
+            {
+                if (!groups.TryGetValue(GroupKey(account, entry.Item1), out Group group) || RightsOf(group, account) == GroupRights.None)
+                {
+                    return Reply(Status.InvalidGroupID);
+                }
+                if (entry.Item2 < GroupRights.Owner || entry.Item2 > GroupRights.Play || entry.Item2 < RightsOf(group, account))
+                {
+                    return Reply(Status.InsufficientRights);
+                }
+                sharedGroups.Add(Tuple.Create(group, entry.Item2));
+            }
+            Share share = NewShare(account, sharerName, targetEmail);
+            share.groups.AddRange(sharedGroups);
+            return Reply(Status.OK).Add(share.code);
+        }
+
+        // LIST_PENDING_SHARES: auth token, auth code ("" for all shares sent to the user's email)
+        //   -> a share list (WriteShares)
+        private Packet ListPendingShares(Packet request)
+        {
+            Account account = Authenticate(request.Next<string>());
+            string code = request.Next<string>();
+            if (account == null)
+            {
+                return Reply(Status.InvalidAuthToken);
+            }
+            List<Share> list;
+            if (string.IsNullOrWhiteSpace(code))
+            {
+                list = shares.Where(s => string.Equals(s.targetEmail, account.email, StringComparison.OrdinalIgnoreCase)).ToList();
+            }
+            else
+            {
+                Share share = FindShare(code);
+                if (share == null || !MayTake(share, account))
+                {
+                    return Reply(Status.InvalidAuthCode);
+                }
+                list = new List<Share> { share };
+            }
+            return WriteShares(Reply(Status.OK), list);
+        }
+
+        // LIST_CREATED_SHARES: auth token -> a share list (WriteShares) of the user's own shares
+        //   that nobody has confirmed yet
+        private Packet ListCreatedShares(Packet request)
+        {
+            Account account = Authenticate(request.Next<string>());
+            if (account == null)
+            {
+                return Reply(Status.InvalidAuthToken);
+            }
+            return WriteShares(Reply(Status.OK), shares.Where(s => s.sharer == account).ToList());
+        }
+
+        // CONFIRM_SHARE: auth token, auth code, accept -> accepted. The sharer's confirm removes the
+        //   share; the recipient's accept gives it the players and group rights, a decline drops it.
+        private Packet ConfirmShare(Packet request)
+        {
+            Account account = Authenticate(request.Next<string>());
+            string code = request.Next<string>();
+            bool accept = request.Next<bool>();
+            if (account == null)
+            {
+                return Reply(Status.InvalidAuthToken);
+            }
+            Share share = FindShare(code);
+            if (share == null)
+            {
+                return Reply(Status.InvalidAuthCode);
+            }
+            if (share.sharer == account)
+            {
+                shares.Remove(share);
+                return Reply(Status.OK).Add(false);
+            }
+            if (!MayTake(share, account))
+            {
+                return Reply(Status.InsufficientRights);
+            }
+            shares.Remove(share);
+            if (accept)
+            {
+                foreach (long id in share.playerIDs.Where(id => !account.playerIDs.Contains(id) && !account.sharedPlayerIDs.Contains(id)))
+                {
+                    account.sharedPlayerIDs.Add(id);
+                }
+                foreach (Tuple<Group, GroupRights> entry in share.groups)
+                {
+                    GroupRights current = RightsOf(entry.Item1, account);
+                    if (current == GroupRights.None || entry.Item2 < current)
+                    {
+                        entry.Item1.rights[account] = entry.Item2;
+                    }
+                }
+            }
+            return Reply(Status.OK).Add(accept);
+        }
+
+        /// <summary>
+        /// A share list: count, then per share the sharer name, target email, auth code, group name
+        /// count, group names, player name count, player names.
+        /// </summary>
+        private Packet WriteShares(Packet reply, List<Share> list)
+        {
+            reply.Add(list.Count);
+            foreach (Share share in list)
+            {
+                reply.Add(share.sharerName ?? "").Add(share.targetEmail).Add(share.code);
+                reply.Add(share.groups.Count);
+                foreach (Tuple<Group, GroupRights> entry in share.groups)
+                {
+                    reply.Add(entry.Item1.name);
+                }
+                reply.Add(share.playerIDs.Count);
+                foreach (long id in share.playerIDs)
+                {
+                    reply.Add(players[id].name);
+                }
+            }
+            return reply;
+        }
+
+        /// <summary>
+        /// The players a user may see: those it registered, those shared to it, and those of the
+        /// groups it has rights to.
+        /// </summary>
+        private HashSet<long> PlayersOf(Account account)
+        {
+            HashSet<long> ids = new HashSet<long>(account.playerIDs.Concat(account.sharedPlayerIDs));
+            foreach (Group group in groups.Values.Where(g => RightsOf(g, account) != GroupRights.None))
+            {
+                ids.UnionWith(group.playerIDs);
+            }
+            return ids;
+        }
+
+        /// <summary>
+        /// The reserved group IDs -1 and -2 are each user's own default and archived groups; other
+        /// IDs name one group for all users.
+        /// </summary>
+        private static string GroupKey(Account account, long groupID)
+        {
+            return groupID < 0 ? account.userID + "/" + groupID : groupID.ToString();
+        }
+
+        private static GroupRights RightsOf(Group group, Account account)
+        {
+            return group.rights.TryGetValue(account, out GroupRights rights) ? rights : GroupRights.None;
+        }
+
+        private static bool CanModify(Group group, Account account)
+        {
+            GroupRights rights = RightsOf(group, account);
+            return rights == GroupRights.Owner || rights == GroupRights.Modify;
+        }
+
+        /// <summary>A share goes to another user's address, or to nobody (taken by its code).</summary>
+        private static bool ShareTargetValid(Account account, string targetEmail)
+        {
+            return targetEmail.Length == 0 || IsEmail(targetEmail) && !string.Equals(targetEmail, account.email, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>A share made for an address is taken by that user only; one made for a code, by anyone but its sharer.</summary>
+        private static bool MayTake(Share share, Account account)
+        {
+            return share.sharer != account && (share.targetEmail.Length == 0 || string.Equals(share.targetEmail, account.email, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private Share NewShare(Account account, string sharerName, string targetEmail)
+        {
+            Share share = new Share { sharer = account, sharerName = sharerName, targetEmail = targetEmail };
+            do
+            {
+                share.code = NewShareCode();
+            }
+            while (FindShare(share.code) != null);
+            shares.Add(share);
+            return share;
+        }
+
+        /// <summary>The share of a code, read as the game's code field takes it: spaces, hyphens and case do not count.</summary>
+        private Share FindShare(string code)
+        {
+            string wanted = NormalizeShareCode(code);
+            return shares.FirstOrDefault(s => NormalizeShareCode(s.code) == wanted);
+        }
+
+        private static string NormalizeShareCode(string code)
+        {
+            return (code ?? "").Trim().Replace("-", "").ToUpperInvariant();
+        }
+
+        /// <summary>Three groups of four letters and digits, e.g. "K7QM-2XPA-9DRT".</summary>
+        private static string NewShareCode()
+        {
+            const string chars = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
+            StringBuilder code = new StringBuilder();
+            for (int i = 0; i < 12; i++)
+            {
+                if (i > 0 && i % 4 == 0)
+                {
+                    code.Append('-');
+                }
+                code.Append(chars[RandomNumberGenerator.GetInt32(chars.Length)]);
+            }
+            return code.ToString();
         }
 
         // SEND_LOGS_V2: player token, player ID, count, then name and content of each file
@@ -572,7 +962,7 @@ namespace GameServerStandIn
             {
                 return Status.ExpiredPlayerToken;
             }
-            if (!token.account.playerIDs.Contains(playerID))
+            if (!PlayersOf(token.account).Contains(playerID))
             {
                 return Status.InvalidPlayerID;
             }
@@ -691,6 +1081,33 @@ namespace GameServerStandIn
             public byte[] passwordHash;
             public int failedLogins;
             public List<long> playerIDs = new List<long>();
+            /// <summary>Players of other users, from the player shares this user accepted.</summary>
+            public List<long> sharedPlayerIDs = new List<long>();
+        }
+
+        private class StoredPlayer
+        {
+            public string name;
+            public string researchCode;
+            /// <summary>When the server's data of the player last changed: its registration.</summary>
+            public DateTime dataTimeStamp;
+        }
+
+        private class Group
+        {
+            public string name;
+            public List<long> playerIDs = new List<long>();
+            public Dictionary<Account, GroupRights> rights = new Dictionary<Account, GroupRights>();
+        }
+
+        private class Share
+        {
+            public string code;
+            public Account sharer;
+            public string sharerName;
+            public string targetEmail;
+            public List<long> playerIDs = new List<long>();
+            public List<Tuple<Group, GroupRights>> groups = new List<Tuple<Group, GroupRights>>();
         }
 
         private class Login

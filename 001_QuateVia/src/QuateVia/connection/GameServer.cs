@@ -429,6 +429,208 @@ namespace QuateVia.connection {
         }
 
         /// <summary>
+        /// Sends a player group's name and players: [auth token, group ID, group name, player
+        /// count, player IDs]. The callback runs on the main thread.
+        /// </summary>
+        public void UpdatePlayerGroup(PlayerGroup group, UpdatePlayerGroupCallback callback) {
+            User user = UserHandler.Instance.CurrentUser;
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.UPDATE_PLAYERGROUP);
+            packet.AddParameter(user.AuthToken);
+            packet.AddParameter(group.groupID);
+            packet.AddParameter(group.groupName);
+            packet.AddParameter(group.playerIDs.Count);
+            foreach (long playerID in group.playerIDs) {
+                packet.AddParameter(playerID);
+            }
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                GraphoStatusCode result = response == null || serverResult == default(GraphoStatusCode) ? GraphoStatusCode.NoConnection : serverResult;
+                Loom.QueueOnMainThread(() => callback(result, group));
+            }, 20f, 1, true);
+        }
+
+        /// <summary>
+        /// Fetches the IDs of the players of a group, or of all the user's players when the group
+        /// is null (group ID 0), with only the players that the user registered or also those
+        /// shared to the user: [auth token, group ID, own players only] is answered with [count,
+        /// then per player its ID and server data time stamp]. The callback runs on the main
+        /// thread.
+        /// </summary>
+        public void GetPlayersOfGroup(PlayerGroup group, bool ownPlayersOnly, GetPlayersOfGroupCallback callback) {
+            User user = UserHandler.Instance.CurrentUser;
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.GET_PLAYERS_OF_GROUP);
+            packet.AddParameter(user.AuthToken);
+            packet.AddParameter(group != null ? group.groupID : 0L);
+            packet.AddParameter(ownPlayersOnly);
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                GraphoStatusCode result = response == null || serverResult == default(GraphoStatusCode) ? GraphoStatusCode.NoConnection : serverResult;
+                if (result != GraphoStatusCode.OK) {
+                    Loom.QueueOnMainThread(() => callback(result, null, null));
+                    return;
+                }
+                int count = response.GetNextParameter<int>();
+                var playerIDs = new List<long>(count);
+                var serverTimeStamps = new List<DateTime>(count);
+                for (int i = 0; i < count; i++) {
+                    playerIDs.Add(response.GetNextParameter<long>());
+                    serverTimeStamps.Add(response.GetNextParameter<DateTime>());
+                }
+                Loom.QueueOnMainThread(() => callback(GraphoStatusCode.OK, playerIDs, serverTimeStamps));
+            }, 30f, 1, false);
+        }
+
+        /// <summary>
+        /// Fetches the IDs of the research players of this game, those of one research code or of
+        /// all codes when it is null: [auth token, game ID, research code] is answered with [own
+        /// players only, count, player IDs]. A user without research rights gets only the players
+        /// that the user registered, and the flag says so. The callback runs on the main thread.
+        /// </summary>
+        public void getPlayerIDsResearch(PlayerIDsResearchCallback callback, string researchCode) {
+            User user = UserHandler.Instance.CurrentUser;
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.GET_PLAYER_IDS_RESEARCH);
+            packet.AddParameter(user.AuthToken);
+            packet.AddParameter((long)config.gameID);
+            packet.AddParameter(researchCode);
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                GraphoStatusCode result = response == null || serverResult == default(GraphoStatusCode) ? GraphoStatusCode.NoConnection : serverResult;
+                if (result != GraphoStatusCode.OK) {
+                    Loom.QueueOnMainThread(() => callback(result, null, false));
+                    return;
+                }
+                bool ownPlayersOnly = response.GetNextParameter<bool>();
+                int count = response.GetNextParameter<int>();
+                var playerIDs = new List<long>(count);
+                for (int i = 0; i < count; i++) {
+                    playerIDs.Add(response.GetNextParameter<long>());
+                }
+                Loom.QueueOnMainThread(() => callback(GraphoStatusCode.OK, playerIDs, ownPlayersOnly));
+            }, 60f, 1, false);
+        }
+
+        /// <summary>
+        /// Shares players with another user: [auth token, sharer name, target email, player
+        /// count, player IDs] is answered with [auth code]. An empty email makes a share that is
+        /// taken by its code alone. The callback runs on the main thread.
+        /// </summary>
+        public void SharePlayers(User user, string sharerName, List<long> playerIDs, string targetEmail, ShareCallback callback) {
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.SHARE_PLAYERS);
+            packet.AddParameter(user.AuthToken);
+            packet.AddParameter(sharerName);
+            packet.AddParameter(targetEmail);
+            packet.AddParameter(playerIDs.Count);
+            foreach (long playerID in playerIDs) {
+                packet.AddParameter(playerID);
+            }
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                ShareAnswered(response, serverResult, callback);
+            }, 20f, 0, true);
+        }
+
+        /// <summary>
+        /// Shares player groups with another user, each with the rights given at the same index:
+        /// [auth token, sharer name, target email, group count, then per group its ID and
+        /// rights] is answered with [auth code]. The callback runs on the main thread.
+        /// </summary>
+        public void SharePlayerGroup(User user, string sharerName, List<long> groupIDs, List<GroupRightsType> rights, string targetEmail, ShareCallback callback) {
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.SHARE_PLAYERGROUP);
+            packet.AddParameter(user.AuthToken);
+            packet.AddParameter(sharerName);
+            packet.AddParameter(targetEmail);
+            packet.AddParameter(groupIDs.Count);
+            for (int i = 0; i < groupIDs.Count; i++) {
+                packet.AddParameter(groupIDs[i]);
+                packet.AddParameter((int)rights[i]);
+            }
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                ShareAnswered(response, serverResult, callback);
+            }, 20f, 0, true);
+        }
+
+        private static void ShareAnswered(GraphoResponsePacket response, GraphoStatusCode serverResult, ShareCallback callback) {
+            GraphoStatusCode result = response == null || serverResult == default(GraphoStatusCode) ? GraphoStatusCode.NoConnection : serverResult;
+            string authCode = result == GraphoStatusCode.OK ? response.GetNextParameter<string>() : null;
+            Loom.QueueOnMainThread(() => callback(result, authCode));
+        }
+
+        /// <summary>
+        /// Lists the shares waiting for the user: those sent to the user's email when the code is
+        /// null or empty, else the share of that code: [auth token, auth code] is answered with a
+        /// share list (see ReadShares). The callback runs on the main thread.
+        /// </summary>
+        public void ListPendingShares(User user, string authCode, ListSharesCallback callback) {
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.LIST_PENDING_SHARES);
+            packet.AddParameter(user.AuthToken);
+            packet.AddParameter(authCode);
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                ReadShares(response, serverResult, callback);
+            }, 30f, 1, false);
+        }
+
+        /// <summary>
+        /// Lists the shares that the user has made and nobody has confirmed yet: [auth token] is
+        /// answered with a share list (see ReadShares). The callback runs on the main thread.
+        /// </summary>
+        public void ListCreatedShares(User user, ListSharesCallback callback) {
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.LIST_CREATED_SHARES);
+            packet.AddParameter(user.AuthToken);
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                ReadShares(response, serverResult, callback);
+            }, 30f, 1, false);
+        }
+
+        /// <summary>
+        /// A share list is [count, then per share the sharer name, target email, auth code, group
+        /// name count, group names, player name count, player names]. A share's list of names is
+        /// left null when it has none.
+        /// </summary>
+        private static void ReadShares(GraphoResponsePacket response, GraphoStatusCode serverResult, ListSharesCallback callback) {
+            GraphoStatusCode result = response == null || serverResult == default(GraphoStatusCode) ? GraphoStatusCode.NoConnection : serverResult;
+            if (result != GraphoStatusCode.OK) {
+                Loom.QueueOnMainThread(() => callback(result, null));
+                return;
+            }
+            int count = response.GetNextParameter<int>();
+            var shares = new List<PendingShare>(count);
+            for (int i = 0; i < count; i++) {
+                PendingShare share = new PendingShare();
+                share.sharerName = response.GetNextParameter<string>();
+                share.targetEmail = response.GetNextParameter<string>();
+                share.authCode = response.GetNextParameter<string>();
+                share.groupNames = ReadNames(response);
+                share.playerNames = ReadNames(response);
+                shares.Add(share);
+            }
+            Loom.QueueOnMainThread(() => callback(GraphoStatusCode.OK, shares));
+        }
+
+        private static List<string> ReadNames(GraphoResponsePacket response) {
+            int count = response.GetNextParameter<int>();
+            if (count <= 0) {
+                return null;
+            }
+            var names = new List<string>(count);
+            for (int i = 0; i < count; i++) {
+                names.Add(response.GetNextParameter<string>());
+            }
+            return names;
+        }
+
+        /// <summary>
+        /// Accepts or declines a share, or removes it when the user made it: [auth token, auth
+        /// code, accept] is answered with [accepted]. The callback runs on the main thread.
+        /// </summary>
+        public void ConfirmShare(User user, string authCode, bool accept, ConfirmShareCallback callback) {
+            GraphoRequestPacket packet = new GraphoRequestPacket(GraphoServerCommands.CONFIRM_SHARE);
+            packet.AddParameter(user.AuthToken);
+            packet.AddParameter(authCode);
+            packet.AddParameter(accept);
+            Send(user, packet, (GraphoResponsePacket response, GraphoStatusCode serverResult) => {
+                GraphoStatusCode result = response == null || serverResult == default(GraphoStatusCode) ? GraphoStatusCode.NoConnection : serverResult;
+                bool accepted = result == GraphoStatusCode.OK && response.GetNextParameter<bool>();
+                Loom.QueueOnMainThread(() => callback(result, accepted));
+            }, 20f, 0, true);
+        }
+
+        /// <summary>
         /// Only clears the static instance, so hasInstance and ConnectionAvailable turn false.
         /// </summary>
         public override void ShutDown() {
@@ -450,5 +652,17 @@ namespace QuateVia.connection {
         public delegate void UpdatePlayerProfilesCallback(GraphoStatusCode result, List<Player> updatedPlayers);
 
         public delegate void UserSettingsCallback(GraphoStatusCode result, byte[] data);
+
+        public delegate void UpdatePlayerGroupCallback(GraphoStatusCode result, PlayerGroup group);
+
+        public delegate void GetPlayersOfGroupCallback(GraphoStatusCode result, List<long> playerIDs, List<DateTime> serverTimeStamps);
+
+        public delegate void PlayerIDsResearchCallback(GraphoStatusCode result, List<long> playerIDs, bool fetchedUserOwnPlayersOnly);
+
+        public delegate void ShareCallback(GraphoStatusCode result, string authCode);
+
+        public delegate void ListSharesCallback(GraphoStatusCode result, List<PendingShare> shares);
+
+        public delegate void ConfirmShareCallback(GraphoStatusCode result, bool accepted);
     }
 }

@@ -160,7 +160,7 @@ namespace QuateVia.connection {
         /// Queues a call to run on the worker after the calls queued before it. Sends made inside
         /// the call run at once on the worker, so they keep the call's order.
         /// </summary>
-        public void QueueNetworkCall(Action call, double maxWaitSeconds) {
+        public void QueueNetworkCall(Action call, double maxWaitSeconds = 10d) {
             if (ForceSingleThreaded || IsWorkerThread) {
                 RunCall(call);
                 return;

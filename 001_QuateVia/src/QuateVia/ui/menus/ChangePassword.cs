@@ -59,7 +59,7 @@ namespace QuateVia.ui.menus
             Debug.Log(System.Threading.Thread.CurrentThread.Name + " server returned " + DateTime.Now.UnixTimeStampMilliSeconds());
             ProgressDialogUI.CloseProgressDialog();
 
-            if (result == ChangePasswordResult.success)
+            if (result == ChangePasswordResult.succeeded)
             {
                 MenuManager.Instance.ShowMessageDialog(null, Language.Get("changePasswordSucceeded", "Servers"), () => BackToPreviousMenu());
             }

@@ -1,4 +1,4 @@
-using QuateVia.connection.AuthServer;
+using static QuateVia.connection.AuthServer;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
