@@ -19,12 +19,12 @@ public class CloudSystem2 : MonoBehaviour {
 			CloudSystem.WindDirection dir = windDirection;
 			if( dir == CloudSystem.WindDirection.Random ){
 				// Random is resolved once here, so all clouds drift the same way.
-				dir = RandRange.RandBool() ? CloudSystem.WindDirection.WindRight : CloudSystem.WindDirection.WindLeft;
+				dir = RandRange.RandBool() ? CloudSystem.WindDirection.Right : CloudSystem.WindDirection.Left;
 			}
 			for( int i = 0; i < numberOfClouds; i++){
 				var go = Instantiate(cloudPrefab) as GameObject;
 				go.transform.parent = transform;
-				Cloud2 cloud = go.GetComponent<Cloud2>();
+				PerspectiveCameraCloud cloud = go.GetComponent<PerspectiveCameraCloud>();
 				cloud.MinCloudY = cloudLevelMin;
 				cloud.MaxCloudY = cloudLevelMax;
 				// Sprites are reused in turn: 7 clouds and 3 sprites give 0,1,2,0,1,2,0.

@@ -117,7 +117,7 @@ public class LevelSummaryCorrectAndWrong : LevelSummaryBase
         // Potions stay hidden when the level cannot give progress or its progress type is None;
         // Update repeats the same test before activating them.
         if (ProgressFeedback.CanGetProgress(currentLevel) == false ||
-            (currentLevel != null && currentLevel.moduleSettings.progressType == GameLevel.ModuleSettings.ProgressType.None))
+            (currentLevel != null && currentLevel.moduleSettings.progressType == LevelSettings.ModuleSettings.ProgressType.None))
         {
             potion1.SetActive(false);
             potion2.SetActive(false);
@@ -228,7 +228,7 @@ public class LevelSummaryCorrectAndWrong : LevelSummaryBase
 			}
 		}
 		// This reads CurrentPlayer without a null check, unlike the lookups above.
-		if (PlayerHandler.CurrentPlayer.progress.GetLetterCase() == ItemCase.EverythingIsUppercase) {
+		if (PlayerHandler.CurrentPlayer.progress.GetLetterCase() == ItemCase.UpperCase) {
 			passedText.text = passedText.text.ToUpperInvariant();
 		}
 		coinsText.text = "0";
@@ -473,7 +473,7 @@ public class LevelSummaryCorrectAndWrong : LevelSummaryBase
 					correctSlider.value = correctCount;
 				}
 
-                if (ProgressFeedback.CanGetProgress(currentLevel) && (currentLevel == null || currentLevel.moduleSettings.progressType != GameLevel.ModuleSettings.ProgressType.None))
+                if (ProgressFeedback.CanGetProgress(currentLevel) && (currentLevel == null || currentLevel.moduleSettings.progressType != LevelSettings.ModuleSettings.ProgressType.None))
                 {
                     // The potions unlock at 60% and 80% of the total answers, and each one is
                     // granted only once.
@@ -556,7 +556,7 @@ public class LevelSummaryCorrectAndWrong : LevelSummaryBase
         }
         else
         {
-            ProgressFeedbackModule.AddProgress(GameLevel.ModuleSettings.ProgressType.None);
+            ProgressFeedbackModule.AddProgress(LevelSettings.ModuleSettings.ProgressType.None);
         }
     }
 

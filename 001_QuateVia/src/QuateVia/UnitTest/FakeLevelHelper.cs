@@ -23,7 +23,7 @@ namespace QuateVia.UnitTest
 		public Trial CreateFakeTrial()
 		{
 			Trial trial = new Trial();
-			trial.ItemCase = ItemCase.Reading;
+			trial.ItemCase = ItemCase.LowerCase;
 			trial.contentType = ContentType.Words;
 			string itemName = GetRandomItemName();
 			TrialItem ti = new TrialItem(itemName, itemName, null);

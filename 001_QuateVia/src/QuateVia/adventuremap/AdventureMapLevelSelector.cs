@@ -646,7 +646,7 @@ namespace QuateVia.adventuremap
 			);
 		}
 
-		public void GotoPreviousMap(Vector3 zoomTarget)
+		public void GotoPreviousMap(Vector3 zoomTarget, AudioClip sound = null)
 		{
 			if (IsZoomInProgress()) {
 				return;
@@ -655,6 +655,11 @@ namespace QuateVia.adventuremap
 			bool success = AdventureState.Instance.TravelMapHistory(-1);
 			if (success)
 			{
+				if (sound != null)
+				{
+					SoundEngine.Instance.Play(sound);
+				}
+
 				MapSceneIsChanging = true;
 				ZoomAndInvoke ( 
 					zoomTarget: zoomTarget, 
@@ -666,6 +671,34 @@ namespace QuateVia.adventuremap
 					allowCancel: false
 				);
 			}
+		}
+
+		/// <summary>
+		/// Travels to the given map scene as a new entry in the map history, like GotoNextMap does
+		/// with the next scene in the list.
+		/// </summary>
+		public void GotoMap(string mapName, Vector3 zoomTarget, AudioClip sound)
+		{
+			if(IsZoomInProgress())
+				return;
+
+			AdventureState.Instance.AddMapToHistory(mapName);
+
+			if (sound != null)
+			{
+				SoundEngine.Instance.Play(sound);
+			}
+
+			MapSceneIsChanging = true;
+			ZoomAndInvoke ( 
+				zoomTarget: zoomTarget, 
+				callback: delegate 
+				{
+					Save();
+					ChangeMapScene(mapName);
+				},
+				allowCancel: false
+			);
 		}
 
 		public void Save()

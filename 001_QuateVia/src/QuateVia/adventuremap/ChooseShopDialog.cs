@@ -26,7 +26,7 @@ namespace QuateVia.adventuremap
 			string inventoryName = button.shopInventoryPrefab.name;
 			global::ShopInventory.AdvanceShopProgress(inventoryName);
 			AdventureMapLevelSelector.Instance.SaveAndChangeScene(
-				global::SceneName.ShopScene, returnToMap: false, saveScore: true, returnPosition: AvatarNavigator.Instance.transform.position);
+				global::SceneName.ShopScene, allowCancel: false, zoomTransition: true, zoomTarget: AvatarNavigator.Instance.transform.position);
 		}
 		gameObject.SetActive(false);
 	}

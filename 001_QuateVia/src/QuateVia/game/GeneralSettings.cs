@@ -82,5 +82,11 @@ namespace QuateVia.game
         /// How many seconds can a kid score for coins in one level (for example in defaultgame)
         /// </summary>
         public float limitExtraActivitySecondsPerLevel;
+
+        /// <summary>
+        /// If set, extra activities are blocked as soon as the time earned from levels runs out;
+        /// otherwise only when too much of the play time is spent outside levels.
+        /// </summary>
+        public bool strictLimitExtraActivities;
     }
 }

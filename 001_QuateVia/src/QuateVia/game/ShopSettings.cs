@@ -13,7 +13,8 @@ namespace QuateVia.game
 		public enum ShopPriceType
 		{
 			Fixed = 0,
-			Adaptive = 1
+			Adaptive = 1,
+			WordsRead = 2
 		}
 
 		public enum ShopSystemType

@@ -137,6 +137,9 @@ namespace QuateVia.levels
         public LevelSettings.AdaptationSettings    adaptationSettings    { get { return settings.adaptationSettings; } }
         public LevelSettings.ModuleSettings        moduleSettings { get { return settings.moduleSettings; } }
 
+		// Support levels are played only after a regular level has failed too many times.
+		public bool IsSupportLevel { get { return settings != null && settings.isSupportLevel; } }
+
 		public override string ToString()
 		{
 			return FullName;
@@ -243,6 +246,22 @@ namespace QuateVia.levels
 		    return spriteList.ToArray();
 		}
 
+		/// <summary>
+		/// One icon for a level button: the demo icon for a demo level, otherwise the level's own
+		/// icon, or missingIcon when the level has no settings or its icon can't be found.
+		/// </summary>
+		public Sprite GetLevelPicture(LevelIconCollection iconCollection, Sprite missingIcon, Sprite demoIcon)
+		{
+			if (settings == null)
+				return missingIcon;
+
+			if (analysisSettings.levelIntention == LevelIntention.DEMO)
+				return demoIcon;
+
+			Sprite sprite = GetLevelPicture(iconCollection)[0];
+			return sprite != null ? sprite : missingIcon;
+		}
+
         /// <summary>
         /// Calls to this method are compiled out unless UNITY_EDITOR or
         /// INTEGRATION_TESTS_STANDALONE is defined where it is called.
@@ -320,5 +339,11 @@ namespace QuateVia.levels
                 copy.settings = settings.DeepCopy();
             return copy;
         }
+
+		public static class AnswerParts
+		{
+			// Joins the alternative answers of one trial, e.g. the words formed: "ina|kana|yam|ap".
+			public const string AlternativeAnswersSeparator = "|";
+		}
 	}
 }

@@ -1094,6 +1094,11 @@ namespace QuateVia.levels
 
 		public delegate bool LevelCheckDelegate(GameLevel level);
 
+		public bool HasLevelsWithIntention(LevelIntention intention)
+		{
+			return GetFirstApplicableLevel(level => level.settings != null && level.analysisSettings.levelIntention == intention) != null;
+		}
+
 		/// <summary>
 		/// Appends without clearing the given list, in stream then level order.
 		/// </summary>

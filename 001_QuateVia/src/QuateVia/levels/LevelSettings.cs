@@ -22,6 +22,7 @@ namespace QuateVia.levels
         public string description;
         public string background;
         public bool inactive = false;
+        public bool isSupportLevel = false;
         public string theme;
         public string trainingLevels;
         public string levelIcon;
@@ -90,6 +91,15 @@ namespace QuateVia.levels
             public int maxItemsOnScreen = 21;
             public int progressType = -1;
             public bool showSpeedFeedback;
+
+            /// <summary>
+            /// Values of progressType besides the progress types 0 (letters), 1 (syllables) and 2
+            /// (words).
+            /// </summary>
+            public static class ProgressType
+            {
+                public const int None = -1;
+            }
 
             Dictionary<System.Enum, object> moduleParams;
 

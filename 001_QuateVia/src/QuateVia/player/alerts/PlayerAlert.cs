@@ -285,6 +285,15 @@ namespace QuateVia.player.alerts
 
         public PlayerAlertLevel AlertLevel { get; set; }
 
+        /// <summary>
+        /// Alert levels that feedback compares against: an alert above Beginner is more than the
+        /// default level that a new alert gets.
+        /// </summary>
+        public static class AlertThreshold
+        {
+            public const PlayerAlertLevel Beginner = PlayerAlertLevel.MediumAlert;
+        }
+
         public DateTime Timestamp { get; set; }
 
         public virtual bool IsCustomAlert { get { return false; } }

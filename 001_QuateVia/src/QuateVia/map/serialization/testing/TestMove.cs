@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace QuateVia.map.serialization.testing {
 	[DisallowMultipleComponent]
-	public class TestMove : SaveableScript {
+	public class TestMove : IslandsSaveableScript {
 		float timer;
 		void Update() {
 			timer += Time.deltaTime;
