@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Copies of a vector with some of its components replaced.
+/// Vector3 calls in the form that the games use: position.WithX(x) gives a copy with one
+/// component replaced.
 /// </summary>
 public static class Vector3Extensions
 {

@@ -397,7 +397,7 @@ namespace QuateVia.adventuremap
 			if (GameSettings.shopSettings.shopSystem == ShopSettings.ShopSystemType.AppearingShopkeeper)
 			{
 				ShopScreen.shopInventory = singleShopInventory;
-				SaveAndChangeScene(SceneName.SCENE_GAME_SHOP, allowCancel: false, zoomTransition: true, zoomTarget : AvatarNavigator.Instance.transform.position);
+				SaveAndChangeScene(SceneName.ShopScreen, allowCancel: false, zoomTransition: true, zoomTarget : AvatarNavigator.Instance.transform.position);
 			}
 			else
 			{
@@ -646,7 +646,7 @@ namespace QuateVia.adventuremap
 			);
 		}
 
-		public void GotoPreviousMap(Vector3 zoomTarget)
+		public void GotoPreviousMap(Vector3 zoomTarget, AudioClip sound = null)
 		{
 			if (IsZoomInProgress()) {
 				return;
@@ -655,6 +655,11 @@ namespace QuateVia.adventuremap
 			bool success = AdventureState.Instance.TravelMapHistory(-1);
 			if (success)
 			{
+				if (sound != null)
+				{
+					SoundEngine.Instance.Play(sound);
+				}
+
 				MapSceneIsChanging = true;
 				ZoomAndInvoke ( 
 					zoomTarget: zoomTarget, 
@@ -666,6 +671,34 @@ namespace QuateVia.adventuremap
 					allowCancel: false
 				);
 			}
+		}
+
+		/// <summary>
+		/// Travels to the given map scene as a new entry in the map history, like GotoNextMap does
+		/// with the next scene in the list.
+		/// </summary>
+		public void GotoMap(string mapName, Vector3 zoomTarget, AudioClip sound)
+		{
+			if(IsZoomInProgress())
+				return;
+
+			AdventureState.Instance.AddMapToHistory(mapName);
+
+			if (sound != null)
+			{
+				SoundEngine.Instance.Play(sound);
+			}
+
+			MapSceneIsChanging = true;
+			ZoomAndInvoke ( 
+				zoomTarget: zoomTarget, 
+				callback: delegate 
+				{
+					Save();
+					ChangeMapScene(mapName);
+				},
+				allowCancel: false
+			);
 		}
 
 		public void Save()
@@ -723,7 +756,7 @@ namespace QuateVia.adventuremap
 		{
 			AdventureState.Instance.DeleteState();
 
-			Game.Instance.ActivateModule(SceneName.SCENE_ADVENTURE_MAP_MODULE);
+			Game.Instance.ActivateModule(SceneName.AdventureMapLevelSelector);
 		}
 
 		private string ChooseNextMap()
