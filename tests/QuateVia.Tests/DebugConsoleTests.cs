@@ -2,7 +2,6 @@
 // (DebugCommands). They come in, by defining DEBUG_CONSOLE_GAME_CLASSES, when Ekapeli (the start
 // issue) and with it DebugCommands, ConsoleCommands and DebugConsole are in the game's build. The
 // console is the prefab QuateVia/Resources/Prefabs/DebugConsole.
-#if DEBUG_CONSOLE_GAME_CLASSES
 using System;
 using System.IO;
 using QuateVia.debug;
@@ -103,4 +102,3 @@ namespace QuateVia.Tests
         }
     }
 }
-#endif

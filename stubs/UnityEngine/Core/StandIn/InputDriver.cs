@@ -10,7 +10,8 @@
 //   InputDriver.SetAxis(name, value)  (GetAxis; "Horizontal"/"Vertical" also follow the arrow keys)
 //   InputDriver.PressButton(name) / ReleaseButton(name) / TapButton(name)  (GetButtonDown: a virtual
 //       button; "Submit" also follows Return, "Cancel" Escape, "Fire1" the left mouse button)
-//   InputDriver.TypeText(text)  (Input.inputString for the next frame)
+//   InputDriver.TypeText(text)  (Input.inputString for the next frame; as in Unity, a key going down
+//       adds to it too: Return and KeypadEnter "\n", Backspace "\b")
 //   InputDriver.DeviceOrientation
 //   InputDriver.Reset()
 using System;
@@ -186,6 +187,7 @@ namespace UnityEngine.StandIn
                             if (s_Held.Add(e.Key))
                             {
                                 s_Down.Add(e.Key);
+                                s_InputString += KeyText(e.Key);
                             }
                             break;
                         case EventKind.KeyUp:
@@ -214,6 +216,21 @@ namespace UnityEngine.StandIn
                 s_Pending.Clear();
                 s_Pending.AddRange(s_NextFrame);
                 s_NextFrame.Clear();
+            }
+        }
+
+        /// <summary>What a key going down adds to Input.inputString besides typed text.</summary>
+        private static string KeyText(KeyCode key)
+        {
+            switch (key)
+            {
+                case KeyCode.Return:
+                case KeyCode.KeypadEnter:
+                    return "\n";
+                case KeyCode.Backspace:
+                    return "\b";
+                default:
+                    return string.Empty;
             }
         }
 
