@@ -84,6 +84,50 @@ namespace QuateVia.Tests
             Assert.EndsWith("\n" + answer, console.text.text);
         }
 
+        /// <summary>A module that counts the module cheats it is given.</summary>
+        private class CheatCountingModule : GameModule
+        {
+            public int cheats;
+
+            public override bool ExitModule()
+            {
+                return true;
+            }
+
+            public override void ProcessModuleCheat()
+            {
+                cheats++;
+            }
+        }
+
+        [Fact]
+        public void TheCheatButtonsWorkOnlyWhileCheatsAreOnAndTheToggleShowsThem()
+        {
+            StartGame();
+            GameObject cheatButtons = new GameObject("CheatButtonsPanel");
+            GameObject host = new GameObject("Cheats");
+            host.AddComponent<AudioSource>();
+            CheatScript cheats = host.AddComponent<CheatScript>();
+            cheats.buttons = cheatButtons;
+            CheatCountingModule module = new GameObject("Module").AddComponent<CheatCountingModule>();
+            Engine.Step();
+            Assert.False(cheatButtons.activeSelf);
+
+            cheats.ModuleCheatButton();
+            Assert.Equal(0, module.cheats);
+
+            cheats.ToggleCheats();
+            cheats.ModuleCheatButton();
+            Assert.True(Ekapeli.CheatsEnabled);
+            Assert.True(cheatButtons.activeSelf);
+            Assert.Equal(1, module.cheats);
+
+            cheats.ToggleCheats();
+            cheats.ModuleCheatButton();
+            Assert.False(cheatButtons.activeSelf);
+            Assert.Equal(1, module.cheats);
+        }
+
         [Fact]
         public void TheCtrlKeyCommandsWorkOnlyWhileCheatsAreOn()
         {

@@ -9,6 +9,7 @@ using QuateVia.ui.menus;
 using QuateVia.ZalnenorTools.Localization;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -78,6 +79,42 @@ namespace QuateVia.Tests
             Assert.True(message.activeSelf);
             message.GetComponent<MessageDialogUI>().CloseDialog();
             Assert.Equal((1, 1), (messageClosed, errorClosed));
+            Assert.False(MenuManager.Instance.InMenus());
+        }
+
+        /// <summary>Types an answer into the parental gate's field and presses Return.</summary>
+        private static void AnswerGate(ParentalGate gate, int answer)
+        {
+            InputDriver.TypeText(answer.ToString());
+            Engine.Step();
+            InputDriver.TapKey(KeyCode.Return);
+            Engine.Step(2);
+        }
+
+        [Fact]
+        public void TheParentalGateLetsThroughOnlyTheNextNumberOfItsQuestion()
+        {
+            StartEngine();
+            GameSettings.LoadSettings(GameID.Ekapeli_Alku);
+            GameSettings.uiSettings.askForParentalGate = true;
+            int passed = 0;
+            ParentalGateButton button = new GameObject("ParentsButton").AddComponent<ParentalGateButton>();
+            button.gatePassed = new UnityEvent();
+            button.gatePassed.AddListener(() => passed++);
+
+            button.Clicked();
+            ParentalGate gate = MenuManager.Instance.GetTopmostMenu().GetComponent<ParentalGate>();
+            string[] numbers = gate.question.text.Split('-');
+            Assert.Equal(4, numbers.Length);
+            int last = int.Parse(numbers[2]);
+            AnswerGate(gate, last);
+            Assert.Equal(0, passed);
+            Assert.False(MenuManager.Instance.InMenus());
+
+            button.Clicked();
+            last = int.Parse(gate.question.text.Split('-')[2]);
+            AnswerGate(gate, last + 2);
+            Assert.Equal(1, passed);
             Assert.False(MenuManager.Instance.InMenus());
         }
 
