@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using Localization;
 using QuateVia.game;
+using QuateVia.levels;
 using QuateVia.ui.menus;
 using QuateVia.ZalnenorTools.Localization;
 using TMPro;
@@ -115,6 +116,35 @@ namespace QuateVia.Tests
             last = int.Parse(gate.question.text.Split('-')[2]);
             AnswerGate(gate, last + 2);
             Assert.Equal(1, passed);
+            Assert.False(MenuManager.Instance.InMenus());
+        }
+
+        [Fact]
+        public void TheLevelPickerGivesTheTickedLevelAndItsFilterListsOnlyAssessmentLevels()
+        {
+            StartEngine();
+            GameSettings.LoadSettings(GameID.Ekapeli_Alku);
+            GameLevels levels = new GameLevels();
+            levels.Load("#Letters:1\ntemplate: BubbleGame\ncontent:\na\n\n#Letters:2\ntemplate: BubbleGame\nanalysisSettings.levelIntention: ASSESSMENT_LEVEL\ncontent:\ns\n", "test");
+            GameLevels.SetInstance(levels);
+            GameLevel chosen = null;
+
+            MenuManager.Instance.SwitchMenu("LevelPickerMenu", menu => menu.GetComponent<LevelPickerMenu>().OnLevelSelected = level => chosen = level);
+            Engine.Step();
+            GameObject picker = MenuManager.Instance.GetTopmostMenu();
+            Transform levelButtons = picker.transform.Find("Levels");
+            Button apply = picker.transform.Find("Apply").GetComponent<Button>();
+            Assert.True(levelButtons.GetChild(2).gameObject.activeSelf);
+            Assert.False(apply.interactable);
+
+            picker.transform.Find("Filter").GetComponent<TMP_Dropdown>().value = 1;
+            Assert.True(levelButtons.GetChild(1).gameObject.activeSelf);
+            Assert.False(levelButtons.GetChild(2).gameObject.activeSelf);
+            levelButtons.GetChild(1).GetComponent<Toggle>().isOn = true;
+            Assert.True(apply.interactable);
+            picker.GetComponent<LevelPickerMenu>().LevelSelectionConfirmed();
+
+            Assert.Equal("Letters:2", chosen.FullName);
             Assert.False(MenuManager.Instance.InMenus());
         }
 
