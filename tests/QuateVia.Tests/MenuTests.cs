@@ -6,6 +6,8 @@ using System.IO;
 using Localization;
 using QuateVia.game;
 using QuateVia.levels;
+using QuateVia.player;
+using QuateVia.user;
 using QuateVia.ui.menus;
 using QuateVia.ZalnenorTools.Localization;
 using TMPro;
@@ -117,6 +119,36 @@ namespace QuateVia.Tests
             AnswerGate(gate, last + 2);
             Assert.Equal(1, passed);
             Assert.False(MenuManager.Instance.InMenus());
+        }
+
+        [Fact]
+        public void TheSettingsMenuOffersPlayerSettingsOnlyWithAPlayerAndTheyChangeItsReadingLevel()
+        {
+            StartEngine();
+            GameSettings.LoadSettings(GameID.SPELLO_EKAPELI);
+            UserHandler.CreateInstance();
+            Loom.Initialize();
+            PlayerDataSaver.CreateInstance();
+            PlayerHandler.ExitPlayer();
+
+            SettingsMenu settings = MenuManager.Instance.SwitchMenu(MenuManager.SETTINGS_MENU).GetComponent<SettingsMenu>();
+            GameObject playerSettingsButton = settings.transform.Find("PlayerSettingsButton").gameObject;
+            Assert.False(playerSettingsButton.activeSelf);
+            MenuManager.Instance.CloseAllMenus();
+
+            Player player = new Player(PlayerHandler.GetUniqueTempPlayerID());
+            PlayerHandler.CurrentPlayer = player;
+            MenuManager.Instance.SwitchMenu(MenuManager.SETTINGS_MENU);
+            Assert.True(playerSettingsButton.activeSelf);
+            settings.OpenPlayerSettings();
+            PlayerSettingsMenu playerSettings = MenuManager.Instance.GetTopmostMenu().GetComponent<PlayerSettingsMenu>();
+            Assert.Same(player, playerSettings.CurrentPlayer);
+            TMP_Dropdown readingLevel = playerSettings.transform.Find("ReadingLevel").GetComponent<TMP_Dropdown>();
+            Assert.Equal((0, "Automatic"), (readingLevel.value, readingLevel.options[0].text));
+
+            readingLevel.value = 2;
+
+            Assert.Equal(ReadingLevelSetting.Words, player.progress.GetReadingLevelSetting());
         }
 
         [Fact]
