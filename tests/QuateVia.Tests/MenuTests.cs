@@ -2,6 +2,7 @@
 // ComponentTranslator). The menu prefabs and the language sheets are the ones in
 // QuateVia/Resources (GUI/MenuPrefabs, Localization).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Localization;
 using QuateVia.game;
@@ -149,6 +150,43 @@ namespace QuateVia.Tests
             readingLevel.value = 2;
 
             Assert.Equal(ReadingLevelSetting.Words, player.progress.GetReadingLevelSetting());
+        }
+
+        /// <summary>Types into a share dialog's field; the prefab's value-changed events validate it.</summary>
+        private static void Enter(SharePlayersDialog dialog, string field, string text)
+        {
+            Transform fieldObject = dialog.transform.Find(field + "/Field");
+            fieldObject.GetComponent<TMP_InputField>().text = text;
+            fieldObject.GetComponent<TMPInputFieldValidator>().Validate();
+            dialog.UpdateShareButtonStatus();
+        }
+
+        [Theory]
+        [InlineData("", "Anna", true)]
+        [InlineData("friend@school.example", "Anna", true)]
+        [InlineData("teacher@school.example", "Anna", false)]
+        [InlineData("friend at school", "Anna", false)]
+        [InlineData("friend@school.example", "Jo", false)]
+        [InlineData("friend@school.example", "<Anna>", false)]
+        public void TheShareDialogSharesOnlyToAnotherAddressOrACodeAndUnderAValidName(string email, string sharer, bool allowed)
+        {
+            StartEngine();
+            GameSettings.LoadSettings(GameID.Ekapeli_Alku);
+            UserHandler.CreateInstance();
+            UserHandler.Instance.CurrentUser.UserName = "teacher@school.example";
+
+            GameObject menu = MenuManager.Instance.SwitchMenu(MenuManager.SHARE_PLAYERS_DIALOG, shown => {
+                shown.GetComponent<SharePlayersDialog>().SelectedIDs = new List<long> { 5, 6 };
+            });
+            SharePlayersDialog dialog = menu.GetComponent<SharePlayersDialog>();
+            Engine.Step();
+            Assert.Equal("teacher@school.example", menu.transform.Find("UserName/Field").GetComponent<TMP_InputField>().text);
+            Assert.True(menu.transform.Find("Share").gameObject.activeSelf);
+
+            Enter(dialog, "Email", email);
+            Enter(dialog, "UserName", sharer);
+
+            Assert.Equal(allowed, menu.transform.Find("Share").GetComponent<Button>().interactable);
         }
 
         [Fact]
