@@ -14,6 +14,7 @@ using QuateVia.ZalnenorTools.Localization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -187,6 +188,45 @@ namespace QuateVia.Tests
             Enter(dialog, "UserName", sharer);
 
             Assert.Equal(allowed, menu.transform.Find("Share").GetComponent<Button>().interactable);
+        }
+
+        /// <summary>Clicks a picture of the house dialog's side bar, then a room of the house.</summary>
+        private static void PutInRoom(GameObject dialog, int picture, int room)
+        {
+            dialog.transform.Find("SideBar").GetChild(picture).GetComponent<Button>().onClick.Invoke();
+            dialog.transform.Find("House").GetChild(room).GetComponent<HouseRoomRegion>().OnPointerClick(new PointerEventData(null));
+        }
+
+        [Fact]
+        public void TheHousePassCodeOpensOnlyWithThePicturesInTheirRooms()
+        {
+            StartEngine();
+            GameSettings.LoadSettings(GameID.Ekapeli_Alku);
+            ResourceList.ForceInit();
+            string given = null;
+            int answers = 0;
+            GameObject dialog = MenuManager.Instance.SwitchMenu(MenuManager.PLAYER_HOUSE_PASSCODE, shown => {
+                PINBaseMenu pin = shown.GetComponent<PINBaseMenu>();
+                pin.Init(new DateTime(2020, 5, 4).Ticks, "PIN");
+                pin.dialogPurpose = PINBaseMenu.DialogPurpose.VerifyPassCode;
+                pin.PassCodeToVerify = "1_300200";
+                pin.codeAppliedListener = code => { given = code; answers++; };
+            });
+            Engine.Step();
+            Assert.Equal(7, dialog.transform.Find("SideBar").childCount);
+
+            PutInRoom(dialog, 2, 0);
+            PutInRoom(dialog, 3, 0);
+            Engine.RunFor(2f);
+            Assert.Equal(0, answers);
+            Assert.True(dialog.activeSelf);
+
+            PutInRoom(dialog, 2, 3);
+            Assert.False(dialog.GetComponent<HousePassCodeDialog>().IsRoomForMoreObjects());
+            Engine.RunFor(2f);
+
+            Assert.Equal((1, "1_300200"), (answers, given));
+            Assert.False(MenuManager.Instance.InMenus());
         }
 
         [Fact]
