@@ -1,21 +1,39 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Text.Json;
+using QuateVia.adaptation;
+using QuateVia.game;
+using QuateVia.game.Logging;
+using QuateVia.game.Reward;
+using QuateVia.ingame;
 using QuateVia.ingame.laddergame;
+using QuateVia.ingame.scorebar;
+using QuateVia.levels;
+using QuateVia.levelselector;
+using QuateVia.player;
+using QuateVia.sound;
+using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 using Xunit;
+using Touch = GraphoGame.input.Touch;
 
 namespace QuateVia.Tests
 {
     /// <summary>
-    /// The mini-games. The shared trial loop (BaseTrialGame with its behaviours, score bar and
-    /// summary) is not in the build yet; these run the ladder game's floors, which are built from
-    /// pieces that TrialResources takes from the object pool and gives back.
+    /// The mini-games: a level of the classic game run through the shared trial loop (BaseTrialGame
+    /// with its trial and item behaviours, the score bar and the level summary), the score bar's
+    /// rules, the module-to-scene mapping, and the ladder game's floors, which are built from pieces
+    /// that TrialResources takes from the object pool and gives back.
     /// </summary>
     public class MiniGameTests : IDisposable
     {
         private readonly string dataRoot;
         private readonly TrialResources resources;
+        private readonly List<string> errors = new List<string>();
 
         public MiniGameTests()
         {
@@ -44,10 +62,234 @@ namespace QuateVia.Tests
         public void Dispose()
         {
             Engine.Reset();
+            Engine.LogToConsole = true;
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
             if (Directory.Exists(dataRoot))
             {
                 Directory.Delete(dataRoot, true);
             }
+        }
+
+        /// <summary>
+        /// A level of the classic game from the level selector to its summary and back: the
+        /// module's scene loads, the trials come from the level's items, a right answer fills the
+        /// score bar, a wrong one leaves it, and the summary shows the result.
+        /// </summary>
+        [Fact]
+        public void ClassicGameRunsALevelFromItsStartToItsSummary()
+        {
+            ClassicGame game = StartClassicGameLevel(60);
+
+            Answer(game, true);
+            Assert.Equal(TrialResult.CorrectOnFirst, game.trialResult);
+            Answer(game, false);
+            Assert.Equal(TrialResult.Wrong, game.trialResult);
+            // The right answer after a wrong one leaves the trial wrong.
+            Answer(game, true);
+            Assert.Equal(TrialResult.Wrong, game.trialResult);
+            Assert.Equal(1, game.correctTrialsInLevel);
+            Answer(game, true);
+
+            LevelSummary summary = WaitForSummary();
+            Assert.Equal(2, game.correctTrialsInLevel);
+            Assert.Equal(1, game.wrongTrialsInLevel);
+            Assert.Equal(2, game.scoreBar.GetScore());
+            Assert.Equal("level_passed", Text(summary, "PassedText"));
+            Assert.Equal("67%", Text(summary, "Percentage"));
+            // Two of three stars: one mistake in a short level.
+            Assert.Equal(1, DissolvingStars(summary));
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == BaseLevelSelector.DefaultLevelSelectorType.ToString(), 600));
+            Assert.True(PlayerHandler.CurrentPlayer.playedLevels.IsPassed("Test:Classic"));
+            // One coin for each answer right at the first try.
+            Assert.Equal(2, PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.pendingCoins, 0));
+            Assert.Empty(errors);
+        }
+
+        /// <summary>
+        /// Under the level's pass percentage the level ends failed: the summary says so, no star
+        /// is earned and the level is not passed.
+        /// </summary>
+        [Fact]
+        public void LevelUnderItsPassPercentageEndsFailed()
+        {
+            ClassicGame game = StartClassicGameLevel(70);
+
+            Answer(game, true);
+            Answer(game, false);
+            Answer(game, true);
+            Answer(game, true);
+
+            LevelSummary summary = WaitForSummary();
+            Assert.Equal("level_failed", Text(summary, "PassedText"));
+            Assert.Equal("67%", Text(summary, "Percentage"));
+            Assert.Equal(3, DissolvingStars(summary));
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == BaseLevelSelector.DefaultLevelSelectorType.ToString(), 600));
+            Assert.False(PlayerHandler.CurrentPlayer.playedLevels.IsPassed("Test:Classic"));
+            Assert.Empty(errors);
+        }
+
+        /// <summary>
+        /// The radial score bar after one trial of four: a right answer at the first try always
+        /// scores; a wrong trial scores only when every trial counts (ALL), and shows red when
+        /// wrong answers count (CORRECT_AND_INCORRECT: a single-choice trial at the wrong click, a
+        /// multiple-choice one at its end; ONLY_CORRECT: a multiple-choice one at its end).
+        /// </summary>
+        [Theory]
+        [InlineData(ScoreMeterProgressType.ONLY_CORRECT, TrialResult.CorrectOnFirst, false, 1, 0)]
+        [InlineData(ScoreMeterProgressType.ALL, TrialResult.Wrong, false, 1, 0)]
+        [InlineData(ScoreMeterProgressType.CORRECT_AND_INCORRECT, TrialResult.Wrong, false, 0, 1)]
+        [InlineData(ScoreMeterProgressType.CORRECT_AND_INCORRECT, TrialResult.Wrong, true, 0, 1)]
+        [InlineData(ScoreMeterProgressType.ONLY_CORRECT, TrialResult.Wrong, false, 0, 0)]
+        [InlineData(ScoreMeterProgressType.ONLY_CORRECT, TrialResult.Wrong, true, 0, 1)]
+        public void ScoreBarCountsTheTrialByItsProgressType(ScoreMeterProgressType progressType, TrialResult result, bool multipleChoice, int score, int red)
+        {
+            StartHost();
+            GameObject layout = new GameObject("rightlayout");
+            ScoreBarSystem bar = BaseScoreBar.Create(ScoreMeterType.RADIAL, 4, progressType, layout);
+            Engine.Step();
+
+            if (result == TrialResult.Wrong)
+            {
+                bar.WrongClick(TrialResult.Undetermined, TrialResult.Wrong, multipleChoice);
+            }
+            bar.EndTrial(result, multipleChoice, TrialCorrectFeedback.ShowCorrect, TrialWrongFeedback.ForceCorrect, 3);
+            Engine.RunFor(1);
+
+            ScoreBarRadial radial = (ScoreBarRadial)bar;
+            Assert.Equal(score, bar.GetScore());
+            Assert.Equal(score / 4f, radial.filler.fillAmount);
+            Assert.Equal(red / 4f, radial.redFiller.fillAmount);
+        }
+
+        /// <summary>
+        /// Each module loads the scene named after its class, or its own scene when it has one
+        /// (PlainClassicGame); Generic is no module to load.
+        /// </summary>
+        [Fact]
+        public void EachModuleLoadsTheSceneOfItsClass()
+        {
+            foreach (IngameModule module in Enum.GetValues(typeof(IngameModule)))
+            {
+                if (module == IngameModule.Generic)
+                {
+                    Assert.Throws<InvalidOperationException>(() => module.GetGameModuleScene());
+                    continue;
+                }
+                string scene = module.GetGameModuleScene().ToString();
+                Assert.True(scene == module.GetGameModuleType().Name || scene == module.ToString(), module + " loads " + scene);
+            }
+        }
+
+        /// <summary>
+        /// What the start sets up before a level (settings, the game object, the sound engine, the
+        /// saver, a player) and the level selector's scene, from which a level starts. Errors are
+        /// counted from here on.
+        /// </summary>
+        private void StartHost()
+        {
+            Directory.CreateDirectory(Path.Combine(dataRoot, "config"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(dataRoot, "config"));
+            Engine.LogToConsole = false;
+            GameSettings.LoadSettings();
+            ResourceList.ForceInit();
+            // The summary with stars; the game's default summary for these settings is another.
+            GameSettings.rewardSettings.levelSummary = LevelSummaryType.Stars;
+            Ekapeli.CreateInstance();
+            ModuleTime.CreateInstance();
+            GameLogger.CreateInstance();
+            GameLogger.instance.SubscribeEvents();
+            SoundEngine.CreateInstance();
+            PlayerDataSaver.CreateInstance();
+            PlayerHandler.CurrentPlayer = new Player(1001);
+            SceneName selector = BaseLevelSelector.DefaultLevelSelectorType;
+            Game.Instance.ActivateModule(selector);
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == selector.ToString(), 100));
+            Engine.Step(2);
+            Application.logMessageReceived += (message, stack, type) => {
+                if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+                {
+                    errors.Add(message);
+                }
+            };
+        }
+
+        /// <summary>
+        /// Starts a classic game level of three trials (the items a, o and i, each once the
+        /// target) that passes at the given percentage of right answers. The module's scene holds
+        /// what the game's scene holds for it: the GUI holder, a camera, and the module object with
+        /// its item factory.
+        /// </summary>
+        private ClassicGame StartClassicGameLevel(int passPercentage)
+        {
+            StartHost();
+            Engine.SceneBuilders[SceneName.ClassicGame.ToString()] = scene => {
+                GameObject holder = new GameObject("Level uGUI Holder");
+                GameObject canvas = new GameObject("Canvas");
+                canvas.transform.SetParent(holder.transform);
+                new GameObject("rightlayout").transform.SetParent(canvas.transform);
+                GameObject cameraObject = new GameObject("Main Camera");
+                cameraObject.tag = "MainCamera";
+                cameraObject.AddComponent<Camera>().orthographic = true;
+                GameObject module = PrefabLoader.Build(JsonDocument.Parse(@"{
+                    ""name"": ""ClassicGame"", ""tag"": ""GameController"",
+                    ""components"": [
+                        { ""type"": ""SpriteItemFactory"", ""fields"": { ""itemPrefab"": { ""resource"": ""ItemObject"" } } },
+                        { ""type"": ""QuateVia.ingame.ClassicGame"" }
+                    ]
+                }").RootElement, "ClassicGame");
+                UnityEngine.Object.Instantiate(module).name = "ClassicGame";
+            };
+
+            GameLevel level = new GameLevel("ClassicGame");
+            level.FullName = "Test:Classic";
+            level.settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
+            level.settings.rewardSettings.rewardType = RewardType.Coins;
+            level.settings.passSettings.levelPassType = LevelPassType.CorrectPercentage;
+            level.settings.passSettings.levelPassParameter = passPercentage;
+            level.contentRawData.AddRange(new[] { "a", "o", "i" });
+            Assert.True(GameHandler.Instance.StartLevel(level));
+
+            Assert.True(Engine.RunUntil(() => GameModule.FindModule<ClassicGame>() != null, 600));
+            return GameModule.FindModule<ClassicGame>();
+        }
+
+        /// <summary>
+        /// Waits for the trial's items to be clickable, takes a moment as a player would, and
+        /// clicks the target or a distractor as the touch handler does.
+        /// </summary>
+        private static void Answer(ClassicGame game, bool right)
+        {
+            Assert.True(Engine.RunUntil(() => game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active && game.trialBehaviour.GetTargetAnswerObject() != null, 1200));
+            Engine.RunFor(2.5f);
+            BaseTrialObject item = game.trialBehaviour.GetTargetAnswerObject(right);
+            item.GetComponent<EventDispatcher>().NotifyMouseClicked(new Touch(0, TouchPhase.Began, Vector2.zero, true), Camera.main);
+            Engine.Step();
+        }
+
+        private static LevelSummary WaitForSummary()
+        {
+            Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<LevelSummary>() != null, 1200));
+            // The stars not earned start dissolving half a second after the summary shows.
+            Engine.RunFor(0.6f);
+            return UnityEngine.Object.FindObjectOfType<LevelSummary>();
+        }
+
+        private static string Text(LevelSummary summary, string name)
+        {
+            return summary.transform.Find(name).GetComponent<TMP_Text>().text;
+        }
+
+        private static int DissolvingStars(LevelSummary summary)
+        {
+            int count = 0;
+            foreach (Dissolve star in summary.GetComponentsInChildren<Dissolve>(true))
+            {
+                if (star.dissolving)
+                {
+                    count++;
+                }
+            }
+            return count;
         }
 
         /// <summary>

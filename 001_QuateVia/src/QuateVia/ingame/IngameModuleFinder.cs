@@ -79,7 +79,7 @@ namespace QuateVia.ingame
 			case IngameModule.ShootingRangeGame:
 				return SceneName.ShootingRangeGame;
 			case IngameModule.JoinDemo:
-				return SceneName.Demo;
+				return SceneName.JoinDemo;
 			// StoryDemo reuses the StoryGame scene and, below, the StoryGame class.
 			case IngameModule.StoryDemo:
 				return SceneName.StoryGame;
