@@ -64,6 +64,7 @@ namespace QuateVia.Tests
             Engine.Reset();
             Engine.LogToConsole = true;
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            LaunchConfig.Instance = null;
             if (Directory.Exists(dataRoot))
             {
                 Directory.Delete(dataRoot, true);
