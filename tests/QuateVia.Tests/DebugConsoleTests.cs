@@ -6,6 +6,7 @@ using System;
 using System.IO;
 using QuateVia.debug;
 using QuateVia.game;
+using QuateVia.player;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
@@ -68,6 +69,22 @@ namespace QuateVia.Tests
 
             Assert.EndsWith("> FPS</color>\nFPS info toggled", console.text.text);
             Assert.Equal(string.Empty, console.inputField.text);
+        }
+
+        [Fact]
+        public void AddCoinsGivesTheCurrentPlayerCoinsAndExitClosesTheConsole()
+        {
+            StartGame();
+            Player player = new Player(PlayerHandler.GetUniqueTempPlayerID());
+            PlayerHandler.CurrentPlayer = player;
+            DebugConsole console = OpenConsole();
+
+            Type("addCoins 50");
+
+            Assert.Equal(50, player.progress.CoinCount);
+            Assert.EndsWith("\nPlayer coint count: 50", console.text.text);
+            Type("exit");
+            Assert.Null(DebugConsole.instance);
         }
 
         [Theory]
