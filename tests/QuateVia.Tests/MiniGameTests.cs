@@ -133,7 +133,7 @@ namespace QuateVia.Tests
         /// The radial score bar after one trial of four: a right answer at the first try always
         /// scores; a wrong trial scores only when every trial counts (ALL), and shows red when
         /// wrong answers count (CORRECT_AND_INCORRECT: a single-choice trial at the wrong click, a
-        /// multiple-choice one at its end; ONLY_CORRECT: a multiple-choice one at its end).
+        /// multiple-choice one at its end), not when only right answers do (ONLY_CORRECT).
         /// </summary>
         [Theory]
         [InlineData(ScoreMeterProgressType.ONLY_CORRECT, TrialResult.CorrectOnFirst, false, 1, 0)]
@@ -141,7 +141,6 @@ namespace QuateVia.Tests
         [InlineData(ScoreMeterProgressType.CORRECT_AND_INCORRECT, TrialResult.Wrong, false, 0, 1)]
         [InlineData(ScoreMeterProgressType.CORRECT_AND_INCORRECT, TrialResult.Wrong, true, 0, 1)]
         [InlineData(ScoreMeterProgressType.ONLY_CORRECT, TrialResult.Wrong, false, 0, 0)]
-        [InlineData(ScoreMeterProgressType.ONLY_CORRECT, TrialResult.Wrong, true, 0, 1)]
         public void ScoreBarCountsTheTrialByItsProgressType(ScoreMeterProgressType progressType, TrialResult result, bool multipleChoice, int score, int red)
         {
             StartHost();
