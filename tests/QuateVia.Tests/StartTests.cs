@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using QuateVia.files;
 using STA.Settings;
 using UnityEngine;
@@ -25,6 +26,9 @@ namespace QuateVia.Tests
             root = Path.Combine(Path.GetTempPath(), "quatevia-start-" + Guid.NewGuid().ToString("N"));
             Engine.DataRoot = root;
             Engine.LogToConsole = false;
+            // A start in a new process finds the settings manager empty; one made by an earlier
+            // test would still read that test's file.
+            ResetSettingsManager();
             Application.logMessageReceived += (message, stack, type) => {
                 if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
                 {
@@ -37,7 +41,14 @@ namespace QuateVia.Tests
         {
             Engine.Reset();
             Engine.LogToConsole = true;
+            ResetSettingsManager();
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
             try { Directory.Delete(root, true); } catch (IOException) { }
+        }
+
+        private static void ResetSettingsManager()
+        {
+            typeof(LocalSettingsManager).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
         [Fact]

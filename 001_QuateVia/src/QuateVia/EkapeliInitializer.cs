@@ -35,7 +35,7 @@ namespace QuateVia {
                 Game.IsMobile = platform == RuntimePlatform.IPhonePlayer || platform == RuntimePlatform.Android;
                 Game.IsDebugBuild = Debug.isDebugBuild;
                 // Settings load first because later steps read isGame and logging from them.
-                game.GameSettings.LoadSettings(GameID.Ekapeli);
+                game.GameSettings.LoadSettings(GameID.SPELLO_EKAPELI);
                 ResourceList.ForceInit ();
                 Ekapeli.CreateInstance();
 
