@@ -4,8 +4,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using QuateVia.files;
+using QuateVia.player;
 using STA.Settings;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -44,6 +46,13 @@ namespace QuateVia.Tests
             ResetSettingsManager();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
             try { Directory.Delete(root, true); } catch (IOException) { }
+        }
+
+        /// <summary>The user's config folder under the data folder, as the player gives it.</summary>
+        private void UseConfigFolderUnderRoot()
+        {
+            Directory.CreateDirectory(Path.Combine(root, "config"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
         }
 
         private static void ResetSettingsManager()
@@ -88,6 +97,53 @@ namespace QuateVia.Tests
 
             // A start that found no settings file would have written the defaults again.
             Assert.Equal(0.2f, (float)new INIFile(settings).GetValue("VolumeSettings", "musicVolume", -1.0), 3);
+        }
+
+        [Fact]
+        public void SponsorScreenStartsTheGameAndOpensThePlayerSelector()
+        {
+            UseConfigFolderUnderRoot();
+            Engine.OpenScene(SceneName.SponsorScreen.ToString());
+            GameObject scene = new GameObject("SponsorScreen");
+            scene.AddComponent<EkapeliInitializer>();
+            Assert.True(Game.Instance == null);
+            scene.AddComponent<SponsorScreen>();
+
+            Assert.True(Engine.RunUntil(() => Game.Instance != null, 5));
+            string started = null;
+            Game.Instance.SceneStartedEvent += name => started = name;
+            // No auth server in the launch config: no servers, so the player selector opens.
+            Assert.True(Engine.RunUntil(() => started != null, 600));
+
+            Assert.Equal("PlayerSelector", started);
+            Assert.Equal("PlayerSelector", SceneManager.GetActiveScene().name);
+            Assert.True(Game.Instance.CurrentModuleIs(SceneName.PlayerSelector));
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(Game.Paused);
+            Assert.Empty(errors);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void StartInAModuleSceneSetsTheTestPlayerOnlyWhereTheModuleNeedsAPlayer(bool mustHaveCurrentPlayer)
+        {
+            UseConfigFolderUnderRoot();
+            typeof(PlayerHandler).GetField("_currentPlayer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            GameObject controller = new GameObject("Module") { tag = "GameController" };
+            controller.AddComponent<TestModule>().mustHaveCurrentPlayer = mustHaveCurrentPlayer;
+
+            new GameObject("EkapeliInitializer").AddComponent<EkapeliInitializer>();
+
+            Assert.Same(mustHaveCurrentPlayer ? PlayerHandler.GetTestPlayer() : null, PlayerHandler.CurrentPlayer);
+        }
+
+        private class TestModule : GameModule
+        {
+            public override bool ExitModule()
+            {
+                return true;
+            }
         }
     }
 }
