@@ -40,7 +40,7 @@ public class SponsorScreen : MonoBehaviour
                     cacheDir = Application.persistentDataPath;
                 // One cache file per game id, so the downloader writes to the same path that is
                 // read here.
-                FileInfo sponsorImageFile = new FileInfo(cacheDir + "/sponsors_" + QuateVia.GameID.GraphoGame);
+                FileInfo sponsorImageFile = new FileInfo(cacheDir + "/sponsors_" + QuateVia.GameID.GRAPHOGAME);
                 if (sponsorImageFile != null && sponsorImageFile.Exists)
                 {
                     WWW www = new WWW("file:///" + sponsorImageFile.FullName);

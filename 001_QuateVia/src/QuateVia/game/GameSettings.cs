@@ -100,8 +100,8 @@ namespace QuateVia.game
             switch( gameID )
             {
                 case GameID.SPELLO_EKAPELI:
-                case GameID.EKAPELI_MAAHANMUUTTAJA:
-                case GameID.SPEL_ETT:
+                case GameID.EkapeliMaahanmuuttaja:
+                case GameID.SpelEtt:
                 case GameID.EKAPELI_ADVENTURE_COINS:
                 case GameID.EKAPELI_ADVENTURE:
                 case GameID.EKAPELI_ADVENTURE_QUESTS:
@@ -142,7 +142,7 @@ namespace QuateVia.game
                     // if-chain would hand SPEL_ETT the 23-letter set.
                     generalSettings.letterScreenLetters = new string[] { "A", "B", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N", "O", "P", "R", "S", "T", "U", "V", "Y", "Ä", "Ö" };
 
-                    if (gameID == GameID.EKAPELI_MAAHANMUUTTAJA)
+                    if (gameID == GameID.EkapeliMaahanmuuttaja)
                     {
                         textSettings.letterCase = ItemCase.UpperCase;
                         // This replaces the levelSelection created at line 56. The constructor
@@ -154,7 +154,7 @@ namespace QuateVia.game
                         adventureMapSettings.EnableQuests = false;
                         adventureMapSettings.collectProgress = false;
                     }
-                    else if (gameID == GameID.SPEL_ETT)
+                    else if (gameID == GameID.SpelEtt)
                     {
                         textSettings.letterCase = ItemCase.LowerCase;
                         // SPEL_ETT uses the adventure map with its own chooser and stream names,
@@ -216,7 +216,7 @@ namespace QuateVia.game
                     PlayerDataProcessor.AddListener(new player.stats.ReadingLevelGraph(), false);
                     // The auditory duration alert is registered only for these two IDs. SPEL_ETT
                     // and the adventure IDs never get it.
-                    if (gameID == GameID.EKAPELI_MAAHANMUUTTAJA || gameID == GameID.SPELLO_EKAPELI)
+                    if (gameID == GameID.EkapeliMaahanmuuttaja || gameID == GameID.SPELLO_EKAPELI)
                     {
                         PlayerDataProcessor.AddListener( new player.alerts.AuditoryDurationAlertProcessor(), true);
                     }
@@ -680,7 +680,7 @@ namespace QuateVia.game
 					break;
                 // READ_ALL and READ_ALL_NO_QUESTS differ only in custom pretests, the story stream
                 // and quests.
-                case GameID.READ_ALL:
+                case GameID.ReadAll:
                 case GameID.READ_ALL_NO_QUESTS:
                     textSettings.letterCase = ItemCase.LowerCase;
                     uiSettings.ShowFeedbackScreen = true;
@@ -700,7 +700,7 @@ namespace QuateVia.game
                     // The chooser is configured per ID before it is handed to
                     // LevelSelectionSettings at line 583.
                     var readAllChooser = new ReadAllLevelChooser();
-                    if (gameID == GameID.READ_ALL)
+                    if (gameID == GameID.ReadAll)
                     {
                         readAllChooser.UseCustomPretests = true;
                         readAllChooser.StoryStreamName = "StoryRewards";
@@ -851,7 +851,7 @@ namespace QuateVia.game
 
                     generalSettings.defaultSoundFolder = "sound/kirjain-aanne";
                     break;
-                case GameID.MONILUKUTAITO:
+                case GameID.Monilukutaito:
                     textSettings.letterCase = ItemCase.LowerCase;
                     uiSettings.ShowFeedbackScreen = true;
                     uiSettings.instructorType = InstructorType.Pelican;

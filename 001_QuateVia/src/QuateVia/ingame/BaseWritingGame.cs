@@ -150,7 +150,7 @@ namespace QuateVia.ingame
                     testLevel.settings.moduleSettings.AddModuleParam(ModuleParams.playWrongWordSound,true);
                     testLevel.AddContentRawData("file:levels/kestoerottelu");
                     break;
-                case GameID.EkapeliAlku:
+                case GameID.Ekapeli_Alku:
                 case GameID.EkapeliAlkuDemo:
                     testLevel = new GameLevel("WordForming_MissingSyllable");
                     testLevel.settings.adaptationSettings.adaptation = AdaptationType.WritingMissingPartAdaptation;
