@@ -401,6 +401,11 @@ namespace UnityEngine.StandIn
             {
                 return NewInstance(declared);
             }
+            if (typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(declared) && !declared.IsAbstract && !declared.ContainsGenericParameters)
+            {
+                // The engine's own events are never left null either.
+                return Activator.CreateInstance(declared);
+            }
             return null;
         }
     }
