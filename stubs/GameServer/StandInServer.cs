@@ -36,7 +36,9 @@ namespace GameServerStandIn
             { "authclient", new[] { Command.GetTime, Command.RegisterUser, Command.LoginUser, Command.GetAuthToken, Command.RemoveRefreshToken,
                 Command.ChangePassword, Command.RequestPasswordEmail, Command.ValidatePassword, Command.ListLogins, Command.RemoveLogins } },
             { "gameclient", new[] { Command.GetTime, Command.RegisterPlayer, Command.GetPlayerToken, Command.GetPlayersOfGroup, Command.GetPlayerIDsResearch,
-                Command.UpdatePlayerGroup, Command.SharePlayers, Command.SharePlayerGroup, Command.ListPendingShares, Command.ListCreatedShares, Command.ConfirmShare } },
+                Command.UpdatePlayerGroup, Command.SharePlayers, Command.SharePlayerGroup, Command.ListPendingShares, Command.ListCreatedShares, Command.ConfirmShare,
+                Command.SetGameState, Command.GetGameState, Command.GetPlayerGroupsAndPlayers, Command.GetPlayerProfiles, Command.SendMinilogs, Command.GetMinilogs,
+                Command.ValidatePlayerCode, Command.GetGameSettings, Command.SetGameSettings } },
             { "logclient", new[] { Command.GetTime, Command.SendLogsV2, Command.GetLogsV2 } },
         };
 
@@ -55,6 +57,9 @@ namespace GameServerStandIn
         private readonly Dictionary<string, Group> groups = new Dictionary<string, Group>();
         private readonly List<Share> shares = new List<Share>();
         private readonly Dictionary<long, List<StoredLog>> logs = new Dictionary<long, List<StoredLog>>();
+        private readonly Dictionary<long, List<StoredLog>> minilogs = new Dictionary<long, List<StoredLog>>();
+        /// <summary>The research codes of each game ID, which a researcher gives the server (AddResearchCode).</summary>
+        private readonly Dictionary<long, HashSet<string>> researchCodes = new Dictionary<long, HashSet<string>>();
         private readonly List<Dictionary<string, string>> feedback = new List<Dictionary<string, string>>();
         private readonly List<Dictionary<string, string>> errorReports = new List<Dictionary<string, string>>();
         private readonly List<string> licenceKeys = new List<string>();
@@ -155,6 +160,23 @@ namespace GameServerStandIn
         public IReadOnlyList<string> PasswordEmails
         {
             get { lock (stateLock) { return passwordEmails.ToList(); } }
+        }
+
+        /// <summary>
+        /// Gives the server a research code of a game, as a researcher does on the real server (the
+        /// game itself never sends one); VALIDATE_PLAYER_CODE accepts only such codes.
+        /// </summary>
+        public void AddResearchCode(long gameID, string code)
+        {
+            lock (stateLock)
+            {
+                if (!researchCodes.TryGetValue(gameID, out HashSet<string> codes))
+                {
+                    codes = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                    researchCodes[gameID] = codes;
+                }
+                codes.Add(code.Trim());
+            }
         }
 
         /// <summary>Ends every auth and player token at once, as if their hour had passed.</summary>
@@ -260,8 +282,17 @@ namespace GameServerStandIn
                         case Command.ListPendingShares: return ListPendingShares(request);
                         case Command.ListCreatedShares: return ListCreatedShares(request);
                         case Command.ConfirmShare: return ConfirmShare(request);
-                        case Command.SendLogsV2: return SendLogs(request);
-                        case Command.GetLogsV2: return GetLogs(request);
+                        case Command.SendLogsV2: return SendLogs(request, logs);
+                        case Command.GetLogsV2: return GetLogs(request, logs);
+                        case Command.SendMinilogs: return SendLogs(request, minilogs);
+                        case Command.GetMinilogs: return GetLogs(request, minilogs);
+                        case Command.SetGameState: return SetGameState(request);
+                        case Command.GetGameState: return GetGameState(request);
+                        case Command.GetPlayerGroupsAndPlayers: return GetPlayerGroupsAndPlayers(request);
+                        case Command.GetPlayerProfiles: return GetPlayerProfiles(request);
+                        case Command.ValidatePlayerCode: return ValidatePlayerCode(request);
+                        case Command.GetGameSettings: return GetGameSettings(request);
+                        case Command.SetGameSettings: return SetGameSettings(request);
                     }
                 }
             }
@@ -486,9 +517,16 @@ namespace GameServerStandIn
             long playerID = nextPlayerID++;
             account.playerIDs.Add(playerID);
             players[playerID] = new StoredPlayer { name = name, researchCode = researchCode, dataTimeStamp = DateTime.UtcNow };
-            // The player joins the given groups that the user may change; others are left as they are.
+            // The player joins the given groups that the user may change; others are left as they
+            // are. The user's own default and archived groups are made when first named.
             foreach (long groupID in groupIDs)
             {
+                if (groupID < 0 && !groups.ContainsKey(GroupKey(account, groupID)))
+                {
+                    Group reserved = new Group { id = groupID, name = account.userID + (groupID == -1 ? "_default" : "_archived") };
+                    reserved.rights[account] = GroupRights.Owner;
+                    groups[GroupKey(account, groupID)] = reserved;
+                }
                 if (groups.TryGetValue(GroupKey(account, groupID), out Group group) && CanModify(group, account))
                 {
                     group.playerIDs.Add(playerID);
@@ -605,7 +643,7 @@ namespace GameServerStandIn
             string key = GroupKey(account, groupID);
             if (!groups.TryGetValue(key, out Group group))
             {
-                group = new Group();
+                group = new Group { id = groupID };
                 group.rights[account] = GroupRights.Owner;
                 groups[key] = group;
             }
@@ -885,8 +923,9 @@ namespace GameServerStandIn
             return code.ToString();
         }
 
-        // SEND_LOGS_V2: player token, player ID, count, then name and content of each file
-        private Packet SendLogs(Packet request)
+        // SEND_LOGS_V2 (logs) and SEND_MINILOGS (minilogs): player token, player ID, count, then
+        //   name and content of each file
+        private Packet SendLogs(Packet request, Dictionary<long, List<StoredLog>> logs)
         {
             string tokenValue = request.Next<string>();
             long playerID = request.Next<long>();
@@ -921,9 +960,9 @@ namespace GameServerStandIn
             return Reply(Status.OK);
         }
 
-        // GET_LOGS_V2: player token, player ID, cursor, limit
+        // GET_LOGS_V2 (logs) and GET_MINILOGS (minilogs): player token, player ID, cursor, limit
         //   -> count, then name and content of each, latest log time, next cursor ("" at the end)
-        private Packet GetLogs(Packet request)
+        private Packet GetLogs(Packet request, Dictionary<long, List<StoredLog>> logs)
         {
             string tokenValue = request.Next<string>();
             long playerID = request.Next<long>();
@@ -950,6 +989,162 @@ namespace GameServerStandIn
             reply.Add(list.Count > 0 ? list.Max(l => l.received) : DateTime.UnixEpoch);
             reply.Add(next < list.Count ? next.ToString() : "");
             return reply;
+        }
+
+        // SET_GAME_STATE: auth token, player ID, force, the server data version and time stamp that
+        //   the sender's data builds on, points, then the player, progress, analysis data and
+        //   avatar settings (empty when not sent) -> data version, time stamp, points. Data built
+        //   on another version than the server's is refused with GameStateConflict and the
+        //   server's version, time stamp and points, unless forced.
+        private Packet SetGameState(Packet request)
+        {
+            Account account = Authenticate(request.Next<string>());
+            long playerID = request.Next<long>();
+            bool force = request.Next<bool>();
+            int baseVersion = request.Next<int>();
+            request.Next<DateTime>();
+            long points = request.Next<long>();
+            byte[][] data = new byte[4][];
+            for (int i = 0; i < data.Length; i++)
+            {
+                data[i] = request.Next<byte[]>();
+            }
+            if (account == null)
+            {
+                return Reply(Status.InvalidAuthToken);
+            }
+            if (!PlayersOf(account).Contains(playerID))
+            {
+                return Reply(Status.InvalidPlayerID);
+            }
+            StoredPlayer player = players[playerID];
+            if (!force && baseVersion != player.dataVersion)
+            {
+                return Reply(Status.GameStateConflict).Add(player.dataVersion).Add(player.dataTimeStamp).Add(player.points);
+            }
+            player.dataVersion++;
+            player.dataTimeStamp = DateTime.UtcNow;
+            player.points = points;
+            player.profile = data[0];
+            player.progress = data[1];
+            player.analysisData = data[2];
+            player.avatarSettings = data[3];
+            return Reply(Status.OK).Add(player.dataVersion).Add(player.dataTimeStamp).Add(player.points);
+        }
+
+        // GET_GAME_STATE: auth token, player ID -> data version, time stamp, points, then the
+        //   player, progress, analysis data and avatar settings last sent (empty when never sent)
+        private Packet GetGameState(Packet request)
+        {
+            Account account = Authenticate(request.Next<string>());
+            long playerID = request.Next<long>();
+            if (account == null)
+            {
+                return Reply(Status.InvalidAuthToken);
+            }
+            if (!PlayersOf(account).Contains(playerID))
+            {
+                return Reply(Status.InvalidPlayerID);
+            }
+            StoredPlayer player = players[playerID];
+            return Reply(Status.OK).Add(player.dataVersion).Add(player.dataTimeStamp).Add(player.points)
+                .Add(player.profile).Add(player.progress).Add(player.analysisData).Add(player.avatarSettings);
+        }
+
+        // GET_PLAYERGROUPS_AND_PLAYERS: auth token, game ID -> status byte (bit 0: shares wait for
+        //   the user), group count, then per group its ID, name, shared flag (the user has it
+        //   through a share), player count and player IDs
+        private Packet GetPlayerGroupsAndPlayers(Packet request)
+        {
+            Account account = Authenticate(request.Next<string>());
+            request.Next<long>();
+            if (account == null)
+            {
+                return Reply(Status.InvalidAuthToken);
+            }
+            bool sharesWaiting = shares.Any(s => string.Equals(s.targetEmail, account.email, StringComparison.OrdinalIgnoreCase));
+            List<Group> list = groups.Values.Where(g => RightsOf(g, account) != GroupRights.None).OrderBy(g => g.id).ToList();
+            Packet reply = Reply(Status.OK).Add((byte)(sharesWaiting ? 1 : 0)).Add(list.Count);
+            foreach (Group group in list)
+            {
+                reply.Add(group.id).Add(group.name ?? "").Add(RightsOf(group, account) != GroupRights.Owner).Add(group.playerIDs.Count);
+                foreach (long id in group.playerIDs)
+                {
+                    reply.Add(id);
+                }
+            }
+            return reply;
+        }
+
+        // GET_PLAYER_PROFILES: auth token, count, player IDs -> count, then each player's profile as
+        //   last sent with SET_GAME_STATE; players that have sent none are left out
+        private Packet GetPlayerProfiles(Packet request)
+        {
+            Account account = Authenticate(request.Next<string>());
+            int count = request.Next<int>();
+            List<long> ids = new List<long>();
+            for (int i = 0; i < count; i++)
+            {
+                ids.Add(request.Next<long>());
+            }
+            if (account == null)
+            {
+                return Reply(Status.InvalidAuthToken);
+            }
+            HashSet<long> allowed = PlayersOf(account);
+            if (!ids.All(allowed.Contains))
+            {
+                return Reply(Status.InvalidPlayerID);
+            }
+            List<byte[]> profiles = ids.Distinct().Select(id => players[id].profile).Where(p => p != null && p.Length > 0).ToList();
+            Packet reply = Reply(Status.OK).Add(profiles.Count);
+            foreach (byte[] profile in profiles)
+            {
+                reply.Add(profile);
+            }
+            return reply;
+        }
+
+        // VALIDATE_PLAYER_CODE: auth token, game ID, code -> OK for a research code of the game
+        //   (AddResearchCode), else InvalidAuthCode
+        private Packet ValidatePlayerCode(Packet request)
+        {
+            Account account = Authenticate(request.Next<string>());
+            long gameID = request.Next<long>();
+            string code = request.Next<string>().Trim();
+            if (account == null)
+            {
+                return Reply(Status.InvalidAuthToken);
+            }
+            bool valid = researchCodes.TryGetValue(gameID, out HashSet<string> codes) && codes.Contains(code);
+            return Reply(valid ? Status.OK : Status.InvalidAuthCode);
+        }
+
+        // GET_GAME_SETTINGS: auth token, game ID -> the user's settings bytes for the game, as last
+        //   sent (empty when never sent)
+        private Packet GetGameSettings(Packet request)
+        {
+            Account account = Authenticate(request.Next<string>());
+            long gameID = request.Next<long>();
+            if (account == null)
+            {
+                return Reply(Status.InvalidAuthToken);
+            }
+            return Reply(Status.OK).Add(account.gameSettings.TryGetValue(gameID, out byte[] data) ? data : new byte[0]);
+        }
+
+        // SET_GAME_SETTINGS: auth token, game ID, settings bytes
+        private Packet SetGameSettings(Packet request)
+        {
+            Account account = Authenticate(request.Next<string>());
+            long gameID = request.Next<long>();
+            byte[] data = request.Next<byte[]>();
+            if (account == null)
+            {
+                return Reply(Status.InvalidAuthToken);
+            }
+            account.gameSettings[gameID] = data;
+            return Reply(Status.OK);
         }
 
         private Status CheckPlayerToken(string tokenValue, long playerID)
@@ -1083,18 +1278,29 @@ namespace GameServerStandIn
             public List<long> playerIDs = new List<long>();
             /// <summary>Players of other users, from the player shares this user accepted.</summary>
             public List<long> sharedPlayerIDs = new List<long>();
+            /// <summary>The user's settings of each game ID, from SET_GAME_SETTINGS.</summary>
+            public Dictionary<long, byte[]> gameSettings = new Dictionary<long, byte[]>();
         }
 
         private class StoredPlayer
         {
             public string name;
             public string researchCode;
-            /// <summary>When the server's data of the player last changed: its registration.</summary>
+            /// <summary>When the server's data of the player last changed: its registration or last game state.</summary>
             public DateTime dataTimeStamp;
+            /// <summary>The game state last sent: its version (0 before any), points and serialized parts.</summary>
+            public int dataVersion;
+            public long points;
+            public byte[] profile = new byte[0];
+            public byte[] progress = new byte[0];
+            public byte[] analysisData = new byte[0];
+            public byte[] avatarSettings = new byte[0];
         }
 
         private class Group
         {
+            /// <summary>The ID that the game names the group by (-1 and -2: its owner's default and archived group).</summary>
+            public long id;
             public string name;
             public List<long> playerIDs = new List<long>();
             public Dictionary<Account, GroupRights> rights = new Dictionary<Account, GroupRights>();

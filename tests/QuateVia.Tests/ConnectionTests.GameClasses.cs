@@ -6,6 +6,7 @@ using System.Threading;
 using Assets.shared.Script.GBClient.Connection;
 using QuateVia.connection;
 using QuateVia.files;
+using QuateVia.game;
 using QuateVia.player;
 using QuateVia.user;
 using UnityEngine;
@@ -32,10 +33,16 @@ namespace QuateVia.Tests
             Engine.Reset();
             Engine.LogToConsole = false;
             Engine.DataRoot = Path.Combine(Path.GetTempPath(), "quatevia-connection-" + Guid.NewGuid().ToString("N"));
-            config = new LaunchConfig(GameID.Ekapeli_Alku);
+            // The game loads its settings (with the launch config and data storage) before it
+            // connects; the users are read afresh from this test's data folder.
+            // The game keeps its data in the user's application data folder: this test's one.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Engine.DataRoot, "config"));
+            GameSettings.LoadSettings(GameID.Ekapeli_Alku);
+            PlayerHandler.ClearCacheForTesting();
+            PlayerGroup.ClearCacheForTesting();
+            config = LaunchConfig.Instance;
             PointAtStandIn(config, port);
-            LaunchConfig.Instance = config;
-            DataStorage.CreateInstance(config);
+            UserHandler.CreateInstance();
             Loom.Initialize();
             AuthServer.CreateNewInstance(config);
             GameServer.CreateNewInstance(config);
@@ -56,6 +63,7 @@ namespace QuateVia.Tests
 
         partial void DisposeGameClasses()
         {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
             if (AuthServer.hasInstance)
             {
                 AuthServer.Instance.ShutDownAndWaitToFinish();

@@ -498,6 +498,9 @@ namespace QuateVia.connection {
                         result = batchResult;
                         if (result == GraphoStatusCode.OK) {
                             DirectoryInfo synchedDir = DataStorage.Instance.GetPlayerGameDir(player.playerID, synchedFolder);
+                            if (synchedDir != null && !deleteSentFiles && !synchedDir.Exists) {
+                                synchedDir.Create();
+                            }
                             foreach (FileInfo file in batch) {
                                 if (deleteSentFiles || synchedDir == null) {
                                     file.Delete();
