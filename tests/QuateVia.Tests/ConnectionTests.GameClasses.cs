@@ -4,11 +4,15 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Assets.shared.Script.GBClient.Connection;
+using QuateVia.adaptation;
+using QuateVia.Analysis;
 using QuateVia.connection;
 using QuateVia.files;
 using QuateVia.game;
 using QuateVia.player;
+using QuateVia.Protobuf.Logging;
 using QuateVia.user;
+using QuateVia.ValtaNix.serialization;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -36,7 +40,7 @@ namespace QuateVia.Tests
             // The game loads its settings (with the launch config and data storage) before it
             // connects; the users are read afresh from this test's data folder.
             // The game keeps its data in the user's application data folder: this test's one.
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Engine.DataRoot, "config"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Engine.DataRoot, "config")).FullName);
             GameSettings.LoadSettings(GameID.Ekapeli_Alku);
             PlayerHandler.ClearCacheForTesting();
             PlayerGroup.ClearCacheForTesting();
@@ -103,6 +107,35 @@ namespace QuateVia.Tests
             AuthServer.Instance.QueueNetworkCall(() => AuthServer.Instance.RegisterUser(email, password, r => result = r), 10);
             Assert.True(RunFramesUntil(() => result != null));
             return result.Value;
+        }
+
+        /// <summary>
+        /// Runs a call of a connection on its worker, as the game queues them, and waits for the
+        /// answer that the call gives its callback.
+        /// </summary>
+        private static T Answer<T>(GraphoServerConnection connection, Action<Action<T>> call)
+        {
+            bool answered = false;
+            T answer = default(T);
+            connection.QueueNetworkCall(() => call(a => {
+                answer = a;
+                answered = true;
+            }), 10);
+            Assert.True(RunFramesUntil(() => answered));
+            return answer;
+        }
+
+        /// <summary>The current user's new player on the server, in the user's default group.</summary>
+        private static Player RegisterPlayerThroughGame(string name)
+        {
+            Player player = new Player(-1L);
+            player.playerName = name;
+            System.Tuple<GraphoStatusCode, long> registered = Answer<System.Tuple<GraphoStatusCode, long>>(GameServer.Instance, done =>
+                GameServer.Instance.RegisterPlayer(player, new List<long> { PlayerGroup.DEFAULT_GROUP_ID }, (result, p, oldID, newID) => done(System.Tuple.Create(result, newID))));
+            Assert.Equal(GraphoStatusCode.OK, registered.Item1);
+            Player registeredPlayer = new Player(registered.Item2);
+            registeredPlayer.playerName = name;
+            return registeredPlayer;
         }
 
         private GraphoStatusCode LoginThroughGame(string email, string password)
@@ -209,17 +242,8 @@ namespace QuateVia.Tests
             StartGameConnections();
             RegisterThroughGame("reader@school.example", "kissa123");
             LoginThroughGame("reader@school.example", "kissa123");
-            Player player = new Player(-1L);
-            player.playerName = "Pekka";
-            GraphoStatusCode? registered = null;
-            long playerID = 0;
-            GameServer.Instance.QueueNetworkCall(() => GameServer.Instance.RegisterPlayer(player, new List<long>(), (result, p, oldID, newID) => {
-                registered = result;
-                playerID = newID;
-            }), 10);
-            Assert.True(RunFramesUntil(() => registered != null));
-            Assert.Equal(GraphoStatusCode.OK, registered);
-            player = new Player(playerID);
+            Player player = RegisterPlayerThroughGame("Pekka");
+            long playerID = player.playerID;
 
             DirectoryInfo unsynched = DataStorage.Instance.GetUnsynchedLogsDir(playerID);
             unsynched.Create();
@@ -230,6 +254,148 @@ namespace QuateVia.Tests
             Assert.Equal(GraphoStatusCode.OK, sent);
             Assert.Equal(new[] { "Level_2026-12-13.json" }, server.LogNames(playerID));
             Assert.Empty(unsynched.GetFiles());
+        }
+
+        [Fact]
+        public void APasswordChangeKeepsOnlyTheNewPassword()
+        {
+            StartGameConnections();
+            RegisterThroughGame("reader@school.example", "kissa123");
+            LoginThroughGame("reader@school.example", "kissa123");
+            User user = UserHandler.Instance.CurrentUser;
+            Assert.Equal(AuthServer.ChangePasswordResult.oldPasswordFailure, Answer<AuthServer.ChangePasswordResult>(AuthServer.Instance, done =>
+                AuthServer.Instance.ChangePassword(user, "koira456", "hevonen789", false, r => done(r))));
+            Assert.Equal(AuthServer.ChangePasswordResult.succeeded, Answer<AuthServer.ChangePasswordResult>(AuthServer.Instance, done =>
+                AuthServer.Instance.ChangePassword(user, "kissa123", "hevonen789", false, r => done(r))));
+            Assert.Equal(GraphoStatusCode.InvalidLogin, LoginThroughGame("reader@school.example", "kissa123"));
+            Assert.Equal(GraphoStatusCode.OK, LoginThroughGame("reader@school.example", "hevonen789"));
+        }
+
+        [Fact]
+        public void APlayersGameStateIsSavedAndLoadedBackAndStaleDataIsRefused()
+        {
+            StartGameConnections();
+            RegisterThroughGame("reader@school.example", "kissa123");
+            LoginThroughGame("reader@school.example", "kissa123");
+            Player player = RegisterPlayerThroughGame("Pekka");
+            player.LoadLocalData();
+            player.progress.SetSetting(ProgressID.letterCase, ItemCase.UpperCase);
+            player.LocalGraphoPoints = 120;
+            Assert.Equal(GraphoStatusCode.OK, Answer<GraphoStatusCode>(GameServer.Instance, done =>
+                GameServer.Instance.SetGameState(player, (result, p, lv, lt, lp, sv, st, sp) => done(result))));
+            Assert.Equal(1, player.CurrentKnownServerDataVersion);
+            Assert.Equal(120, player.ServerGraphoPoints);
+
+            // Another device's copy, loaded from the server into an empty data folder.
+            DataStorage.Instance.GetPlayerDir(player.playerID).Delete(true);
+            Player loaded = new Player(player.playerID);
+            Assert.Equal(GraphoStatusCode.OK, Answer<GraphoStatusCode>(GameServer.Instance, done =>
+                GameServer.Instance.GetGameState(loaded, (result, p) => done(result))));
+            Assert.Equal("Pekka", loaded.playerName);
+            Assert.Equal(ItemCase.UpperCase, loaded.progress.GetSetting(ProgressID.letterCase, ItemCase.LowerCase));
+            Assert.Equal(120, loaded.LocalGraphoPoints);
+
+            // Data built on an older server version is refused with the server's version.
+            loaded.LocalGraphoPoints = 90;
+            Assert.Equal(GraphoStatusCode.OK, Answer<GraphoStatusCode>(GameServer.Instance, done =>
+                GameServer.Instance.SetGameState(loaded, (result, p, lv, lt, lp, sv, st, sp) => done(result))));
+            System.Tuple<GraphoStatusCode, int, long> stale = Answer<System.Tuple<GraphoStatusCode, int, long>>(GameServer.Instance, done =>
+                GameServer.Instance.SetGameState(player, (result, p, lv, lt, lp, sv, st, sp) => done(System.Tuple.Create(result, sv, sp))));
+            Assert.Equal(System.Tuple.Create(GraphoStatusCode.GameStateConflict, 2, 90L), stale);
+            Assert.Equal(1, player.CurrentKnownServerDataVersion);
+        }
+
+        [Fact]
+        public void PlayerGroupsAndProfilesComeFromTheServer()
+        {
+            StartGameConnections();
+            RegisterThroughGame("reader@school.example", "kissa123");
+            LoginThroughGame("reader@school.example", "kissa123");
+            Player player = RegisterPlayerThroughGame("Pekka");
+            Answer<GraphoStatusCode>(GameServer.Instance, done => GameServer.Instance.SetGameState(player, (result, p, lv, lt, lp, sv, st, sp) => done(result)));
+
+            System.Tuple<GraphoStatusCode, List<Player>, List<string>> groups = Answer<System.Tuple<GraphoStatusCode, List<Player>, List<string>>>(GameServer.Instance, done =>
+                GameServer.Instance.GetGroupsAndPlayers((result, statusByte, players, names) => done(System.Tuple.Create(result, players, names))));
+            Assert.Equal(GraphoStatusCode.OK, groups.Item1);
+            Assert.Equal(new[] { UserHandler.Instance.CurrentUser.UserID + "_default" }, groups.Item3);
+            Assert.Equal(new[] { player.playerID }, groups.Item2.ConvertAll(p => p.playerID));
+
+            List<Player> updated = Answer<List<Player>>(GameServer.Instance, done =>
+                GameServer.Instance.UpdatePlayerProfiles(groups.Item2, (result, players) => done(players)));
+            Assert.Equal("Pekka", Assert.Single(updated).playerName);
+        }
+
+        [Fact]
+        public void SharedPlayersReachTheOtherUserWhenConfirmed()
+        {
+            StartGameConnections();
+            RegisterThroughGame("teacher@school.example", "kissa123");
+            LoginThroughGame("teacher@school.example", "kissa123");
+            User teacher = UserHandler.Instance.CurrentUser;
+            Player player = RegisterPlayerThroughGame("Pekka");
+            RegisterThroughGame("parent@home.example", "koira456");
+            LoginThroughGame("parent@home.example", "koira456");
+            User parent = UserHandler.Instance.CurrentUser;
+
+            string code = Answer<string>(GameServer.Instance, done =>
+                GameServer.Instance.SharePlayers(teacher, "Teacher", new List<long> { player.playerID }, "parent@home.example", (result, authCode) => done(authCode)));
+            List<PendingShare> pending = Answer<List<PendingShare>>(GameServer.Instance, done =>
+                GameServer.Instance.ListPendingShares(parent, null, (result, shares) => done(shares)));
+            Assert.Equal(code, Assert.Single(pending).authCode);
+            Assert.Equal(new[] { "Pekka" }, pending[0].playerNames);
+            Assert.DoesNotContain(player.playerID, Answer<List<long>>(GameServer.Instance, done =>
+                GameServer.Instance.GetPlayersOfGroup(null, false, (result, ids, stamps) => done(ids))));
+
+            Assert.True(Answer<bool>(GameServer.Instance, done =>
+                GameServer.Instance.ConfirmShare(parent, code, true, (result, accepted) => done(accepted))));
+            Assert.Contains(player.playerID, Answer<List<long>>(GameServer.Instance, done =>
+                GameServer.Instance.GetPlayersOfGroup(null, false, (result, ids, stamps) => done(ids))));
+        }
+
+        [Fact]
+        public void MinilogsGoToTheServerAndComeBack()
+        {
+            StartGameConnections();
+            RegisterThroughGame("reader@school.example", "kissa123");
+            LoginThroughGame("reader@school.example", "kissa123");
+            Player player = RegisterPlayerThroughGame("Pekka");
+            ProtoMiniLog log = new ProtoMiniLog { levelName = "Stream 1:Level 1", startDate = 1765600000000L, levelTime = 42f };
+            FileInfo file = DataStorage.Instance.GetPlayerGameFile(player.playerID, MiniLogs.UNSYNCHED_MINILOGS_DIR + "/" + log.startDate + ".minilog");
+            file.Directory.Create();
+            FileOperations.WriteBinaryFileAuto(ProtoSerializer.SerializeProtoObject(log), file);
+            Assert.Equal(GraphoStatusCode.OK, Answer<GraphoStatusCode>(GameServer.Instance, done =>
+                GameServer.Instance.SendMinilogs(player, (result, u, p) => done(result))));
+            Assert.False(File.Exists(file.FullName));
+
+            DataStorage.Instance.GetPlayerGameDir(player.playerID, MiniLogs.SYNCHED_MINILOGS_DIR).Delete(true);
+            Player other = new Player(player.playerID);
+            Assert.Equal(GraphoStatusCode.OK, Answer<GraphoStatusCode>(GameServer.Instance, done =>
+                GameServer.Instance.GetLogs(other, null, (result, p, cursor) => done(result))));
+            Assert.Equal("Stream 1:Level 1", other.MiniLogs.FindMiniLog(log.startDate).levelName);
+        }
+
+        [Fact]
+        public void UserSettingsAreKeptOnTheServer()
+        {
+            StartGameConnections();
+            RegisterThroughGame("reader@school.example", "kissa123");
+            LoginThroughGame("reader@school.example", "kissa123");
+            User user = UserHandler.Instance.CurrentUser;
+            byte[] settings = { 1, 0, 0, 0, 3, 0, 0, 0, 0 };
+            Assert.Equal(GraphoStatusCode.OK, Answer<GraphoStatusCode>(GameServer.Instance, done => GameServer.Instance.setUserSettings(user, settings, r => done(r))));
+            Assert.Equal(settings, Answer<byte[]>(GameServer.Instance, done => GameServer.Instance.getUserSettings(user, (result, data) => done(data))));
+        }
+
+        [Fact]
+        public void APlayerCodeIsValidOnlyWhenTheServerKnowsIt()
+        {
+            StartGameConnections();
+            RegisterThroughGame("reader@school.example", "kissa123");
+            LoginThroughGame("reader@school.example", "kissa123");
+            User user = UserHandler.Instance.CurrentUser;
+            Assert.Equal(GraphoStatusCode.InvalidAuthCode, Answer<GraphoStatusCode>(GameServer.Instance, done => GameServer.Instance.ValidatePlayerCode(user, "KOULU-7", r => done(r))));
+            server.AddResearchCode((long)config.gameID, "KOULU-7");
+            Assert.Equal(GraphoStatusCode.OK, Answer<GraphoStatusCode>(GameServer.Instance, done => GameServer.Instance.ValidatePlayerCode(user, "KOULU-7", r => done(r))));
         }
 
         [Fact]
