@@ -23,7 +23,7 @@ namespace QuateVia.Tests
     /// <summary>
     /// The jobs of the game's connection classes (AuthServer, GameServer, LogServer,
     /// FeedbackSender, LicenseScreen) against the server stand-in started on a free port. The
-    /// game's server settings are pointed at it through their own setters.
+    /// game's server settings reach it through QUATEVIA_SERVER_ADDRESS, as in a run.
     /// </summary>
     public partial class ConnectionTests
     {
@@ -37,15 +37,15 @@ namespace QuateVia.Tests
             Engine.Reset();
             Engine.LogToConsole = false;
             Engine.DataRoot = Path.Combine(Path.GetTempPath(), "quatevia-connection-" + Guid.NewGuid().ToString("N"));
-            // The game loads its settings (with the launch config and data storage) before it
-            // connects; the users are read afresh from this test's data folder.
-            // The game keeps its data in the user's application data folder: this test's one.
+            // The game keeps its data in the user's application data folder: this test's one. Its
+            // settings (with the launch config and data storage) load before it connects, and
+            // their server settings take the stand-in's address; the users are read afresh.
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Engine.DataRoot, "config")).FullName);
+            Environment.SetEnvironmentVariable(ServerSettings.SERVER_ADDRESS_VARIABLE, server.Address);
             GameSettings.LoadSettings(GameID.Ekapeli_Alku);
             PlayerHandler.ClearCacheForTesting();
             PlayerGroup.ClearCacheForTesting();
             config = LaunchConfig.Instance;
-            PointAtStandIn(config, port);
             UserHandler.CreateInstance();
             Loom.Initialize();
             AuthServer.CreateNewInstance(config);
@@ -54,20 +54,10 @@ namespace QuateVia.Tests
             Assert.True(RunFramesUntil(() => AuthServer.ConnectionAvailable && GameServer.ConnectionAvailable && LogServer.ConnectionAvailable));
         }
 
-        private static void PointAtStandIn(LaunchConfig launchConfig, int standInPort)
-        {
-            foreach (ServerSettings settings in new[] { launchConfig.AuthServerSettings, launchConfig.GameServerSettings, launchConfig.LogServerSettings,
-                launchConfig.FeedbackServerSettings, launchConfig.ErrorServerSettings })
-            {
-                settings.ServerProtocol = "http";
-                settings.ServerName = "127.0.0.1";
-                settings.ServerPort = standInPort;
-            }
-        }
-
         partial void DisposeGameClasses()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            Environment.SetEnvironmentVariable(ServerSettings.SERVER_ADDRESS_VARIABLE, null);
             if (AuthServer.hasInstance)
             {
                 AuthServer.Instance.ShutDownAndWaitToFinish();
@@ -417,9 +407,6 @@ namespace QuateVia.Tests
             LicenseScreen screen = screenObject.AddComponent<LicenseScreen>();
             screen.input = screenObject.AddComponent<InputField>();
             screen.okButton = new GameObject("OK").AddComponent<Button>();
-            screen.licenseServerSettings.ServerProtocol = "http";
-            screen.licenseServerSettings.ServerName = "127.0.0.1";
-            screen.licenseServerSettings.ServerPort = port;
             screen.input.text = "ABCD-1234";
             screen.OKPressed();
             Assert.True(RunFramesUntil(() => server.LicenceKeys.Count == 1));
