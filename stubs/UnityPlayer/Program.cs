@@ -49,6 +49,12 @@ namespace UnityPlayer
             string configHome = Path.Combine(Engine.DataRoot, "config");
             Directory.CreateDirectory(configHome);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
+            // The game's servers (and the error reports of ErrorLog) go to this machine unless
+            // QUATEVIA_SERVER_ADDRESS says otherwise: where the server stand-in listens by default.
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("QUATEVIA_SERVER_ADDRESS")))
+            {
+                Environment.SetEnvironmentVariable("QUATEVIA_SERVER_ADDRESS", "http://127.0.0.1:8080");
+            }
             Engine.OpenScene(scene);
             new GameObject(initializer.Name).AddComponent(initializer);
             Engine.Run(frames);

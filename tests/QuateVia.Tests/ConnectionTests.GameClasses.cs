@@ -28,6 +28,7 @@ namespace QuateVia.Tests
     public partial class ConnectionTests
     {
         private LaunchConfig config;
+        private string addressBefore = Environment.GetEnvironmentVariable(ServerSettings.SERVER_ADDRESS_VARIABLE);
 
         /// <summary>
         /// Starts the game's connections to the stand-in and waits until they have heard from it.
@@ -57,7 +58,7 @@ namespace QuateVia.Tests
         partial void DisposeGameClasses()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
-            Environment.SetEnvironmentVariable(ServerSettings.SERVER_ADDRESS_VARIABLE, null);
+            Environment.SetEnvironmentVariable(ServerSettings.SERVER_ADDRESS_VARIABLE, addressBefore);
             if (AuthServer.hasInstance)
             {
                 AuthServer.Instance.ShutDownAndWaitToFinish();

@@ -253,17 +253,19 @@ namespace QuateVia.Tests
         [Fact]
         public void ServerSettingsFollowTheServerAddressSetting()
         {
-            ServerSettings unchanged = new ServerSettings("https", "auth-1.example", 443, "authclient");
-            Assert.Equal("https://auth-1.example:443/authclient", unchanged.ServerURL);
+            string before = Environment.GetEnvironmentVariable(ServerSettings.SERVER_ADDRESS_VARIABLE);
             try
             {
+                Environment.SetEnvironmentVariable(ServerSettings.SERVER_ADDRESS_VARIABLE, null);
+                ServerSettings unchanged = new ServerSettings("https", "auth-1.example", 443, "authclient");
+                Assert.Equal("https://auth-1.example:443/authclient", unchanged.ServerURL);
                 Environment.SetEnvironmentVariable(ServerSettings.SERVER_ADDRESS_VARIABLE, server.Address);
                 ServerSettings pointed = new ServerSettings("https", "auth-1.example", 443, "authclient");
                 Assert.Equal(server.Address + "/authclient", pointed.ServerURL);
             }
             finally
             {
-                Environment.SetEnvironmentVariable(ServerSettings.SERVER_ADDRESS_VARIABLE, null);
+                Environment.SetEnvironmentVariable(ServerSettings.SERVER_ADDRESS_VARIABLE, before);
             }
         }
 
