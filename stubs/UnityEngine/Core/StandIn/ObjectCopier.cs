@@ -403,6 +403,11 @@ namespace UnityEngine.StandIn
                 // the engine never leaves such a serialized field null.
                 return NewInstance(declared);
             }
+            if (typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(declared) && !declared.IsAbstract && !declared.ContainsGenericParameters)
+            {
+                // The engine's own events are never left null either.
+                return Activator.CreateInstance(declared);
+            }
             return null;
         }
     }
