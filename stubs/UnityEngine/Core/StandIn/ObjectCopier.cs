@@ -397,10 +397,8 @@ namespace UnityEngine.StandIn
                 return Activator.CreateInstance(declared);
             }
             if (!declared.IsValueType && !typeof(Object).IsAssignableFrom(declared) && !declared.IsAbstract
-                && !declared.IsInterface && IsSerializableAttributed(declared) && !IsDelegate(declared))
+                && !declared.IsInterface && IsSerializableAttributed(declared) && declared.Assembly != s_EngineAssembly && !IsDelegate(declared))
             {
-                // The engine's own [Serializable] classes too (UnityEvent, Gradient, AnimationCurve):
-                // the engine never leaves such a serialized field null.
                 return NewInstance(declared);
             }
             if (typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(declared) && !declared.IsAbstract && !declared.ContainsGenericParameters)
