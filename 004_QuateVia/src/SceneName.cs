@@ -84,7 +84,6 @@ public enum SceneName  {
 	NewPlayerSettings,
 	START_SCREEN,
 	GameScene,
-	Demo,
 	LEVELS_MAP,
 	MapLevelSelector,
 	SCENE_GAME_LEVEL_SELECTOR,
