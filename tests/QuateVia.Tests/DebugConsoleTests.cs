@@ -1,7 +1,6 @@
-// The jobs of the debug console (DebugConsole, ConsoleCommands) and of the cheats' Ctrl key commands
-// (DebugCommands). They come in, by defining DEBUG_CONSOLE_GAME_CLASSES, when Ekapeli (the start
-// issue) and with it DebugCommands, ConsoleCommands and DebugConsole are in the game's build. The
-// console is the prefab QuateVia/Resources/Prefabs/DebugConsole.
+// The jobs of the debug console (DebugConsole, ConsoleCommands: typed text to its answer) and of the
+// cheats (CheatScript's buttons, DebugCommands' Ctrl key commands), which work only while cheats are
+// on. The console is the prefab QuateVia/Resources/Prefabs/DebugConsole.
 using System;
 using System.IO;
 using QuateVia.debug;

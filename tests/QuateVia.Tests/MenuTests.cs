@@ -1,6 +1,6 @@
-// The jobs of the menus (MenuManager's dialogs, the parental gate) and of the language (Language,
-// ComponentTranslator). The menu prefabs and the language sheets are the ones in
-// QuateVia/Resources (GUI/MenuPrefabs, Localization).
+// The jobs of the menus (MenuManager's dialogs, the parental gate, settings, share players, house
+// pass code, level picker) and of the language (Language, ComponentTranslator). The menu prefabs
+// and the language sheets are the ones in QuateVia/Resources (GUI/MenuPrefabs, Localization).
 using System;
 using System.Collections.Generic;
 using System.IO;
