@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json;
 using QuateVia.levelselector.map;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
-#if LEVEL_SELECTION_JOB_TESTS
 using System;
 using System.IO;
 using QuateVia.adventuremap;
@@ -17,8 +17,8 @@ using QuateVia.levelselector;
 using QuateVia.levelselector.stars;
 using QuateVia.player;
 using QuateVia.Protobuf.Player;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-#endif
 
 namespace QuateVia.Tests
 {
@@ -174,24 +174,24 @@ namespace QuateVia.Tests
             Assert.Equal(1f, kept.Alpha);
         }
 
-#if LEVEL_SELECTION_JOB_TESTS
-        // The jobs' tests: the level choice, the stars and the adventure map's state. They go
-        // through AdventureMap, AdventureState, the level choosers, GameLevels, PlayerHandler and
-        // StarsLevelButton, which stand out of the build until the game's core (GameLevel,
-        // PlayerHandler and the files they need) compiles; then this symbol's #if goes.
+        // The jobs' tests: the level choice, the stars and the adventure map's state, through
+        // AdventureMap, AdventureState, the level choosers, GameLevels, PlayerHandler and
+        // StarsLevelButton. As at the game's start, the settings (and with them the data storage)
+        // come before the player.
 
         static void StartWithPlayer()
         {
             Engine.Reset();
             Engine.LogToConsole = false;
             Engine.DataRoot = Path.Combine(Path.GetTempPath(), "quatevia-levelselection-" + Guid.NewGuid().ToString("N"));
+            GameSettings.LoadSettings(GameID.SPELLO_PELI);
             PlayerHandler.CurrentPlayer = new Player(-7);
         }
 
         static GameLevels LoadLevels(params string[] names)
         {
             var levels = new GameLevels();
-            levels.Load(string.Join("\n", names.Select(name => "#" + name + "\ncontent:\na\n")), "test");
+            levels.Load(string.Join("\n", names.Select(name => "#" + name + "\ntemplate: BubbleGame\ncontent:\na\n")), "test");
             GameLevels.SetInstance(levels);
             return levels;
         }
@@ -200,7 +200,6 @@ namespace QuateVia.Tests
         public void TheLevelChooserPicksTheFirstLevelThePlayerHasNotPassedAndMayPlay()
         {
             StartWithPlayer();
-            GameSettings.LoadSettings(GameID.SPELLO_PELI);
             LoadLevels("Letters:1", "Letters:2", "Letters:3");
             LevelChooser chooser = GameSettings.levelSelection.levelChooser;
             var modules = new DefaultGenericModuleChooser();
@@ -250,6 +249,18 @@ namespace QuateVia.Tests
             Assert.Equal(stars == 3, button.stars[0].transform.GetChild(0).gameObject.activeSelf);
         }
 
+        /// <summary>
+        /// A saveable object of a map scene, with the ID that the scene holds for it.
+        /// </summary>
+        static SaveableMapObject SceneObject(string name, int mapObjectID)
+        {
+            string description = "{ \"name\": \"" + name + "\", \"components\": [ { \"type\": \"QuateVia.adventuremap.serialization.SaveableMapObject\", \"fields\": { \"mapObjectID\": " + mapObjectID + " } } ] }";
+            using (JsonDocument doc = JsonDocument.Parse(description))
+            {
+                return UnityEngine.Object.Instantiate(PrefabLoader.Build(doc.RootElement, name)).GetComponent<SaveableMapObject>();
+            }
+        }
+
         [Fact]
         public void TheAdventureMapSavesItsObjectsAndLoadsThemBack()
         {
@@ -259,13 +270,21 @@ namespace QuateVia.Tests
             var rock = new GameObject("Rock").AddComponent<SaveableMapObject>();
             var bush = new GameObject("Bush").AddComponent<SaveableMapObject>();
             Assert.NotEqual(0, rock.mapObjectID);
+            int rockID = rock.mapObjectID, bushID = bush.mapObjectID;
             rock.transform.position = new Vector3(1f, 2f, 3f);
-            map.DeleteMapObject(bush.mapObjectID);
+            map.DeleteMapObject(bushID);
+            UnityEngine.Object.Destroy(bush.gameObject);
             map.SaveContent();
 
-            // Back on the map: the scene's objects stand where the scene put them until the saved
-            // state is loaded.
-            rock.transform.position = Vector3.zero;
+            // Back on the map: the scene makes the map and its objects again, and they stand where
+            // the scene put them until the saved state is loaded.
+            SceneManager.LoadScene("Forest");
+            Engine.Step();
+            map = new GameObject("Map").AddComponent<AdventureMap>();
+            map.SaveName = "Forest_1";
+            rock = SceneObject("Rock", rockID);
+            bush = SceneObject("Bush", bushID);
+            Assert.Equal(Vector3.zero, rock.transform.position);
             Assert.True(map.LoadContent());
             Engine.Step();
             Assert.Equal(new Vector3(1f, 2f, 3f), rock.transform.position);
@@ -288,6 +307,10 @@ namespace QuateVia.Tests
             Assert.Equal("Forest", state.CurrentMap);
             Assert.False(state.HasEarlierMapHistory);
             state.SaveState();
+            // The player's progress is written to its file and read back, as at the next start.
+            PlayerProgress progress = PlayerHandler.CurrentPlayer.progress;
+            progress.SaveToDisk(progress.Serialize());
+            PlayerHandler.CurrentPlayer.LoadLocalPlayerProgress();
 
             AdventureState.LoadState();
             AdventureState loaded = AdventureState.Instance;
@@ -302,6 +325,5 @@ namespace QuateVia.Tests
             Assert.True(loaded.HasEarlierMapHistory);
             Assert.False(loaded.TravelMapHistory(1));
         }
-#endif
     }
 }
