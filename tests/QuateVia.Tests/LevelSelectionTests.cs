@@ -11,6 +11,7 @@ using QuateVia.adventuremap;
 using QuateVia.adventuremap.serialization;
 using QuateVia.Analysis;
 using QuateVia.game;
+using QuateVia.ingame;
 using QuateVia.levelchooser;
 using QuateVia.levels;
 using QuateVia.levelselector;
@@ -19,6 +20,7 @@ using QuateVia.player;
 using QuateVia.Protobuf.Player;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using TMPro;
 
 namespace QuateVia.Tests
 {
@@ -184,6 +186,8 @@ namespace QuateVia.Tests
             Engine.Reset();
             Engine.LogToConsole = false;
             Engine.DataRoot = Path.Combine(Path.GetTempPath(), "quatevia-levelselection-" + Guid.NewGuid().ToString("N"));
+            // DataStorage keeps the players' files under the user's application data on Linux.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Engine.DataRoot, "config"));
             GameSettings.LoadSettings(GameID.SPELLO_PELI);
             PlayerHandler.CurrentPlayer = new Player(-7);
         }
@@ -191,7 +195,7 @@ namespace QuateVia.Tests
         static GameLevels LoadLevels(params string[] names)
         {
             var levels = new GameLevels();
-            levels.Load(string.Join("\n", names.Select(name => "#" + name + "\ntemplate: BubbleGame\ncontent:\na\n")), "test");
+            levels.Load(string.Join("\n", names.Select(name => "#" + name + "\ntemplate: BubbleGame\nadaptationSettings.adaptation: PseudoRandomAdaptation\ncontent:\na\n")), "test");
             GameLevels.SetInstance(levels);
             return levels;
         }
@@ -215,6 +219,83 @@ namespace QuateVia.Tests
 
             PlayerHandler.CurrentPlayer.playedLevels.AddTimes("Letters:3", 1, 1);
             Assert.Null(chooser.FindNextPlayLevels(1, modules));
+        }
+
+        /// <summary>The least Game there can be: it remembers the module it was asked to start.</summary>
+        private class ModuleRecordingGame : Game
+        {
+            public SceneName activated = SceneName.none;
+
+            private void Awake()
+            {
+                _instance = this;
+            }
+
+            public override void ActivateModule(SceneName moduleType)
+            {
+                activated = moduleType;
+            }
+        }
+
+        static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child.AddComponent<T>();
+        }
+
+        [Fact]
+        public void TheListSelectorShowsTheStreamsLevelsWithTheirProgressAndStartsTheChosenLevel()
+        {
+            StartWithPlayer();
+            ResourceList.ForceInit();
+            LoadLevels("Letters:1", "Letters:2", "Words:1");
+            GameHandler.CreateInstance();
+            var game = new GameObject("Game").AddComponent<ModuleRecordingGame>();
+            PlayerHandler.CurrentPlayer.playedLevels.AddTimes("Letters:1", 2, 1);
+
+            // The buttons as the screen's prefabs hold them: a stream button with its label, a
+            // level button with its name, icon and times played.
+            var streamPrefab = new GameObject("StreamButton");
+            streamPrefab.AddComponent<Image>();
+            streamPrefab.AddComponent<Button>();
+            Child<TextMeshProUGUI>(streamPrefab, "Text");
+            var levelPrefab = new GameObject("LevelButton");
+            levelPrefab.AddComponent<Image>();
+            levelPrefab.AddComponent<Button>();
+            levelPrefab.AddComponent<LongPressEventTrigger>();
+            Child<TextMeshProUGUI>(levelPrefab, "Name");
+            Child<Image>(levelPrefab, "LevelIcon");
+            Child<TextMeshProUGUI>(levelPrefab, "TimesPlayed");
+
+            var selector = new GameObject("ListLevelSelector").AddComponent<ListLevelSelector>();
+            selector.streamSelectionButtonPrefab = streamPrefab;
+            selector.levelSelectionButtonPrefab = levelPrefab;
+            selector.streamButtonsPanel = Child<RectTransform>(selector.gameObject, "Streams");
+            selector.levelButtonsPanel = Child<RectTransform>(selector.gameObject, "Levels");
+            Engine.Step();
+
+            Transform streams = selector.streamButtonsPanel, levels = selector.levelButtonsPanel;
+            Assert.Equal(new[] { "Letters", "Words" }, Enumerable.Range(0, streams.childCount).Select(i => streams.GetChild(i).GetComponentInChildren<TMP_Text>().text));
+            Assert.Equal(2, levels.childCount);
+            // The level played twice and passed once shows its tries and the passed colour.
+            Assert.Equal("1", levels.GetChild(0).GetComponentInChildren<TMP_Text>().text);
+            Assert.Equal("2", levels.GetChild(0).GetChild(2).GetComponent<TMP_Text>().text);
+            Assert.True(levels.GetChild(0).GetChild(2).gameObject.activeSelf);
+            Assert.Equal(Color.green, levels.GetChild(0).GetComponent<Image>().color);
+            Assert.False(levels.GetChild(1).GetChild(2).gameObject.activeSelf);
+            Assert.Equal(Color.white, levels.GetChild(1).GetComponent<Image>().color);
+
+            // Another stream reuses the level buttons and hides those left over.
+            streams.GetChild(1).GetComponent<Button>().onClick.Invoke();
+            Assert.Equal("1", levels.GetChild(0).GetComponentInChildren<TMP_Text>().text);
+            Assert.False(levels.GetChild(1).gameObject.activeSelf);
+
+            streams.GetChild(0).GetComponent<Button>().onClick.Invoke();
+            levels.GetChild(1).GetComponent<Button>().onClick.Invoke();
+            Assert.Equal("Letters:2", GameHandler.Instance.CurrentLevel.FullName);
+            Assert.Equal(SceneName.BubbleGame, game.activated);
+            Assert.False(selector.enabled);
         }
 
         [Theory]
