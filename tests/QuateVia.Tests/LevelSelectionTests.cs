@@ -16,6 +16,7 @@ using QuateVia.levelchooser;
 using QuateVia.levels;
 using QuateVia.levelselector;
 using QuateVia.levelselector.stars;
+using QuateVia.map.serialization;
 using QuateVia.player;
 using QuateVia.Protobuf.Player;
 using UnityEngine.SceneManagement;
@@ -373,6 +374,66 @@ namespace QuateVia.Tests
 
             map.SaveName = "Forest_2";
             Assert.False(map.LoadContent());
+        }
+
+        /// <summary>
+        /// An object of an islands scene with the ID that the scene holds for it: a saveable map
+        /// object that moves by its saved timer.
+        /// </summary>
+        static IslandsSaveableMapObject IslandObject(string name, int sceneObjectID)
+        {
+            string description = "{ \"name\": \"" + name + "\", \"components\": [ { \"type\": \"QuateVia.map.serialization.IslandsSaveableMapObject\", \"fields\": { \"sceneObjectID\": " + sceneObjectID + " } }, { \"type\": \"QuateVia.map.serialization.testing.TestMove\" } ] }";
+            using (JsonDocument doc = JsonDocument.Parse(description))
+            {
+                return UnityEngine.Object.Instantiate(PrefabLoader.Build(doc.RootElement, name)).GetComponent<IslandsSaveableMapObject>();
+            }
+        }
+
+        [Fact]
+        public void TheIslandsWorldSavesItsObjectsAndRebuildsTheSpawnedOnes()
+        {
+            StartWithPlayer();
+            string resourcesBefore = Engine.ResourcesRoot;
+            Engine.ResourcesRoot = Path.Combine(Engine.DataRoot, "Resources");
+            try
+            {
+                Directory.CreateDirectory(Path.Combine(Engine.ResourcesRoot, "Islands"));
+                File.WriteAllText(Path.Combine(Engine.ResourcesRoot, "Islands", "Boat.prefab.json"),
+                    "{ \"components\": [ { \"type\": \"QuateVia.map.serialization.IslandsDynamicMapObject\" } ] }");
+                var world = new GameObject("World").AddComponent<GameWorld>();
+                world.LoadContent("Island1");
+                IslandsSaveableMapObject rock = IslandObject("Rock", 5);
+                GameObject boat = IslandsDynamicMapObject.Instantiate("Islands/Boat");
+                int boatID = boat.GetComponent<IslandsDynamicMapObject>().sceneObjectID;
+                Assert.NotEqual(0, boatID);
+                boat.transform.position = new Vector3(4f, 0f, 2f);
+                Engine.Step(30);
+                Vector3 rockAtSave = rock.transform.position;
+                world.SaveContent();
+
+                // Back on the island: the scene makes the world and its own objects again; the
+                // saved state moves them and makes again what was spawned.
+                SceneManager.LoadScene("Island1");
+                Engine.Step();
+                world = new GameObject("World").AddComponent<GameWorld>();
+                rock = IslandObject("Rock", 5);
+                world.LoadContent("Island1");
+                Assert.Equal(rockAtSave, rock.transform.position);
+                IslandsDynamicMapObject[] boats = UnityEngine.Object.FindObjectsOfType<IslandsDynamicMapObject>();
+                Assert.Single(boats);
+                Assert.Equal(boatID, boats[0].sceneObjectID);
+                Assert.Equal("Islands/Boat", boats[0].prefabPath);
+                Assert.Equal(new Vector3(4f, 0f, 2f), boats[0].transform.position);
+                Assert.Same(boats[0], GameWorld.FindObjectByID(boatID));
+
+                // The rock's script goes on from its saved timer.
+                Engine.Step();
+                Assert.Equal(Mathf.Sin(31 * Engine.FrameDeltaTime), rock.transform.position.x, 4);
+            }
+            finally
+            {
+                Engine.ResourcesRoot = resourcesBefore;
+            }
         }
 
         [Fact]
