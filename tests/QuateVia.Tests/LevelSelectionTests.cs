@@ -11,6 +11,7 @@ using QuateVia.adventuremap;
 using QuateVia.adventuremap.serialization;
 using QuateVia.Analysis;
 using QuateVia.game;
+using QuateVia.game.Reward;
 using QuateVia.ingame;
 using QuateVia.levelchooser;
 using QuateVia.levels;
@@ -341,6 +342,27 @@ namespace QuateVia.Tests
             {
                 return UnityEngine.Object.Instantiate(PrefabLoader.Build(doc.RootElement, name)).GetComponent<SaveableMapObject>();
             }
+        }
+
+        [Theory]
+        [InlineData(10, 0, RewardType.None)]
+        [InlineData(2, 1, RewardType.Coins)]
+        public void TheStarsSelectorStartsALevelWithEveryStarWithoutItsReward(int correct, int wrong, RewardType reward)
+        {
+            StartWithPlayer();
+            GameLevel level = LoadLevels("Letters:1").GetLevel("Letters:1");
+            level.settings.rewardSettings.rewardType = RewardType.Coins;
+            PlayerHandler.CurrentPlayer.playedLevels.AddTimes("Letters:1", 1, 1);
+            PlayerHandler.CurrentPlayer.playedLevels.LevelPlayed("Letters:1", (short)correct, (short)wrong, 1L);
+            GameHandler.CreateInstance();
+            var game = new GameObject("Game").AddComponent<ModuleRecordingGame>();
+
+            var selector = new GameObject("StarsLevelSelector").AddComponent<StarsLevelSelector>();
+            selector.StartLevel(level);
+
+            Assert.Equal(reward, level.settings.rewardSettings.rewardType);
+            Assert.Same(level, GameHandler.Instance.CurrentLevel);
+            Assert.Equal(SceneName.BubbleGame, game.activated);
         }
 
         [Fact]
