@@ -19,6 +19,7 @@ using QuateVia.levelselector;
 using QuateVia.levelselector.stars;
 using QuateVia.map.serialization;
 using QuateVia.player;
+using QuateVia.ZalnenorTools.Localization;
 using QuateVia.Protobuf.Player;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -223,7 +224,10 @@ namespace QuateVia.Tests
             Assert.Null(chooser.FindNextPlayLevels(1, modules));
         }
 
-        /// <summary>The least Game there can be: it remembers the module it was asked to start.</summary>
+        /// <summary>
+        /// The least Game there can be, with its error log: it remembers the module it was asked
+        /// to start.
+        /// </summary>
         private class ModuleRecordingGame : Game
         {
             public SceneName activated = SceneName.none;
@@ -231,6 +235,7 @@ namespace QuateVia.Tests
             private void Awake()
             {
                 _instance = this;
+                errorLogger = gameObject.AddComponent<ErrorLog>();
             }
 
             public override void ActivateModule(SceneName moduleType)
@@ -341,6 +346,52 @@ namespace QuateVia.Tests
             using (JsonDocument doc = JsonDocument.Parse(description))
             {
                 return UnityEngine.Object.Instantiate(PrefabLoader.Build(doc.RootElement, name)).GetComponent<SaveableMapObject>();
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TheDeskShowsTheNextLevelAndStartsItOrADiplomaWhenAllArePassed(bool allPassed)
+        {
+            StartWithPlayer();
+            LoadLevels("Letters:1", "Letters:2");
+            PlayerHandler.CurrentPlayer.playedLevels.AddTimes("Letters:1", 1, 1);
+            if (allPassed)
+            {
+                PlayerHandler.CurrentPlayer.playedLevels.AddTimes("Letters:2", 1, 1);
+            }
+            GameHandler.CreateInstance();
+            var game = new GameObject("Game").AddComponent<ModuleRecordingGame>();
+
+            var desk = new GameObject("DeskLevelSelector").AddComponent<DeskLevelSelector>();
+            desk.levelButton = new GameObject("LevelButton");
+            Image levelImage = desk.levelButton.AddComponent<Image>();
+            desk.levelButton.AddComponent<Button>();
+            desk.headerText = Child<TextMeshProUGUI>(desk.gameObject, "Header");
+            desk.headerText.gameObject.AddComponent<ComponentTranslator>();
+            desk.playerNameText = Child<TextMeshProUGUI>(desk.gameObject, "PlayerName");
+            desk.contentText = Child<TextMeshProUGUI>(desk.gameObject, "Content");
+            desk.playerNameText.gameObject.SetActive(false);
+            desk.contentText.gameObject.SetActive(false);
+            desk.diploma = Sprite.Create(new Texture2D(10, 10), new Rect(0, 0, 10, 10), Vector2.zero);
+            desk.stickerBook = new GameObject("StickerBook");
+            Engine.Step();
+
+            if (allPassed)
+            {
+                Assert.Same(desk.diploma, levelImage.sprite);
+                Assert.True(desk.playerNameText.gameObject.activeSelf);
+                Assert.Equal(Selectable.Transition.None, desk.levelButton.GetComponent<Button>().transition);
+            }
+            else
+            {
+                // The next level's visible name, its short name by default.
+                Assert.Equal("2", desk.headerText.text);
+                Assert.False(desk.playerNameText.gameObject.activeSelf);
+                desk.StartNextLevel();
+                Assert.Equal("Letters:2", GameHandler.Instance.CurrentLevel.FullName);
+                Assert.Equal(SceneName.BubbleGame, game.activated);
             }
         }
 
