@@ -510,6 +510,36 @@ namespace QuateVia.Tests
         }
 
         [Fact]
+        public void TheMapScreensLevelBatchesAreKeptInTheProgressFile()
+        {
+            StartWithPlayer();
+            LoadLevels("Letters:1", "Letters:2");
+            var batch = new MapLevelProgress
+            {
+                index = 2,
+                areaFirstColumn = 3,
+                areaLastColumn = 9,
+                selectedLevelPawnIndex = 1,
+                isSelectedLevelFinished = true,
+                levelPawns = new[] { new MapLevelProgress.Pawn("Letters:1", 1, 4), new MapLevelProgress.Pawn("Letters:2", 2, 6) { module = IngameModule.BubbleGame } },
+                decoratorPawns = new[] { new MapLevelProgress.Pawn("Tree", 0, 5) }
+            };
+            PlayerProgress progress = PlayerHandler.CurrentPlayer.progress;
+            progress.SetSetting(ProgressID.mapScreenProgress, new List<MapLevelProgress> { batch });
+            progress.SaveToDisk(progress.Serialize());
+            PlayerHandler.CurrentPlayer.LoadLocalPlayerProgress();
+
+            MapLevelProgress loaded = Assert.Single(PlayerHandler.CurrentPlayer.progress.GetSetting<List<MapLevelProgress>>(ProgressID.mapScreenProgress, null));
+            Assert.NotSame(batch, loaded);
+            Assert.Equal((2, 3, 9, true), (loaded.index, loaded.areaFirstColumn, loaded.areaLastColumn, loaded.IsFinished));
+            Assert.Equal("Letters:2", loaded.SelectedLevel.FullName);
+            Assert.Equal(new Grid.Coordinate(2, 6), loaded.SelectedLevelPawn.Value.Coordinate);
+            // Only a module other than the generic one is kept with the pawn.
+            Assert.Equal(new[] { IngameModule.Generic, IngameModule.BubbleGame }, loaded.levelPawns.Select(pawn => pawn.module));
+            Assert.Equal("Tree", Assert.Single(loaded.decoratorPawns).id);
+        }
+
+        [Fact]
         public void TheAdventureStateKeepsTheMapHistoryAcrossASave()
         {
             StartWithPlayer();
