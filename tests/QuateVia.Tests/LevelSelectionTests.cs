@@ -9,6 +9,7 @@ using System;
 using System.IO;
 using QuateVia.adventuremap;
 using QuateVia.adventuremap.serialization;
+using QuateVia.adaptation;
 using QuateVia.Analysis;
 using QuateVia.game;
 using QuateVia.game.Reward;
@@ -184,21 +185,26 @@ namespace QuateVia.Tests
         // StarsLevelButton. As at the game's start, the settings (and with them the data storage)
         // come before the player.
 
-        static void StartWithPlayer()
+        static void StartWithPlayer(GameID gameID = GameID.SPELLO_PELI)
         {
             Engine.Reset();
             Engine.LogToConsole = false;
             Engine.DataRoot = Path.Combine(Path.GetTempPath(), "quatevia-levelselection-" + Guid.NewGuid().ToString("N"));
             // DataStorage keeps the players' files under the user's application data on Linux.
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Engine.DataRoot, "config"));
-            GameSettings.LoadSettings(GameID.SPELLO_PELI);
+            GameSettings.LoadSettings(gameID);
             PlayerHandler.CurrentPlayer = new Player(-7);
         }
 
         static GameLevels LoadLevels(params string[] names)
         {
+            return LoadLevels(names.Select(name => (name, "BubbleGame")).ToArray());
+        }
+
+        static GameLevels LoadLevels(params (string name, string template)[] levelsAndTemplates)
+        {
             var levels = new GameLevels();
-            levels.Load(string.Join("\n", names.Select(name => "#" + name + "\ntemplate: BubbleGame\nadaptationSettings.adaptation: PseudoRandomAdaptation\ncontent:\na\n")), "test");
+            levels.Load(string.Join("\n", levelsAndTemplates.Select(level => "#" + level.name + "\ntemplate: " + level.template + "\nadaptationSettings.adaptation: PseudoRandomAdaptation\ncontent:\na\n")), "test");
             GameLevels.SetInstance(levels);
             return levels;
         }
@@ -303,6 +309,33 @@ namespace QuateVia.Tests
             Assert.Equal("Letters:2", GameHandler.Instance.CurrentLevel.FullName);
             Assert.Equal(SceneName.BubbleGame, game.activated);
             Assert.False(selector.enabled);
+        }
+
+        [Theory]
+        [InlineData(false, 0)]
+        [InlineData(true, 2)]
+        public void TheAdventureMapsChooserOffersWordLevelsOnceTheLettersAreKnown(bool lettersKnown, int wordLevels)
+        {
+            StartWithPlayer(GameID.SPEL_ETT);
+            // Each level of its own module: the chooser's module chooser offers a module once.
+            LoadLevels(("letters:a", "BubbleGame"), ("letters:b", "HurdlingGame"), ("letters:c", "MemoryGame"), ("words:x", "TempleGame"), ("words:y", "SoundAssembly"));
+            if (lettersKnown)
+            {
+                foreach (string letter in GameSettings.generalSettings.letterScreenLetters)
+                {
+                    PlayerKnowledge.IncreaseItemKnowledge(letter.ToLowerInvariant(), 4f);
+                }
+            }
+            LevelChooser chooser = GameSettings.levelSelection.levelChooser;
+            var modules = new DefaultGenericModuleChooser();
+
+            List<GameLevel> chosen = chooser.FindNextPlayLevels(3, modules);
+            Assert.Equal(3, chosen.Select(level => level.FullName).Distinct().Count());
+            Assert.Equal(wordLevels, chosen.Count(level => level.StreamName == "words"));
+
+            // Only the levels listed are chosen from; one letter level always comes.
+            chosen = chooser.FindNextPlayLevels(3, modules, new[] { "letters:b", "words:y" });
+            Assert.Equal(lettersKnown ? new[] { "letters:b", "words:y" } : new[] { "letters:b" }, chosen.Select(level => level.FullName).OrderBy(name => name));
         }
 
         [Theory]
