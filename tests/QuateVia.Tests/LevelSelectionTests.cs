@@ -572,6 +572,47 @@ namespace QuateVia.Tests
             Assert.Equal("Tree", Assert.Single(loaded.decoratorPawns).id);
         }
 
+        [Theory]
+        [InlineData("Letters:1", true)]
+        [InlineData("Letters:2", false)]
+        [InlineData(null, false)]
+        public void ALevelNodeIsCompletedWhenItsLevelWasFinished(string finishedLevel, bool completed)
+        {
+            StartWithPlayer();
+            GameLevel level = LoadLevels("Letters:1", "Letters:2").GetLevel("Letters:1");
+            var map = new GameObject("Map").AddComponent<AdventureMap>();
+            var nodeObject = new GameObject("LevelNode");
+            var mapObject = nodeObject.AddComponent<DynamicMapObject>();
+            MapBillboard billboard = nodeObject.AddComponent<MapBillboard>();
+            billboard.billboard = new GameObject("Billboard").transform;
+            billboard.billboard.SetParent(nodeObject.transform, false);
+            billboard.shadow = Child<SpriteRenderer>(nodeObject, "Shadow");
+            MapLevelNode node = nodeObject.AddComponent<MapLevelNode>();
+            Engine.Step();
+            AdventureState state = AdventureState.Instance;
+            state.Init();
+
+            state.WillStartLevel(level, node);
+            LastFinishedLevelInfo finished = finishedLevel != null ? new LastFinishedLevelInfo { levelName = finishedLevel } : null;
+            Transform nodeTransform;
+            Assert.Equal(completed, state.HandleLevelPlayed(finished, map, out nodeTransform));
+            // The return is handled once.
+            Assert.False(state.HandleLevelPlayed(finished, map, out _));
+
+            Engine.RunFor(2f);
+            if (completed)
+            {
+                Assert.Same(nodeObject.transform, nodeTransform);
+                Assert.True(nodeObject == null);
+                Assert.Null(map.FindMapObjectByID(mapObject.mapObjectID));
+            }
+            else
+            {
+                Assert.True(nodeObject.activeSelf);
+                Assert.Same(mapObject, map.FindMapObjectByID(mapObject.mapObjectID));
+            }
+        }
+
         [Fact]
         public void TheAdventureStateKeepsTheMapHistoryAcrossASave()
         {
