@@ -316,7 +316,7 @@ namespace QuateVia.Tests
         [InlineData(true, 2)]
         public void TheAdventureMapsChooserOffersWordLevelsOnceTheLettersAreKnown(bool lettersKnown, int wordLevels)
         {
-            StartWithPlayer(GameID.SPEL_ETT);
+            StartWithPlayer(GameID.SpelEtt);
             // Each level of its own module: the chooser's module chooser offers a module once.
             LoadLevels(("letters:a", "BubbleGame"), ("letters:b", "HurdlingGame"), ("letters:c", "MemoryGame"), ("words:x", "TempleGame"), ("words:y", "SoundAssembly"));
             if (lettersKnown)
