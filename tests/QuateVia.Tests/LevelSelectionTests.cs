@@ -542,6 +542,81 @@ namespace QuateVia.Tests
             }
         }
 
+        /// <summary>
+        /// The map screen's level creator with the prefabs of a level batch: level pawns made by
+        /// a level pawn factory, no decorations.
+        /// </summary>
+        static MapLevelCreator MakeLevelCreator(Grid grid)
+        {
+            var pawnPrefab = new GameObject("LevelPawn");
+            pawnPrefab.AddComponent<SpriteRenderer>();
+            pawnPrefab.AddComponent<GridPositioner>();
+            var factory = new GameObject("LevelPawnFactory").AddComponent<MapLevelPawnFactory>();
+            factory.pawnPrefab = pawnPrefab.AddComponent<MapLevelPawn>();
+            var batchPrefab = new GameObject("LevelBatch").AddComponent<MapLevelBatch>();
+            batchPrefab.levelPawnContainerPrefab = new GameObject("LevelPawns").AddComponent<MapPawnContainer>();
+            batchPrefab.levelPawnContainerPrefab.factories = new MapPawnFactory[] { factory };
+            batchPrefab.decoratorPawnContainerPrefab = new GameObject("Decorators").AddComponent<MapPawnContainer>();
+            batchPrefab.decoratorPawnContainerPrefab.factories = new MapPawnFactory[0];
+            batchPrefab.miscPawnContainerPrefab = batchPrefab.decoratorPawnContainerPrefab;
+            batchPrefab.pathCreatorPrefab = new GameObject("Paths").AddComponent<PathCreator>();
+            var creator = new GameObject("LevelCreator").AddComponent<MapLevelCreator>();
+            creator.grid = grid;
+            creator.mapLevelBatchPrefab = batchPrefab;
+            return creator;
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TheMapScreenRebuildsItsLevelBatchesFromTheirProgress(bool finished)
+        {
+            StartWithPlayer();
+            ResourceList.ForceInit();
+            LoadLevels("Letters:1", "Letters:2");
+            Grid grid = MakeGrid();
+            MapLevelCreator creator = MakeLevelCreator(grid);
+            var saved = new MapLevelProgress
+            {
+                index = 4,
+                areaFirstColumn = 0,
+                areaLastColumn = 4,
+                selectedLevelPawnIndex = 1,
+                isSelectedLevelFinished = finished,
+                levelPawns = new[] { new MapLevelProgress.Pawn("Letters:1", 1, 1), new MapLevelProgress.Pawn("Letters:2", 1, 3) { module = IngameModule.BubbleGame } },
+                decoratorPawns = new MapLevelProgress.Pawn[0]
+            };
+
+            creator.LoadLevels(new List<MapLevelProgress> { saved });
+
+            MapLevelBatch batch = Assert.Single(creator.levelBatches);
+            List<MapPawn> pawns = batch.levels.Pawns;
+            if (finished)
+            {
+                // A finished batch keeps only the level that was played, hidden.
+                MapPawn played = Assert.Single(pawns);
+                Assert.Equal("Letters:2", ((MapLevelPawn)played).gameLevel.FullName);
+                Assert.False(played.gameObject.activeSelf);
+                return;
+            }
+            Assert.Equal(new[] { "Letters:1", "Letters:2" }, pawns.Select(pawn => ((MapLevelPawn)pawn).gameLevel.FullName));
+            Assert.Equal(grid.GetWorldPositionOnCoordinates(1, 3), pawns[1].transform.position);
+            Assert.Same(pawns[1], batch.selectedLevel);
+
+            MapLevelProgress progress = Assert.Single(creator.GetProgress());
+            Assert.Equal((4, 0, 4, 1), (progress.index, progress.areaFirstColumn, progress.areaLastColumn, progress.selectedLevelPawnIndex));
+            // Each pawn keeps its cell and the module its level has.
+            Assert.Equal(new[] { ("Letters:1", 1, 1, IngameModule.BubbleGame), ("Letters:2", 1, 3, IngameModule.BubbleGame) },
+                progress.levelPawns.Select(pawn => (pawn.id, pawn.row, pawn.column, pawn.module)));
+
+            // The player reaches a level pawn: its level starts.
+            GameHandler.CreateInstance();
+            var game = new GameObject("Game").AddComponent<ModuleRecordingGame>();
+            pawns[0].Activate();
+            Assert.Equal("Letters:1", GameHandler.Instance.CurrentLevel.FullName);
+            Assert.Equal(SceneName.BubbleGame, game.activated);
+        }
+
         [Fact]
         public void TheMapScreensLevelBatchesAreKeptInTheProgressFile()
         {
