@@ -422,7 +422,8 @@ namespace QuateVia.Tests
                 // The next level's visible name, its short name by default.
                 Assert.Equal("2", desk.headerText.text);
                 Assert.False(desk.playerNameText.gameObject.activeSelf);
-                desk.StartNextLevel();
+                // The level button's click, as the desk's robot player gives it.
+                desk.levelButton.GetComponent<EventDispatcher>().NotifyMouseClicked();
                 Assert.Equal("Letters:2", GameHandler.Instance.CurrentLevel.FullName);
                 Assert.Equal(SceneName.BubbleGame, game.activated);
             }
