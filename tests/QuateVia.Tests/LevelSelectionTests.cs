@@ -32,8 +32,15 @@ namespace QuateVia.Tests
     /// The level selection screens and the map: the map grid, the objects standing on its cells
     /// and the footstep paths between them, through the game's own components.
     /// </summary>
-    public class LevelSelectionTests
+    public class LevelSelectionTests : IDisposable
     {
+        private readonly string configHomeBefore = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHomeBefore);
+        }
+
         static Grid MakeGrid(Grid.AnchorPoint anchor = Grid.AnchorPoint.CENTER, Grid.MarginValues margins = null)
         {
             if (Camera.main == null)
