@@ -29,8 +29,10 @@ using TMPro;
 namespace QuateVia.Tests
 {
     /// <summary>
-    /// The level selection screens and the map: the map grid, the objects standing on its cells
-    /// and the footstep paths between them, through the game's own components.
+    /// The level selection screens and the map, through the game's own components: the map grid,
+    /// the objects standing on its cells and the footstep paths between them; the screens that
+    /// show the player's levels with their progress and stars and start the chosen one; the
+    /// level choosers; the saved state of the adventure map, the islands world and the map screen.
     /// </summary>
     public class LevelSelectionTests : IDisposable
     {
