@@ -439,6 +439,51 @@ namespace QuateVia.Tests
         }
 
         [Theory]
+        [InlineData(true, 0, 0f, false, null)]
+        [InlineData(false, 1, 0.5f, false, "<color=#A8A8A8>3</color> / 6")]
+        [InlineData(false, 2, 1f, true, "6 / 6")]
+        public void AStreamButtonShowsTheStreamsProgressAndStars(bool locked, int levelsPassed, float progress, bool passed, string starCount)
+        {
+            StartWithPlayer();
+            GameLevelStream stream = LoadLevels("Letters:1", "Letters:2").GetStream("Letters");
+            for (int i = 0; i < levelsPassed; i++)
+            {
+                PlayerHandler.CurrentPlayer.playedLevels.AddTimes(stream.streamLevels[i].FullName, 1, 1);
+                PlayerHandler.CurrentPlayer.playedLevels.LevelPlayed(stream.streamLevels[i].FullName, 10, 0, 1L);
+            }
+
+            var button = new GameObject("StreamButton").AddComponent<StarsStreamButton>();
+            button.streamName = Child<TextMeshProUGUI>(button.gameObject, "Name");
+            button.streamDescription = Child<TextMeshProUGUI>(button.gameObject, "Description");
+            button.starCount = Child<TextMeshProUGUI>(button.gameObject, "StarCount");
+            button.progressBar = Child<Slider>(button.gameObject, "Progress");
+            button.button = button.gameObject.AddComponent<Button>();
+            button.star = Child<Image>(button.gameObject, "Star");
+            button.streamStatsButton = Child<StreamStatsButton>(button.gameObject, "Stats");
+            button.starsPanel = new GameObject("Stars");
+            button.lockImage = new GameObject("Lock");
+            button.perfectGlow = new GameObject("PerfectGlow");
+            button.passedMark = new GameObject("Passed");
+            button.starGlow = new GameObject("StarGlow");
+            var pulse = new GameObject("Pulse").AddComponent<PulseAnimationSynched>();
+
+            bool streamPassed;
+            button.SetStream(stream, locked, pulse, out streamPassed);
+
+            Assert.Equal(passed, streamPassed);
+            Assert.Equal(locked, button.lockImage.activeSelf);
+            Assert.Equal(!locked, button.button.interactable);
+            Assert.Equal(passed, button.passedMark.activeSelf);
+            Assert.Equal(passed, button.perfectGlow.activeSelf);
+            if (!locked)
+            {
+                Assert.Equal(progress, button.progressBar.value);
+                Assert.Equal(starCount, button.starCount.text);
+                Assert.Same(stream, button.streamStatsButton.stream);
+            }
+        }
+
+        [Theory]
         [InlineData(10, 0, RewardType.None)]
         [InlineData(2, 1, RewardType.Coins)]
         public void TheStarsSelectorStartsALevelWithEveryStarWithoutItsReward(int correct, int wrong, RewardType reward)
