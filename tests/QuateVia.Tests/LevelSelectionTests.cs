@@ -1,33 +1,48 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json;
 using QuateVia.levelselector.map;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
-#if LEVEL_SELECTION_JOB_TESTS
 using System;
 using System.IO;
 using QuateVia.adventuremap;
 using QuateVia.adventuremap.serialization;
+using QuateVia.adaptation;
 using QuateVia.Analysis;
 using QuateVia.game;
+using QuateVia.game.Reward;
+using QuateVia.ingame;
 using QuateVia.levelchooser;
 using QuateVia.levels;
 using QuateVia.levelselector;
 using QuateVia.levelselector.stars;
+using QuateVia.map.serialization;
 using QuateVia.player;
+using QuateVia.ZalnenorTools.Localization;
 using QuateVia.Protobuf.Player;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-#endif
+using TMPro;
 
 namespace QuateVia.Tests
 {
     /// <summary>
-    /// The level selection screens and the map: the map grid, the objects standing on its cells
-    /// and the footstep paths between them, through the game's own components.
+    /// The level selection screens and the map, through the game's own components: the map grid,
+    /// the objects standing on its cells and the footstep paths between them; the screens that
+    /// show the player's levels with their progress and stars and start the chosen one; the
+    /// level choosers; the saved state of the adventure map, the islands world and the map screen.
     /// </summary>
-    public class LevelSelectionTests
+    public class LevelSelectionTests : IDisposable
     {
+        private readonly string configHomeBefore = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHomeBefore);
+        }
+
         static Grid MakeGrid(Grid.AnchorPoint anchor = Grid.AnchorPoint.CENTER, Grid.MarginValues margins = null)
         {
             if (Camera.main == null)
@@ -174,24 +189,31 @@ namespace QuateVia.Tests
             Assert.Equal(1f, kept.Alpha);
         }
 
-#if LEVEL_SELECTION_JOB_TESTS
-        // The jobs' tests: the level choice, the stars and the adventure map's state. They go
-        // through AdventureMap, AdventureState, the level choosers, GameLevels, PlayerHandler and
-        // StarsLevelButton, which stand out of the build until the game's core (GameLevel,
-        // PlayerHandler and the files they need) compiles; then this symbol's #if goes.
+        // The jobs' tests: the level choice, the stars and the adventure map's state, through
+        // AdventureMap, AdventureState, the level choosers, GameLevels, PlayerHandler and
+        // StarsLevelButton. As at the game's start, the settings (and with them the data storage)
+        // come before the player.
 
-        static void StartWithPlayer()
+        static void StartWithPlayer(GameID gameID = GameID.SPELLO_PELI)
         {
             Engine.Reset();
             Engine.LogToConsole = false;
             Engine.DataRoot = Path.Combine(Path.GetTempPath(), "quatevia-levelselection-" + Guid.NewGuid().ToString("N"));
+            // DataStorage keeps the players' files under the user's application data on Linux.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Engine.DataRoot, "config"));
+            GameSettings.LoadSettings(gameID);
             PlayerHandler.CurrentPlayer = new Player(-7);
         }
 
         static GameLevels LoadLevels(params string[] names)
         {
+            return LoadLevels(names.Select(name => (name, "BubbleGame")).ToArray());
+        }
+
+        static GameLevels LoadLevels(params (string name, string template)[] levelsAndTemplates)
+        {
             var levels = new GameLevels();
-            levels.Load(string.Join("\n", names.Select(name => "#" + name + "\ncontent:\na\n")), "test");
+            levels.Load(string.Join("\n", levelsAndTemplates.Select(level => "#" + level.name + "\ntemplate: " + level.template + "\nadaptationSettings.adaptation: PseudoRandomAdaptation\ncontent:\na\n")), "test");
             GameLevels.SetInstance(levels);
             return levels;
         }
@@ -200,7 +222,6 @@ namespace QuateVia.Tests
         public void TheLevelChooserPicksTheFirstLevelThePlayerHasNotPassedAndMayPlay()
         {
             StartWithPlayer();
-            GameSettings.LoadSettings(GameID.SPELLO_PELI);
             LoadLevels("Letters:1", "Letters:2", "Letters:3");
             LevelChooser chooser = GameSettings.levelSelection.levelChooser;
             var modules = new DefaultGenericModuleChooser();
@@ -216,6 +237,114 @@ namespace QuateVia.Tests
 
             PlayerHandler.CurrentPlayer.playedLevels.AddTimes("Letters:3", 1, 1);
             Assert.Null(chooser.FindNextPlayLevels(1, modules));
+        }
+
+        /// <summary>
+        /// The least Game there can be, with its error log: it remembers the module it was asked
+        /// to start.
+        /// </summary>
+        private class ModuleRecordingGame : Game
+        {
+            public SceneName activated = SceneName.none;
+
+            private void Awake()
+            {
+                _instance = this;
+                errorLogger = gameObject.AddComponent<ErrorLog>();
+            }
+
+            public override void ActivateModule(SceneName moduleType)
+            {
+                activated = moduleType;
+            }
+        }
+
+        static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child.AddComponent<T>();
+        }
+
+        [Fact]
+        public void TheListSelectorShowsTheStreamsLevelsWithTheirProgressAndStartsTheChosenLevel()
+        {
+            StartWithPlayer();
+            ResourceList.ForceInit();
+            LoadLevels("Letters:1", "Letters:2", "Words:1");
+            GameHandler.CreateInstance();
+            var game = new GameObject("Game").AddComponent<ModuleRecordingGame>();
+            PlayerHandler.CurrentPlayer.playedLevels.AddTimes("Letters:1", 2, 1);
+
+            // The buttons as the screen's prefabs hold them: a stream button with its label, a
+            // level button with its name, icon and times played.
+            var streamPrefab = new GameObject("StreamButton");
+            streamPrefab.AddComponent<Image>();
+            streamPrefab.AddComponent<Button>();
+            Child<TextMeshProUGUI>(streamPrefab, "Text");
+            var levelPrefab = new GameObject("LevelButton");
+            levelPrefab.AddComponent<Image>();
+            levelPrefab.AddComponent<Button>();
+            levelPrefab.AddComponent<LongPressEventTrigger>();
+            Child<TextMeshProUGUI>(levelPrefab, "Name");
+            Child<Image>(levelPrefab, "LevelIcon");
+            Child<TextMeshProUGUI>(levelPrefab, "TimesPlayed");
+
+            var selector = new GameObject("ListLevelSelector").AddComponent<ListLevelSelector>();
+            selector.streamSelectionButtonPrefab = streamPrefab;
+            selector.levelSelectionButtonPrefab = levelPrefab;
+            selector.streamButtonsPanel = Child<RectTransform>(selector.gameObject, "Streams");
+            selector.levelButtonsPanel = Child<RectTransform>(selector.gameObject, "Levels");
+            Engine.Step();
+
+            Transform streams = selector.streamButtonsPanel, levels = selector.levelButtonsPanel;
+            Assert.Equal(new[] { "Letters", "Words" }, Enumerable.Range(0, streams.childCount).Select(i => streams.GetChild(i).GetComponentInChildren<TMP_Text>().text));
+            Assert.Equal(2, levels.childCount);
+            // The level played twice and passed once shows its tries and the passed colour.
+            Assert.Equal("1", levels.GetChild(0).GetComponentInChildren<TMP_Text>().text);
+            Assert.Equal("2", levels.GetChild(0).GetChild(2).GetComponent<TMP_Text>().text);
+            Assert.True(levels.GetChild(0).GetChild(2).gameObject.activeSelf);
+            Assert.Equal(Color.green, levels.GetChild(0).GetComponent<Image>().color);
+            Assert.False(levels.GetChild(1).GetChild(2).gameObject.activeSelf);
+            Assert.Equal(Color.white, levels.GetChild(1).GetComponent<Image>().color);
+
+            // Another stream reuses the level buttons and hides those left over.
+            streams.GetChild(1).GetComponent<Button>().onClick.Invoke();
+            Assert.Equal("1", levels.GetChild(0).GetComponentInChildren<TMP_Text>().text);
+            Assert.False(levels.GetChild(1).gameObject.activeSelf);
+
+            streams.GetChild(0).GetComponent<Button>().onClick.Invoke();
+            levels.GetChild(1).GetComponent<Button>().onClick.Invoke();
+            Assert.Equal("Letters:2", GameHandler.Instance.CurrentLevel.FullName);
+            Assert.Equal(SceneName.BubbleGame, game.activated);
+            Assert.False(selector.enabled);
+        }
+
+        [Theory]
+        [InlineData(false, 0)]
+        [InlineData(true, 2)]
+        public void TheAdventureMapsChooserOffersWordLevelsOnceTheLettersAreKnown(bool lettersKnown, int wordLevels)
+        {
+            StartWithPlayer(GameID.SpelEtt);
+            // Each level of its own module: the chooser's module chooser offers a module once.
+            LoadLevels(("letters:a", "BubbleGame"), ("letters:b", "HurdlingGame"), ("letters:c", "MemoryGame"), ("words:x", "TempleGame"), ("words:y", "SoundAssembly"));
+            if (lettersKnown)
+            {
+                foreach (string letter in GameSettings.generalSettings.letterScreenLetters)
+                {
+                    PlayerKnowledge.IncreaseItemKnowledge(letter.ToLowerInvariant(), 4f);
+                }
+            }
+            LevelChooser chooser = GameSettings.levelSelection.levelChooser;
+            var modules = new DefaultGenericModuleChooser();
+
+            List<GameLevel> chosen = chooser.FindNextPlayLevels(3, modules);
+            Assert.Equal(3, chosen.Select(level => level.FullName).Distinct().Count());
+            Assert.Equal(wordLevels, chosen.Count(level => level.StreamName == "words"));
+
+            // Only the levels listed are chosen from; one letter level always comes.
+            chosen = chooser.FindNextPlayLevels(3, modules, new[] { "letters:b", "words:y" });
+            Assert.Equal(lettersKnown ? new[] { "letters:b", "words:y" } : new[] { "letters:b" }, chosen.Select(level => level.FullName).OrderBy(name => name));
         }
 
         [Theory]
@@ -250,6 +379,131 @@ namespace QuateVia.Tests
             Assert.Equal(stars == 3, button.stars[0].transform.GetChild(0).gameObject.activeSelf);
         }
 
+        /// <summary>
+        /// A saveable object of a map scene, with the ID that the scene holds for it.
+        /// </summary>
+        static SaveableMapObject SceneObject(string name, int mapObjectID)
+        {
+            string description = "{ \"name\": \"" + name + "\", \"components\": [ { \"type\": \"QuateVia.adventuremap.serialization.SaveableMapObject\", \"fields\": { \"mapObjectID\": " + mapObjectID + " } } ] }";
+            using (JsonDocument doc = JsonDocument.Parse(description))
+            {
+                return UnityEngine.Object.Instantiate(PrefabLoader.Build(doc.RootElement, name)).GetComponent<SaveableMapObject>();
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TheDeskShowsTheNextLevelAndStartsItOrADiplomaWhenAllArePassed(bool allPassed)
+        {
+            StartWithPlayer();
+            LoadLevels("Letters:1", "Letters:2");
+            PlayerHandler.CurrentPlayer.playedLevels.AddTimes("Letters:1", 1, 1);
+            if (allPassed)
+            {
+                PlayerHandler.CurrentPlayer.playedLevels.AddTimes("Letters:2", 1, 1);
+            }
+            GameHandler.CreateInstance();
+            var game = new GameObject("Game").AddComponent<ModuleRecordingGame>();
+
+            var desk = new GameObject("DeskLevelSelector").AddComponent<DeskLevelSelector>();
+            desk.levelButton = new GameObject("LevelButton");
+            Image levelImage = desk.levelButton.AddComponent<Image>();
+            desk.levelButton.AddComponent<Button>();
+            desk.headerText = Child<TextMeshProUGUI>(desk.gameObject, "Header");
+            desk.headerText.gameObject.AddComponent<ComponentTranslator>();
+            desk.playerNameText = Child<TextMeshProUGUI>(desk.gameObject, "PlayerName");
+            desk.contentText = Child<TextMeshProUGUI>(desk.gameObject, "Content");
+            desk.playerNameText.gameObject.SetActive(false);
+            desk.contentText.gameObject.SetActive(false);
+            desk.diploma = Sprite.Create(new Texture2D(10, 10), new Rect(0, 0, 10, 10), Vector2.zero);
+            desk.stickerBook = new GameObject("StickerBook");
+            Engine.Step();
+
+            if (allPassed)
+            {
+                Assert.Same(desk.diploma, levelImage.sprite);
+                Assert.True(desk.playerNameText.gameObject.activeSelf);
+                Assert.Equal(Selectable.Transition.None, desk.levelButton.GetComponent<Button>().transition);
+            }
+            else
+            {
+                // The next level's visible name, its short name by default.
+                Assert.Equal("2", desk.headerText.text);
+                Assert.False(desk.playerNameText.gameObject.activeSelf);
+                // The level button's click, as the desk's robot player gives it.
+                desk.levelButton.GetComponent<EventDispatcher>().NotifyMouseClicked();
+                Assert.Equal("Letters:2", GameHandler.Instance.CurrentLevel.FullName);
+                Assert.Equal(SceneName.BubbleGame, game.activated);
+            }
+        }
+
+        [Theory]
+        [InlineData(true, 0, 0f, false, null)]
+        [InlineData(false, 1, 0.5f, false, "<color=#A8A8A8>3</color> / 6")]
+        [InlineData(false, 2, 1f, true, "6 / 6")]
+        public void AStreamButtonShowsTheStreamsProgressAndStars(bool locked, int levelsPassed, float progress, bool passed, string starCount)
+        {
+            StartWithPlayer();
+            GameLevelStream stream = LoadLevels("Letters:1", "Letters:2").GetStream("Letters");
+            for (int i = 0; i < levelsPassed; i++)
+            {
+                PlayerHandler.CurrentPlayer.playedLevels.AddTimes(stream.streamLevels[i].FullName, 1, 1);
+                PlayerHandler.CurrentPlayer.playedLevels.LevelPlayed(stream.streamLevels[i].FullName, 10, 0, 1L);
+            }
+
+            var button = new GameObject("StreamButton").AddComponent<StarsStreamButton>();
+            button.streamName = Child<TextMeshProUGUI>(button.gameObject, "Name");
+            button.streamDescription = Child<TextMeshProUGUI>(button.gameObject, "Description");
+            button.starCount = Child<TextMeshProUGUI>(button.gameObject, "StarCount");
+            button.progressBar = Child<Slider>(button.gameObject, "Progress");
+            button.button = button.gameObject.AddComponent<Button>();
+            button.star = Child<Image>(button.gameObject, "Star");
+            button.streamStatsButton = Child<StreamStatsButton>(button.gameObject, "Stats");
+            button.starsPanel = new GameObject("Stars");
+            button.lockImage = new GameObject("Lock");
+            button.perfectGlow = new GameObject("PerfectGlow");
+            button.passedMark = new GameObject("Passed");
+            button.starGlow = new GameObject("StarGlow");
+            var pulse = new GameObject("Pulse").AddComponent<PulseAnimationSynched>();
+
+            bool streamPassed;
+            button.SetStream(stream, locked, pulse, out streamPassed);
+
+            Assert.Equal(passed, streamPassed);
+            Assert.Equal(locked, button.lockImage.activeSelf);
+            Assert.Equal(!locked, button.button.interactable);
+            Assert.Equal(passed, button.passedMark.activeSelf);
+            Assert.Equal(passed, button.perfectGlow.activeSelf);
+            if (!locked)
+            {
+                Assert.Equal(progress, button.progressBar.value);
+                Assert.Equal(starCount, button.starCount.text);
+                Assert.Same(stream, button.streamStatsButton.stream);
+            }
+        }
+
+        [Theory]
+        [InlineData(10, 0, RewardType.None)]
+        [InlineData(2, 1, RewardType.Coins)]
+        public void TheStarsSelectorStartsALevelWithEveryStarWithoutItsReward(int correct, int wrong, RewardType reward)
+        {
+            StartWithPlayer();
+            GameLevel level = LoadLevels("Letters:1").GetLevel("Letters:1");
+            level.settings.rewardSettings.rewardType = RewardType.Coins;
+            PlayerHandler.CurrentPlayer.playedLevels.AddTimes("Letters:1", 1, 1);
+            PlayerHandler.CurrentPlayer.playedLevels.LevelPlayed("Letters:1", (short)correct, (short)wrong, 1L);
+            GameHandler.CreateInstance();
+            var game = new GameObject("Game").AddComponent<ModuleRecordingGame>();
+
+            var selector = new GameObject("StarsLevelSelector").AddComponent<StarsLevelSelector>();
+            selector.StartLevel(level);
+
+            Assert.Equal(reward, level.settings.rewardSettings.rewardType);
+            Assert.Same(level, GameHandler.Instance.CurrentLevel);
+            Assert.Equal(SceneName.BubbleGame, game.activated);
+        }
+
         [Fact]
         public void TheAdventureMapSavesItsObjectsAndLoadsThemBack()
         {
@@ -259,13 +513,21 @@ namespace QuateVia.Tests
             var rock = new GameObject("Rock").AddComponent<SaveableMapObject>();
             var bush = new GameObject("Bush").AddComponent<SaveableMapObject>();
             Assert.NotEqual(0, rock.mapObjectID);
+            int rockID = rock.mapObjectID, bushID = bush.mapObjectID;
             rock.transform.position = new Vector3(1f, 2f, 3f);
-            map.DeleteMapObject(bush.mapObjectID);
+            map.DeleteMapObject(bushID);
+            UnityEngine.Object.Destroy(bush.gameObject);
             map.SaveContent();
 
-            // Back on the map: the scene's objects stand where the scene put them until the saved
-            // state is loaded.
-            rock.transform.position = Vector3.zero;
+            // Back on the map: the scene makes the map and its objects again, and they stand where
+            // the scene put them until the saved state is loaded.
+            SceneManager.LoadScene("Forest");
+            Engine.Step();
+            map = new GameObject("Map").AddComponent<AdventureMap>();
+            map.SaveName = "Forest_1";
+            rock = SceneObject("Rock", rockID);
+            bush = SceneObject("Bush", bushID);
+            Assert.Equal(Vector3.zero, rock.transform.position);
             Assert.True(map.LoadContent());
             Engine.Step();
             Assert.Equal(new Vector3(1f, 2f, 3f), rock.transform.position);
@@ -273,6 +535,212 @@ namespace QuateVia.Tests
 
             map.SaveName = "Forest_2";
             Assert.False(map.LoadContent());
+        }
+
+        /// <summary>
+        /// An object of an islands scene with the ID that the scene holds for it: a saveable map
+        /// object that moves by its saved timer.
+        /// </summary>
+        static IslandsSaveableMapObject IslandObject(string name, int sceneObjectID)
+        {
+            string description = "{ \"name\": \"" + name + "\", \"components\": [ { \"type\": \"QuateVia.map.serialization.IslandsSaveableMapObject\", \"fields\": { \"sceneObjectID\": " + sceneObjectID + " } }, { \"type\": \"QuateVia.map.serialization.testing.TestMove\" } ] }";
+            using (JsonDocument doc = JsonDocument.Parse(description))
+            {
+                return UnityEngine.Object.Instantiate(PrefabLoader.Build(doc.RootElement, name)).GetComponent<IslandsSaveableMapObject>();
+            }
+        }
+
+        [Fact]
+        public void TheIslandsWorldSavesItsObjectsAndRebuildsTheSpawnedOnes()
+        {
+            StartWithPlayer();
+            string resourcesBefore = Engine.ResourcesRoot;
+            Engine.ResourcesRoot = Path.Combine(Engine.DataRoot, "Resources");
+            try
+            {
+                Directory.CreateDirectory(Path.Combine(Engine.ResourcesRoot, "Islands"));
+                File.WriteAllText(Path.Combine(Engine.ResourcesRoot, "Islands", "Boat.prefab.json"),
+                    "{ \"components\": [ { \"type\": \"QuateVia.map.serialization.IslandsDynamicMapObject\" } ] }");
+                var world = new GameObject("World").AddComponent<GameWorld>();
+                world.LoadContent("Island1");
+                IslandsSaveableMapObject rock = IslandObject("Rock", 5);
+                GameObject boat = IslandsDynamicMapObject.Instantiate("Islands/Boat");
+                int boatID = boat.GetComponent<IslandsDynamicMapObject>().sceneObjectID;
+                Assert.NotEqual(0, boatID);
+                boat.transform.position = new Vector3(4f, 0f, 2f);
+                Engine.Step(30);
+                Vector3 rockAtSave = rock.transform.position;
+                world.SaveContent();
+
+                // Back on the island: the scene makes the world and its own objects again; the
+                // saved state moves them and makes again what was spawned.
+                SceneManager.LoadScene("Island1");
+                Engine.Step();
+                world = new GameObject("World").AddComponent<GameWorld>();
+                rock = IslandObject("Rock", 5);
+                world.LoadContent("Island1");
+                Assert.Equal(rockAtSave, rock.transform.position);
+                IslandsDynamicMapObject[] boats = UnityEngine.Object.FindObjectsOfType<IslandsDynamicMapObject>();
+                Assert.Single(boats);
+                Assert.Equal(boatID, boats[0].sceneObjectID);
+                Assert.Equal("Islands/Boat", boats[0].prefabPath);
+                Assert.Equal(new Vector3(4f, 0f, 2f), boats[0].transform.position);
+                Assert.Same(boats[0], GameWorld.FindObjectByID(boatID));
+
+                // The rock's script goes on from its saved timer.
+                Engine.Step();
+                Assert.Equal(Mathf.Sin(31 * Engine.FrameDeltaTime), rock.transform.position.x, 4);
+            }
+            finally
+            {
+                Engine.ResourcesRoot = resourcesBefore;
+            }
+        }
+
+        /// <summary>
+        /// The map screen's level creator with the prefabs of a level batch: level pawns made by
+        /// a level pawn factory, no decorations.
+        /// </summary>
+        static MapLevelCreator MakeLevelCreator(Grid grid)
+        {
+            var pawnPrefab = new GameObject("LevelPawn");
+            pawnPrefab.AddComponent<SpriteRenderer>();
+            pawnPrefab.AddComponent<GridPositioner>();
+            var factory = new GameObject("LevelPawnFactory").AddComponent<MapLevelPawnFactory>();
+            factory.pawnPrefab = pawnPrefab.AddComponent<MapLevelPawn>();
+            var batchPrefab = new GameObject("LevelBatch").AddComponent<MapLevelBatch>();
+            batchPrefab.levelPawnContainerPrefab = new GameObject("LevelPawns").AddComponent<MapPawnContainer>();
+            batchPrefab.levelPawnContainerPrefab.factories = new MapPawnFactory[] { factory };
+            batchPrefab.decoratorPawnContainerPrefab = new GameObject("Decorators").AddComponent<MapPawnContainer>();
+            batchPrefab.decoratorPawnContainerPrefab.factories = new MapPawnFactory[0];
+            batchPrefab.miscPawnContainerPrefab = batchPrefab.decoratorPawnContainerPrefab;
+            batchPrefab.pathCreatorPrefab = new GameObject("Paths").AddComponent<PathCreator>();
+            var creator = new GameObject("LevelCreator").AddComponent<MapLevelCreator>();
+            creator.grid = grid;
+            creator.mapLevelBatchPrefab = batchPrefab;
+            return creator;
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TheMapScreenRebuildsItsLevelBatchesFromTheirProgress(bool finished)
+        {
+            StartWithPlayer();
+            ResourceList.ForceInit();
+            LoadLevels("Letters:1", "Letters:2");
+            Grid grid = MakeGrid();
+            MapLevelCreator creator = MakeLevelCreator(grid);
+            var saved = new MapLevelProgress
+            {
+                index = 4,
+                areaFirstColumn = 0,
+                areaLastColumn = 4,
+                selectedLevelPawnIndex = 1,
+                isSelectedLevelFinished = finished,
+                levelPawns = new[] { new MapLevelProgress.Pawn("Letters:1", 1, 1), new MapLevelProgress.Pawn("Letters:2", 1, 3) { module = IngameModule.BubbleGame } },
+                decoratorPawns = new MapLevelProgress.Pawn[0]
+            };
+
+            creator.LoadLevels(new List<MapLevelProgress> { saved });
+
+            MapLevelBatch batch = Assert.Single(creator.levelBatches);
+            List<MapPawn> pawns = batch.levels.Pawns;
+            if (finished)
+            {
+                // A finished batch keeps only the level that was played, hidden.
+                MapPawn played = Assert.Single(pawns);
+                Assert.Equal("Letters:2", ((MapLevelPawn)played).gameLevel.FullName);
+                Assert.False(played.gameObject.activeSelf);
+                return;
+            }
+            Assert.Equal(new[] { "Letters:1", "Letters:2" }, pawns.Select(pawn => ((MapLevelPawn)pawn).gameLevel.FullName));
+            Assert.Equal(grid.GetWorldPositionOnCoordinates(1, 3), pawns[1].transform.position);
+            Assert.Same(pawns[1], batch.selectedLevel);
+
+            MapLevelProgress progress = Assert.Single(creator.GetProgress());
+            Assert.Equal((4, 0, 4, 1), (progress.index, progress.areaFirstColumn, progress.areaLastColumn, progress.selectedLevelPawnIndex));
+            // Each pawn keeps its cell and the module its level has.
+            Assert.Equal(new[] { ("Letters:1", 1, 1, IngameModule.BubbleGame), ("Letters:2", 1, 3, IngameModule.BubbleGame) },
+                progress.levelPawns.Select(pawn => (pawn.id, pawn.row, pawn.column, pawn.module)));
+
+            // The player reaches a level pawn: its level starts.
+            GameHandler.CreateInstance();
+            var game = new GameObject("Game").AddComponent<ModuleRecordingGame>();
+            pawns[0].Activate();
+            Assert.Equal("Letters:1", GameHandler.Instance.CurrentLevel.FullName);
+            Assert.Equal(SceneName.BubbleGame, game.activated);
+        }
+
+        [Fact]
+        public void TheMapScreensLevelBatchesAreKeptInTheProgressFile()
+        {
+            StartWithPlayer();
+            LoadLevels("Letters:1", "Letters:2");
+            var batch = new MapLevelProgress
+            {
+                index = 2,
+                areaFirstColumn = 3,
+                areaLastColumn = 9,
+                selectedLevelPawnIndex = 1,
+                isSelectedLevelFinished = true,
+                levelPawns = new[] { new MapLevelProgress.Pawn("Letters:1", 1, 4), new MapLevelProgress.Pawn("Letters:2", 2, 6) { module = IngameModule.BubbleGame } },
+                decoratorPawns = new[] { new MapLevelProgress.Pawn("Tree", 0, 5) }
+            };
+            PlayerProgress progress = PlayerHandler.CurrentPlayer.progress;
+            progress.SetSetting(ProgressID.mapScreenProgress, new List<MapLevelProgress> { batch });
+            progress.SaveToDisk(progress.Serialize());
+            PlayerHandler.CurrentPlayer.LoadLocalPlayerProgress();
+
+            MapLevelProgress loaded = Assert.Single(PlayerHandler.CurrentPlayer.progress.GetSetting<List<MapLevelProgress>>(ProgressID.mapScreenProgress, null));
+            Assert.NotSame(batch, loaded);
+            Assert.Equal((2, 3, 9, true), (loaded.index, loaded.areaFirstColumn, loaded.areaLastColumn, loaded.IsFinished));
+            Assert.Equal("Letters:2", loaded.SelectedLevel.FullName);
+            Assert.Equal(new Grid.Coordinate(2, 6), loaded.SelectedLevelPawn.Value.Coordinate);
+            // Only a module other than the generic one is kept with the pawn.
+            Assert.Equal(new[] { IngameModule.Generic, IngameModule.BubbleGame }, loaded.levelPawns.Select(pawn => pawn.module));
+            Assert.Equal("Tree", Assert.Single(loaded.decoratorPawns).id);
+        }
+
+        [Theory]
+        [InlineData("Letters:1", true)]
+        [InlineData("Letters:2", false)]
+        [InlineData(null, false)]
+        public void ALevelNodeIsCompletedWhenItsLevelWasFinished(string finishedLevel, bool completed)
+        {
+            StartWithPlayer();
+            GameLevel level = LoadLevels("Letters:1", "Letters:2").GetLevel("Letters:1");
+            var map = new GameObject("Map").AddComponent<AdventureMap>();
+            var nodeObject = new GameObject("LevelNode");
+            var mapObject = nodeObject.AddComponent<DynamicMapObject>();
+            MapBillboard billboard = nodeObject.AddComponent<MapBillboard>();
+            billboard.billboard = new GameObject("Billboard").transform;
+            billboard.billboard.SetParent(nodeObject.transform, false);
+            billboard.shadow = Child<SpriteRenderer>(nodeObject, "Shadow");
+            MapLevelNode node = nodeObject.AddComponent<MapLevelNode>();
+            Engine.Step();
+            AdventureState state = AdventureState.Instance;
+            state.Init();
+
+            state.WillStartLevel(level, node);
+            LastFinishedLevelInfo finished = finishedLevel != null ? new LastFinishedLevelInfo { levelName = finishedLevel } : null;
+            Transform nodeTransform;
+            Assert.Equal(completed, state.HandleLevelPlayed(finished, map, out nodeTransform));
+            // The return is handled once.
+            Assert.False(state.HandleLevelPlayed(finished, map, out _));
+
+            Engine.RunFor(2f);
+            if (completed)
+            {
+                Assert.Same(nodeObject.transform, nodeTransform);
+                Assert.True(nodeObject == null);
+                Assert.Null(map.FindMapObjectByID(mapObject.mapObjectID));
+            }
+            else
+            {
+                Assert.True(nodeObject.activeSelf);
+                Assert.Same(mapObject, map.FindMapObjectByID(mapObject.mapObjectID));
+            }
         }
 
         [Fact]
@@ -288,6 +756,10 @@ namespace QuateVia.Tests
             Assert.Equal("Forest", state.CurrentMap);
             Assert.False(state.HasEarlierMapHistory);
             state.SaveState();
+            // The player's progress is written to its file and read back, as at the next start.
+            PlayerProgress progress = PlayerHandler.CurrentPlayer.progress;
+            progress.SaveToDisk(progress.Serialize());
+            PlayerHandler.CurrentPlayer.LoadLocalPlayerProgress();
 
             AdventureState.LoadState();
             AdventureState loaded = AdventureState.Instance;
@@ -302,6 +774,5 @@ namespace QuateVia.Tests
             Assert.True(loaded.HasEarlierMapHistory);
             Assert.False(loaded.TravelMapHistory(1));
         }
-#endif
     }
 }
