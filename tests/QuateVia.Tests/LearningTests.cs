@@ -107,7 +107,7 @@ namespace QuateVia.Tests
         [Theory]
         // One target among four choices: a right answer earns 0.1 / 0.29 * 3, a wrong one costs
         // 3 / 0.75.
-        [InlineData(true, 1, 3, 1.0345f)]
+        [InlineData(true, 1, 3, 1.03448f)]
         [InlineData(false, 1, 3, -4f)]
         [InlineData(false, 1, 1, -6f)]
         // Nothing to choose between, or only targets: no change.
@@ -209,10 +209,10 @@ namespace QuateVia.Tests
             Assert.False(logged.answerWasCorrect);
             Assert.Equal(2f, logged.trialSelectableTime);
 
-            MiniLogs saved = new MiniLogs(player.playerID);
-            List<ProtoMiniLog> logs = new List<ProtoMiniLog>();
-            saved.FindLogsForLevel("Letters:1", ref logs);
+            // A new MiniLogs reads the player's saved files when its list is first asked for.
+            List<ProtoMiniLog> logs = new MiniLogs(player.playerID).miniLogs;
             Assert.Single(logs);
+            Assert.Equal("Letters:1", logs[0].levelName);
             Assert.Equal(target, logs[0].trials[0].target);
         }
 
