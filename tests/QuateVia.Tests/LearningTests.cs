@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using QuateVia;
 using QuateVia.adaptation;
+using QuateVia.files;
 using QuateVia.Analysis;
 using QuateVia.game;
 using QuateVia.game.Logging;
@@ -9,6 +11,7 @@ using QuateVia.game.Reward;
 using QuateVia.ingame;
 using QuateVia.levels;
 using QuateVia.player;
+using QuateVia.Protobuf.Analysis;
 using QuateVia.Protobuf.Logging;
 using UnityEngine.StandIn;
 using Xunit;
@@ -214,6 +217,95 @@ namespace QuateVia.Tests
             Assert.Single(logs);
             Assert.Equal("Letters:1", logs[0].levelName);
             Assert.Equal(target, logs[0].trials[0].target);
+        }
+
+        // A letter level as the letter-sound games set it: LetterAdaptation over four letters that
+        // the player already half knows, so each trial shows distractors.
+        private static AdaptationBase StartLetterLevel()
+        {
+            GameLevels levels = new GameLevels();
+            levels.Load("[StreamSettings:Sounds]\nsoundFolder: sound/letters\n\n#Sounds:1\ntemplate: BubbleGame\nadaptationSettings.adaptation: LetterAdaptation\ncontent:\na\ne\ni\no\n", "test");
+            foreach (string letter in new[] { "a", "e", "i", "o" })
+            {
+                PlayerKnowledge.IncreaseItemKnowledge(letter, 2f);
+            }
+            return AdaptationBase.CreateAdaptationInstance(levels.GetLevel("Sounds:1"));
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void TheLetterAdaptationCountsOnlyTheFirstAnswerOfATrial(bool correct)
+        {
+            AdaptationBase adaptation = StartLetterLevel();
+            Assert.IsType<LetterAdaptation>(adaptation);
+            Trial trial = adaptation.GetNextTrial();
+            string target = trial.firstTarget.name;
+            List<string> distractors = trial.GetDistractors().ConvertAll(d => d.name);
+            Assert.NotEmpty(distractors);
+
+            adaptation.PlayerSelectedAnswer(correct ? target : distractors[0], correct, 1f, new List<string> { target }, distractors, 1f);
+            float afterFirst = PlayerKnowledge.GetItemKnowledge(target);
+            Assert.Equal(correct, afterFirst > 2f);
+            Assert.Equal(!correct, afterFirst < 2f);
+
+            // A second click in the same trial changes nothing.
+            adaptation.PlayerSelectedAnswer(target, true, 1f, new List<string> { target }, distractors, 1f);
+            Assert.Equal(afterFirst, PlayerKnowledge.GetItemKnowledge(target));
+        }
+
+        [Fact]
+        public void TheAnalysisPutsTheMostConfusedDistractorAndTheLeastKnownLetterFirst()
+        {
+            // "e" is taken for "a" once, then "a" is found among the same choices twice.
+            foreach (string selected in new[] { "e", "a", "a" })
+            {
+                LetterKnowledge.addItemKnowledge("a", selected, new List<string> { "e", "i" });
+            }
+
+            ProtoItemDistractorKnowledge a = LetterKnowledge.GetItemKnowledge("a");
+            Assert.Equal(3, a.timesAppearedAsTarget);
+            Assert.Equal(2, a.timesCorrectAsTarget);
+            Assert.Equal("e", LetterKnowledge.getKnowledgeOrderedDistractors("a")[0].itemName);
+            // Target accuracy weighs three times: "e" (wrongly picked 1 of 3) 1/6, "i" 1/4, "a"
+            // (2 of 3 right) 1/2; "o" has no data.
+            Assert.Equal(new[] { "e", "i", "a" }, LetterKnowledge.getKnowledgeOrderedItems(new[] { "i", "o", "a", "e" }).ConvertAll(k => k.itemName));
+        }
+
+        [Fact]
+        public void TheLoggerWritesALevelLogWithItsTrialsOnlyWhileASessionIsOpen()
+        {
+            GameLevel level = GameLevels.Instance.GetLevel("Letters:1");
+            Trial trial = AdaptationBase.CreateAdaptationInstance(level).GetNextTrial();
+            string target = trial.firstTarget.name;
+            GameLogger logger = new GameLogger();
+
+            GameLog withoutSession = GameLog.StartLog(GameLogType.Session, GameID.None, 7, player.playerID, null);
+            logger.LevelStarted(withoutSession, level, false);
+            Assert.Empty(withoutSession.events);
+
+            GameLog session = logger.CreateSession(7, player);
+            GameLog levelLog = GameLog.StartLog(GameLogType.Session, GameID.None, 7, player.playerID, null);
+            logger.LevelStarted(levelLog, level, false);
+            levelLog.StartTrial();
+            logger.TrialActive(trial, trial.Items);
+            levelLog.ItemSelected(target, true);
+            logger.TrialEnding(TrialResult.CorrectOnFirst);
+            levelLog.TrialFinished();
+            logger.LevelEnded(LevelResult.Passed, new List<LogEventParameter>());
+            // The level log is closed: later trial events go nowhere.
+            logger.TrialTimeOut();
+
+            Assert.Equal(levelLog.GetLogFileName(), session.events[0].parameters[0].value);
+            FileInfo file = new FileInfo(Path.Combine(DataStorage.Instance.GetUnsynchedLogsDir(player.playerID).FullName, levelLog.GetLogFileName() + ".zip"));
+            JSONObject saved = GameLog.DeserializeToJSON(file, out _);
+            List<JSONObject> events = saved.GetField(GameLog.EVENTS_STR).list;
+            Assert.Equal(new[] { "LevelStart", "Trial", "LevelEnd" }, events.ConvertAll(e => e.GetField(GameLog.EVENT_TYPE_STR).str));
+            Assert.Equal("Letters:1", events[0].GetField("levelName").str);
+            JSONObject loggedTarget = events[1].GetField("trialItems").list.Find(i => i.GetField("target") != null);
+            Assert.Equal(target, loggedTarget.GetField("name").str);
+            Assert.Equal(new[] { "TrialStart", "TrialSelection", "TrialEnd", "TrialFinished" }, events[1].GetField("trialEvents").list.ConvertAll(e => e.GetField(GameLog.EVENT_TYPE_STR).str));
+            Assert.Equal("Passed", events[2].GetField("LevelResult").str);
         }
 
         [Theory]
