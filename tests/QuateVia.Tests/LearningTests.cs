@@ -309,6 +309,60 @@ namespace QuateVia.Tests
         }
 
         [Theory]
+        // A failed set comes again; the level goes on through every set and is passed.
+        [InlineData("repeatFailedTrials=true", "Wrong CorrectOnFirst CorrectOnFirst CorrectOnFirst", "a a o e", true)]
+        // Two wrong answers in a row end the level, not passed.
+        [InlineData("maxWrongAnswersInRow=2", "Wrong Wrong", "a o", false)]
+        public void TheGroupedSetsAdaptationGivesTheSetsInOrderUntilItsRuleEndsTheLevel(string adaptationParams, string results, string targets, bool passed)
+        {
+            GameLevels levels = new GameLevels();
+            levels.Load("[StreamSettings:Sets]\nsoundFolder: sound/letters\n\n#Sets:1\ntemplate: BubbleGame-Grouped\nadaptationParams: fixedOrder=true|" + adaptationParams + "\ncontent:\na | e i\no | a\ne | i o\n", "test");
+            AdaptationBase adaptation = AdaptationBase.CreateAdaptationInstance(levels.GetLevel("Sets:1"));
+            Assert.IsType<GroupedSetsAdaptation>(adaptation);
+
+            List<string> shown = new List<string>();
+            foreach (string result in results.Split(' '))
+            {
+                shown.Add(adaptation.GetNextTrial().firstTarget.name);
+                adaptation.TrialFinished(Enum.Parse<TrialResult>(result), 1);
+            }
+            Assert.Equal(targets, string.Join(" ", shown));
+            Assert.Null(adaptation.GetNextTrial());
+            Assert.Equal(passed, adaptation.IsLevelPassed());
+        }
+
+        [Fact]
+        public void TheMinilogsGiveTheLastLevelsAverageCorrectAnswersAndTheMedianAnswerTime()
+        {
+            ModuleTime.CreateInstance();
+            GameLevel level = GameLevels.Instance.GetLevel("Letters:1");
+            Trial trial = AdaptationBase.CreateAdaptationInstance(level).GetNextTrial();
+            MiniLog log = null;
+            // Saved out of date order: the level started at 3000 had 3 right answers of 4, the one
+            // at 1000 had 1 and the one at 2000 had 2.
+            foreach (int right in new[] { 3, 1, 2 })
+            {
+                log = new MiniLog();
+                log.StartLog(level, right * 1000L);
+                for (int i = 0; i < 4; i++)
+                {
+                    TrialResult result = i < right ? TrialResult.CorrectOnFirst : TrialResult.Wrong;
+                    log.StartTrial(trial, trial.Items);
+                    log.PlayerSelectedAnswer(trial.firstTarget.name, result, TrialResult.Undetermined);
+                    log.TrialFinished(result, TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(new[] { 4, 1, 3, 2 }[i]), TimeSpan.Zero);
+                }
+                log.EndLevel();
+            }
+
+            MiniLogs saved = new MiniLogs(player.playerID);
+            // The two newest levels: 3 and 2 right answers.
+            Assert.Equal(2.5f, saved.GetAverageCorrectAnswers(2));
+            Assert.Equal(2f, saved.GetAverageCorrectAnswers(10));
+            // Answer times 4, 1, 3 and 2 s: the upper median.
+            Assert.Equal(3f, log.GetMedianAnswerTime());
+        }
+
+        [Theory]
         // Letters:1 leaves the reward to the game (GameDefault); Letters:2 sets Coins.
         [InlineData("Letters:1", RewardType.StickerBook)]
         [InlineData("Letters:2", RewardType.Coins)]
