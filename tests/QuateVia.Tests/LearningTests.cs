@@ -219,15 +219,15 @@ namespace QuateVia.Tests
             Assert.Equal(target, logs[0].trials[0].target);
         }
 
-        // A letter level as the letter-sound games set it: LetterAdaptation over four letters that
-        // the player already half knows, so each trial shows distractors.
-        private static AdaptationBase StartLetterLevel()
+        // A letter level as the letter-sound games set it: LetterAdaptation over four letters, by
+        // default ones that the player already half knows, so each trial shows distractors.
+        private static AdaptationBase StartLetterLevel(float knowledge = 2f)
         {
             GameLevels levels = new GameLevels();
             levels.Load("[StreamSettings:Sounds]\nsoundFolder: sound/letters\n\n#Sounds:1\ntemplate: BubbleGame\nadaptationSettings.adaptation: LetterAdaptation\ncontent:\na\ne\ni\no\n", "test");
             foreach (string letter in new[] { "a", "e", "i", "o" })
             {
-                PlayerKnowledge.IncreaseItemKnowledge(letter, 2f);
+                PlayerKnowledge.IncreaseItemKnowledge(letter, knowledge);
             }
             return AdaptationBase.CreateAdaptationInstance(levels.GetLevel("Sounds:1"));
         }
@@ -252,6 +252,25 @@ namespace QuateVia.Tests
             // A second click in the same trial changes nothing.
             adaptation.PlayerSelectedAnswer(target, true, 1f, new List<string> { target }, distractors, 1f);
             Assert.Equal(afterFirst, PlayerKnowledge.GetItemKnowledge(target));
+        }
+
+        [Fact]
+        public void ANewLetterIsShownAloneThenAgainstADistractorAndBothAnswersCount()
+        {
+            AdaptationBase adaptation = StartLetterLevel(0f);
+            Trial alone = adaptation.GetNextTrial();
+            string target = alone.firstTarget.name;
+            Assert.Single(alone.Items);
+            adaptation.PlayerSelectedAnswer(target, true, 1f, new List<string> { target }, new List<string>(), 1f);
+            adaptation.TrialFinished(TrialResult.CorrectOnFirst, 1);
+            Assert.Equal(1f, PlayerKnowledge.GetItemKnowledge(target));
+
+            Trial followUp = adaptation.GetNextTrial();
+            Assert.Equal(target, followUp.firstTarget.name);
+            List<string> distractors = followUp.GetDistractors().ConvertAll(d => d.name);
+            Assert.NotEmpty(distractors);
+            adaptation.PlayerSelectedAnswer(target, true, 1f, new List<string> { target }, distractors, 1f);
+            Assert.True(PlayerKnowledge.GetItemKnowledge(target) > 1f);
         }
 
         [Fact]
@@ -360,6 +379,19 @@ namespace QuateVia.Tests
             Assert.Equal(2f, saved.GetAverageCorrectAnswers(10));
             // Answer times 4, 1, 3 and 2 s: the upper median.
             Assert.Equal(3f, log.GetMedianAnswerTime());
+        }
+
+        [Fact]
+        public void ThePlayersOverviewTakesItsLevelTimeAndLastPlayDateFromTheMinilogs()
+        {
+            DateTime lastPlayed = new DateTime(2026, 3, 1, 12, 0, 0, DateTimeKind.Utc);
+            player.MiniLogs.SaveMiniLog(new ProtoMiniLog { levelName = "Letters:1", startDate = 1000L, levelTime = 600f });
+            player.MiniLogs.SaveMiniLog(new ProtoMiniLog { levelName = "Letters:2", startDate = DateTimeExtensions.UnixTimeStampMilliSeconds(lastPlayed), levelTime = 900f });
+
+            Player reloaded = new Player(player.playerID);
+            reloaded.UpdateProgressOverviewTimes();
+            Assert.Equal(1500000L, reloaded.progressOverview.totalLevelTime);
+            Assert.Equal(lastPlayed, reloaded.progressOverview.lastPlayedTimeStamp);
         }
 
         [Theory]

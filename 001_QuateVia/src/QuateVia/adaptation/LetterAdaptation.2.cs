@@ -366,6 +366,7 @@ namespace QuateVia.adaptation
 
 		public override Trial GetNextTrialInternal()
 		{
+			givenAnswerToTrial = false;
 			// A repeat replays a copy of the previous trial with a raised tryCount, so its answers
 			// neither update knowledge nor add to results.
 			if (repeatTrial)
@@ -542,7 +543,6 @@ namespace QuateVia.adaptation
 
 		private Trial GenerateTrial(LetterAdaptationItem target, float distractorCountMultiplier, float knowledgeOffset = 0f, int forcedDistractorCount = 0)
 		{
-			givenAnswerToTrial = false;
 			float knowledgeLevel = target.knowledge + knowledgeOffset;
 
 			// Distractor count is knowledge squared times the multiplier, capped at 4: knowledge 1
