@@ -273,6 +273,37 @@ namespace QuateVia.Tests
             Assert.True(PlayerKnowledge.GetItemKnowledge(target) > 1f);
         }
 
+        [Theory]
+        // The dimension adaptations read their letters from Resources/levels/letters.txt
+        // (DimensionAdaptation) or from the level's "Letters" section (GeneralDimensionAdaptation).
+        // A right answer raises the target; a wrong one lowers the target in DimensionAdaptation
+        // and the letter chosen in GeneralDimensionAdaptation.
+        [InlineData("Classic-Dimension", "a", typeof(QuateVia.adaptation.dimension.DimensionAdaptation), true, "target")]
+        [InlineData("Classic-Dimension", "a", typeof(QuateVia.adaptation.dimension.DimensionAdaptation), false, "target")]
+        [InlineData("Generic-GeneralDimension", "Letters\na e i o", typeof(QuateVia.adaptation.generaldimension.GeneralDimensionAdaptation), true, "target")]
+        [InlineData("Generic-GeneralDimension", "Letters\na e i o", typeof(QuateVia.adaptation.generaldimension.GeneralDimensionAdaptation), false, "chosen")]
+        public void TheDimensionAdaptationsMoveKnowledgeByTheAnswer(string template, string content, Type adaptationType, bool correct, string moved)
+        {
+            GameLevels levels = new GameLevels();
+            levels.Load("[StreamSettings:Dims]\nsoundFolder: sound/letters\n\n#Dims:1\ntemplate: " + template + "\ncontent:\n" + content + "\n", "test");
+            foreach (string letter in new[] { "a", "e", "i", "o", "u", "s", "l", "m", "n", "k" })
+            {
+                PlayerKnowledge.IncreaseItemKnowledge(letter, 2f);
+            }
+            AdaptationBase adaptation = AdaptationBase.CreateAdaptationInstance(levels.GetLevel("Dims:1"));
+            Assert.IsType(adaptationType, adaptation);
+
+            Trial trial = adaptation.GetNextTrial();
+            string target = trial.firstTarget.name;
+            List<string> distractors = trial.GetDistractors().ConvertAll(d => d.name);
+            Assert.NotEmpty(distractors);
+            string chosen = correct ? target : distractors[0];
+            adaptation.PlayerSelectedAnswer(chosen, correct, 1f, new List<string> { target }, distractors, 1f);
+            float knowledge = PlayerKnowledge.GetItemKnowledge(moved == "target" ? target : chosen);
+            Assert.Equal(correct, knowledge > 2f);
+            Assert.Equal(!correct, knowledge < 2f);
+        }
+
         [Fact]
         public void TheAnalysisPutsTheMostConfusedDistractorAndTheLeastKnownLetterFirst()
         {
