@@ -275,13 +275,16 @@ namespace QuateVia.Tests
 
         [Theory]
         // The dimension adaptations read their letters from Resources/levels/letters.txt
-        // (DimensionAdaptation) or from the level's "Letters" section (GeneralDimensionAdaptation).
-        // A right answer raises the target; a wrong one lowers the target in DimensionAdaptation
-        // and the letter chosen in GeneralDimensionAdaptation.
+        // (DimensionAdaptation; SpelEttAdaptation through levels/dimensions.txt) or from the
+        // level's "Letters" section (GeneralDimensionAdaptation).
+        // A right answer raises the target; a wrong one lowers the target, except in
+        // GeneralDimensionAdaptation, where the letter chosen falls.
         [InlineData("Classic-Dimension", "a", typeof(QuateVia.adaptation.dimension.DimensionAdaptation), true, "target")]
         [InlineData("Classic-Dimension", "a", typeof(QuateVia.adaptation.dimension.DimensionAdaptation), false, "target")]
         [InlineData("Generic-GeneralDimension", "Letters\na e i o", typeof(QuateVia.adaptation.generaldimension.GeneralDimensionAdaptation), true, "target")]
         [InlineData("Generic-GeneralDimension", "Letters\na e i o", typeof(QuateVia.adaptation.generaldimension.GeneralDimensionAdaptation), false, "chosen")]
+        [InlineData("SpelEttDimension", "a", typeof(SpelEttAdaptation), true, "target")]
+        [InlineData("SpelEttDimension", "a", typeof(SpelEttAdaptation), false, "target")]
         public void TheDimensionAdaptationsMoveKnowledgeByTheAnswer(string template, string content, Type adaptationType, bool correct, string moved)
         {
             GameLevels levels = new GameLevels();
