@@ -308,6 +308,25 @@ namespace QuateVia.Tests
         }
 
         [Fact]
+        public void TheFlashingWordsAdaptationAsksForTheCategoryOfAWordFromItsContentFile()
+        {
+            // The words come from Resources/levels/FlashingWordsContent.txt.
+            GameLevels levels = new GameLevels();
+            levels.Load("[StreamSettings:Flash]\n\n#Flash:1\ntemplate: FlashingWords\ncontent:\n-\n", "test");
+            AdaptationBase adaptation = AdaptationBase.CreateAdaptationInstance(levels.GetLevel("Flash:1"));
+            Assert.IsType<FlashingWordsAdaptation>(adaptation);
+
+            Trial trial = adaptation.GetNextTrial();
+            List<string> names = trial.Items.ConvertAll(i => i.name);
+            Assert.Equal(3, names.Count);
+            Assert.Contains("animals", names);
+            Assert.Contains("things", names);
+            string word = names.Find(n => n != "animals" && n != "things");
+            string[] animals = { "kala", "sika", "lehmä", "kissa" };
+            Assert.Equal(Array.IndexOf(animals, word) >= 0 ? "animals" : "things", trial.firstTarget.name);
+        }
+
+        [Fact]
         public void TheAnalysisPutsTheMostConfusedDistractorAndTheLeastKnownLetterFirst()
         {
             // "e" is taken for "a" once, then "a" is found among the same choices twice.
