@@ -172,6 +172,19 @@ namespace QuateVia.Tests
         }
 
         [Theory]
+        [InlineData("#S:1\ntemplate: BubbleGame\n\n#S:1\ntemplate: BubbleGame\n", "not unique")]
+        [InlineData("#S:1\ntemplate: NoSuchGame\n", "Template does not exist")]
+        [InlineData("#S:1\nreferenceLevel: S:9\n", "referenceLevel not found")]
+        [InlineData("#S:1\ndescription: no template\n", "template not set")]
+        [InlineData("#S:1\ntemplate: BubbleGame\nadaptationSettings.adaptation: PseudoRandomAdaptation\nadaptationParams: noSuchParam=1\n", "Failed to verify adaptation params")]
+        public void ALevelsFileWithAFaultIsRefusedWithTheFaultNamed(string levelsText, string fault)
+        {
+            Exception e = Record.Exception(() => new GameLevels().Load(levelsText, "test"));
+            Assert.NotNull(e);
+            Assert.Contains(fault, e.Message);
+        }
+
+        [Theory]
         // Always: passed as soon as it is tried; NeverPass: never, however often it is passed.
         [InlineData("Letters:Practice", 1, 0, true)]
         [InlineData("Letters:Practice", 0, 0, false)]
