@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.Json;
 using QuateVia;
 using QuateVia.adaptation;
 using QuateVia.files;
@@ -10,11 +11,16 @@ using QuateVia.game.Logging;
 using QuateVia.game.Reward;
 using QuateVia.ingame;
 using QuateVia.levels;
+using QuateVia.levelselector;
 using QuateVia.player;
 using QuateVia.Protobuf.Analysis;
 using QuateVia.Protobuf.Logging;
+using QuateVia.sound;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
+using Touch = GraphoGame.input.Touch;
 
 namespace QuateVia.Tests
 {
@@ -50,6 +56,7 @@ namespace QuateVia.Tests
         public void Dispose()
         {
             Engine.Reset();
+            Engine.LogToConsole = true;
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
             LaunchConfig.Instance = null;
             if (Directory.Exists(dataRoot))
@@ -458,6 +465,68 @@ namespace QuateVia.Tests
             reloaded.UpdateProgressOverviewTimes();
             Assert.Equal(1500000L, reloaded.progressOverview.totalLevelTime);
             Assert.Equal(lastPlayed, reloaded.progressOverview.lastPlayedTimeStamp);
+        }
+
+        [Theory]
+        // Coins: a coin for each answer right at the first try, times the game's multiplier.
+        [InlineData(RewardType.Coins, null, 1f, 3)]
+        [InlineData(RewardType.Coins, null, 0.5f, 2)]
+        // ConstantCoins: the level's parameter, else the game's constant amount (5).
+        [InlineData(RewardType.ConstantCoins, "7", 1f, 7)]
+        [InlineData(RewardType.ConstantCoins, null, 1f, 5)]
+        [InlineData(RewardType.None, null, 1f, 0)]
+        public void APlayedLevelPaysTheCoinsItsRewardSettingsSayAndLeavesItsLogs(RewardType reward, string parameter, float multiplier, int coins)
+        {
+            Engine.LogToConsole = false;
+            Ekapeli.CreateInstance();
+            ModuleTime.CreateInstance();
+            GameLogger.CreateInstance();
+            GameLogger.instance.SubscribeEvents();
+            SoundEngine.CreateInstance();
+            PlayerDataSaver.CreateInstance();
+            GameSettings.rewardSettings.rewardCoinMultiplier = multiplier;
+            // The summary whose prefab Resources holds.
+            GameSettings.rewardSettings.levelSummary = LevelSummaryType.Stars;
+            SceneName selector = BaseLevelSelector.DefaultLevelSelectorType;
+            Game.Instance.ActivateModule(selector);
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == selector.ToString(), 100));
+            // The classic game's scene as the game's holds it: the GUI holder, a camera and the
+            // module with its item factory.
+            Engine.SceneBuilders[SceneName.ClassicGame.ToString()] = scene => {
+                GameObject holder = new GameObject("Level uGUI Holder");
+                GameObject canvas = new GameObject("Canvas");
+                canvas.transform.SetParent(holder.transform);
+                new GameObject("rightlayout").transform.SetParent(canvas.transform);
+                new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().orthographic = true;
+                GameObject module = PrefabLoader.Build(JsonDocument.Parse(@"{ ""name"": ""ClassicGame"", ""tag"": ""GameController"", ""components"": [
+                    { ""type"": ""SpriteItemFactory"", ""fields"": { ""itemPrefab"": { ""resource"": ""ItemObject"" } } },
+                    { ""type"": ""QuateVia.ingame.ClassicGame"" } ] }").RootElement, "ClassicGame");
+                UnityEngine.Object.Instantiate(module).name = "ClassicGame";
+            };
+            GameLevel level = new GameLevel("ClassicGame");
+            level.FullName = "Test:Reward";
+            level.settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
+            level.settings.rewardSettings.rewardType = reward;
+            level.settings.rewardSettings.rewardParameter = parameter;
+            level.contentRawData.AddRange(new[] { "a", "o", "i" });
+            Assert.True(GameHandler.Instance.StartLevel(level));
+            Assert.True(Engine.RunUntil(() => GameModule.FindModule<ClassicGame>() != null, 600));
+            ClassicGame game = GameModule.FindModule<ClassicGame>();
+
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.True(Engine.RunUntil(() => game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active && game.trialBehaviour.GetTargetAnswerObject() != null, 1200));
+                Engine.RunFor(2.5f);
+                game.trialBehaviour.GetTargetAnswerObject(true).GetComponent<EventDispatcher>().NotifyMouseClicked(new Touch(0, TouchPhase.Began, Vector2.zero, true), Camera.main);
+                Engine.Step();
+            }
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == selector.ToString(), 3000));
+            Assert.Equal(coins, player.progress.GetSetting(ProgressID.pendingCoins, 0));
+            // The level's minilog (three trials, all right) and its level log are saved.
+            ProtoMiniLog miniLog = Assert.Single(new MiniLogs(player.playerID).miniLogs);
+            Assert.Equal("Test:Reward", miniLog.levelName);
+            Assert.Equal(3, miniLog.GetCorrectTrialCount());
+            Assert.Single(DataStorage.Instance.GetUnsynchedLogsDir(player.playerID).GetFiles("Level_*.zip"));
         }
 
         [Theory]
