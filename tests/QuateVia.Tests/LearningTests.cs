@@ -477,6 +477,39 @@ namespace QuateVia.Tests
         [InlineData(RewardType.None, null, 1f, 0)]
         public void APlayedLevelPaysTheCoinsItsRewardSettingsSayAndLeavesItsLogs(RewardType reward, string parameter, float multiplier, int coins)
         {
+            StartHost();
+            GameSettings.rewardSettings.rewardCoinMultiplier = multiplier;
+            GameLevel level = ClassicGameLevel();
+            level.settings.rewardSettings.rewardType = reward;
+            level.settings.rewardSettings.rewardParameter = parameter;
+            PlayLevel(level);
+
+            Assert.Equal(coins, player.progress.GetSetting(ProgressID.pendingCoins, 0));
+            // The level's minilog (three trials, all right) and its level log are saved.
+            ProtoMiniLog miniLog = Assert.Single(new MiniLogs(player.playerID).miniLogs);
+            Assert.Equal("Test:Classic", miniLog.levelName);
+            Assert.Equal(3, miniLog.GetCorrectTrialCount());
+            Assert.Single(DataStorage.Instance.GetUnsynchedLogsDir(player.playerID).GetFiles("Level_*.zip"));
+        }
+
+        [Fact]
+        public void ALevelThatPassesAfterTriesIsPassedOnItsSecondTry()
+        {
+            StartHost();
+            GameLevel level = ClassicGameLevel();
+            level.settings.passSettings.levelPassType = LevelPassType.AfterTries;
+            level.settings.passSettings.levelPassParameter = 2;
+
+            PlayLevel(level);
+            Assert.Equal(1, player.playedLevels.GetTimesTried("Test:Classic"));
+            Assert.False(player.playedLevels.IsPassed(level));
+            PlayLevel(level);
+            Assert.True(player.playedLevels.IsPassed(level));
+        }
+
+        // The game's parts that a level needs, as the start makes them, and the level selector.
+        private void StartHost()
+        {
             Engine.LogToConsole = false;
             Ekapeli.CreateInstance();
             ModuleTime.CreateInstance();
@@ -484,7 +517,6 @@ namespace QuateVia.Tests
             GameLogger.instance.SubscribeEvents();
             SoundEngine.CreateInstance();
             PlayerDataSaver.CreateInstance();
-            GameSettings.rewardSettings.rewardCoinMultiplier = multiplier;
             // The summary whose prefab Resources holds.
             GameSettings.rewardSettings.levelSummary = LevelSummaryType.Stars;
             SceneName selector = BaseLevelSelector.DefaultLevelSelectorType;
@@ -503,16 +535,24 @@ namespace QuateVia.Tests
                     { ""type"": ""QuateVia.ingame.ClassicGame"" } ] }").RootElement, "ClassicGame");
                 UnityEngine.Object.Instantiate(module).name = "ClassicGame";
             };
+        }
+
+        // A classic game level of three trials (a, o and i, each once the target).
+        private static GameLevel ClassicGameLevel()
+        {
             GameLevel level = new GameLevel("ClassicGame");
-            level.FullName = "Test:Reward";
+            level.FullName = "Test:Classic";
             level.settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
-            level.settings.rewardSettings.rewardType = reward;
-            level.settings.rewardSettings.rewardParameter = parameter;
             level.contentRawData.AddRange(new[] { "a", "o", "i" });
+            return level;
+        }
+
+        // Plays the level from the selector, each trial answered right, back to the selector.
+        private static void PlayLevel(GameLevel level)
+        {
             Assert.True(GameHandler.Instance.StartLevel(level));
             Assert.True(Engine.RunUntil(() => GameModule.FindModule<ClassicGame>() != null, 600));
             ClassicGame game = GameModule.FindModule<ClassicGame>();
-
             for (int i = 0; i < 3; i++)
             {
                 Assert.True(Engine.RunUntil(() => game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active && game.trialBehaviour.GetTargetAnswerObject() != null, 1200));
@@ -520,13 +560,7 @@ namespace QuateVia.Tests
                 game.trialBehaviour.GetTargetAnswerObject(true).GetComponent<EventDispatcher>().NotifyMouseClicked(new Touch(0, TouchPhase.Began, Vector2.zero, true), Camera.main);
                 Engine.Step();
             }
-            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == selector.ToString(), 3000));
-            Assert.Equal(coins, player.progress.GetSetting(ProgressID.pendingCoins, 0));
-            // The level's minilog (three trials, all right) and its level log are saved.
-            ProtoMiniLog miniLog = Assert.Single(new MiniLogs(player.playerID).miniLogs);
-            Assert.Equal("Test:Reward", miniLog.levelName);
-            Assert.Equal(3, miniLog.GetCorrectTrialCount());
-            Assert.Single(DataStorage.Instance.GetUnsynchedLogsDir(player.playerID).GetFiles("Level_*.zip"));
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == BaseLevelSelector.DefaultLevelSelectorType.ToString(), 3000));
         }
 
         [Theory]
