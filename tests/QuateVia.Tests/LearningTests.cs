@@ -27,9 +27,10 @@ namespace QuateVia.Tests
     /// <summary>
     /// The learning engine through the game's own classes: levels read from
     /// QuateVia/Resources/levels/levels.txt (resources.txt is the resource index that ResourceList
-    /// reads), a PseudoRandomAdaptation choosing the items of each
-    /// trial from them and moving the player's knowledge, the player's progress through the
-    /// levels, the minilogs and the reward settings.
+    /// reads) or held by a test, the adaptations choosing the items of each trial from them and
+    /// moving the player's knowledge, the player's progress through the levels, the game logs and
+    /// minilogs and their analysis, and the rewards, also through a classic game level played to
+    /// its end.
     /// </summary>
     public class LearningTests : IDisposable
     {
