@@ -1,14 +1,20 @@
-// The jobs of the menus (MenuManager's dialogs, the parental gate) and of the language (Language,
-// ComponentTranslator). The menu prefabs and the language sheets are the ones in
-// QuateVia/Resources (GUI/MenuPrefabs, Localization).
+// The jobs of the menus (MenuManager's dialogs, the parental gate, settings, share players, house
+// pass code, level picker) and of the language (Language, ComponentTranslator). The menu prefabs
+// and the language sheets are the ones in QuateVia/Resources (GUI/MenuPrefabs, Localization).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Localization;
 using QuateVia.game;
+using QuateVia.levels;
+using QuateVia.player;
+using QuateVia.user;
 using QuateVia.ui.menus;
 using QuateVia.ZalnenorTools.Localization;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -78,6 +84,177 @@ namespace QuateVia.Tests
             Assert.True(message.activeSelf);
             message.GetComponent<MessageDialogUI>().CloseDialog();
             Assert.Equal((1, 1), (messageClosed, errorClosed));
+            Assert.False(MenuManager.Instance.InMenus());
+        }
+
+        /// <summary>Types an answer into the parental gate's field and presses Return.</summary>
+        private static void AnswerGate(ParentalGate gate, int answer)
+        {
+            InputDriver.TypeText(answer.ToString());
+            Engine.Step();
+            InputDriver.TapKey(KeyCode.Return);
+            Engine.Step(2);
+        }
+
+        [Fact]
+        public void TheParentalGateLetsThroughOnlyTheNextNumberOfItsQuestion()
+        {
+            StartEngine();
+            GameSettings.LoadSettings(GameID.Ekapeli_Alku);
+            GameSettings.uiSettings.askForParentalGate = true;
+            int passed = 0;
+            ParentalGateButton button = new GameObject("ParentsButton").AddComponent<ParentalGateButton>();
+            button.gatePassed = new UnityEvent();
+            button.gatePassed.AddListener(() => passed++);
+
+            button.Clicked();
+            ParentalGate gate = MenuManager.Instance.GetTopmostMenu().GetComponent<ParentalGate>();
+            string[] numbers = gate.question.text.Split('-');
+            Assert.Equal(4, numbers.Length);
+            int last = int.Parse(numbers[2]);
+            AnswerGate(gate, last);
+            Assert.Equal(0, passed);
+            Assert.False(MenuManager.Instance.InMenus());
+
+            button.Clicked();
+            last = int.Parse(gate.question.text.Split('-')[2]);
+            AnswerGate(gate, last + 2);
+            Assert.Equal(1, passed);
+            Assert.False(MenuManager.Instance.InMenus());
+        }
+
+        [Fact]
+        public void TheSettingsMenuOffersPlayerSettingsOnlyWithAPlayerAndTheyChangeItsReadingLevel()
+        {
+            StartEngine();
+            GameSettings.LoadSettings(GameID.SPELLO_EKAPELI);
+            UserHandler.CreateInstance();
+            Loom.Initialize();
+            PlayerDataSaver.CreateInstance();
+            PlayerHandler.ExitPlayer();
+
+            SettingsMenu settings = MenuManager.Instance.SwitchMenu(MenuManager.SETTINGS_MENU).GetComponent<SettingsMenu>();
+            GameObject playerSettingsButton = settings.transform.Find("PlayerSettingsButton").gameObject;
+            Assert.False(playerSettingsButton.activeSelf);
+            MenuManager.Instance.CloseAllMenus();
+
+            Player player = new Player(PlayerHandler.GetUniqueTempPlayerID());
+            PlayerHandler.CurrentPlayer = player;
+            MenuManager.Instance.SwitchMenu(MenuManager.SETTINGS_MENU);
+            Assert.True(playerSettingsButton.activeSelf);
+            settings.OpenPlayerSettings();
+            PlayerSettingsMenu playerSettings = MenuManager.Instance.GetTopmostMenu().GetComponent<PlayerSettingsMenu>();
+            Assert.Same(player, playerSettings.CurrentPlayer);
+            TMP_Dropdown readingLevel = playerSettings.transform.Find("ReadingLevel").GetComponent<TMP_Dropdown>();
+            Assert.Equal((0, "Automatic"), (readingLevel.value, readingLevel.options[0].text));
+
+            readingLevel.value = 2;
+
+            Assert.Equal(ReadingLevelSetting.Words, player.progress.GetReadingLevelSetting());
+        }
+
+        /// <summary>Types into a share dialog's field; the prefab's value-changed events validate it.</summary>
+        private static void Enter(SharePlayersDialog dialog, string field, string text)
+        {
+            Transform fieldObject = dialog.transform.Find(field + "/Field");
+            fieldObject.GetComponent<TMP_InputField>().text = text;
+            fieldObject.GetComponent<TMPInputFieldValidator>().Validate();
+            dialog.UpdateShareButtonStatus();
+        }
+
+        [Theory]
+        [InlineData("", "Anna", true)]
+        [InlineData("friend@school.example", "Anna", true)]
+        [InlineData("teacher@school.example", "Anna", false)]
+        [InlineData("friend at school", "Anna", false)]
+        [InlineData("friend@school.example", "Jo", false)]
+        [InlineData("friend@school.example", "<Anna>", false)]
+        public void TheShareDialogSharesOnlyToAnotherAddressOrACodeAndUnderAValidName(string email, string sharer, bool allowed)
+        {
+            StartEngine();
+            GameSettings.LoadSettings(GameID.Ekapeli_Alku);
+            UserHandler.CreateInstance();
+            UserHandler.Instance.CurrentUser.UserName = "teacher@school.example";
+
+            GameObject menu = MenuManager.Instance.SwitchMenu(MenuManager.SHARE_PLAYERS_DIALOG, shown => {
+                shown.GetComponent<SharePlayersDialog>().SelectedIDs = new List<long> { 5, 6 };
+            });
+            SharePlayersDialog dialog = menu.GetComponent<SharePlayersDialog>();
+            Engine.Step();
+            Assert.Equal("teacher@school.example", menu.transform.Find("UserName/Field").GetComponent<TMP_InputField>().text);
+            Assert.True(menu.transform.Find("Share").gameObject.activeSelf);
+
+            Enter(dialog, "Email", email);
+            Enter(dialog, "UserName", sharer);
+
+            Assert.Equal(allowed, menu.transform.Find("Share").GetComponent<Button>().interactable);
+        }
+
+        /// <summary>Clicks a picture of the house dialog's side bar, then a room of the house.</summary>
+        private static void PutInRoom(GameObject dialog, int picture, int room)
+        {
+            dialog.transform.Find("SideBar").GetChild(picture).GetComponent<Button>().onClick.Invoke();
+            dialog.transform.Find("House").GetChild(room).GetComponent<HouseRoomRegion>().OnPointerClick(new PointerEventData(null));
+        }
+
+        [Fact]
+        public void TheHousePassCodeOpensOnlyWithThePicturesInTheirRooms()
+        {
+            StartEngine();
+            GameSettings.LoadSettings(GameID.Ekapeli_Alku);
+            ResourceList.ForceInit();
+            string given = null;
+            int answers = 0;
+            GameObject dialog = MenuManager.Instance.SwitchMenu(MenuManager.PLAYER_HOUSE_PASSCODE, shown => {
+                PINBaseMenu pin = shown.GetComponent<PINBaseMenu>();
+                pin.Init(new DateTime(2020, 5, 4).Ticks, "PIN");
+                pin.dialogPurpose = PINBaseMenu.DialogPurpose.VerifyPassCode;
+                pin.PassCodeToVerify = "1_300200";
+                pin.codeAppliedListener = code => { given = code; answers++; };
+            });
+            Engine.Step();
+            Assert.Equal(7, dialog.transform.Find("SideBar").childCount);
+
+            PutInRoom(dialog, 2, 0);
+            PutInRoom(dialog, 3, 0);
+            Engine.RunFor(2f);
+            Assert.Equal(0, answers);
+            Assert.True(dialog.activeSelf);
+
+            PutInRoom(dialog, 2, 3);
+            Assert.False(dialog.GetComponent<HousePassCodeDialog>().IsRoomForMoreObjects());
+            Engine.RunFor(2f);
+
+            Assert.Equal((1, "1_300200"), (answers, given));
+            Assert.False(MenuManager.Instance.InMenus());
+        }
+
+        [Fact]
+        public void TheLevelPickerGivesTheTickedLevelAndItsFilterListsOnlyAssessmentLevels()
+        {
+            StartEngine();
+            GameSettings.LoadSettings(GameID.Ekapeli_Alku);
+            GameLevels levels = new GameLevels();
+            levels.Load("#Letters:1\ntemplate: BubbleGame\ncontent:\na\n\n#Letters:2\ntemplate: BubbleGame\nanalysisSettings.levelIntention: ASSESSMENT_LEVEL\ncontent:\ns\n", "test");
+            GameLevels.SetInstance(levels);
+            GameLevel chosen = null;
+
+            MenuManager.Instance.SwitchMenu("LevelPickerMenu", menu => menu.GetComponent<LevelPickerMenu>().OnLevelSelected = level => chosen = level);
+            Engine.Step();
+            GameObject picker = MenuManager.Instance.GetTopmostMenu();
+            Transform levelButtons = picker.transform.Find("Levels");
+            Button apply = picker.transform.Find("Apply").GetComponent<Button>();
+            Assert.True(levelButtons.GetChild(2).gameObject.activeSelf);
+            Assert.False(apply.interactable);
+
+            picker.transform.Find("Filter").GetComponent<TMP_Dropdown>().value = 1;
+            Assert.True(levelButtons.GetChild(1).gameObject.activeSelf);
+            Assert.False(levelButtons.GetChild(2).gameObject.activeSelf);
+            levelButtons.GetChild(1).GetComponent<Toggle>().isOn = true;
+            Assert.True(apply.interactable);
+            picker.GetComponent<LevelPickerMenu>().LevelSelectionConfirmed();
+
+            Assert.Equal("Letters:2", chosen.FullName);
             Assert.False(MenuManager.Instance.InMenus());
         }
 
