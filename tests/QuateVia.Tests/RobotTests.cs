@@ -98,6 +98,8 @@ namespace QuateVia.Tests
         public void TheTestRobotPlaysALevelToItsEndByItself()
         {
             ClassicGame game = StartClassicGameLevel();
+            // The robot is switched on in a running trial: before the first one it has no items to weigh a miss against.
+            Assert.True(Engine.RunUntil(() => game.GetComponent<BaseTrialBehaviour>().activeTrialItems != null, 600));
 
             Assert.True(Ekapeli.EkapeliInstance.ToggleTestRobot());
 
