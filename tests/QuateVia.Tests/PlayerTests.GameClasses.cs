@@ -1,8 +1,5 @@
 // The jobs of the player classes (Player, PlayerHandler, PlayerGroup, the creation forms,
-// PlayerDataSaver, UserSettings). They come in, by defining PLAYER_GAME_CLASSES, when those classes
-// are in the game's build: they wait on Ekapeli (the start), Localization.Language for its
-// callers, and the classes that Ekapeli names.
-#if PLAYER_GAME_CLASSES
+// PlayerDataSaver, UserSettings).
 using System;
 using System.IO;
 using QuateVia.files;
@@ -27,9 +24,7 @@ namespace QuateVia.Tests
         /// </summary>
         private static User StartGame()
         {
-            Engine.Reset();
-            Engine.LogToConsole = false;
-            Engine.DataRoot = Path.Combine(Path.GetTempPath(), "quatevia-playerjobs-" + Guid.NewGuid().ToString("N"));
+            StartEngine();
             GameSettings.LoadSettings(GameID.Ekapeli_Alku);
             PlayerHandler.ClearCacheForTesting();
             PlayerGroup.ClearCacheForTesting();
@@ -125,7 +120,9 @@ namespace QuateVia.Tests
             PlayerHandler.DeletePlayer(aino);
             Assert.Same(aino, deleted);
             Assert.False(DataStorage.Instance.GetPlayerDir(aino.playerID).Exists);
-            Assert.False(PlayerGroup.LoadPlayerGroup(user.CurrentGroup.groupID).ContainsPlayerID(aino.playerID));
+            // The default group is kept under its name: the user maps its ID back to it, read from the file.
+            PlayerGroup.ClearCacheForTesting();
+            Assert.False(user.LoadPlayerGroup(user.CurrentGroup.groupID).ContainsPlayerID(aino.playerID));
             Assert.DoesNotContain(aino.playerID, PlayerHandler.GetAllLocalPlayerIDs());
             Assert.Contains(pekka.playerID, PlayerHandler.GetAllLocalPlayerIDs());
         }
@@ -226,4 +223,3 @@ namespace QuateVia.Tests
         }
     }
 }
-#endif

@@ -23,6 +23,11 @@ namespace QuateVia.Tests
             Engine.Reset();
             Engine.LogToConsole = false;
             Engine.DataRoot = Path.Combine(Path.GetTempPath(), "quatevia-players-" + Guid.NewGuid().ToString("N"));
+            // DataStorage keeps the game's folder under the user's application data on Linux (a
+            // folder that exists): here, one in the data folder.
+            string configHome = Path.Combine(Engine.DataRoot, "config");
+            Directory.CreateDirectory(configHome);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
         }
 
         /// <summary>
