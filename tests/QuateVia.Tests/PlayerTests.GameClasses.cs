@@ -5,10 +5,13 @@ using System.IO;
 using QuateVia.files;
 using QuateVia.game;
 using QuateVia.player;
+using QuateVia.player.alerts;
 using QuateVia.player.stats;
 using QuateVia.playercreation;
 using QuateVia.Protobuf.Logging;
 using QuateVia.Protobuf.Player;
+using QuateVia.Protobuf.User;
+using QuateVia.ValtaNix.serialization;
 using QuateVia.user;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -220,6 +223,70 @@ namespace QuateVia.Tests
             Assert.Equal("3/4", reading.graphPoints[0].extraInfo);
             GraphData times = ReadingLevelGraph.GetTimesGraphDataFromPlayer(player);
             Assert.Equal(new[] { 2f, 2f }, times.graphPoints.ConvertAll(p => p.y).ToArray());
+        }
+
+        [Fact]
+        public void ALoggedInUserIsRememberedEncryptedUntilLoggedOut()
+        {
+            StartGame();
+            User teacher = new User(5, "teacher@school.example");
+            UserHandler.Instance.AddUser(teacher);
+            UserHandler.Instance.SaveToFile();
+            UserHandler.Instance.SaveAutoLogin(teacher);
+
+            // The saved login is written through the encryption: not the plain record.
+            FileInfo file = DataStorage.Instance.GetCommonFile("autologin_" + (long)LaunchConfig.Instance.gameID + ".proto");
+            byte[] raw = File.ReadAllBytes(file.FullName);
+            Assert.Equal((byte)FileFlags.Encryption, raw[0]);
+            byte[] plain = ProtoSerializer.SerializeProtoObject(new ProtoUserAutoLogin { gameID = (long)LaunchConfig.Instance.gameID, userID = 5 });
+            Assert.NotEqual(plain, raw[1..]);
+            Assert.Equal(plain, FileOperations.ReadBinaryFileBytesAuto(file));
+
+            UserHandler.CreateInstance();
+            Assert.Equal(5, UserHandler.Instance.CurrentUser.UserID);
+
+            UserHandler.Instance.RemoveAutoLogin(false);
+            UserHandler.CreateInstance();
+            Assert.True(UserHandler.Instance.CurrentUser.isLocal);
+        }
+
+        [Fact]
+        public void ALoginSavedForAnotherGameIsDropped()
+        {
+            StartGame();
+            new AutoLoginManager().SaveAutoLogin(new ProtoUserAutoLogin { gameID = (long)GameID.Monilukutaito, userID = 5 });
+
+            Assert.Null(new AutoLoginManager().GetAutoLogin());
+            Assert.False(DataStorage.Instance.GetCommonFile("autologin_" + (long)LaunchConfig.Instance.gameID + ".proto").Exists);
+        }
+
+        [Theory]
+        [InlineData(30, 40, 3, null, PlayerAlertLevel.NoAlert, null)]
+        [InlineData(28, 40, 3, "correctPercentage", PlayerAlertLevel.LowAlert, "70.0")]
+        [InlineData(24, 40, 3, "correctPercentage", PlayerAlertLevel.MediumAlert, "60.0")]
+        [InlineData(16, 40, 3, "correctPercentage", PlayerAlertLevel.HighAlert, "40.0")]
+        [InlineData(0, 0, 10, "lastPlayed", PlayerAlertLevel.LowAlert, "10")]
+        [InlineData(0, 0, 20, "lastPlayed", PlayerAlertLevel.MediumAlert, "20")]
+        public void APlayersAlertsComeFromTheirResultsAndLastPlay(int correct, int total, int daysAgo, string alertKey, PlayerAlertLevel level, string info)
+        {
+            StartGame();
+            Player player = CreateLocalPlayer("Aino", Gender.girl);
+            player.progressOverview.SetVaryingInt(ProgressOverview.KEY_CORRECT_TRIALS, correct);
+            player.progressOverview.SetVaryingInt(ProgressOverview.KEY_TOTAL_TRIALS, total);
+            player.progressOverview.lastPlayedTimeStamp = DateTime.UtcNow.AddDays(-daysAgo).AddHours(-1);
+
+            PlayerDataProcessor processor = new PlayerDataProcessor();
+            processor.AddListener(new OverallPercentageAlertProcessor(), true);
+            processor.AddListener(new LastPlayedAlertProcessor(), true);
+            processor.ProcessPlayerData(player);
+
+            string key;
+            Alert alert = player.Alerts.GetHighestLevelAlert(out key);
+            Assert.Equal(alertKey, key);
+            Assert.Equal(level, alert == null ? PlayerAlertLevel.NoAlert : alert.AlertLevel);
+            // The alerts are kept in the overview and read back with it.
+            PlayerAlerts kept = PlayerAlerts.DeserializeFrom(player.progressOverview);
+            Assert.Equal(info, alertKey == null ? null : ((DetailedAlert)kept.GetAlert(alertKey)).AdditionalInfo);
         }
     }
 }
