@@ -2,6 +2,7 @@
 // PlayerDataSaver, UserSettings).
 using System;
 using System.IO;
+using System.Text.Json;
 using QuateVia.files;
 using QuateVia.game;
 using QuateVia.player;
@@ -11,10 +12,12 @@ using QuateVia.playercreation;
 using QuateVia.Protobuf.Logging;
 using QuateVia.Protobuf.Player;
 using QuateVia.Protobuf.User;
+using QuateVia.ui.menus;
 using QuateVia.ValtaNix.serialization;
 using QuateVia.user;
 using UnityEngine;
 using UnityEngine.StandIn;
+using TMPro;
 using UnityEngine.UI;
 using Xunit;
 
@@ -25,10 +28,10 @@ namespace QuateVia.Tests
         /// <summary>
         /// The game's settings for Ekapeli Alku, the local user and the saver, in a new data folder.
         /// </summary>
-        private static User StartGame()
+        private static User StartGame(GameID gameID = GameID.Ekapeli_Alku)
         {
             StartEngine();
-            GameSettings.LoadSettings(GameID.Ekapeli_Alku);
+            GameSettings.LoadSettings(gameID);
             PlayerHandler.ClearCacheForTesting();
             PlayerGroup.ClearCacheForTesting();
             UserHandler.CreateInstance();
@@ -287,6 +290,135 @@ namespace QuateVia.Tests
             // The alerts are kept in the overview and read back with it.
             PlayerAlerts kept = PlayerAlerts.DeserializeFrom(player.progressOverview);
             Assert.Equal(info, alertKey == null ? null : ((DetailedAlert)kept.GetAlert(alertKey)).AdditionalInfo);
+        }
+
+        /// <summary>
+        /// The new player form as its scene holds it: the name and gender step with the PIN form,
+        /// the player settings step and the (empty) content language step.
+        /// </summary>
+        private const string NewPlayerFormScene = @"{
+          ""name"": ""NewPlayerForm"",
+          ""components"": [ { ""type"": ""QuateVia.playercreation.NewPlayerForm"", ""fields"": {
+            ""playerNameField"": { ""ref"": ""NameAndGender/Name"", ""type"": ""InputField"" },
+            ""boyToggle"": { ""ref"": ""NameAndGender/Boy"", ""type"": ""Toggle"" },
+            ""girlToggle"": { ""ref"": ""NameAndGender/Girl"", ""type"": ""Toggle"" },
+            ""excludeFromAnalysisToggle"": { ""ref"": ""NameAndGender/Exclude"", ""type"": ""Toggle"" },
+            ""pinForm"": { ""ref"": ""NameAndGender/PIN"", ""type"": ""PlayerPINForm"" },
+            ""nameAndGenderGroup"": { ""ref"": ""NameAndGender"" },
+            ""createButton"": { ""ref"": ""Create"", ""type"": ""Button"" },
+            ""backButton"": { ""ref"": ""Back"" },
+            ""exitButton"": { ""ref"": ""Exit"" },
+            ""playerSettingsGroup"": { ""ref"": ""Settings"" },
+            ""playerSettingsMenu"": { ""ref"": ""Settings"", ""type"": ""PlayerSettingsMenu"" },
+            ""contentLanguageGroup"": { ""ref"": ""Languages"" },
+            ""languageGroupContents"": { ""ref"": ""Languages/Contents"", ""type"": ""RectTransform"" } } } ],
+          ""children"": [
+            { ""name"": ""NameAndGender"", ""children"": [
+              { ""name"": ""Name"", ""components"": [ { ""type"": ""InputField"" } ], ""children"": [ { ""name"": ""Text"", ""components"": [ { ""type"": ""Text"" } ] } ] },
+              { ""name"": ""Boy"", ""components"": [ { ""type"": ""Toggle"" } ] },
+              { ""name"": ""Girl"", ""components"": [ { ""type"": ""Toggle"" } ] },
+              { ""name"": ""Exclude"", ""components"": [ { ""type"": ""Toggle"" } ] },
+              { ""name"": ""PIN"", ""components"": [ { ""type"": ""QuateVia.playercreation.PlayerPINForm"", ""fields"": {
+                  ""setPINButton"": { ""ref"": ""NameAndGender/PIN/Set"", ""type"": ""Button"" },
+                  ""clearPINButton"": { ""ref"": ""NameAndGender/PIN/Clear"", ""type"": ""Button"" },
+                  ""pinText"": { ""ref"": ""NameAndGender/PIN/Text"", ""type"": ""TextMeshProUGUI"" } } } ],
+                ""children"": [ { ""name"": ""Set"", ""components"": [ { ""type"": ""Button"" } ] },
+                              { ""name"": ""Clear"", ""components"": [ { ""type"": ""Button"" } ] },
+                              { ""name"": ""Text"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] } ] } ] },
+            { ""name"": ""Create"", ""components"": [ { ""type"": ""Button"" } ] },
+            { ""name"": ""Back"" },
+            { ""name"": ""Exit"" },
+            { ""name"": ""Settings"", ""components"": [ { ""type"": ""QuateVia.ui.menus.PlayerSettingsMenu"" } ] },
+            { ""name"": ""Languages"", ""children"": [ { ""name"": ""Contents"", ""rectTransform"": { } } ] }
+          ]
+        }";
+
+        private static NewPlayerForm OpenNewPlayerForm()
+        {
+            // A game whose players get their PIN from the creation form.
+            StartGame(GameID.SPELLO_LAPSET);
+            Engine.ResourcesRoot = GameResources();
+            using (JsonDocument scene = JsonDocument.Parse(NewPlayerFormScene))
+            {
+                NewPlayerForm form = UnityEngine.Object.Instantiate(PrefabLoader.Build(scene.RootElement, "NewPlayerForm")).GetComponent<NewPlayerForm>();
+                Engine.Step();
+                return form;
+            }
+        }
+
+        /// <summary>The game's Resources folder, QuateVia/Resources in the repository.</summary>
+        private static string GameResources()
+        {
+            DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "QuateVia", "Resources")))
+                dir = dir.Parent;
+            return Path.Combine(dir.FullName, "QuateVia", "Resources");
+        }
+
+        /// <summary>Picks pictures on the PIN dialog with the number keys, then presses Enter.</summary>
+        private static void TypePIN(params KeyCode[] keys)
+        {
+            foreach (KeyCode key in keys)
+            {
+                InputDriver.TapKey(key);
+                Engine.Step(2);
+            }
+            InputDriver.TapKey(KeyCode.Return);
+            Engine.Step(2);
+        }
+
+        [Fact]
+        public void ANewPlayerIsMadeThroughTheFormWithNameGenderAndPIN()
+        {
+            NewPlayerForm form = OpenNewPlayerForm();
+            PlayerPINForm pinForm = form.GetComponentInChildren<PlayerPINForm>();
+            Assert.False(form.createButton.interactable);
+
+            form.playerNameField.text = "  Aino ";
+            form.CleanAndValidate();
+            form.girlToggle.isOn = true;
+            pinForm.SetPIN();
+            TypePIN(KeyCode.Alpha3, KeyCode.Alpha1, KeyCode.Alpha4, KeyCode.Alpha1);
+
+            Assert.Equal("0_3141", pinForm.playerPIN);
+            Assert.Equal("PIN: 3141", pinForm.GetComponentInChildren<TMP_Text>(true).text);
+            Assert.True(form.createButton.interactable);
+
+            // Create leads first to the new player's settings.
+            form.CreatePlayerButtonClicked();
+            Assert.True(form.transform.Find("Settings").gameObject.activeSelf);
+            Assert.False(form.transform.Find("NameAndGender").gameObject.activeSelf);
+
+            Ekapeli.CreateInstance();
+            form.CreatePlayerButtonClicked();
+            Player made = BasePlayerCreationForm.newPlayer;
+            Assert.Equal("Aino", made.playerName);
+            Assert.Equal(Gender.girl, made.gender);
+            Assert.Equal("0_3141", made.passCode);
+            Assert.True(made.playerID < 0);
+            Assert.Equal(SceneName.PlayerAvatarCustomization, Game.Instance.CurrentSceneName);
+            Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "PlayerAvatarCustomization" && GInput.inputEnabled, 60));
+        }
+
+        [Theory]
+        [InlineData(0, null, false)]
+        [InlineData(2, "0_1234", true)]
+        public void AHalfPINIsRefusedAndNoPictureClearsIt(int pictures, string pinAfter, bool dialogStaysOpen)
+        {
+            NewPlayerForm form = OpenNewPlayerForm();
+            PlayerPINForm pinForm = form.GetComponentInChildren<PlayerPINForm>();
+            pinForm.SetPIN();
+            TypePIN(KeyCode.Alpha1, KeyCode.Alpha2, KeyCode.Alpha3, KeyCode.Alpha4);
+
+            pinForm.SetPIN();
+            PlayerCodeDialog dialog = MenuManager.Instance.GetTopmostMenu().GetComponent<PlayerCodeDialog>();
+            TypePIN(new[] { KeyCode.Alpha5, KeyCode.Alpha6 }[..pictures]);
+
+            Assert.Equal(pinAfter, pinForm.playerPIN);
+            Assert.Equal(!dialogStaysOpen, dialog.transform.Find("Done").GetComponent<Button>().interactable);
+            Assert.Equal(dialogStaysOpen, MenuManager.Instance.GetTopmostMenu() == dialog.gameObject);
+            // Without a PIN the form offers to set one.
+            Assert.Equal(pinAfter == null, pinForm.transform.Find("Set").gameObject.activeSelf);
         }
     }
 }
