@@ -420,5 +420,101 @@ namespace QuateVia.Tests
             // Without a PIN the form offers to set one.
             Assert.Equal(pinAfter == null, pinForm.transform.Find("Set").gameObject.activeSelf);
         }
+
+        /// <summary>A player card of the player manager, with what Init fills.</summary>
+        private const string PlayerCard = @"{
+          ""name"": ""PlayerCard"",
+          ""components"": [ { ""type"": ""Button"" }, { ""type"": ""PlayerManagerElement"", ""fields"": {
+            ""icon"": { ""ref"": ""Icon"", ""type"": ""RawImage"" },
+            ""nameText"": { ""ref"": ""Name"", ""type"": ""TextMeshProUGUI"" },
+            ""idText"": { ""ref"": ""ID"", ""type"": ""TextMeshProUGUI"" },
+            ""levelPlayTime"": { ""ref"": ""PlayTime"", ""type"": ""TextMeshProUGUI"" },
+            ""lastPlayedTime"": { ""ref"": ""LastPlayed"", ""type"": ""TextMeshProUGUI"" },
+            ""contentLanguageText"": { ""ref"": ""Language"", ""type"": ""TextMeshProUGUI"" },
+            ""selectionToggle"": { ""ref"": ""Select"", ""type"": ""Toggle"" },
+            ""progressBar"": { ""ref"": ""Progress"", ""type"": ""Slider"" },
+            ""statsButton"": { ""ref"": ""Stats"", ""type"": ""Button"" } } } ],
+          ""children"": [
+            { ""name"": ""Icon"", ""components"": [ { ""type"": ""RawImage"" } ] },
+            { ""name"": ""Name"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] },
+            { ""name"": ""ID"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] },
+            { ""name"": ""PlayTime"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] },
+            { ""name"": ""LastPlayed"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] },
+            { ""name"": ""Language"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] },
+            { ""name"": ""Select"", ""components"": [ { ""type"": ""Toggle"" } ] },
+            { ""name"": ""Progress"", ""components"": [ { ""type"": ""Slider"" } ] },
+            { ""name"": ""Stats"", ""components"": [ { ""type"": ""Button"" } ] }
+          ]
+        }";
+
+        /// <summary>The player manager screen: the cards, a name sort header, the selection buttons.</summary>
+        private const string PlayerManagerScene = @"{
+          ""name"": ""PlayerManager"",
+          ""components"": [ { ""type"": ""PlayerManager"", ""fields"": {
+            ""cardContainer"": { ""ref"": ""Cards"", ""type"": ""Transform"" },
+            ""selectionButtons"": { ""ref"": ""SelectionButtons"" },
+            ""sortButtons"": [ { ""ref"": ""SortByName"", ""type"": ""PlayerManagerSort"" } ] } } ],
+          ""children"": [
+            { ""name"": ""Cards"" },
+            { ""name"": ""SelectionButtons"" },
+            { ""name"": ""SortByName"", ""components"": [ { ""type"": ""PlayerManagerSort"", ""fields"": {
+                ""manager"": { ""ref"": """", ""type"": ""PlayerManager"" }, ""sortField"": ""PlayerName"",
+                ""up"": { ""ref"": ""SortByName/Up"", ""type"": ""Image"" }, ""down"": { ""ref"": ""SortByName/Down"", ""type"": ""Image"" },
+                ""buttonText"": { ""ref"": ""SortByName/Text"", ""type"": ""TextMeshProUGUI"" } } } ],
+              ""children"": [ { ""name"": ""Up"", ""components"": [ { ""type"": ""Image"" } ] },
+                            { ""name"": ""Down"", ""components"": [ { ""type"": ""Image"" } ] },
+                            { ""name"": ""Text"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] } ] }
+          ]
+        }";
+
+        private static GameObject Build(string description, string name)
+        {
+            using (JsonDocument json = JsonDocument.Parse(description))
+                return PrefabLoader.Build(json.RootElement, name);
+        }
+
+        private static string[] CardNames(PlayerManager manager)
+        {
+            Transform cards = manager.cardContainer;
+            string[] names = new string[cards.childCount];
+            for (int i = 0; i < names.Length; i++)
+                names[i] = cards.GetChild(i).GetComponent<PlayerManagerElement>().playerName;
+            return names;
+        }
+
+        [Fact]
+        public void ThePlayerManagerShowsTheGroupsPlayersButNotArchivedOnesSortedAndSelectable()
+        {
+            User user = StartGame();
+            CreateLocalPlayer("Aino", Gender.girl);
+            Player veera = CreateLocalPlayer("Veera", Gender.girl);
+            CreateLocalPlayer("Pekka", Gender.boy);
+            PlayerGroup archived = user.LoadArchivedGroup();
+            archived.AddPlayer(veera);
+            archived.SaveToFile();
+
+            PlayerManager manager = UnityEngine.Object.Instantiate(Build(PlayerManagerScene, "PlayerManager")).GetComponent<PlayerManager>();
+            manager.playerCardPrefab = Build(PlayerCard, "PlayerCard").GetComponent<PlayerManagerElement>();
+            Engine.Step();
+            string[] shown = CardNames(manager);
+            Array.Sort(shown);
+            Assert.Equal(new[] { "Aino", "Pekka" }, shown);
+
+            // The name header sorts up first, then down.
+            PlayerManagerSort byName = manager.sortButtons[0];
+            byName.Clicked();
+            Assert.Equal(new[] { "Aino", "Pekka" }, CardNames(manager));
+            byName.Clicked();
+            Assert.Equal(new[] { "Pekka", "Aino" }, CardNames(manager));
+            Assert.True(byName.down.gameObject.activeSelf);
+
+            manager.CurrentMode = PlayerManager.PlayerManagerMode.Selection;
+            Assert.True(manager.selectionButtons.activeSelf);
+            manager.cardContainer.GetChild(0).GetComponent<PlayerManagerElement>().selectionToggle.isOn = true;
+            Assert.Equal("Pekka", Assert.Single(manager.GetSelectedPlayers()).playerName);
+            // Back to normal mode, nothing stays selected.
+            manager.CurrentMode = PlayerManager.PlayerManagerMode.Normal;
+            Assert.Equal(0, manager.CountSelectedPlayers());
+        }
     }
 }
