@@ -67,6 +67,7 @@ namespace QuateVia.Tests
             form.girlToggle = new GameObject("Girl").AddComponent<Toggle>();
             form.excludeFromAnalysisToggle = new GameObject("Exclude").AddComponent<Toggle>();
             form.additionalInfoObject = new GameObject("ResearchCode");
+            new GameObject("CodeField").AddComponent<InputField>().transform.SetParent(form.additionalInfoObject.transform);
             formObject.SetActive(true);
             return form;
         }
@@ -515,6 +516,29 @@ namespace QuateVia.Tests
             // Back to normal mode, nothing stays selected.
             manager.CurrentMode = PlayerManager.PlayerManagerMode.Normal;
             Assert.Equal(0, manager.CountSelectedPlayers());
+        }
+
+        [Fact]
+        public void TheResearchFormWaitsForTheResearchCodeAndGivesItToThePlayer()
+        {
+            // A research game played locally: the code is asked but not checked on the server.
+            StartGame(GameID.SPELLO_LAPSET_LOCAL);
+            NewPlayerFormResearch form = (NewPlayerFormResearch)MakeResearchForm();
+            InputField codeField = form.additionalInfoObject.GetComponentInChildren<InputField>();
+            Assert.True(form.additionalInfoObject.activeSelf);
+
+            form.playerNameField.text = "Aino";
+            form.CleanAndValidate();
+            Assert.False(form.createButton.interactable);
+            codeField.text = "R-17";
+            form.CleanAndValidate();
+            Assert.True(form.createButton.interactable);
+
+            Ekapeli.CreateInstance();
+            form.CreatePlayerButtonClicked();
+            Assert.Equal("R-17", BasePlayerCreationForm.newPlayer.ResearchCode);
+            Assert.Equal("Aino", BasePlayerCreationForm.newPlayer.playerName);
+            Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "PlayerAvatarCustomization" && GInput.inputEnabled, 60));
         }
     }
 }
