@@ -5,10 +5,12 @@ using System.IO;
 using System.Text.Json;
 using QuateVia.files;
 using QuateVia.game;
+using QuateVia.levelselector;
 using QuateVia.player;
 using QuateVia.player.alerts;
 using QuateVia.player.stats;
 using QuateVia.playercreation;
+using QuateVia.playerselector;
 using QuateVia.Protobuf.Logging;
 using QuateVia.Protobuf.Player;
 using QuateVia.Protobuf.User;
@@ -539,6 +541,105 @@ namespace QuateVia.Tests
             Assert.Equal("R-17", BasePlayerCreationForm.newPlayer.ResearchCode);
             Assert.Equal("Aino", BasePlayerCreationForm.newPlayer.playerName);
             Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "PlayerAvatarCustomization" && GInput.inputEnabled, 60));
+        }
+
+        /// <summary>
+        /// A player's place on the player selector: its tile (avatar holder, name, animated model)
+        /// and the avatar that the selector puts in it.
+        /// </summary>
+        private const string SelectablePlayerTile = @"{
+          ""name"": ""SelectablePlayer"", ""rectTransform"": { },
+          ""components"": [ { ""type"": ""Button"" }, { ""type"": ""LayoutElement"" }, { ""type"": ""QuateVia.playerselector.SelectablePlayer"", ""fields"": {
+            ""avatarHolder"": { ""ref"": ""AvatarHolder"", ""type"": ""RectTransform"" },
+            ""playerName"": { ""ref"": ""Name"", ""type"": ""TextMeshProUGUI"" } } } ],
+          ""children"": [
+            { ""name"": ""AvatarHolder"", ""rectTransform"": { }, ""components"": [ { ""type"": ""Animator"" } ] },
+            { ""name"": ""Name"", ""rectTransform"": { }, ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] }
+          ]
+        }";
+
+        private const string SelectorAvatar = @"{ ""name"": ""Avatar"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.avatar.PlayerAvatar"" } ] }";
+
+        /// <summary>The player selector screen: the scrolled players, the buttons, the cameras.</summary>
+        private const string PlayerSelectorScene = @"{
+          ""name"": ""PlayerSelector"",
+          ""components"": [ { ""type"": ""QuateVia.playerselector.PlayerSelector"", ""fields"": {
+            ""playersCanvas"": { ""ref"": ""PlayersCanvas"", ""type"": ""Canvas"" },
+            ""buttonsCanvas"": { ""ref"": ""ButtonsPanel"", ""type"": ""Canvas"" },
+            ""playersHolder"": { ""ref"": ""PlayersCanvas/Scroll/Players"", ""type"": ""RectTransform"" },
+            ""playersScroll"": { ""ref"": ""PlayersCanvas/Scroll"", ""type"": ""ScrollRect"" },
+            ""newPlayerButtonInScroll"": { ""ref"": ""PlayersCanvas/Scroll/Players/NewPlayer"", ""type"": ""SelectablePlayer"" },
+            ""playerManagerButton"": { ""ref"": ""ButtonsPanel/PlayerManager"", ""type"": ""RectTransform"" },
+            ""playersCamera"": { ""ref"": ""PlayersCamera"", ""type"": ""Camera"" },
+            ""thumbNailCamera"": { ""ref"": ""ThumbnailCamera"", ""type"": ""Camera"" },
+            ""expirationInfo"": { ""ref"": ""ExpirationInfo"" },
+            ""loggedUserPanel"": { ""ref"": ""LoggedUser"" },
+            ""IncomingPlayerShareNotification"": { ""ref"": ""ShareNotification"" },
+            ""searchField"": { ""ref"": ""Search"" },
+            ""serverAnimation"": { ""ref"": ""ServerAnimation"", ""type"": ""ServerAnimation"" },
+            ""loadingIcon"": { ""ref"": ""Loading"" },
+            ""spotlightSprite"": { ""ref"": ""Spotlight"" },
+            ""playerSelectedParticles"": { ""ref"": ""Particles"" } } } ],
+          ""children"": [
+            { ""name"": ""PlayersCanvas"", ""rectTransform"": { }, ""components"": [ { ""type"": ""Canvas"", ""fields"": { ""worldCamera"": { ""ref"": ""PlayersCamera"", ""type"": ""Camera"" } } } ], ""children"": [
+              { ""name"": ""Scroll"", ""rectTransform"": { }, ""components"": [
+                  { ""type"": ""ScrollRect"", ""fields"": { ""content"": { ""ref"": ""PlayersCanvas/Scroll/Players"", ""type"": ""RectTransform"" } } },
+                  { ""type"": ""ScrollRectAutoScroll"", ""fields"": { ""scrollRect"": { ""ref"": ""PlayersCanvas/Scroll"", ""type"": ""ScrollRect"" } } } ], ""children"": [
+                { ""name"": ""Players"", ""rectTransform"": { }, ""components"": [ { ""type"": ""HorizontalLayoutGroup"" }, { ""type"": ""RectTransformDimensionChangeListener"" } ], ""children"": [
+                  { ""name"": ""NewPlayer"", ""rectTransform"": { }, ""components"": [ { ""type"": ""Button"" }, { ""type"": ""LayoutElement"" }, { ""type"": ""QuateVia.playerselector.SelectablePlayer"", ""fields"": {
+                      ""avatarHolder"": { ""ref"": ""PlayersCanvas/Scroll/Players/NewPlayer/AvatarHolder"", ""type"": ""RectTransform"" },
+                      ""playerName"": { ""ref"": ""PlayersCanvas/Scroll/Players/NewPlayer/Name"", ""type"": ""TextMeshProUGUI"" } } } ],
+                    ""children"": [ { ""name"": ""AvatarHolder"", ""rectTransform"": { } }, { ""name"": ""Name"", ""rectTransform"": { }, ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] } ] } ] } ] } ] },
+            { ""name"": ""ButtonsPanel"", ""components"": [ { ""type"": ""Canvas"" } ], ""children"": [ { ""name"": ""Menu"" }, { ""name"": ""PlayerManager"", ""rectTransform"": { } } ] },
+            { ""name"": ""PlayersCamera"", ""tag"": ""MainCamera"", ""components"": [ { ""type"": ""Camera"", ""fields"": { ""orthographic"": true, ""orthographicSize"": 5 } } ] },
+            { ""name"": ""ThumbnailCamera"", ""active"": false, ""components"": [ { ""type"": ""Camera"" } ] },
+            { ""name"": ""ExpirationInfo"", ""active"": false },
+            { ""name"": ""LoggedUser"" },
+            { ""name"": ""ShareNotification"" },
+            { ""name"": ""Search"" },
+            { ""name"": ""ServerAnimation"", ""components"": [ { ""type"": ""ServerAnimation"", ""fields"": { ""icon"": { ""ref"": ""ServerAnimation"", ""type"": ""Image"" } } }, { ""type"": ""Image"" } ] },
+            { ""name"": ""Loading"" },
+            { ""name"": ""Spotlight"" },
+            { ""name"": ""Particles"", ""active"": false }
+          ]
+        }";
+
+        private static PlayerSelector OpenPlayerSelector()
+        {
+            PlayerSelector selector = UnityEngine.Object.Instantiate(Build(PlayerSelectorScene, "PlayerSelector")).GetComponent<PlayerSelector>();
+            selector.playerPrefab = Build(SelectablePlayerTile, "SelectablePlayer").GetComponent<SelectablePlayer>();
+            selector.avatarPrefab = Build(SelectorAvatar, "Avatar");
+            Assert.True(Engine.RunUntil(() => selector.visibleSelectablePlayers != null && selector.visibleSelectablePlayers.Count == 3, 60));
+            return selector;
+        }
+
+        private static string[] TileNames(PlayerSelector selector)
+        {
+            return selector.visibleSelectablePlayers.ConvertAll(p => p.PlayerData.playerName).ToArray();
+        }
+
+        [Fact]
+        public void APlayerChosenOnTheSelectorPlaysAndComesFirstNextTime()
+        {
+            StartGame(GameID.SPELLO_EKAPELI);
+            Engine.ResourcesRoot = GameResources();
+            Ekapeli.CreateInstance();
+            Player aino = CreateLocalPlayer("Aino", Gender.girl);
+            Player pekka = CreateLocalPlayer("Pekka", Gender.boy);
+
+            PlayerSelector selector = OpenPlayerSelector();
+            SelectablePlayer pekkasTile = selector.visibleSelectablePlayers.Find(p => p.PlayerData.playerID == pekka.playerID);
+            selector.PlayerSelected(pekkasTile, false);
+
+            Assert.Equal(pekka.playerID, PlayerHandler.CurrentPlayer.playerID);
+            string levelSelector = BaseLevelSelector.DefaultLevelSelectorType.ToString();
+            Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == levelSelector, 600));
+
+            UnityEngine.Object.Destroy(selector.gameObject);
+            Engine.Step();
+            selector = OpenPlayerSelector();
+            Assert.Null(PlayerHandler.CurrentPlayer);
+            Assert.Equal(new[] { null, "Pekka", "Aino" }, TileNames(selector));
         }
     }
 }
