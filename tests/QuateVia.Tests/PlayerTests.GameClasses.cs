@@ -1,5 +1,6 @@
-// The jobs of the player classes (Player, PlayerHandler, PlayerGroup, the creation forms,
-// PlayerDataSaver, UserSettings).
+// The jobs of the player classes (Player, PlayerHandler, PlayerGroup, the creation forms and the
+// PIN form, the player selector and manager screens, PlayerDataSaver, the remembered login,
+// UserSettings, alerts and stats). The screens are built as their scenes hold them.
 using System;
 using System.IO;
 using System.Text.Json;
@@ -17,9 +18,9 @@ using QuateVia.Protobuf.User;
 using QuateVia.ui.menus;
 using QuateVia.ValtaNix.serialization;
 using QuateVia.user;
+using TMPro;
 using UnityEngine;
 using UnityEngine.StandIn;
-using TMPro;
 using UnityEngine.UI;
 using Xunit;
 
@@ -28,7 +29,8 @@ namespace QuateVia.Tests
     public partial class PlayerTests
     {
         /// <summary>
-        /// The game's settings for Ekapeli Alku, the local user and the saver, in a new data folder.
+        /// The game's settings (Ekapeli Alku unless named), the local user and the saver, in a new
+        /// data folder.
         /// </summary>
         private static User StartGame(GameID gameID = GameID.Ekapeli_Alku)
         {
