@@ -643,5 +643,39 @@ namespace QuateVia.Tests
             Assert.Null(PlayerHandler.CurrentPlayer);
             Assert.Equal(new[] { null, "Pekka", "Aino" }, TileNames(selector));
         }
+
+        private static bool SavedAsPlayed(long playerID)
+        {
+            PlayerHandler.ClearCacheForTesting();
+            Player loaded = PlayerHandler.LoadPlayer(playerID);
+            loaded.LoadLocalData();
+            return loaded.progress.GetSetting(ProgressID.hasPlayed, false);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void APlayersChangesAreSavedWhenTheGamePausesOrLosesFocus(bool pause)
+        {
+            StartGame();
+            // The saver as the start makes it: once the game's persistent object stands.
+            Ekapeli.CreateInstance();
+            typeof(PlayerDataSaver).GetProperty("Instance").GetSetMethod(true).Invoke(null, new object[] { null });
+            PlayerDataSaver.CreateInstance();
+            Player player = CreateLocalPlayer("Aino", Gender.girl);
+            PlayerHandler.CurrentPlayer = player;
+            player.progress.SetSetting(ProgressID.hasPlayed, true);
+            // Resuming and getting the focus back save nothing.
+            Engine.SendApplicationPause(false);
+            Engine.SendApplicationFocus(true);
+            Assert.False(SavedAsPlayed(player.playerID));
+
+            if (pause)
+                Engine.SendApplicationPause(true);
+            else
+                Engine.SendApplicationFocus(false);
+
+            Assert.True(SavedAsPlayed(player.playerID));
+        }
     }
 }
