@@ -1,18 +1,24 @@
-// The jobs of the player classes (Player, PlayerHandler, PlayerGroup, the creation forms,
-// PlayerDataSaver, UserSettings). They come in, by defining PLAYER_GAME_CLASSES, when those classes
-// are in the game's build: they wait on Ekapeli (the start), Localization.Language for its
-// callers, and the classes that Ekapeli names.
-#if PLAYER_GAME_CLASSES
+// The jobs of the player classes (Player, PlayerHandler, PlayerGroup, the creation forms and the
+// PIN form, the player selector and manager screens, PlayerDataSaver, the remembered login,
+// UserSettings, alerts and stats). The screens are built as their scenes hold them.
 using System;
 using System.IO;
+using System.Text.Json;
 using QuateVia.files;
 using QuateVia.game;
+using QuateVia.levelselector;
 using QuateVia.player;
+using QuateVia.player.alerts;
 using QuateVia.player.stats;
 using QuateVia.playercreation;
+using QuateVia.playerselector;
 using QuateVia.Protobuf.Logging;
 using QuateVia.Protobuf.Player;
+using QuateVia.Protobuf.User;
+using QuateVia.ui.menus;
+using QuateVia.ValtaNix.serialization;
 using QuateVia.user;
+using TMPro;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -23,14 +29,13 @@ namespace QuateVia.Tests
     public partial class PlayerTests
     {
         /// <summary>
-        /// The game's settings for Ekapeli Alku, the local user and the saver, in a new data folder.
+        /// The game's settings (Ekapeli Alku unless named), the local user and the saver, in a new
+        /// data folder.
         /// </summary>
-        private static User StartGame()
+        private static User StartGame(GameID gameID = GameID.Ekapeli_Alku)
         {
-            Engine.Reset();
-            Engine.LogToConsole = false;
-            Engine.DataRoot = Path.Combine(Path.GetTempPath(), "quatevia-playerjobs-" + Guid.NewGuid().ToString("N"));
-            GameSettings.LoadSettings(GameID.Ekapeli_Alku);
+            StartEngine();
+            GameSettings.LoadSettings(gameID);
             PlayerHandler.ClearCacheForTesting();
             PlayerGroup.ClearCacheForTesting();
             UserHandler.CreateInstance();
@@ -66,6 +71,7 @@ namespace QuateVia.Tests
             form.girlToggle = new GameObject("Girl").AddComponent<Toggle>();
             form.excludeFromAnalysisToggle = new GameObject("Exclude").AddComponent<Toggle>();
             form.additionalInfoObject = new GameObject("ResearchCode");
+            new GameObject("CodeField").AddComponent<InputField>().transform.SetParent(form.additionalInfoObject.transform);
             formObject.SetActive(true);
             return form;
         }
@@ -125,7 +131,9 @@ namespace QuateVia.Tests
             PlayerHandler.DeletePlayer(aino);
             Assert.Same(aino, deleted);
             Assert.False(DataStorage.Instance.GetPlayerDir(aino.playerID).Exists);
-            Assert.False(PlayerGroup.LoadPlayerGroup(user.CurrentGroup.groupID).ContainsPlayerID(aino.playerID));
+            // The default group is kept under its name: the user maps its ID back to it, read from the file.
+            PlayerGroup.ClearCacheForTesting();
+            Assert.False(user.LoadPlayerGroup(user.CurrentGroup.groupID).ContainsPlayerID(aino.playerID));
             Assert.DoesNotContain(aino.playerID, PlayerHandler.GetAllLocalPlayerIDs());
             Assert.Contains(pekka.playerID, PlayerHandler.GetAllLocalPlayerIDs());
         }
@@ -224,6 +232,450 @@ namespace QuateVia.Tests
             GraphData times = ReadingLevelGraph.GetTimesGraphDataFromPlayer(player);
             Assert.Equal(new[] { 2f, 2f }, times.graphPoints.ConvertAll(p => p.y).ToArray());
         }
+
+        [Fact]
+        public void ALoggedInUserIsRememberedEncryptedUntilLoggedOut()
+        {
+            StartGame();
+            User teacher = new User(5, "teacher@school.example");
+            UserHandler.Instance.AddUser(teacher);
+            UserHandler.Instance.SaveToFile();
+            UserHandler.Instance.SaveAutoLogin(teacher);
+
+            // The saved login is written through the encryption: not the plain record.
+            FileInfo file = DataStorage.Instance.GetCommonFile("autologin_" + (long)LaunchConfig.Instance.gameID + ".proto");
+            byte[] raw = File.ReadAllBytes(file.FullName);
+            Assert.Equal((byte)FileFlags.Encryption, raw[0]);
+            byte[] plain = ProtoSerializer.SerializeProtoObject(new ProtoUserAutoLogin { gameID = (long)LaunchConfig.Instance.gameID, userID = 5 });
+            Assert.NotEqual(plain, raw[1..]);
+            Assert.Equal(plain, FileOperations.ReadBinaryFileBytesAuto(file));
+
+            UserHandler.CreateInstance();
+            Assert.Equal(5, UserHandler.Instance.CurrentUser.UserID);
+
+            UserHandler.Instance.RemoveAutoLogin(false);
+            UserHandler.CreateInstance();
+            Assert.True(UserHandler.Instance.CurrentUser.isLocal);
+        }
+
+        [Fact]
+        public void ALoginSavedForAnotherGameIsDropped()
+        {
+            StartGame();
+            new AutoLoginManager().SaveAutoLogin(new ProtoUserAutoLogin { gameID = (long)GameID.Monilukutaito, userID = 5 });
+
+            Assert.Null(new AutoLoginManager().GetAutoLogin());
+            Assert.False(DataStorage.Instance.GetCommonFile("autologin_" + (long)LaunchConfig.Instance.gameID + ".proto").Exists);
+        }
+
+        [Theory]
+        [InlineData(30, 40, 3, null, PlayerAlertLevel.NoAlert, null)]
+        [InlineData(28, 40, 3, "correctPercentage", PlayerAlertLevel.LowAlert, "70.0")]
+        [InlineData(24, 40, 3, "correctPercentage", PlayerAlertLevel.MediumAlert, "60.0")]
+        [InlineData(16, 40, 3, "correctPercentage", PlayerAlertLevel.HighAlert, "40.0")]
+        [InlineData(0, 0, 10, "lastPlayed", PlayerAlertLevel.LowAlert, "10")]
+        [InlineData(0, 0, 20, "lastPlayed", PlayerAlertLevel.MediumAlert, "20")]
+        public void APlayersAlertsComeFromTheirResultsAndLastPlay(int correct, int total, int daysAgo, string alertKey, PlayerAlertLevel level, string info)
+        {
+            StartGame();
+            Player player = CreateLocalPlayer("Aino", Gender.girl);
+            player.progressOverview.SetVaryingInt(ProgressOverview.KEY_CORRECT_TRIALS, correct);
+            player.progressOverview.SetVaryingInt(ProgressOverview.KEY_TOTAL_TRIALS, total);
+            player.progressOverview.lastPlayedTimeStamp = DateTime.UtcNow.AddDays(-daysAgo).AddHours(-1);
+
+            PlayerDataProcessor processor = new PlayerDataProcessor();
+            processor.AddListener(new OverallPercentageAlertProcessor(), true);
+            processor.AddListener(new LastPlayedAlertProcessor(), true);
+            processor.ProcessPlayerData(player);
+
+            string key;
+            Alert alert = player.Alerts.GetHighestLevelAlert(out key);
+            Assert.Equal(alertKey, key);
+            Assert.Equal(level, alert == null ? PlayerAlertLevel.NoAlert : alert.AlertLevel);
+            // The alerts are kept in the overview and read back with it.
+            PlayerAlerts kept = PlayerAlerts.DeserializeFrom(player.progressOverview);
+            Assert.Equal(info, alertKey == null ? null : ((DetailedAlert)kept.GetAlert(alertKey)).AdditionalInfo);
+        }
+
+        /// <summary>
+        /// The new player form as its scene holds it: the name and gender step with the PIN form,
+        /// the player settings step and the (empty) content language step.
+        /// </summary>
+        private const string NewPlayerFormScene = @"{
+          ""name"": ""NewPlayerForm"",
+          ""components"": [ { ""type"": ""QuateVia.playercreation.NewPlayerForm"", ""fields"": {
+            ""playerNameField"": { ""ref"": ""NameAndGender/Name"", ""type"": ""InputField"" },
+            ""boyToggle"": { ""ref"": ""NameAndGender/Boy"", ""type"": ""Toggle"" },
+            ""girlToggle"": { ""ref"": ""NameAndGender/Girl"", ""type"": ""Toggle"" },
+            ""excludeFromAnalysisToggle"": { ""ref"": ""NameAndGender/Exclude"", ""type"": ""Toggle"" },
+            ""pinForm"": { ""ref"": ""NameAndGender/PIN"", ""type"": ""PlayerPINForm"" },
+            ""nameAndGenderGroup"": { ""ref"": ""NameAndGender"" },
+            ""createButton"": { ""ref"": ""Create"", ""type"": ""Button"" },
+            ""backButton"": { ""ref"": ""Back"" },
+            ""exitButton"": { ""ref"": ""Exit"" },
+            ""playerSettingsGroup"": { ""ref"": ""Settings"" },
+            ""playerSettingsMenu"": { ""ref"": ""Settings"", ""type"": ""PlayerSettingsMenu"" },
+            ""contentLanguageGroup"": { ""ref"": ""Languages"" },
+            ""languageGroupContents"": { ""ref"": ""Languages/Contents"", ""type"": ""RectTransform"" } } } ],
+          ""children"": [
+            { ""name"": ""NameAndGender"", ""children"": [
+              { ""name"": ""Name"", ""components"": [ { ""type"": ""InputField"" } ], ""children"": [ { ""name"": ""Text"", ""components"": [ { ""type"": ""Text"" } ] } ] },
+              { ""name"": ""Boy"", ""components"": [ { ""type"": ""Toggle"" } ] },
+              { ""name"": ""Girl"", ""components"": [ { ""type"": ""Toggle"" } ] },
+              { ""name"": ""Exclude"", ""components"": [ { ""type"": ""Toggle"" } ] },
+              { ""name"": ""PIN"", ""components"": [ { ""type"": ""QuateVia.playercreation.PlayerPINForm"", ""fields"": {
+                  ""setPINButton"": { ""ref"": ""NameAndGender/PIN/Set"", ""type"": ""Button"" },
+                  ""clearPINButton"": { ""ref"": ""NameAndGender/PIN/Clear"", ""type"": ""Button"" },
+                  ""pinText"": { ""ref"": ""NameAndGender/PIN/Text"", ""type"": ""TextMeshProUGUI"" } } } ],
+                ""children"": [ { ""name"": ""Set"", ""components"": [ { ""type"": ""Button"" } ] },
+                              { ""name"": ""Clear"", ""components"": [ { ""type"": ""Button"" } ] },
+                              { ""name"": ""Text"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] } ] } ] },
+            { ""name"": ""Create"", ""components"": [ { ""type"": ""Button"" } ] },
+            { ""name"": ""Back"" },
+            { ""name"": ""Exit"" },
+            { ""name"": ""Settings"", ""components"": [ { ""type"": ""QuateVia.ui.menus.PlayerSettingsMenu"" } ] },
+            { ""name"": ""Languages"", ""children"": [ { ""name"": ""Contents"", ""rectTransform"": { } } ] }
+          ]
+        }";
+
+        private static NewPlayerForm OpenNewPlayerForm()
+        {
+            // A game whose players get their PIN from the creation form.
+            StartGame(GameID.SPELLO_LAPSET);
+            Engine.ResourcesRoot = GameResources();
+            using (JsonDocument scene = JsonDocument.Parse(NewPlayerFormScene))
+            {
+                NewPlayerForm form = UnityEngine.Object.Instantiate(PrefabLoader.Build(scene.RootElement, "NewPlayerForm")).GetComponent<NewPlayerForm>();
+                Engine.Step();
+                return form;
+            }
+        }
+
+        /// <summary>The game's Resources folder, QuateVia/Resources in the repository.</summary>
+        private static string GameResources()
+        {
+            DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "QuateVia", "Resources")))
+                dir = dir.Parent;
+            return Path.Combine(dir.FullName, "QuateVia", "Resources");
+        }
+
+        /// <summary>Picks pictures on the PIN dialog with the number keys, then presses Enter.</summary>
+        private static void TypePIN(params KeyCode[] keys)
+        {
+            foreach (KeyCode key in keys)
+            {
+                InputDriver.TapKey(key);
+                Engine.Step(2);
+            }
+            InputDriver.TapKey(KeyCode.Return);
+            Engine.Step(2);
+        }
+
+        [Fact]
+        public void ANewPlayerIsMadeThroughTheFormWithNameGenderAndPIN()
+        {
+            NewPlayerForm form = OpenNewPlayerForm();
+            PlayerPINForm pinForm = form.GetComponentInChildren<PlayerPINForm>();
+            Assert.False(form.createButton.interactable);
+
+            form.playerNameField.text = "  Aino ";
+            form.CleanAndValidate();
+            form.girlToggle.isOn = true;
+            pinForm.SetPIN();
+            TypePIN(KeyCode.Alpha3, KeyCode.Alpha1, KeyCode.Alpha4, KeyCode.Alpha1);
+
+            Assert.Equal("0_3141", pinForm.playerPIN);
+            Assert.Equal("PIN: 3141", pinForm.GetComponentInChildren<TMP_Text>(true).text);
+            Assert.True(form.createButton.interactable);
+
+            // Create leads first to the new player's settings.
+            form.CreatePlayerButtonClicked();
+            Assert.True(form.transform.Find("Settings").gameObject.activeSelf);
+            Assert.False(form.transform.Find("NameAndGender").gameObject.activeSelf);
+
+            Ekapeli.CreateInstance();
+            form.CreatePlayerButtonClicked();
+            Player made = BasePlayerCreationForm.newPlayer;
+            Assert.Equal("Aino", made.playerName);
+            Assert.Equal(Gender.girl, made.gender);
+            Assert.Equal("0_3141", made.passCode);
+            Assert.True(made.playerID < 0);
+            Assert.Equal(SceneName.PlayerAvatarCustomization, Game.Instance.CurrentSceneName);
+            Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "PlayerAvatarCustomization" && GInput.inputEnabled, 60));
+        }
+
+        [Theory]
+        [InlineData(0, null, false)]
+        [InlineData(2, "0_1234", true)]
+        public void AHalfPINIsRefusedAndNoPictureClearsIt(int pictures, string pinAfter, bool dialogStaysOpen)
+        {
+            NewPlayerForm form = OpenNewPlayerForm();
+            PlayerPINForm pinForm = form.GetComponentInChildren<PlayerPINForm>();
+            pinForm.SetPIN();
+            TypePIN(KeyCode.Alpha1, KeyCode.Alpha2, KeyCode.Alpha3, KeyCode.Alpha4);
+
+            pinForm.SetPIN();
+            PlayerCodeDialog dialog = MenuManager.Instance.GetTopmostMenu().GetComponent<PlayerCodeDialog>();
+            TypePIN(new[] { KeyCode.Alpha5, KeyCode.Alpha6 }[..pictures]);
+
+            Assert.Equal(pinAfter, pinForm.playerPIN);
+            Assert.Equal(!dialogStaysOpen, dialog.transform.Find("Done").GetComponent<Button>().interactable);
+            Assert.Equal(dialogStaysOpen, MenuManager.Instance.GetTopmostMenu() == dialog.gameObject);
+            // Without a PIN the form offers to set one.
+            Assert.Equal(pinAfter == null, pinForm.transform.Find("Set").gameObject.activeSelf);
+        }
+
+        /// <summary>A player card of the player manager, with what Init fills.</summary>
+        private const string PlayerCard = @"{
+          ""name"": ""PlayerCard"",
+          ""components"": [ { ""type"": ""Button"" }, { ""type"": ""PlayerManagerElement"", ""fields"": {
+            ""icon"": { ""ref"": ""Icon"", ""type"": ""RawImage"" },
+            ""nameText"": { ""ref"": ""Name"", ""type"": ""TextMeshProUGUI"" },
+            ""idText"": { ""ref"": ""ID"", ""type"": ""TextMeshProUGUI"" },
+            ""levelPlayTime"": { ""ref"": ""PlayTime"", ""type"": ""TextMeshProUGUI"" },
+            ""lastPlayedTime"": { ""ref"": ""LastPlayed"", ""type"": ""TextMeshProUGUI"" },
+            ""contentLanguageText"": { ""ref"": ""Language"", ""type"": ""TextMeshProUGUI"" },
+            ""selectionToggle"": { ""ref"": ""Select"", ""type"": ""Toggle"" },
+            ""progressBar"": { ""ref"": ""Progress"", ""type"": ""Slider"" },
+            ""statsButton"": { ""ref"": ""Stats"", ""type"": ""Button"" } } } ],
+          ""children"": [
+            { ""name"": ""Icon"", ""components"": [ { ""type"": ""RawImage"" } ] },
+            { ""name"": ""Name"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] },
+            { ""name"": ""ID"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] },
+            { ""name"": ""PlayTime"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] },
+            { ""name"": ""LastPlayed"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] },
+            { ""name"": ""Language"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] },
+            { ""name"": ""Select"", ""components"": [ { ""type"": ""Toggle"" } ] },
+            { ""name"": ""Progress"", ""components"": [ { ""type"": ""Slider"" } ] },
+            { ""name"": ""Stats"", ""components"": [ { ""type"": ""Button"" } ] }
+          ]
+        }";
+
+        /// <summary>The player manager screen: the cards, a name sort header, the selection buttons.</summary>
+        private const string PlayerManagerScene = @"{
+          ""name"": ""PlayerManager"",
+          ""components"": [ { ""type"": ""PlayerManager"", ""fields"": {
+            ""cardContainer"": { ""ref"": ""Cards"", ""type"": ""Transform"" },
+            ""selectionButtons"": { ""ref"": ""SelectionButtons"" },
+            ""sortButtons"": [ { ""ref"": ""SortByName"", ""type"": ""PlayerManagerSort"" } ] } } ],
+          ""children"": [
+            { ""name"": ""Cards"" },
+            { ""name"": ""SelectionButtons"" },
+            { ""name"": ""SortByName"", ""components"": [ { ""type"": ""PlayerManagerSort"", ""fields"": {
+                ""manager"": { ""ref"": """", ""type"": ""PlayerManager"" }, ""sortField"": ""PlayerName"",
+                ""up"": { ""ref"": ""SortByName/Up"", ""type"": ""Image"" }, ""down"": { ""ref"": ""SortByName/Down"", ""type"": ""Image"" },
+                ""buttonText"": { ""ref"": ""SortByName/Text"", ""type"": ""TextMeshProUGUI"" } } } ],
+              ""children"": [ { ""name"": ""Up"", ""components"": [ { ""type"": ""Image"" } ] },
+                            { ""name"": ""Down"", ""components"": [ { ""type"": ""Image"" } ] },
+                            { ""name"": ""Text"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] } ] }
+          ]
+        }";
+
+        private static GameObject Build(string description, string name)
+        {
+            using (JsonDocument json = JsonDocument.Parse(description))
+                return PrefabLoader.Build(json.RootElement, name);
+        }
+
+        private static string[] CardNames(PlayerManager manager)
+        {
+            Transform cards = manager.cardContainer;
+            string[] names = new string[cards.childCount];
+            for (int i = 0; i < names.Length; i++)
+                names[i] = cards.GetChild(i).GetComponent<PlayerManagerElement>().playerName;
+            return names;
+        }
+
+        [Fact]
+        public void ThePlayerManagerShowsTheGroupsPlayersButNotArchivedOnesSortedAndSelectable()
+        {
+            User user = StartGame();
+            CreateLocalPlayer("Aino", Gender.girl);
+            Player veera = CreateLocalPlayer("Veera", Gender.girl);
+            CreateLocalPlayer("Pekka", Gender.boy);
+            PlayerGroup archived = user.LoadArchivedGroup();
+            archived.AddPlayer(veera);
+            archived.SaveToFile();
+
+            PlayerManager manager = UnityEngine.Object.Instantiate(Build(PlayerManagerScene, "PlayerManager")).GetComponent<PlayerManager>();
+            manager.playerCardPrefab = Build(PlayerCard, "PlayerCard").GetComponent<PlayerManagerElement>();
+            Engine.Step();
+            string[] shown = CardNames(manager);
+            Array.Sort(shown);
+            Assert.Equal(new[] { "Aino", "Pekka" }, shown);
+
+            // The name header sorts up first, then down.
+            PlayerManagerSort byName = manager.sortButtons[0];
+            byName.Clicked();
+            Assert.Equal(new[] { "Aino", "Pekka" }, CardNames(manager));
+            byName.Clicked();
+            Assert.Equal(new[] { "Pekka", "Aino" }, CardNames(manager));
+            Assert.True(byName.down.gameObject.activeSelf);
+
+            manager.CurrentMode = PlayerManager.PlayerManagerMode.Selection;
+            Assert.True(manager.selectionButtons.activeSelf);
+            manager.cardContainer.GetChild(0).GetComponent<PlayerManagerElement>().selectionToggle.isOn = true;
+            Assert.Equal("Pekka", Assert.Single(manager.GetSelectedPlayers()).playerName);
+            // Back to normal mode, nothing stays selected.
+            manager.CurrentMode = PlayerManager.PlayerManagerMode.Normal;
+            Assert.Equal(0, manager.CountSelectedPlayers());
+        }
+
+        [Fact]
+        public void TheResearchFormWaitsForTheResearchCodeAndGivesItToThePlayer()
+        {
+            // A research game played locally: the code is asked but not checked on the server.
+            StartGame(GameID.SPELLO_LAPSET_LOCAL);
+            NewPlayerFormResearch form = (NewPlayerFormResearch)MakeResearchForm();
+            InputField codeField = form.additionalInfoObject.GetComponentInChildren<InputField>();
+            Assert.True(form.additionalInfoObject.activeSelf);
+
+            form.playerNameField.text = "Aino";
+            form.CleanAndValidate();
+            Assert.False(form.createButton.interactable);
+            codeField.text = "R-17";
+            form.CleanAndValidate();
+            Assert.True(form.createButton.interactable);
+
+            Ekapeli.CreateInstance();
+            form.CreatePlayerButtonClicked();
+            Assert.Equal("R-17", BasePlayerCreationForm.newPlayer.ResearchCode);
+            Assert.Equal("Aino", BasePlayerCreationForm.newPlayer.playerName);
+            Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "PlayerAvatarCustomization" && GInput.inputEnabled, 60));
+        }
+
+        /// <summary>
+        /// A player's place on the player selector: its tile (avatar holder, name, animated model)
+        /// and the avatar that the selector puts in it.
+        /// </summary>
+        private const string SelectablePlayerTile = @"{
+          ""name"": ""SelectablePlayer"", ""rectTransform"": { },
+          ""components"": [ { ""type"": ""Button"" }, { ""type"": ""LayoutElement"" }, { ""type"": ""QuateVia.playerselector.SelectablePlayer"", ""fields"": {
+            ""avatarHolder"": { ""ref"": ""AvatarHolder"", ""type"": ""RectTransform"" },
+            ""playerName"": { ""ref"": ""Name"", ""type"": ""TextMeshProUGUI"" } } } ],
+          ""children"": [
+            { ""name"": ""AvatarHolder"", ""rectTransform"": { }, ""components"": [ { ""type"": ""Animator"" } ] },
+            { ""name"": ""Name"", ""rectTransform"": { }, ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] }
+          ]
+        }";
+
+        private const string SelectorAvatar = @"{ ""name"": ""Avatar"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.avatar.PlayerAvatar"" } ] }";
+
+        /// <summary>The player selector screen: the scrolled players, the buttons, the cameras.</summary>
+        private const string PlayerSelectorScene = @"{
+          ""name"": ""PlayerSelector"",
+          ""components"": [ { ""type"": ""QuateVia.playerselector.PlayerSelector"", ""fields"": {
+            ""playersCanvas"": { ""ref"": ""PlayersCanvas"", ""type"": ""Canvas"" },
+            ""buttonsCanvas"": { ""ref"": ""ButtonsPanel"", ""type"": ""Canvas"" },
+            ""playersHolder"": { ""ref"": ""PlayersCanvas/Scroll/Players"", ""type"": ""RectTransform"" },
+            ""playersScroll"": { ""ref"": ""PlayersCanvas/Scroll"", ""type"": ""ScrollRect"" },
+            ""newPlayerButtonInScroll"": { ""ref"": ""PlayersCanvas/Scroll/Players/NewPlayer"", ""type"": ""SelectablePlayer"" },
+            ""playerManagerButton"": { ""ref"": ""ButtonsPanel/PlayerManager"", ""type"": ""RectTransform"" },
+            ""playersCamera"": { ""ref"": ""PlayersCamera"", ""type"": ""Camera"" },
+            ""thumbNailCamera"": { ""ref"": ""ThumbnailCamera"", ""type"": ""Camera"" },
+            ""expirationInfo"": { ""ref"": ""ExpirationInfo"" },
+            ""loggedUserPanel"": { ""ref"": ""LoggedUser"" },
+            ""IncomingPlayerShareNotification"": { ""ref"": ""ShareNotification"" },
+            ""searchField"": { ""ref"": ""Search"" },
+            ""serverAnimation"": { ""ref"": ""ServerAnimation"", ""type"": ""ServerAnimation"" },
+            ""loadingIcon"": { ""ref"": ""Loading"" },
+            ""spotlightSprite"": { ""ref"": ""Spotlight"" },
+            ""playerSelectedParticles"": { ""ref"": ""Particles"" } } } ],
+          ""children"": [
+            { ""name"": ""PlayersCanvas"", ""rectTransform"": { }, ""components"": [ { ""type"": ""Canvas"", ""fields"": { ""worldCamera"": { ""ref"": ""PlayersCamera"", ""type"": ""Camera"" } } } ], ""children"": [
+              { ""name"": ""Scroll"", ""rectTransform"": { }, ""components"": [
+                  { ""type"": ""ScrollRect"", ""fields"": { ""content"": { ""ref"": ""PlayersCanvas/Scroll/Players"", ""type"": ""RectTransform"" } } },
+                  { ""type"": ""ScrollRectAutoScroll"", ""fields"": { ""scrollRect"": { ""ref"": ""PlayersCanvas/Scroll"", ""type"": ""ScrollRect"" } } } ], ""children"": [
+                { ""name"": ""Players"", ""rectTransform"": { }, ""components"": [ { ""type"": ""HorizontalLayoutGroup"" }, { ""type"": ""RectTransformDimensionChangeListener"" } ], ""children"": [
+                  { ""name"": ""NewPlayer"", ""rectTransform"": { }, ""components"": [ { ""type"": ""Button"" }, { ""type"": ""LayoutElement"" }, { ""type"": ""QuateVia.playerselector.SelectablePlayer"", ""fields"": {
+                      ""avatarHolder"": { ""ref"": ""PlayersCanvas/Scroll/Players/NewPlayer/AvatarHolder"", ""type"": ""RectTransform"" },
+                      ""playerName"": { ""ref"": ""PlayersCanvas/Scroll/Players/NewPlayer/Name"", ""type"": ""TextMeshProUGUI"" } } } ],
+                    ""children"": [ { ""name"": ""AvatarHolder"", ""rectTransform"": { } }, { ""name"": ""Name"", ""rectTransform"": { }, ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] } ] } ] } ] } ] },
+            { ""name"": ""ButtonsPanel"", ""components"": [ { ""type"": ""Canvas"" } ], ""children"": [ { ""name"": ""Menu"" }, { ""name"": ""PlayerManager"", ""rectTransform"": { } } ] },
+            { ""name"": ""PlayersCamera"", ""tag"": ""MainCamera"", ""components"": [ { ""type"": ""Camera"", ""fields"": { ""orthographic"": true, ""orthographicSize"": 5 } } ] },
+            { ""name"": ""ThumbnailCamera"", ""active"": false, ""components"": [ { ""type"": ""Camera"" } ] },
+            { ""name"": ""ExpirationInfo"", ""active"": false },
+            { ""name"": ""LoggedUser"" },
+            { ""name"": ""ShareNotification"" },
+            { ""name"": ""Search"" },
+            { ""name"": ""ServerAnimation"", ""components"": [ { ""type"": ""ServerAnimation"", ""fields"": { ""icon"": { ""ref"": ""ServerAnimation"", ""type"": ""Image"" } } }, { ""type"": ""Image"" } ] },
+            { ""name"": ""Loading"" },
+            { ""name"": ""Spotlight"" },
+            { ""name"": ""Particles"", ""active"": false }
+          ]
+        }";
+
+        private static PlayerSelector OpenPlayerSelector()
+        {
+            PlayerSelector selector = UnityEngine.Object.Instantiate(Build(PlayerSelectorScene, "PlayerSelector")).GetComponent<PlayerSelector>();
+            selector.playerPrefab = Build(SelectablePlayerTile, "SelectablePlayer").GetComponent<SelectablePlayer>();
+            selector.avatarPrefab = Build(SelectorAvatar, "Avatar");
+            Assert.True(Engine.RunUntil(() => selector.visibleSelectablePlayers != null && selector.visibleSelectablePlayers.Count == 3, 60));
+            return selector;
+        }
+
+        private static string[] TileNames(PlayerSelector selector)
+        {
+            return selector.visibleSelectablePlayers.ConvertAll(p => p.PlayerData.playerName).ToArray();
+        }
+
+        [Fact]
+        public void APlayerChosenOnTheSelectorPlaysAndComesFirstNextTime()
+        {
+            StartGame(GameID.SPELLO_EKAPELI);
+            Engine.ResourcesRoot = GameResources();
+            Ekapeli.CreateInstance();
+            Player aino = CreateLocalPlayer("Aino", Gender.girl);
+            Player pekka = CreateLocalPlayer("Pekka", Gender.boy);
+
+            PlayerSelector selector = OpenPlayerSelector();
+            SelectablePlayer pekkasTile = selector.visibleSelectablePlayers.Find(p => p.PlayerData.playerID == pekka.playerID);
+            selector.PlayerSelected(pekkasTile, false);
+
+            Assert.Equal(pekka.playerID, PlayerHandler.CurrentPlayer.playerID);
+            string levelSelector = BaseLevelSelector.DefaultLevelSelectorType.ToString();
+            Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == levelSelector, 600));
+
+            UnityEngine.Object.Destroy(selector.gameObject);
+            Engine.Step();
+            selector = OpenPlayerSelector();
+            Assert.Null(PlayerHandler.CurrentPlayer);
+            Assert.Equal(new[] { null, "Pekka", "Aino" }, TileNames(selector));
+        }
+
+        private static bool SavedAsPlayed(long playerID)
+        {
+            PlayerHandler.ClearCacheForTesting();
+            Player loaded = PlayerHandler.LoadPlayer(playerID);
+            loaded.LoadLocalData();
+            return loaded.progress.GetSetting(ProgressID.hasPlayed, false);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void APlayersChangesAreSavedWhenTheGamePausesOrLosesFocus(bool pause)
+        {
+            StartGame();
+            // The saver as the start makes it: once the game's persistent object stands.
+            Ekapeli.CreateInstance();
+            typeof(PlayerDataSaver).GetProperty("Instance").GetSetMethod(true).Invoke(null, new object[] { null });
+            PlayerDataSaver.CreateInstance();
+            Player player = CreateLocalPlayer("Aino", Gender.girl);
+            PlayerHandler.CurrentPlayer = player;
+            player.progress.SetSetting(ProgressID.hasPlayed, true);
+            // Resuming and getting the focus back save nothing.
+            Engine.SendApplicationPause(false);
+            Engine.SendApplicationFocus(true);
+            Assert.False(SavedAsPlayed(player.playerID));
+
+            if (pause)
+                Engine.SendApplicationPause(true);
+            else
+                Engine.SendApplicationFocus(false);
+
+            Assert.True(SavedAsPlayed(player.playerID));
+        }
     }
 }
-#endif
