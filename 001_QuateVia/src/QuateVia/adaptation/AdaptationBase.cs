@@ -617,7 +617,7 @@ namespace QuateVia.adaptation
 
             if (allowChangeItemCase && PlayerHandler.CurrentPlayer != null)
             {
-                itemCase = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.itemCase, ItemCase.Automatic);
+                itemCase = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.letterCase, ItemCase.Automatic);
             }
 
             return itemCase;

@@ -30,7 +30,6 @@ namespace QuateVia.player
 		hasPlayed,
 		helpPlayed,
 		HideAndSeekMushroomTalk,
-		itemCase,
 		lastAssessment,
 		LastVisitedStickerBookPage,
 		letterCase,
