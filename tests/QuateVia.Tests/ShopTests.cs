@@ -1,8 +1,5 @@
-// The jobs of the shop, inventory, avatar, pet, treasure and sticker classes. They come in, by
-// defining SHOP_GAME_CLASSES, when Player, PlayerHandler and PlayerProgress (issue 8), and with them
-// Card, PlayerInventory, CardsMap and the card behaviours, are in the game's build. The cards are
-// the ones in QuateVia/Resources/CardsMap.txt.
-#if SHOP_GAME_CLASSES
+// The jobs of the shop, inventory, avatar, pet, treasure and sticker classes. The cards are the
+// ones in QuateVia/Resources/CardsMap.txt.
 using System;
 using System.IO;
 using QuateVia.avatar.items;
@@ -45,9 +42,11 @@ namespace QuateVia.Tests
             WearableItems.ForceInit();
             GameHandler.CreateInstance();
 
+            // Registered as the creation form's avatar step does: a local player, saved in the group.
             Player player = new Player(PlayerHandler.GetUniqueTempPlayerID());
             player.playerName = "Aino";
-            PlayerHandler.CachePlayer(player);
+            PlayerHandler.RegisterNewPlayer(player, new System.Collections.Generic.List<long>(), (result, p, oldID, newID) => { });
+            Engine.Step(2);
             PlayerHandler.CurrentPlayer = player;
             return player;
         }
@@ -167,4 +166,3 @@ namespace QuateVia.Tests
         }
     }
 }
-#endif

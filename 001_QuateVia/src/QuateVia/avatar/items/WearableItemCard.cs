@@ -33,8 +33,9 @@ namespace QuateVia.avatar.items {
 
 			WasEquippedOnUse = !HasItemsEquipped(settings);
 			if (WasEquippedOnUse) {
-				// Items worn in the slots that this card's items use come off first.
-				foreach (int itemID in new List<int>(settings.GetEquippedItems())) {
+				// Items worn in the slots that this card's items use come off first (the list is
+				// null while the player has never worn an item).
+				foreach (int itemID in new List<int>(settings.GetEquippedItems() ?? new List<int>())) {
 					GameObject wornPrefab = WearableItems.CheckIDExists(itemID) ? WearableItems.Instance.GetPrefab(itemID) : null;
 					WearableItem worn = wornPrefab != null ? wornPrefab.GetComponent<WearableItem>() : null;
 					if (worn != null && UsesSlots(worn.UsedSlots))
