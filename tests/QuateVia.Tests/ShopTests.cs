@@ -2,6 +2,8 @@
 // ones in QuateVia/Resources/CardsMap.txt.
 using System;
 using System.IO;
+using System.Text.Json;
+using QuateVia;
 using QuateVia.avatar.items;
 using QuateVia.game;
 using QuateVia.ingame;
@@ -10,7 +12,9 @@ using QuateVia.player;
 using QuateVia.treasure;
 using QuateVia.user;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 using Xunit;
 
 namespace QuateVia.Tests
@@ -22,6 +26,21 @@ namespace QuateVia.Tests
         private const int RED_CAP_ITEM = -2001;
         private const int PUPPY_CARD = -1003;
         private const int STAR_STICKER_CARD = -1004;
+
+        /// <summary>The least Game there can be, so that Game.Instance runs the screens' coroutines.</summary>
+        private class TestGame : Game
+        {
+            private void Awake()
+            {
+                _instance = this;
+                gameState = GameState.RUNNING;
+                errorLogger = gameObject.AddComponent<ErrorLog>();
+            }
+
+            public override void ActivateModule(SceneName moduleType)
+            {
+            }
+        }
 
         /// <summary>
         /// The game's settings, the card data of QuateVia/Resources and a new local player who is the
@@ -41,6 +60,7 @@ namespace QuateVia.Tests
             CardsMap.ForceInit();
             WearableItems.ForceInit();
             GameHandler.CreateInstance();
+            new GameObject("Game").AddComponent<TestGame>();
 
             // Registered as the creation form's avatar step does: a local player, saved in the group.
             Player player = new Player(PlayerHandler.GetUniqueTempPlayerID());
@@ -69,6 +89,160 @@ namespace QuateVia.Tests
         private static void GiveCard(Player player, int cardID)
         {
             TreasureCard.AddCardToPlayerProfile(CardsMap.Instance.GetCard(cardID), true);
+        }
+
+        /// <summary>
+        /// The shop screen as its scene holds it: only the objects and components that ShopScreen,
+        /// ShowCardSelector, ShopContents and ShopCard look up. The inventory and its activator stay
+        /// closed (inactive), as the shop opens.
+        /// </summary>
+        private const string SHOP_SCREEN = @"{
+  ""name"": ""ShopScreen"",
+  ""components"": [
+    { ""type"": ""AudioSource"" },
+    { ""type"": ""ShopScreen"", ""fields"": {
+        ""debugShopInventory"": { ""ref"": ""ShopInventory"", ""type"": ""ShopInventory"" },
+        ""inventory"": { ""ref"": ""Inventory"", ""type"": ""QuateVia.avatar.items.InventoryHandler"" },
+        ""inventoryActivator"": { ""ref"": ""InventoryActivator"", ""type"": ""QuateVia.avatar.InventoryActivator"" },
+        ""cardSelector"": { ""ref"": ""CardSelector"", ""type"": ""ShowCardSelector"" },
+        ""menuButton"": { ""ref"": ""MenuButton"", ""type"": ""Button"" },
+        ""inventoryButton"": { ""ref"": ""InventoryButton"", ""type"": ""Button"" },
+        ""avatarButton"": { ""ref"": ""AvatarMenuButton"", ""type"": ""Button"" },
+        ""exitButton"": { ""ref"": ""ExitButton"" },
+        ""shopKeeper"": { ""ref"": ""ShopKeeper"" },
+        ""petHolder"": { ""ref"": ""PetHolder"", ""type"": ""QuateVia.pets.PetSpawner"" },
+        ""transactionSound"": { ""resource"": ""sound/shop/transaction"" },
+        ""clickSound"": { ""resource"": ""sound/shop/click"" } } }
+  ],
+  ""children"": [
+    { ""name"": ""ShopInventory"", ""components"": [ { ""type"": ""ShopInventory"", ""fields"": { ""categories"": -1, ""features"": -1 } } ] },
+    { ""name"": ""Inventory"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.avatar.items.InventoryHandler"" } ] },
+    { ""name"": ""InventoryActivator"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.avatar.InventoryActivator"" } ] },
+    { ""name"": ""MenuButton"", ""components"": [ { ""type"": ""Button"" } ] },
+    { ""name"": ""InventoryButton"", ""components"": [ { ""type"": ""Button"" } ] },
+    { ""name"": ""AvatarMenuButton"", ""components"": [ { ""type"": ""Button"" } ] },
+    { ""name"": ""ExitButton"", ""components"": [ { ""type"": ""Button"" } ] },
+    { ""name"": ""ShopKeeper"" },
+    { ""name"": ""PetHolder"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.pets.PetSpawner"" } ] },
+    { ""name"": ""GUICamera"", ""tag"": ""GUICamera"", ""components"": [ { ""type"": ""Camera"", ""fields"": { ""orthographic"": true } } ] },
+    { ""name"": ""CardSelector"",
+      ""components"": [
+        { ""type"": ""Animation"", ""fields"": { ""clip"": { ""resource"": ""ShopScreen/ShowCard"" } } },
+        { ""type"": ""ShowCardSelector"", ""fields"": {
+            ""picture"": { ""ref"": ""CardSelector/Picture"", ""type"": ""Image"" },
+            ""title"": { ""ref"": ""CardSelector/Title"", ""type"": ""TMPro.TextMeshProUGUI"" },
+            ""description"": { ""ref"": ""CardSelector/Description"", ""type"": ""TMPro.TextMeshProUGUI"" },
+            ""priceTag"": { ""ref"": ""CardSelector/Price"", ""type"": ""CoinCounterNew"" },
+            ""buyButton"": { ""ref"": ""CardSelector/Buy"", ""type"": ""Button"" },
+            ""showAnimation"": { ""resource"": ""ShopScreen/ShowCard"" },
+            ""hideAnimation"": { ""resource"": ""ShopScreen/HideCard"" },
+            ""buyAnimation"": { ""resource"": ""ShopScreen/BuyCard"" },
+            ""shopCards"": { ""ref"": ""Viewport/Grid"", ""type"": ""ShopContents"" } } } ],
+      ""children"": [
+        { ""name"": ""Picture"", ""components"": [ { ""type"": ""Image"" } ] },
+        { ""name"": ""Title"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
+        { ""name"": ""Description"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
+        { ""name"": ""Price"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" },
+            { ""type"": ""CoinCounterNew"", ""fields"": { ""coinCounter"": { ""ref"": ""CardSelector/Price"", ""type"": ""TMPro.TextMeshProUGUI"" } } } ] },
+        { ""name"": ""Buy"", ""components"": [ { ""type"": ""Button"" } ] } ] },
+    { ""name"": ""Viewport"", ""rectTransform"": { ""sizeDelta"": [800, 400] },
+      ""components"": [ { ""type"": ""ScrollRect"", ""fields"": { ""content"": { ""ref"": ""Viewport/Grid"", ""type"": ""RectTransform"" } } } ],
+      ""children"": [
+        { ""name"": ""Grid"", ""rectTransform"": { ""sizeDelta"": [800, 400] },
+          ""components"": [
+            { ""type"": ""GridLayoutGroup"" },
+            { ""type"": ""ContentSizeFitter"" },
+            { ""type"": ""ShopContents"", ""fields"": {
+                ""m_cardPrefab"": { ""ref"": ""Templates/ShopCard"", ""type"": ""ShopCard"" },
+                ""loadingAnim"": { ""ref"": ""Loading"" },
+                ""avatarSync"": { ""ref"": ""AvatarSync"", ""type"": ""AvatarSyncWithScrollBar"" },
+                ""nonVisibleCardsParent"": { ""ref"": ""Hidden"" } } } ] } ] },
+    { ""name"": ""Loading"" },
+    { ""name"": ""Hidden"" },
+    { ""name"": ""AvatarSync"", ""active"": false,
+      ""components"": [ { ""type"": ""AvatarSyncWithScrollBar"", ""fields"": {
+          ""avatar"": { ""ref"": ""AvatarSync/Avatar"", ""type"": ""AvatarAnimationAdjuster"" },
+          ""targetTransform"": { ""ref"": ""AvatarSync/Target"", ""type"": ""Transform"" },
+          ""scrollRect"": { ""ref"": ""Viewport"", ""type"": ""ScrollRect"" },
+          ""itemsPanel"": { ""ref"": ""Viewport"", ""type"": ""RectTransform"" },
+          ""perspectiveCamera"": { ""ref"": ""AvatarSync/Camera"", ""type"": ""Camera"" },
+          ""scrollButtons"": { ""ref"": ""AvatarSync/Scroll"", ""type"": ""ShopButtonScroll"" } } } ],
+      ""children"": [
+        { ""name"": ""Avatar"", ""components"": [ { ""type"": ""AvatarAnimationAdjuster"" } ] },
+        { ""name"": ""Target"" },
+        { ""name"": ""Camera"", ""transform"": { ""localPosition"": [0, 0, -10] }, ""components"": [ { ""type"": ""Camera"" } ] },
+        { ""name"": ""Scroll"", ""components"": [ { ""type"": ""ShopButtonScroll"", ""fields"": {
+            ""scrollRect"": { ""ref"": ""Viewport"", ""type"": ""ScrollRect"" },
+            ""avatarSync"": { ""ref"": ""AvatarSync"", ""type"": ""AvatarSyncWithScrollBar"" },
+            ""leftButton"": { ""ref"": ""AvatarSync/Scroll/Left"" },
+            ""rightButton"": { ""ref"": ""AvatarSync/Scroll/Right"" } } } ],
+          ""children"": [ { ""name"": ""Left"" }, { ""name"": ""Right"" } ] } ] },
+    { ""name"": ""Templates"", ""active"": false, ""children"": [
+      { ""name"": ""ShopCard"",
+        ""components"": [ { ""type"": ""ShopCard"", ""fields"": {
+            ""itemIcon"": { ""ref"": ""Templates/ShopCard/Icon"", ""type"": ""Image"" },
+            ""soldOutTag"": { ""ref"": ""Templates/ShopCard/SoldOut"" },
+            ""lockedImage"": { ""ref"": ""Templates/ShopCard/Locked"" },
+            ""newItemBadge"": { ""ref"": ""Templates/ShopCard/New"" },
+            ""priceTagImage"": { ""ref"": ""Templates/ShopCard/PriceTagImage"", ""type"": ""Image"" },
+            ""priceTag"": { ""ref"": ""Templates/ShopCard/PriceTagImage/PriceTag"", ""type"": ""PriceTag"" },
+            ""colorableTag"": { ""ref"": ""Templates/ShopCard/Colorable"", ""type"": ""Image"" } } } ],
+        ""children"": [
+          { ""name"": ""Button"", ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" } ] },
+          { ""name"": ""Icon"", ""components"": [ { ""type"": ""Image"" } ] },
+          { ""name"": ""SoldOut"", ""active"": false },
+          { ""name"": ""Locked"", ""active"": false },
+          { ""name"": ""New"", ""active"": false },
+          { ""name"": ""PriceTagImage"", ""components"": [ { ""type"": ""Image"" } ],
+            ""children"": [ { ""name"": ""PriceTag"",
+              ""components"": [ { ""type"": ""ContentSizeFitter"" }, { ""type"": ""HorizontalLayoutGroup"" },
+                { ""type"": ""PriceTag"", ""fields"": { ""priceText"": { ""ref"": ""Templates/ShopCard/PriceTagImage/PriceTag/Text"", ""type"": ""TMPro.TextMeshProUGUI"" } } } ],
+              ""children"": [ { ""name"": ""Text"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] } ] } ] },
+          { ""name"": ""Colorable"", ""components"": [ { ""type"": ""Image"" } ] } ] } ] }
+  ]
+}";
+
+        /// <summary>
+        /// Opens the shop screen and waits until its shelf holds the cards.
+        /// </summary>
+        private static ShopScreen OpenShop()
+        {
+            GameObject template;
+            using (JsonDocument doc = JsonDocument.Parse(SHOP_SCREEN))
+            {
+                template = PrefabLoader.Build(doc.RootElement, "ShopScreen");
+            }
+            ShopScreen shop = UnityEngine.Object.Instantiate(template).GetComponent<ShopScreen>();
+            GameObject loading = shop.transform.Find("Loading").gameObject;
+            Assert.True(Engine.RunUntil(() => !loading.activeSelf, 300));
+            return shop;
+        }
+
+        private static void Click(Component target)
+        {
+            ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        }
+
+        [Theory]
+        [InlineData(60, true)]
+        [InlineData(49, false)]
+        public void TheShopSellsACardForItsPriceAndRefusesItForTooFewCoins(int coins, bool bought)
+        {
+            Player player = StartGame();
+            player.progress.ChangeCoinCount(coins);
+            ShopScreen shop = OpenShop();
+
+            ShopCard redCap = shop.cardSelector.ShopCards.currentCards.Find(c => c.Card.prefabID == RED_CAP_CARD);
+            Assert.Equal(50, redCap.Price);
+            Assert.Equal(!bought, redCap.TooExpensive);
+            Click(redCap.button);
+            Assert.True(Engine.RunUntil(() => shop.cardSelector.State == ShowCardSelector.CardState.VISIBLE, 120));
+            Click(shop.cardSelector.transform.Find("Buy").GetComponent<Button>());
+            Engine.Step(2);
+
+            Assert.Equal(bought ? coins - 50 : coins, player.progress.CoinCount);
+            Assert.Equal(bought, Inventory(player).HasCard(RED_CAP_CARD));
+            Assert.Equal(bought, redCap.SoldOut);
         }
 
         [Fact]
