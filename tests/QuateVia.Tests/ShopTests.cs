@@ -4,6 +4,8 @@ using System;
 using System.IO;
 using System.Text.Json;
 using QuateVia;
+using QuateVia.avatar;
+using QuateVia.avatar.customization;
 using QuateVia.avatar.items;
 using QuateVia.game;
 using QuateVia.ingame;
@@ -26,6 +28,7 @@ namespace QuateVia.Tests
         private const int RED_CAP_ITEM = -2001;
         private const int PUPPY_CARD = -1003;
         private const int STAR_STICKER_CARD = -1004;
+        private const int YELLOW_CLOTHES_COLOR = -3002;
 
         /// <summary>The least Game there can be, so that Game.Instance runs the screens' coroutines.</summary>
         private class TestGame : Game
@@ -243,6 +246,72 @@ namespace QuateVia.Tests
             Assert.Equal(bought ? coins - 50 : coins, player.progress.CoinCount);
             Assert.Equal(bought, Inventory(player).HasCard(RED_CAP_CARD));
             Assert.Equal(bought, redCap.SoldOut);
+        }
+
+        /// <summary>
+        /// The avatar screen's clothes colour chooser: one button a colour the player has, made
+        /// from its button template, and a highlight on the chosen one.
+        /// </summary>
+        private const string CLOTHES_COLOR_CHOOSER = @"{
+  ""name"": ""ClothesColorChooser"",
+  ""components"": [ { ""type"": ""QuateVia.avatar.customization.ClothesColorChooser"", ""fields"": {
+      ""selectionHighlight"": { ""ref"": ""Highlight"", ""type"": ""Transform"" },
+      ""colorChooseButtonPrefab"": { ""ref"": ""Templates/ColorButton"" },
+      ""colorsHolder"": { ""ref"": ""Colors"", ""type"": ""RectTransform"" } } } ],
+  ""children"": [
+    { ""name"": ""Highlight"", ""components"": [ { ""type"": ""Image"" } ] },
+    { ""name"": ""Colors"", ""rectTransform"": { ""sizeDelta"": [400, 100] } },
+    { ""name"": ""Templates"", ""active"": false, ""children"": [
+      { ""name"": ""ColorButton"", ""components"": [ { ""type"": ""Image"" }, { ""type"": ""QuateVia.avatar.customization.ColorSelectionButton"" } ] } ] }
+  ]
+}";
+
+        [Fact]
+        public void ABoughtColourIsOfferedDressesTheAvatarAndIsKept()
+        {
+            Player player = StartGame();
+            // The avatar screen's avatar, given the player's settings as the inventory gives them.
+            GameObject avatarObject = new GameObject("InventoryAvatar");
+            avatarObject.SetActive(false);
+            PlayerAvatar avatar = avatarObject.AddComponent<PlayerAvatar>();
+            avatar.playerAvatarSettings = player.avatarSettings;
+            ClothesColorChooser chooser = OpenColorChooser(avatar);
+            Assert.Equal(new System.Collections.Generic.SortedSet<int>(AvatarColors.DEFAULT_CLOTHES_COLOR_IDS),
+                new System.Collections.Generic.SortedSet<int>(ColorButtons(chooser).ConvertAll(b => b.colorUnlock.prefabID)));
+
+            // Bought as the shop buys: a colour card is used as it goes into the inventory.
+            Card colourCard = ColorsMap.Instance.CreateCardInstance(CardsMap.Instance.GetCardInfo(YELLOW_CLOTHES_COLOR));
+            Inventory(player).AddCard(colourCard, false);
+            UnityEngine.Object.Destroy(chooser.gameObject);
+            chooser = OpenColorChooser(avatar);
+            ColorSelectionButton yellow = ColorButtons(chooser).Find(b => b.colorUnlock.prefabID == YELLOW_CLOTHES_COLOR);
+            yellow.OnClick();
+            Assert.Equal(YELLOW_CLOTHES_COLOR, player.avatarSettings.ClothesColorPrefabID);
+
+            PlayerDataSaver.Instance.SaveToDisk();
+            PlayerHandler.ClearCacheForTesting();
+            Player loaded = PlayerHandler.LoadPlayer(player.playerID);
+            loaded.LoadLocalData();
+            Assert.True(loaded.avatarColors.IsClothesColorUnlocked(YELLOW_CLOTHES_COLOR));
+            Assert.Equal(YELLOW_CLOTHES_COLOR, loaded.avatarSettings.ClothesColorPrefabID);
+        }
+
+        private static ClothesColorChooser OpenColorChooser(PlayerAvatar avatar)
+        {
+            GameObject template;
+            using (JsonDocument doc = JsonDocument.Parse(CLOTHES_COLOR_CHOOSER))
+            {
+                template = PrefabLoader.Build(doc.RootElement, "ClothesColorChooser");
+            }
+            ClothesColorChooser chooser = UnityEngine.Object.Instantiate(template).GetComponent<ClothesColorChooser>();
+            chooser.avatar = avatar;
+            Engine.Step(2);
+            return chooser;
+        }
+
+        private static System.Collections.Generic.List<ColorSelectionButton> ColorButtons(ClothesColorChooser chooser)
+        {
+            return new System.Collections.Generic.List<ColorSelectionButton>(chooser.colorsHolder.GetComponentsInChildren<ColorSelectionButton>());
         }
 
         [Fact]
