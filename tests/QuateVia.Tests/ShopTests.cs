@@ -314,6 +314,108 @@ namespace QuateVia.Tests
             return new System.Collections.Generic.List<ColorSelectionButton>(chooser.colorsHolder.GetComponentsInChildren<ColorSelectionButton>());
         }
 
+        /// <summary>
+        /// The sticker book screen as its scene holds it: only what StickerBookModule and
+        /// StickerObject look up. The sticker shop stays closed (inactive).
+        /// </summary>
+        private const string STICKER_BOOK = @"{
+  ""name"": ""StickerBook"",
+  ""components"": [ { ""type"": ""StickerBookModule"", ""fields"": {
+      ""backgroundTextures"": [ { ""resource"": ""StickerBook/Meadow"" }, { ""resource"": ""StickerBook/Sea"" } ],
+      ""stickerPrefab"": { ""ref"": ""Templates/Sticker"" },
+      ""stickerObjectContainer"": { ""ref"": ""Page/Stickers"", ""type"": ""Transform"" },
+      ""pageBackground"": { ""ref"": ""Page"", ""type"": ""MeshRenderer"" },
+      ""stickerShop"": { ""ref"": ""Shop"", ""type"": ""StickerShop"" },
+      ""newPagePriceTag"": { ""ref"": ""NewPagePrice"" },
+      ""nextBackgroundImage"": { ""ref"": ""NextBackground"", ""type"": ""RawImage"" },
+      ""newPageButton"": { ""ref"": ""NewPage"", ""type"": ""Button"" },
+      ""nextPageButton"": { ""ref"": ""NextPage"", ""type"": ""Button"" },
+      ""previousPageButton"": { ""ref"": ""PreviousPage"", ""type"": ""Button"" },
+      ""frontPage"": { ""ref"": ""FrontPage"" },
+      ""backPage"": { ""ref"": ""BackPage"" },
+      ""dummyPage"": { ""ref"": ""DummyPage"" },
+      ""frontPageBackground"": { ""ref"": ""FrontPage/Background"", ""type"": ""MeshRenderer"" },
+      ""frontPageStickerContainer"": { ""ref"": ""FrontPage/Background/Stickers"", ""type"": ""Transform"" },
+      ""smokeEffect"": { ""ref"": ""Smoke"", ""type"": ""ParticleSystem"" },
+      ""cameraStartPos"": { ""ref"": ""CameraStart"", ""type"": ""Transform"" } } } ],
+  ""children"": [
+    { ""name"": ""Camera"", ""tag"": ""MainCamera"", ""components"": [ { ""type"": ""Camera"" } ] },
+    { ""name"": ""CameraStart"" },
+    { ""name"": ""Page"", ""components"": [ { ""type"": ""MeshRenderer"" } ],
+      ""children"": [ { ""name"": ""Stickers"", ""rectTransform"": { ""sizeDelta"": [600, 400] } } ] },
+    { ""name"": ""Shop"", ""active"": false, ""components"": [ { ""type"": ""StickerShop"", ""fields"": {
+        ""stickerbuyPanel"": { ""ref"": ""BuyPanel"", ""type"": ""RectTransform"" } } } ] },
+    { ""name"": ""BuyPanel"", ""rectTransform"": { ""sizeDelta"": [200, 200] } },
+    { ""name"": ""NewPagePrice"", ""components"": [ { ""type"": ""Image"" } ],
+      ""children"": [ { ""name"": ""Coins"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" },
+        { ""type"": ""CoinCounterNew"", ""fields"": { ""coinCounter"": { ""ref"": ""NewPagePrice/Coins"", ""type"": ""TMPro.TextMeshProUGUI"" } } } ] } ] },
+    { ""name"": ""NextBackground"", ""components"": [ { ""type"": ""RawImage"" } ] },
+    { ""name"": ""NewPage"", ""components"": [ { ""type"": ""Button"" } ] },
+    { ""name"": ""NextPage"", ""components"": [ { ""type"": ""Button"" } ] },
+    { ""name"": ""PreviousPage"", ""components"": [ { ""type"": ""Button"" } ] },
+    { ""name"": ""FrontPage"", ""active"": false, ""components"": [ { ""type"": ""Animator"" } ],
+      ""children"": [ { ""name"": ""Background"", ""components"": [ { ""type"": ""MeshRenderer"" } ],
+        ""children"": [ { ""name"": ""Stickers"", ""rectTransform"": { ""sizeDelta"": [600, 400] } } ] } ] },
+    { ""name"": ""BackPage"" },
+    { ""name"": ""DummyPage"" },
+    { ""name"": ""Smoke"", ""components"": [ { ""type"": ""ParticleSystem"" } ] },
+    { ""name"": ""Templates"", ""active"": false, ""children"": [
+      { ""name"": ""Sticker"", ""rectTransform"": { ""sizeDelta"": [64, 64] },
+        ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" }, { ""type"": ""uGUIDraggableButton"" }, { ""type"": ""StickerObject"" } ] } ] }
+  ]
+}";
+
+        private static StickerBookModule OpenStickerBook()
+        {
+            GameObject template;
+            using (JsonDocument doc = JsonDocument.Parse(STICKER_BOOK))
+            {
+                template = PrefabLoader.Build(doc.RootElement, "StickerBook");
+            }
+            StickerBookModule book = UnityEngine.Object.Instantiate(template).GetComponent<StickerBookModule>();
+            Assert.True(Engine.RunUntil(() => book.AllowInputs, 600));
+            return book;
+        }
+
+        [Fact]
+        public void AGotStickerIsPlacedInTheStickerBookAndKept()
+        {
+            Player player = StartGame();
+            Inventory(player).AddCard(CardsMap.Instance.GetCard(STAR_STICKER_CARD));
+            StickerBookModule module = OpenStickerBook();
+
+            // The pending sticker waits on the buy panel until the player clicks it onto the page.
+            StickerObject sticker = module.stickerShop.stickerbuyPanel.GetComponentInChildren<StickerObject>();
+            Assert.Equal(5, sticker.StickerID);
+            Click(sticker.GetComponent<Button>());
+            Engine.Step(2);
+            Assert.Same(module.stickerObjectContainer, sticker.transform.parent);
+
+            PlayerDataSaver.Instance.SaveToDisk();
+            PlayerHandler.ClearCacheForTesting();
+            Player loaded = PlayerHandler.LoadPlayer(player.playerID);
+            loaded.LoadLocalData();
+            StickerBook book = loaded.progress.GetSetting<StickerBook>(ProgressID.stickerBook, null);
+            Assert.Empty(book.PendingStickers);
+            Assert.Equal(5, Assert.Single(book.pages[0].stickers).stickerID);
+        }
+
+        [Theory]
+        [InlineData(100, true)]
+        [InlineData(99, false)]
+        public void AStickerBookPageIsBoughtForItsPriceAndRefusedForTooFewCoins(int coins, bool bought)
+        {
+            Player player = StartGame();
+            player.progress.ChangeCoinCount(coins);
+            StickerBookModule module = OpenStickerBook();
+
+            module.BuyPage();
+
+            StickerBook book = player.progress.GetSetting<StickerBook>(ProgressID.stickerBook, null);
+            Assert.Equal(bought ? 2 : 1, book.pages.Count);
+            Assert.Equal(bought ? 0 : coins, player.progress.CoinCount);
+        }
+
         [Fact]
         public void ATreasuresCardsGoIntoTheInventoryAndAreKeptWithThePlayersData()
         {
