@@ -416,6 +416,91 @@ namespace QuateVia.Tests
             Assert.Equal(bought ? 0 : coins, player.progress.CoinCount);
         }
 
+        /// <summary>
+        /// A treasure chest holding a level card and a puppy, and the card it deals them on.
+        /// </summary>
+        private const string TREASURE_CHEST = @"{
+  ""name"": ""TreasureChest"",
+  ""components"": [
+    { ""type"": ""Animator"" },
+    { ""type"": ""QuateVia.treasure.TreasureChest"", ""fields"": {
+        ""cardPrefab"": { ""ref"": ""Templates/TreasureCard"" },
+        ""treasureContents"": { ""totalCards"": 2, ""moneyCardID"": 0,
+            ""predeterminedCards"": [ { ""resource"": ""CardPrefabs/LimitDistractorsCard"" }, { ""resource"": ""CardPrefabs/PuppyCard"" } ] },
+        ""chestTransform"": { ""ref"": ""Chest"", ""type"": ""Transform"" },
+        ""lockImage"": { ""ref"": ""Lock"" },
+        ""fluff"": { ""ref"": ""Fluff"" } } }
+  ],
+  ""children"": [
+    { ""name"": ""Chest"", ""components"": [ { ""type"": ""QuateVia.treasure.ChestClicked"" } ] },
+    { ""name"": ""Lock"" },
+    { ""name"": ""Fluff"" },
+    { ""name"": ""Templates"", ""active"": false, ""children"": [
+      { ""name"": ""TreasureCard"",
+        ""components"": [ { ""type"": ""Animator"" }, { ""type"": ""QuateVia.treasure.TreasureCard"", ""fields"": {
+            ""cardBGImage"": { ""ref"": ""Templates/TreasureCard/Face"", ""type"": ""Image"" },
+            ""smokePuff"": { ""ref"": ""Templates/TreasureCard/Smoke"" },
+            ""starParticles"": { ""ref"": ""Templates/TreasureCard/Stars"" },
+            ""cardContent"": { ""ref"": ""Templates/TreasureCard/Content"" },
+            ""cardAppearParticles"": { ""ref"": ""Templates/TreasureCard/Appear"" },
+            ""animator"": { ""ref"": ""Templates/TreasureCard"", ""type"": ""Animator"" },
+            ""picture"": { ""ref"": ""Templates/TreasureCard/Content/Picture"", ""type"": ""Image"" },
+            ""title"": { ""ref"": ""Templates/TreasureCard/Content/Title"", ""type"": ""TMPro.TextMeshProUGUI"" },
+            ""description"": { ""ref"": ""Templates/TreasureCard/Content/Description"", ""type"": ""TMPro.TextMeshProUGUI"" },
+            ""cardRevealSound"": { ""ref"": ""Templates/TreasureCard"", ""type"": ""AudioSource"" } } },
+          { ""type"": ""AudioSource"" } ],
+        ""children"": [
+          { ""name"": ""Face"", ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" } ] },
+          { ""name"": ""Smoke"", ""active"": false },
+          { ""name"": ""Stars"", ""active"": false },
+          { ""name"": ""Appear"", ""active"": false },
+          { ""name"": ""Content"", ""active"": false, ""children"": [
+            { ""name"": ""Picture"", ""components"": [ { ""type"": ""Image"" } ] },
+            { ""name"": ""Title"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
+            { ""name"": ""Description"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] } ] } ] } ] }
+  ]
+}";
+
+        [Fact]
+        public void AnOpenedChestsCardsAreRevealedOneByOneAndGoIntoTheInventory()
+        {
+            Player player = StartGame();
+            GameObject template;
+            using (JsonDocument doc = JsonDocument.Parse(TREASURE_CHEST))
+            {
+                template = PrefabLoader.Build(doc.RootElement, "TreasureChest");
+            }
+            TreasureChest chest = UnityEngine.Object.Instantiate(template).GetComponent<TreasureChest>();
+            bool closed = false;
+            chest.ClosedListeners += c => closed = true;
+
+            chest.transform.Find("Chest").GetComponent<ChestClicked>().OnClick();
+            Engine.RunFor(3f);
+            TreasureCardsMenu menu = UnityEngine.Object.FindObjectOfType<TreasureCardsMenu>();
+            TreasureCard[] cards = menu.cardsHolder.GetComponentsInChildren<TreasureCard>();
+            Assert.Equal(2, cards.Length);
+
+            // Each card is turned by a click on its face (the face's button also reveals it, as
+            // the card's prefab wires it); the menu closes only once every card is turned.
+            Reveal(cards[0]);
+            Assert.False(menu.closeButton.gameObject.activeSelf && menu.closeButton.interactable);
+            Reveal(cards[1]);
+            Assert.True(menu.closeButton.gameObject.activeSelf && menu.closeButton.interactable);
+            Assert.Empty(Inventory(player).GetCardList());
+
+            menu.InvokeCloseListener();
+            Assert.True(Engine.RunUntil(() => closed, 300));
+            Assert.Equal(new[] { LEVEL_CARD, PUPPY_CARD }, Inventory(player).GetCardPrefabIDsList().ToArray());
+        }
+
+        private static void Reveal(TreasureCard card)
+        {
+            Button face = card.transform.GetChild(0).GetComponent<Button>();
+            face.onClick.AddListener(card.RevealCard);
+            Click(face);
+            Engine.Step();
+        }
+
         [Fact]
         public void ATreasuresCardsGoIntoTheInventoryAndAreKeptWithThePlayersData()
         {
