@@ -28,6 +28,8 @@ namespace QuateVia.Tests
         private const int RED_CAP_ITEM = -2001;
         private const int PUPPY_CARD = -1003;
         private const int STAR_STICKER_CARD = -1004;
+        private const int COINS_CARD = -1005;
+        private const int TRIAL_CARD = -1006;
         private const int YELLOW_CLOTHES_COLOR = -3002;
 
         /// <summary>The least Game there can be, so that Game.Instance runs the screens' coroutines.</summary>
@@ -501,6 +503,108 @@ namespace QuateVia.Tests
             Engine.Step();
         }
 
+        /// <summary>
+        /// The inventory as a screen holds it, with the game's CardUseHandler deciding which cards
+        /// the use button may use: only what InventoryHandler, InventoryContents, InventoryItem and
+        /// InventoryCard look up.
+        /// </summary>
+        private const string INVENTORY = @"{
+  ""name"": ""Inventory"",
+  ""components"": [
+    { ""type"": ""QuateVia.avatar.items.InventoryHandler"", ""fields"": {
+        ""inventoryContents"": { ""ref"": ""Items"", ""type"": ""InventoryContents"" },
+        ""inventoryContentsScrollbar"": { ""ref"": ""Scrollbar"", ""type"": ""Scrollbar"" },
+        ""infoPanelSwitcher"": { ""ref"": ""InfoPanel"", ""type"": ""InventoryInfoPanelSwitcher"" },
+        ""selectedCard"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard"", ""type"": ""InventoryCard"" } } },
+    { ""type"": ""QuateVia.avatar.items.CardUseHandler"", ""fields"": {
+        ""inventory"": { ""ref"": """", ""type"": ""QuateVia.avatar.items.InventoryHandler"" } } }
+  ],
+  ""children"": [
+    { ""name"": ""Scrollbar"", ""components"": [ { ""type"": ""Scrollbar"" } ] },
+    { ""name"": ""Items"", ""rectTransform"": { ""sizeDelta"": [600, 400] },
+      ""components"": [ { ""type"": ""GridLayoutGroup"" }, { ""type"": ""InventoryContents"", ""fields"": {
+          ""itemPrefab"": { ""ref"": ""Templates/Item"" } } } ] },
+    { ""name"": ""InfoPanel"", ""components"": [ { ""type"": ""InventoryInfoPanelSwitcher"", ""fields"": {
+        ""cardRelated"": { ""ref"": ""InfoPanel/CardRelated"" },
+        ""avatarRelated"": { ""ref"": ""InfoPanel/AvatarRelated"" },
+        ""colorChooser"": { ""ref"": ""InfoPanel/ColorChooser"" },
+        ""wearableEquipPopup"": { ""ref"": ""InfoPanel/EquipPopup"" } } } ],
+      ""children"": [
+        { ""name"": ""CardRelated"", ""children"": [
+          { ""name"": ""SelectedCard"", ""components"": [ { ""type"": ""InventoryCard"", ""fields"": {
+              ""cardBackground"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Background"", ""type"": ""Image"" },
+              ""cardPicture"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Picture"", ""type"": ""Image"" },
+              ""_useButton"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Use"" },
+              ""header"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Header"", ""type"": ""TMPro.TextMeshProUGUI"" },
+              ""description"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Description"", ""type"": ""TMPro.TextMeshProUGUI"" } } } ],
+            ""children"": [
+              { ""name"": ""Background"", ""components"": [ { ""type"": ""Image"" } ] },
+              { ""name"": ""Picture"", ""components"": [ { ""type"": ""Image"" } ] },
+              { ""name"": ""Use"", ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" } ] },
+              { ""name"": ""Header"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
+              { ""name"": ""Description"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] } ] } ] },
+        { ""name"": ""AvatarRelated"" },
+        { ""name"": ""ColorChooser"" },
+        { ""name"": ""EquipPopup"" } ] },
+    { ""name"": ""Templates"", ""active"": false, ""children"": [
+      { ""name"": ""Item"", ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" }, { ""type"": ""InventoryItem"", ""fields"": {
+          ""cardCountText"": { ""ref"": ""Templates/Item/Count"", ""type"": ""TMPro.TextMeshProUGUI"" },
+          ""cardCountObj"": { ""ref"": ""Templates/Item/Count"" },
+          ""cardEquippedObj"": { ""ref"": ""Templates/Item/Equipped"" },
+          ""cardPicture"": { ""ref"": ""Templates/Item/Picture"", ""type"": ""Image"" },
+          ""colorableTag"": { ""ref"": ""Templates/Item/Colorable"", ""type"": ""Image"" },
+          ""cardBackground"": { ""ref"": ""Templates/Item"", ""type"": ""Image"" } } } ],
+        ""children"": [
+          { ""name"": ""Count"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
+          { ""name"": ""Equipped"" },
+          { ""name"": ""Picture"", ""components"": [ { ""type"": ""Image"" } ] },
+          { ""name"": ""Colorable"", ""components"": [ { ""type"": ""Image"" } ] } ] } ] }
+  ]
+}";
+
+        private static InventoryHandler OpenInventory()
+        {
+            GameObject template;
+            using (JsonDocument doc = JsonDocument.Parse(INVENTORY))
+            {
+                template = PrefabLoader.Build(doc.RootElement, "Inventory");
+            }
+            InventoryHandler inventory = UnityEngine.Object.Instantiate(template).GetComponent<InventoryHandler>();
+            inventory.CurrentTab = BaseInventory.InventoryTab.Cards;
+            Engine.Step();
+            return inventory;
+        }
+
+        private static InventoryItem Item(InventoryHandler inventory, int cardID)
+        {
+            return inventory.Contents.currentItems.Find(i => i.Card.prefabID == cardID);
+        }
+
+        [Fact]
+        public void AnInventoryCardIsUsedWithTheUseButtonAndATrialCardWaitsForATrial()
+        {
+            Player player = StartGame();
+            GiveCard(player, COINS_CARD);
+            GiveCard(player, TRIAL_CARD);
+            int coins = player.progress.CoinCount;
+            InventoryHandler inventory = OpenInventory();
+            GameObject useButton = inventory.selectedCard.UseButton;
+
+            // A trial card can be used only in a trial: the use button stays off.
+            Click(Item(inventory, TRIAL_CARD).GetComponent<Button>());
+            Assert.False(useButton.activeSelf);
+
+            Click(Item(inventory, COINS_CARD).GetComponent<Button>());
+            Assert.True(useButton.activeSelf);
+            Click(useButton.GetComponent<Button>());
+            Assert.True(Engine.RunUntil(() => !inventory.AnimatingCard, 300));
+
+            // The card's curve gives half the way from 5 to 100 coins.
+            Assert.Equal(coins + 52, player.progress.CoinCount);
+            Assert.Equal(new[] { TRIAL_CARD }, Inventory(player).GetCardPrefabIDsList().ToArray());
+            Assert.Equal(TRIAL_CARD, Assert.Single(inventory.Contents.currentItems).Card.prefabID);
+        }
+
         [Fact]
         public void ATreasuresCardsGoIntoTheInventoryAndAreKeptWithThePlayersData()
         {
@@ -558,7 +662,7 @@ namespace QuateVia.Tests
         }
 
         [Fact]
-        public void APetCardMakesThePetThePlayersAndTheNextUseSendsItAway()
+        public void APetCardMakesThePetThePlayersItIsKeptAndShownAndTheNextUseSendsItAway()
         {
             Player player = StartGame();
             GiveCard(player, PUPPY_CARD);
@@ -566,8 +670,21 @@ namespace QuateVia.Tests
 
             Assert.True(card.Use());
             Assert.Equal(PUPPY_CARD, PlayerPets.CurrentPlayerPetID);
+
+            // The pet is kept with the player's data, and a scene's pet holder shows it.
+            PlayerDataSaver.Instance.SaveToDisk();
+            PlayerHandler.ClearCacheForTesting();
+            Player loaded = PlayerHandler.LoadPlayer(player.playerID);
+            loaded.LoadLocalData();
+            PlayerHandler.CurrentPlayer = loaded;
+            PetSpawner holder = new GameObject("PetHolder").AddComponent<PetSpawner>();
+            Engine.Step();
+            Assert.Equal("PuppyModel(Clone)", holder.transform.GetChild(0).name);
+
             Assert.True(card.Use());
             Assert.Equal(0, PlayerPets.CurrentPlayerPetID);
+            holder.ActivatePet();
+            Assert.False(holder.gameObject.activeSelf);
         }
 
         [Fact]
