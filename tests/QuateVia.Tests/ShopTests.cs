@@ -21,7 +21,7 @@ using Xunit;
 
 namespace QuateVia.Tests
 {
-    public class ShopTests
+    public class ShopTests : IDisposable
     {
         private const int LEVEL_CARD = -1001;
         private const int RED_CAP_CARD = -1002;
@@ -74,6 +74,18 @@ namespace QuateVia.Tests
             Engine.Step(2);
             PlayerHandler.CurrentPlayer = player;
             return player;
+        }
+
+        /// <summary>
+        /// The saver outlives a test: what this test's player changed is written now, into this
+        /// test's folder, not into the next test's.
+        /// </summary>
+        public void Dispose()
+        {
+            if (PlayerDataSaver.Instance != null)
+            {
+                PlayerDataSaver.Instance.SaveToDisk();
+            }
         }
 
         private static string FindResources()
