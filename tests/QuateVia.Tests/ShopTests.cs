@@ -329,8 +329,8 @@ namespace QuateVia.Tests
         }
 
         /// <summary>
-        /// The sticker book screen as its scene holds it: only what StickerBookModule and
-        /// StickerObject look up. The sticker shop stays closed (inactive).
+        /// The sticker book screen as its scene holds it, with its sticker shop (closed): only what
+        /// StickerBookModule, StickerShop and StickerObject look up.
         /// </summary>
         private const string STICKER_BOOK = @"{
   ""name"": ""StickerBook"",
@@ -357,8 +357,22 @@ namespace QuateVia.Tests
     { ""name"": ""CameraStart"" },
     { ""name"": ""Page"", ""components"": [ { ""type"": ""MeshRenderer"" } ],
       ""children"": [ { ""name"": ""Stickers"", ""rectTransform"": { ""sizeDelta"": [600, 400] } } ] },
-    { ""name"": ""Shop"", ""active"": false, ""components"": [ { ""type"": ""StickerShop"", ""fields"": {
-        ""stickerbuyPanel"": { ""ref"": ""BuyPanel"", ""type"": ""RectTransform"" } } } ] },
+    { ""name"": ""Shop"", ""components"": [ { ""type"": ""StickerShop"", ""fields"": {
+        ""mainModule"": { ""ref"": """", ""type"": ""StickerBookModule"" },
+        ""stickerContainer"": { ""ref"": ""Shop/Grid"", ""type"": ""GridLayoutGroup"" },
+        ""stickerObjectPrefab"": { ""ref"": ""Templates/ShopSticker"" },
+        ""shopRelated"": [ { ""ref"": ""Shop/Grid"" } ],
+        ""deskRelated"": [ { ""ref"": ""Page"" } ],
+        ""stickerbuyPanel"": { ""ref"": ""BuyPanel"", ""type"": ""RectTransform"" },
+        ""toggleShopButton"": { ""ref"": ""Shop/Toggle"", ""type"": ""Button"" },
+        ""scrollPanel"": { ""ref"": ""Shop"", ""type"": ""ScrollRect"" },
+        ""loadingAnim"": { ""ref"": ""Shop/Loading"" } } },
+        { ""type"": ""ScrollRect"", ""fields"": { ""content"": { ""ref"": ""Shop/Grid"", ""type"": ""RectTransform"" } } } ],
+      ""children"": [
+        { ""name"": ""Grid"", ""active"": false, ""rectTransform"": { ""sizeDelta"": [600, 200] },
+          ""components"": [ { ""type"": ""GridLayoutGroup"" }, { ""type"": ""ContentSizeFitter"" } ] },
+        { ""name"": ""Toggle"", ""components"": [ { ""type"": ""Button"" } ] },
+        { ""name"": ""Loading"" } ] },
     { ""name"": ""BuyPanel"", ""rectTransform"": { ""sizeDelta"": [200, 200] } },
     { ""name"": ""NewPagePrice"", ""components"": [ { ""type"": ""Image"" } ],
       ""children"": [ { ""name"": ""Coins"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" },
@@ -375,7 +389,15 @@ namespace QuateVia.Tests
     { ""name"": ""Smoke"", ""components"": [ { ""type"": ""ParticleSystem"" } ] },
     { ""name"": ""Templates"", ""active"": false, ""children"": [
       { ""name"": ""Sticker"", ""rectTransform"": { ""sizeDelta"": [64, 64] },
-        ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" }, { ""type"": ""uGUIDraggableButton"" }, { ""type"": ""StickerObject"" } ] } ] }
+        ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" }, { ""type"": ""uGUIDraggableButton"" }, { ""type"": ""StickerObject"" } ] },
+      { ""name"": ""ShopSticker"", ""rectTransform"": { ""sizeDelta"": [64, 64] },
+        ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" }, { ""type"": ""uGUIDraggableButton"" }, { ""type"": ""StickerObject"", ""fields"": {
+            ""priceTag"": { ""ref"": ""Templates/ShopSticker/PriceTag"" },
+            ""priceCoins"": { ""ref"": ""Templates/ShopSticker/PriceTag"", ""type"": ""PriceTag"" } } } ],
+        ""children"": [ { ""name"": ""PriceTag"", ""active"": false,
+          ""components"": [ { ""type"": ""Image"" }, { ""type"": ""HorizontalLayoutGroup"" },
+            { ""type"": ""PriceTag"", ""fields"": { ""priceText"": { ""ref"": ""Templates/ShopSticker/PriceTag/Text"", ""type"": ""TMPro.TextMeshProUGUI"" } } } ],
+          ""children"": [ { ""name"": ""Text"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" }, { ""type"": ""LayoutElement"" } ] } ] } ] } ] }
   ]
 }";
 
@@ -412,6 +434,27 @@ namespace QuateVia.Tests
             StickerBook book = loaded.progress.GetSetting<StickerBook>(ProgressID.stickerBook, null);
             Assert.Empty(book.PendingStickers);
             Assert.Equal(5, Assert.Single(book.pages[0].stickers).stickerID);
+        }
+
+        [Theory]
+        [InlineData(10, true)]
+        [InlineData(9, false)]
+        public void TheStickerShopSellsAStickerForItsPriceAndRefusesItForTooFewCoins(int coins, bool bought)
+        {
+            Player player = StartGame();
+            player.progress.ChangeCoinCount(coins);
+            StickerBookModule module = OpenStickerBook();
+
+            module.ToggleShop();
+            Engine.Step(2);
+            StickerObject star = module.stickerShop.stickerContainer.GetComponentInChildren<StickerObject>();
+            Assert.Equal(10, star.Price);
+            Click(star.GetComponent<Button>());
+            Engine.Step(2);
+
+            Assert.Equal(bought ? 0 : coins, player.progress.CoinCount);
+            StickerBook book = player.progress.GetSetting<StickerBook>(ProgressID.stickerBook, null);
+            Assert.Equal(bought ? new[] { 5 } : new int[0], book.PendingStickers.ToArray());
         }
 
         [Theory]
