@@ -262,6 +262,20 @@ namespace QuateVia.Tests
             Assert.Equal(bought, redCap.SoldOut);
         }
 
+        [Fact]
+        public void APermanentCardThePlayerOwnsIsNotSoldAgain()
+        {
+            Player player = StartGame();
+            GiveCard(player, RED_CAP_CARD);
+            GiveCard(player, LEVEL_CARD);
+            ShopScreen shop = OpenShop();
+
+            System.Collections.Generic.List<ShopCard> shelf = shop.cardSelector.ShopCards.currentCards;
+            Assert.DoesNotContain(shelf, c => c.Card.prefabID == RED_CAP_CARD);
+            // A level card is used up, so one more can be bought.
+            Assert.Contains(shelf, c => c.Card.prefabID == LEVEL_CARD);
+        }
+
         /// <summary>
         /// The avatar screen's clothes colour chooser: one button a colour the player has, made
         /// from its button template, and a highlight on the chosen one.
