@@ -584,7 +584,9 @@ namespace QuateVia.Tests
         ""inventoryContents"": { ""ref"": ""Items"", ""type"": ""InventoryContents"" },
         ""inventoryContentsScrollbar"": { ""ref"": ""Scrollbar"", ""type"": ""Scrollbar"" },
         ""infoPanelSwitcher"": { ""ref"": ""InfoPanel"", ""type"": ""InventoryInfoPanelSwitcher"" },
-        ""selectedCard"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard"", ""type"": ""InventoryCard"" } } },
+        ""selectedCard"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard"", ""type"": ""InventoryCard"" },
+        ""panelAvatar"": { ""ref"": ""PanelAvatar"", ""type"": ""QuateVia.avatar.PlayerAvatar"" },
+        ""equipPopup"": { ""ref"": ""InfoPanel/EquipPopup"", ""type"": ""QuateVia.avatar.items.InventoryEquipPopup"" } } },
     { ""type"": ""QuateVia.avatar.items.CardUseHandler"", ""fields"": {
         ""inventory"": { ""ref"": """", ""type"": ""QuateVia.avatar.items.InventoryHandler"" } } }
   ],
@@ -614,7 +616,20 @@ namespace QuateVia.Tests
               { ""name"": ""Description"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] } ] } ] },
         { ""name"": ""AvatarRelated"" },
         { ""name"": ""ColorChooser"" },
-        { ""name"": ""EquipPopup"" } ] },
+        { ""name"": ""EquipPopup"", ""components"": [ { ""type"": ""CanvasGroup"" }, { ""type"": ""QuateVia.avatar.items.InventoryEquipPopup"", ""fields"": {
+            ""titleText"": { ""ref"": ""InfoPanel/EquipPopup/Content/Title"", ""type"": ""TMPro.TextMeshProUGUI"" },
+            ""descriptionText"": { ""ref"": ""InfoPanel/EquipPopup/Content/Description"", ""type"": ""TMPro.TextMeshProUGUI"" },
+            ""itemImage"": { ""ref"": ""InfoPanel/EquipPopup/Content/Image"", ""type"": ""Image"" },
+            ""colorChooser"": { ""ref"": ""InfoPanel/EquipPopup/Content/ColorChooser"", ""type"": ""QuateVia.avatar.customization.ConfigurableColorChooser"" },
+            ""equipToggle"": { ""ref"": ""InfoPanel/EquipPopup/Content/Equip"", ""type"": ""Toggle"" },
+            ""contentHolder"": { ""ref"": ""InfoPanel/EquipPopup/Content"", ""type"": ""RectTransform"" } } } ],
+          ""children"": [ { ""name"": ""Content"", ""rectTransform"": { ""sizeDelta"": [300, 200] }, ""children"": [
+            { ""name"": ""Title"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
+            { ""name"": ""Description"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
+            { ""name"": ""Image"", ""components"": [ { ""type"": ""Image"" } ] },
+            { ""name"": ""ColorChooser"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.avatar.customization.ConfigurableColorChooser"" } ] },
+            { ""name"": ""Equip"", ""components"": [ { ""type"": ""Toggle"" } ] } ] } ] } ] },
+    { ""name"": ""PanelAvatar"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.avatar.PlayerAvatar"" } ] },
     { ""name"": ""Templates"", ""active"": false, ""children"": [
       { ""name"": ""Item"", ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" }, { ""type"": ""InventoryItem"", ""fields"": {
           ""cardCountText"": { ""ref"": ""Templates/Item/Count"", ""type"": ""TMPro.TextMeshProUGUI"" },
@@ -631,7 +646,7 @@ namespace QuateVia.Tests
   ]
 }";
 
-        private static InventoryHandler OpenInventory()
+        private static InventoryHandler OpenInventory(BaseInventory.InventoryTab tab = BaseInventory.InventoryTab.Cards)
         {
             GameObject template;
             using (JsonDocument doc = JsonDocument.Parse(INVENTORY))
@@ -639,7 +654,9 @@ namespace QuateVia.Tests
                 template = PrefabLoader.Build(doc.RootElement, "Inventory");
             }
             InventoryHandler inventory = UnityEngine.Object.Instantiate(template).GetComponent<InventoryHandler>();
-            inventory.CurrentTab = BaseInventory.InventoryTab.Cards;
+            // The panel's avatar shows the player, as the inventory's activator gives it.
+            inventory.panelAvatar.playerAvatarSettings = PlayerHandler.CurrentPlayer.avatarSettings;
+            inventory.CurrentTab = tab;
             Engine.Step();
             return inventory;
         }
@@ -647,6 +664,28 @@ namespace QuateVia.Tests
         private static InventoryItem Item(InventoryHandler inventory, int cardID)
         {
             return inventory.Contents.currentItems.Find(i => i.Card.prefabID == cardID);
+        }
+
+        [Fact]
+        public void AWearableIsPutOnFromTheInventorysEquipPopup()
+        {
+            Player player = StartGame();
+            GiveCard(player, RED_CAP_CARD);
+            InventoryHandler inventory = OpenInventory(BaseInventory.InventoryTab.Wearables);
+            InventoryEquipPopup popup = inventory.transform.Find("InfoPanel/EquipPopup").GetComponent<InventoryEquipPopup>();
+            Toggle equip = popup.transform.Find("Content/Equip").GetComponent<Toggle>();
+            // The popup's toggle reports to the popup, as its prefab wires it.
+            equip.onValueChanged.AddListener(popup.OnItemEquip);
+
+            InventoryItem redCap = Item(inventory, RED_CAP_CARD);
+            Click(redCap.GetComponent<Button>());
+            Engine.Step();
+            Assert.True(popup.gameObject.activeSelf);
+            Assert.False(equip.isOn);
+            equip.isOn = true;
+
+            Assert.Contains(RED_CAP_ITEM, player.avatarSettings.GetEquippedItems());
+            Assert.True(redCap.CardEquipped);
         }
 
         [Fact]
