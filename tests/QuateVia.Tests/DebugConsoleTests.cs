@@ -1,12 +1,11 @@
-// The jobs of the debug console (DebugConsole, ConsoleCommands) and of the cheats' Ctrl key commands
-// (DebugCommands). They come in, by defining DEBUG_CONSOLE_GAME_CLASSES, when Ekapeli (the start
-// issue) and with it DebugCommands, ConsoleCommands and DebugConsole are in the game's build. The
-// console is the prefab QuateVia/Resources/Prefabs/DebugConsole.
-#if DEBUG_CONSOLE_GAME_CLASSES
+// The jobs of the debug console (DebugConsole, ConsoleCommands: typed text to its answer) and of the
+// cheats (CheatScript's buttons, DebugCommands' Ctrl key commands), which work only while cheats are
+// on. The console is the prefab QuateVia/Resources/Prefabs/DebugConsole.
 using System;
 using System.IO;
 using QuateVia.debug;
 using QuateVia.game;
+using QuateVia.player;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
@@ -71,6 +70,22 @@ namespace QuateVia.Tests
             Assert.Equal(string.Empty, console.inputField.text);
         }
 
+        [Fact]
+        public void AddCoinsGivesTheCurrentPlayerCoinsAndExitClosesTheConsole()
+        {
+            StartGame();
+            Player player = new Player(PlayerHandler.GetUniqueTempPlayerID());
+            PlayerHandler.CurrentPlayer = player;
+            DebugConsole console = OpenConsole();
+
+            Type("addCoins 50");
+
+            Assert.Equal(50, player.progress.CoinCount);
+            Assert.EndsWith("\nPlayer coint count: 50", console.text.text);
+            Type("exit");
+            Assert.Null(DebugConsole.instance);
+        }
+
         [Theory]
         [InlineData("jump", "<color=\"red\">Command jump not found</color>")]
         [InlineData("addCoins many", "Usage:\n\taddCoins [COIN_COUNT]\nOptions:\n\tCOIN_COUNT\tThe amount of silver coins.")]
@@ -83,6 +98,50 @@ namespace QuateVia.Tests
             Type(line);
 
             Assert.EndsWith("\n" + answer, console.text.text);
+        }
+
+        /// <summary>A module that counts the module cheats it is given.</summary>
+        private class CheatCountingModule : GameModule
+        {
+            public int cheats;
+
+            public override bool ExitModule()
+            {
+                return true;
+            }
+
+            public override void ProcessModuleCheat()
+            {
+                cheats++;
+            }
+        }
+
+        [Fact]
+        public void TheCheatButtonsWorkOnlyWhileCheatsAreOnAndTheToggleShowsThem()
+        {
+            StartGame();
+            GameObject cheatButtons = new GameObject("CheatButtonsPanel");
+            GameObject host = new GameObject("Cheats");
+            host.AddComponent<AudioSource>();
+            CheatScript cheats = host.AddComponent<CheatScript>();
+            cheats.buttons = cheatButtons;
+            CheatCountingModule module = new GameObject("Module").AddComponent<CheatCountingModule>();
+            Engine.Step();
+            Assert.False(cheatButtons.activeSelf);
+
+            cheats.ModuleCheatButton();
+            Assert.Equal(0, module.cheats);
+
+            cheats.ToggleCheats();
+            cheats.ModuleCheatButton();
+            Assert.True(Ekapeli.CheatsEnabled);
+            Assert.True(cheatButtons.activeSelf);
+            Assert.Equal(1, module.cheats);
+
+            cheats.ToggleCheats();
+            cheats.ModuleCheatButton();
+            Assert.False(cheatButtons.activeSelf);
+            Assert.Equal(1, module.cheats);
         }
 
         [Fact]
@@ -103,4 +162,3 @@ namespace QuateVia.Tests
         }
     }
 }
-#endif
