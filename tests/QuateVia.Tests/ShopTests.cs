@@ -4,6 +4,9 @@ using System;
 using System.IO;
 using System.Text.Json;
 using QuateVia;
+using QuateVia.adaptation;
+using QuateVia.levels;
+using QuateVia.sound;
 using QuateVia.avatar;
 using QuateVia.avatar.customization;
 using QuateVia.avatar.items;
@@ -32,21 +35,6 @@ namespace QuateVia.Tests
         private const int TRIAL_CARD = -1006;
         private const int YELLOW_CLOTHES_COLOR = -3002;
 
-        /// <summary>The least Game there can be, so that Game.Instance runs the screens' coroutines.</summary>
-        private class TestGame : Game
-        {
-            private void Awake()
-            {
-                _instance = this;
-                gameState = GameState.RUNNING;
-                errorLogger = gameObject.AddComponent<ErrorLog>();
-            }
-
-            public override void ActivateModule(SceneName moduleType)
-            {
-            }
-        }
-
         /// <summary>
         /// The game's settings, the card data of QuateVia/Resources and a new local player who is the
         /// current player, in a new data folder.
@@ -65,7 +53,7 @@ namespace QuateVia.Tests
             CardsMap.ForceInit();
             WearableItems.ForceInit();
             GameHandler.CreateInstance();
-            new GameObject("Game").AddComponent<TestGame>();
+            Ekapeli.CreateInstance();
 
             // Registered as the creation form's avatar step does: a local player, saved in the group.
             Player player = new Player(PlayerHandler.GetUniqueTempPlayerID());
@@ -743,6 +731,58 @@ namespace QuateVia.Tests
             // A second level card waits until the first one's level has started.
             Assert.False(card.Use());
             Assert.Single(Inventory(player).GetCardList());
+        }
+
+        /// <summary>
+        /// A used level card's action waits for the next level: the classic game's level starts
+        /// (as the mini-game tests start it, from the level selector) and the card's cap on
+        /// distractors is on that level's adaptation.
+        /// </summary>
+        [Fact]
+        public void AUsedLevelCardsActionRunsWhenTheNextLevelStarts()
+        {
+            Player player = StartGame();
+            // The game's common folder is kept in this test's folder while the level runs.
+            string configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Directory.CreateDirectory(Path.Combine(Engine.DataRoot, "config"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Engine.DataRoot, "config"));
+            try
+            {
+                GiveCard(player, LEVEL_CARD);
+                Assert.True(CardsMap.Instance.GetCard(LEVEL_CARD).Use());
+                ResourceList.ForceInit();
+                SoundEngine.CreateInstance();
+                ModuleTime.CreateInstance();
+                Engine.SceneBuilders[SceneName.ClassicGame.ToString()] = scene => {
+                    GameObject holder = new GameObject("Level uGUI Holder");
+                    GameObject canvas = new GameObject("Canvas");
+                    canvas.transform.SetParent(holder.transform);
+                    new GameObject("rightlayout").transform.SetParent(canvas.transform);
+                    GameObject cameraObject = new GameObject("Main Camera");
+                    cameraObject.tag = "MainCamera";
+                    cameraObject.AddComponent<Camera>().orthographic = true;
+                    GameObject module = PrefabLoader.Build(JsonDocument.Parse(@"{
+                        ""name"": ""ClassicGame"", ""tag"": ""GameController"",
+                        ""components"": [
+                            { ""type"": ""SpriteItemFactory"", ""fields"": { ""itemPrefab"": { ""resource"": ""ItemObject"" } } },
+                            { ""type"": ""QuateVia.ingame.ClassicGame"" }
+                        ]
+                    }").RootElement, "ClassicGame");
+                    UnityEngine.Object.Instantiate(module).name = "ClassicGame";
+                };
+                GameLevel level = new GameLevel("ClassicGame");
+                level.FullName = "Test:Classic";
+                level.settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
+                level.contentRawData.AddRange(new[] { "a", "o", "i" });
+
+                Assert.True(GameHandler.Instance.StartLevel(level));
+                Assert.True(Engine.RunUntil(() => GameHandler.Instance.ActiveLevelCardAction == null, 600));
+                Assert.Equal(3, GameHandler.Instance.adaptation.MaxDistractors);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
+            }
         }
 
         [Fact]
