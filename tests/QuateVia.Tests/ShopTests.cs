@@ -11,6 +11,8 @@ using QuateVia.avatar;
 using QuateVia.avatar.customization;
 using QuateVia.avatar.items;
 using QuateVia.game;
+using QuateVia.game.Logging;
+using QuateVia.game.Reward;
 using QuateVia.ingame;
 using QuateVia.pets;
 using QuateVia.player;
@@ -734,50 +736,94 @@ namespace QuateVia.Tests
         }
 
         /// <summary>
-        /// A used level card's action waits for the next level: the classic game's level starts
-        /// (as the mini-game tests start it, from the level selector) and the card's cap on
-        /// distractors is on that level's adaptation.
+        /// Starts a level of the classic game of three trials (the items a, o and i), as the
+        /// mini-game tests start it: the module's scene holds the GUI holder, a camera and the
+        /// module with its item factory, under the settings the mini-game tests run levels with
+        /// (Ekapeli_Alku's settings name no item sound folder yet). The game's common folder is
+        /// kept in the test's folder.
+        /// </summary>
+        private static ClassicGame StartClassicGameLevel()
+        {
+            GameSettings.LoadSettings();
+            GameSettings.rewardSettings.levelSummary = LevelSummaryType.Stars;
+            Directory.CreateDirectory(Path.Combine(Engine.DataRoot, "config"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Engine.DataRoot, "config"));
+            ResourceList.ForceInit();
+            SoundEngine.CreateInstance();
+            ModuleTime.CreateInstance();
+            GameLogger.CreateInstance();
+            GameLogger.instance.SubscribeEvents();
+            Engine.SceneBuilders[SceneName.ClassicGame.ToString()] = scene => {
+                GameObject holder = new GameObject("Level uGUI Holder");
+                GameObject canvas = new GameObject("Canvas");
+                canvas.transform.SetParent(holder.transform);
+                new GameObject("rightlayout").transform.SetParent(canvas.transform);
+                GameObject cameraObject = new GameObject("Main Camera");
+                cameraObject.tag = "MainCamera";
+                cameraObject.AddComponent<Camera>().orthographic = true;
+                GameObject module = PrefabLoader.Build(JsonDocument.Parse(@"{
+                    ""name"": ""ClassicGame"", ""tag"": ""GameController"",
+                    ""components"": [
+                        { ""type"": ""SpriteItemFactory"", ""fields"": { ""itemPrefab"": { ""resource"": ""ItemObject"" } } },
+                        { ""type"": ""QuateVia.ingame.ClassicGame"" }
+                    ]
+                }").RootElement, "ClassicGame");
+                UnityEngine.Object.Instantiate(module).name = "ClassicGame";
+            };
+            GameLevel level = new GameLevel("ClassicGame");
+            level.FullName = "Test:Classic";
+            level.settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
+            level.contentRawData.AddRange(new[] { "a", "o", "i" });
+
+            Assert.True(GameHandler.Instance.StartLevel(level));
+            Assert.True(Engine.RunUntil(() => GameModule.FindModule<ClassicGame>() != null, 600));
+            return GameModule.FindModule<ClassicGame>();
+        }
+
+        /// <summary>
+        /// A used level card's action waits for the next level: when the level starts, the card's
+        /// cap on distractors is on that level's adaptation.
         /// </summary>
         [Fact]
         public void AUsedLevelCardsActionRunsWhenTheNextLevelStarts()
         {
             Player player = StartGame();
-            // The game's common folder is kept in this test's folder while the level runs.
             string configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-            Directory.CreateDirectory(Path.Combine(Engine.DataRoot, "config"));
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Engine.DataRoot, "config"));
             try
             {
                 GiveCard(player, LEVEL_CARD);
                 Assert.True(CardsMap.Instance.GetCard(LEVEL_CARD).Use());
-                ResourceList.ForceInit();
-                SoundEngine.CreateInstance();
-                ModuleTime.CreateInstance();
-                Engine.SceneBuilders[SceneName.ClassicGame.ToString()] = scene => {
-                    GameObject holder = new GameObject("Level uGUI Holder");
-                    GameObject canvas = new GameObject("Canvas");
-                    canvas.transform.SetParent(holder.transform);
-                    new GameObject("rightlayout").transform.SetParent(canvas.transform);
-                    GameObject cameraObject = new GameObject("Main Camera");
-                    cameraObject.tag = "MainCamera";
-                    cameraObject.AddComponent<Camera>().orthographic = true;
-                    GameObject module = PrefabLoader.Build(JsonDocument.Parse(@"{
-                        ""name"": ""ClassicGame"", ""tag"": ""GameController"",
-                        ""components"": [
-                            { ""type"": ""SpriteItemFactory"", ""fields"": { ""itemPrefab"": { ""resource"": ""ItemObject"" } } },
-                            { ""type"": ""QuateVia.ingame.ClassicGame"" }
-                        ]
-                    }").RootElement, "ClassicGame");
-                    UnityEngine.Object.Instantiate(module).name = "ClassicGame";
-                };
-                GameLevel level = new GameLevel("ClassicGame");
-                level.FullName = "Test:Classic";
-                level.settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
-                level.contentRawData.AddRange(new[] { "a", "o", "i" });
 
-                Assert.True(GameHandler.Instance.StartLevel(level));
+                StartClassicGameLevel();
                 Assert.True(Engine.RunUntil(() => GameHandler.Instance.ActiveLevelCardAction == null, 600));
                 Assert.Equal(3, GameHandler.Instance.adaptation.MaxDistractors);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
+            }
+        }
+
+        /// <summary>
+        /// A trial card is used in a level's trial: it is used up, and a moment later it disables
+        /// one of the trial's distractors, never its target.
+        /// </summary>
+        [Fact]
+        public void ATrialCardIsUsedInATrialAndDisablesADistractor()
+        {
+            Player player = StartGame();
+            string configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            try
+            {
+                GiveCard(player, TRIAL_CARD);
+                ClassicGame game = StartClassicGameLevel();
+                Assert.True(Engine.RunUntil(() => game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active && game.trialBehaviour.GetTargetAnswerObject() != null, 1200));
+
+                Assert.True(CardsMap.Instance.GetCard(TRIAL_CARD).Use());
+                Assert.Empty(Inventory(player).GetCardList());
+                Engine.RunFor(1.1f);
+                System.Collections.Generic.List<BaseTrialObject> disabled = game.trialItemFactory.activeTrialObjects.FindAll(o => o.ItemState == BaseTrialObject.TrialItemState.DISABLED);
+                Assert.False(Assert.Single(disabled).Item.isTarget);
             }
             finally
             {
