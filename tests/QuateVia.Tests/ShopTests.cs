@@ -1,5 +1,11 @@
-// The jobs of the shop, inventory, avatar, pet, treasure and sticker classes. The cards are the
-// ones in QuateVia/Resources/CardsMap.txt.
+// The jobs of the shop, inventory, avatar, pet, treasure and sticker classes, through the game's
+// screens as their scenes hold them (described below in the stand-in's prefab form): buying in the
+// shop screen (too few coins refused, an owned permanent card not sold again); using the
+// inventory's cards (a coins booster from the use button, a level card at the next level's start,
+// a trial card in a trial); dressing the avatar (wearables from the equip popup, bought colours
+// from the colour chooser); pets; opening a treasure chest; the sticker book and its shop; and
+// that all of it is kept with the player's data. The cards are the ones in
+// QuateVia/Resources/CardsMap.txt.
 using System;
 using System.IO;
 using System.Text.Json;
