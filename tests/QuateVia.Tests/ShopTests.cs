@@ -1,30 +1,47 @@
-// The jobs of the shop, inventory, avatar, pet, treasure and sticker classes. They come in, by
-// defining SHOP_GAME_CLASSES, when Player, PlayerHandler and PlayerProgress (issue 8), and with them
-// Card, PlayerInventory, CardsMap and the card behaviours, are in the game's build. The cards are
-// the ones in QuateVia/Resources/CardsMap.txt.
-#if SHOP_GAME_CLASSES
+// The jobs of the shop, inventory, avatar, pet, treasure and sticker classes, through the game's
+// screens as their scenes hold them (described below in the stand-in's prefab form): buying in the
+// shop screen (too few coins refused, an owned permanent card not sold again); using the
+// inventory's cards (a coins booster from the use button, a level card at the next level's start,
+// a trial card in a trial); dressing the avatar (wearables from the equip popup, bought colours
+// from the colour chooser); pets; opening a treasure chest; the sticker book and its shop; and
+// that all of it is kept with the player's data. The cards are the ones in
+// QuateVia/Resources/CardsMap.txt.
 using System;
 using System.IO;
+using System.Text.Json;
+using QuateVia;
+using QuateVia.adaptation;
+using QuateVia.levels;
+using QuateVia.sound;
+using QuateVia.avatar;
+using QuateVia.avatar.customization;
 using QuateVia.avatar.items;
 using QuateVia.game;
+using QuateVia.game.Logging;
+using QuateVia.game.Reward;
 using QuateVia.ingame;
 using QuateVia.pets;
 using QuateVia.player;
 using QuateVia.treasure;
 using QuateVia.user;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 using Xunit;
 
 namespace QuateVia.Tests
 {
-    public class ShopTests
+    public class ShopTests : IDisposable
     {
         private const int LEVEL_CARD = -1001;
         private const int RED_CAP_CARD = -1002;
         private const int RED_CAP_ITEM = -2001;
         private const int PUPPY_CARD = -1003;
         private const int STAR_STICKER_CARD = -1004;
+        private const int COINS_CARD = -1005;
+        private const int TRIAL_CARD = -1006;
+        private const int YELLOW_CLOTHES_COLOR = -3002;
 
         /// <summary>
         /// The game's settings, the card data of QuateVia/Resources and a new local player who is the
@@ -44,12 +61,27 @@ namespace QuateVia.Tests
             CardsMap.ForceInit();
             WearableItems.ForceInit();
             GameHandler.CreateInstance();
+            Ekapeli.CreateInstance();
 
+            // Registered as the creation form's avatar step does: a local player, saved in the group.
             Player player = new Player(PlayerHandler.GetUniqueTempPlayerID());
             player.playerName = "Aino";
-            PlayerHandler.CachePlayer(player);
+            PlayerHandler.RegisterNewPlayer(player, new System.Collections.Generic.List<long>(), (result, p, oldID, newID) => { });
+            Engine.Step(2);
             PlayerHandler.CurrentPlayer = player;
             return player;
+        }
+
+        /// <summary>
+        /// The saver outlives a test: what this test's player changed is written now, into this
+        /// test's folder, not into the next test's.
+        /// </summary>
+        public void Dispose()
+        {
+            if (PlayerDataSaver.Instance != null)
+            {
+                PlayerDataSaver.Instance.SaveToDisk();
+            }
         }
 
         private static string FindResources()
@@ -70,6 +102,611 @@ namespace QuateVia.Tests
         private static void GiveCard(Player player, int cardID)
         {
             TreasureCard.AddCardToPlayerProfile(CardsMap.Instance.GetCard(cardID), true);
+        }
+
+        /// <summary>
+        /// The shop screen as its scene holds it: only the objects and components that ShopScreen,
+        /// ShowCardSelector, ShopContents and ShopCard look up. The inventory and its activator stay
+        /// closed (inactive), as the shop opens.
+        /// </summary>
+        private const string SHOP_SCREEN = @"{
+  ""name"": ""ShopScreen"",
+  ""components"": [
+    { ""type"": ""AudioSource"" },
+    { ""type"": ""ShopScreen"", ""fields"": {
+        ""debugShopInventory"": { ""ref"": ""ShopInventory"", ""type"": ""ShopInventory"" },
+        ""inventory"": { ""ref"": ""Inventory"", ""type"": ""QuateVia.avatar.items.InventoryHandler"" },
+        ""inventoryActivator"": { ""ref"": ""InventoryActivator"", ""type"": ""QuateVia.avatar.InventoryActivator"" },
+        ""cardSelector"": { ""ref"": ""CardSelector"", ""type"": ""ShowCardSelector"" },
+        ""menuButton"": { ""ref"": ""MenuButton"", ""type"": ""Button"" },
+        ""inventoryButton"": { ""ref"": ""InventoryButton"", ""type"": ""Button"" },
+        ""avatarButton"": { ""ref"": ""AvatarMenuButton"", ""type"": ""Button"" },
+        ""exitButton"": { ""ref"": ""ExitButton"" },
+        ""shopKeeper"": { ""ref"": ""ShopKeeper"" },
+        ""petHolder"": { ""ref"": ""PetHolder"", ""type"": ""QuateVia.pets.PetSpawner"" },
+        ""transactionSound"": { ""resource"": ""sound/shop/transaction"" },
+        ""clickSound"": { ""resource"": ""sound/shop/click"" } } }
+  ],
+  ""children"": [
+    { ""name"": ""ShopInventory"", ""components"": [ { ""type"": ""ShopInventory"", ""fields"": { ""categories"": -1, ""features"": -1 } } ] },
+    { ""name"": ""Inventory"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.avatar.items.InventoryHandler"" } ] },
+    { ""name"": ""InventoryActivator"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.avatar.InventoryActivator"" } ] },
+    { ""name"": ""MenuButton"", ""components"": [ { ""type"": ""Button"" } ] },
+    { ""name"": ""InventoryButton"", ""components"": [ { ""type"": ""Button"" } ] },
+    { ""name"": ""AvatarMenuButton"", ""components"": [ { ""type"": ""Button"" } ] },
+    { ""name"": ""ExitButton"", ""components"": [ { ""type"": ""Button"" } ] },
+    { ""name"": ""ShopKeeper"" },
+    { ""name"": ""PetHolder"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.pets.PetSpawner"" } ] },
+    { ""name"": ""GUICamera"", ""tag"": ""GUICamera"", ""components"": [ { ""type"": ""Camera"", ""fields"": { ""orthographic"": true } } ] },
+    { ""name"": ""CardSelector"",
+      ""components"": [
+        { ""type"": ""Animation"", ""fields"": { ""clip"": { ""resource"": ""ShopScreen/ShowCard"" } } },
+        { ""type"": ""ShowCardSelector"", ""fields"": {
+            ""picture"": { ""ref"": ""CardSelector/Picture"", ""type"": ""Image"" },
+            ""title"": { ""ref"": ""CardSelector/Title"", ""type"": ""TMPro.TextMeshProUGUI"" },
+            ""description"": { ""ref"": ""CardSelector/Description"", ""type"": ""TMPro.TextMeshProUGUI"" },
+            ""priceTag"": { ""ref"": ""CardSelector/Price"", ""type"": ""CoinCounterNew"" },
+            ""buyButton"": { ""ref"": ""CardSelector/Buy"", ""type"": ""Button"" },
+            ""showAnimation"": { ""resource"": ""ShopScreen/ShowCard"" },
+            ""hideAnimation"": { ""resource"": ""ShopScreen/HideCard"" },
+            ""buyAnimation"": { ""resource"": ""ShopScreen/BuyCard"" },
+            ""shopCards"": { ""ref"": ""Viewport/Grid"", ""type"": ""ShopContents"" } } } ],
+      ""children"": [
+        { ""name"": ""Picture"", ""components"": [ { ""type"": ""Image"" } ] },
+        { ""name"": ""Title"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
+        { ""name"": ""Description"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
+        { ""name"": ""Price"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" },
+            { ""type"": ""CoinCounterNew"", ""fields"": { ""coinCounter"": { ""ref"": ""CardSelector/Price"", ""type"": ""TMPro.TextMeshProUGUI"" } } } ] },
+        { ""name"": ""Buy"", ""components"": [ { ""type"": ""Button"" } ] } ] },
+    { ""name"": ""Viewport"", ""rectTransform"": { ""sizeDelta"": [800, 400] },
+      ""components"": [ { ""type"": ""ScrollRect"", ""fields"": { ""content"": { ""ref"": ""Viewport/Grid"", ""type"": ""RectTransform"" } } } ],
+      ""children"": [
+        { ""name"": ""Grid"", ""rectTransform"": { ""sizeDelta"": [800, 400] },
+          ""components"": [
+            { ""type"": ""GridLayoutGroup"" },
+            { ""type"": ""ContentSizeFitter"" },
+            { ""type"": ""ShopContents"", ""fields"": {
+                ""m_cardPrefab"": { ""ref"": ""Templates/ShopCard"", ""type"": ""ShopCard"" },
+                ""loadingAnim"": { ""ref"": ""Loading"" },
+                ""avatarSync"": { ""ref"": ""AvatarSync"", ""type"": ""AvatarSyncWithScrollBar"" },
+                ""nonVisibleCardsParent"": { ""ref"": ""Hidden"" } } } ] } ] },
+    { ""name"": ""Loading"" },
+    { ""name"": ""Hidden"" },
+    { ""name"": ""AvatarSync"", ""active"": false,
+      ""components"": [ { ""type"": ""AvatarSyncWithScrollBar"", ""fields"": {
+          ""avatar"": { ""ref"": ""AvatarSync/Avatar"", ""type"": ""AvatarAnimationAdjuster"" },
+          ""targetTransform"": { ""ref"": ""AvatarSync/Target"", ""type"": ""Transform"" },
+          ""scrollRect"": { ""ref"": ""Viewport"", ""type"": ""ScrollRect"" },
+          ""itemsPanel"": { ""ref"": ""Viewport"", ""type"": ""RectTransform"" },
+          ""perspectiveCamera"": { ""ref"": ""AvatarSync/Camera"", ""type"": ""Camera"" },
+          ""scrollButtons"": { ""ref"": ""AvatarSync/Scroll"", ""type"": ""ShopButtonScroll"" } } } ],
+      ""children"": [
+        { ""name"": ""Avatar"", ""components"": [ { ""type"": ""AvatarAnimationAdjuster"" } ] },
+        { ""name"": ""Target"" },
+        { ""name"": ""Camera"", ""transform"": { ""localPosition"": [0, 0, -10] }, ""components"": [ { ""type"": ""Camera"" } ] },
+        { ""name"": ""Scroll"", ""components"": [ { ""type"": ""ShopButtonScroll"", ""fields"": {
+            ""scrollRect"": { ""ref"": ""Viewport"", ""type"": ""ScrollRect"" },
+            ""avatarSync"": { ""ref"": ""AvatarSync"", ""type"": ""AvatarSyncWithScrollBar"" },
+            ""leftButton"": { ""ref"": ""AvatarSync/Scroll/Left"" },
+            ""rightButton"": { ""ref"": ""AvatarSync/Scroll/Right"" } } } ],
+          ""children"": [ { ""name"": ""Left"" }, { ""name"": ""Right"" } ] } ] },
+    { ""name"": ""Templates"", ""active"": false, ""children"": [
+      { ""name"": ""ShopCard"",
+        ""components"": [ { ""type"": ""ShopCard"", ""fields"": {
+            ""itemIcon"": { ""ref"": ""Templates/ShopCard/Icon"", ""type"": ""Image"" },
+            ""soldOutTag"": { ""ref"": ""Templates/ShopCard/SoldOut"" },
+            ""lockedImage"": { ""ref"": ""Templates/ShopCard/Locked"" },
+            ""newItemBadge"": { ""ref"": ""Templates/ShopCard/New"" },
+            ""priceTagImage"": { ""ref"": ""Templates/ShopCard/PriceTagImage"", ""type"": ""Image"" },
+            ""priceTag"": { ""ref"": ""Templates/ShopCard/PriceTagImage/PriceTag"", ""type"": ""PriceTag"" },
+            ""colorableTag"": { ""ref"": ""Templates/ShopCard/Colorable"", ""type"": ""Image"" } } } ],
+        ""children"": [
+          { ""name"": ""Button"", ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" } ] },
+          { ""name"": ""Icon"", ""components"": [ { ""type"": ""Image"" } ] },
+          { ""name"": ""SoldOut"", ""active"": false },
+          { ""name"": ""Locked"", ""active"": false },
+          { ""name"": ""New"", ""active"": false },
+          { ""name"": ""PriceTagImage"", ""components"": [ { ""type"": ""Image"" } ],
+            ""children"": [ { ""name"": ""PriceTag"",
+              ""components"": [ { ""type"": ""ContentSizeFitter"" }, { ""type"": ""HorizontalLayoutGroup"" },
+                { ""type"": ""PriceTag"", ""fields"": { ""priceText"": { ""ref"": ""Templates/ShopCard/PriceTagImage/PriceTag/Text"", ""type"": ""TMPro.TextMeshProUGUI"" } } } ],
+              ""children"": [ { ""name"": ""Text"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] } ] } ] },
+          { ""name"": ""Colorable"", ""components"": [ { ""type"": ""Image"" } ] } ] } ] }
+  ]
+}";
+
+        /// <summary>
+        /// Opens the shop screen and waits until its shelf holds the cards.
+        /// </summary>
+        private static ShopScreen OpenShop()
+        {
+            GameObject template;
+            using (JsonDocument doc = JsonDocument.Parse(SHOP_SCREEN))
+            {
+                template = PrefabLoader.Build(doc.RootElement, "ShopScreen");
+            }
+            ShopScreen shop = UnityEngine.Object.Instantiate(template).GetComponent<ShopScreen>();
+            GameObject loading = shop.transform.Find("Loading").gameObject;
+            Assert.True(Engine.RunUntil(() => !loading.activeSelf, 300));
+            return shop;
+        }
+
+        private static void Click(Component target)
+        {
+            ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        }
+
+        [Theory]
+        [InlineData(60, true)]
+        [InlineData(49, false)]
+        public void TheShopSellsACardForItsPriceAndRefusesItForTooFewCoins(int coins, bool bought)
+        {
+            Player player = StartGame();
+            player.progress.ChangeCoinCount(coins);
+            ShopScreen shop = OpenShop();
+
+            ShopCard redCap = shop.cardSelector.ShopCards.currentCards.Find(c => c.Card.prefabID == RED_CAP_CARD);
+            Assert.Equal(50, redCap.Price);
+            Assert.Equal(!bought, redCap.TooExpensive);
+            Click(redCap.button);
+            Assert.True(Engine.RunUntil(() => shop.cardSelector.State == ShowCardSelector.CardState.VISIBLE, 120));
+            Click(shop.cardSelector.transform.Find("Buy").GetComponent<Button>());
+            Engine.Step(2);
+
+            Assert.Equal(bought ? coins - 50 : coins, player.progress.CoinCount);
+            Assert.Equal(bought, Inventory(player).HasCard(RED_CAP_CARD));
+            Assert.Equal(bought, redCap.SoldOut);
+        }
+
+        [Fact]
+        public void APermanentCardThePlayerOwnsIsNotSoldAgain()
+        {
+            Player player = StartGame();
+            GiveCard(player, RED_CAP_CARD);
+            GiveCard(player, LEVEL_CARD);
+            ShopScreen shop = OpenShop();
+
+            System.Collections.Generic.List<ShopCard> shelf = shop.cardSelector.ShopCards.currentCards;
+            Assert.DoesNotContain(shelf, c => c.Card.prefabID == RED_CAP_CARD);
+            // A level card is used up, so one more can be bought.
+            Assert.Contains(shelf, c => c.Card.prefabID == LEVEL_CARD);
+        }
+
+        /// <summary>
+        /// The avatar screen's clothes colour chooser: one button a colour the player has, made
+        /// from its button template, and a highlight on the chosen one.
+        /// </summary>
+        private const string CLOTHES_COLOR_CHOOSER = @"{
+  ""name"": ""ClothesColorChooser"",
+  ""components"": [ { ""type"": ""QuateVia.avatar.customization.ClothesColorChooser"", ""fields"": {
+      ""selectionHighlight"": { ""ref"": ""Highlight"", ""type"": ""Transform"" },
+      ""colorChooseButtonPrefab"": { ""ref"": ""Templates/ColorButton"" },
+      ""colorsHolder"": { ""ref"": ""Colors"", ""type"": ""RectTransform"" } } } ],
+  ""children"": [
+    { ""name"": ""Highlight"", ""components"": [ { ""type"": ""Image"" } ] },
+    { ""name"": ""Colors"", ""rectTransform"": { ""sizeDelta"": [400, 100] } },
+    { ""name"": ""Templates"", ""active"": false, ""children"": [
+      { ""name"": ""ColorButton"", ""components"": [ { ""type"": ""Image"" }, { ""type"": ""QuateVia.avatar.customization.ColorSelectionButton"" } ] } ] }
+  ]
+}";
+
+        [Fact]
+        public void ABoughtColourIsOfferedDressesTheAvatarAndIsKept()
+        {
+            Player player = StartGame();
+            // The avatar screen's avatar, given the player's settings as the inventory gives them.
+            GameObject avatarObject = new GameObject("InventoryAvatar");
+            avatarObject.SetActive(false);
+            PlayerAvatar avatar = avatarObject.AddComponent<PlayerAvatar>();
+            avatar.playerAvatarSettings = player.avatarSettings;
+            ClothesColorChooser chooser = OpenColorChooser(avatar);
+            Assert.Equal(new System.Collections.Generic.SortedSet<int>(AvatarColors.DEFAULT_CLOTHES_COLOR_IDS),
+                new System.Collections.Generic.SortedSet<int>(ColorButtons(chooser).ConvertAll(b => b.colorUnlock.prefabID)));
+
+            // Bought as the shop buys: a colour card is used as it goes into the inventory.
+            Card colourCard = ColorsMap.Instance.CreateCardInstance(CardsMap.Instance.GetCardInfo(YELLOW_CLOTHES_COLOR));
+            Inventory(player).AddCard(colourCard, false);
+            UnityEngine.Object.Destroy(chooser.gameObject);
+            chooser = OpenColorChooser(avatar);
+            ColorSelectionButton yellow = ColorButtons(chooser).Find(b => b.colorUnlock.prefabID == YELLOW_CLOTHES_COLOR);
+            yellow.OnClick();
+            Assert.Equal(YELLOW_CLOTHES_COLOR, player.avatarSettings.ClothesColorPrefabID);
+
+            PlayerDataSaver.Instance.SaveToDisk();
+            PlayerHandler.ClearCacheForTesting();
+            Player loaded = PlayerHandler.LoadPlayer(player.playerID);
+            loaded.LoadLocalData();
+            Assert.True(loaded.avatarColors.IsClothesColorUnlocked(YELLOW_CLOTHES_COLOR));
+            Assert.Equal(YELLOW_CLOTHES_COLOR, loaded.avatarSettings.ClothesColorPrefabID);
+        }
+
+        private static ClothesColorChooser OpenColorChooser(PlayerAvatar avatar)
+        {
+            GameObject template;
+            using (JsonDocument doc = JsonDocument.Parse(CLOTHES_COLOR_CHOOSER))
+            {
+                template = PrefabLoader.Build(doc.RootElement, "ClothesColorChooser");
+            }
+            ClothesColorChooser chooser = UnityEngine.Object.Instantiate(template).GetComponent<ClothesColorChooser>();
+            chooser.avatar = avatar;
+            Engine.Step(2);
+            return chooser;
+        }
+
+        private static System.Collections.Generic.List<ColorSelectionButton> ColorButtons(ClothesColorChooser chooser)
+        {
+            return new System.Collections.Generic.List<ColorSelectionButton>(chooser.colorsHolder.GetComponentsInChildren<ColorSelectionButton>());
+        }
+
+        /// <summary>
+        /// The sticker book screen as its scene holds it, with its sticker shop (closed): only what
+        /// StickerBookModule, StickerShop and StickerObject look up.
+        /// </summary>
+        private const string STICKER_BOOK = @"{
+  ""name"": ""StickerBook"",
+  ""components"": [ { ""type"": ""StickerBookModule"", ""fields"": {
+      ""backgroundTextures"": [ { ""resource"": ""StickerBook/Meadow"" }, { ""resource"": ""StickerBook/Sea"" } ],
+      ""stickerPrefab"": { ""ref"": ""Templates/Sticker"" },
+      ""stickerObjectContainer"": { ""ref"": ""Page/Stickers"", ""type"": ""Transform"" },
+      ""pageBackground"": { ""ref"": ""Page"", ""type"": ""MeshRenderer"" },
+      ""stickerShop"": { ""ref"": ""Shop"", ""type"": ""StickerShop"" },
+      ""newPagePriceTag"": { ""ref"": ""NewPagePrice"" },
+      ""nextBackgroundImage"": { ""ref"": ""NextBackground"", ""type"": ""RawImage"" },
+      ""newPageButton"": { ""ref"": ""NewPage"", ""type"": ""Button"" },
+      ""nextPageButton"": { ""ref"": ""NextPage"", ""type"": ""Button"" },
+      ""previousPageButton"": { ""ref"": ""PreviousPage"", ""type"": ""Button"" },
+      ""frontPage"": { ""ref"": ""FrontPage"" },
+      ""backPage"": { ""ref"": ""BackPage"" },
+      ""dummyPage"": { ""ref"": ""DummyPage"" },
+      ""frontPageBackground"": { ""ref"": ""FrontPage/Background"", ""type"": ""MeshRenderer"" },
+      ""frontPageStickerContainer"": { ""ref"": ""FrontPage/Background/Stickers"", ""type"": ""Transform"" },
+      ""smokeEffect"": { ""ref"": ""Smoke"", ""type"": ""ParticleSystem"" },
+      ""cameraStartPos"": { ""ref"": ""CameraStart"", ""type"": ""Transform"" } } } ],
+  ""children"": [
+    { ""name"": ""Camera"", ""tag"": ""MainCamera"", ""components"": [ { ""type"": ""Camera"" } ] },
+    { ""name"": ""CameraStart"" },
+    { ""name"": ""Page"", ""components"": [ { ""type"": ""MeshRenderer"" } ],
+      ""children"": [ { ""name"": ""Stickers"", ""rectTransform"": { ""sizeDelta"": [600, 400] } } ] },
+    { ""name"": ""Shop"", ""components"": [ { ""type"": ""StickerShop"", ""fields"": {
+        ""mainModule"": { ""ref"": """", ""type"": ""StickerBookModule"" },
+        ""stickerContainer"": { ""ref"": ""Shop/Grid"", ""type"": ""GridLayoutGroup"" },
+        ""stickerObjectPrefab"": { ""ref"": ""Templates/ShopSticker"" },
+        ""shopRelated"": [ { ""ref"": ""Shop/Grid"" } ],
+        ""deskRelated"": [ { ""ref"": ""Page"" } ],
+        ""stickerbuyPanel"": { ""ref"": ""BuyPanel"", ""type"": ""RectTransform"" },
+        ""toggleShopButton"": { ""ref"": ""Shop/Toggle"", ""type"": ""Button"" },
+        ""scrollPanel"": { ""ref"": ""Shop"", ""type"": ""ScrollRect"" },
+        ""loadingAnim"": { ""ref"": ""Shop/Loading"" } } },
+        { ""type"": ""ScrollRect"", ""fields"": { ""content"": { ""ref"": ""Shop/Grid"", ""type"": ""RectTransform"" } } } ],
+      ""children"": [
+        { ""name"": ""Grid"", ""active"": false, ""rectTransform"": { ""sizeDelta"": [600, 200] },
+          ""components"": [ { ""type"": ""GridLayoutGroup"" }, { ""type"": ""ContentSizeFitter"" } ] },
+        { ""name"": ""Toggle"", ""components"": [ { ""type"": ""Button"" } ] },
+        { ""name"": ""Loading"" } ] },
+    { ""name"": ""BuyPanel"", ""rectTransform"": { ""sizeDelta"": [200, 200] } },
+    { ""name"": ""NewPagePrice"", ""components"": [ { ""type"": ""Image"" } ],
+      ""children"": [ { ""name"": ""Coins"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" },
+        { ""type"": ""CoinCounterNew"", ""fields"": { ""coinCounter"": { ""ref"": ""NewPagePrice/Coins"", ""type"": ""TMPro.TextMeshProUGUI"" } } } ] } ] },
+    { ""name"": ""NextBackground"", ""components"": [ { ""type"": ""RawImage"" } ] },
+    { ""name"": ""NewPage"", ""components"": [ { ""type"": ""Button"" } ] },
+    { ""name"": ""NextPage"", ""components"": [ { ""type"": ""Button"" } ] },
+    { ""name"": ""PreviousPage"", ""components"": [ { ""type"": ""Button"" } ] },
+    { ""name"": ""FrontPage"", ""active"": false, ""components"": [ { ""type"": ""Animator"" } ],
+      ""children"": [ { ""name"": ""Background"", ""components"": [ { ""type"": ""MeshRenderer"" } ],
+        ""children"": [ { ""name"": ""Stickers"", ""rectTransform"": { ""sizeDelta"": [600, 400] } } ] } ] },
+    { ""name"": ""BackPage"" },
+    { ""name"": ""DummyPage"" },
+    { ""name"": ""Smoke"", ""components"": [ { ""type"": ""ParticleSystem"" } ] },
+    { ""name"": ""Templates"", ""active"": false, ""children"": [
+      { ""name"": ""Sticker"", ""rectTransform"": { ""sizeDelta"": [64, 64] },
+        ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" }, { ""type"": ""uGUIDraggableButton"" }, { ""type"": ""StickerObject"" } ] },
+      { ""name"": ""ShopSticker"", ""rectTransform"": { ""sizeDelta"": [64, 64] },
+        ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" }, { ""type"": ""uGUIDraggableButton"" }, { ""type"": ""StickerObject"", ""fields"": {
+            ""priceTag"": { ""ref"": ""Templates/ShopSticker/PriceTag"" },
+            ""priceCoins"": { ""ref"": ""Templates/ShopSticker/PriceTag"", ""type"": ""PriceTag"" } } } ],
+        ""children"": [ { ""name"": ""PriceTag"", ""active"": false,
+          ""components"": [ { ""type"": ""Image"" }, { ""type"": ""HorizontalLayoutGroup"" },
+            { ""type"": ""PriceTag"", ""fields"": { ""priceText"": { ""ref"": ""Templates/ShopSticker/PriceTag/Text"", ""type"": ""TMPro.TextMeshProUGUI"" } } } ],
+          ""children"": [ { ""name"": ""Text"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" }, { ""type"": ""LayoutElement"" } ] } ] } ] } ] }
+  ]
+}";
+
+        private static StickerBookModule OpenStickerBook()
+        {
+            GameObject template;
+            using (JsonDocument doc = JsonDocument.Parse(STICKER_BOOK))
+            {
+                template = PrefabLoader.Build(doc.RootElement, "StickerBook");
+            }
+            StickerBookModule book = UnityEngine.Object.Instantiate(template).GetComponent<StickerBookModule>();
+            Assert.True(Engine.RunUntil(() => book.AllowInputs, 600));
+            return book;
+        }
+
+        [Fact]
+        public void AGotStickerIsPlacedInTheStickerBookAndKept()
+        {
+            Player player = StartGame();
+            Inventory(player).AddCard(CardsMap.Instance.GetCard(STAR_STICKER_CARD));
+            StickerBookModule module = OpenStickerBook();
+
+            // The pending sticker waits on the buy panel until the player clicks it onto the page.
+            StickerObject sticker = module.stickerShop.stickerbuyPanel.GetComponentInChildren<StickerObject>();
+            Assert.Equal(5, sticker.StickerID);
+            Click(sticker.GetComponent<Button>());
+            Engine.Step(2);
+            Assert.Same(module.stickerObjectContainer, sticker.transform.parent);
+
+            PlayerDataSaver.Instance.SaveToDisk();
+            PlayerHandler.ClearCacheForTesting();
+            Player loaded = PlayerHandler.LoadPlayer(player.playerID);
+            loaded.LoadLocalData();
+            StickerBook book = loaded.progress.GetSetting<StickerBook>(ProgressID.stickerBook, null);
+            Assert.Empty(book.PendingStickers);
+            Assert.Equal(5, Assert.Single(book.pages[0].stickers).stickerID);
+        }
+
+        [Theory]
+        [InlineData(10, true)]
+        [InlineData(9, false)]
+        public void TheStickerShopSellsAStickerForItsPriceAndRefusesItForTooFewCoins(int coins, bool bought)
+        {
+            Player player = StartGame();
+            player.progress.ChangeCoinCount(coins);
+            StickerBookModule module = OpenStickerBook();
+
+            module.ToggleShop();
+            Engine.Step(2);
+            StickerObject star = module.stickerShop.stickerContainer.GetComponentInChildren<StickerObject>();
+            Assert.Equal(10, star.Price);
+            Click(star.GetComponent<Button>());
+            Engine.Step(2);
+
+            Assert.Equal(bought ? 0 : coins, player.progress.CoinCount);
+            StickerBook book = player.progress.GetSetting<StickerBook>(ProgressID.stickerBook, null);
+            Assert.Equal(bought ? new[] { 5 } : new int[0], book.PendingStickers.ToArray());
+        }
+
+        [Theory]
+        [InlineData(100, true)]
+        [InlineData(99, false)]
+        public void AStickerBookPageIsBoughtForItsPriceAndRefusedForTooFewCoins(int coins, bool bought)
+        {
+            Player player = StartGame();
+            player.progress.ChangeCoinCount(coins);
+            StickerBookModule module = OpenStickerBook();
+
+            module.BuyPage();
+
+            StickerBook book = player.progress.GetSetting<StickerBook>(ProgressID.stickerBook, null);
+            Assert.Equal(bought ? 2 : 1, book.pages.Count);
+            Assert.Equal(bought ? 0 : coins, player.progress.CoinCount);
+        }
+
+        /// <summary>
+        /// A treasure chest holding a level card and a puppy, and the card it deals them on.
+        /// </summary>
+        private const string TREASURE_CHEST = @"{
+  ""name"": ""TreasureChest"",
+  ""components"": [
+    { ""type"": ""Animator"" },
+    { ""type"": ""QuateVia.treasure.TreasureChest"", ""fields"": {
+        ""cardPrefab"": { ""ref"": ""Templates/TreasureCard"" },
+        ""treasureContents"": { ""totalCards"": 2, ""moneyCardID"": 0,
+            ""predeterminedCards"": [ { ""resource"": ""CardPrefabs/LimitDistractorsCard"" }, { ""resource"": ""CardPrefabs/PuppyCard"" } ] },
+        ""chestTransform"": { ""ref"": ""Chest"", ""type"": ""Transform"" },
+        ""lockImage"": { ""ref"": ""Lock"" },
+        ""fluff"": { ""ref"": ""Fluff"" } } }
+  ],
+  ""children"": [
+    { ""name"": ""Chest"", ""components"": [ { ""type"": ""QuateVia.treasure.ChestClicked"" } ] },
+    { ""name"": ""Lock"" },
+    { ""name"": ""Fluff"" },
+    { ""name"": ""Templates"", ""active"": false, ""children"": [
+      { ""name"": ""TreasureCard"",
+        ""components"": [ { ""type"": ""Animator"" }, { ""type"": ""QuateVia.treasure.TreasureCard"", ""fields"": {
+            ""cardBGImage"": { ""ref"": ""Templates/TreasureCard/Face"", ""type"": ""Image"" },
+            ""smokePuff"": { ""ref"": ""Templates/TreasureCard/Smoke"" },
+            ""starParticles"": { ""ref"": ""Templates/TreasureCard/Stars"" },
+            ""cardContent"": { ""ref"": ""Templates/TreasureCard/Content"" },
+            ""cardAppearParticles"": { ""ref"": ""Templates/TreasureCard/Appear"" },
+            ""animator"": { ""ref"": ""Templates/TreasureCard"", ""type"": ""Animator"" },
+            ""picture"": { ""ref"": ""Templates/TreasureCard/Content/Picture"", ""type"": ""Image"" },
+            ""title"": { ""ref"": ""Templates/TreasureCard/Content/Title"", ""type"": ""TMPro.TextMeshProUGUI"" },
+            ""description"": { ""ref"": ""Templates/TreasureCard/Content/Description"", ""type"": ""TMPro.TextMeshProUGUI"" },
+            ""cardRevealSound"": { ""ref"": ""Templates/TreasureCard"", ""type"": ""AudioSource"" } } },
+          { ""type"": ""AudioSource"" } ],
+        ""children"": [
+          { ""name"": ""Face"", ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" } ] },
+          { ""name"": ""Smoke"", ""active"": false },
+          { ""name"": ""Stars"", ""active"": false },
+          { ""name"": ""Appear"", ""active"": false },
+          { ""name"": ""Content"", ""active"": false, ""children"": [
+            { ""name"": ""Picture"", ""components"": [ { ""type"": ""Image"" } ] },
+            { ""name"": ""Title"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
+            { ""name"": ""Description"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] } ] } ] } ] }
+  ]
+}";
+
+        [Fact]
+        public void AnOpenedChestsCardsAreRevealedOneByOneAndGoIntoTheInventory()
+        {
+            Player player = StartGame();
+            GameObject template;
+            using (JsonDocument doc = JsonDocument.Parse(TREASURE_CHEST))
+            {
+                template = PrefabLoader.Build(doc.RootElement, "TreasureChest");
+            }
+            TreasureChest chest = UnityEngine.Object.Instantiate(template).GetComponent<TreasureChest>();
+            bool closed = false;
+            chest.ClosedListeners += c => closed = true;
+
+            chest.transform.Find("Chest").GetComponent<ChestClicked>().OnClick();
+            Engine.RunFor(3f);
+            TreasureCardsMenu menu = UnityEngine.Object.FindObjectOfType<TreasureCardsMenu>();
+            TreasureCard[] cards = menu.cardsHolder.GetComponentsInChildren<TreasureCard>();
+            Assert.Equal(2, cards.Length);
+
+            // Each card is turned by a click on its face (the face's button also reveals it, as
+            // the card's prefab wires it); the menu closes only once every card is turned.
+            Reveal(cards[0]);
+            Assert.False(menu.closeButton.gameObject.activeSelf && menu.closeButton.interactable);
+            Reveal(cards[1]);
+            Assert.True(menu.closeButton.gameObject.activeSelf && menu.closeButton.interactable);
+            Assert.Empty(Inventory(player).GetCardList());
+
+            menu.InvokeCloseListener();
+            Assert.True(Engine.RunUntil(() => closed, 300));
+            Assert.Equal(new[] { LEVEL_CARD, PUPPY_CARD }, Inventory(player).GetCardPrefabIDsList().ToArray());
+        }
+
+        private static void Reveal(TreasureCard card)
+        {
+            Button face = card.transform.GetChild(0).GetComponent<Button>();
+            face.onClick.AddListener(card.RevealCard);
+            Click(face);
+            Engine.Step();
+        }
+
+        /// <summary>
+        /// The inventory as a screen holds it, with the game's CardUseHandler deciding which cards
+        /// the use button may use: only what InventoryHandler, InventoryContents, InventoryItem and
+        /// InventoryCard look up.
+        /// </summary>
+        private const string INVENTORY = @"{
+  ""name"": ""Inventory"",
+  ""components"": [
+    { ""type"": ""QuateVia.avatar.items.InventoryHandler"", ""fields"": {
+        ""inventoryContents"": { ""ref"": ""Items"", ""type"": ""InventoryContents"" },
+        ""inventoryContentsScrollbar"": { ""ref"": ""Scrollbar"", ""type"": ""Scrollbar"" },
+        ""infoPanelSwitcher"": { ""ref"": ""InfoPanel"", ""type"": ""InventoryInfoPanelSwitcher"" },
+        ""selectedCard"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard"", ""type"": ""InventoryCard"" },
+        ""panelAvatar"": { ""ref"": ""PanelAvatar"", ""type"": ""QuateVia.avatar.PlayerAvatar"" },
+        ""equipPopup"": { ""ref"": ""InfoPanel/EquipPopup"", ""type"": ""QuateVia.avatar.items.InventoryEquipPopup"" } } },
+    { ""type"": ""QuateVia.avatar.items.CardUseHandler"", ""fields"": {
+        ""inventory"": { ""ref"": """", ""type"": ""QuateVia.avatar.items.InventoryHandler"" } } }
+  ],
+  ""children"": [
+    { ""name"": ""Scrollbar"", ""components"": [ { ""type"": ""Scrollbar"" } ] },
+    { ""name"": ""Items"", ""rectTransform"": { ""sizeDelta"": [600, 400] },
+      ""components"": [ { ""type"": ""GridLayoutGroup"" }, { ""type"": ""InventoryContents"", ""fields"": {
+          ""itemPrefab"": { ""ref"": ""Templates/Item"" } } } ] },
+    { ""name"": ""InfoPanel"", ""components"": [ { ""type"": ""InventoryInfoPanelSwitcher"", ""fields"": {
+        ""cardRelated"": { ""ref"": ""InfoPanel/CardRelated"" },
+        ""avatarRelated"": { ""ref"": ""InfoPanel/AvatarRelated"" },
+        ""colorChooser"": { ""ref"": ""InfoPanel/ColorChooser"" },
+        ""wearableEquipPopup"": { ""ref"": ""InfoPanel/EquipPopup"" } } } ],
+      ""children"": [
+        { ""name"": ""CardRelated"", ""children"": [
+          { ""name"": ""SelectedCard"", ""components"": [ { ""type"": ""InventoryCard"", ""fields"": {
+              ""cardBackground"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Background"", ""type"": ""Image"" },
+              ""cardPicture"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Picture"", ""type"": ""Image"" },
+              ""_useButton"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Use"" },
+              ""header"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Header"", ""type"": ""TMPro.TextMeshProUGUI"" },
+              ""description"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Description"", ""type"": ""TMPro.TextMeshProUGUI"" } } } ],
+            ""children"": [
+              { ""name"": ""Background"", ""components"": [ { ""type"": ""Image"" } ] },
+              { ""name"": ""Picture"", ""components"": [ { ""type"": ""Image"" } ] },
+              { ""name"": ""Use"", ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" } ] },
+              { ""name"": ""Header"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
+              { ""name"": ""Description"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] } ] } ] },
+        { ""name"": ""AvatarRelated"" },
+        { ""name"": ""ColorChooser"" },
+        { ""name"": ""EquipPopup"", ""components"": [ { ""type"": ""CanvasGroup"" }, { ""type"": ""QuateVia.avatar.items.InventoryEquipPopup"", ""fields"": {
+            ""titleText"": { ""ref"": ""InfoPanel/EquipPopup/Content/Title"", ""type"": ""TMPro.TextMeshProUGUI"" },
+            ""descriptionText"": { ""ref"": ""InfoPanel/EquipPopup/Content/Description"", ""type"": ""TMPro.TextMeshProUGUI"" },
+            ""itemImage"": { ""ref"": ""InfoPanel/EquipPopup/Content/Image"", ""type"": ""Image"" },
+            ""colorChooser"": { ""ref"": ""InfoPanel/EquipPopup/Content/ColorChooser"", ""type"": ""QuateVia.avatar.customization.ConfigurableColorChooser"" },
+            ""equipToggle"": { ""ref"": ""InfoPanel/EquipPopup/Content/Equip"", ""type"": ""Toggle"" },
+            ""contentHolder"": { ""ref"": ""InfoPanel/EquipPopup/Content"", ""type"": ""RectTransform"" } } } ],
+          ""children"": [ { ""name"": ""Content"", ""rectTransform"": { ""sizeDelta"": [300, 200] }, ""children"": [
+            { ""name"": ""Title"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
+            { ""name"": ""Description"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
+            { ""name"": ""Image"", ""components"": [ { ""type"": ""Image"" } ] },
+            { ""name"": ""ColorChooser"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.avatar.customization.ConfigurableColorChooser"" } ] },
+            { ""name"": ""Equip"", ""components"": [ { ""type"": ""Toggle"" } ] } ] } ] } ] },
+    { ""name"": ""PanelAvatar"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.avatar.PlayerAvatar"" } ] },
+    { ""name"": ""Templates"", ""active"": false, ""children"": [
+      { ""name"": ""Item"", ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" }, { ""type"": ""InventoryItem"", ""fields"": {
+          ""cardCountText"": { ""ref"": ""Templates/Item/Count"", ""type"": ""TMPro.TextMeshProUGUI"" },
+          ""cardCountObj"": { ""ref"": ""Templates/Item/Count"" },
+          ""cardEquippedObj"": { ""ref"": ""Templates/Item/Equipped"" },
+          ""cardPicture"": { ""ref"": ""Templates/Item/Picture"", ""type"": ""Image"" },
+          ""colorableTag"": { ""ref"": ""Templates/Item/Colorable"", ""type"": ""Image"" },
+          ""cardBackground"": { ""ref"": ""Templates/Item"", ""type"": ""Image"" } } } ],
+        ""children"": [
+          { ""name"": ""Count"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
+          { ""name"": ""Equipped"" },
+          { ""name"": ""Picture"", ""components"": [ { ""type"": ""Image"" } ] },
+          { ""name"": ""Colorable"", ""components"": [ { ""type"": ""Image"" } ] } ] } ] }
+  ]
+}";
+
+        private static InventoryHandler OpenInventory(BaseInventory.InventoryTab tab = BaseInventory.InventoryTab.Cards)
+        {
+            GameObject template;
+            using (JsonDocument doc = JsonDocument.Parse(INVENTORY))
+            {
+                template = PrefabLoader.Build(doc.RootElement, "Inventory");
+            }
+            InventoryHandler inventory = UnityEngine.Object.Instantiate(template).GetComponent<InventoryHandler>();
+            // The panel's avatar shows the player, as the inventory's activator gives it.
+            inventory.panelAvatar.playerAvatarSettings = PlayerHandler.CurrentPlayer.avatarSettings;
+            inventory.CurrentTab = tab;
+            Engine.Step();
+            return inventory;
+        }
+
+        private static InventoryItem Item(InventoryHandler inventory, int cardID)
+        {
+            return inventory.Contents.currentItems.Find(i => i.Card.prefabID == cardID);
+        }
+
+        [Fact]
+        public void AWearableIsPutOnFromTheInventorysEquipPopup()
+        {
+            Player player = StartGame();
+            GiveCard(player, RED_CAP_CARD);
+            InventoryHandler inventory = OpenInventory(BaseInventory.InventoryTab.Wearables);
+            InventoryEquipPopup popup = inventory.transform.Find("InfoPanel/EquipPopup").GetComponent<InventoryEquipPopup>();
+            Toggle equip = popup.transform.Find("Content/Equip").GetComponent<Toggle>();
+            // The popup's toggle reports to the popup, as its prefab wires it.
+            equip.onValueChanged.AddListener(popup.OnItemEquip);
+
+            InventoryItem redCap = Item(inventory, RED_CAP_CARD);
+            Click(redCap.GetComponent<Button>());
+            Engine.Step();
+            Assert.True(popup.gameObject.activeSelf);
+            Assert.False(equip.isOn);
+            equip.isOn = true;
+
+            Assert.Contains(RED_CAP_ITEM, player.avatarSettings.GetEquippedItems());
+            Assert.True(redCap.CardEquipped);
+        }
+
+        [Fact]
+        public void AnInventoryCardIsUsedWithTheUseButtonAndATrialCardWaitsForATrial()
+        {
+            Player player = StartGame();
+            GiveCard(player, COINS_CARD);
+            GiveCard(player, TRIAL_CARD);
+            int coins = player.progress.CoinCount;
+            InventoryHandler inventory = OpenInventory();
+            GameObject useButton = inventory.selectedCard.UseButton;
+
+            // A trial card can be used only in a trial: the use button stays off.
+            Click(Item(inventory, TRIAL_CARD).GetComponent<Button>());
+            Assert.False(useButton.activeSelf);
+
+            Click(Item(inventory, COINS_CARD).GetComponent<Button>());
+            Assert.True(useButton.activeSelf);
+            Click(useButton.GetComponent<Button>());
+            Assert.True(Engine.RunUntil(() => !inventory.AnimatingCard, 300));
+
+            // The card's curve gives half the way from 5 to 100 coins.
+            Assert.Equal(coins + 52, player.progress.CoinCount);
+            Assert.Equal(new[] { TRIAL_CARD }, Inventory(player).GetCardPrefabIDsList().ToArray());
+            Assert.Equal(TRIAL_CARD, Assert.Single(inventory.Contents.currentItems).Card.prefabID);
         }
 
         [Fact]
@@ -104,6 +741,102 @@ namespace QuateVia.Tests
             Assert.Single(Inventory(player).GetCardList());
         }
 
+        /// <summary>
+        /// Starts a level of the classic game of three trials (the items a, o and i), as the
+        /// mini-game tests start it: the module's scene holds the GUI holder, a camera and the
+        /// module with its item factory, under the settings the mini-game tests run levels with
+        /// (Ekapeli_Alku's settings name no item sound folder yet). The game's common folder is
+        /// kept in the test's folder.
+        /// </summary>
+        private static ClassicGame StartClassicGameLevel()
+        {
+            GameSettings.LoadSettings();
+            GameSettings.rewardSettings.levelSummary = LevelSummaryType.Stars;
+            Directory.CreateDirectory(Path.Combine(Engine.DataRoot, "config"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Engine.DataRoot, "config"));
+            ResourceList.ForceInit();
+            SoundEngine.CreateInstance();
+            ModuleTime.CreateInstance();
+            GameLogger.CreateInstance();
+            GameLogger.instance.SubscribeEvents();
+            Engine.SceneBuilders[SceneName.ClassicGame.ToString()] = scene => {
+                GameObject holder = new GameObject("Level uGUI Holder");
+                GameObject canvas = new GameObject("Canvas");
+                canvas.transform.SetParent(holder.transform);
+                new GameObject("rightlayout").transform.SetParent(canvas.transform);
+                GameObject cameraObject = new GameObject("Main Camera");
+                cameraObject.tag = "MainCamera";
+                cameraObject.AddComponent<Camera>().orthographic = true;
+                GameObject module = PrefabLoader.Build(JsonDocument.Parse(@"{
+                    ""name"": ""ClassicGame"", ""tag"": ""GameController"",
+                    ""components"": [
+                        { ""type"": ""SpriteItemFactory"", ""fields"": { ""itemPrefab"": { ""resource"": ""ItemObject"" } } },
+                        { ""type"": ""QuateVia.ingame.ClassicGame"" }
+                    ]
+                }").RootElement, "ClassicGame");
+                UnityEngine.Object.Instantiate(module).name = "ClassicGame";
+            };
+            GameLevel level = new GameLevel("ClassicGame");
+            level.FullName = "Test:Classic";
+            level.settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
+            level.contentRawData.AddRange(new[] { "a", "o", "i" });
+
+            Assert.True(GameHandler.Instance.StartLevel(level));
+            Assert.True(Engine.RunUntil(() => GameModule.FindModule<ClassicGame>() != null, 600));
+            return GameModule.FindModule<ClassicGame>();
+        }
+
+        /// <summary>
+        /// A used level card's action waits for the next level: when the level starts, the card's
+        /// cap on distractors is on that level's adaptation.
+        /// </summary>
+        [Fact]
+        public void AUsedLevelCardsActionRunsWhenTheNextLevelStarts()
+        {
+            Player player = StartGame();
+            string configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            try
+            {
+                GiveCard(player, LEVEL_CARD);
+                Assert.True(CardsMap.Instance.GetCard(LEVEL_CARD).Use());
+
+                StartClassicGameLevel();
+                Assert.True(Engine.RunUntil(() => GameHandler.Instance.ActiveLevelCardAction == null, 600));
+                Assert.Equal(3, GameHandler.Instance.adaptation.MaxDistractors);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
+            }
+        }
+
+        /// <summary>
+        /// A trial card is used in a level's trial: it is used up, and a moment later it disables
+        /// one of the trial's distractors, never its target.
+        /// </summary>
+        [Fact]
+        public void ATrialCardIsUsedInATrialAndDisablesADistractor()
+        {
+            Player player = StartGame();
+            string configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            try
+            {
+                GiveCard(player, TRIAL_CARD);
+                ClassicGame game = StartClassicGameLevel();
+                Assert.True(Engine.RunUntil(() => game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active && game.trialBehaviour.GetTargetAnswerObject() != null, 1200));
+
+                Assert.True(CardsMap.Instance.GetCard(TRIAL_CARD).Use());
+                Assert.Empty(Inventory(player).GetCardList());
+                Engine.RunFor(1.1f);
+                System.Collections.Generic.List<BaseTrialObject> disabled = game.trialItemFactory.activeTrialObjects.FindAll(o => o.ItemState == BaseTrialObject.TrialItemState.DISABLED);
+                Assert.False(Assert.Single(disabled).Item.isTarget);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
+            }
+        }
+
         [Fact]
         public void ACardThatIsNotInTheInventoryIsRefused()
         {
@@ -129,7 +862,7 @@ namespace QuateVia.Tests
         }
 
         [Fact]
-        public void APetCardMakesThePetThePlayersAndTheNextUseSendsItAway()
+        public void APetCardMakesThePetThePlayersItIsKeptAndShownAndTheNextUseSendsItAway()
         {
             Player player = StartGame();
             GiveCard(player, PUPPY_CARD);
@@ -137,8 +870,21 @@ namespace QuateVia.Tests
 
             Assert.True(card.Use());
             Assert.Equal(PUPPY_CARD, PlayerPets.CurrentPlayerPetID);
+
+            // The pet is kept with the player's data, and a scene's pet holder shows it.
+            PlayerDataSaver.Instance.SaveToDisk();
+            PlayerHandler.ClearCacheForTesting();
+            Player loaded = PlayerHandler.LoadPlayer(player.playerID);
+            loaded.LoadLocalData();
+            PlayerHandler.CurrentPlayer = loaded;
+            PetSpawner holder = new GameObject("PetHolder").AddComponent<PetSpawner>();
+            Engine.Step();
+            Assert.Equal("PuppyModel(Clone)", holder.transform.GetChild(0).name);
+
             Assert.True(card.Use());
             Assert.Equal(0, PlayerPets.CurrentPlayerPetID);
+            holder.ActivatePet();
+            Assert.False(holder.gameObject.activeSelf);
         }
 
         [Fact]
@@ -167,4 +913,3 @@ namespace QuateVia.Tests
         }
     }
 }
-#endif
