@@ -4,7 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using QuateVia.files;
+using QuateVia.levelselector;
 using QuateVia.player;
+using QuateVia.playerselector;
 using STA.Settings;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -41,6 +43,7 @@ namespace QuateVia.Tests
 
         public void Dispose()
         {
+            Engine.SceneBuilders.Remove(SceneName.PlayerSelector.ToString());
             Engine.Reset();
             Engine.LogToConsole = true;
             ResetSettingsManager();
@@ -100,9 +103,11 @@ namespace QuateVia.Tests
         }
 
         [Fact]
-        public void SponsorScreenStartsTheGameAndOpensThePlayerSelector()
+        public void SponsorScreenStartsTheGameAndThePlayerSelectorGoesOnWithTheChosenPlayer()
         {
             UseConfigFolderUnderRoot();
+            // The player selector's scene holds its screen, from the screen's prefab.
+            Engine.SceneBuilders[SceneName.PlayerSelector.ToString()] = s => UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/PlayerSelector"));
             Engine.OpenScene(SceneName.SponsorScreen.ToString());
             GameObject scene = new GameObject("SponsorScreen");
             scene.AddComponent<EkapeliInitializer>();
@@ -110,6 +115,8 @@ namespace QuateVia.Tests
             scene.AddComponent<SponsorScreen>();
 
             Assert.True(Engine.RunUntil(() => Game.Instance != null, 5));
+            Player aino = new Player(PlayerHandler.GetUniqueTempPlayerID()) { playerName = "Aino" };
+            PlayerHandler.RegisterNewPlayer(aino, new List<long>(), (result, player, oldID, newID) => { });
             string started = null;
             Game.Instance.SceneStartedEvent += name => started = name;
             // No auth server in the launch config: no servers, so the player selector opens.
@@ -120,6 +127,16 @@ namespace QuateVia.Tests
             Assert.True(Game.Instance.CurrentModuleIs(SceneName.PlayerSelector));
             Assert.Equal(1f, Time.timeScale);
             Assert.False(Game.Paused);
+
+            // The selector lists the player after its new player button, in the middle; a click
+            // on the player there chooses it.
+            PlayerSelector selector = UnityEngine.Object.FindObjectOfType<PlayerSelector>();
+            Assert.True(Engine.RunUntil(() => selector.visibleSelectablePlayers?.Count == 2, 60));
+            SelectablePlayer tile = selector.visibleSelectablePlayers[1];
+            Assert.Equal("Aino", tile.playerName.text);
+            tile.OnClick();
+            Assert.Equal(aino.playerID, PlayerHandler.CurrentPlayer.playerID);
+            Assert.True(Engine.RunUntil(() => started == BaseLevelSelector.DefaultLevelSelectorType.ToString(), 600));
             Assert.Empty(errors);
         }
 

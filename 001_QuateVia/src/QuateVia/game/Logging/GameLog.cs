@@ -416,7 +416,7 @@ namespace QuateVia.game.Logging
                             break;
                         case GameLogEventType.SceneEnd:
                             ConfirmExpectedEventType(GameLogEventType.SceneEnd, GameLogEventType.SceneStart, true);
-                            eventStack.Pop();
+                            if (eventStack.Count > 0) eventStack.Pop();
                             break;
                         case GameLogEventType.Quit:
                             ConfirmExpectedEventType(GameLogEventType.Quit, GameLogEventType.None);
