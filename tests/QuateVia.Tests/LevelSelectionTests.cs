@@ -20,6 +20,7 @@ using QuateVia.levelselector;
 using QuateVia.levelselector.stars;
 using QuateVia.map.serialization;
 using QuateVia.player;
+using QuateVia.sound;
 using QuateVia.ZalnenorTools.Localization;
 using QuateVia.Protobuf.Player;
 using UnityEngine.SceneManagement;
@@ -40,6 +41,7 @@ namespace QuateVia.Tests
 
         public void Dispose()
         {
+            Engine.SceneBuilders.Remove(SceneName.MapLevelSelector.ToString());
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHomeBefore);
         }
 
@@ -670,6 +672,38 @@ namespace QuateVia.Tests
             pawns[0].Activate();
             Assert.Equal("Letters:1", GameHandler.Instance.CurrentLevel.FullName);
             Assert.Equal(SceneName.BubbleGame, game.activated);
+        }
+
+        [Fact]
+        public void TheStartsLevelSelectorOpensInItsSceneShowsTheLevelsAndStartsTheChosenOne()
+        {
+            StartWithPlayer(GameID.SPELLO_EKAPELI);
+            ResourceList.ForceInit();
+            // The streams that the game's level chooser takes its levels from.
+            LoadLevels("Practice:1", "Practice:2", "Practice:3", "Words:1", "Fluency:1", "DurationPractice:1");
+            Ekapeli.CreateInstance();
+            ModuleTime.CreateInstance();
+            SoundEngine.CreateInstance();
+            PlayerDataSaver.CreateInstance();
+            // The selector's scene holds its screen, from the screen's prefab.
+            SceneName selector = BaseLevelSelector.DefaultLevelSelectorType;
+            Assert.Equal(SceneName.MapLevelSelector, selector);
+            Engine.SceneBuilders[selector.ToString()] = scene => UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/MapLevelSelector"));
+            var errors = new List<string>();
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
+
+            BaseLevelSelector.StartLevelSelector();
+            Assert.True(Engine.RunUntil(() => MapScreen.Instance != null && MapScreen.Instance.levelCreator.LastLevel != null && MapScreen.Instance.EnableInputs, 1200));
+
+            // The first batch: three levels of the letters stream, as no letter is known yet.
+            List<MapPawn> pawns = MapScreen.Instance.levelCreator.LastLevel.levels.Pawns;
+            Assert.Equal(new[] { "Practice:1", "Practice:2", "Practice:3" }, pawns.Select(pawn => ((MapLevelPawn)pawn).gameLevel.FullName).OrderBy(name => name));
+            // A click on a level: the avatar goes there, and the level starts in its module.
+            MapLevelPawn chosen = (MapLevelPawn)pawns[0];
+            chosen.GetComponent<EventDispatcher>().NotifyMouseClicked();
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == SceneName.BubbleGame.ToString(), 1200));
+            Assert.Same(chosen.gameLevel, GameHandler.Instance.CurrentLevel);
+            Assert.Empty(errors);
         }
 
         [Fact]

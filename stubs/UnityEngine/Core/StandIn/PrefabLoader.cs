@@ -23,7 +23,8 @@
 // this prefab: path from the prefab's root, "" for the root; with "type" a component of it, else
 // the field's type), {"resource": path} (Resources.Load of the field's type) or
 // {"resource": mixerPath, "group": "Music"} (an AudioMixerGroup: the mixer's first group matching the
-// name, as AudioMixer.FindMatchingGroups gives them). Serialized fields
+// name, as AudioMixer.FindMatchingGroups gives them) or {"fields": {…}} (an asset that is no object
+// or component, e.g. a Mesh, made with those members). Serialized fields
 // that the file leaves null come back as the engine makes them ("" / empty array or list / new
 // [Serializable] object).
 // ScriptableObject file: { "type": "QuateVia.StickerCollection", "name": "…", "fields": { … } }.
@@ -376,6 +377,18 @@ namespace UnityEngine.StandIn
                 string typeName = GetString(json, "type");
                 Type assetType = typeName != null ? (TypeFinder.Find(typeName) ?? type) : type;
                 return ResolveResource(resource, assetType);
+            }
+            JsonElement assetFields;
+            if (json.ValueKind == JsonValueKind.Object && json.TryGetProperty("fields", out assetFields)
+                && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject) && !type.IsAbstract && !type.IsInterface)
+            {
+                // An asset of the prefab's own (a mesh, a material): made here with its members.
+                object asset = ObjectCopier.NewInstance(type);
+                foreach (JsonProperty field in assetFields.EnumerateObject())
+                {
+                    SetMember(asset, field.Name, field.Value, root);
+                }
+                return asset;
             }
             JsonElement refPath;
             if (json.ValueKind == JsonValueKind.Object && json.TryGetProperty("ref", out refPath) && root != null)
