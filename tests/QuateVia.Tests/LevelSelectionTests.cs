@@ -201,8 +201,9 @@ namespace QuateVia.Tests
             Engine.Reset();
             Engine.LogToConsole = false;
             Engine.DataRoot = Path.Combine(Path.GetTempPath(), "quatevia-levelselection-" + Guid.NewGuid().ToString("N"));
-            // DataStorage keeps the players' files under the user's application data on Linux.
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Engine.DataRoot, "config"));
+            // DataStorage keeps the players' files under the user's application data on Linux
+            // (a folder that .NET names only once it exists).
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Engine.DataRoot, "config")).FullName);
             GameSettings.LoadSettings(gameID);
             PlayerHandler.CurrentPlayer = new Player(-7);
         }
