@@ -25,13 +25,15 @@ namespace QuateVia.Tests
 {
     /// <summary>
     /// The mini-games: a level of the classic game run through the shared trial loop (BaseTrialGame
-    /// with its trial and item behaviours, the score bar and the level summary), the score bar's
+    /// with its trial and item behaviours, the score bar and the level summary), the other modules
+    /// whose scene needs no more than their item factory, run to the default summary, the score bar's
     /// rules, the module-to-scene mapping, and the ladder game's floors, which are built from pieces
     /// that TrialResources takes from the object pool and gives back.
     /// </summary>
     public class MiniGameTests : IDisposable
     {
         private readonly string dataRoot;
+        private readonly string configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         private readonly TrialResources resources;
         private readonly List<string> errors = new List<string>();
 
@@ -63,7 +65,7 @@ namespace QuateVia.Tests
         {
             Engine.Reset();
             Engine.LogToConsole = true;
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
             LaunchConfig.Instance = null;
             if (Directory.Exists(dataRoot))
             {
@@ -130,6 +132,44 @@ namespace QuateVia.Tests
         }
 
         /// <summary>
+        /// The modules whose scene needs no more than the module and its item factory run a level
+        /// from its template to the settings' default summary (right and wrong answers counted),
+        /// which its canvas switcher puts on the level's canvas; Ctrl+T closes it and the level
+        /// selector comes back with the level passed.
+        /// </summary>
+        [Theory]
+        [InlineData("PlainClassicGame")]
+        [InlineData("LetterSoundTest-Feedback")]
+        [InlineData("LetterSoundTest-Grouped")]
+        public void ModuleRunsALevelToTheDefaultSummary(string template)
+        {
+            StartHost(false);
+            GameLevel level = new GameLevel(template);
+            level.FullName = "Test:" + template;
+            // A template that leaves the adaptation to the game's ID gets the one the level files name.
+            if (level.settings.adaptationSettings.adaptation == AdaptationType.UNDEFINED)
+            {
+                level.settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
+            }
+            BaseTrialGame game = StartLevel(level, 60);
+
+            Answer(game, true);
+            Answer(game, true);
+            Answer(game, true);
+
+            LevelSummaryCorrectAndWrong summary = null;
+            Assert.True(Engine.RunUntil(() => (summary = UnityEngine.Object.FindObjectOfType<LevelSummaryCorrectAndWrong>()) != null && summary.correctSlider.value == 3, 1200));
+            Assert.Same(GameObject.Find("Canvas").transform, summary.transform.parent);
+            Assert.Equal("3", summary.transform.Find("Correct/Count").GetComponent<TMP_Text>().text);
+            InputDriver.PressKey(KeyCode.LeftControl);
+            InputDriver.TapKey(KeyCode.T);
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == BaseLevelSelector.DefaultLevelSelectorType.ToString(), 600));
+            InputDriver.ReleaseKey(KeyCode.LeftControl);
+            Assert.True(PlayerHandler.CurrentPlayer.playedLevels.IsPassed(level.FullName));
+            Assert.Empty(errors);
+        }
+
+        /// <summary>
         /// The radial score bar after one trial of four: a right answer at the first try always
         /// scores; a wrong trial scores only when every trial counts (ALL), and shows red when
         /// wrong answers count (CORRECT_AND_INCORRECT: a single-choice trial at the wrong click, a
@@ -185,7 +225,7 @@ namespace QuateVia.Tests
         /// saver, a player) and the level selector's scene, from which a level starts. Errors are
         /// counted from here on.
         /// </summary>
-        private void StartHost()
+        private void StartHost(bool starsSummary = true)
         {
             Directory.CreateDirectory(Path.Combine(dataRoot, "config"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(dataRoot, "config"));
@@ -193,7 +233,10 @@ namespace QuateVia.Tests
             GameSettings.LoadSettings();
             ResourceList.ForceInit();
             // The summary with stars; the game's default summary for these settings is another.
-            GameSettings.rewardSettings.levelSummary = LevelSummaryType.Stars;
+            if (starsSummary)
+            {
+                GameSettings.rewardSettings.levelSummary = LevelSummaryType.Stars;
+            }
             Ekapeli.CreateInstance();
             ModuleTime.CreateInstance();
             GameLogger.CreateInstance();
@@ -222,42 +265,53 @@ namespace QuateVia.Tests
         private ClassicGame StartClassicGameLevel(int passPercentage)
         {
             StartHost();
-            Engine.SceneBuilders[SceneName.ClassicGame.ToString()] = scene => {
+            GameLevel level = new GameLevel("ClassicGame");
+            level.FullName = "Test:Classic";
+            level.settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
+            level.settings.rewardSettings.rewardType = RewardType.Coins;
+            return (ClassicGame)StartLevel(level, passPercentage);
+        }
+
+        /// <summary>
+        /// Starts the level with the items a, o and i; the module's scene holds the GUI holder
+        /// with its canvas, a camera, and the module object with its item factory.
+        /// </summary>
+        private static BaseTrialGame StartLevel(GameLevel level, int passPercentage)
+        {
+            IngameModule module = level.settings.moduleSettings.gameModule;
+            Type moduleType = module.GetGameModuleType();
+            Engine.SceneBuilders[module.GetGameModuleScene().ToString()] = scene => {
                 GameObject holder = new GameObject("Level uGUI Holder");
-                GameObject canvas = new GameObject("Canvas");
+                GameObject canvas = new GameObject("Canvas", typeof(Canvas));
                 canvas.transform.SetParent(holder.transform);
                 new GameObject("rightlayout").transform.SetParent(canvas.transform);
                 GameObject cameraObject = new GameObject("Main Camera");
                 cameraObject.tag = "MainCamera";
                 cameraObject.AddComponent<Camera>().orthographic = true;
-                GameObject module = PrefabLoader.Build(JsonDocument.Parse(@"{
-                    ""name"": ""ClassicGame"", ""tag"": ""GameController"",
+                GameObject moduleObject = PrefabLoader.Build(JsonDocument.Parse(@"{
+                    ""tag"": ""GameController"",
                     ""components"": [
                         { ""type"": ""SpriteItemFactory"", ""fields"": { ""itemPrefab"": { ""resource"": ""ItemObject"" } } },
-                        { ""type"": ""QuateVia.ingame.ClassicGame"" }
+                        { ""type"": """ + moduleType.FullName + @""" }
                     ]
-                }").RootElement, "ClassicGame");
-                UnityEngine.Object.Instantiate(module).name = "ClassicGame";
+                }").RootElement, moduleType.Name);
+                UnityEngine.Object.Instantiate(moduleObject).name = moduleType.Name;
             };
 
-            GameLevel level = new GameLevel("ClassicGame");
-            level.FullName = "Test:Classic";
-            level.settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
-            level.settings.rewardSettings.rewardType = RewardType.Coins;
             level.settings.passSettings.levelPassType = LevelPassType.CorrectPercentage;
             level.settings.passSettings.levelPassParameter = passPercentage;
             level.contentRawData.AddRange(new[] { "a", "o", "i" });
             Assert.True(GameHandler.Instance.StartLevel(level));
 
-            Assert.True(Engine.RunUntil(() => GameModule.FindModule<ClassicGame>() != null, 600));
-            return GameModule.FindModule<ClassicGame>();
+            Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType(moduleType) != null, 600));
+            return (BaseTrialGame)UnityEngine.Object.FindObjectOfType(moduleType);
         }
 
         /// <summary>
         /// Waits for the trial's items to be clickable, takes a moment as a player would, and
         /// clicks the target or a distractor as the touch handler does.
         /// </summary>
-        private static void Answer(ClassicGame game, bool right)
+        private static void Answer(BaseTrialGame game, bool right)
         {
             Assert.True(Engine.RunUntil(() => game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active && game.trialBehaviour.GetTargetAnswerObject() != null, 1200));
             Engine.RunFor(2.5f);

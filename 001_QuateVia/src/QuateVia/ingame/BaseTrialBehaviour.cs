@@ -113,7 +113,7 @@ namespace QuateVia.ingame
         /// <summary>
         /// Class for trial logic related events.
         /// </summary>
-        public TrialEvents trialEvents { get; private set; }
+        public TrialEvents trialEvents { get; private set; } = new TrialEvents();
 
         /// <summary>
         /// Trial items of the active trial.
@@ -204,7 +204,6 @@ namespace QuateVia.ingame
         }
 
         public void Initialize(LevelSettings.ModuleSettings moduleSettings) {
-            trialEvents = new TrialEvents();
             // Setting Ending (end of EndTrial) starts TrialFinishedRoutine through this handler.
             // The chain EndTrial → Ending → TrialEnding → TrialFinished → Finished → Ready →
             // StartTrial drives each next trial.
@@ -241,8 +240,7 @@ namespace QuateVia.ingame
         /// </summary>
         protected void SetupTrialTimeout()
         {
-            // Adds a TrialTimeoutBehaviour only for a positive timeout. This reads trialEvents, so
-            // Initialize must have run before Start.
+            // Adds a TrialTimeoutBehaviour only for a positive timeout.
             if (baseModule.currentLevel.settings.trialSettings.trialTimeout > 0f)
             {
                 var timeoutBehaviour = gameObject.AddComponent<TrialTimeoutBehaviour>();

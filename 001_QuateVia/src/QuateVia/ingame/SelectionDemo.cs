@@ -34,7 +34,7 @@ namespace QuateVia.ingame
         protected internal override List<TrialItem> GenerateTrial()
         {
             SetTrialInstruction();
-            trialItemFactory.GenerateTrial(activeTrial, itemBehaviour.ItemClicked);
+            (trialItemFactory as PositioningItemFactory).GenerateLineTrial(activeTrial, 0, itemBehaviour.ItemClicked);
             PlayTrialInstruction();
             return activeTrial.Items;
         }
