@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text.Json;
 using System.Threading;
 using Assets.shared.Script.GBClient.Connection;
 using QuateVia.adaptation;
@@ -9,11 +10,16 @@ using QuateVia.Analysis;
 using QuateVia.connection;
 using QuateVia.files;
 using QuateVia.game;
+using QuateVia.login;
 using QuateVia.player;
+using QuateVia.playerregistration;
 using QuateVia.Protobuf.Logging;
 using QuateVia.user;
+using QuateVia.ui.menus;
 using QuateVia.ValtaNix.serialization;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -415,6 +421,185 @@ namespace QuateVia.Tests
             Assert.Equal("ABCD-1234", server.LicenceKeys[0]);
             Assert.False(LicenseScreen.LicenseCodeSet());
             Assert.True(string.IsNullOrEmpty(PlayerPrefs.GetString("LicenseKey", null)));
+        }
+
+        /// <summary>An input field of the login screen with its validator and its invalid mark.</summary>
+        private static string Field(string group, string name)
+        {
+            string path = group + "/" + name;
+            return @"{ ""name"": """ + name + @""", ""components"": [ { ""type"": ""Image"" },
+                { ""type"": ""InputField"", ""fields"": { ""image"": { ""ref"": """ + path + @""", ""type"": ""Image"" } } },
+                { ""type"": ""InputFieldValidator"", ""fields"": { ""inputField"": { ""ref"": """ + path + @""", ""type"": ""InputField"" },
+                    ""invalidImage"": { ""ref"": """ + path + @"/Invalid"", ""type"": ""Image"" } } } ],
+              ""children"": [ { ""name"": ""Invalid"", ""active"": false, ""components"": [ { ""type"": ""Image"" } ] } ] }";
+        }
+
+        /// <summary>
+        /// The login screen as its scene holds it (the login and registration groups, the other
+        /// groups it switches between), wired as the scene wires it.
+        /// </summary>
+        private static LoginScreen OpenLoginScreen()
+        {
+            // The game as its start leaves it: the game object, its sound engine and saver.
+            Ekapeli.CreateInstance();
+            QuateVia.sound.SoundEngine.CreateInstance();
+            PlayerDataSaver.CreateInstance();
+            string scene = @"{ ""name"": ""LoginScreen"", ""tag"": ""GameController"",
+              ""components"": [ { ""type"": ""QuateVia.login.LoginScreen"", ""fields"": {
+                ""loginUserGroup"": { ""ref"": ""Login"" }, ""loginDefaultInput"": { ""ref"": ""Login/Email"", ""type"": ""InputField"" },
+                ""registerUserGroup"": { ""ref"": ""Register"" }, ""registerDefaultInput"": { ""ref"": ""Register/Email"", ""type"": ""InputField"" },
+                ""forgottenPasswordGroup"": { ""ref"": ""ForgotPassword"" }, ""eulaGroup"": { ""ref"": ""Eula"" },
+                ""eulaScroll"": { ""ref"": ""Eula"", ""type"": ""ScrollRect"" }, ""introGroup"": { ""ref"": ""Intro"" } } } ],
+              ""children"": [
+                { ""name"": ""Login"", ""components"": [ { ""type"": ""QuateVia.login.UserLogin"", ""fields"": {
+                    ""loginEmailInput"": { ""ref"": ""Login/Email"", ""type"": ""InputField"" },
+                    ""loginPasswordInput"": { ""ref"": ""Login/Password"", ""type"": ""InputField"" },
+                    ""loginSubmitButton"": { ""ref"": ""Login/Submit"", ""type"": ""Button"" },
+                    ""stayLoggedToggle"": { ""ref"": ""Login/StayLogged"", ""type"": ""Toggle"" } } } ],
+                  ""children"": [ " + Field("Login", "Email") + ", " + Field("Login", "Password") + @",
+                    { ""name"": ""Submit"", ""components"": [ { ""type"": ""Button"" } ] },
+                    { ""name"": ""StayLogged"", ""components"": [ { ""type"": ""Toggle"" } ] } ] },
+                { ""name"": ""Register"", ""components"": [ { ""type"": ""QuateVia.login.UserRegistration"", ""fields"": {
+                    ""newUserEmailInput"": { ""ref"": ""Register/Email"", ""type"": ""InputField"" },
+                    ""newUserPasswordInput"": { ""ref"": ""Register/Password"", ""type"": ""InputField"" },
+                    ""newUserPasswordInput2"": { ""ref"": ""Register/Password2"", ""type"": ""InputField"" },
+                    ""newUserSubmitButton"": { ""ref"": ""Register/Submit"", ""type"": ""Button"" } } } ],
+                  ""children"": [ " + Field("Register", "Email") + ", " + Field("Register", "Password") + ", " + Field("Register", "Password2") + @",
+                    { ""name"": ""Submit"", ""components"": [ { ""type"": ""Button"" } ] } ] },
+                { ""name"": ""ForgotPassword"" }, { ""name"": ""Eula"", ""components"": [ { ""type"": ""ScrollRect"" } ] }, { ""name"": ""Intro"" }
+              ] }";
+            GameObject template;
+            using (JsonDocument json = JsonDocument.Parse(scene))
+                template = PrefabLoader.Build(json.RootElement, "LoginScreen");
+            LoginScreen screen = UnityEngine.Object.Instantiate(template).GetComponent<LoginScreen>();
+            foreach (InputFieldValidator validator in screen.GetComponentsInChildren<InputFieldValidator>(true))
+            {
+                InputFieldValidator fieldValidator = validator;
+                validator.inputField.onValueChanged.AddListener(text => fieldValidator.Validate());
+            }
+            UserLogin login = screen.GetComponentInChildren<UserLogin>(true);
+            login.loginSubmitButton.onClick.AddListener(login.LoginButtonPressed);
+            login.loginSuccessEvent.AddListener(screen.LoginSuccess);
+            UserRegistration registration = screen.GetComponentInChildren<UserRegistration>(true);
+            registration.newUserSubmitButton.onClick.AddListener(registration.CreateNewUser);
+            Engine.Step();
+            return screen;
+        }
+
+        private static void Click(Button button)
+        {
+            button.OnPointerClick(new PointerEventData(EventSystem.current));
+        }
+
+        private static T TopMenu<T>() where T : Component
+        {
+            GameObject menu = MenuManager.Instance.GetTopmostMenu();
+            return menu != null ? menu.GetComponent<T>() : null;
+        }
+
+        [Fact]
+        public void AUserLogsInFromTheLoginScreen()
+        {
+            StartGameConnections();
+            RegisterThroughGame("reader@school.example", "kissa123");
+            LoginScreen screen = OpenLoginScreen();
+            UserLogin login = screen.loginUserGroup.GetComponent<UserLogin>();
+            Assert.True(screen.loginUserGroup.activeSelf);
+            Assert.False(screen.registerUserGroup.activeSelf);
+
+            login.loginEmailInput.text = "reader@school.example";
+            login.loginPasswordInput.text = "kissa123";
+            login.stayLoggedToggle.isOn = false;
+            Engine.Step();
+            Click(login.loginSubmitButton);
+
+            Assert.True(RunFramesUntil(() => SceneManager.GetActiveScene().name == SceneName.PlayerSelector.ToString()));
+            Assert.Equal("reader@school.example", UserHandler.Instance.CurrentUser.UserName);
+            Assert.False(ProgressDialogUI.progressDialogVisible);
+        }
+
+        [Fact]
+        public void AWrongPasswordIsRefusedWithTheLoginScreensMessage()
+        {
+            StartGameConnections();
+            RegisterThroughGame("reader@school.example", "kissa123");
+            LoginScreen screen = OpenLoginScreen();
+            UserLogin login = screen.loginUserGroup.GetComponent<UserLogin>();
+            login.loginEmailInput.text = "ab";
+            login.loginPasswordInput.text = "koira456";
+            Engine.Step();
+            Assert.False(login.loginSubmitButton.interactable);
+
+            login.loginEmailInput.text = "reader@school.example";
+            Engine.Step();
+            Click(login.loginSubmitButton);
+
+            Assert.True(RunFramesUntil(() => TopMenu<LoginFailDialog>() != null));
+            Assert.Equal(Localization.Language.Get("loginscreen_usernameOrPasswordFailed", "Servers"), TopMenu<LoginFailDialog>().message.text);
+            Assert.True(UserHandler.Instance.CurrentUser.isLocal);
+            // The dialog's way on: the screen's forgotten password group.
+            TopMenu<LoginFailDialog>().ForgotPassword();
+            Assert.True(screen.forgottenPasswordGroup.activeSelf);
+            Assert.False(screen.loginUserGroup.activeSelf);
+        }
+
+        private static UserRegistration FillRegistration(LoginScreen screen, string email, string password)
+        {
+            screen.ShowScreen(LoginScreens.RegisterUser);
+            UserRegistration registration = screen.registerUserGroup.GetComponent<UserRegistration>();
+            registration.newUserEmailInput.text = email;
+            registration.newUserPasswordInput.text = password;
+            registration.newUserPasswordInput2.text = password;
+            Engine.Step();
+            return registration;
+        }
+
+        [Fact]
+        public void ANewUserRegistersFromTheLoginScreen()
+        {
+            StartGameConnections();
+            LoginScreen screen = OpenLoginScreen();
+            UserRegistration registration = FillRegistration(screen, "reader@school.example", "kissa123");
+            Assert.True(registration.newUserSubmitButton.interactable);
+            Click(registration.newUserSubmitButton);
+
+            Assert.True(RunFramesUntil(() => TopMenu<MessageDialogUI>() != null));
+            Assert.True(server.HasUser("reader@school.example"));
+            Assert.Equal(Localization.Language.Get("registration_successInfo", "Servers"), TopMenu<MessageDialogUI>().message.text);
+            // Closing the message clears the form and leads to the login.
+            TopMenu<MessageDialogUI>().CloseDialog();
+            Engine.Step(2);
+            Assert.Equal(string.Empty, registration.newUserEmailInput.text);
+            Assert.True(screen.loginUserGroup.activeSelf);
+            Assert.False(screen.registerUserGroup.activeSelf);
+        }
+
+        [Theory]
+        [InlineData("reader@school", "kissa123", "Email")]
+        [InlineData("reader@school.example", "kissakoira", "Password")]
+        [InlineData("reader@school.example", "kissa1", "Password")]
+        public void ABadEmailOrWeakPasswordIsRefusedByTheRegistrationForm(string email, string password, string badField)
+        {
+            StartGameConnections();
+            LoginScreen screen = OpenLoginScreen();
+            UserRegistration registration = FillRegistration(screen, email, password);
+            Assert.False(registration.newUserSubmitButton.interactable);
+            Assert.True(screen.registerUserGroup.transform.Find(badField + "/Invalid").gameObject.activeSelf);
+            Click(registration.newUserSubmitButton);
+            Engine.Step(10);
+            Assert.False(server.HasUser(email));
+        }
+
+        [Fact]
+        public void RegisteringAnExistingUserIsRefusedWithTheFormsMessage()
+        {
+            StartGameConnections();
+            RegisterThroughGame("reader@school.example", "kissa123");
+            LoginScreen screen = OpenLoginScreen();
+            Click(FillRegistration(screen, "reader@school.example", "hevonen789").newUserSubmitButton);
+
+            Assert.True(RunFramesUntil(() => TopMenu<LoginFailDialog>() != null));
+            Assert.Equal(Localization.Language.Get("registrationFailedUserAlreadyExists", "Servers"), TopMenu<LoginFailDialog>().message.text);
         }
     }
 }
