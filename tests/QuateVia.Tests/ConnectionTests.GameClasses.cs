@@ -28,8 +28,10 @@ namespace QuateVia.Tests
 {
     /// <summary>
     /// The jobs of the game's connection classes (AuthServer, GameServer, LogServer,
-    /// FeedbackSender, LicenseScreen) against the server stand-in started on a free port. The
-    /// game's server settings reach it through QUATEVIA_SERVER_ADDRESS, as in a run.
+    /// FeedbackSender, LicenseScreen) and of the screens that use them (the login screen's
+    /// UserLogin and UserRegistration, PlayerAdopter, ForceSync, AnalyseMinilogs) against the
+    /// server stand-in started on a free port. The game's server settings reach it through
+    /// QUATEVIA_SERVER_ADDRESS, as in a run.
     /// </summary>
     public partial class ConnectionTests
     {
@@ -423,6 +425,14 @@ namespace QuateVia.Tests
             Assert.True(string.IsNullOrEmpty(PlayerPrefs.GetString("LicenseKey", null)));
         }
 
+        /// <summary>The game as its start leaves it: the game object, its sound engine and saver.</summary>
+        private static void StartGame()
+        {
+            Ekapeli.CreateInstance();
+            QuateVia.sound.SoundEngine.CreateInstance();
+            PlayerDataSaver.CreateInstance();
+        }
+
         /// <summary>An input field of the login screen with its validator and its invalid mark.</summary>
         private static string Field(string group, string name)
         {
@@ -440,10 +450,7 @@ namespace QuateVia.Tests
         /// </summary>
         private static LoginScreen OpenLoginScreen()
         {
-            // The game as its start leaves it: the game object, its sound engine and saver.
-            Ekapeli.CreateInstance();
-            QuateVia.sound.SoundEngine.CreateInstance();
-            PlayerDataSaver.CreateInstance();
+            StartGame();
             string scene = @"{ ""name"": ""LoginScreen"", ""tag"": ""GameController"",
               ""components"": [ { ""type"": ""QuateVia.login.LoginScreen"", ""fields"": {
                 ""loginUserGroup"": { ""ref"": ""Login"" }, ""loginDefaultInput"": { ""ref"": ""Login/Email"", ""type"": ""InputField"" },
@@ -600,6 +607,115 @@ namespace QuateVia.Tests
 
             Assert.True(RunFramesUntil(() => TopMenu<LoginFailDialog>() != null));
             Assert.Equal(Localization.Language.Get("registrationFailedUserAlreadyExists", "Servers"), TopMenu<LoginFailDialog>().message.text);
+        }
+
+        /// <summary>A player made by the current user as the creation form makes it, with progress.</summary>
+        private static Player CreatePlayerWithProgress(string name, List<long> groups)
+        {
+            Player player = new Player(PlayerHandler.GetUniqueTempPlayerID());
+            player.playerName = name;
+            Player made = null;
+            PlayerHandler.RegisterNewPlayer(player, groups, (result, p, oldID, newID) => made = result == GraphoStatusCode.OK ? p : null);
+            Assert.True(RunFramesUntil(() => made != null));
+            made.progress.SetSetting(ProgressID.letterCase, ItemCase.UpperCase);
+            made.SaveLocalData();
+            made.LocalGraphoPoints = 120;
+            return made;
+        }
+
+        /// <summary>The player's data as another device loads it from the server.</summary>
+        private static Player LoadedFromServer(long playerID)
+        {
+            Player loaded = new Player(playerID);
+            Assert.Equal(GraphoStatusCode.OK, Answer<GraphoStatusCode>(GameServer.Instance, done =>
+                GameServer.Instance.GetGameState(loaded, (result, p) => done(result))));
+            return loaded;
+        }
+
+        [Fact]
+        public void PlayersMadeWithoutAnAccountAreAdoptedByTheUserWhoLogsIn()
+        {
+            StartGameConnections();
+            StartGame();
+            Player local = CreatePlayerWithProgress("Aino", new List<long>());
+            Assert.False(local.IsRegistered);
+            RegisterThroughGame("reader@school.example", "kissa123");
+            LoginThroughGame("reader@school.example", "kissa123");
+
+            PlayerAdopter.OpenPlayerAdopterIfRequired(0);
+            PlayerAdopter adopter = TopMenu<PlayerAdopter>();
+            AdoptablePlayerEntry entry = Assert.Single(adopter.GetComponentsInChildren<AdoptablePlayerEntry>());
+            Assert.Equal("Aino", entry.playerName.text);
+            Assert.True(entry.toggle.isOn);
+            adopter.AdoptSelected();
+
+            Assert.True(RunFramesUntil(() => UserHandler.Instance.CurrentUser.CurrentGroup.count == 1 && !GameServer.Instance.IsProcessing));
+            Player adopted = Assert.Single(UserHandler.Instance.CurrentUser.CurrentGroup.iterablePlayers);
+            Assert.True(adopted.IsRegistered);
+            Assert.Empty(PlayerAdopter.GetAdoptablePlayers());
+            Player loaded = LoadedFromServer(adopted.playerID);
+            Assert.Equal("Aino", loaded.playerName);
+            Assert.Equal(ItemCase.UpperCase, loaded.progress.GetSetting(ProgressID.letterCase, ItemCase.LowerCase));
+            Assert.Equal(120, loaded.LocalGraphoPoints);
+        }
+
+        [Fact]
+        public void ForceSyncSendsAPlayersDataAndDropsTheLocalCopyToLoadItAgain()
+        {
+            StartGameConnections();
+            StartGame();
+            RegisterThroughGame("reader@school.example", "kissa123");
+            LoginThroughGame("reader@school.example", "kissa123");
+            Player player = CreatePlayerWithProgress("Pekka", new List<long> { UserHandler.Instance.CurrentUser.CurrentGroup.groupID });
+            Game.Instance.ActivateModule(SceneName.PlayerSelector);
+            Assert.True(RunFramesUntil(() => SceneManager.GetActiveScene().name == SceneName.PlayerSelector.ToString()));
+
+            ForceSync sync = MenuManager.Instance.SwitchMenu(MenuManager.FORCE_SYNC_DIALOG).GetComponent<ForceSync>();
+            AdoptablePlayerEntry entry = Assert.Single(sync.GetComponentsInChildren<AdoptablePlayerEntry>());
+            Assert.Equal(player.playerID, entry.PlayerID);
+            entry.toggle.isOn = true;
+            sync.ForceUploadSelected();
+            Assert.True(RunFramesUntil(() => player.CurrentKnownServerDataVersion == 1));
+            Assert.Equal(120, LoadedFromServer(player.playerID).LocalGraphoPoints);
+
+            string started = null;
+            Game.Instance.SceneStartedEvent += name => started = name;
+            sync.GetComponentInChildren<AdoptablePlayerEntry>().toggle.isOn = true;
+            sync.ForceDownloadSelected();
+            Assert.False(PlayerHandler.GetPlayerFile(player.playerID).Exists);
+            Assert.False(MenuManager.Instance.InMenus());
+            // The player selector starts again, to load the player from the server.
+            Assert.True(RunFramesUntil(() => started == SceneName.PlayerSelector.ToString()));
+        }
+
+        [Fact]
+        public void TheMinilogAnalysisLoadsThePlayersDataFromTheServer()
+        {
+            StartGameConnections();
+            StartGame();
+            RegisterThroughGame("researcher@school.example", "kissa123");
+            LoginThroughGame("researcher@school.example", "kissa123");
+            Player player = CreatePlayerWithProgress("Pekka", new List<long> { UserHandler.Instance.CurrentUser.CurrentGroup.groupID });
+            Assert.Equal(GraphoStatusCode.OK, Answer<GraphoStatusCode>(GameServer.Instance, done =>
+                GameServer.Instance.SetGameState(player, (result, p, lv, lt, lp, sv, st, sp) => done(result))));
+            long playerID = player.playerID;
+            // The computer knows the player's data on the server but has lost its own copy.
+            DataStorage.Instance.GetPlayerGameFile(playerID, PlayerProgress.PROGRESS_FILE_NAME).Delete();
+            PlayerHandler.ClearCacheForTesting();
+
+            GameObject tool = new GameObject("AnalyseMinilogs");
+            AnalyseMinilogs analysis = tool.AddComponent<AnalyseMinilogs>();
+            analysis.label = new GameObject("Label").AddComponent<Text>();
+            analysis.label2 = new GameObject("Label2").AddComponent<Text>();
+            analysis.Analyse();
+            Assert.True(RunFramesUntil(() => DataStorage.Instance.GetPlayerGameFile(playerID, PlayerProgress.PROGRESS_FILE_NAME).Exists && !GameServer.Instance.IsProcessing));
+
+            PlayerHandler.ClearCacheForTesting();
+            Player analysed = PlayerHandler.LoadPlayer(playerID);
+            analysed.LoadLocalData();
+            Assert.Equal("Pekka", analysed.playerName);
+            Assert.Equal(ItemCase.UpperCase, analysed.progress.GetSetting(ProgressID.letterCase, ItemCase.LowerCase));
+            Assert.Equal(120, analysed.LocalGraphoPoints);
         }
     }
 }
