@@ -37,6 +37,7 @@ namespace QuateVia.Tests
     {
         private LaunchConfig config;
         private string addressBefore = Environment.GetEnvironmentVariable(ServerSettings.SERVER_ADDRESS_VARIABLE);
+        private string configBefore = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
 
         /// <summary>
         /// Starts the game's connections to the stand-in and waits until they have heard from it.
@@ -65,7 +66,7 @@ namespace QuateVia.Tests
 
         partial void DisposeGameClasses()
         {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configBefore);
             Environment.SetEnvironmentVariable(ServerSettings.SERVER_ADDRESS_VARIABLE, addressBefore);
             if (AuthServer.hasInstance)
             {
