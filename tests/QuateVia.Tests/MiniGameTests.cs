@@ -15,6 +15,7 @@ using QuateVia.player;
 using QuateVia.sound;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -134,8 +135,8 @@ namespace QuateVia.Tests
         /// <summary>
         /// The modules whose scene needs no more than the module and its item factory run a level
         /// from its template to the settings' default summary (right and wrong answers counted),
-        /// which its canvas switcher puts on the level's canvas; Ctrl+T closes it and the level
-        /// selector comes back with the level passed.
+        /// which its canvas switcher puts on the level's canvas; its end button (wired in the
+        /// prefab) closes it and the level selector comes back with the level passed.
         /// </summary>
         [Theory]
         [InlineData("PlainClassicGame")]
@@ -161,10 +162,11 @@ namespace QuateVia.Tests
             Assert.True(Engine.RunUntil(() => (summary = UnityEngine.Object.FindObjectOfType<LevelSummaryCorrectAndWrong>()) != null && summary.correctSlider.value == 3, 1200));
             Assert.Same(GameObject.Find("Canvas").transform, summary.transform.parent);
             Assert.Equal("3", summary.transform.Find("Correct/Count").GetComponent<TMP_Text>().text);
-            InputDriver.PressKey(KeyCode.LeftControl);
-            InputDriver.TapKey(KeyCode.T);
+            GameObject endButton = summary.transform.Find("EndButton").gameObject;
+            Assert.True(Engine.RunUntil(() => endButton.activeInHierarchy, 600));
+            ExecuteEvents.Execute(endButton, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            Assert.False(endButton.activeSelf);
             Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == BaseLevelSelector.DefaultLevelSelectorType.ToString(), 600));
-            InputDriver.ReleaseKey(KeyCode.LeftControl);
             Assert.True(PlayerHandler.CurrentPlayer.playedLevels.IsPassed(level.FullName));
             Assert.Empty(errors);
         }

@@ -4,8 +4,9 @@
 // engine's serialization: for the game's classes, public or [SerializeField] fields that are not
 // [NonSerialized], readonly or static, of serializable types ([Serializable] classes and structs
 // are copied deeply, arrays and List<T> element by element, null ones come back empty); for the
-// stand-in's own components (this assembly) every field but delegates. References to objects inside
-// the copied hierarchy point at the copies.
+// stand-in's own components (this assembly) every field but delegates (so a UnityEvent keeps its
+// persistent listeners, not its runtime ones). References to objects inside the copied hierarchy
+// (persistent listeners' targets too) point at the copies.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -23,7 +23,11 @@
 // this prefab: path from the prefab's root, "" for the root; with "type" a component of it, else
 // the field's type), {"resource": path} (Resources.Load of the field's type) or
 // {"resource": mixerPath, "group": "Music"} (an AudioMixerGroup: the mixer's first group matching the
-// name, as AudioMixer.FindMatchingGroups gives them). Serialized fields
+// name, as AudioMixer.FindMatchingGroups gives them). A UnityEvent field (a Button's "onClick", …)
+// takes its persistent listeners: { "calls": [ { "target": { "ref": "Summary", "type": "Summary" },
+// "method": "ClosePressed" } ] }, the target in the {"ref"} form (without "type" the GameObject), the
+// method a void instance method taking nothing, or with "dynamic": true the event's arguments; Invoke
+// calls them before the runtime listeners. Serialized fields
 // that the file leaves null come back as the engine makes them ("" / empty array or list / new
 // [Serializable] object).
 // ScriptableObject file: { "type": "QuateVia.StickerCollection", "name": "…", "fields": { … } }.
@@ -322,6 +326,10 @@ namespace UnityEngine.StandIn
                 }
                 return list;
             }
+            if (typeof(Events.UnityEventBase).IsAssignableFrom(type) && json.ValueKind == JsonValueKind.Object)
+            {
+                return ConvertEvent(json, type, root);
+            }
             object instance = ObjectCopier.NewInstance(type);
             if (json.ValueKind == JsonValueKind.Array)
             {
@@ -355,6 +363,27 @@ namespace UnityEngine.StandIn
                 return instance;
             }
             throw new FormatException("cannot read " + json.GetRawText() + " as " + type.Name);
+        }
+
+        private static object ConvertEvent(JsonElement json, Type type, GameObject root)
+        {
+            Events.UnityEventBase e = (Events.UnityEventBase)ObjectCopier.NewInstance(type);
+            JsonElement calls;
+            if (json.TryGetProperty("calls", out calls))
+            {
+                foreach (JsonElement call in calls.EnumerateArray())
+                {
+                    JsonElement value;
+                    Object target = call.TryGetProperty("target", out value) ? ConvertReference(value, typeof(Object), root) as Object : null;
+                    string method = GetString(call, "method") ?? string.Empty;
+                    bool dynamic = call.TryGetProperty("dynamic", out value) && value.ValueKind == JsonValueKind.True;
+                    if (!e.AddPersistentCall(target, method, dynamic))
+                    {
+                        Debug.LogWarning("Prefab " + (root != null ? root.name : type.Name) + ": no method " + method + " on the target of a persistent call");
+                    }
+                }
+            }
+            return e;
         }
 
         private static object ConvertReference(JsonElement json, Type type, GameObject root)

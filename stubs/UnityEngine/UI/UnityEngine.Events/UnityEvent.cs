@@ -22,7 +22,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
-            foreach (Delegate call in GetCalls())
+            foreach (Delegate call in GetCalls(typeof(UnityAction)))
             {
                 ((UnityAction)call)();
             }

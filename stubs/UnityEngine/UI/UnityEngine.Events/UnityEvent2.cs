@@ -22,9 +22,17 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
-            foreach (Delegate call in GetCalls())
+            foreach (Delegate call in GetCalls(typeof(UnityAction<T0, T1>)))
             {
-                ((UnityAction<T0, T1>)call)(arg0, arg1);
+                UnityAction plain = call as UnityAction;
+                if (plain != null)
+                {
+                    plain();
+                }
+                else
+                {
+                    ((UnityAction<T0, T1>)call)(arg0, arg1);
+                }
             }
         }
     }
