@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text.Json;
 using System.Threading;
 using Assets.shared.Script.GBClient.Connection;
 using QuateVia.adaptation;
@@ -9,11 +10,16 @@ using QuateVia.Analysis;
 using QuateVia.connection;
 using QuateVia.files;
 using QuateVia.game;
+using QuateVia.login;
 using QuateVia.player;
+using QuateVia.playerregistration;
 using QuateVia.Protobuf.Logging;
 using QuateVia.user;
+using QuateVia.ui.menus;
 using QuateVia.ValtaNix.serialization;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -22,13 +28,16 @@ namespace QuateVia.Tests
 {
     /// <summary>
     /// The jobs of the game's connection classes (AuthServer, GameServer, LogServer,
-    /// FeedbackSender, LicenseScreen) against the server stand-in started on a free port. The
-    /// game's server settings reach it through QUATEVIA_SERVER_ADDRESS, as in a run.
+    /// FeedbackSender, LicenseScreen) and of the screens that use them (the login screen's
+    /// UserLogin and UserRegistration, PlayerAdopter, ForceSync, AnalyseMinilogs) against the
+    /// server stand-in started on a free port. The game's server settings reach it through
+    /// QUATEVIA_SERVER_ADDRESS, as in a run.
     /// </summary>
     public partial class ConnectionTests
     {
         private LaunchConfig config;
         private string addressBefore = Environment.GetEnvironmentVariable(ServerSettings.SERVER_ADDRESS_VARIABLE);
+        private string configBefore = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
 
         /// <summary>
         /// Starts the game's connections to the stand-in and waits until they have heard from it.
@@ -57,7 +66,7 @@ namespace QuateVia.Tests
 
         partial void DisposeGameClasses()
         {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configBefore);
             Environment.SetEnvironmentVariable(ServerSettings.SERVER_ADDRESS_VARIABLE, addressBefore);
             if (AuthServer.hasInstance)
             {
@@ -415,6 +424,299 @@ namespace QuateVia.Tests
             Assert.Equal("ABCD-1234", server.LicenceKeys[0]);
             Assert.False(LicenseScreen.LicenseCodeSet());
             Assert.True(string.IsNullOrEmpty(PlayerPrefs.GetString("LicenseKey", null)));
+        }
+
+        /// <summary>The game as its start leaves it: the game object, its sound engine and saver.</summary>
+        private static void StartGame()
+        {
+            Ekapeli.CreateInstance();
+            QuateVia.sound.SoundEngine.CreateInstance();
+            PlayerDataSaver.CreateInstance();
+        }
+
+        /// <summary>An input field of the login screen with its validator and its invalid mark.</summary>
+        private static string Field(string group, string name)
+        {
+            string path = group + "/" + name;
+            return @"{ ""name"": """ + name + @""", ""components"": [ { ""type"": ""Image"" },
+                { ""type"": ""InputField"", ""fields"": { ""image"": { ""ref"": """ + path + @""", ""type"": ""Image"" } } },
+                { ""type"": ""InputFieldValidator"", ""fields"": { ""inputField"": { ""ref"": """ + path + @""", ""type"": ""InputField"" },
+                    ""invalidImage"": { ""ref"": """ + path + @"/Invalid"", ""type"": ""Image"" } } } ],
+              ""children"": [ { ""name"": ""Invalid"", ""active"": false, ""components"": [ { ""type"": ""Image"" } ] } ] }";
+        }
+
+        /// <summary>
+        /// The login screen as its scene holds it (the login and registration groups, the other
+        /// groups it switches between), wired as the scene wires it.
+        /// </summary>
+        private static LoginScreen OpenLoginScreen()
+        {
+            StartGame();
+            string scene = @"{ ""name"": ""LoginScreen"", ""tag"": ""GameController"",
+              ""components"": [ { ""type"": ""QuateVia.login.LoginScreen"", ""fields"": {
+                ""loginUserGroup"": { ""ref"": ""Login"" }, ""loginDefaultInput"": { ""ref"": ""Login/Email"", ""type"": ""InputField"" },
+                ""registerUserGroup"": { ""ref"": ""Register"" }, ""registerDefaultInput"": { ""ref"": ""Register/Email"", ""type"": ""InputField"" },
+                ""forgottenPasswordGroup"": { ""ref"": ""ForgotPassword"" }, ""eulaGroup"": { ""ref"": ""Eula"" },
+                ""eulaScroll"": { ""ref"": ""Eula"", ""type"": ""ScrollRect"" }, ""introGroup"": { ""ref"": ""Intro"" } } } ],
+              ""children"": [
+                { ""name"": ""Login"", ""components"": [ { ""type"": ""QuateVia.login.UserLogin"", ""fields"": {
+                    ""loginEmailInput"": { ""ref"": ""Login/Email"", ""type"": ""InputField"" },
+                    ""loginPasswordInput"": { ""ref"": ""Login/Password"", ""type"": ""InputField"" },
+                    ""loginSubmitButton"": { ""ref"": ""Login/Submit"", ""type"": ""Button"" },
+                    ""stayLoggedToggle"": { ""ref"": ""Login/StayLogged"", ""type"": ""Toggle"" } } } ],
+                  ""children"": [ " + Field("Login", "Email") + ", " + Field("Login", "Password") + @",
+                    { ""name"": ""Submit"", ""components"": [ { ""type"": ""Button"" } ] },
+                    { ""name"": ""StayLogged"", ""components"": [ { ""type"": ""Toggle"" } ] } ] },
+                { ""name"": ""Register"", ""components"": [ { ""type"": ""QuateVia.login.UserRegistration"", ""fields"": {
+                    ""newUserEmailInput"": { ""ref"": ""Register/Email"", ""type"": ""InputField"" },
+                    ""newUserPasswordInput"": { ""ref"": ""Register/Password"", ""type"": ""InputField"" },
+                    ""newUserPasswordInput2"": { ""ref"": ""Register/Password2"", ""type"": ""InputField"" },
+                    ""newUserSubmitButton"": { ""ref"": ""Register/Submit"", ""type"": ""Button"" } } } ],
+                  ""children"": [ " + Field("Register", "Email") + ", " + Field("Register", "Password") + ", " + Field("Register", "Password2") + @",
+                    { ""name"": ""Submit"", ""components"": [ { ""type"": ""Button"" } ] } ] },
+                { ""name"": ""ForgotPassword"" }, { ""name"": ""Eula"", ""components"": [ { ""type"": ""ScrollRect"" } ] }, { ""name"": ""Intro"" }
+              ] }";
+            GameObject template;
+            using (JsonDocument json = JsonDocument.Parse(scene))
+                template = PrefabLoader.Build(json.RootElement, "LoginScreen");
+            LoginScreen screen = UnityEngine.Object.Instantiate(template).GetComponent<LoginScreen>();
+            foreach (InputFieldValidator validator in screen.GetComponentsInChildren<InputFieldValidator>(true))
+            {
+                InputFieldValidator fieldValidator = validator;
+                validator.inputField.onValueChanged.AddListener(text => fieldValidator.Validate());
+            }
+            UserLogin login = screen.GetComponentInChildren<UserLogin>(true);
+            login.loginSubmitButton.onClick.AddListener(login.LoginButtonPressed);
+            login.loginSuccessEvent.AddListener(screen.LoginSuccess);
+            UserRegistration registration = screen.GetComponentInChildren<UserRegistration>(true);
+            registration.newUserSubmitButton.onClick.AddListener(registration.CreateNewUser);
+            Engine.Step();
+            return screen;
+        }
+
+        private static void Click(Button button)
+        {
+            button.OnPointerClick(new PointerEventData(EventSystem.current));
+        }
+
+        private static T TopMenu<T>() where T : Component
+        {
+            GameObject menu = MenuManager.Instance.GetTopmostMenu();
+            return menu != null ? menu.GetComponent<T>() : null;
+        }
+
+        [Fact]
+        public void AUserLogsInFromTheLoginScreen()
+        {
+            StartGameConnections();
+            RegisterThroughGame("reader@school.example", "kissa123");
+            LoginScreen screen = OpenLoginScreen();
+            UserLogin login = screen.loginUserGroup.GetComponent<UserLogin>();
+            Assert.True(screen.loginUserGroup.activeSelf);
+            Assert.False(screen.registerUserGroup.activeSelf);
+
+            login.loginEmailInput.text = "reader@school.example";
+            login.loginPasswordInput.text = "kissa123";
+            login.stayLoggedToggle.isOn = false;
+            Engine.Step();
+            Click(login.loginSubmitButton);
+
+            Assert.True(RunFramesUntil(() => SceneManager.GetActiveScene().name == SceneName.PlayerSelector.ToString()));
+            Assert.Equal("reader@school.example", UserHandler.Instance.CurrentUser.UserName);
+            Assert.False(ProgressDialogUI.progressDialogVisible);
+        }
+
+        [Fact]
+        public void AWrongPasswordIsRefusedWithTheLoginScreensMessage()
+        {
+            StartGameConnections();
+            RegisterThroughGame("reader@school.example", "kissa123");
+            LoginScreen screen = OpenLoginScreen();
+            UserLogin login = screen.loginUserGroup.GetComponent<UserLogin>();
+            login.loginEmailInput.text = "ab";
+            login.loginPasswordInput.text = "koira456";
+            Engine.Step();
+            Assert.False(login.loginSubmitButton.interactable);
+
+            login.loginEmailInput.text = "reader@school.example";
+            Engine.Step();
+            Click(login.loginSubmitButton);
+
+            Assert.True(RunFramesUntil(() => TopMenu<LoginFailDialog>() != null));
+            Assert.Equal(Localization.Language.Get("loginscreen_usernameOrPasswordFailed", "Servers"), TopMenu<LoginFailDialog>().message.text);
+            Assert.True(UserHandler.Instance.CurrentUser.isLocal);
+            // The dialog's way on: the screen's forgotten password group.
+            TopMenu<LoginFailDialog>().ForgotPassword();
+            Assert.True(screen.forgottenPasswordGroup.activeSelf);
+            Assert.False(screen.loginUserGroup.activeSelf);
+        }
+
+        private static UserRegistration FillRegistration(LoginScreen screen, string email, string password)
+        {
+            screen.ShowScreen(LoginScreens.RegisterUser);
+            UserRegistration registration = screen.registerUserGroup.GetComponent<UserRegistration>();
+            registration.newUserEmailInput.text = email;
+            registration.newUserPasswordInput.text = password;
+            registration.newUserPasswordInput2.text = password;
+            Engine.Step();
+            return registration;
+        }
+
+        [Fact]
+        public void ANewUserRegistersFromTheLoginScreen()
+        {
+            StartGameConnections();
+            LoginScreen screen = OpenLoginScreen();
+            UserRegistration registration = FillRegistration(screen, "reader@school.example", "kissa123");
+            Assert.True(registration.newUserSubmitButton.interactable);
+            Click(registration.newUserSubmitButton);
+
+            Assert.True(RunFramesUntil(() => TopMenu<MessageDialogUI>() != null));
+            Assert.True(server.HasUser("reader@school.example"));
+            Assert.Equal(Localization.Language.Get("registration_successInfo", "Servers"), TopMenu<MessageDialogUI>().message.text);
+            // Closing the message clears the form and leads to the login.
+            TopMenu<MessageDialogUI>().CloseDialog();
+            Engine.Step(2);
+            Assert.Equal(string.Empty, registration.newUserEmailInput.text);
+            Assert.True(screen.loginUserGroup.activeSelf);
+            Assert.False(screen.registerUserGroup.activeSelf);
+        }
+
+        [Theory]
+        [InlineData("reader@school", "kissa123", "Email")]
+        [InlineData("reader@school.example", "kissakoira", "Password")]
+        [InlineData("reader@school.example", "kissa1", "Password")]
+        public void ABadEmailOrWeakPasswordIsRefusedByTheRegistrationForm(string email, string password, string badField)
+        {
+            StartGameConnections();
+            LoginScreen screen = OpenLoginScreen();
+            UserRegistration registration = FillRegistration(screen, email, password);
+            Assert.False(registration.newUserSubmitButton.interactable);
+            Assert.True(screen.registerUserGroup.transform.Find(badField + "/Invalid").gameObject.activeSelf);
+            Click(registration.newUserSubmitButton);
+            Engine.Step(10);
+            Assert.False(server.HasUser(email));
+        }
+
+        [Fact]
+        public void RegisteringAnExistingUserIsRefusedWithTheFormsMessage()
+        {
+            StartGameConnections();
+            RegisterThroughGame("reader@school.example", "kissa123");
+            LoginScreen screen = OpenLoginScreen();
+            Click(FillRegistration(screen, "reader@school.example", "hevonen789").newUserSubmitButton);
+
+            Assert.True(RunFramesUntil(() => TopMenu<LoginFailDialog>() != null));
+            Assert.Equal(Localization.Language.Get("registrationFailedUserAlreadyExists", "Servers"), TopMenu<LoginFailDialog>().message.text);
+        }
+
+        /// <summary>A player made by the current user as the creation form makes it, with progress.</summary>
+        private static Player CreatePlayerWithProgress(string name, List<long> groups)
+        {
+            Player player = new Player(PlayerHandler.GetUniqueTempPlayerID());
+            player.playerName = name;
+            Player made = null;
+            PlayerHandler.RegisterNewPlayer(player, groups, (result, p, oldID, newID) => made = result == GraphoStatusCode.OK ? p : null);
+            Assert.True(RunFramesUntil(() => made != null));
+            made.progress.SetSetting(ProgressID.letterCase, ItemCase.UpperCase);
+            made.SaveLocalData();
+            made.LocalGraphoPoints = 120;
+            return made;
+        }
+
+        /// <summary>The player's data as another device loads it from the server.</summary>
+        private static Player LoadedFromServer(long playerID)
+        {
+            Player loaded = new Player(playerID);
+            Assert.Equal(GraphoStatusCode.OK, Answer<GraphoStatusCode>(GameServer.Instance, done =>
+                GameServer.Instance.GetGameState(loaded, (result, p) => done(result))));
+            return loaded;
+        }
+
+        [Fact]
+        public void PlayersMadeWithoutAnAccountAreAdoptedByTheUserWhoLogsIn()
+        {
+            StartGameConnections();
+            StartGame();
+            Player local = CreatePlayerWithProgress("Aino", new List<long>());
+            Assert.False(local.IsRegistered);
+            RegisterThroughGame("reader@school.example", "kissa123");
+            LoginThroughGame("reader@school.example", "kissa123");
+
+            PlayerAdopter.OpenPlayerAdopterIfRequired(0);
+            PlayerAdopter adopter = TopMenu<PlayerAdopter>();
+            AdoptablePlayerEntry entry = Assert.Single(adopter.GetComponentsInChildren<AdoptablePlayerEntry>());
+            Assert.Equal("Aino", entry.playerName.text);
+            Assert.True(entry.toggle.isOn);
+            adopter.AdoptSelected();
+
+            Assert.True(RunFramesUntil(() => UserHandler.Instance.CurrentUser.CurrentGroup.count == 1 && !GameServer.Instance.IsProcessing));
+            Player adopted = Assert.Single(UserHandler.Instance.CurrentUser.CurrentGroup.iterablePlayers);
+            Assert.True(adopted.IsRegistered);
+            Assert.Empty(PlayerAdopter.GetAdoptablePlayers());
+            Player loaded = LoadedFromServer(adopted.playerID);
+            Assert.Equal("Aino", loaded.playerName);
+            Assert.Equal(ItemCase.UpperCase, loaded.progress.GetSetting(ProgressID.letterCase, ItemCase.LowerCase));
+            Assert.Equal(120, loaded.LocalGraphoPoints);
+        }
+
+        [Fact]
+        public void ForceSyncSendsAPlayersDataAndDropsTheLocalCopyToLoadItAgain()
+        {
+            StartGameConnections();
+            StartGame();
+            RegisterThroughGame("reader@school.example", "kissa123");
+            LoginThroughGame("reader@school.example", "kissa123");
+            Player player = CreatePlayerWithProgress("Pekka", new List<long> { UserHandler.Instance.CurrentUser.CurrentGroup.groupID });
+            Game.Instance.ActivateModule(SceneName.PlayerSelector);
+            Assert.True(RunFramesUntil(() => SceneManager.GetActiveScene().name == SceneName.PlayerSelector.ToString()));
+
+            ForceSync sync = MenuManager.Instance.SwitchMenu(MenuManager.FORCE_SYNC_DIALOG).GetComponent<ForceSync>();
+            AdoptablePlayerEntry entry = Assert.Single(sync.GetComponentsInChildren<AdoptablePlayerEntry>());
+            Assert.Equal(player.playerID, entry.PlayerID);
+            entry.toggle.isOn = true;
+            sync.ForceUploadSelected();
+            Assert.True(RunFramesUntil(() => player.CurrentKnownServerDataVersion == 1));
+            Assert.Equal(120, LoadedFromServer(player.playerID).LocalGraphoPoints);
+
+            string started = null;
+            Game.Instance.SceneStartedEvent += name => started = name;
+            sync.GetComponentInChildren<AdoptablePlayerEntry>().toggle.isOn = true;
+            sync.ForceDownloadSelected();
+            Assert.False(PlayerHandler.GetPlayerFile(player.playerID).Exists);
+            Assert.False(MenuManager.Instance.InMenus());
+            // The player selector starts again, to load the player from the server.
+            Assert.True(RunFramesUntil(() => started == SceneName.PlayerSelector.ToString()));
+        }
+
+        [Fact]
+        public void TheMinilogAnalysisLoadsThePlayersDataFromTheServer()
+        {
+            StartGameConnections();
+            StartGame();
+            RegisterThroughGame("researcher@school.example", "kissa123");
+            LoginThroughGame("researcher@school.example", "kissa123");
+            Player player = CreatePlayerWithProgress("Pekka", new List<long> { UserHandler.Instance.CurrentUser.CurrentGroup.groupID });
+            Assert.Equal(GraphoStatusCode.OK, Answer<GraphoStatusCode>(GameServer.Instance, done =>
+                GameServer.Instance.SetGameState(player, (result, p, lv, lt, lp, sv, st, sp) => done(result))));
+            long playerID = player.playerID;
+            // The computer knows the player's data on the server but has lost its own copy.
+            DataStorage.Instance.GetPlayerGameFile(playerID, PlayerProgress.PROGRESS_FILE_NAME).Delete();
+            PlayerHandler.ClearCacheForTesting();
+
+            GameObject tool = new GameObject("AnalyseMinilogs");
+            AnalyseMinilogs analysis = tool.AddComponent<AnalyseMinilogs>();
+            analysis.label = new GameObject("Label").AddComponent<Text>();
+            analysis.label2 = new GameObject("Label2").AddComponent<Text>();
+            analysis.Analyse();
+            Assert.True(RunFramesUntil(() => DataStorage.Instance.GetPlayerGameFile(playerID, PlayerProgress.PROGRESS_FILE_NAME).Exists && !GameServer.Instance.IsProcessing));
+
+            PlayerHandler.ClearCacheForTesting();
+            Player analysed = PlayerHandler.LoadPlayer(playerID);
+            analysed.LoadLocalData();
+            Assert.Equal("Pekka", analysed.playerName);
+            Assert.Equal(ItemCase.UpperCase, analysed.progress.GetSetting(ProgressID.letterCase, ItemCase.LowerCase));
+            Assert.Equal(120, analysed.LocalGraphoPoints);
         }
     }
 }
