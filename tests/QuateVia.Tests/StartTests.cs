@@ -134,7 +134,7 @@ namespace QuateVia.Tests
             Assert.True(Engine.RunUntil(() => selector.visibleSelectablePlayers?.Count == 2, 60));
             SelectablePlayer tile = selector.visibleSelectablePlayers[1];
             Assert.Equal("Aino", tile.playerName.text);
-            tile.OnClick();
+            tile.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.Equal(aino.playerID, PlayerHandler.CurrentPlayer.playerID);
             Assert.True(Engine.RunUntil(() => started == BaseLevelSelector.DefaultLevelSelectorType.ToString(), 600));
             Assert.Empty(errors);
