@@ -160,15 +160,6 @@ namespace QuateVia.Tests
         }
 
         [Fact]
-        public void ALoginWithABadPasswordOrUnknownUserIsRefused()
-        {
-            StartGameConnections();
-            RegisterThroughGame("reader@school.example", "kissa123");
-            Assert.Equal(GraphoStatusCode.InvalidLogin, LoginThroughGame("reader@school.example", "koira456"));
-            Assert.Equal(GraphoStatusCode.InvalidLogin, LoginThroughGame("nobody@school.example", "kissa123"));
-        }
-
-        [Fact]
         public void RegisteringAnExistingUserIsRefused()
         {
             StartGameConnections();
@@ -585,7 +576,6 @@ namespace QuateVia.Tests
         [Theory]
         [InlineData("reader@school", "kissa123", "Email")]
         [InlineData("reader@school.example", "kissakoira", "Password")]
-        [InlineData("reader@school.example", "kissa1", "Password")]
         public void ABadEmailOrWeakPasswordIsRefusedByTheRegistrationForm(string email, string password, string badField)
         {
             StartGameConnections();

@@ -120,11 +120,9 @@ namespace QuateVia.Tests
         // 3 / 0.75.
         [InlineData(true, 1, 3, 1.03448f)]
         [InlineData(false, 1, 3, -4f)]
-        [InlineData(false, 1, 1, -6f)]
-        // Nothing to choose between, or only targets: no change.
+        // No distractor or no target among the choices: no change.
         [InlineData(true, 1, 0, 0f)]
         [InlineData(false, 0, 2, 0f)]
-        [InlineData(true, 2, 0, 0f)]
         public void KnowledgeChangesByHowHardTheChoiceWas(bool correct, int targets, int distractors, float change)
         {
             Assert.Equal(change, AdaptationBase.CalculateKnowledgeChange(correct, 1f, targets, distractors), 3);

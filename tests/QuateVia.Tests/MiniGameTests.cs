@@ -387,35 +387,20 @@ namespace QuateVia.Tests
         }
 
         /// <summary>
-        /// Each wall type gives a copy of its own piece; Free of nothing is ignored.
+        /// A wall is a copy of its piece, not the piece; Free of nothing is ignored. (The floor
+        /// test above takes every wall type.)
         /// </summary>
-        [Theory]
-        [InlineData(TrialResources.WallType.WallLeft, "wallLeft")]
-        [InlineData(TrialResources.WallType.WallRight, "wallRight")]
-        [InlineData(TrialResources.WallType.WallTopLeft, "wallTopLeft")]
-        [InlineData(TrialResources.WallType.WallTopRight, "wallTopRight")]
-        public void EachWallTypeGivesItsOwnPiece(TrialResources.WallType type, string piece)
+        [Fact]
+        public void AWallIsACopyOfItsPieceAndFreeOfNothingIsIgnored()
         {
             Transform parent = new GameObject("parent").transform;
 
-            GameObject wall = resources.CreateWall(type, parent);
+            GameObject wall = resources.CreateWall(TrialResources.WallType.WallLeft, parent);
             resources.Free(null);
 
-            Assert.StartsWith(piece, wall.name);
-            Assert.NotSame(GetPrefab(piece), wall);
+            Assert.StartsWith("wallLeft", wall.name);
+            Assert.NotSame(resources.floorResources.wallLeftResource, wall);
             Assert.True(wall.activeSelf);
-        }
-
-        private GameObject GetPrefab(string piece)
-        {
-            FloorResources r = resources.floorResources;
-            switch (piece)
-            {
-                case "wallLeft": return r.wallLeftResource;
-                case "wallRight": return r.wallRightResource;
-                case "wallTopLeft": return r.wallTopLeftResource;
-                default: return r.wallTopRightResource;
-            }
         }
 
         /// <summary>

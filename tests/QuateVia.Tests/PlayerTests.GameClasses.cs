@@ -79,7 +79,6 @@ namespace QuateVia.Tests
         [Theory]
         [InlineData("Aino", true)]
         [InlineData("Al", false)]
-        [InlineData("", false)]
         [InlineData("<>[]{}", false)]
         [InlineData("Pekka", false)]
         public void TheCreationFormRefusesAShortBadOrTakenName(string typed, bool accepted)

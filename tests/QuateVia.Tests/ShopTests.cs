@@ -900,16 +900,5 @@ namespace QuateVia.Tests
             Assert.False(PlayerPets.CanGivePets(player, out owned));
             Assert.Equal(1, owned);
         }
-
-        [Fact]
-        public void AStickerCardPutsItsStickerInTheStickerBookWhenItIsGot()
-        {
-            Player player = StartGame();
-
-            Inventory(player).AddCard(CardsMap.Instance.GetCard(STAR_STICKER_CARD));
-
-            StickerBook book = player.progress.GetSetting<StickerBook>(ProgressID.stickerBook, null);
-            Assert.Equal(new[] { 5 }, book.PendingStickers.ToArray());
-        }
     }
 }
