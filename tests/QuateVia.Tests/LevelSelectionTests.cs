@@ -21,6 +21,7 @@ using QuateVia.levelselector.stars;
 using QuateVia.map.serialization;
 using QuateVia.player;
 using QuateVia.sound;
+using QuateVia.treasure;
 using QuateVia.ZalnenorTools.Localization;
 using QuateVia.Protobuf.Player;
 using UnityEngine.SceneManagement;
@@ -704,6 +705,57 @@ namespace QuateVia.Tests
             chosen.GetComponent<EventDispatcher>().NotifyMouseClicked();
             Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == SceneName.BubbleGame.ToString(), 1200));
             Assert.Same(chosen.gameLevel, GameHandler.Instance.CurrentLevel);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void TheStarsLevelSelectorOpensInItsSceneShowsTheLevelsWithTheirStarsAndStartsTheChosenOne()
+        {
+            StartWithPlayer();
+            ResourceList.ForceInit();
+            LoadLevels("Letters:1", "Letters:2", "Letters:3", "Words:1");
+            PlayerHandler.CurrentPlayer.playerName = "Anna_Maria";
+            // The first level passed with every answer right.
+            PlayerHandler.CurrentPlayer.playedLevels.AddTimes("Letters:1", 1, 1);
+            PlayerHandler.CurrentPlayer.playedLevels.LevelPlayed("Letters:1", 10, 0, 1L);
+            Ekapeli.CreateInstance();
+            ModuleTime.CreateInstance();
+            SoundEngine.CreateInstance();
+            PlayerDataSaver.CreateInstance();
+            SceneName selector = BaseLevelSelector.DefaultLevelSelectorType;
+            Assert.Equal(SceneName.StarsLevelSelector, selector);
+            Engine.SceneBuilders[selector.ToString()] = scene => UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/StarsLevelSelector"));
+            var errors = new List<string>();
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
+
+            BaseLevelSelector.StartLevelSelector();
+            StarsLevelSelector screen = null;
+            Assert.True(Engine.RunUntil(() => (screen = GameModule.FindModule<StarsLevelSelector>()) != null && screen.latestStreamButton != null, 1200), string.Join("\n", errors));
+
+            // The streams: the first is open, the next locked until it is passed.
+            Assert.Equal(StarsLevelSelector.StarsLevelSelectorState.StreamView, screen.State);
+            Assert.Equal("Anna Maria", screen.GetComponentsInChildren<TextMeshProUGUI>().Single(text => text.name == "PlayerName").text);
+            StarsStreamButton[] streams = screen.GetComponentsInChildren<StarsStreamButton>();
+            Assert.Equal(new[] { "Letters", "Words" }, streams.Select(stream => stream.streamName.text));
+            Assert.Equal(new[] { true, false }, streams.Select(stream => stream.button.interactable));
+            streams[0].button.onClick.Invoke();
+
+            // The stream's levels: the passed one with its stars, the next open, the last locked.
+            Assert.Equal(StarsLevelSelector.StarsLevelSelectorState.LevelView, screen.State);
+            StarsLevelButton[] levels = screen.GetComponentsInChildren<StarsLevelButton>();
+            Assert.Equal(new[] { "Letters:1", "Letters:2", "Letters:3" }, levels.Select(level => level.level.FullName));
+            Assert.Equal(new[] { true, true, false }, levels.Select(level => level.button.interactable));
+            Assert.Equal(levels[0].levelStars.maxStars, levels[0].levelStars.stars);
+            Assert.Equal("3 / 9", screen.GetComponentsInChildren<TextMeshProUGUI>().Single(text => text.name == "Stars").text);
+            Assert.Same(levels[1].button, screen.latestLevelButton);
+            // The bronze and gold chests stand among the levels, locked until the stream is passed.
+            TreasureChest[] chests = screen.GetComponentsInChildren<TreasureChest>();
+            Assert.Equal(2, chests.Length);
+            Assert.All(chests, chest => Assert.True(chest.transform.parent.name == "Panel" && chest.transform.Find("Lock").gameObject.activeSelf));
+
+            levels[1].button.onClick.Invoke();
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == SceneName.BubbleGame.ToString(), 1200));
+            Assert.Equal("Letters:2", GameHandler.Instance.CurrentLevel.FullName);
             Assert.Empty(errors);
         }
 
