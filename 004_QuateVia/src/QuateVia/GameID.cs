@@ -72,7 +72,6 @@ namespace QuateVia
 		EKAPELI_ADVENTURE_QUESTS = 55,
 		EKAPELI_MAAHANMUUTTAJAT = 57,
 		EKA_PELI_AVAUTUMINEN = 58,
-		Ekapeli = 59,
 		EkapeliAlkuDemo = 61,
 		FindGroupMembers_Audio = 62,
 		FindGroupMembers_Mixed = 63,

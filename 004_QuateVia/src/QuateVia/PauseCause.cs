@@ -16,7 +16,6 @@ namespace QuateVia
 		Menu,
 		Default,
 		ScreenShow,
-		LEVEL_SELECTOR,
 		SCREEN_MENU,
 		TEMPORARY,
 		AutoPause = automatic
