@@ -483,7 +483,7 @@ namespace QuateVia.Tests
             level.settings.rewardSettings.rewardParameter = parameter;
             PlayLevel(level);
 
-            Assert.Equal(coins, player.progress.GetSetting(ProgressID.pendingCoins, 0));
+            Assert.Equal(coins, player.progress.CoinCount);
             // The level's minilog (three trials, all right) and its level log are saved.
             ProtoMiniLog miniLog = Assert.Single(new MiniLogs(player.playerID).miniLogs);
             Assert.Equal("Test:Classic", miniLog.levelName);

@@ -42,7 +42,6 @@ namespace QuateVia.Tests
 
         public void Dispose()
         {
-            Engine.SceneBuilders.Remove(SceneName.MapLevelSelector.ToString());
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHomeBefore);
         }
 
@@ -690,7 +689,6 @@ namespace QuateVia.Tests
             // The selector's scene holds its screen, from the screen's prefab.
             SceneName selector = BaseLevelSelector.DefaultLevelSelectorType;
             Assert.Equal(SceneName.MapLevelSelector, selector);
-            Engine.SceneBuilders[selector.ToString()] = scene => UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/MapLevelSelector"));
             var errors = new List<string>();
             Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
 
@@ -724,7 +722,6 @@ namespace QuateVia.Tests
             PlayerDataSaver.CreateInstance();
             SceneName selector = BaseLevelSelector.DefaultLevelSelectorType;
             Assert.Equal(SceneName.StarsLevelSelector, selector);
-            Engine.SceneBuilders[selector.ToString()] = scene => UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/StarsLevelSelector"));
             var errors = new List<string>();
             Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
 

@@ -105,8 +105,8 @@ namespace QuateVia.Tests
             Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == BaseLevelSelector.DefaultLevelSelectorType.ToString(), 600));
             Assert.True(PlayerHandler.CurrentPlayer.playedLevels.IsPassed("Test:Classic"));
             // One coin for each answer right at the first try.
-            Assert.Equal(2, PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.pendingCoins, 0));
-            Assert.Empty(errors);
+            Assert.Equal(2, PlayerHandler.CurrentPlayer.progress.CoinCount);
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
         }
 
         /// <summary>
@@ -129,7 +129,7 @@ namespace QuateVia.Tests
             Assert.Equal(3, DissolvingStars(summary));
             Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == BaseLevelSelector.DefaultLevelSelectorType.ToString(), 600));
             Assert.False(PlayerHandler.CurrentPlayer.playedLevels.IsPassed("Test:Classic"));
-            Assert.Empty(errors);
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace QuateVia.Tests
             Assert.False(endButton.activeSelf);
             Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == BaseLevelSelector.DefaultLevelSelectorType.ToString(), 600));
             Assert.True(PlayerHandler.CurrentPlayer.playedLevels.IsPassed(level.FullName));
-            Assert.Empty(errors);
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
         }
 
         /// <summary>
@@ -234,6 +234,7 @@ namespace QuateVia.Tests
             Engine.LogToConsole = false;
             GameSettings.LoadSettings();
             ResourceList.ForceInit();
+            GameLevels.CreateInstance();
             // The summary with stars; the game's default summary for these settings is another.
             if (starsSummary)
             {
@@ -253,7 +254,7 @@ namespace QuateVia.Tests
             Application.logMessageReceived += (message, stack, type) => {
                 if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
                 {
-                    errors.Add(message);
+                    errors.Add(message + stack);
                 }
             };
         }

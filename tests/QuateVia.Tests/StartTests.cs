@@ -36,14 +36,13 @@ namespace QuateVia.Tests
             Application.logMessageReceived += (message, stack, type) => {
                 if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
                 {
-                    errors.Add(message);
+                    errors.Add(message + stack);
                 }
             };
         }
 
         public void Dispose()
         {
-            Engine.SceneBuilders.Remove(SceneName.PlayerSelector.ToString());
             Engine.Reset();
             Engine.LogToConsole = true;
             ResetSettingsManager();
@@ -106,8 +105,6 @@ namespace QuateVia.Tests
         public void SponsorScreenStartsTheGameAndThePlayerSelectorGoesOnWithTheChosenPlayer()
         {
             UseConfigFolderUnderRoot();
-            // The player selector's scene holds its screen, from the screen's prefab.
-            Engine.SceneBuilders[SceneName.PlayerSelector.ToString()] = s => UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/PlayerSelector"));
             Engine.OpenScene(SceneName.SponsorScreen.ToString());
             GameObject scene = new GameObject("SponsorScreen");
             scene.AddComponent<EkapeliInitializer>();
@@ -137,7 +134,7 @@ namespace QuateVia.Tests
             tile.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.Equal(aino.playerID, PlayerHandler.CurrentPlayer.playerID);
             Assert.True(Engine.RunUntil(() => started == BaseLevelSelector.DefaultLevelSelectorType.ToString(), 600));
-            Assert.Empty(errors);
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
         }
 
         [Theory]

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.SceneManagement.SceneManager): not Unity's code.
-// Scenes are not written: a scene loads empty, then UnityEngine.StandIn.Engine.SceneBuilders may
-// fill it. A load asked for during a frame happens at the start of the next frame (LoadScene) or a
+// Scenes are not written: a scene is filled by UnityEngine.StandIn.Engine.SceneBuilders, else from
+// its held form (Resources/Scenes/<name>.prefab.json), else it loads empty. A load asked for during a frame happens at the start of the next frame (LoadScene) or a
 // frame later (LoadSceneAsync); a single load destroys the objects not kept by DontDestroyOnLoad.
 using System;
 using UnityEngine.Events;

@@ -21,7 +21,9 @@
 // Scenes
 //   Engine.OpenScene(name)         loads a scene now (Single), as the player does with the first scene.
 //   Engine.BuildScenes             scene names in build order (buildIndex); empty = any name loads.
-//   Engine.SceneBuilders[name]     an action that fills a scene when it loads (scenes load empty).
+//   Engine.SceneBuilders[name]     an action that fills a scene when it loads; without one, the
+//                                  scene's held form (Resources/Scenes/<name>.prefab.json) is
+//                                  instantiated, else the scene loads empty.
 // Test support
 //   Engine.Reset()                 destroys every object (OnDisable/OnDestroy are sent), clears
 //                                  coroutines, invokes, posted actions, pending scene loads, scenes

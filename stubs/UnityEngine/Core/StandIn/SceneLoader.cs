@@ -1,5 +1,7 @@
 // Stand-in for the Unity engine: not Unity's code. Scene loads and unloads asked for through
-// SceneManager: queued, then done by the frame loop (or at once by Engine.OpenScene).
+// SceneManager: queued, then done by the frame loop (or at once by Engine.OpenScene). A scene is
+// filled by the builder that a test registers (Engine.SceneBuilders), else from its held form,
+// Resources/Scenes/<name>.prefab.json, else it loads empty.
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 
@@ -48,6 +50,9 @@ namespace UnityEngine.StandIn
                 }
             }
         }
+
+        /// <summary>The folder of Resources that holds the scenes' forms.</summary>
+        internal const string HeldForms = "Scenes/";
 
         private static readonly List<SceneOperation> s_Queue = new List<SceneOperation>();
 
@@ -143,7 +148,11 @@ namespace UnityEngine.StandIn
                 Time.s_LevelLoadTime = Time.s_Time;
             }
             System.Action<Scene> builder;
-            if (Engine.SceneBuilders.TryGetValue(name, out builder))
+            if (!Engine.SceneBuilders.TryGetValue(name, out builder) && ResourceFiles.FindExact(HeldForms + name + ".prefab.json") != null)
+            {
+                builder = BuildHeldForm;
+            }
+            if (builder != null)
             {
                 SceneData previousCreation = Lifecycle.s_CreationScene;
                 Lifecycle.s_CreationScene = scene;
@@ -165,6 +174,16 @@ namespace UnityEngine.StandIn
                 SceneManager.RaiseActiveSceneChanged(previousActive.Handle, scene.Handle);
             }
             SceneManager.RaiseSceneLoaded(scene.Handle, mode);
+        }
+
+        /// <summary>A scene held in the prefab form (Resources/Scenes/&lt;name&gt;.prefab.json): its root object, as the scene's objects load.</summary>
+        private static void BuildHeldForm(Scene scene)
+        {
+            GameObject form = Resources.Load<GameObject>(HeldForms + scene.name);
+            if (form != null)
+            {
+                Object.Instantiate(form).name = form.name;
+            }
         }
 
         internal static void UnloadNow(Scene target)
