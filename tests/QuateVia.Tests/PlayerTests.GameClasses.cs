@@ -643,6 +643,25 @@ namespace QuateVia.Tests
             Assert.Equal(new[] { null, "Pekka", "Aino" }, TileNames(selector));
         }
 
+        [Fact]
+        public void ADeletedPlayersTileLeavesTheSelector()
+        {
+            StartGame(GameID.SPELLO_EKAPELI);
+            Engine.ResourcesRoot = GameResources();
+            Ekapeli.CreateInstance();
+            CreateLocalPlayer("Aino", Gender.girl);
+            Player pekka = CreateLocalPlayer("Pekka", Gender.boy);
+            CreateLocalPlayer("Ville", Gender.boy);
+            PlayerSelector selector = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/PlayerSelector")).GetComponent<PlayerSelector>();
+            Assert.True(Engine.RunUntil(() => selector.visibleSelectablePlayers?.Count == 4, 60));
+            SelectablePlayer pekkasTile = selector.visibleSelectablePlayers[2];
+
+            PlayerHandler.DeletePlayer(pekka);
+            Engine.Step();
+            Assert.Equal(new[] { null, "Ville", "Aino" }, TileNames(selector));
+            Assert.True(pekkasTile == null);
+        }
+
         private static bool SavedAsPlayed(long playerID)
         {
             PlayerHandler.ClearCacheForTesting();

@@ -2241,9 +2241,10 @@ namespace QuateVia.playerselector
 			int playerIndex = playersList.IndexOf(player);
 			if(playerIndex >= 0)
 			{
-				GameObject go = allSelectablePlayers[playerIndex].gameObject;
+				// allSelectablePlayers starts with the new-player tile, so a player's tile is one further on.
+				GameObject go = allSelectablePlayers[playerIndex + 1].gameObject;
 				Destroy(go);
-				allSelectablePlayers.RemoveAt(playerIndex);
+				allSelectablePlayers.RemoveAt(playerIndex + 1);
 				playersList.RemoveAt(playerIndex);
 				playerAvatars.RemoveAt(playerIndex);
 				UpdateSearchTerm(null, false);
