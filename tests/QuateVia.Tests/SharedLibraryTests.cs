@@ -540,6 +540,9 @@ namespace QuateVia.Tests
             var data = new float[7];
             joined.GetData(data, 0);
             Assert.Equal(new[] { 0.5f, 0.5f, 0.5f, 0f, 0f, -0.5f, -0.5f }, data);
+            // Stereo parts join by frames, not interleaved values.
+            Assert.Equal(1500, AssembleAudioClip.AssembleAudioClipFromParts(
+                new[] { Tone("l", 1000, 2, 10, 0f), Tone("r", 500, 2, 10, 0f) }, 0f).samples);
 
             Assert.Throws<ArgumentException>(() => AssembleAudioClip.AssembleAudioClipFromParts(
                 new[] { Tone("m", 3, 1, 10, 0f), Tone("s", 3, 2, 10, 0f) }, 0f));

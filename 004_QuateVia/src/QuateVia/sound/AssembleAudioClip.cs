@@ -55,9 +55,9 @@ namespace QuateVia.sound {
 			    }
 		    }
 
-		    // The length is given in interleaved values, not per-channel frames; the name joins
+		    // The length is given in per-channel frames, not interleaved values; the name joins
 		    // the parts with hyphens.
-		    AudioClip audioClip = AudioClip.Create(name.ToString(), samples, channels, parts[0].frequency, false);
+		    AudioClip audioClip = AudioClip.Create(name.ToString(), samples / channels, channels, parts[0].frequency, false);
 		    if (audioClip == null) {
 			    throw new Exception("Unable to create AudioClip from joined parts!");
 		    }
