@@ -276,6 +276,8 @@ namespace QuateVia.Tests
             translator.DoTranslation();
             Assert.Equal("All levels", text.text);
             Assert.Equal("assessment levels", Language.Get("levelPicker_filterAssessmentLevels"));
+            // A null sheet, as the relogin prompt passes, is the default sheet.
+            Assert.Equal("assessment levels", Language.Get("levelPicker_filterAssessmentLevels", null));
         }
 
         [Fact]

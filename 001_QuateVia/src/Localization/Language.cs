@@ -7,8 +7,8 @@ namespace Localization
     /// <summary>
     /// The game's translated texts by sheet and key, in the language that SwitchLanguage chose.
     /// A sheet is the text asset "Localization/{language}/{sheet}" in Resources, one "key&lt;TAB&gt;text"
-    /// a line, read the first time one of its keys is asked for. A key that the sheet lacks gives the
-    /// key itself.
+    /// a line, read the first time one of its keys is asked for. A null sheet is the default sheet. A
+    /// key that the sheet lacks gives the key itself.
     /// </summary>
     public static class Language
     {
@@ -44,6 +44,7 @@ namespace Localization
         private static Dictionary<string, string> GetSheet(string sheet)
         {
             Dictionary<string, string> texts;
+            sheet = sheet ?? DEFAULT_SHEET;
             if (!sheets.TryGetValue(sheet, out texts))
             {
                 texts = new Dictionary<string, string>();
