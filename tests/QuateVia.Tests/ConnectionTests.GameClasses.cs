@@ -666,7 +666,8 @@ namespace QuateVia.Tests
             Assert.Equal(player.playerID, entry.PlayerID);
             entry.toggle.isOn = true;
             sync.ForceUploadSelected();
-            Assert.True(RunFramesUntil(() => player.CurrentKnownServerDataVersion == 1));
+            // The selector sends the new player's pending data too.
+            Assert.True(RunFramesUntil(() => player.CurrentKnownServerDataVersion == 2));
             Assert.Equal(120, LoadedFromServer(player.playerID).LocalGraphoPoints);
 
             string started = null;
