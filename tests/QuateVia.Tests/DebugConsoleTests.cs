@@ -36,17 +36,12 @@ namespace QuateVia.Tests
             return Path.Combine(dir.FullName, "QuateVia", "Resources");
         }
 
-        /// <summary>
-        /// Opens the console; its input field's end of edit calls Submit, as the prefab's event does
-        /// in the game.
-        /// </summary>
+        /// <summary>Opens the console; its input field's end of edit calls Submit (the prefab's event).</summary>
         private static DebugConsole OpenConsole()
         {
             DebugCommands.ShowDebugConsole();
-            DebugConsole console = DebugConsole.instance;
-            console.inputField.onEndEdit.AddListener(text => console.Submit());
             Engine.Step(3);
-            return console;
+            return DebugConsole.instance;
         }
 
         private static void Type(string line)
@@ -55,19 +50,6 @@ namespace QuateVia.Tests
             Engine.Step();
             InputDriver.TapKey(KeyCode.Return);
             Engine.Step(3);
-        }
-
-        [Fact]
-        public void ATypedCommandIsAnsweredInTheConsole()
-        {
-            StartGame();
-            Game.PersistentObject.AddComponent<DebugCommands>();
-            DebugConsole console = OpenConsole();
-
-            Type("FPS");
-
-            Assert.EndsWith("> FPS</color>\nFPS info toggled", console.text.text);
-            Assert.Equal(string.Empty, console.inputField.text);
         }
 
         [Fact]
@@ -144,11 +126,12 @@ namespace QuateVia.Tests
             Assert.Equal(1, module.cheats);
         }
 
+        /// <summary>Ctrl+D opens the console only while cheats are on; a typed command and Return get its answer.</summary>
         [Fact]
-        public void TheCtrlKeyCommandsWorkOnlyWhileCheatsAreOn()
+        public void TheCtrlKeyCommandsWorkOnlyWhileCheatsAreOnAndATypedCommandIsAnswered()
         {
             StartGame();
-            new GameObject("Debug").AddComponent<DebugCommands>();
+            Game.PersistentObject.AddComponent<DebugCommands>();
 
             InputDriver.PressKey(KeyCode.LeftControl);
             InputDriver.TapKey(KeyCode.D);
@@ -157,8 +140,12 @@ namespace QuateVia.Tests
 
             Ekapeli.CheatsEnabled = true;
             InputDriver.TapKey(KeyCode.D);
-            Engine.Step(2);
-            Assert.NotNull(DebugConsole.instance);
+            Engine.Step(3);
+            InputDriver.ReleaseKey(KeyCode.LeftControl);
+            Type("FPS");
+
+            Assert.EndsWith("> FPS</color>\nFPS info toggled", DebugConsole.instance.text.text);
+            Assert.Equal(string.Empty, DebugConsole.instance.inputField.text);
         }
     }
 }

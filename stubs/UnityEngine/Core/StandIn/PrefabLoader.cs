@@ -27,7 +27,8 @@
 // or component, e.g. a Mesh, made with those members). A UnityEvent field (a Button's "onClick", …)
 // takes its persistent listeners: { "calls": [ { "target": { "ref": "Summary", "type": "Summary" },
 // "method": "ClosePressed" } ] }, the target in the {"ref"} form (without "type" the GameObject), the
-// method a void instance method taking nothing, or with "dynamic": true the event's arguments; Invoke
+// method a void instance method taking nothing, with "dynamic": true the event's arguments, or with
+// "argument": "text" (or true/false) that one argument; Invoke
 // calls them before the runtime listeners. Serialized fields
 // that the file leaves null come back as the engine makes them ("" / empty array or list / new
 // [Serializable] object).
@@ -378,7 +379,9 @@ namespace UnityEngine.StandIn
                     Object target = call.TryGetProperty("target", out value) ? ConvertReference(value, typeof(Object), root) as Object : null;
                     string method = GetString(call, "method") ?? string.Empty;
                     bool dynamic = call.TryGetProperty("dynamic", out value) && value.ValueKind == JsonValueKind.True;
-                    if (!e.AddPersistentCall(target, method, dynamic))
+                    object argument = !call.TryGetProperty("argument", out value) ? null
+                        : value.ValueKind == JsonValueKind.String ? value.GetString() : (object)value.GetBoolean();
+                    if (!e.AddPersistentCall(target, method, dynamic, argument))
                     {
                         Debug.LogWarning("Prefab " + (root != null ? root.name : type.Name) + ": no method " + method + " on the target of a persistent call");
                     }

@@ -10,8 +10,8 @@ namespace UnityEngine.Events
     /// first, then the runtime ones in the order they were added; it runs the listeners present when
     /// it starts. Persistent listeners come from the stand-in's prefab files (PrefabLoader, "calls"):
     /// a void instance method (public or not) of an object or component, by name, taking no argument
-    /// or, when dynamic, the event's own arguments; one whose target is destroyed or lacks the method
-    /// is skipped. Instantiate copies them with their targets (pointed at the copies inside the copied
+    /// or, when dynamic, the event's own arguments, or a fixed string or bool argument; one whose target
+    /// is destroyed or lacks the method is skipped. Instantiate copies them with their targets (pointed at the copies inside the copied
     /// hierarchy); RemoveAllListeners leaves them, as in Unity.
     /// </summary>
     [Serializable]
@@ -23,6 +23,7 @@ namespace UnityEngine.Events
             public Object target;
             public string methodName;
             public bool dynamic;
+            public object argument;
         }
 
         private const BindingFlags MethodFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -73,7 +74,12 @@ namespace UnityEngine.Events
                 foreach (PersistentCall p in m_PersistentCalls)
                 {
                     MethodInfo method = p.target != null ? FindMethod(p, listenerType.GetMethod("Invoke")) : null;
-                    if (method != null)
+                    if (method != null && p.argument != null)
+                    {
+                        all.Add((Delegate)typeof(UnityEventBase).GetMethod("Bind", BindingFlags.Static | BindingFlags.NonPublic)
+                            .MakeGenericMethod(p.argument.GetType()).Invoke(null, new[] { p.target, method, p.argument }));
+                    }
+                    else if (method != null)
                     {
                         all.Add(Delegate.CreateDelegate(p.dynamic ? listenerType : typeof(UnityAction), p.target, method));
                     }
@@ -83,22 +89,29 @@ namespace UnityEngine.Events
             return all.ToArray();
         }
 
+        private static UnityAction Bind<T>(Object target, MethodInfo method, T argument)
+        {
+            Action<T> call = (Action<T>)Delegate.CreateDelegate(typeof(Action<T>), target, method);
+            return () => call(argument);
+        }
+
         /// <summary>Adds a persistent listener (prefab files); false if the target lacks such a method.</summary>
-        internal bool AddPersistentCall(Object target, string methodName, bool dynamic)
+        internal bool AddPersistentCall(Object target, string methodName, bool dynamic, object argument = null)
         {
             if (m_PersistentCalls == null)
             {
                 m_PersistentCalls = new List<PersistentCall>();
             }
-            PersistentCall p = new PersistentCall { target = target, methodName = methodName, dynamic = dynamic };
+            PersistentCall p = new PersistentCall { target = target, methodName = methodName, dynamic = dynamic, argument = argument };
             m_PersistentCalls.Add(p);
             return target != null && FindMethod(p, GetType().GetMethod("Invoke")) != null;
         }
 
-        /// <summary>The listener's method: no parameters, or (dynamic) those of the event's Invoke.</summary>
+        /// <summary>The listener's method: no parameters, (dynamic) those of the event's Invoke, or the argument's.</summary>
         private static MethodInfo FindMethod(PersistentCall p, MethodInfo invoke)
         {
-            Type[] parameters = p.dynamic ? Array.ConvertAll(invoke.GetParameters(), i => i.ParameterType) : Type.EmptyTypes;
+            Type[] parameters = p.dynamic ? Array.ConvertAll(invoke.GetParameters(), i => i.ParameterType)
+                : p.argument != null ? new[] { p.argument.GetType() } : Type.EmptyTypes;
             for (Type t = p.target.GetType(); t != null; t = t.BaseType)
             {
                 MethodInfo method = t.GetMethod(p.methodName, MethodFlags, null, parameters, null);
