@@ -4,13 +4,18 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Localization;
+using QuateVia.files;
 using QuateVia.game;
+using QuateVia.ingame;
 using QuateVia.levels;
 using QuateVia.player;
+using QuateVia.sound;
 using QuateVia.user;
 using QuateVia.ui.menus;
 using QuateVia.ZalnenorTools.Localization;
+using STA.Settings;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -41,6 +46,17 @@ namespace QuateVia.Tests
             return Path.Combine(dir.FullName, "QuateVia", "Resources");
         }
 
+        /// <summary>Clicks the button at the path under the menu, as the player does.</summary>
+        private static void Click(GameObject menu, string button)
+        {
+            menu.transform.Find(button).GetComponent<Button>().onClick.Invoke();
+        }
+
+        private static GameObject Top
+        {
+            get { return MenuManager.Instance.GetTopmostMenu(); }
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -51,12 +67,8 @@ namespace QuateVia.Tests
 
             MenuManager.Instance.ShowConfirmDialog("Delete", "Delete the player?", result => answer = result);
             GameObject menu = MenuManager.Instance.GetTopmostMenu();
-            ConfirmDialog dialog = menu.GetComponent<ConfirmDialog>();
-            Assert.Equal("Delete the player?", dialog.question.text);
-            if (accept)
-                dialog.Accept();
-            else
-                dialog.Cancel();
+            Assert.Equal("Delete the player?", menu.GetComponent<ConfirmDialog>().question.text);
+            Click(menu, accept ? "AcceptButton" : "CancelButton");
 
             Assert.Equal(accept, answer);
             Assert.False(menu.activeSelf);
@@ -77,12 +89,12 @@ namespace QuateVia.Tests
             Assert.False(message.activeSelf);
             Assert.Equal("No connection", error.GetComponent<MessageDialogUI>().message.text);
 
-            error.GetComponent<MessageDialogUI>().CloseDialog();
+            Click(error, "CloseButton");
 
             Assert.Equal((0, 1), (messageClosed, errorClosed));
             Assert.Same(message, MenuManager.Instance.GetTopmostMenu());
             Assert.True(message.activeSelf);
-            message.GetComponent<MessageDialogUI>().CloseDialog();
+            Click(message, "CloseButton");
             Assert.Equal((1, 1), (messageClosed, errorClosed));
             Assert.False(MenuManager.Instance.InMenus());
         }
@@ -142,7 +154,7 @@ namespace QuateVia.Tests
             PlayerHandler.CurrentPlayer = player;
             MenuManager.Instance.SwitchMenu(MenuManager.SETTINGS_MENU);
             Assert.True(playerSettingsButton.activeSelf);
-            settings.OpenPlayerSettings();
+            Click(settings.gameObject, "PlayerSettingsButton");
             PlayerSettingsMenu playerSettings = MenuManager.Instance.GetTopmostMenu().GetComponent<PlayerSettingsMenu>();
             Assert.Same(player, playerSettings.CurrentPlayer);
             TMP_Dropdown readingLevel = playerSettings.transform.Find("ReadingLevel").GetComponent<TMP_Dropdown>();
@@ -151,6 +163,136 @@ namespace QuateVia.Tests
             readingLevel.value = 2;
 
             Assert.Equal(ReadingLevelSetting.Words, player.progress.GetReadingLevelSetting());
+        }
+
+        /// <summary>
+        /// The menus that the game's code opens by name, opened from their code paths (OpenMenu, the
+        /// settings' and other menus' buttons, MenuManager's dialogs), and their buttons clicked.
+        /// </summary>
+        [Fact]
+        public void TheMenusOpenFromTheirCodePathsAndTheirButtonsDoWhatTheirNamesSay()
+        {
+            StartEngine();
+            GameSettings.LoadSettings(GameID.SPELLO_EKAPELI);
+            UserHandler.CreateInstance();
+            Ekapeli.CreateInstance();
+            OpenMenu opener = new GameObject("Menu").AddComponent<OpenMenu>();
+
+            // Outside a level the pause menu is the level selector's: it offers a change of player.
+            opener.PauseMenu();
+            Engine.Step();
+            GameObject pause = Top;
+            Assert.False(pause.transform.Find("Buttons/QuitButton").gameObject.activeSelf);
+            Assert.True(pause.transform.Find("Buttons/ChangePlayerButton").gameObject.activeSelf);
+            Assert.True(Game.Paused);
+            Click(pause, "Buttons/SettingsButton");
+            Click(Top, "ResolutionButton");
+            GameObject resolution = Top;
+            Click(resolution, "ApplyButton");
+            Assert.True(resolution.transform.Find("Confirm").gameObject.activeSelf);
+            Click(resolution, "Confirm/AcceptButton");
+            Assert.NotNull(Top.GetComponent<SettingsMenu>());
+            MenuManager.Instance.BackToPreviousMenu();
+            Click(pause, "Buttons/ContinueButton");
+            Assert.False(MenuManager.Instance.InMenus());
+            Assert.False(Game.Paused);
+
+            opener.PlayerSelectorExitMenu();
+            GameObject exit = Top;
+            Click(exit, "QuitButton");
+            Assert.Equal(PauseMenu.MenuType.ExitConfirmationMenu, Top.GetComponent<PauseMenu>().menuType);
+            Click(Top, "NoButton");
+            Click(exit, "ContinueButton");
+            Assert.False(MenuManager.Instance.InMenus());
+
+            opener.PlayerManagerExitMenu();
+            Assert.False(Top.transform.Find("AskPassword").gameObject.activeSelf);
+            Click(Top, "BackButton");
+            opener.LoginMenu();
+            GameObject login = Top;
+            login.transform.Find("Email").GetComponent<InputField>().text = "reader@school.example";
+            login.transform.Find("Password").GetComponent<InputField>().text = "kissa123";
+            Engine.Step();
+            Assert.True(login.transform.Find("LoginButton").GetComponent<Button>().interactable);
+            Click(login, "CancelButton");
+            Assert.False(MenuManager.Instance.InMenus());
+
+            // The login dialog of a local user has no logout; its user menu goes back by the global back button.
+            MenuManager.Instance.SwitchMenu(MenuManager.LOGIN_DIALOG);
+            GameObject loginDialog = Top;
+            Assert.False(loginDialog.transform.Find("LogoutButton").gameObject.activeSelf);
+            Click(loginDialog, "UserMenuButton");
+            Assert.NotNull(Top.GetComponent<ChangePassword>());
+            GameObject.Find("MenuBackButton(Clone)").GetComponent<Button>().onClick.Invoke();
+            Assert.Same(loginDialog, Top);
+            Click(loginDialog, "CloseButton");
+
+            (bool, string) named = (true, null);
+            MenuManager.Instance.ShowTextFieldDialog("Group", "name", (canceled, text) => named = (canceled, text));
+            Assert.False(Top.transform.Find("OkButton").GetComponent<Button>().interactable);
+            Top.transform.Find("Input").GetComponent<TMP_InputField>().text = "Class 1B";
+            Click(Top, "OkButton");
+            Assert.Equal((false, "Class 1B"), named);
+
+            new GameObject("Groups").AddComponent<NewPlayerAssignGroupsButton>().ChooseNewPlayerGroups();
+            GameObject groups = Top;
+            Assert.Equal(2, groups.transform.Find("Groups").childCount);
+            Click(groups, "NewGroupButton");
+            Assert.NotNull(Top.GetComponent<TextFieldDialog>());
+            Click(Top, "CancelButton");
+            Click(groups, "AssignButton");
+            Assert.False(MenuManager.Instance.InMenus());
+
+            ErrorLogView.Open();
+            Click(Top, "CloseButton");
+            int finished = 0;
+            LevelInstructions instructions = MenuManager.Instance.SwitchMenu(MenuManager.LEVEL_INSTRUCTION).GetComponent<LevelInstructions>();
+            instructions.ShowInstructions("Pop the balloons", null);
+            instructions.finishedListener = () => finished++;
+            Click(Top, "PlayButton");
+            Assert.Equal(1, finished);
+            Assert.False(MenuManager.Instance.InMenus());
+
+            MenuManager.Instance.ShowTooltip("Tap here", new GameObject("Target", typeof(RectTransform)).GetComponent<RectTransform>(), Tooltip.TooltipAnchor.BelowTargetCenter, Vector3.zero, false);
+            Engine.Step(3);
+            Assert.True(Tooltip.TooltipActive);
+            Assert.Equal("Tap here", UnityEngine.Object.FindObjectOfType<Tooltip>().GetComponentInChildren<TMP_Text>().text);
+            MenuManager.Instance.HideTooltip();
+            Assert.False(Tooltip.TooltipActive);
+        }
+
+        /// <summary>
+        /// The settings menu's sound button opens the sound menu; a music volume set there and saved
+        /// is kept in the game's settings.ini.
+        /// </summary>
+        [Fact]
+        public void AVolumeSetInTheSoundMenuIsKeptInSettingsIni()
+        {
+            StartEngine();
+            string configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Engine.DataRoot, "config")).FullName);
+            try
+            {
+                GameSettings.LoadSettings(GameID.SPELLO_EKAPELI);
+                // The settings are read once a run; this test's own file is read afresh.
+                typeof(LocalSettingsManager).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                SoundEngine.CreateInstance();
+                MusicEngine.CreateInstance();
+                Engine.Step();
+
+                GameObject settings = MenuManager.Instance.SwitchMenu(MenuManager.SETTINGS_MENU);
+                Click(settings, "SoundButton");
+                GameObject sound = Top;
+                sound.transform.Find("Music").GetComponent<Slider>().value = 0.3f;
+                Click(sound, "SaveButton");
+
+                INIFile file = new INIFile(DataStorage.Instance.GetCommonFile("settings.ini"));
+                Assert.Equal(0.3, file.GetValue("VolumeSettings", "musicVolume", 1.0), 3);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
+            }
         }
 
         /// <summary>Types into a share dialog's field; the prefab's value-changed events validate it.</summary>
