@@ -17,6 +17,7 @@ using QuateVia.Protobuf.Logging;
 using QuateVia.user;
 using QuateVia.ui.menus;
 using QuateVia.ValtaNix.serialization;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -389,15 +390,38 @@ namespace QuateVia.Tests
             Assert.Equal(GraphoStatusCode.OK, Answer<GraphoStatusCode>(GameServer.Instance, done => GameServer.Instance.ValidatePlayerCode(user, "KOULU-7", r => done(r))));
         }
 
+        /// <summary>
+        /// The feedback form, opened by a menu's feedback button, refuses a blank text and sends a
+        /// written one with the typed address to the server; the thanks close it.
+        /// </summary>
         [Fact]
-        public void FeedbackArrivesAtTheServer()
+        public void TheFeedbackFormRefusesABlankTextAndSendsAWrittenOne()
         {
             StartGameConnections();
-            WWW sender = FeedbackSender.SendFeedback("The letters are too small", "teacher@school.example", (byte[])null, "log line");
-            Assert.True(RunFramesUntil(() => sender.isDone));
-            Assert.True(string.IsNullOrEmpty(sender.error));
+            Ekapeli.CreateInstance();
+            GameObject menu = MenuManager.Instance.SwitchMenu(MenuManager.PLAYER_SELECTOR_EXIT_MENU);
+            Click(menu, "FeedbackButton");
+            Assert.True(RunFramesUntil(() => MenuManager.Instance.GetTopmostMenu().GetComponent<FeedbackScreen>() != null));
+            GameObject form = MenuManager.Instance.GetTopmostMenu();
+
+            form.transform.Find("Feedback").GetComponent<TMP_InputField>().text = "  ";
+            Click(form, "SubmitButton");
+            Engine.Step(5);
+            Assert.Empty(server.Feedback);
+
+            form.transform.Find("Feedback").GetComponent<TMP_InputField>().text = "The letters are too small";
+            form.transform.Find("Email").GetComponent<TMP_InputField>().text = "teacher@school.example";
+            Click(form, "SubmitButton");
+            Assert.True(RunFramesUntil(() => MenuManager.Instance.GetTopmostMenu().GetComponent<MessageDialogUI>() != null));
             Assert.Equal("The letters are too small", server.Feedback[0]["feedback"]);
             Assert.Equal("teacher@school.example", server.Feedback[0]["email"]);
+            Click(MenuManager.Instance.GetTopmostMenu(), "CloseButton");
+            Assert.Same(menu, MenuManager.Instance.GetTopmostMenu());
+        }
+
+        private static void Click(GameObject menu, string button)
+        {
+            menu.transform.Find(button).GetComponent<Button>().OnPointerClick(new PointerEventData(null));
         }
 
         [Fact]

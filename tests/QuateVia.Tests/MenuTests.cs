@@ -49,7 +49,7 @@ namespace QuateVia.Tests
         /// <summary>Clicks the button at the path under the menu, as the player does.</summary>
         private static void Click(GameObject menu, string button)
         {
-            menu.transform.Find(button).GetComponent<Button>().onClick.Invoke();
+            menu.transform.Find(button).GetComponent<Button>().OnPointerClick(new PointerEventData(null));
         }
 
         private static GameObject Top
@@ -223,7 +223,7 @@ namespace QuateVia.Tests
             Assert.False(loginDialog.transform.Find("LogoutButton").gameObject.activeSelf);
             Click(loginDialog, "UserMenuButton");
             Assert.NotNull(Top.GetComponent<ChangePassword>());
-            GameObject.Find("MenuBackButton(Clone)").GetComponent<Button>().onClick.Invoke();
+            GameObject.Find("MenuBackButton(Clone)").GetComponent<Button>().OnPointerClick(new PointerEventData(null));
             Assert.Same(loginDialog, Top);
             Click(loginDialog, "CloseButton");
 

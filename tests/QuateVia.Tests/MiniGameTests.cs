@@ -13,6 +13,7 @@ using QuateVia.levels;
 using QuateVia.levelselector;
 using QuateVia.player;
 using QuateVia.sound;
+using QuateVia.ui.menus;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -106,6 +107,29 @@ namespace QuateVia.Tests
             Assert.True(PlayerHandler.CurrentPlayer.playedLevels.IsPassed("Test:Classic"));
             // One coin for each answer right at the first try.
             Assert.Equal(2, PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.pendingCoins, 0));
+            Assert.Empty(errors);
+        }
+
+        /// <summary>
+        /// In a level the pause menu (OpenMenu's, as the Menu key opens it) pauses the game without
+        /// the settings button, and its quit button leaves the level for the level selector.
+        /// </summary>
+        [Fact]
+        public void ThePauseMenuOfALevelQuitsToTheLevelSelector()
+        {
+            ClassicGame game = StartClassicGameLevel(60);
+            Assert.True(Engine.RunUntil(() => game.levelStarted, 600));
+
+            new GameObject("Menu").AddComponent<OpenMenu>().PauseMenu();
+            Engine.Step();
+            Transform buttons = MenuManager.Instance.GetTopmostMenu().transform.Find("Buttons");
+            Assert.True(Game.Paused);
+            Assert.False(buttons.Find("SettingsButton").gameObject.activeSelf);
+            buttons.Find("QuitButton").GetComponent<Button>().onClick.Invoke();
+
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == BaseLevelSelector.DefaultLevelSelectorType.ToString(), 600));
+            Assert.False(Game.Paused);
+            Assert.False(PlayerHandler.CurrentPlayer.playedLevels.IsPassed("Test:Classic"));
             Assert.Empty(errors);
         }
 
