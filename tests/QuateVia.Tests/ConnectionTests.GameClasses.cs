@@ -248,19 +248,44 @@ namespace QuateVia.Tests
             Assert.Empty(unsynched.GetFiles());
         }
 
+        /// <summary>
+        /// The user menu changes the password only with the old one right; its logins button asks
+        /// the password and opens the saved logins, where the selected ones are revoked.
+        /// </summary>
         [Fact]
-        public void APasswordChangeKeepsOnlyTheNewPassword()
+        public void TheUserMenuChangesThePasswordAndRevokesSavedLogins()
         {
             StartGameConnections();
             RegisterThroughGame("reader@school.example", "kissa123");
             LoginThroughGame("reader@school.example", "kissa123");
-            User user = UserHandler.Instance.CurrentUser;
-            Assert.Equal(AuthServer.ChangePasswordResult.oldPasswordFailure, Answer<AuthServer.ChangePasswordResult>(AuthServer.Instance, done =>
-                AuthServer.Instance.ChangePassword(user, "koira456", "hevonen789", false, r => done(r))));
-            Assert.Equal(AuthServer.ChangePasswordResult.succeeded, Answer<AuthServer.ChangePasswordResult>(AuthServer.Instance, done =>
-                AuthServer.Instance.ChangePassword(user, "kissa123", "hevonen789", false, r => done(r))));
+            GameObject menu = MenuManager.Instance.SwitchMenu(MenuManager.USER_MENU);
+            foreach ((string old, string answer) in new[] { ("koira456", "changePasswordPasswordFailed"), ("kissa123", "changePasswordSucceeded") })
+            {
+                menu.transform.Find("OldPassword").GetComponent<InputField>().text = old;
+                menu.transform.Find("NewPassword").GetComponent<InputField>().text = "hevonen789";
+                menu.transform.Find("NewPassword2").GetComponent<InputField>().text = "hevonen789";
+                Engine.Step();
+                Click(menu, "SubmitButton");
+                Assert.True(RunFramesUntil(() => TopMenu<MessageDialogUI>() != null));
+                Assert.Equal(answer, TopMenu<MessageDialogUI>().message.text);
+                Click(MenuManager.Instance.GetTopmostMenu(), "CloseButton");
+            }
+            Assert.False(MenuManager.Instance.InMenus());
             Assert.Equal(GraphoStatusCode.InvalidLogin, LoginThroughGame("reader@school.example", "kissa123"));
             Assert.Equal(GraphoStatusCode.OK, LoginThroughGame("reader@school.example", "hevonen789"));
+
+            MenuManager.Instance.SwitchMenu(MenuManager.USER_MENU);
+            Click(menu, "ManageLoginsButton");
+            GameObject password = MenuManager.Instance.GetTopmostMenu();
+            password.transform.Find("Input").GetComponent<TMP_InputField>().text = "hevonen789";
+            Click(password, "OkButton");
+            Assert.True(RunFramesUntil(() => TopMenu<ManageLoginsDialog>()?.transform.Find("Logins/List").childCount > 0));
+            GameObject logins = MenuManager.Instance.GetTopmostMenu();
+            Click(logins, "SelectAllButton");
+            Click(logins, "ApplyButton");
+            Assert.True(RunFramesUntil(() => logins.transform.Find("Logins").gameObject.activeSelf && logins.transform.Find("Logins/List").childCount == 0));
+            Assert.Empty(Answer<List<AuthServer.SavedLogin>>(AuthServer.Instance, done =>
+                AuthServer.Instance.ListLogins(UserHandler.Instance.CurrentUser, (user, result, saved) => done(saved))));
         }
 
         [Fact]
@@ -338,8 +363,24 @@ namespace QuateVia.Tests
             Assert.DoesNotContain(player.playerID, Answer<List<long>>(GameServer.Instance, done =>
                 GameServer.Instance.GetPlayersOfGroup(null, false, (result, ids, stamps) => done(ids))));
 
-            Assert.True(Answer<bool>(GameServer.Instance, done =>
-                GameServer.Instance.ConfirmShare(parent, code, true, (result, accepted) => done(accepted))));
+            // The parent's sharing menu (after the password) lists the share; its code, entered, is accepted.
+            new GameObject("Sharing").AddComponent<SharingButton>().OnClick();
+            GameObject password = MenuManager.Instance.GetTopmostMenu();
+            password.transform.Find("Input").GetComponent<TMP_InputField>().text = "koira456";
+            Click(password, "OkButton");
+            Assert.True(RunFramesUntil(() => TopMenu<SharingSubmenu>() != null));
+            GameObject sharing = MenuManager.Instance.GetTopmostMenu();
+            Click(sharing, "PendingSharesButton");
+            Assert.True(RunFramesUntil(() => TopMenu<PendingSharesDialog>()?.transform.Find("Shares").childCount == 2));
+            Click(MenuManager.Instance.GetTopmostMenu(), "DoneButton");
+            Click(sharing, "EnterCodeButton");
+            GameObject enter = MenuManager.Instance.GetTopmostMenu();
+            enter.transform.Find("Code").GetComponent<TMP_InputField>().text = code;
+            Click(enter, "AcceptButton");
+            Assert.True(RunFramesUntil(() => TopMenu<ConfirmShareDialog>() != null));
+            Assert.Equal("Pekka", MenuManager.Instance.GetTopmostMenu().transform.Find("Names").GetComponent<TMP_Text>().text);
+            Click(MenuManager.Instance.GetTopmostMenu(), "AcceptButton");
+            Assert.True(RunFramesUntil(() => TopMenu<SharingSubmenu>() != null));
             Assert.Contains(player.playerID, Answer<List<long>>(GameServer.Instance, done =>
                 GameServer.Instance.GetPlayersOfGroup(null, false, (result, ids, stamps) => done(ids))));
         }
@@ -401,7 +442,7 @@ namespace QuateVia.Tests
             Ekapeli.CreateInstance();
             GameObject menu = MenuManager.Instance.SwitchMenu(MenuManager.PLAYER_SELECTOR_EXIT_MENU);
             Click(menu, "FeedbackButton");
-            Assert.True(RunFramesUntil(() => MenuManager.Instance.GetTopmostMenu().GetComponent<FeedbackScreen>() != null));
+            Assert.True(RunFramesUntil(() => TopMenu<FeedbackScreen>() != null));
             GameObject form = MenuManager.Instance.GetTopmostMenu();
 
             form.transform.Find("Feedback").GetComponent<TMP_InputField>().text = "  ";
@@ -412,16 +453,11 @@ namespace QuateVia.Tests
             form.transform.Find("Feedback").GetComponent<TMP_InputField>().text = "The letters are too small";
             form.transform.Find("Email").GetComponent<TMP_InputField>().text = "teacher@school.example";
             Click(form, "SubmitButton");
-            Assert.True(RunFramesUntil(() => MenuManager.Instance.GetTopmostMenu().GetComponent<MessageDialogUI>() != null));
+            Assert.True(RunFramesUntil(() => TopMenu<MessageDialogUI>() != null));
             Assert.Equal("The letters are too small", server.Feedback[0]["feedback"]);
             Assert.Equal("teacher@school.example", server.Feedback[0]["email"]);
             Click(MenuManager.Instance.GetTopmostMenu(), "CloseButton");
             Assert.Same(menu, MenuManager.Instance.GetTopmostMenu());
-        }
-
-        private static void Click(GameObject menu, string button)
-        {
-            menu.transform.Find(button).GetComponent<Button>().OnPointerClick(new PointerEventData(null));
         }
 
         [Fact]
@@ -512,6 +548,11 @@ namespace QuateVia.Tests
         private static void Click(Button button)
         {
             button.OnPointerClick(new PointerEventData(EventSystem.current));
+        }
+
+        private static void Click(GameObject menu, string button)
+        {
+            Click(menu.transform.Find(button).GetComponent<Button>());
         }
 
         private static T TopMenu<T>() where T : Component
