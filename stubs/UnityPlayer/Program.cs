@@ -1,7 +1,8 @@
 // Stand-in for the Unity player (the engine's executable): not Unity's code. It does the host's
-// part and no more: it opens the first scene, whose one object holds the game's
-// EkapeliInitializer, runs the frame loop until Application.Quit or the number of frames given on
-// the command line, and prints the log (the engine stand-in writes it to the console). The user's
+// part and no more: it opens the first scene, the game's SponsorScreen (or the scene named), with
+// an object holding the game's EkapeliInitializer, runs the frame loop until Application.Quit or
+// the number of frames given on the command line, passes on the user's input lines (InputLines)
+// between frames, and prints the log (the engine stand-in writes it to the console). The user's
 // config folder (XDG_CONFIG_HOME) is <data folder>/config, where the game keeps its settings.
 //
 // usage: UnityPlayer [frames] [--scene NAME] [--realtime]
@@ -18,8 +19,14 @@ namespace UnityPlayer
 
         public static int Main(string[] args)
         {
+            return Run(args, Console.In);
+        }
+
+        /// <summary>The player with the user's input lines from that reader.</summary>
+        public static int Run(string[] args, TextReader input)
+        {
             int frames = int.MaxValue;
-            string scene = "Main";
+            string scene = "SponsorScreen";
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--scene" && i + 1 < args.Length)
@@ -55,9 +62,31 @@ namespace UnityPlayer
             {
                 Environment.SetEnvironmentVariable("QUATEVIA_SERVER_ADDRESS", "http://127.0.0.1:8080");
             }
+            // The scene's first object holds the initializer. As in Unity, where all of a scene's
+            // objects exist before the first Awake, it wakes first and finds the objects of the
+            // scene's held form (Resources/Scenes/<scene>.prefab.json), which wake after it.
+            Engine.SceneBuilders[scene] = first =>
+            {
+                GameObject start = new GameObject(initializer.Name);
+                start.SetActive(false);
+                start.AddComponent(initializer);
+                GameObject form = Resources.Load<GameObject>("Scenes/" + scene);
+                GameObject objects = form != null ? UnityEngine.Object.Instantiate(form, start.transform) : null;
+                start.SetActive(true);
+                if (objects != null)
+                {
+                    objects.name = form.name;
+                    objects.transform.SetParent(null);
+                }
+            };
             Engine.OpenScene(scene);
-            new GameObject(initializer.Name).AddComponent(initializer);
-            Engine.Run(frames);
+            Engine.SceneBuilders.Remove(scene);
+            InputLines lines = new InputLines(input);
+            for (int i = 0; i < frames && !Engine.QuitRequested; i++)
+            {
+                lines.ApplyNext();
+                Engine.Run(1);
+            }
             Debug.Log("Player stopped after " + Time.frameCount + " frames");
             return Engine.ExitCode;
         }

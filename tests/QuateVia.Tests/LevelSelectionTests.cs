@@ -10,6 +10,7 @@ using System.IO;
 using QuateVia.adventuremap;
 using QuateVia.adventuremap.serialization;
 using QuateVia.adaptation;
+using QuateVia.avatar.items;
 using QuateVia.Analysis;
 using QuateVia.game;
 using QuateVia.game.Reward;
@@ -675,6 +676,22 @@ namespace QuateVia.Tests
             Assert.Equal(SceneName.BubbleGame, game.activated);
         }
 
+        /// <summary>
+        /// Gives the player a card and opens the screen's inventory from its button: the cards that
+        /// it lists. Its exit button closes it again.
+        /// </summary>
+        static string[] InventoryCardsFromItsButton()
+        {
+            TreasureCard.AddCardToPlayerProfile(CardsMap.Instance.GetCard(-1005), true);
+            GameObject.Find("Buttons/InventoryButton").GetComponent<Button>().onClick.Invoke();
+            Engine.Step();
+            InventoryHandler inventory = UnityEngine.Object.FindObjectOfType<InventoryHandler>();
+            string[] cards = inventory.Contents.currentItems.Select(item => item.Card.name).ToArray();
+            GameObject.Find("Buttons/ExitInventory").GetComponent<Button>().onClick.Invoke();
+            Assert.False(inventory.gameObject.activeSelf);
+            return cards;
+        }
+
         [Fact]
         public void TheStartsLevelSelectorOpensInItsSceneShowsTheLevelsAndStartsTheChosenOne()
         {
@@ -694,6 +711,7 @@ namespace QuateVia.Tests
 
             BaseLevelSelector.StartLevelSelector();
             Assert.True(Engine.RunUntil(() => MapScreen.Instance != null && MapScreen.Instance.levelCreator.LastLevel != null && MapScreen.Instance.EnableInputs, 1200));
+            Assert.Equal(new[] { "CoinsCard" }, InventoryCardsFromItsButton());
 
             // The first batch: three levels of the letters stream, as no letter is known yet.
             List<MapPawn> pawns = MapScreen.Instance.levelCreator.LastLevel.levels.Pawns;
@@ -735,6 +753,7 @@ namespace QuateVia.Tests
             StarsStreamButton[] streams = screen.GetComponentsInChildren<StarsStreamButton>();
             Assert.Equal(new[] { "Letters", "Words" }, streams.Select(stream => stream.streamName.text));
             Assert.Equal(new[] { true, false }, streams.Select(stream => stream.button.interactable));
+            Assert.Equal(new[] { "CoinsCard" }, InventoryCardsFromItsButton());
             streams[0].button.onClick.Invoke();
 
             // The stream's levels: the passed one with its stars, the next open, the last locked.

@@ -7,6 +7,7 @@ using QuateVia.files;
 using QuateVia.levelselector;
 using QuateVia.player;
 using QuateVia.playerselector;
+using QuateVia.ui.menus;
 using STA.Settings;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -16,8 +17,9 @@ using Xunit;
 namespace QuateVia.Tests
 {
     /// <summary>
-    /// The start: the player program (stubs/UnityPlayer) opens the first scene with
-    /// EkapeliInitializer and runs frames; the game keeps its settings under the data folder.
+    /// The start: the player program (stubs/UnityPlayer) opens the first scene, SponsorScreen, with
+    /// EkapeliInitializer, runs frames and takes the user's input lines; the game keeps its
+    /// settings under the data folder.
     /// </summary>
     public class StartTests : IDisposable
     {
@@ -65,11 +67,13 @@ namespace QuateVia.Tests
         [Fact]
         public void PlayerStartsTheGameAndWritesItsSettingsUnderTheDataFolder()
         {
-            int exitCode = UnityPlayer.Program.Main(new[] { "120" });
+            int exitCode = UnityPlayer.Program.Run(new[] { "120" }, TextReader.Null);
 
             Assert.Equal(0, exitCode);
-            Assert.Empty(errors);
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
             Assert.IsType<Ekapeli>(Game.Instance);
+            // The sponsor screen goes on to the player selector, whose screen is the module.
+            Assert.IsType<PlayerSelector>(GameModule.FindModule());
             FileInfo settings = DataStorage.Instance.GetCommonFile("settings.ini");
             Assert.StartsWith(Path.Combine(root, "config"), settings.FullName);
             Assert.True(settings.Exists);
@@ -79,7 +83,7 @@ namespace QuateVia.Tests
         [Fact]
         public void SecondStartReadsTheSettingsBack()
         {
-            UnityPlayer.Program.Main(new[] { "30" });
+            UnityPlayer.Program.Run(new[] { "30" }, TextReader.Null);
             LocalSettingsManager.Instance.MusicVolume = 0.2f;
             FileInfo settings = DataStorage.Instance.GetCommonFile("settings.ini");
 
@@ -102,38 +106,28 @@ namespace QuateVia.Tests
         }
 
         [Fact]
-        public void SponsorScreenStartsTheGameAndThePlayerSelectorGoesOnWithTheChosenPlayer()
+        public void InputLinesChooseAPlayerByItsPINAndIdleSecondsInTheMapPauseTheGameUntilAKey()
         {
-            UseConfigFolderUnderRoot();
-            Engine.OpenScene(SceneName.SponsorScreen.ToString());
-            GameObject scene = new GameObject("SponsorScreen");
-            scene.AddComponent<EkapeliInitializer>();
-            Assert.True(Game.Instance == null);
-            scene.AddComponent<SponsorScreen>();
-
-            Assert.True(Engine.RunUntil(() => Game.Instance != null, 5));
-            Player aino = new Player(PlayerHandler.GetUniqueTempPlayerID()) { playerName = "Aino" };
+            UnityPlayer.Program.Run(new[] { "1" }, TextReader.Null);
+            Player aino = new Player(PlayerHandler.GetUniqueTempPlayerID()) { playerName = "Aino", passCode = "0_3141" };
             PlayerHandler.RegisterNewPlayer(aino, new List<long>(), (result, player, oldID, newID) => { });
-            string started = null;
-            Game.Instance.SceneStartedEvent += name => started = name;
-            // No auth server in the launch config: no servers, so the player selector opens.
-            Assert.True(Engine.RunUntil(() => started != null, 600));
+            const string Tile = "click PlayerSelector/PlayersCanvas/Scroll/Players/Aino\n";
 
-            Assert.Equal("PlayerSelector", started);
-            Assert.Equal("PlayerSelector", SceneManager.GetActiveScene().name);
-            Assert.True(Game.Instance.CurrentModuleIs(SceneName.PlayerSelector));
-            Assert.Equal(1f, Time.timeScale);
-            Assert.False(Game.Paused);
+            // A click on the player asks for the PIN, and a wrong one is refused.
+            UnityPlayer.Program.Run(new[] { "200" }, new StringReader(Tile + "key Alpha1\nkey Alpha2\nkey Alpha3\nkey Alpha4\nkey Return\n"));
+            Assert.Equal(Localization.Language.Get("wrongPIN"), MenuManager.Instance.GetTopmostMenu().GetComponent<MessageDialogUI>().message.text);
+            Assert.Null(PlayerHandler.CurrentPlayer);
 
-            // The selector lists the player after its new player button, in the middle; a click
-            // on the player there chooses it.
-            PlayerSelector selector = UnityEngine.Object.FindObjectOfType<PlayerSelector>();
-            Assert.True(Engine.RunUntil(() => selector.visibleSelectablePlayers?.Count == 2, 60));
-            SelectablePlayer tile = selector.visibleSelectablePlayers[1];
-            Assert.Equal("Aino", tile.playerName.text);
-            tile.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            UnityPlayer.Program.Run(new[] { "300" }, new StringReader(Tile + "key Alpha3\nkey Alpha1\nkey Alpha4\nkey Alpha1\nkey Return\n"));
             Assert.Equal(aino.playerID, PlayerHandler.CurrentPlayer.playerID);
-            Assert.True(Engine.RunUntil(() => started == BaseLevelSelector.DefaultLevelSelectorType.ToString(), 600));
+            Assert.Equal(SceneName.MapLevelSelector.ToString(), SceneManager.GetActiveScene().name);
+
+            // 60 idle seconds in the map pause the game; a key lifts the pause.
+            Engine.RunFor(61);
+            Assert.True(Game.Paused);
+            InputDriver.TapKey(KeyCode.Space);
+            Engine.Step(2);
+            Assert.False(Game.Paused);
             Assert.True(errors.Count == 0, string.Join("\n", errors));
         }
 
