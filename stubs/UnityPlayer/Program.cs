@@ -87,7 +87,7 @@ namespace UnityPlayer
                 lines.ApplyNext();
                 Engine.Run(1);
             }
-            Debug.Log("Player stopped after " + Time.frameCount + " frames");
+            Debug.Log("Player stopped after " + Time.frameCount + " frames in the scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             return Engine.ExitCode;
         }
     }
