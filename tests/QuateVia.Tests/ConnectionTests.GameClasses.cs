@@ -724,14 +724,14 @@ namespace QuateVia.Tests
             LoginThroughGame("reader@school.example", "kissa123");
             Player player = CreatePlayerWithProgress("Pekka", new List<long> { UserHandler.Instance.CurrentUser.CurrentGroup.groupID });
             Game.Instance.ActivateModule(SceneName.PlayerSelector);
-            Assert.True(RunFramesUntil(() => SceneManager.GetActiveScene().name == SceneName.PlayerSelector.ToString()));
+            // The selector sends the new player's pending data first.
+            Assert.True(RunFramesUntil(() => SceneManager.GetActiveScene().name == SceneName.PlayerSelector.ToString() && player.CurrentKnownServerDataVersion == 1));
 
             ForceSync sync = MenuManager.Instance.SwitchMenu(MenuManager.FORCE_SYNC_DIALOG).GetComponent<ForceSync>();
             AdoptablePlayerEntry entry = Assert.Single(sync.GetComponentsInChildren<AdoptablePlayerEntry>());
             Assert.Equal(player.playerID, entry.PlayerID);
             entry.toggle.isOn = true;
             sync.ForceUploadSelected();
-            // The selector sends the new player's pending data too.
             Assert.True(RunFramesUntil(() => player.CurrentKnownServerDataVersion == 2));
             Assert.Equal(120, LoadedFromServer(player.playerID).LocalGraphoPoints);
 
