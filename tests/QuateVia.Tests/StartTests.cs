@@ -106,18 +106,27 @@ namespace QuateVia.Tests
         }
 
         [Fact]
-        public void InputLinesChooseAPlayerByItsPINAndIdleSecondsInTheMapPauseTheGameUntilAKey()
+        public void InputLinesChooseAPlayerByItsPINTypeIntoTheConsoleAndIdleSecondsInTheMapPauseTheGameUntilAKey()
         {
             UnityPlayer.Program.Run(new[] { "1" }, TextReader.Null);
             Player aino = new Player(PlayerHandler.GetUniqueTempPlayerID()) { playerName = "Aino", passCode = "0_3141" };
             PlayerHandler.RegisterNewPlayer(aino, new List<long>(), (result, player, oldID, newID) => { });
             const string Tile = "click PlayerSelector/PlayersCanvas/Scroll/Players/Aino\n";
 
-            // A click on the player asks for the PIN, and a wrong one is refused.
-            UnityPlayer.Program.Run(new[] { "200" }, new StringReader(Tile + "key Alpha1\nkey Alpha2\nkey Alpha3\nkey Alpha4\nkey Return\n"));
+            // A click on the player asks for the PIN, and a wrong one is refused. With cheats on,
+            // Ctrl+D opens the console, which answers a typed command.
+            Ekapeli.CheatsEnabled = true;
+            UnityPlayer.Program.Run(new[] { "300" }, new StringReader(Tile + "key Alpha1\nkey Alpha2\nkey Alpha3\nkey Alpha4\nkey Return\n"
+                + "key LeftControl D\nclick DebugConsole(Clone)/Console/Input\ntype FPS\nkey Return\n"));
+            Ekapeli.CheatsEnabled = false;
             Assert.Equal(Localization.Language.Get("wrongPIN"), MenuManager.Instance.GetTopmostMenu().GetComponent<MessageDialogUI>().message.text);
             Assert.Null(PlayerHandler.CurrentPlayer);
+            Assert.EndsWith("FPS info toggled", QuateVia.debug.DebugConsole.instance.text.text);
+            // The console goes before the scene, whose event system its submit reads.
+            UnityEngine.Object.Destroy(QuateVia.debug.DebugConsole.instance.transform.parent.gameObject);
+            Engine.Step();
 
+            // In a new start, the right PIN chooses the player, and the level selector opens.
             UnityPlayer.Program.Run(new[] { "300" }, new StringReader(Tile + "key Alpha3\nkey Alpha1\nkey Alpha4\nkey Alpha1\nkey Return\n"));
             Assert.Equal(aino.playerID, PlayerHandler.CurrentPlayer.playerID);
             Assert.Equal(SceneName.MapLevelSelector.ToString(), SceneManager.GetActiveScene().name);
