@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text.Json;
 using QuateVia;
 using QuateVia.adaptation;
 using QuateVia.files;
@@ -521,19 +520,6 @@ namespace QuateVia.Tests
             SceneName selector = BaseLevelSelector.DefaultLevelSelectorType;
             Game.Instance.ActivateModule(selector);
             Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == selector.ToString(), 100));
-            // The classic game's scene as the game's holds it: the GUI holder, a camera and the
-            // module with its item factory.
-            Engine.SceneBuilders[SceneName.ClassicGame.ToString()] = scene => {
-                GameObject holder = new GameObject("Level uGUI Holder");
-                GameObject canvas = new GameObject("Canvas");
-                canvas.transform.SetParent(holder.transform);
-                new GameObject("rightlayout").transform.SetParent(canvas.transform);
-                new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().orthographic = true;
-                GameObject module = PrefabLoader.Build(JsonDocument.Parse(@"{ ""name"": ""ClassicGame"", ""tag"": ""GameController"", ""components"": [
-                    { ""type"": ""SpriteItemFactory"", ""fields"": { ""itemPrefab"": { ""resource"": ""ItemObject"" } } },
-                    { ""type"": ""QuateVia.ingame.ClassicGame"" } ] }").RootElement, "ClassicGame");
-                UnityEngine.Object.Instantiate(module).name = "ClassicGame";
-            };
         }
 
         // A classic game level of three trials (a, o and i, each once the target).

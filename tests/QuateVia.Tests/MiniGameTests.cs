@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text.Json;
 using QuateVia.adaptation;
 using QuateVia.game;
 using QuateVia.game.Logging;
@@ -261,9 +260,7 @@ namespace QuateVia.Tests
 
         /// <summary>
         /// Starts a classic game level of three trials (the items a, o and i, each once the
-        /// target) that passes at the given percentage of right answers. The module's scene holds
-        /// what the game's scene holds for it: the GUI holder, a camera, and the module object with
-        /// its item factory.
+        /// target) that passes at the given percentage of right answers.
         /// </summary>
         private ClassicGame StartClassicGameLevel(int passPercentage)
         {
@@ -276,31 +273,11 @@ namespace QuateVia.Tests
         }
 
         /// <summary>
-        /// Starts the level with the items a, o and i; the module's scene holds the GUI holder
-        /// with its canvas, a camera, and the module object with its item factory.
+        /// Starts the level with the items a, o and i in the module's held scene.
         /// </summary>
         private static BaseTrialGame StartLevel(GameLevel level, int passPercentage)
         {
-            IngameModule module = level.settings.moduleSettings.gameModule;
-            Type moduleType = module.GetGameModuleType();
-            Engine.SceneBuilders[module.GetGameModuleScene().ToString()] = scene => {
-                GameObject holder = new GameObject("Level uGUI Holder");
-                GameObject canvas = new GameObject("Canvas", typeof(Canvas));
-                canvas.transform.SetParent(holder.transform);
-                new GameObject("rightlayout").transform.SetParent(canvas.transform);
-                GameObject cameraObject = new GameObject("Main Camera");
-                cameraObject.tag = "MainCamera";
-                cameraObject.AddComponent<Camera>().orthographic = true;
-                GameObject moduleObject = PrefabLoader.Build(JsonDocument.Parse(@"{
-                    ""tag"": ""GameController"",
-                    ""components"": [
-                        { ""type"": ""SpriteItemFactory"", ""fields"": { ""itemPrefab"": { ""resource"": ""ItemObject"" } } },
-                        { ""type"": """ + moduleType.FullName + @""" }
-                    ]
-                }").RootElement, moduleType.Name);
-                UnityEngine.Object.Instantiate(moduleObject).name = moduleType.Name;
-            };
-
+            Type moduleType = level.settings.moduleSettings.gameModule.GetGameModuleType();
             level.settings.passSettings.levelPassType = LevelPassType.CorrectPercentage;
             level.settings.passSettings.levelPassParameter = passPercentage;
             level.contentRawData.AddRange(new[] { "a", "o", "i" });

@@ -4,7 +4,6 @@
 // prefab QuateVia/Resources/Prefabs/TestRobot.
 using System;
 using System.IO;
-using System.Text.Json;
 using QuateVia.adaptation;
 using QuateVia.game;
 using QuateVia.game.Logging;
@@ -67,23 +66,6 @@ namespace QuateVia.Tests
             SceneName selector = BaseLevelSelector.DefaultLevelSelectorType;
             Game.Instance.ActivateModule(selector);
             Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == selector.ToString(), 100));
-            Engine.SceneBuilders[SceneName.ClassicGame.ToString()] = scene => {
-                GameObject canvas = new GameObject("Canvas");
-                canvas.transform.SetParent(new GameObject("Level uGUI Holder").transform);
-                new GameObject("rightlayout").transform.SetParent(canvas.transform);
-                GameObject cameraObject = new GameObject("Main Camera") { tag = "MainCamera" };
-                cameraObject.AddComponent<Camera>().orthographic = true;
-                cameraObject.transform.position = new Vector3(0f, 0f, -10f);
-                GameObject module = PrefabLoader.Build(JsonDocument.Parse(@"{
-                    ""name"": ""ClassicGame"", ""tag"": ""GameController"",
-                    ""components"": [
-                        { ""type"": ""SpriteItemFactory"", ""fields"": { ""itemPrefab"": { ""resource"": ""ItemObject"" }, ""baseSprite"": { ""resource"": ""ItemBase"" } } },
-                        { ""type"": ""QuateVia.ingame.ClassicGame"" }
-                    ]
-                }").RootElement, "ClassicGame");
-                UnityEngine.Object.Instantiate(module).name = "ClassicGame";
-            };
-
             GameLevel level = new GameLevel("ClassicGame");
             level.FullName = "Test:Robot";
             level.settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;

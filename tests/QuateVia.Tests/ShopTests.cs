@@ -743,8 +743,7 @@ namespace QuateVia.Tests
 
         /// <summary>
         /// Starts a level of the classic game of three trials (the items a, o and i), as the
-        /// mini-game tests start it: the module's scene holds the GUI holder, a camera and the
-        /// module with its item factory, under the settings the mini-game tests run levels with
+        /// mini-game tests start it, in the module's held scene, under the settings the mini-game tests run levels with
         /// (Ekapeli_Alku's settings name no item sound folder yet). The game's common folder is
         /// kept in the test's folder.
         /// </summary>
@@ -759,23 +758,6 @@ namespace QuateVia.Tests
             ModuleTime.CreateInstance();
             GameLogger.CreateInstance();
             GameLogger.instance.SubscribeEvents();
-            Engine.SceneBuilders[SceneName.ClassicGame.ToString()] = scene => {
-                GameObject holder = new GameObject("Level uGUI Holder");
-                GameObject canvas = new GameObject("Canvas");
-                canvas.transform.SetParent(holder.transform);
-                new GameObject("rightlayout").transform.SetParent(canvas.transform);
-                GameObject cameraObject = new GameObject("Main Camera");
-                cameraObject.tag = "MainCamera";
-                cameraObject.AddComponent<Camera>().orthographic = true;
-                GameObject module = PrefabLoader.Build(JsonDocument.Parse(@"{
-                    ""name"": ""ClassicGame"", ""tag"": ""GameController"",
-                    ""components"": [
-                        { ""type"": ""SpriteItemFactory"", ""fields"": { ""itemPrefab"": { ""resource"": ""ItemObject"" } } },
-                        { ""type"": ""QuateVia.ingame.ClassicGame"" }
-                    ]
-                }").RootElement, "ClassicGame");
-                UnityEngine.Object.Instantiate(module).name = "ClassicGame";
-            };
             GameLevel level = new GameLevel("ClassicGame");
             level.FullName = "Test:Classic";
             level.settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
