@@ -12,6 +12,7 @@ using QuateVia.adventuremap.serialization;
 using QuateVia.adaptation;
 using QuateVia.Analysis;
 using QuateVia.game;
+using QuateVia.game.Logging;
 using QuateVia.game.Reward;
 using QuateVia.ingame;
 using QuateVia.levelchooser;
@@ -680,10 +681,13 @@ namespace QuateVia.Tests
         {
             StartWithPlayer(GameID.SPELLO_EKAPELI);
             ResourceList.ForceInit();
-            // The streams that the game's level chooser takes its levels from.
-            LoadLevels("Practice:1", "Practice:2", "Practice:3", "Words:1", "Fluency:1", "DurationPractice:1");
+            // The levels file, whose streams the game's level chooser takes its levels from.
+            GameLevels.LevelsResourcePath = "levels/levels.txt";
+            GameLevels.CreateInstance();
             Ekapeli.CreateInstance();
             ModuleTime.CreateInstance();
+            GameLogger.CreateInstance();
+            GameLogger.instance.SubscribeEvents();
             SoundEngine.CreateInstance();
             PlayerDataSaver.CreateInstance();
             // The selector's scene holds its screen, from the screen's prefab.
@@ -698,11 +702,22 @@ namespace QuateVia.Tests
             // The first batch: three levels of the letters stream, as no letter is known yet.
             List<MapPawn> pawns = MapScreen.Instance.levelCreator.LastLevel.levels.Pawns;
             Assert.Equal(new[] { "Practice:1", "Practice:2", "Practice:3" }, pawns.Select(pawn => ((MapLevelPawn)pawn).gameLevel.FullName).OrderBy(name => name));
-            // A click on a level: the avatar goes there, and the level starts in its module.
+            // A click on a level: the avatar goes there, and the level plays in its module to its summary.
             MapLevelPawn chosen = (MapLevelPawn)pawns[0];
             chosen.GetComponent<EventDispatcher>().NotifyMouseClicked();
-            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == SceneName.BubbleGame.ToString(), 1200));
+            BaseTrialGame game = null;
+            Assert.True(Engine.RunUntil(() => (game = GameModule.FindModule<BaseTrialGame>()) != null, 1200));
             Assert.Same(chosen.gameLevel, GameHandler.Instance.CurrentLevel);
+            Func<bool> summary = () => UnityEngine.Object.FindObjectOfType<LevelSummaryCorrectAndWrong>() != null;
+            while (!summary())
+            {
+                Assert.True(Engine.RunUntil(() => summary() || game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active && game.trialBehaviour.GetTargetAnswerObject() != null, 1200));
+                if (!summary())
+                {
+                    Engine.RunFor(2.5f);
+                    game.trialBehaviour.GetTargetAnswerObject(true).GetComponent<EventDispatcher>().NotifyMouseClicked(new GraphoGame.input.Touch(0, TouchPhase.Began, Vector2.zero, true), Camera.main);
+                }
+            }
             Assert.Empty(errors);
         }
 

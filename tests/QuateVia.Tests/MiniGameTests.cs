@@ -141,6 +141,7 @@ namespace QuateVia.Tests
         [InlineData("PlainClassicGame")]
         [InlineData("LetterSoundTest-Feedback")]
         [InlineData("LetterSoundTest-Grouped")]
+        [InlineData("PhonologyTest")]
         public void ModuleRunsALevelToTheDefaultSummary(string template)
         {
             StartHost(false);
