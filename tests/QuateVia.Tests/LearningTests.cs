@@ -294,7 +294,7 @@ namespace QuateVia.Tests
         [Theory]
         // The dimension adaptations read their letters from Resources/levels/letters.txt
         // (DimensionAdaptation; SpelEttAdaptation through levels/dimensions.txt) or from the
-        // level's "Letters" section (GeneralDimensionAdaptation).
+        // level's "Letters" section (GeneralDimensionAdaptation), with no error logged.
         // A right answer raises the target; a wrong one lowers the target, except in
         // GeneralDimensionAdaptation, where the letter chosen falls.
         [InlineData("Classic-Dimension", "a", typeof(QuateVia.adaptation.dimension.DimensionAdaptation), true, "target")]
@@ -305,6 +305,8 @@ namespace QuateVia.Tests
         [InlineData("SpelEttDimension", "a", typeof(SpelEttAdaptation), false, "target")]
         public void TheDimensionAdaptationsMoveKnowledgeByTheAnswer(string template, string content, Type adaptationType, bool correct, string moved)
         {
+            var errors = new List<string>();
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error) errors.Add(message); };
             GameLevels levels = new GameLevels();
             levels.Load("[StreamSettings:Dims]\nsoundFolder: sound/letters\n\n#Dims:1\ntemplate: " + template + "\ncontent:\n" + content + "\n", "test");
             foreach (string letter in new[] { "a", "e", "i", "o", "u", "s", "l", "m", "n", "k" })
@@ -323,6 +325,8 @@ namespace QuateVia.Tests
             float knowledge = PlayerKnowledge.GetItemKnowledge(moved == "target" ? target : chosen);
             Assert.Equal(correct, knowledge > 2f);
             Assert.Equal(!correct, knowledge < 2f);
+            // SpelEtt's irregular words load from levels/irregular1.txt and irregular2.txt.
+            Assert.Empty(errors);
         }
 
         [Fact]
