@@ -11,6 +11,7 @@ using QuateVia.ingame.scorebar;
 using QuateVia.levels;
 using QuateVia.levelselector;
 using QuateVia.player;
+using QuateVia.playerselector;
 using QuateVia.sound;
 using TMPro;
 using UnityEngine;
@@ -172,6 +173,41 @@ namespace QuateVia.Tests
         }
 
         /// <summary>
+        /// The resources that the code loads by a fixed name, held in Resources, come through
+        /// their callers in a level, the click sound too, with no error logged.
+        /// </summary>
+        [Fact]
+        public void TheResourcesLoadedByNameComeThroughTheirCallers()
+        {
+            ClassicGame game = StartClassicGameLevel(60);
+            Assert.True(Engine.RunUntil(() => game.activeTrial != null, 1200));
+            var logged = new List<string>();
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception || message == "Click sound not loaded!") logged.Add(message); };
+
+            SoundEngine.Instance.PlayClickEffect();
+            game.ToggleTrialInfo(true);
+            Assert.NotEqual("", GameObject.Find("TrialInfo(Clone)").GetComponent<TMP_Text>().text);
+            new GameObject("Fireworks").AddComponent<FireworksStarter>().StartFireworks();
+            BackgroundSelector.SetDefaultBackgroundColor();
+            Assert.True(new ReadingSpeedAjuster { FixedValue = 1f }.GetValue(20, 1) < new ReadingSpeedAjuster { FixedValue = 0f }.GetValue(20, 1));
+            Assert.Equal(1, new GameObject("Links").AddComponent<LoadLinkButtons>().transform.childCount);
+            Assert.Equal(1, new GameObject("Title").AddComponent<LoadTitleLogo>().transform.childCount);
+            FileBrowser.ShowFileBrowser("Data", new DirectoryInfo(dataRoot), FileBrowser.FileListType.FilesAndDirectories, null, null);
+            Engine.RunFor(1f);
+            // Those whose callers are private, or need a map or a demo trial, load as they load them.
+            foreach (string name in new[] { "GUI/GuiHandler", "GameEnd", "SessionTimeout", "Prefabs/ExitButton", "Prefabs/ForwardButton", "NavMeshDisc", "DefaultBackgrounds/BlueGradientBackground", "GenericStickerCard", "CardHolderPanel", "TrialDemoShower", "GUI/LevelInstructionsBubble" })
+            {
+                Assert.NotNull(Resources.Load<GameObject>(name));
+            }
+            // A panel outside a uGUI holder gets its own canvas, with the held EventSystem.
+            GameObject panel = new GameObject("Panel");
+            panel.SetActive(false);
+            panel.AddComponent<QuateVia.ui.CanvasSwitcher>().MoveToCorrectCanvas(null);
+            Assert.NotNull(EventSystem.current);
+            Assert.True(logged.Count == 0, string.Join("\n", logged));
+        }
+
+        /// <summary>
         /// The radial score bar after one trial of four: a right answer at the first try always
         /// scores; a wrong trial scores only when every trial counts (ALL), and shows red when
         /// wrong answers count (CORRECT_AND_INCORRECT: a single-choice trial at the wrong click, a
@@ -274,7 +310,7 @@ namespace QuateVia.Tests
         }
 
         /// <summary>
-        /// Starts the level with the items a, o and i in the module's held scene.
+        /// Starts the level with the items a, o and i, and their sounds, in the module's held scene.
         /// </summary>
         private static BaseTrialGame StartLevel(GameLevel level, int passPercentage)
         {
@@ -282,6 +318,7 @@ namespace QuateVia.Tests
             level.settings.passSettings.levelPassType = LevelPassType.CorrectPercentage;
             level.settings.passSettings.levelPassParameter = passPercentage;
             level.contentRawData.AddRange(new[] { "a", "o", "i" });
+            level.settings.trialSettings.soundFolder = "sound/letters";
             Assert.True(GameHandler.Instance.StartLevel(level));
 
             Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType(moduleType) != null, 600));
