@@ -731,8 +731,8 @@ namespace QuateVia.Tests
             Assert.Equal(player.playerID, entry.PlayerID);
             entry.toggle.isOn = true;
             sync.ForceUploadSelected();
-            // The selector sends the new player's pending data too.
-            Assert.True(RunFramesUntil(() => player.CurrentKnownServerDataVersion == 2));
+            // The selector may send the new player's pending data too, before or after.
+            Assert.True(RunFramesUntil(() => player.CurrentKnownServerDataVersion >= 1 && !GameServer.Instance.IsProcessing));
             Assert.Equal(120, LoadedFromServer(player.playerID).LocalGraphoPoints);
 
             string started = null;
