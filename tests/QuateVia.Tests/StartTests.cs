@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using QuateVia.files;
+using QuateVia.game.Logging;
 using QuateVia.levelselector;
 using QuateVia.player;
 using QuateVia.playerselector;
@@ -32,8 +33,9 @@ namespace QuateVia.Tests
             root = Path.Combine(Path.GetTempPath(), "quatevia-start-" + Guid.NewGuid().ToString("N"));
             Engine.DataRoot = root;
             Engine.LogToConsole = false;
-            // A start in a new process finds the settings manager empty; one made by an earlier
-            // test would still read that test's file.
+            // A start in a new process finds the settings manager and the game logger empty, with
+            // no listener of player changes; ones made by an earlier test would still read that
+            // test's file and logs.
             ResetSettingsManager();
             Application.logMessageReceived += (message, stack, type) => {
                 if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
@@ -62,6 +64,8 @@ namespace QuateVia.Tests
         private static void ResetSettingsManager()
         {
             typeof(LocalSettingsManager).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            typeof(GameLogger).GetProperty("instance").SetValue(null, null);
+            PlayerHandler.PlayerChangedEvent = null;
         }
 
         [Fact]
