@@ -8,6 +8,7 @@ using QuateVia.game.Logging;
 using QuateVia.levelselector;
 using QuateVia.player;
 using QuateVia.playerselector;
+using QuateVia.user;
 using QuateVia.ui.menus;
 using STA.Settings;
 using UnityEngine;
@@ -33,10 +34,10 @@ namespace QuateVia.Tests
             root = Path.Combine(Path.GetTempPath(), "quatevia-start-" + Guid.NewGuid().ToString("N"));
             Engine.DataRoot = root;
             Engine.LogToConsole = false;
-            // A start in a new process finds the settings manager and the game logger empty, with
-            // no listener of player changes; ones made by an earlier test would still read that
-            // test's file and logs.
-            ResetSettingsManager();
+            // A start in a new process finds the settings manager, the game logger, the users and
+            // the players empty, with no listener of player changes; ones made by an earlier test
+            // would still hold that test's files, logs and players.
+            ResetSingletons();
             Application.logMessageReceived += (message, stack, type) => {
                 if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
                 {
@@ -49,7 +50,7 @@ namespace QuateVia.Tests
         {
             Engine.Reset();
             Engine.LogToConsole = true;
-            ResetSettingsManager();
+            ResetSingletons();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
             try { Directory.Delete(root, true); } catch (IOException) { }
         }
@@ -61,11 +62,14 @@ namespace QuateVia.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
         }
 
-        private static void ResetSettingsManager()
+        private static void ResetSingletons()
         {
             typeof(LocalSettingsManager).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             typeof(GameLogger).GetProperty("instance").SetValue(null, null);
             PlayerHandler.PlayerChangedEvent = null;
+            typeof(UserHandler).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            PlayerGroup.ClearCacheForTesting();
+            PlayerHandler.ClearCacheForTesting();
         }
 
         [Fact]
