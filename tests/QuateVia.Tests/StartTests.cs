@@ -35,8 +35,8 @@ namespace QuateVia.Tests
             Engine.DataRoot = root;
             Engine.LogToConsole = false;
             // A start in a new process finds the settings manager, the game logger, the users and
-            // the players empty, with no listener of player changes; ones made by an earlier test
-            // would still hold that test's files, logs and players.
+            // the players empty, with no current player and no listener of player changes; ones
+            // made by an earlier test would still hold that test's files, logs and players.
             ResetSingletons();
             Application.logMessageReceived += (message, stack, type) => {
                 if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
@@ -70,6 +70,7 @@ namespace QuateVia.Tests
             typeof(UserHandler).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             PlayerGroup.ClearCacheForTesting();
             PlayerHandler.ClearCacheForTesting();
+            typeof(PlayerHandler).GetField("_currentPlayer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
         [Fact]
@@ -154,7 +155,6 @@ namespace QuateVia.Tests
         public void StartInAModuleSceneSetsTheTestPlayerOnlyWhereTheModuleNeedsAPlayer(bool mustHaveCurrentPlayer)
         {
             UseConfigFolderUnderRoot();
-            typeof(PlayerHandler).GetField("_currentPlayer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             GameObject controller = new GameObject("Module") { tag = "GameController" };
             controller.AddComponent<TestModule>().mustHaveCurrentPlayer = mustHaveCurrentPlayer;
 
