@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Text.Json;
 using System.Threading;
 using Assets.shared.Script.GBClient.Connection;
 using QuateVia.adaptation;
@@ -425,64 +424,13 @@ namespace QuateVia.Tests
             PlayerDataSaver.CreateInstance();
         }
 
-        /// <summary>An input field of the login screen with its validator and its invalid mark.</summary>
-        private static string Field(string group, string name)
-        {
-            string path = group + "/" + name;
-            return @"{ ""name"": """ + name + @""", ""components"": [ { ""type"": ""Image"" },
-                { ""type"": ""InputField"", ""fields"": { ""image"": { ""ref"": """ + path + @""", ""type"": ""Image"" } } },
-                { ""type"": ""InputFieldValidator"", ""fields"": { ""inputField"": { ""ref"": """ + path + @""", ""type"": ""InputField"" },
-                    ""invalidImage"": { ""ref"": """ + path + @"/Invalid"", ""type"": ""Image"" } } } ],
-              ""children"": [ { ""name"": ""Invalid"", ""active"": false, ""components"": [ { ""type"": ""Image"" } ] } ] }";
-        }
-
-        /// <summary>
-        /// The login screen as its scene holds it (the login and registration groups, the other
-        /// groups it switches between), wired as the scene wires it.
-        /// </summary>
+        /// <summary>The login screen, as the game opens it.</summary>
         private static LoginScreen OpenLoginScreen()
         {
             StartGame();
-            string scene = @"{ ""name"": ""LoginScreen"", ""tag"": ""GameController"",
-              ""components"": [ { ""type"": ""QuateVia.login.LoginScreen"", ""fields"": {
-                ""loginUserGroup"": { ""ref"": ""Login"" }, ""loginDefaultInput"": { ""ref"": ""Login/Email"", ""type"": ""InputField"" },
-                ""registerUserGroup"": { ""ref"": ""Register"" }, ""registerDefaultInput"": { ""ref"": ""Register/Email"", ""type"": ""InputField"" },
-                ""forgottenPasswordGroup"": { ""ref"": ""ForgotPassword"" }, ""eulaGroup"": { ""ref"": ""Eula"" },
-                ""eulaScroll"": { ""ref"": ""Eula"", ""type"": ""ScrollRect"" }, ""introGroup"": { ""ref"": ""Intro"" } } } ],
-              ""children"": [
-                { ""name"": ""Login"", ""components"": [ { ""type"": ""QuateVia.login.UserLogin"", ""fields"": {
-                    ""loginEmailInput"": { ""ref"": ""Login/Email"", ""type"": ""InputField"" },
-                    ""loginPasswordInput"": { ""ref"": ""Login/Password"", ""type"": ""InputField"" },
-                    ""loginSubmitButton"": { ""ref"": ""Login/Submit"", ""type"": ""Button"" },
-                    ""stayLoggedToggle"": { ""ref"": ""Login/StayLogged"", ""type"": ""Toggle"" } } } ],
-                  ""children"": [ " + Field("Login", "Email") + ", " + Field("Login", "Password") + @",
-                    { ""name"": ""Submit"", ""components"": [ { ""type"": ""Button"" } ] },
-                    { ""name"": ""StayLogged"", ""components"": [ { ""type"": ""Toggle"" } ] } ] },
-                { ""name"": ""Register"", ""components"": [ { ""type"": ""QuateVia.login.UserRegistration"", ""fields"": {
-                    ""newUserEmailInput"": { ""ref"": ""Register/Email"", ""type"": ""InputField"" },
-                    ""newUserPasswordInput"": { ""ref"": ""Register/Password"", ""type"": ""InputField"" },
-                    ""newUserPasswordInput2"": { ""ref"": ""Register/Password2"", ""type"": ""InputField"" },
-                    ""newUserSubmitButton"": { ""ref"": ""Register/Submit"", ""type"": ""Button"" } } } ],
-                  ""children"": [ " + Field("Register", "Email") + ", " + Field("Register", "Password") + ", " + Field("Register", "Password2") + @",
-                    { ""name"": ""Submit"", ""components"": [ { ""type"": ""Button"" } ] } ] },
-                { ""name"": ""ForgotPassword"" }, { ""name"": ""Eula"", ""components"": [ { ""type"": ""ScrollRect"" } ] }, { ""name"": ""Intro"" }
-              ] }";
-            GameObject template;
-            using (JsonDocument json = JsonDocument.Parse(scene))
-                template = PrefabLoader.Build(json.RootElement, "LoginScreen");
-            LoginScreen screen = UnityEngine.Object.Instantiate(template).GetComponent<LoginScreen>();
-            foreach (InputFieldValidator validator in screen.GetComponentsInChildren<InputFieldValidator>(true))
-            {
-                InputFieldValidator fieldValidator = validator;
-                validator.inputField.onValueChanged.AddListener(text => fieldValidator.Validate());
-            }
-            UserLogin login = screen.GetComponentInChildren<UserLogin>(true);
-            login.loginSubmitButton.onClick.AddListener(login.LoginButtonPressed);
-            login.loginSuccessEvent.AddListener(screen.LoginSuccess);
-            UserRegistration registration = screen.GetComponentInChildren<UserRegistration>(true);
-            registration.newUserSubmitButton.onClick.AddListener(registration.CreateNewUser);
-            Engine.Step();
-            return screen;
+            Game.Instance.ActivateModule(SceneName.LoginScreen);
+            Assert.True(RunFramesUntil(() => GameModule.FindModule<LoginScreen>() != null && GInput.inputEnabled));
+            return GameModule.FindModule<LoginScreen>();
         }
 
         private static void Click(Button button)

@@ -296,58 +296,17 @@ namespace QuateVia.Tests
             Assert.Equal(info, alertKey == null ? null : ((DetailedAlert)kept.GetAlert(alertKey)).AdditionalInfo);
         }
 
-        /// <summary>
-        /// The new player form as its scene holds it: the name and gender step with the PIN form,
-        /// the player settings step and the (empty) content language step.
-        /// </summary>
-        private const string NewPlayerFormScene = @"{
-          ""name"": ""NewPlayerForm"",
-          ""components"": [ { ""type"": ""QuateVia.playercreation.NewPlayerForm"", ""fields"": {
-            ""playerNameField"": { ""ref"": ""NameAndGender/Name"", ""type"": ""InputField"" },
-            ""boyToggle"": { ""ref"": ""NameAndGender/Boy"", ""type"": ""Toggle"" },
-            ""girlToggle"": { ""ref"": ""NameAndGender/Girl"", ""type"": ""Toggle"" },
-            ""excludeFromAnalysisToggle"": { ""ref"": ""NameAndGender/Exclude"", ""type"": ""Toggle"" },
-            ""pinForm"": { ""ref"": ""NameAndGender/PIN"", ""type"": ""PlayerPINForm"" },
-            ""nameAndGenderGroup"": { ""ref"": ""NameAndGender"" },
-            ""createButton"": { ""ref"": ""Create"", ""type"": ""Button"" },
-            ""backButton"": { ""ref"": ""Back"" },
-            ""exitButton"": { ""ref"": ""Exit"" },
-            ""playerSettingsGroup"": { ""ref"": ""Settings"" },
-            ""playerSettingsMenu"": { ""ref"": ""Settings"", ""type"": ""PlayerSettingsMenu"" },
-            ""contentLanguageGroup"": { ""ref"": ""Languages"" },
-            ""languageGroupContents"": { ""ref"": ""Languages/Contents"", ""type"": ""RectTransform"" } } } ],
-          ""children"": [
-            { ""name"": ""NameAndGender"", ""children"": [
-              { ""name"": ""Name"", ""components"": [ { ""type"": ""InputField"" } ], ""children"": [ { ""name"": ""Text"", ""components"": [ { ""type"": ""Text"" } ] } ] },
-              { ""name"": ""Boy"", ""components"": [ { ""type"": ""Toggle"" } ] },
-              { ""name"": ""Girl"", ""components"": [ { ""type"": ""Toggle"" } ] },
-              { ""name"": ""Exclude"", ""components"": [ { ""type"": ""Toggle"" } ] },
-              { ""name"": ""PIN"", ""components"": [ { ""type"": ""QuateVia.playercreation.PlayerPINForm"", ""fields"": {
-                  ""setPINButton"": { ""ref"": ""NameAndGender/PIN/Set"", ""type"": ""Button"" },
-                  ""clearPINButton"": { ""ref"": ""NameAndGender/PIN/Clear"", ""type"": ""Button"" },
-                  ""pinText"": { ""ref"": ""NameAndGender/PIN/Text"", ""type"": ""TextMeshProUGUI"" } } } ],
-                ""children"": [ { ""name"": ""Set"", ""components"": [ { ""type"": ""Button"" } ] },
-                              { ""name"": ""Clear"", ""components"": [ { ""type"": ""Button"" } ] },
-                              { ""name"": ""Text"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] } ] } ] },
-            { ""name"": ""Create"", ""components"": [ { ""type"": ""Button"" } ] },
-            { ""name"": ""Back"" },
-            { ""name"": ""Exit"" },
-            { ""name"": ""Settings"", ""components"": [ { ""type"": ""QuateVia.ui.menus.PlayerSettingsMenu"" } ] },
-            { ""name"": ""Languages"", ""children"": [ { ""name"": ""Contents"", ""rectTransform"": { } } ] }
-          ]
-        }";
-
+        /// <summary>The new player form, opened with no player begun.</summary>
         private static NewPlayerForm OpenNewPlayerForm()
         {
             // A game whose players get their PIN from the creation form.
             StartGame(GameID.SPELLO_LAPSET);
             Engine.ResourcesRoot = GameResources();
-            using (JsonDocument scene = JsonDocument.Parse(NewPlayerFormScene))
-            {
-                NewPlayerForm form = UnityEngine.Object.Instantiate(PrefabLoader.Build(scene.RootElement, "NewPlayerForm")).GetComponent<NewPlayerForm>();
-                Engine.Step();
-                return form;
-            }
+            Ekapeli.CreateInstance();
+            BasePlayerCreationForm.newPlayer = null;
+            Game.Instance.ActivateModule(SceneName.NewPlayerForm);
+            Assert.True(Engine.RunUntil(() => GameModule.FindModule<NewPlayerForm>() != null && GInput.inputEnabled, 600));
+            return GameModule.FindModule<NewPlayerForm>();
         }
 
         /// <summary>The game's Resources folder, QuateVia/Resources in the repository.</summary>
@@ -393,7 +352,6 @@ namespace QuateVia.Tests
             Assert.True(form.transform.Find("Settings").gameObject.activeSelf);
             Assert.False(form.transform.Find("NameAndGender").gameObject.activeSelf);
 
-            Ekapeli.CreateInstance();
             form.CreatePlayerButtonClicked();
             Player made = BasePlayerCreationForm.newPlayer;
             Assert.Equal("Aino", made.playerName);

@@ -1,5 +1,6 @@
 // The jobs of the shop, inventory, avatar, pet, treasure and sticker classes, through the game's
-// screens as their scenes hold them (described below in the stand-in's prefab form): buying in the
+// screens as their scenes hold them (the held forms of QuateVia/Resources/Scenes, opened from the
+// level selector; the others described below in the stand-in's prefab form): buying in the
 // shop screen (too few coins refused, an owned permanent card not sold again); using the
 // inventory's cards (a coins booster from the use button, a level card at the next level's start,
 // a trial card in a trial); dressing the avatar (wearables from the equip popup, bought colours
@@ -20,6 +21,7 @@ using QuateVia.game;
 using QuateVia.game.Logging;
 using QuateVia.game.Reward;
 using QuateVia.ingame;
+using QuateVia.levelselector.stars;
 using QuateVia.pets;
 using QuateVia.player;
 using QuateVia.treasure;
@@ -105,127 +107,25 @@ namespace QuateVia.Tests
         }
 
         /// <summary>
-        /// The shop screen as its scene holds it: only the objects and components that ShopScreen,
-        /// ShowCardSelector, ShopContents and ShopCard look up. The inventory and its activator stay
-        /// closed (inactive), as the shop opens.
+        /// Opens a screen with its opener on the stars level selector (Buttons/ShopButton,
+        /// Buttons/StickerBookButton), as the player opens it there.
         /// </summary>
-        private const string SHOP_SCREEN = @"{
-  ""name"": ""ShopScreen"",
-  ""components"": [
-    { ""type"": ""AudioSource"" },
-    { ""type"": ""ShopScreen"", ""fields"": {
-        ""debugShopInventory"": { ""ref"": ""ShopInventory"", ""type"": ""ShopInventory"" },
-        ""inventory"": { ""ref"": ""Inventory"", ""type"": ""QuateVia.avatar.items.InventoryHandler"" },
-        ""inventoryActivator"": { ""ref"": ""InventoryActivator"", ""type"": ""QuateVia.avatar.InventoryActivator"" },
-        ""cardSelector"": { ""ref"": ""CardSelector"", ""type"": ""ShowCardSelector"" },
-        ""menuButton"": { ""ref"": ""MenuButton"", ""type"": ""Button"" },
-        ""inventoryButton"": { ""ref"": ""InventoryButton"", ""type"": ""Button"" },
-        ""avatarButton"": { ""ref"": ""AvatarMenuButton"", ""type"": ""Button"" },
-        ""exitButton"": { ""ref"": ""ExitButton"" },
-        ""shopKeeper"": { ""ref"": ""ShopKeeper"" },
-        ""petHolder"": { ""ref"": ""PetHolder"", ""type"": ""QuateVia.pets.PetSpawner"" },
-        ""transactionSound"": { ""resource"": ""sound/shop/transaction"" },
-        ""clickSound"": { ""resource"": ""sound/shop/click"" } } }
-  ],
-  ""children"": [
-    { ""name"": ""ShopInventory"", ""components"": [ { ""type"": ""ShopInventory"", ""fields"": { ""categories"": -1, ""features"": -1 } } ] },
-    { ""name"": ""Inventory"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.avatar.items.InventoryHandler"" } ] },
-    { ""name"": ""InventoryActivator"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.avatar.InventoryActivator"" } ] },
-    { ""name"": ""MenuButton"", ""components"": [ { ""type"": ""Button"" } ] },
-    { ""name"": ""InventoryButton"", ""components"": [ { ""type"": ""Button"" } ] },
-    { ""name"": ""AvatarMenuButton"", ""components"": [ { ""type"": ""Button"" } ] },
-    { ""name"": ""ExitButton"", ""components"": [ { ""type"": ""Button"" } ] },
-    { ""name"": ""ShopKeeper"" },
-    { ""name"": ""PetHolder"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.pets.PetSpawner"" } ] },
-    { ""name"": ""GUICamera"", ""tag"": ""GUICamera"", ""components"": [ { ""type"": ""Camera"", ""fields"": { ""orthographic"": true } } ] },
-    { ""name"": ""CardSelector"",
-      ""components"": [
-        { ""type"": ""Animation"", ""fields"": { ""clip"": { ""resource"": ""ShopScreen/ShowCard"" } } },
-        { ""type"": ""ShowCardSelector"", ""fields"": {
-            ""picture"": { ""ref"": ""CardSelector/Picture"", ""type"": ""Image"" },
-            ""title"": { ""ref"": ""CardSelector/Title"", ""type"": ""TMPro.TextMeshProUGUI"" },
-            ""description"": { ""ref"": ""CardSelector/Description"", ""type"": ""TMPro.TextMeshProUGUI"" },
-            ""priceTag"": { ""ref"": ""CardSelector/Price"", ""type"": ""CoinCounterNew"" },
-            ""buyButton"": { ""ref"": ""CardSelector/Buy"", ""type"": ""Button"" },
-            ""showAnimation"": { ""resource"": ""ShopScreen/ShowCard"" },
-            ""hideAnimation"": { ""resource"": ""ShopScreen/HideCard"" },
-            ""buyAnimation"": { ""resource"": ""ShopScreen/BuyCard"" },
-            ""shopCards"": { ""ref"": ""Viewport/Grid"", ""type"": ""ShopContents"" } } } ],
-      ""children"": [
-        { ""name"": ""Picture"", ""components"": [ { ""type"": ""Image"" } ] },
-        { ""name"": ""Title"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
-        { ""name"": ""Description"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
-        { ""name"": ""Price"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" },
-            { ""type"": ""CoinCounterNew"", ""fields"": { ""coinCounter"": { ""ref"": ""CardSelector/Price"", ""type"": ""TMPro.TextMeshProUGUI"" } } } ] },
-        { ""name"": ""Buy"", ""components"": [ { ""type"": ""Button"" } ] } ] },
-    { ""name"": ""Viewport"", ""rectTransform"": { ""sizeDelta"": [800, 400] },
-      ""components"": [ { ""type"": ""ScrollRect"", ""fields"": { ""content"": { ""ref"": ""Viewport/Grid"", ""type"": ""RectTransform"" } } } ],
-      ""children"": [
-        { ""name"": ""Grid"", ""rectTransform"": { ""sizeDelta"": [800, 400] },
-          ""components"": [
-            { ""type"": ""GridLayoutGroup"" },
-            { ""type"": ""ContentSizeFitter"" },
-            { ""type"": ""ShopContents"", ""fields"": {
-                ""m_cardPrefab"": { ""ref"": ""Templates/ShopCard"", ""type"": ""ShopCard"" },
-                ""loadingAnim"": { ""ref"": ""Loading"" },
-                ""avatarSync"": { ""ref"": ""AvatarSync"", ""type"": ""AvatarSyncWithScrollBar"" },
-                ""nonVisibleCardsParent"": { ""ref"": ""Hidden"" } } } ] } ] },
-    { ""name"": ""Loading"" },
-    { ""name"": ""Hidden"" },
-    { ""name"": ""AvatarSync"", ""active"": false,
-      ""components"": [ { ""type"": ""AvatarSyncWithScrollBar"", ""fields"": {
-          ""avatar"": { ""ref"": ""AvatarSync/Avatar"", ""type"": ""AvatarAnimationAdjuster"" },
-          ""targetTransform"": { ""ref"": ""AvatarSync/Target"", ""type"": ""Transform"" },
-          ""scrollRect"": { ""ref"": ""Viewport"", ""type"": ""ScrollRect"" },
-          ""itemsPanel"": { ""ref"": ""Viewport"", ""type"": ""RectTransform"" },
-          ""perspectiveCamera"": { ""ref"": ""AvatarSync/Camera"", ""type"": ""Camera"" },
-          ""scrollButtons"": { ""ref"": ""AvatarSync/Scroll"", ""type"": ""ShopButtonScroll"" } } } ],
-      ""children"": [
-        { ""name"": ""Avatar"", ""components"": [ { ""type"": ""AvatarAnimationAdjuster"" } ] },
-        { ""name"": ""Target"" },
-        { ""name"": ""Camera"", ""transform"": { ""localPosition"": [0, 0, -10] }, ""components"": [ { ""type"": ""Camera"" } ] },
-        { ""name"": ""Scroll"", ""components"": [ { ""type"": ""ShopButtonScroll"", ""fields"": {
-            ""scrollRect"": { ""ref"": ""Viewport"", ""type"": ""ScrollRect"" },
-            ""avatarSync"": { ""ref"": ""AvatarSync"", ""type"": ""AvatarSyncWithScrollBar"" },
-            ""leftButton"": { ""ref"": ""AvatarSync/Scroll/Left"" },
-            ""rightButton"": { ""ref"": ""AvatarSync/Scroll/Right"" } } } ],
-          ""children"": [ { ""name"": ""Left"" }, { ""name"": ""Right"" } ] } ] },
-    { ""name"": ""Templates"", ""active"": false, ""children"": [
-      { ""name"": ""ShopCard"",
-        ""components"": [ { ""type"": ""ShopCard"", ""fields"": {
-            ""itemIcon"": { ""ref"": ""Templates/ShopCard/Icon"", ""type"": ""Image"" },
-            ""soldOutTag"": { ""ref"": ""Templates/ShopCard/SoldOut"" },
-            ""lockedImage"": { ""ref"": ""Templates/ShopCard/Locked"" },
-            ""newItemBadge"": { ""ref"": ""Templates/ShopCard/New"" },
-            ""priceTagImage"": { ""ref"": ""Templates/ShopCard/PriceTagImage"", ""type"": ""Image"" },
-            ""priceTag"": { ""ref"": ""Templates/ShopCard/PriceTagImage/PriceTag"", ""type"": ""PriceTag"" },
-            ""colorableTag"": { ""ref"": ""Templates/ShopCard/Colorable"", ""type"": ""Image"" } } } ],
-        ""children"": [
-          { ""name"": ""Button"", ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" } ] },
-          { ""name"": ""Icon"", ""components"": [ { ""type"": ""Image"" } ] },
-          { ""name"": ""SoldOut"", ""active"": false },
-          { ""name"": ""Locked"", ""active"": false },
-          { ""name"": ""New"", ""active"": false },
-          { ""name"": ""PriceTagImage"", ""components"": [ { ""type"": ""Image"" } ],
-            ""children"": [ { ""name"": ""PriceTag"",
-              ""components"": [ { ""type"": ""ContentSizeFitter"" }, { ""type"": ""HorizontalLayoutGroup"" },
-                { ""type"": ""PriceTag"", ""fields"": { ""priceText"": { ""ref"": ""Templates/ShopCard/PriceTagImage/PriceTag/Text"", ""type"": ""TMPro.TextMeshProUGUI"" } } } ],
-              ""children"": [ { ""name"": ""Text"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] } ] } ] },
-          { ""name"": ""Colorable"", ""components"": [ { ""type"": ""Image"" } ] } ] } ] }
-  ]
-}";
+        private static T OpenFromLevelSelector<T>(string opener) where T : GameModule
+        {
+            Game.Instance.ActivateModule(SceneName.StarsLevelSelector);
+            Assert.True(Engine.RunUntil(() => GameModule.FindModule<StarsLevelSelector>() != null && GInput.inputEnabled, 600));
+            Click(GameModule.FindModule().transform.Find("Buttons/" + opener));
+            T screen = null;
+            Assert.True(Engine.RunUntil(() => (screen = GameModule.FindModule<T>()) != null && GInput.inputEnabled, 600));
+            return screen;
+        }
 
         /// <summary>
         /// Opens the shop screen and waits until its shelf holds the cards.
         /// </summary>
         private static ShopScreen OpenShop()
         {
-            GameObject template;
-            using (JsonDocument doc = JsonDocument.Parse(SHOP_SCREEN))
-            {
-                template = PrefabLoader.Build(doc.RootElement, "ShopScreen");
-            }
-            ShopScreen shop = UnityEngine.Object.Instantiate(template).GetComponent<ShopScreen>();
+            ShopScreen shop = OpenFromLevelSelector<ShopScreen>("ShopButton");
             GameObject loading = shop.transform.Find("Loading").gameObject;
             Assert.True(Engine.RunUntil(() => !loading.activeSelf, 300));
             return shop;
@@ -272,44 +172,18 @@ namespace QuateVia.Tests
             Assert.Contains(shelf, c => c.Card.prefabID == LEVEL_CARD);
         }
 
-        /// <summary>
-        /// The avatar screen's clothes colour chooser: one button a colour the player has, made
-        /// from its button template, and a highlight on the chosen one.
-        /// </summary>
-        private const string CLOTHES_COLOR_CHOOSER = @"{
-  ""name"": ""ClothesColorChooser"",
-  ""components"": [ { ""type"": ""QuateVia.avatar.customization.ClothesColorChooser"", ""fields"": {
-      ""selectionHighlight"": { ""ref"": ""Highlight"", ""type"": ""Transform"" },
-      ""colorChooseButtonPrefab"": { ""ref"": ""Templates/ColorButton"" },
-      ""colorsHolder"": { ""ref"": ""Colors"", ""type"": ""RectTransform"" } } } ],
-  ""children"": [
-    { ""name"": ""Highlight"", ""components"": [ { ""type"": ""Image"" } ] },
-    { ""name"": ""Colors"", ""rectTransform"": { ""sizeDelta"": [400, 100] } },
-    { ""name"": ""Templates"", ""active"": false, ""children"": [
-      { ""name"": ""ColorButton"", ""components"": [ { ""type"": ""Image"" }, { ""type"": ""QuateVia.avatar.customization.ColorSelectionButton"" } ] } ] }
-  ]
-}";
-
         [Fact]
         public void ABoughtColourIsOfferedDressesTheAvatarAndIsKept()
         {
             Player player = StartGame();
-            // The avatar screen's avatar, given the player's settings as the inventory gives them.
-            GameObject avatarObject = new GameObject("InventoryAvatar");
-            avatarObject.SetActive(false);
-            PlayerAvatar avatar = avatarObject.AddComponent<PlayerAvatar>();
-            avatar.playerAvatarSettings = player.avatarSettings;
-            ClothesColorChooser chooser = OpenColorChooser(avatar);
-            Assert.Equal(new System.Collections.Generic.SortedSet<int>(AvatarColors.DEFAULT_CLOTHES_COLOR_IDS),
-                new System.Collections.Generic.SortedSet<int>(ColorButtons(chooser).ConvertAll(b => b.colorUnlock.prefabID)));
-
             // Bought as the shop buys: a colour card is used as it goes into the inventory.
             Card colourCard = ColorsMap.Instance.CreateCardInstance(CardsMap.Instance.GetCardInfo(YELLOW_CLOTHES_COLOR));
             Inventory(player).AddCard(colourCard, false);
-            UnityEngine.Object.Destroy(chooser.gameObject);
-            chooser = OpenColorChooser(avatar);
+            ClothesColorChooser chooser = OpenColorChooser(player);
+            Assert.Equal(new System.Collections.Generic.SortedSet<int>(AvatarColors.DEFAULT_CLOTHES_COLOR_IDS) { YELLOW_CLOTHES_COLOR },
+                new System.Collections.Generic.SortedSet<int>(ColorButtons(chooser).ConvertAll(b => b.colorUnlock.prefabID)));
             ColorSelectionButton yellow = ColorButtons(chooser).Find(b => b.colorUnlock.prefabID == YELLOW_CLOTHES_COLOR);
-            yellow.OnClick();
+            Click(yellow);
             Assert.Equal(YELLOW_CLOTHES_COLOR, player.avatarSettings.ClothesColorPrefabID);
 
             PlayerDataSaver.Instance.SaveToDisk();
@@ -320,17 +194,17 @@ namespace QuateVia.Tests
             Assert.Equal(YELLOW_CLOTHES_COLOR, loaded.avatarSettings.ClothesColorPrefabID);
         }
 
-        private static ClothesColorChooser OpenColorChooser(PlayerAvatar avatar)
+        /// <summary>
+        /// The avatar screen's clothes colour chooser, on the avatar of the player that the screen
+        /// is given.
+        /// </summary>
+        private static ClothesColorChooser OpenColorChooser(Player player)
         {
-            GameObject template;
-            using (JsonDocument doc = JsonDocument.Parse(CLOTHES_COLOR_CHOOSER))
-            {
-                template = PrefabLoader.Build(doc.RootElement, "ClothesColorChooser");
-            }
-            ClothesColorChooser chooser = UnityEngine.Object.Instantiate(template).GetComponent<ClothesColorChooser>();
-            chooser.avatar = avatar;
+            QuateVia.playercreation.BasePlayerCreationForm.newPlayer = player;
+            Game.Instance.ActivateModule(SceneName.PlayerAvatarCustomization);
+            Assert.True(Engine.RunUntil(() => GameModule.FindModule<PlayerAvatarCustomization>() != null && GInput.inputEnabled, 600));
             Engine.Step(2);
-            return chooser;
+            return GameModule.FindModule().GetComponentInChildren<ClothesColorChooser>();
         }
 
         private static System.Collections.Generic.List<ColorSelectionButton> ColorButtons(ClothesColorChooser chooser)
@@ -338,87 +212,9 @@ namespace QuateVia.Tests
             return new System.Collections.Generic.List<ColorSelectionButton>(chooser.colorsHolder.GetComponentsInChildren<ColorSelectionButton>());
         }
 
-        /// <summary>
-        /// The sticker book screen as its scene holds it, with its sticker shop (closed): only what
-        /// StickerBookModule, StickerShop and StickerObject look up.
-        /// </summary>
-        private const string STICKER_BOOK = @"{
-  ""name"": ""StickerBook"",
-  ""components"": [ { ""type"": ""StickerBookModule"", ""fields"": {
-      ""backgroundTextures"": [ { ""resource"": ""StickerBook/Meadow"" }, { ""resource"": ""StickerBook/Sea"" } ],
-      ""stickerPrefab"": { ""ref"": ""Templates/Sticker"" },
-      ""stickerObjectContainer"": { ""ref"": ""Page/Stickers"", ""type"": ""Transform"" },
-      ""pageBackground"": { ""ref"": ""Page"", ""type"": ""MeshRenderer"" },
-      ""stickerShop"": { ""ref"": ""Shop"", ""type"": ""StickerShop"" },
-      ""newPagePriceTag"": { ""ref"": ""NewPagePrice"" },
-      ""nextBackgroundImage"": { ""ref"": ""NextBackground"", ""type"": ""RawImage"" },
-      ""newPageButton"": { ""ref"": ""NewPage"", ""type"": ""Button"" },
-      ""nextPageButton"": { ""ref"": ""NextPage"", ""type"": ""Button"" },
-      ""previousPageButton"": { ""ref"": ""PreviousPage"", ""type"": ""Button"" },
-      ""frontPage"": { ""ref"": ""FrontPage"" },
-      ""backPage"": { ""ref"": ""BackPage"" },
-      ""dummyPage"": { ""ref"": ""DummyPage"" },
-      ""frontPageBackground"": { ""ref"": ""FrontPage/Background"", ""type"": ""MeshRenderer"" },
-      ""frontPageStickerContainer"": { ""ref"": ""FrontPage/Background/Stickers"", ""type"": ""Transform"" },
-      ""smokeEffect"": { ""ref"": ""Smoke"", ""type"": ""ParticleSystem"" },
-      ""cameraStartPos"": { ""ref"": ""CameraStart"", ""type"": ""Transform"" } } } ],
-  ""children"": [
-    { ""name"": ""Camera"", ""tag"": ""MainCamera"", ""components"": [ { ""type"": ""Camera"" } ] },
-    { ""name"": ""CameraStart"" },
-    { ""name"": ""Page"", ""components"": [ { ""type"": ""MeshRenderer"" } ],
-      ""children"": [ { ""name"": ""Stickers"", ""rectTransform"": { ""sizeDelta"": [600, 400] } } ] },
-    { ""name"": ""Shop"", ""components"": [ { ""type"": ""StickerShop"", ""fields"": {
-        ""mainModule"": { ""ref"": """", ""type"": ""StickerBookModule"" },
-        ""stickerContainer"": { ""ref"": ""Shop/Grid"", ""type"": ""GridLayoutGroup"" },
-        ""stickerObjectPrefab"": { ""ref"": ""Templates/ShopSticker"" },
-        ""shopRelated"": [ { ""ref"": ""Shop/Grid"" } ],
-        ""deskRelated"": [ { ""ref"": ""Page"" } ],
-        ""stickerbuyPanel"": { ""ref"": ""BuyPanel"", ""type"": ""RectTransform"" },
-        ""toggleShopButton"": { ""ref"": ""Shop/Toggle"", ""type"": ""Button"" },
-        ""scrollPanel"": { ""ref"": ""Shop"", ""type"": ""ScrollRect"" },
-        ""loadingAnim"": { ""ref"": ""Shop/Loading"" } } },
-        { ""type"": ""ScrollRect"", ""fields"": { ""content"": { ""ref"": ""Shop/Grid"", ""type"": ""RectTransform"" } } } ],
-      ""children"": [
-        { ""name"": ""Grid"", ""active"": false, ""rectTransform"": { ""sizeDelta"": [600, 200] },
-          ""components"": [ { ""type"": ""GridLayoutGroup"" }, { ""type"": ""ContentSizeFitter"" } ] },
-        { ""name"": ""Toggle"", ""components"": [ { ""type"": ""Button"" } ] },
-        { ""name"": ""Loading"" } ] },
-    { ""name"": ""BuyPanel"", ""rectTransform"": { ""sizeDelta"": [200, 200] } },
-    { ""name"": ""NewPagePrice"", ""components"": [ { ""type"": ""Image"" } ],
-      ""children"": [ { ""name"": ""Coins"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" },
-        { ""type"": ""CoinCounterNew"", ""fields"": { ""coinCounter"": { ""ref"": ""NewPagePrice/Coins"", ""type"": ""TMPro.TextMeshProUGUI"" } } } ] } ] },
-    { ""name"": ""NextBackground"", ""components"": [ { ""type"": ""RawImage"" } ] },
-    { ""name"": ""NewPage"", ""components"": [ { ""type"": ""Button"" } ] },
-    { ""name"": ""NextPage"", ""components"": [ { ""type"": ""Button"" } ] },
-    { ""name"": ""PreviousPage"", ""components"": [ { ""type"": ""Button"" } ] },
-    { ""name"": ""FrontPage"", ""active"": false, ""components"": [ { ""type"": ""Animator"" } ],
-      ""children"": [ { ""name"": ""Background"", ""components"": [ { ""type"": ""MeshRenderer"" } ],
-        ""children"": [ { ""name"": ""Stickers"", ""rectTransform"": { ""sizeDelta"": [600, 400] } } ] } ] },
-    { ""name"": ""BackPage"" },
-    { ""name"": ""DummyPage"" },
-    { ""name"": ""Smoke"", ""components"": [ { ""type"": ""ParticleSystem"" } ] },
-    { ""name"": ""Templates"", ""active"": false, ""children"": [
-      { ""name"": ""Sticker"", ""rectTransform"": { ""sizeDelta"": [64, 64] },
-        ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" }, { ""type"": ""uGUIDraggableButton"" }, { ""type"": ""StickerObject"" } ] },
-      { ""name"": ""ShopSticker"", ""rectTransform"": { ""sizeDelta"": [64, 64] },
-        ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" }, { ""type"": ""uGUIDraggableButton"" }, { ""type"": ""StickerObject"", ""fields"": {
-            ""priceTag"": { ""ref"": ""Templates/ShopSticker/PriceTag"" },
-            ""priceCoins"": { ""ref"": ""Templates/ShopSticker/PriceTag"", ""type"": ""PriceTag"" } } } ],
-        ""children"": [ { ""name"": ""PriceTag"", ""active"": false,
-          ""components"": [ { ""type"": ""Image"" }, { ""type"": ""HorizontalLayoutGroup"" },
-            { ""type"": ""PriceTag"", ""fields"": { ""priceText"": { ""ref"": ""Templates/ShopSticker/PriceTag/Text"", ""type"": ""TMPro.TextMeshProUGUI"" } } } ],
-          ""children"": [ { ""name"": ""Text"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" }, { ""type"": ""LayoutElement"" } ] } ] } ] } ] }
-  ]
-}";
-
         private static StickerBookModule OpenStickerBook()
         {
-            GameObject template;
-            using (JsonDocument doc = JsonDocument.Parse(STICKER_BOOK))
-            {
-                template = PrefabLoader.Build(doc.RootElement, "StickerBook");
-            }
-            StickerBookModule book = UnityEngine.Object.Instantiate(template).GetComponent<StickerBookModule>();
+            StickerBookModule book = OpenFromLevelSelector<StickerBookModule>("StickerBookButton");
             Assert.True(Engine.RunUntil(() => book.AllowInputs, 600));
             return book;
         }

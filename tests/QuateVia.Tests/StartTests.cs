@@ -6,6 +6,7 @@ using System.Reflection;
 using QuateVia.files;
 using QuateVia.levelselector;
 using QuateVia.player;
+using QuateVia.playercreation;
 using QuateVia.playerselector;
 using STA.Settings;
 using UnityEngine;
@@ -125,16 +126,47 @@ namespace QuateVia.Tests
             Assert.Equal(1f, Time.timeScale);
             Assert.False(Game.Paused);
 
-            // The selector lists the player after its new player button, in the middle; a click
-            // on the player there chooses it.
+            // The selector lists the player after its new player button, in the middle. The new
+            // player tile, once a click has brought it to the middle, opens the creation form: a
+            // name is refused when it is empty or short, and a good one goes on, past the player
+            // settings, to the avatar.
             PlayerSelector selector = UnityEngine.Object.FindObjectOfType<PlayerSelector>();
             Assert.True(Engine.RunUntil(() => selector.visibleSelectablePlayers?.Count == 2, 60));
+            Assert.Equal("Aino", selector.visibleSelectablePlayers[1].playerName.text);
+            Press(selector.newPlayerButtonInScroll);
+            Engine.Step(60);
+            Press(selector.newPlayerButtonInScroll);
+            Assert.True(Engine.RunUntil(() => started == "NewPlayerForm", 600));
+            NewPlayerForm form = GameModule.FindModule<NewPlayerForm>();
+            foreach (string name in new[] { "Pekka", "", "Al", "Pekka" })
+            {
+                form.playerNameField.text = name;
+                form.playerNameField.onEndEdit.Invoke(name);
+                Assert.Equal(name == "Pekka", form.createButton.interactable);
+            }
+            Press(form.createButton);
+            Press(form.createButton);
+            Assert.True(Engine.RunUntil(() => started == "PlayerAvatarCustomization", 600));
+            // Its apply button registers the player; the login screen follows, where the player
+            // plays offline, and the selector lists the player after its new player tile.
+            Press(GameModule.FindModule().transform.Find("Apply"));
+            Assert.True(Engine.RunUntil(() => started == "LoginScreen", 600));
+            Press(GameModule.FindModule().transform.Find("PlayOffline"));
+            Assert.True(Engine.RunUntil(() => started == "PlayerSelector", 600));
+            selector = UnityEngine.Object.FindObjectOfType<PlayerSelector>();
+            Assert.True(Engine.RunUntil(() => selector.visibleSelectablePlayers?.Count == 3, 60));
             SelectablePlayer tile = selector.visibleSelectablePlayers[1];
-            Assert.Equal("Aino", tile.playerName.text);
+            Assert.Equal("Pekka", tile.playerName.text);
+            // A click on the player there chooses it.
             tile.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-            Assert.Equal(aino.playerID, PlayerHandler.CurrentPlayer.playerID);
+            Assert.Equal("Pekka", PlayerHandler.CurrentPlayer.playerName);
             Assert.True(Engine.RunUntil(() => started == BaseLevelSelector.DefaultLevelSelectorType.ToString(), 600));
             Assert.True(errors.Count == 0, string.Join("\n", errors));
+        }
+
+        private static void Press(Component button)
+        {
+            button.GetComponent<UnityEngine.UI.Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         }
 
         [Theory]
