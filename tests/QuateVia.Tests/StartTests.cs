@@ -34,6 +34,8 @@ namespace QuateVia.Tests
             // A start in a new process finds the settings manager empty; one made by an earlier
             // test would still read that test's file.
             ResetSettingsManager();
+            // Nor a saver holding an earlier test's changes, which it would write into this folder.
+            typeof(PlayerDataSaver).GetProperty("Instance").GetSetMethod(true).Invoke(null, new object[] { null });
             Application.logMessageReceived += (message, stack, type) => {
                 if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
                 {
