@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text.Json;
 using QuateVia;
 using QuateVia.adaptation;
 using QuateVia.files;
@@ -295,7 +294,7 @@ namespace QuateVia.Tests
         [Theory]
         // The dimension adaptations read their letters from Resources/levels/letters.txt
         // (DimensionAdaptation; SpelEttAdaptation through levels/dimensions.txt) or from the
-        // level's "Letters" section (GeneralDimensionAdaptation).
+        // level's "Letters" section (GeneralDimensionAdaptation), with no error logged.
         // A right answer raises the target; a wrong one lowers the target, except in
         // GeneralDimensionAdaptation, where the letter chosen falls.
         [InlineData("Classic-Dimension", "a", typeof(QuateVia.adaptation.dimension.DimensionAdaptation), true, "target")]
@@ -306,6 +305,8 @@ namespace QuateVia.Tests
         [InlineData("SpelEttDimension", "a", typeof(SpelEttAdaptation), false, "target")]
         public void TheDimensionAdaptationsMoveKnowledgeByTheAnswer(string template, string content, Type adaptationType, bool correct, string moved)
         {
+            var errors = new List<string>();
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error) errors.Add(message); };
             GameLevels levels = new GameLevels();
             levels.Load("[StreamSettings:Dims]\nsoundFolder: sound/letters\n\n#Dims:1\ntemplate: " + template + "\ncontent:\n" + content + "\n", "test");
             foreach (string letter in new[] { "a", "e", "i", "o", "u", "s", "l", "m", "n", "k" })
@@ -324,6 +325,8 @@ namespace QuateVia.Tests
             float knowledge = PlayerKnowledge.GetItemKnowledge(moved == "target" ? target : chosen);
             Assert.Equal(correct, knowledge > 2f);
             Assert.Equal(!correct, knowledge < 2f);
+            // SpelEtt's irregular words load from levels/irregular1.txt and irregular2.txt.
+            Assert.Empty(errors);
         }
 
         [Fact]
@@ -521,19 +524,6 @@ namespace QuateVia.Tests
             SceneName selector = BaseLevelSelector.DefaultLevelSelectorType;
             Game.Instance.ActivateModule(selector);
             Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == selector.ToString(), 100));
-            // The classic game's scene as the game's holds it: the GUI holder, a camera and the
-            // module with its item factory.
-            Engine.SceneBuilders[SceneName.ClassicGame.ToString()] = scene => {
-                GameObject holder = new GameObject("Level uGUI Holder");
-                GameObject canvas = new GameObject("Canvas");
-                canvas.transform.SetParent(holder.transform);
-                new GameObject("rightlayout").transform.SetParent(canvas.transform);
-                new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().orthographic = true;
-                GameObject module = PrefabLoader.Build(JsonDocument.Parse(@"{ ""name"": ""ClassicGame"", ""tag"": ""GameController"", ""components"": [
-                    { ""type"": ""SpriteItemFactory"", ""fields"": { ""itemPrefab"": { ""resource"": ""ItemObject"" } } },
-                    { ""type"": ""QuateVia.ingame.ClassicGame"" } ] }").RootElement, "ClassicGame");
-                UnityEngine.Object.Instantiate(module).name = "ClassicGame";
-            };
         }
 
         // A classic game level of three trials (a, o and i, each once the target).

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text.Json;
 using QuateVia.adaptation;
 using QuateVia.game;
 using QuateVia.game.Logging;
@@ -12,6 +11,7 @@ using QuateVia.ingame.scorebar;
 using QuateVia.levels;
 using QuateVia.levelselector;
 using QuateVia.player;
+using QuateVia.playerselector;
 using QuateVia.sound;
 using QuateVia.ui.menus;
 using TMPro;
@@ -166,6 +166,7 @@ namespace QuateVia.Tests
         [InlineData("PlainClassicGame")]
         [InlineData("LetterSoundTest-Feedback")]
         [InlineData("LetterSoundTest-Grouped")]
+        [InlineData("PhonologyTest")]
         public void ModuleRunsALevelToTheDefaultSummary(string template)
         {
             StartHost(false);
@@ -193,6 +194,41 @@ namespace QuateVia.Tests
             Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == BaseLevelSelector.DefaultLevelSelectorType.ToString(), 600));
             Assert.True(PlayerHandler.CurrentPlayer.playedLevels.IsPassed(level.FullName));
             Assert.True(errors.Count == 0, string.Join("\n", errors));
+        }
+
+        /// <summary>
+        /// The resources that the code loads by a fixed name, held in Resources, come through
+        /// their callers in a level, the click sound too, with no error logged.
+        /// </summary>
+        [Fact]
+        public void TheResourcesLoadedByNameComeThroughTheirCallers()
+        {
+            ClassicGame game = StartClassicGameLevel(60);
+            Assert.True(Engine.RunUntil(() => game.activeTrial != null, 1200));
+            var logged = new List<string>();
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception || message == "Click sound not loaded!") logged.Add(message); };
+
+            SoundEngine.Instance.PlayClickEffect();
+            game.ToggleTrialInfo(true);
+            Assert.NotEqual("", GameObject.Find("TrialInfo(Clone)").GetComponent<TMP_Text>().text);
+            new GameObject("Fireworks").AddComponent<FireworksStarter>().StartFireworks();
+            BackgroundSelector.SetDefaultBackgroundColor();
+            Assert.True(new ReadingSpeedAjuster { FixedValue = 1f }.GetValue(20, 1) < new ReadingSpeedAjuster { FixedValue = 0f }.GetValue(20, 1));
+            Assert.Equal(1, new GameObject("Links").AddComponent<LoadLinkButtons>().transform.childCount);
+            Assert.Equal(1, new GameObject("Title").AddComponent<LoadTitleLogo>().transform.childCount);
+            FileBrowser.ShowFileBrowser("Data", new DirectoryInfo(dataRoot), FileBrowser.FileListType.FilesAndDirectories, null, null);
+            Engine.RunFor(1f);
+            // Those whose callers are private, or need a map or a demo trial, load as they load them.
+            foreach (string name in new[] { "GUI/GuiHandler", "GameEnd", "SessionTimeout", "Prefabs/ExitButton", "Prefabs/ForwardButton", "NavMeshDisc", "DefaultBackgrounds/BlueGradientBackground", "GenericStickerCard", "CardHolderPanel", "TrialDemoShower", "GUI/LevelInstructionsBubble" })
+            {
+                Assert.NotNull(Resources.Load<GameObject>(name));
+            }
+            // A panel outside a uGUI holder gets its own canvas, with the held EventSystem.
+            GameObject panel = new GameObject("Panel");
+            panel.SetActive(false);
+            panel.AddComponent<QuateVia.ui.CanvasSwitcher>().MoveToCorrectCanvas(null);
+            Assert.NotNull(EventSystem.current);
+            Assert.True(logged.Count == 0, string.Join("\n", logged));
         }
 
         /// <summary>
@@ -285,9 +321,7 @@ namespace QuateVia.Tests
 
         /// <summary>
         /// Starts a classic game level of three trials (the items a, o and i, each once the
-        /// target) that passes at the given percentage of right answers. The module's scene holds
-        /// what the game's scene holds for it: the GUI holder, a camera, and the module object with
-        /// its item factory.
+        /// target) that passes at the given percentage of right answers.
         /// </summary>
         private ClassicGame StartClassicGameLevel(int passPercentage)
         {
@@ -300,34 +334,15 @@ namespace QuateVia.Tests
         }
 
         /// <summary>
-        /// Starts the level with the items a, o and i; the module's scene holds the GUI holder
-        /// with its canvas, a camera, and the module object with its item factory.
+        /// Starts the level with the items a, o and i, and their sounds, in the module's held scene.
         /// </summary>
         private static BaseTrialGame StartLevel(GameLevel level, int passPercentage)
         {
-            IngameModule module = level.settings.moduleSettings.gameModule;
-            Type moduleType = module.GetGameModuleType();
-            Engine.SceneBuilders[module.GetGameModuleScene().ToString()] = scene => {
-                GameObject holder = new GameObject("Level uGUI Holder");
-                GameObject canvas = new GameObject("Canvas", typeof(Canvas));
-                canvas.transform.SetParent(holder.transform);
-                new GameObject("rightlayout").transform.SetParent(canvas.transform);
-                GameObject cameraObject = new GameObject("Main Camera");
-                cameraObject.tag = "MainCamera";
-                cameraObject.AddComponent<Camera>().orthographic = true;
-                GameObject moduleObject = PrefabLoader.Build(JsonDocument.Parse(@"{
-                    ""tag"": ""GameController"",
-                    ""components"": [
-                        { ""type"": ""SpriteItemFactory"", ""fields"": { ""itemPrefab"": { ""resource"": ""ItemObject"" } } },
-                        { ""type"": """ + moduleType.FullName + @""" }
-                    ]
-                }").RootElement, moduleType.Name);
-                UnityEngine.Object.Instantiate(moduleObject).name = moduleType.Name;
-            };
-
+            Type moduleType = level.settings.moduleSettings.gameModule.GetGameModuleType();
             level.settings.passSettings.levelPassType = LevelPassType.CorrectPercentage;
             level.settings.passSettings.levelPassParameter = passPercentage;
             level.contentRawData.AddRange(new[] { "a", "o", "i" });
+            level.settings.trialSettings.soundFolder = "sound/letters";
             Assert.True(GameHandler.Instance.StartLevel(level));
 
             Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType(moduleType) != null, 600));
