@@ -21,6 +21,8 @@ using QuateVia.game;
 using QuateVia.game.Logging;
 using QuateVia.game.Reward;
 using QuateVia.ingame;
+using QuateVia.levelselector;
+using QuateVia.levelselector.map;
 using QuateVia.levelselector.stars;
 using QuateVia.pets;
 using QuateVia.player;
@@ -156,6 +158,23 @@ namespace QuateVia.Tests
             Assert.Equal(bought ? coins - 50 : coins, player.progress.CoinCount);
             Assert.Equal(bought, Inventory(player).HasCard(RED_CAP_CARD));
             Assert.Equal(bought, redCap.SoldOut);
+        }
+
+        [Theory]
+        [InlineData(typeof(MapShopPawn), typeof(ShopScreen))]
+        [InlineData(typeof(StickerBookPawn), typeof(StickerBookModule))]
+        public void AfterAPassedLevelTheMapsShopAndStickerBookPawnsOpenTheirScreens(Type pawn, Type screen)
+        {
+            Player player = StartGame();
+            // The start's edition, whose map places both pawns after the first passed level.
+            GameSettings.LoadSettings(GameID.SPELLO_EKAPELI);
+            ResourceList.ForceInit();
+            GameLevels.CreateInstance();
+            player.playedLevels.AddTimes("Practice:1", 1, 1);
+            BaseLevelSelector.StartLevelSelector();
+            Assert.True(Engine.RunUntil(() => MapScreen.Instance != null && MapScreen.Instance.EnableInputs, 1200));
+            MapScreen.Instance.levelCreator.LastLevel.levels.Pawns.Find(pawn.IsInstanceOfType).GetComponent<EventDispatcher>().NotifyMouseClicked();
+            Assert.True(Engine.RunUntil(() => screen.IsInstanceOfType(GameModule.FindModule()), 1200));
         }
 
         [Fact]
