@@ -198,7 +198,12 @@ namespace QuateVia.Tests
             // Bought as the shop buys: a colour card is used as it goes into the inventory.
             Card colourCard = ColorsMap.Instance.CreateCardInstance(CardsMap.Instance.GetCardInfo(YELLOW_CLOTHES_COLOR));
             Inventory(player).AddCard(colourCard, false);
-            ClothesColorChooser chooser = OpenColorChooser(player);
+            // The avatar screen dresses the player that it is given, as the creation form gives it.
+            QuateVia.playercreation.BasePlayerCreationForm.newPlayer = player;
+            Game.Instance.ActivateModule(SceneName.PlayerAvatarCustomization);
+            Assert.True(Engine.RunUntil(() => GameModule.FindModule<PlayerAvatarCustomization>() != null && GInput.inputEnabled, 600));
+            Engine.Step(2);
+            ClothesColorChooser chooser = GameModule.FindModule().GetComponentInChildren<ClothesColorChooser>();
             Assert.Equal(new System.Collections.Generic.SortedSet<int>(AvatarColors.DEFAULT_CLOTHES_COLOR_IDS) { YELLOW_CLOTHES_COLOR },
                 new System.Collections.Generic.SortedSet<int>(ColorButtons(chooser).ConvertAll(b => b.colorUnlock.prefabID)));
             ColorSelectionButton yellow = ColorButtons(chooser).Find(b => b.colorUnlock.prefabID == YELLOW_CLOTHES_COLOR);
@@ -211,19 +216,6 @@ namespace QuateVia.Tests
             loaded.LoadLocalData();
             Assert.True(loaded.avatarColors.IsClothesColorUnlocked(YELLOW_CLOTHES_COLOR));
             Assert.Equal(YELLOW_CLOTHES_COLOR, loaded.avatarSettings.ClothesColorPrefabID);
-        }
-
-        /// <summary>
-        /// The avatar screen's clothes colour chooser, on the avatar of the player that the screen
-        /// is given.
-        /// </summary>
-        private static ClothesColorChooser OpenColorChooser(Player player)
-        {
-            QuateVia.playercreation.BasePlayerCreationForm.newPlayer = player;
-            Game.Instance.ActivateModule(SceneName.PlayerAvatarCustomization);
-            Assert.True(Engine.RunUntil(() => GameModule.FindModule<PlayerAvatarCustomization>() != null && GInput.inputEnabled, 600));
-            Engine.Step(2);
-            return GameModule.FindModule().GetComponentInChildren<ClothesColorChooser>();
         }
 
         private static System.Collections.Generic.List<ColorSelectionButton> ColorButtons(ClothesColorChooser chooser)
