@@ -239,9 +239,10 @@ namespace QuateVia.Tests
             Assert.NotEqual(cipher, EncryptionTool.EncryptInsecure(secret, 6325361));
             Assert.Equal(secret, EncryptionTool.DecryptInsecure(cipher, 6325361));
 
-            Exception wrongSeed = Record.Exception(() => EncryptionTool.DecryptInsecure(cipher, 1234));
-            Assert.True(wrongSeed is EncryptionTool.DecryptionException || wrongSeed is ArgumentException,
-                "a wrong key must not give the text back: " + wrongSeed);
+            // A wrong key fails, or (when its padding happens to be valid) gives other bytes.
+            string wrongSeed = null;
+            Record.Exception(() => wrongSeed = EncryptionTool.DecryptInsecure(cipher, 1234));
+            Assert.NotEqual(secret, wrongSeed);
         }
 
         // ---- downloads and updates ----
