@@ -34,9 +34,10 @@ namespace QuateVia.Tests
             root = Path.Combine(Path.GetTempPath(), "quatevia-start-" + Guid.NewGuid().ToString("N"));
             Engine.DataRoot = root;
             Engine.LogToConsole = false;
-            // A start in a new process finds the settings manager, the game logger, the users and
-            // the players empty, with no current player and no listener of player changes; ones
-            // made by an earlier test would still hold that test's files, logs and players.
+            // A start in a new process finds the settings manager, the game logger, the users, the
+            // players and the saver empty, with no current player and no listener of player
+            // changes; ones made by an earlier test would still hold that test's files, logs,
+            // players and changes.
             ResetSingletons();
             Application.logMessageReceived += (message, stack, type) => {
                 if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
@@ -71,6 +72,7 @@ namespace QuateVia.Tests
             PlayerGroup.ClearCacheForTesting();
             PlayerHandler.ClearCacheForTesting();
             typeof(PlayerHandler).GetField("_currentPlayer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            typeof(PlayerDataSaver).GetProperty("Instance").GetSetMethod(true).Invoke(null, new object[] { null });
         }
 
         [Fact]
@@ -112,6 +114,22 @@ namespace QuateVia.Tests
 
             // A start that found no settings file would have written the defaults again.
             Assert.Equal(0.2f, (float)new INIFile(settings).GetValue("VolumeSettings", "musicVolume", -1.0), 3);
+        }
+
+        [Fact]
+        public void InputLinesMakeANewPlayerFromTheStartAndOpenItsLevelSelector()
+        {
+            // The README's example, with a short name first: it is refused, so Create stays where
+            // it is until the name is typed again.
+            UnityPlayer.Program.Run(new[] { "1500" }, new StringReader(
+                "click PlayerSelector/PlayersCanvas/Scroll/Players/NewPlayer\n"
+                + "click NewPlayerForm/NameAndGender/Name\ntype Al\nkey Return\nclick NewPlayerForm/Create\n"
+                + "click NewPlayerForm/NameAndGender/Name\ntype Pekka\nkey Return\nclick NewPlayerForm/Create\nclick NewPlayerForm/Create\n"
+                + "click PlayerAvatarCustomization/Apply\nclick LoginScreen/PlayOffline\nclick PlayerSelector/PlayersCanvas/Scroll/Players/Pekka\n"));
+
+            Assert.Equal("Pekka", PlayerHandler.CurrentPlayer.playerName);
+            Assert.Equal(BaseLevelSelector.DefaultLevelSelectorType.ToString(), SceneManager.GetActiveScene().name);
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
         }
 
         [Fact]
