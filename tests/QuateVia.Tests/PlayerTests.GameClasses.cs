@@ -502,72 +502,9 @@ namespace QuateVia.Tests
             Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "PlayerAvatarCustomization" && GInput.inputEnabled, 60));
         }
 
-        /// <summary>
-        /// A player's place on the player selector: its tile (avatar holder, name, animated model)
-        /// and the avatar that the selector puts in it.
-        /// </summary>
-        private const string SelectablePlayerTile = @"{
-          ""name"": ""SelectablePlayer"", ""rectTransform"": { },
-          ""components"": [ { ""type"": ""Button"" }, { ""type"": ""LayoutElement"" }, { ""type"": ""QuateVia.playerselector.SelectablePlayer"", ""fields"": {
-            ""avatarHolder"": { ""ref"": ""AvatarHolder"", ""type"": ""RectTransform"" },
-            ""playerName"": { ""ref"": ""Name"", ""type"": ""TextMeshProUGUI"" } } } ],
-          ""children"": [
-            { ""name"": ""AvatarHolder"", ""rectTransform"": { }, ""components"": [ { ""type"": ""Animator"" } ] },
-            { ""name"": ""Name"", ""rectTransform"": { }, ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] }
-          ]
-        }";
-
-        private const string SelectorAvatar = @"{ ""name"": ""Avatar"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.avatar.PlayerAvatar"" } ] }";
-
-        /// <summary>The player selector screen: the scrolled players, the buttons, the cameras.</summary>
-        private const string PlayerSelectorScene = @"{
-          ""name"": ""PlayerSelector"",
-          ""components"": [ { ""type"": ""QuateVia.playerselector.PlayerSelector"", ""fields"": {
-            ""playersCanvas"": { ""ref"": ""PlayersCanvas"", ""type"": ""Canvas"" },
-            ""buttonsCanvas"": { ""ref"": ""ButtonsPanel"", ""type"": ""Canvas"" },
-            ""playersHolder"": { ""ref"": ""PlayersCanvas/Scroll/Players"", ""type"": ""RectTransform"" },
-            ""playersScroll"": { ""ref"": ""PlayersCanvas/Scroll"", ""type"": ""ScrollRect"" },
-            ""newPlayerButtonInScroll"": { ""ref"": ""PlayersCanvas/Scroll/Players/NewPlayer"", ""type"": ""SelectablePlayer"" },
-            ""playerManagerButton"": { ""ref"": ""ButtonsPanel/PlayerManager"", ""type"": ""RectTransform"" },
-            ""playersCamera"": { ""ref"": ""PlayersCamera"", ""type"": ""Camera"" },
-            ""thumbNailCamera"": { ""ref"": ""ThumbnailCamera"", ""type"": ""Camera"" },
-            ""expirationInfo"": { ""ref"": ""ExpirationInfo"" },
-            ""loggedUserPanel"": { ""ref"": ""LoggedUser"" },
-            ""IncomingPlayerShareNotification"": { ""ref"": ""ShareNotification"" },
-            ""searchField"": { ""ref"": ""Search"" },
-            ""serverAnimation"": { ""ref"": ""ServerAnimation"", ""type"": ""ServerAnimation"" },
-            ""loadingIcon"": { ""ref"": ""Loading"" },
-            ""spotlightSprite"": { ""ref"": ""Spotlight"" },
-            ""playerSelectedParticles"": { ""ref"": ""Particles"" } } } ],
-          ""children"": [
-            { ""name"": ""PlayersCanvas"", ""rectTransform"": { }, ""components"": [ { ""type"": ""Canvas"", ""fields"": { ""worldCamera"": { ""ref"": ""PlayersCamera"", ""type"": ""Camera"" } } } ], ""children"": [
-              { ""name"": ""Scroll"", ""rectTransform"": { }, ""components"": [
-                  { ""type"": ""ScrollRect"", ""fields"": { ""content"": { ""ref"": ""PlayersCanvas/Scroll/Players"", ""type"": ""RectTransform"" } } },
-                  { ""type"": ""ScrollRectAutoScroll"", ""fields"": { ""scrollRect"": { ""ref"": ""PlayersCanvas/Scroll"", ""type"": ""ScrollRect"" } } } ], ""children"": [
-                { ""name"": ""Players"", ""rectTransform"": { }, ""components"": [ { ""type"": ""HorizontalLayoutGroup"" }, { ""type"": ""RectTransformDimensionChangeListener"" } ], ""children"": [
-                  { ""name"": ""NewPlayer"", ""rectTransform"": { }, ""components"": [ { ""type"": ""Button"" }, { ""type"": ""LayoutElement"" }, { ""type"": ""QuateVia.playerselector.SelectablePlayer"", ""fields"": {
-                      ""avatarHolder"": { ""ref"": ""PlayersCanvas/Scroll/Players/NewPlayer/AvatarHolder"", ""type"": ""RectTransform"" },
-                      ""playerName"": { ""ref"": ""PlayersCanvas/Scroll/Players/NewPlayer/Name"", ""type"": ""TextMeshProUGUI"" } } } ],
-                    ""children"": [ { ""name"": ""AvatarHolder"", ""rectTransform"": { } }, { ""name"": ""Name"", ""rectTransform"": { }, ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] } ] } ] } ] } ] },
-            { ""name"": ""ButtonsPanel"", ""components"": [ { ""type"": ""Canvas"" } ], ""children"": [ { ""name"": ""Menu"" }, { ""name"": ""PlayerManager"", ""rectTransform"": { } } ] },
-            { ""name"": ""PlayersCamera"", ""tag"": ""MainCamera"", ""components"": [ { ""type"": ""Camera"", ""fields"": { ""orthographic"": true, ""orthographicSize"": 5 } } ] },
-            { ""name"": ""ThumbnailCamera"", ""active"": false, ""components"": [ { ""type"": ""Camera"" } ] },
-            { ""name"": ""ExpirationInfo"", ""active"": false },
-            { ""name"": ""LoggedUser"" },
-            { ""name"": ""ShareNotification"" },
-            { ""name"": ""Search"" },
-            { ""name"": ""ServerAnimation"", ""components"": [ { ""type"": ""ServerAnimation"", ""fields"": { ""icon"": { ""ref"": ""ServerAnimation"", ""type"": ""Image"" } } }, { ""type"": ""Image"" } ] },
-            { ""name"": ""Loading"" },
-            { ""name"": ""Spotlight"" },
-            { ""name"": ""Particles"", ""active"": false }
-          ]
-        }";
-
         private static PlayerSelector OpenPlayerSelector()
         {
-            PlayerSelector selector = UnityEngine.Object.Instantiate(Build(PlayerSelectorScene, "PlayerSelector")).GetComponent<PlayerSelector>();
-            selector.playerPrefab = Build(SelectablePlayerTile, "SelectablePlayer").GetComponent<SelectablePlayer>();
-            selector.avatarPrefab = Build(SelectorAvatar, "Avatar");
+            PlayerSelector selector = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/PlayerSelector")).GetComponent<PlayerSelector>();
             Assert.True(Engine.RunUntil(() => selector.visibleSelectablePlayers != null && selector.visibleSelectablePlayers.Count == 3, 60));
             return selector;
         }
