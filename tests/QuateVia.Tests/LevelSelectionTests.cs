@@ -707,7 +707,7 @@ namespace QuateVia.Tests
             GameLogger.instance.SubscribeEvents();
             SoundEngine.CreateInstance();
             PlayerDataSaver.CreateInstance();
-            // The selector's scene holds its screen, from the screen's prefab.
+            // The selector's scene holds its screen, built from its held form.
             SceneName selector = BaseLevelSelector.DefaultLevelSelectorType;
             Assert.Equal(SceneName.MapLevelSelector, selector);
             var errors = new List<string>();
