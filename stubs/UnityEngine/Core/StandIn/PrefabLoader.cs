@@ -28,7 +28,7 @@
 // takes its persistent listeners: { "calls": [ { "target": { "ref": "Summary", "type": "Summary" },
 // "method": "ClosePressed" } ] }, the target in the {"ref"} form (without "type" the GameObject), the
 // method a void instance method taking nothing, with "dynamic": true the event's arguments, or with
-// "argument": "text" (or true/false) that one argument; Invoke
+// "argument": "text" (true/false, 2, 0.5 or an object in the {"ref"} form) that one argument; Invoke
 // calls them before the runtime listeners. Serialized fields
 // that the file leaves null come back as the engine makes them ("" / empty array or list / new
 // [Serializable] object).
@@ -379,8 +379,7 @@ namespace UnityEngine.StandIn
                     Object target = call.TryGetProperty("target", out value) ? ConvertReference(value, typeof(Object), root) as Object : null;
                     string method = GetString(call, "method") ?? string.Empty;
                     bool dynamic = call.TryGetProperty("dynamic", out value) && value.ValueKind == JsonValueKind.True;
-                    object argument = !call.TryGetProperty("argument", out value) ? null
-                        : value.ValueKind == JsonValueKind.String ? value.GetString() : (object)value.GetBoolean();
+                    object argument = call.TryGetProperty("argument", out value) ? ConvertArgument(value, root) : null;
                     if (!e.AddPersistentCall(target, method, dynamic, argument))
                     {
                         Debug.LogWarning("Prefab " + (root != null ? root.name : type.Name) + ": no method " + method + " on the target of a persistent call");
@@ -388,6 +387,23 @@ namespace UnityEngine.StandIn
                 }
             }
             return e;
+        }
+
+        /// <summary>A persistent call's fixed argument: string, bool, int (a number without a point), float, or an object.</summary>
+        private static object ConvertArgument(JsonElement value, GameObject root)
+        {
+            switch (value.ValueKind)
+            {
+                case JsonValueKind.String:
+                    return value.GetString();
+                case JsonValueKind.Number:
+                    string text = value.GetRawText();
+                    return text.IndexOfAny(new[] { '.', 'e', 'E' }) < 0 ? (object)value.GetInt32() : value.GetSingle();
+                case JsonValueKind.Object:
+                    return ConvertReference(value, typeof(Object), root);
+                default:
+                    return value.GetBoolean();
+            }
         }
 
         private static object ConvertReference(JsonElement json, Type type, GameObject root)

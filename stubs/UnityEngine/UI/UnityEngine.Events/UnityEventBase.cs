@@ -10,7 +10,7 @@ namespace UnityEngine.Events
     /// first, then the runtime ones in the order they were added; it runs the listeners present when
     /// it starts. Persistent listeners come from the stand-in's prefab files (PrefabLoader, "calls"):
     /// a void instance method (public or not) of an object or component, by name, taking no argument
-    /// or, when dynamic, the event's own arguments, or a fixed string or bool argument; one whose target
+    /// or, when dynamic, the event's own arguments, or a fixed string, bool, int, float or object argument; one whose target
     /// is destroyed or lacks the method is skipped. Instantiate copies them with their targets (pointed at the copies inside the copied
     /// hierarchy); RemoveAllListeners leaves them, as in Unity.
     /// </summary>
