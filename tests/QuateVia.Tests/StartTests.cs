@@ -119,10 +119,12 @@ namespace QuateVia.Tests
         [Fact]
         public void InputLinesMakeANewPlayerFromTheStartAndOpenItsLevelSelector()
         {
-            // The README's example, with a short name first: it is refused, so Create stays where
-            // it is until the name is typed again.
+            // The selector's Menu button, and the Menu key, open the Exit Menu, whose Continue
+            // closes it (each line waits for it). Then the README's example, with a short name
+            // first: it is refused, so Create stays where it is until the name is typed again.
             UnityPlayer.Program.Run(new[] { "1500" }, new StringReader(
-                "click PlayerSelector/PlayersCanvas/Scroll/Players/NewPlayer\n"
+                "click PlayerSelector/ButtonsCanvas/ButtonsPanel/Menu\nclick Exit Menu(Clone)/ContinueButton\nkey Menu\nclick Exit Menu(Clone)/ContinueButton\n"
+                + "click PlayerSelector/PlayersCanvas/Scroll/Players/NewPlayer\n"
                 + "click NewPlayerForm/NameAndGender/Name\ntype Al\nkey Return\nclick NewPlayerForm/Create\n"
                 + "click NewPlayerForm/NameAndGender/Name\ntype Pekka\nkey Return\nclick NewPlayerForm/Create\nclick NewPlayerForm/Create\n"
                 + "click PlayerAvatarCustomization/Apply\nclick LoginScreen/PlayOffline\nclick PlayerSelector/PlayersCanvas/Scroll/Players/Pekka\n"));
