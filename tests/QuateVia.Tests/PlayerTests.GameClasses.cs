@@ -3,7 +3,6 @@
 // UserSettings, alerts and stats). The screens are built as their scenes hold them.
 using System;
 using System.IO;
-using System.Text.Json;
 using QuateVia.files;
 using QuateVia.game;
 using QuateVia.levelselector;
@@ -20,6 +19,7 @@ using QuateVia.ValtaNix.serialization;
 using QuateVia.user;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -383,58 +383,6 @@ namespace QuateVia.Tests
             Assert.Equal(pinAfter == null, pinForm.transform.Find("Set").gameObject.activeSelf);
         }
 
-        /// <summary>A player card of the player manager, with what Init fills.</summary>
-        private const string PlayerCard = @"{
-          ""name"": ""PlayerCard"",
-          ""components"": [ { ""type"": ""Button"" }, { ""type"": ""PlayerManagerElement"", ""fields"": {
-            ""icon"": { ""ref"": ""Icon"", ""type"": ""RawImage"" },
-            ""nameText"": { ""ref"": ""Name"", ""type"": ""TextMeshProUGUI"" },
-            ""idText"": { ""ref"": ""ID"", ""type"": ""TextMeshProUGUI"" },
-            ""levelPlayTime"": { ""ref"": ""PlayTime"", ""type"": ""TextMeshProUGUI"" },
-            ""lastPlayedTime"": { ""ref"": ""LastPlayed"", ""type"": ""TextMeshProUGUI"" },
-            ""contentLanguageText"": { ""ref"": ""Language"", ""type"": ""TextMeshProUGUI"" },
-            ""selectionToggle"": { ""ref"": ""Select"", ""type"": ""Toggle"" },
-            ""progressBar"": { ""ref"": ""Progress"", ""type"": ""Slider"" },
-            ""statsButton"": { ""ref"": ""Stats"", ""type"": ""Button"" } } } ],
-          ""children"": [
-            { ""name"": ""Icon"", ""components"": [ { ""type"": ""RawImage"" } ] },
-            { ""name"": ""Name"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] },
-            { ""name"": ""ID"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] },
-            { ""name"": ""PlayTime"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] },
-            { ""name"": ""LastPlayed"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] },
-            { ""name"": ""Language"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] },
-            { ""name"": ""Select"", ""components"": [ { ""type"": ""Toggle"" } ] },
-            { ""name"": ""Progress"", ""components"": [ { ""type"": ""Slider"" } ] },
-            { ""name"": ""Stats"", ""components"": [ { ""type"": ""Button"" } ] }
-          ]
-        }";
-
-        /// <summary>The player manager screen: the cards, a name sort header, the selection buttons.</summary>
-        private const string PlayerManagerScene = @"{
-          ""name"": ""PlayerManager"",
-          ""components"": [ { ""type"": ""PlayerManager"", ""fields"": {
-            ""cardContainer"": { ""ref"": ""Cards"", ""type"": ""Transform"" },
-            ""selectionButtons"": { ""ref"": ""SelectionButtons"" },
-            ""sortButtons"": [ { ""ref"": ""SortByName"", ""type"": ""PlayerManagerSort"" } ] } } ],
-          ""children"": [
-            { ""name"": ""Cards"" },
-            { ""name"": ""SelectionButtons"" },
-            { ""name"": ""SortByName"", ""components"": [ { ""type"": ""PlayerManagerSort"", ""fields"": {
-                ""manager"": { ""ref"": """", ""type"": ""PlayerManager"" }, ""sortField"": ""PlayerName"",
-                ""up"": { ""ref"": ""SortByName/Up"", ""type"": ""Image"" }, ""down"": { ""ref"": ""SortByName/Down"", ""type"": ""Image"" },
-                ""buttonText"": { ""ref"": ""SortByName/Text"", ""type"": ""TextMeshProUGUI"" } } } ],
-              ""children"": [ { ""name"": ""Up"", ""components"": [ { ""type"": ""Image"" } ] },
-                            { ""name"": ""Down"", ""components"": [ { ""type"": ""Image"" } ] },
-                            { ""name"": ""Text"", ""components"": [ { ""type"": ""TextMeshProUGUI"" } ] } ] }
-          ]
-        }";
-
-        private static GameObject Build(string description, string name)
-        {
-            using (JsonDocument json = JsonDocument.Parse(description))
-                return PrefabLoader.Build(json.RootElement, name);
-        }
-
         private static string[] CardNames(PlayerManager manager)
         {
             Transform cards = manager.cardContainer;
@@ -444,10 +392,18 @@ namespace QuateVia.Tests
             return names;
         }
 
+        /// <summary>A pointer click through the event system on the object at the path.</summary>
+        private static void Click(Component screen, string path)
+        {
+            ExecuteEvents.Execute(screen.transform.Find(path).gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        }
+
         [Fact]
-        public void ThePlayerManagerShowsTheGroupsPlayersButNotArchivedOnesSortedAndSelectable()
+        public void ThePlayerManagerShowsTheGroupsPlayersButNotArchivedOnesSortedSelectableAndExpanded()
         {
             User user = StartGame();
+            Engine.ResourcesRoot = GameResources();
+            Ekapeli.CreateInstance();
             CreateLocalPlayer("Aino", Gender.girl);
             Player veera = CreateLocalPlayer("Veera", Gender.girl);
             CreateLocalPlayer("Pekka", Gender.boy);
@@ -455,28 +411,50 @@ namespace QuateVia.Tests
             archived.AddPlayer(veera);
             archived.SaveToFile();
 
-            PlayerManager manager = UnityEngine.Object.Instantiate(Build(PlayerManagerScene, "PlayerManager")).GetComponent<PlayerManager>();
-            manager.playerCardPrefab = Build(PlayerCard, "PlayerCard").GetComponent<PlayerManagerElement>();
-            Engine.Step();
+            // The held form, as the player selector's button opens it.
+            Game.Instance.ActivateModule(SceneName.PlayerManager);
+            Assert.True(Engine.RunUntil(() => GameModule.FindModule<PlayerManager>() != null && GInput.inputEnabled, 600));
+            PlayerManager manager = GameModule.FindModule<PlayerManager>();
             string[] shown = CardNames(manager);
             Array.Sort(shown);
             Assert.Equal(new[] { "Aino", "Pekka" }, shown);
 
             // The name header sorts up first, then down.
-            PlayerManagerSort byName = manager.sortButtons[0];
-            byName.Clicked();
+            Click(manager, "SortButtons/SortByName");
             Assert.Equal(new[] { "Aino", "Pekka" }, CardNames(manager));
-            byName.Clicked();
+            Click(manager, "SortButtons/SortByName");
             Assert.Equal(new[] { "Pekka", "Aino" }, CardNames(manager));
-            Assert.True(byName.down.gameObject.activeSelf);
+            Assert.True(manager.sortButtons[0].down.gameObject.activeSelf);
 
-            manager.CurrentMode = PlayerManager.PlayerManagerMode.Selection;
+            // A card's selection toggle starts the selection mode, where its stats button still
+            // expands it and a click on the card takes the selection back, ending the mode.
+            Transform pekkasCard = manager.cardContainer.GetChild(0);
+            Click(pekkasCard, "Select");
             Assert.True(manager.selectionButtons.activeSelf);
-            manager.cardContainer.GetChild(0).GetComponent<PlayerManagerElement>().selectionToggle.isOn = true;
             Assert.Equal("Pekka", Assert.Single(manager.GetSelectedPlayers()).playerName);
-            // Back to normal mode, nothing stays selected.
-            manager.CurrentMode = PlayerManager.PlayerManagerMode.Normal;
-            Assert.Equal(0, manager.CountSelectedPlayers());
+            Click(pekkasCard, "Stats");
+            Assert.Equal("Pekka", manager.expandedCard.playerName);
+            Engine.RunFor(0.5f);
+            // A click on the expanded card closes it.
+            Click(manager, "ExpandedCard");
+            Engine.RunFor(0.5f);
+            Assert.False(manager.expandedCard.gameObject.activeSelf);
+            Click(pekkasCard, "");
+            Assert.False(manager.selectionButtons.activeSelf);
+            // Out of the selection mode, a click on the card expands it.
+            Click(pekkasCard, "");
+            Assert.True(manager.expandedCard.gameObject.activeSelf);
+
+            // New group names its group in a dialog, which Escape closes; then Escape asks
+            // whether to leave.
+            Click(manager, "NewGroup");
+            Assert.NotNull(MenuManager.Instance.GetTopmostMenu().GetComponent<TextFieldDialog>());
+            for (int i = 0; i < 2; i++)
+            {
+                InputDriver.TapKey(KeyCode.Escape);
+                Engine.Step(2);
+            }
+            Assert.NotNull(MenuManager.Instance.GetTopmostMenu().GetComponent<PlayerManagerExitMenu>());
         }
 
         [Fact]

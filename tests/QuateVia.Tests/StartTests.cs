@@ -117,18 +117,25 @@ namespace QuateVia.Tests
         }
 
         [Fact]
-        public void InputLinesMakeANewPlayerFromTheStartAndOpenItsLevelSelector()
+        public void InputLinesMakeANewPlayerFromTheStartListItInThePlayerManagerAndOpenItsLevelSelector()
         {
             // The selector's Menu button, and the Menu key, open the Exit Menu, whose Continue
             // closes it (each line waits for it). Then the README's example, with a short name
             // first: it is refused, so Create stays where it is until the name is typed again.
+            // The selector's PlayerManager button opens the manager.
             UnityPlayer.Program.Run(new[] { "1500" }, new StringReader(
                 "click PlayerSelector/ButtonsCanvas/ButtonsPanel/Menu\nclick Exit Menu(Clone)/ContinueButton\nkey Menu\nclick Exit Menu(Clone)/ContinueButton\n"
                 + "click PlayerSelector/PlayersCanvas/Scroll/Players/NewPlayer\n"
                 + "click NewPlayerForm/NameAndGender/Name\ntype Al\nkey Return\nclick NewPlayerForm/Create\n"
                 + "click NewPlayerForm/NameAndGender/Name\ntype Pekka\nkey Return\nclick NewPlayerForm/Create\nclick NewPlayerForm/Create\n"
-                + "click PlayerAvatarCustomization/Apply\nclick LoginScreen/PlayOffline\nclick PlayerSelector/PlayersCanvas/Scroll/Players/Pekka\n"));
+                + "click PlayerAvatarCustomization/Apply\nclick LoginScreen/PlayOffline\nclick PlayerSelector/ButtonsCanvas/ButtonsPanel/PlayerManager\n"));
+            PlayerManager manager = GameModule.FindModule<PlayerManager>();
+            Assert.Equal("Pekka", Assert.Single(manager.cardContainer.GetComponentsInChildren<PlayerManagerElement>()).playerName);
 
+            // In a new start: the manager's exit menu goes back to the selector, where the player
+            // is chosen.
+            UnityPlayer.Program.Run(new[] { "600" }, new StringReader("click PlayerSelector/ButtonsCanvas/ButtonsPanel/PlayerManager\n"
+                + "click PlayerManager/ExitButton\nclick PlayerManagerExitMenu(Clone)/ExitButton\nclick PlayerSelector/PlayersCanvas/Scroll/Players/Pekka\n"));
             Assert.Equal("Pekka", PlayerHandler.CurrentPlayer.playerName);
             Assert.Equal(BaseLevelSelector.DefaultLevelSelectorType.ToString(), SceneManager.GetActiveScene().name);
             Assert.True(errors.Count == 0, string.Join("\n", errors));
