@@ -345,19 +345,24 @@ namespace QuateVia.Tests
         public void SharedPlayersReachTheOtherUserWhenConfirmed()
         {
             StartGameConnections();
+            StartGame();
             RegisterThroughGame("teacher@school.example", "kissa123");
             LoginThroughGame("teacher@school.example", "kissa123");
-            User teacher = UserHandler.Instance.CurrentUser;
             Player player = RegisterPlayerThroughGame("Pekka");
+            // The teacher's share dialog shares the player to the parent's address; its Done button closes it.
+            GameObject share = MenuManager.Instance.SwitchMenu(MenuManager.SHARE_PLAYERS_DIALOG, shown => shown.GetComponent<SharePlayersDialog>().SelectedIDs = new List<long> { player.playerID });
+            share.transform.Find("Email/Field").GetComponent<TMP_InputField>().text = "parent@home.example";
+            Click(share, "Share");
+            Assert.True(RunFramesUntil(() => share.transform.Find("Done").gameObject.activeSelf));
+            Click(share, "Done");
+            Assert.False(MenuManager.Instance.InMenus());
             RegisterThroughGame("parent@home.example", "koira456");
             LoginThroughGame("parent@home.example", "koira456");
             User parent = UserHandler.Instance.CurrentUser;
 
-            string code = Answer<string>(GameServer.Instance, done =>
-                GameServer.Instance.SharePlayers(teacher, "Teacher", new List<long> { player.playerID }, "parent@home.example", (result, authCode) => done(authCode)));
             List<PendingShare> pending = Answer<List<PendingShare>>(GameServer.Instance, done =>
                 GameServer.Instance.ListPendingShares(parent, null, (result, shares) => done(shares)));
-            Assert.Equal(code, Assert.Single(pending).authCode);
+            string code = Assert.Single(pending).authCode;
             Assert.Equal(new[] { "Pekka" }, pending[0].playerNames);
             Assert.DoesNotContain(player.playerID, Answer<List<long>>(GameServer.Instance, done =>
                 GameServer.Instance.GetPlayersOfGroup(null, false, (result, ids, stamps) => done(ids))));

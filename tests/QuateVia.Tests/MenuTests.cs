@@ -1,6 +1,7 @@
-// The jobs of the menus (MenuManager's dialogs, the parental gate, settings, share players, house
-// pass code, level picker) and of the language (Language, ComponentTranslator). The menu prefabs
-// and the language sheets are the ones in QuateVia/Resources (GUI/MenuPrefabs, Localization).
+// The jobs of the menus (MenuManager's dialogs, the parental gate, settings, share players, player
+// code and house pass code, level picker, progress dialog, file browser) and of the language
+// (Language, ComponentTranslator). The menu prefabs and the language sheets are the ones in
+// QuateVia/Resources (GUI/MenuPrefabs, Localization).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -176,6 +177,8 @@ namespace QuateVia.Tests
             GameSettings.LoadSettings(GameID.SPELLO_EKAPELI);
             UserHandler.CreateInstance();
             Ekapeli.CreateInstance();
+            // As the start does: with a player selected, resuming from the pause reads its length there.
+            ModuleTime.CreateInstance();
             OpenMenu opener = new GameObject("Menu").AddComponent<OpenMenu>();
 
             // Outside a level the pause menu is the level selector's: it offers a change of player.
@@ -371,6 +374,44 @@ namespace QuateVia.Tests
             Assert.False(MenuManager.Instance.InMenus());
         }
 
+        /// <summary>
+        /// The code dialogs give the code chosen when Done is clicked: the player code dialog its
+        /// pictures in the order clicked (Done waits for all four), the house its pictures by room.
+        /// </summary>
+        [Fact]
+        public void TheCodeDialogsGiveTheCodeChosenWhenDoneIsClicked()
+        {
+            StartEngine();
+            GameSettings.LoadSettings(GameID.Ekapeli_Alku);
+            ResourceList.ForceInit();
+            string given = null;
+            Action<GameObject> init = shown => {
+                PINBaseMenu pin = shown.GetComponent<PINBaseMenu>();
+                pin.Init(new DateTime(2020, 5, 4).Ticks, "PIN");
+                pin.codeAppliedListener = code => given = code;
+            };
+
+            GameObject dialog = MenuManager.Instance.SwitchMenu(MenuManager.PLAYER_PIN, init);
+            Engine.Step();
+            foreach (int picture in new[] { 3, 1, 7 })
+            {
+                Click(dialog, "Images/Image" + picture);
+            }
+            Assert.False(dialog.transform.Find("Done").GetComponent<Button>().interactable);
+            Click(dialog, "Images/Image9");
+            Click(dialog, "Done");
+            Assert.Equal("0_3179", given);
+            Assert.False(MenuManager.Instance.InMenus());
+
+            dialog = MenuManager.Instance.SwitchMenu(MenuManager.PLAYER_HOUSE_PASSCODE, init);
+            Engine.Step();
+            PutInRoom(dialog, 2, 0);
+            PutInRoom(dialog, 3, 4);
+            Click(dialog, "Done");
+            Assert.Equal("1_200030", given);
+            Assert.False(MenuManager.Instance.InMenus());
+        }
+
         [Fact]
         public void TheLevelPickerGivesTheTickedLevelAndItsFilterListsOnlyAssessmentLevels()
         {
@@ -394,10 +435,38 @@ namespace QuateVia.Tests
             Assert.False(levelButtons.GetChild(2).gameObject.activeSelf);
             levelButtons.GetChild(1).GetComponent<Toggle>().isOn = true;
             Assert.True(apply.interactable);
-            picker.GetComponent<LevelPickerMenu>().LevelSelectionConfirmed();
+            Click(picker, "Apply");
 
             Assert.Equal("Letters:2", chosen.FullName);
             Assert.False(MenuManager.Instance.InMenus());
+        }
+
+        /// <summary>
+        /// A cancellable progress dialog's Stop button hides it and tells its listener; the file
+        /// browser's OK button gives the folder shown and closes the browser.
+        /// </summary>
+        [Fact]
+        public void TheProgressDialogStopsAndTheFileBrowserGivesItsFolder()
+        {
+            StartEngine();
+            Loom.Initialize();
+            int canceled = 0;
+            ProgressDialogUI progress = ProgressDialogUI.ShowProgressDialog("Loading", true, true);
+            progress.cancelListener = () => canceled++;
+            Engine.Step();
+            Click(progress.gameObject, "Stop");
+            Engine.Step();
+            Assert.False(ProgressDialogUI.progressDialogVisible);
+            Assert.Equal(1, canceled);
+
+            DirectoryInfo folder = Directory.CreateDirectory(Path.Combine(Engine.DataRoot, "Saves"));
+            DirectoryInfo chosen = null;
+            FileBrowser.ShowFileBrowser("Save to", folder, FileBrowser.FileListType.DirectoriesOnly, selected => chosen = selected, null);
+            FileBrowser browser = UnityEngine.Object.FindObjectOfType<FileBrowser>();
+            Click(browser.gameObject, "OkButton");
+            Engine.Step();
+            Assert.Equal(folder.FullName, chosen.FullName);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<FileBrowser>());
         }
 
         [Fact]

@@ -362,7 +362,7 @@ namespace QuateVia.Tests
             Assert.True(menu.closeButton.gameObject.activeSelf && menu.closeButton.interactable);
             Assert.Empty(Inventory(player).GetCardList());
 
-            menu.InvokeCloseListener();
+            Click(menu.closeButton);
             Assert.True(Engine.RunUntil(() => closed, 300));
             Assert.Equal(new[] { LEVEL_CARD, PUPPY_CARD }, Inventory(player).GetCardPrefabIDsList().ToArray());
         }
