@@ -111,6 +111,35 @@ namespace QuateVia.Tests
         }
 
         /// <summary>
+        /// A trial holding the item "skipTrial" shows the skip button instead of its items; the
+        /// button skips the trial, hides itself, and the level goes on to its next trial.
+        /// </summary>
+        [Fact]
+        public void ASkipTrialIsSkippedFromItsButton()
+        {
+            StartHost();
+            GameLevel level = new GameLevel("ClassicGame");
+            level.settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
+            level.contentRawData.Add("skipTrial");
+            ClassicGame game = (ClassicGame)StartLevel(level, 60);
+            GameObject skip;
+            // The trials come in a random order: those before the skip trial are answered.
+            while (!Engine.RunUntil(() => game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active, 1200)
+                || (skip = GameObject.Find("SkipButton uGUI(Clone)")) == null || !skip.activeSelf)
+            {
+                Answer(game, true);
+            }
+            Trial skipped = game.activeTrial;
+            // A player clicks the button once it has been shown a moment.
+            Engine.RunFor(0.5f);
+            skip.GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
+
+            Assert.Equal(TrialResult.Skipped, game.trialResult);
+            Assert.False(skip.activeSelf);
+            Assert.True(Engine.RunUntil(() => game.activeTrial != skipped && game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active, 1200));
+        }
+
+        /// <summary>
         /// In a level the pause menu (OpenMenu's, as the Menu key opens it) pauses the game without
         /// the settings button, and its quit button leaves the level for the level selector.
         /// </summary>
