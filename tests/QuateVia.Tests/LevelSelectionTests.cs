@@ -28,6 +28,7 @@ using QuateVia.ZalnenorTools.Localization;
 using QuateVia.Protobuf.Player;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using UnityEngine.EventSystems;
 using TMPro;
 
 namespace QuateVia.Tests
@@ -739,28 +740,38 @@ namespace QuateVia.Tests
             Assert.Empty(errors);
         }
 
-        [Fact]
-        public void TheStarsLevelSelectorOpensInItsSceneShowsTheLevelsWithTheirStarsAndStartsTheChosenOne()
+        /// <summary>
+        /// Opens the stars level selector in its scene, as the game does, for a player who has
+        /// passed the first of these levels with every answer right; the errors logged go to the list.
+        /// </summary>
+        static StarsLevelSelector OpenStarsLevelSelector(List<string> errors, params string[] levels)
         {
             StartWithPlayer();
             ResourceList.ForceInit();
-            LoadLevels("Letters:1", "Letters:2", "Letters:3", "Words:1");
+            LoadLevels(levels);
             PlayerHandler.CurrentPlayer.playerName = "Anna_Maria";
-            // The first level passed with every answer right.
-            PlayerHandler.CurrentPlayer.playedLevels.AddTimes("Letters:1", 1, 1);
-            PlayerHandler.CurrentPlayer.playedLevels.LevelPlayed("Letters:1", 10, 0, 1L);
+            PlayerHandler.CurrentPlayer.playedLevels.AddTimes(levels[0], 1, 1);
+            PlayerHandler.CurrentPlayer.playedLevels.LevelPlayed(levels[0], 10, 0, 1L);
             Ekapeli.CreateInstance();
             ModuleTime.CreateInstance();
             SoundEngine.CreateInstance();
             PlayerDataSaver.CreateInstance();
-            SceneName selector = BaseLevelSelector.DefaultLevelSelectorType;
-            Assert.Equal(SceneName.StarsLevelSelector, selector);
-            var errors = new List<string>();
+            Assert.Equal(SceneName.StarsLevelSelector, BaseLevelSelector.DefaultLevelSelectorType);
+            // As in a new process, no stream is remembered from an earlier test's selector.
+            typeof(StarsLevelSelector).GetProperty("currentStreamName").SetValue(null, null);
             Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
 
             BaseLevelSelector.StartLevelSelector();
             StarsLevelSelector screen = null;
             Assert.True(Engine.RunUntil(() => (screen = GameModule.FindModule<StarsLevelSelector>()) != null && screen.latestStreamButton != null, 1200), string.Join("\n", errors));
+            return screen;
+        }
+
+        [Fact]
+        public void TheStarsLevelSelectorOpensInItsSceneShowsTheLevelsWithTheirStarsAndStartsTheChosenOne()
+        {
+            var errors = new List<string>();
+            StarsLevelSelector screen = OpenStarsLevelSelector(errors, "Letters:1", "Letters:2", "Letters:3", "Words:1");
 
             // The streams: the first is open, the next locked until it is passed.
             Assert.Equal(StarsLevelSelector.StarsLevelSelectorState.StreamView, screen.State);
@@ -788,6 +799,43 @@ namespace QuateVia.Tests
             Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == SceneName.BubbleGame.ToString(), 1200));
             Assert.Equal("Letters:2", GameHandler.Instance.CurrentLevel.FullName);
             Assert.Empty(errors);
+        }
+
+        /// <summary>
+        /// The stars selector's buttons, clicked through the event system: the next and the
+        /// previous stream, the stream's stats, back (the stats first, then the level view) and
+        /// exit, to the player selector.
+        /// </summary>
+        [Fact]
+        public void TheStarsLevelSelectorsButtonsChangeTheStreamShowItsStatsAndGoBack()
+        {
+            var errors = new List<string>();
+            StarsLevelSelector screen = OpenStarsLevelSelector(errors, "Letters:1", "Words:1");
+            Func<string, Transform> find = path => screen.transform.Find(path);
+            Click(screen.latestStreamButton.transform);
+
+            // The first open stream is Words: its previous stream button goes back to Letters, the
+            // passed stream, whose stats show its level played once, and whose next one comes back.
+            Assert.Equal("Words", StarsLevelSelector.currentStreamName);
+            Assert.Equal("Letters", find("Levels/PrevStream/Text").GetComponent<TextMeshProUGUI>().text);
+            Click(find("Levels/PrevStream"));
+            Assert.Equal("Letters", StarsLevelSelector.currentStreamName);
+            Click(find("Levels/StatsButton"));
+            Assert.Equal("x1", find("StreamStats/Levels").GetChild(0).Find("Played").GetComponent<TextMeshProUGUI>().text);
+            Click(find("Buttons/BackButton"));
+            Assert.False(find("StreamStats").gameObject.activeSelf);
+            Click(find("Levels/NextStream"));
+            Assert.Equal("Words", StarsLevelSelector.currentStreamName);
+            Click(find("Buttons/BackButton"));
+            Assert.Equal(StarsLevelSelector.StarsLevelSelectorState.StreamView, screen.State);
+            Click(find("Buttons/ExitButton"));
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == SceneName.PlayerSelector.ToString(), 600));
+            Assert.Empty(errors);
+        }
+
+        static void Click(Transform target)
+        {
+            ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
         }
 
         [Fact]
