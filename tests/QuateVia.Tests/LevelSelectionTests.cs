@@ -757,8 +757,10 @@ namespace QuateVia.Tests
             SoundEngine.CreateInstance();
             PlayerDataSaver.CreateInstance();
             Assert.Equal(SceneName.StarsLevelSelector, BaseLevelSelector.DefaultLevelSelectorType);
-            // As in a new process, no stream is remembered from an earlier test's selector.
+            // As in a new process: no stream remembered from an earlier test's selector, and no
+            // earlier test's game logger listening to player changes.
             typeof(StarsLevelSelector).GetProperty("currentStreamName").SetValue(null, null);
+            PlayerHandler.PlayerChangedEvent = null;
             Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
 
             BaseLevelSelector.StartLevelSelector();
