@@ -65,6 +65,7 @@ namespace QuateVia.Tests
             CardsMap.ForceInit();
             WearableItems.ForceInit();
             GameHandler.CreateInstance();
+            ModuleTime.CreateInstance();
             Ekapeli.CreateInstance();
 
             // Registered as the creation form's avatar step does: a local player, saved in the group.
@@ -158,6 +159,37 @@ namespace QuateVia.Tests
             Assert.Equal(bought ? coins - 50 : coins, player.progress.CoinCount);
             Assert.Equal(bought, Inventory(player).HasCard(RED_CAP_CARD));
             Assert.Equal(bought, redCap.SoldOut);
+        }
+
+        /// <summary>
+        /// The shop's buttons, clicked through the event system: the inventory's cards and
+        /// wearables, the pause menu, and exit (the open inventory first, then the shop).
+        /// </summary>
+        [Fact]
+        public void TheShopsButtonsOpenTheInventorysTabsAndThePauseMenuAndExit()
+        {
+            Player player = StartGame();
+            GiveCard(player, COINS_CARD);
+            GiveCard(player, RED_CAP_CARD);
+            ShopScreen shop = OpenShop();
+
+            Click(shop.inventoryButton);
+            Assert.Equal(COINS_CARD, Assert.Single(shop.inventory.Contents.currentItems).Card.prefabID);
+            Click(shop.avatarButton);
+            Assert.Equal(RED_CAP_CARD, Assert.Single(shop.inventory.Contents.currentItems).Card.prefabID);
+            // A frame after the inventory opens, the exit button closes only the inventory.
+            Engine.Step();
+            Click(shop.exitButton.transform);
+            Engine.Step();
+            Assert.False(shop.inventory.gameObject.activeSelf);
+            Assert.Same(shop, GameModule.FindModule());
+
+            Click(shop.menuButton);
+            Assert.NotNull(MenuManager.Instance.GetTopmostMenu().GetComponent<QuateVia.ui.menus.PauseMenu>());
+            Assert.False(shop.exitButton.GetComponent<Button>().interactable);
+            Click(MenuManager.Instance.GetTopmostMenu().transform.Find("Buttons/ContinueButton"));
+            Click(shop.exitButton.transform);
+            Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == BaseLevelSelector.DefaultLevelSelectorType.ToString(), 600));
         }
 
         [Theory]
@@ -376,92 +408,13 @@ namespace QuateVia.Tests
         }
 
         /// <summary>
-        /// The inventory as a screen holds it, with the game's CardUseHandler deciding which cards
-        /// the use button may use: only what InventoryHandler, InventoryContents, InventoryItem and
-        /// InventoryCard look up.
+        /// Opens the shop's inventory from its button (the cards' tab) or another of its tab buttons.
         /// </summary>
-        private const string INVENTORY = @"{
-  ""name"": ""Inventory"",
-  ""components"": [
-    { ""type"": ""QuateVia.avatar.items.InventoryHandler"", ""fields"": {
-        ""inventoryContents"": { ""ref"": ""Items"", ""type"": ""InventoryContents"" },
-        ""inventoryContentsScrollbar"": { ""ref"": ""Scrollbar"", ""type"": ""Scrollbar"" },
-        ""infoPanelSwitcher"": { ""ref"": ""InfoPanel"", ""type"": ""InventoryInfoPanelSwitcher"" },
-        ""selectedCard"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard"", ""type"": ""InventoryCard"" },
-        ""panelAvatar"": { ""ref"": ""PanelAvatar"", ""type"": ""QuateVia.avatar.PlayerAvatar"" },
-        ""equipPopup"": { ""ref"": ""InfoPanel/EquipPopup"", ""type"": ""QuateVia.avatar.items.InventoryEquipPopup"" } } },
-    { ""type"": ""QuateVia.avatar.items.CardUseHandler"", ""fields"": {
-        ""inventory"": { ""ref"": """", ""type"": ""QuateVia.avatar.items.InventoryHandler"" } } }
-  ],
-  ""children"": [
-    { ""name"": ""Scrollbar"", ""components"": [ { ""type"": ""Scrollbar"" } ] },
-    { ""name"": ""Items"", ""rectTransform"": { ""sizeDelta"": [600, 400] },
-      ""components"": [ { ""type"": ""GridLayoutGroup"" }, { ""type"": ""InventoryContents"", ""fields"": {
-          ""itemPrefab"": { ""ref"": ""Templates/Item"" } } } ] },
-    { ""name"": ""InfoPanel"", ""components"": [ { ""type"": ""InventoryInfoPanelSwitcher"", ""fields"": {
-        ""cardRelated"": { ""ref"": ""InfoPanel/CardRelated"" },
-        ""avatarRelated"": { ""ref"": ""InfoPanel/AvatarRelated"" },
-        ""colorChooser"": { ""ref"": ""InfoPanel/ColorChooser"" },
-        ""wearableEquipPopup"": { ""ref"": ""InfoPanel/EquipPopup"" } } } ],
-      ""children"": [
-        { ""name"": ""CardRelated"", ""children"": [
-          { ""name"": ""SelectedCard"", ""components"": [ { ""type"": ""InventoryCard"", ""fields"": {
-              ""cardBackground"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Background"", ""type"": ""Image"" },
-              ""cardPicture"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Picture"", ""type"": ""Image"" },
-              ""_useButton"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Use"" },
-              ""header"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Header"", ""type"": ""TMPro.TextMeshProUGUI"" },
-              ""description"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Description"", ""type"": ""TMPro.TextMeshProUGUI"" } } } ],
-            ""children"": [
-              { ""name"": ""Background"", ""components"": [ { ""type"": ""Image"" } ] },
-              { ""name"": ""Picture"", ""components"": [ { ""type"": ""Image"" } ] },
-              { ""name"": ""Use"", ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" } ] },
-              { ""name"": ""Header"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
-              { ""name"": ""Description"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] } ] } ] },
-        { ""name"": ""AvatarRelated"" },
-        { ""name"": ""ColorChooser"" },
-        { ""name"": ""EquipPopup"", ""components"": [ { ""type"": ""CanvasGroup"" }, { ""type"": ""QuateVia.avatar.items.InventoryEquipPopup"", ""fields"": {
-            ""titleText"": { ""ref"": ""InfoPanel/EquipPopup/Content/Title"", ""type"": ""TMPro.TextMeshProUGUI"" },
-            ""descriptionText"": { ""ref"": ""InfoPanel/EquipPopup/Content/Description"", ""type"": ""TMPro.TextMeshProUGUI"" },
-            ""itemImage"": { ""ref"": ""InfoPanel/EquipPopup/Content/Image"", ""type"": ""Image"" },
-            ""colorChooser"": { ""ref"": ""InfoPanel/EquipPopup/Content/ColorChooser"", ""type"": ""QuateVia.avatar.customization.ConfigurableColorChooser"" },
-            ""equipToggle"": { ""ref"": ""InfoPanel/EquipPopup/Content/Equip"", ""type"": ""Toggle"" },
-            ""contentHolder"": { ""ref"": ""InfoPanel/EquipPopup/Content"", ""type"": ""RectTransform"" } } } ],
-          ""children"": [ { ""name"": ""Content"", ""rectTransform"": { ""sizeDelta"": [300, 200] }, ""children"": [
-            { ""name"": ""Title"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
-            { ""name"": ""Description"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
-            { ""name"": ""Image"", ""components"": [ { ""type"": ""Image"" } ] },
-            { ""name"": ""ColorChooser"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.avatar.customization.ConfigurableColorChooser"" } ] },
-            { ""name"": ""Equip"", ""components"": [ { ""type"": ""Toggle"" } ] } ] } ] } ] },
-    { ""name"": ""PanelAvatar"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.avatar.PlayerAvatar"" } ] },
-    { ""name"": ""Templates"", ""active"": false, ""children"": [
-      { ""name"": ""Item"", ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" }, { ""type"": ""InventoryItem"", ""fields"": {
-          ""cardCountText"": { ""ref"": ""Templates/Item/Count"", ""type"": ""TMPro.TextMeshProUGUI"" },
-          ""cardCountObj"": { ""ref"": ""Templates/Item/Count"" },
-          ""cardEquippedObj"": { ""ref"": ""Templates/Item/Equipped"" },
-          ""cardPicture"": { ""ref"": ""Templates/Item/Picture"", ""type"": ""Image"" },
-          ""colorableTag"": { ""ref"": ""Templates/Item/Colorable"", ""type"": ""Image"" },
-          ""cardBackground"": { ""ref"": ""Templates/Item"", ""type"": ""Image"" } } } ],
-        ""children"": [
-          { ""name"": ""Count"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
-          { ""name"": ""Equipped"" },
-          { ""name"": ""Picture"", ""components"": [ { ""type"": ""Image"" } ] },
-          { ""name"": ""Colorable"", ""components"": [ { ""type"": ""Image"" } ] } ] } ] }
-  ]
-}";
-
-        private static InventoryHandler OpenInventory(BaseInventory.InventoryTab tab = BaseInventory.InventoryTab.Cards)
+        private static InventoryHandler OpenInventory(string button = "InventoryButton")
         {
-            GameObject template;
-            using (JsonDocument doc = JsonDocument.Parse(INVENTORY))
-            {
-                template = PrefabLoader.Build(doc.RootElement, "Inventory");
-            }
-            InventoryHandler inventory = UnityEngine.Object.Instantiate(template).GetComponent<InventoryHandler>();
-            // The panel's avatar shows the player, as the inventory's activator gives it.
-            inventory.panelAvatar.playerAvatarSettings = PlayerHandler.CurrentPlayer.avatarSettings;
-            inventory.CurrentTab = tab;
-            Engine.Step();
-            return inventory;
+            ShopScreen shop = OpenShop();
+            Click(shop.transform.Find(button));
+            return shop.inventory;
         }
 
         private static InventoryItem Item(InventoryHandler inventory, int cardID)
@@ -474,11 +427,9 @@ namespace QuateVia.Tests
         {
             Player player = StartGame();
             GiveCard(player, RED_CAP_CARD);
-            InventoryHandler inventory = OpenInventory(BaseInventory.InventoryTab.Wearables);
+            InventoryHandler inventory = OpenInventory("AvatarMenuButton");
             InventoryEquipPopup popup = inventory.transform.Find("InfoPanel/EquipPopup").GetComponent<InventoryEquipPopup>();
             Toggle equip = popup.transform.Find("Content/Equip").GetComponent<Toggle>();
-            // The popup's toggle reports to the popup, as its prefab wires it.
-            equip.onValueChanged.AddListener(popup.OnItemEquip);
 
             InventoryItem redCap = Item(inventory, RED_CAP_CARD);
             Click(redCap.GetComponent<Button>());
