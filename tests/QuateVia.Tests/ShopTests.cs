@@ -25,6 +25,7 @@ using QuateVia.levelselector;
 using QuateVia.levelselector.map;
 using QuateVia.levelselector.stars;
 using QuateVia.pets;
+using QuateVia.Protobuf.Player;
 using QuateVia.player;
 using QuateVia.treasure;
 using QuateVia.user;
@@ -306,20 +307,44 @@ namespace QuateVia.Tests
             Assert.Equal(bought ? new[] { 5 } : new int[0], book.PendingStickers.ToArray());
         }
 
-        [Theory]
-        [InlineData(100, true)]
-        [InlineData(99, false)]
-        public void AStickerBookPageIsBoughtForItsPriceAndRefusedForTooFewCoins(int coins, bool bought)
+        /// <summary>
+        /// The sticker book's buttons, clicked through the event system. A new page is offered once
+        /// the last page holds five stickers: it is refused for too few coins, bought for its price
+        /// and turned to; the previous and next page buttons turn the pages (each turn ends with its
+        /// animation's last event); the shop's toggle opens the sticker shop.
+        /// </summary>
+        [Fact]
+        public void TheStickerBooksButtonsBuyAPageForItsPriceTurnThePagesAndOpenTheShop()
         {
             Player player = StartGame();
-            player.progress.ChangeCoinCount(coins);
+            player.progress.ChangeCoinCount(99);
+            var full = new StickerBook();
+            full.pages.Add(new ProtoStickerBook.ProtoStickerBookPage { pageBackground = "Meadow", stickers = new System.Collections.Generic.List<ProtoStickerBook.ProtoSticker>() });
+            for (int i = 0; i < 5; i++)
+            {
+                full.pages[0].stickers.Add(new ProtoStickerBook.ProtoSticker { stickerID = 5, position = new QuateVia.Protobuf.GameObject.ProtoVector3() });
+            }
+            full.Save();
             StickerBookModule module = OpenStickerBook();
+            PageTurnListener turn = module.frontPage.GetComponent<PageTurnListener>();
 
-            module.BuyPage();
+            Click(module.newPageButton);
+            Assert.Equal(99, player.progress.CoinCount);
+            player.progress.ChangeCoinCount(1);
+            Click(module.newPageButton);
+            Assert.Equal(2, player.progress.GetSetting<StickerBook>(ProgressID.stickerBook, null).pages.Count);
+            Assert.Equal(0, player.progress.CoinCount);
+            Assert.Equal(1, module.lastVisitedPageNumber);
+            turn.OnPageTurned(1);
+            Click(module.previousPageButton);
+            Assert.Equal(0, module.lastVisitedPageNumber);
+            turn.OnPageTurned(-1);
+            Click(module.nextPageButton);
+            Assert.Equal(1, module.lastVisitedPageNumber);
+            turn.OnPageTurned(1);
 
-            StickerBook book = player.progress.GetSetting<StickerBook>(ProgressID.stickerBook, null);
-            Assert.Equal(bought ? 2 : 1, book.pages.Count);
-            Assert.Equal(bought ? 0 : coins, player.progress.CoinCount);
+            Click(module.stickerShop.toggleShopButton);
+            Assert.True(module.stickerShop.IsOpen);
         }
 
         /// <summary>
