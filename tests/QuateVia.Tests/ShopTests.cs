@@ -25,6 +25,7 @@ using QuateVia.levelselector;
 using QuateVia.levelselector.map;
 using QuateVia.levelselector.stars;
 using QuateVia.pets;
+using QuateVia.Protobuf.Player;
 using QuateVia.player;
 using QuateVia.treasure;
 using QuateVia.user;
@@ -65,6 +66,7 @@ namespace QuateVia.Tests
             CardsMap.ForceInit();
             WearableItems.ForceInit();
             GameHandler.CreateInstance();
+            ModuleTime.CreateInstance();
             Ekapeli.CreateInstance();
 
             // Registered as the creation form's avatar step does: a local player, saved in the group.
@@ -158,6 +160,37 @@ namespace QuateVia.Tests
             Assert.Equal(bought ? coins - 50 : coins, player.progress.CoinCount);
             Assert.Equal(bought, Inventory(player).HasCard(RED_CAP_CARD));
             Assert.Equal(bought, redCap.SoldOut);
+        }
+
+        /// <summary>
+        /// The shop's buttons, clicked through the event system: the inventory's cards and
+        /// wearables, the pause menu, and exit (the open inventory first, then the shop).
+        /// </summary>
+        [Fact]
+        public void TheShopsButtonsOpenTheInventorysTabsAndThePauseMenuAndExit()
+        {
+            Player player = StartGame();
+            GiveCard(player, COINS_CARD);
+            GiveCard(player, RED_CAP_CARD);
+            ShopScreen shop = OpenShop();
+
+            Click(shop.inventoryButton);
+            Assert.Equal(COINS_CARD, Assert.Single(shop.inventory.Contents.currentItems).Card.prefabID);
+            Click(shop.avatarButton);
+            Assert.Equal(RED_CAP_CARD, Assert.Single(shop.inventory.Contents.currentItems).Card.prefabID);
+            // A frame after the inventory opens, the exit button closes only the inventory.
+            Engine.Step();
+            Click(shop.exitButton.transform);
+            Engine.Step();
+            Assert.False(shop.inventory.gameObject.activeSelf);
+            Assert.Same(shop, GameModule.FindModule());
+
+            Click(shop.menuButton);
+            Assert.NotNull(MenuManager.Instance.GetTopmostMenu().GetComponent<QuateVia.ui.menus.PauseMenu>());
+            Assert.False(shop.exitButton.GetComponent<Button>().interactable);
+            Click(MenuManager.Instance.GetTopmostMenu().transform.Find("Buttons/ContinueButton"));
+            Click(shop.exitButton.transform);
+            Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == BaseLevelSelector.DefaultLevelSelectorType.ToString(), 600));
         }
 
         [Theory]
@@ -274,20 +307,44 @@ namespace QuateVia.Tests
             Assert.Equal(bought ? new[] { 5 } : new int[0], book.PendingStickers.ToArray());
         }
 
-        [Theory]
-        [InlineData(100, true)]
-        [InlineData(99, false)]
-        public void AStickerBookPageIsBoughtForItsPriceAndRefusedForTooFewCoins(int coins, bool bought)
+        /// <summary>
+        /// The sticker book's buttons, clicked through the event system. A new page is offered once
+        /// the last page holds five stickers: it is refused for too few coins, bought for its price
+        /// and turned to; the previous and next page buttons turn the pages (each turn ends with its
+        /// animation's last event); the shop's toggle opens the sticker shop.
+        /// </summary>
+        [Fact]
+        public void TheStickerBooksButtonsBuyAPageForItsPriceTurnThePagesAndOpenTheShop()
         {
             Player player = StartGame();
-            player.progress.ChangeCoinCount(coins);
+            player.progress.ChangeCoinCount(99);
+            var full = new StickerBook();
+            full.pages.Add(new ProtoStickerBook.ProtoStickerBookPage { pageBackground = "Meadow", stickers = new System.Collections.Generic.List<ProtoStickerBook.ProtoSticker>() });
+            for (int i = 0; i < 5; i++)
+            {
+                full.pages[0].stickers.Add(new ProtoStickerBook.ProtoSticker { stickerID = 5, position = new QuateVia.Protobuf.GameObject.ProtoVector3() });
+            }
+            full.Save();
             StickerBookModule module = OpenStickerBook();
+            PageTurnListener turn = module.frontPage.GetComponent<PageTurnListener>();
 
-            module.BuyPage();
+            Click(module.newPageButton);
+            Assert.Equal(99, player.progress.CoinCount);
+            player.progress.ChangeCoinCount(1);
+            Click(module.newPageButton);
+            Assert.Equal(2, player.progress.GetSetting<StickerBook>(ProgressID.stickerBook, null).pages.Count);
+            Assert.Equal(0, player.progress.CoinCount);
+            Assert.Equal(1, module.lastVisitedPageNumber);
+            turn.OnPageTurned(1);
+            Click(module.previousPageButton);
+            Assert.Equal(0, module.lastVisitedPageNumber);
+            turn.OnPageTurned(-1);
+            Click(module.nextPageButton);
+            Assert.Equal(1, module.lastVisitedPageNumber);
+            turn.OnPageTurned(1);
 
-            StickerBook book = player.progress.GetSetting<StickerBook>(ProgressID.stickerBook, null);
-            Assert.Equal(bought ? 2 : 1, book.pages.Count);
-            Assert.Equal(bought ? 0 : coins, player.progress.CoinCount);
+            Click(module.stickerShop.toggleShopButton);
+            Assert.True(module.stickerShop.IsOpen);
         }
 
         /// <summary>
@@ -376,92 +433,13 @@ namespace QuateVia.Tests
         }
 
         /// <summary>
-        /// The inventory as a screen holds it, with the game's CardUseHandler deciding which cards
-        /// the use button may use: only what InventoryHandler, InventoryContents, InventoryItem and
-        /// InventoryCard look up.
+        /// Opens the shop's inventory from its button (the cards' tab) or another of its tab buttons.
         /// </summary>
-        private const string INVENTORY = @"{
-  ""name"": ""Inventory"",
-  ""components"": [
-    { ""type"": ""QuateVia.avatar.items.InventoryHandler"", ""fields"": {
-        ""inventoryContents"": { ""ref"": ""Items"", ""type"": ""InventoryContents"" },
-        ""inventoryContentsScrollbar"": { ""ref"": ""Scrollbar"", ""type"": ""Scrollbar"" },
-        ""infoPanelSwitcher"": { ""ref"": ""InfoPanel"", ""type"": ""InventoryInfoPanelSwitcher"" },
-        ""selectedCard"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard"", ""type"": ""InventoryCard"" },
-        ""panelAvatar"": { ""ref"": ""PanelAvatar"", ""type"": ""QuateVia.avatar.PlayerAvatar"" },
-        ""equipPopup"": { ""ref"": ""InfoPanel/EquipPopup"", ""type"": ""QuateVia.avatar.items.InventoryEquipPopup"" } } },
-    { ""type"": ""QuateVia.avatar.items.CardUseHandler"", ""fields"": {
-        ""inventory"": { ""ref"": """", ""type"": ""QuateVia.avatar.items.InventoryHandler"" } } }
-  ],
-  ""children"": [
-    { ""name"": ""Scrollbar"", ""components"": [ { ""type"": ""Scrollbar"" } ] },
-    { ""name"": ""Items"", ""rectTransform"": { ""sizeDelta"": [600, 400] },
-      ""components"": [ { ""type"": ""GridLayoutGroup"" }, { ""type"": ""InventoryContents"", ""fields"": {
-          ""itemPrefab"": { ""ref"": ""Templates/Item"" } } } ] },
-    { ""name"": ""InfoPanel"", ""components"": [ { ""type"": ""InventoryInfoPanelSwitcher"", ""fields"": {
-        ""cardRelated"": { ""ref"": ""InfoPanel/CardRelated"" },
-        ""avatarRelated"": { ""ref"": ""InfoPanel/AvatarRelated"" },
-        ""colorChooser"": { ""ref"": ""InfoPanel/ColorChooser"" },
-        ""wearableEquipPopup"": { ""ref"": ""InfoPanel/EquipPopup"" } } } ],
-      ""children"": [
-        { ""name"": ""CardRelated"", ""children"": [
-          { ""name"": ""SelectedCard"", ""components"": [ { ""type"": ""InventoryCard"", ""fields"": {
-              ""cardBackground"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Background"", ""type"": ""Image"" },
-              ""cardPicture"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Picture"", ""type"": ""Image"" },
-              ""_useButton"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Use"" },
-              ""header"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Header"", ""type"": ""TMPro.TextMeshProUGUI"" },
-              ""description"": { ""ref"": ""InfoPanel/CardRelated/SelectedCard/Description"", ""type"": ""TMPro.TextMeshProUGUI"" } } } ],
-            ""children"": [
-              { ""name"": ""Background"", ""components"": [ { ""type"": ""Image"" } ] },
-              { ""name"": ""Picture"", ""components"": [ { ""type"": ""Image"" } ] },
-              { ""name"": ""Use"", ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" } ] },
-              { ""name"": ""Header"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
-              { ""name"": ""Description"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] } ] } ] },
-        { ""name"": ""AvatarRelated"" },
-        { ""name"": ""ColorChooser"" },
-        { ""name"": ""EquipPopup"", ""components"": [ { ""type"": ""CanvasGroup"" }, { ""type"": ""QuateVia.avatar.items.InventoryEquipPopup"", ""fields"": {
-            ""titleText"": { ""ref"": ""InfoPanel/EquipPopup/Content/Title"", ""type"": ""TMPro.TextMeshProUGUI"" },
-            ""descriptionText"": { ""ref"": ""InfoPanel/EquipPopup/Content/Description"", ""type"": ""TMPro.TextMeshProUGUI"" },
-            ""itemImage"": { ""ref"": ""InfoPanel/EquipPopup/Content/Image"", ""type"": ""Image"" },
-            ""colorChooser"": { ""ref"": ""InfoPanel/EquipPopup/Content/ColorChooser"", ""type"": ""QuateVia.avatar.customization.ConfigurableColorChooser"" },
-            ""equipToggle"": { ""ref"": ""InfoPanel/EquipPopup/Content/Equip"", ""type"": ""Toggle"" },
-            ""contentHolder"": { ""ref"": ""InfoPanel/EquipPopup/Content"", ""type"": ""RectTransform"" } } } ],
-          ""children"": [ { ""name"": ""Content"", ""rectTransform"": { ""sizeDelta"": [300, 200] }, ""children"": [
-            { ""name"": ""Title"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
-            { ""name"": ""Description"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
-            { ""name"": ""Image"", ""components"": [ { ""type"": ""Image"" } ] },
-            { ""name"": ""ColorChooser"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.avatar.customization.ConfigurableColorChooser"" } ] },
-            { ""name"": ""Equip"", ""components"": [ { ""type"": ""Toggle"" } ] } ] } ] } ] },
-    { ""name"": ""PanelAvatar"", ""active"": false, ""components"": [ { ""type"": ""QuateVia.avatar.PlayerAvatar"" } ] },
-    { ""name"": ""Templates"", ""active"": false, ""children"": [
-      { ""name"": ""Item"", ""components"": [ { ""type"": ""Image"" }, { ""type"": ""Button"" }, { ""type"": ""InventoryItem"", ""fields"": {
-          ""cardCountText"": { ""ref"": ""Templates/Item/Count"", ""type"": ""TMPro.TextMeshProUGUI"" },
-          ""cardCountObj"": { ""ref"": ""Templates/Item/Count"" },
-          ""cardEquippedObj"": { ""ref"": ""Templates/Item/Equipped"" },
-          ""cardPicture"": { ""ref"": ""Templates/Item/Picture"", ""type"": ""Image"" },
-          ""colorableTag"": { ""ref"": ""Templates/Item/Colorable"", ""type"": ""Image"" },
-          ""cardBackground"": { ""ref"": ""Templates/Item"", ""type"": ""Image"" } } } ],
-        ""children"": [
-          { ""name"": ""Count"", ""components"": [ { ""type"": ""TMPro.TextMeshProUGUI"" } ] },
-          { ""name"": ""Equipped"" },
-          { ""name"": ""Picture"", ""components"": [ { ""type"": ""Image"" } ] },
-          { ""name"": ""Colorable"", ""components"": [ { ""type"": ""Image"" } ] } ] } ] }
-  ]
-}";
-
-        private static InventoryHandler OpenInventory(BaseInventory.InventoryTab tab = BaseInventory.InventoryTab.Cards)
+        private static InventoryHandler OpenInventory(string button = "InventoryButton")
         {
-            GameObject template;
-            using (JsonDocument doc = JsonDocument.Parse(INVENTORY))
-            {
-                template = PrefabLoader.Build(doc.RootElement, "Inventory");
-            }
-            InventoryHandler inventory = UnityEngine.Object.Instantiate(template).GetComponent<InventoryHandler>();
-            // The panel's avatar shows the player, as the inventory's activator gives it.
-            inventory.panelAvatar.playerAvatarSettings = PlayerHandler.CurrentPlayer.avatarSettings;
-            inventory.CurrentTab = tab;
-            Engine.Step();
-            return inventory;
+            ShopScreen shop = OpenShop();
+            Click(shop.transform.Find(button));
+            return shop.inventory;
         }
 
         private static InventoryItem Item(InventoryHandler inventory, int cardID)
@@ -474,11 +452,9 @@ namespace QuateVia.Tests
         {
             Player player = StartGame();
             GiveCard(player, RED_CAP_CARD);
-            InventoryHandler inventory = OpenInventory(BaseInventory.InventoryTab.Wearables);
+            InventoryHandler inventory = OpenInventory("AvatarMenuButton");
             InventoryEquipPopup popup = inventory.transform.Find("InfoPanel/EquipPopup").GetComponent<InventoryEquipPopup>();
             Toggle equip = popup.transform.Find("Content/Equip").GetComponent<Toggle>();
-            // The popup's toggle reports to the popup, as its prefab wires it.
-            equip.onValueChanged.AddListener(popup.OnItemEquip);
 
             InventoryItem redCap = Item(inventory, RED_CAP_CARD);
             Click(redCap.GetComponent<Button>());
