@@ -4,8 +4,9 @@
 // the number of frames given on the command line, passes on the user's input lines (InputLines)
 // between frames, and prints the log (the engine stand-in writes it to the console). The user's
 // config folder (XDG_CONFIG_HOME) is <data folder>/config, where the game keeps its settings.
+// --seed N seeds UnityEngine.Random, so that a run's random choices (a level's trials) repeat.
 //
-// usage: UnityPlayer [frames] [--scene NAME] [--realtime]
+// usage: UnityPlayer [frames] [--scene NAME] [--realtime] [--seed N]
 using System;
 using System.IO;
 using UnityEngine;
@@ -36,6 +37,10 @@ namespace UnityPlayer
                 else if (args[i] == "--realtime")
                 {
                     Engine.RealTime = true;
+                }
+                else if (args[i] == "--seed" && i + 1 < args.Length)
+                {
+                    UnityEngine.Random.InitState(int.Parse(args[++i]));
                 }
                 else
                 {

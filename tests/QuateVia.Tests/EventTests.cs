@@ -145,6 +145,28 @@ namespace QuateVia.Tests
         }
 
         [Fact]
+        public void A2DColliderTakesTheClickOnItsShapeTheLowestFirst()
+        {
+            GameObject front = new GameObject("Front");
+            front.AddComponent<BoxCollider2D>();
+            GameObject back = new GameObject("Back");
+            back.transform.position = new Vector3(0.6f, 0f, 1f);
+            back.AddComponent<CircleCollider2D>();
+            List<string> clicked = new List<string>();
+            front.AddEventListener<MouseClickedEvent>(e => clicked.Add(e.sender.name));
+            back.AddEventListener<MouseClickedEvent>(e => clicked.Add(e.sender.name));
+            Engine.Step();
+
+            // Where both shapes are, where only the circle is, and in the corner of the circle's
+            // bounds, outside it.
+            ClickMouseAt(camera.WorldToScreenPoint(new Vector3(0.3f, 0f, 0f)));
+            ClickMouseAt(camera.WorldToScreenPoint(new Vector3(0.9f, 0f, 0f)));
+            ClickMouseAt(camera.WorldToScreenPoint(new Vector3(1f, 0.4f, 0f)));
+
+            Assert.Equal(new[] { "Front", "Back" }, clicked);
+        }
+
+        [Fact]
         public void ARemovedListenerNoLongerRuns()
         {
             GameObject box = Box("Box", Vector3.zero);

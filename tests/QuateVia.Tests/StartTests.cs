@@ -25,6 +25,11 @@ namespace QuateVia.Tests
     /// </summary>
     public class StartTests : IDisposable
     {
+        /// <summary>The README's example: a new player from the start to its level selector.</summary>
+        private const string NewPlayerLines = "click PlayerSelector/PlayersCanvas/Scroll/Players/NewPlayer\n"
+            + "click NewPlayerForm/NameAndGender/Name\ntype Pekka\nkey Return\nclick NewPlayerForm/Create\nclick NewPlayerForm/Create\n"
+            + "click PlayerAvatarCustomization/Apply\nclick LoginScreen/PlayOffline\nclick PlayerSelector/PlayersCanvas/Scroll/Players/Pekka\n";
+
         private readonly string root;
         private readonly List<string> errors = new List<string>();
 
@@ -130,6 +135,22 @@ namespace QuateVia.Tests
             Assert.Equal("Pekka", PlayerHandler.CurrentPlayer.playerName);
             Assert.Equal(BaseLevelSelector.DefaultLevelSelectorType.ToString(), SceneManager.GetActiveScene().name);
             Assert.True(errors.Count == 0, string.Join("\n", errors));
+        }
+
+        [Fact]
+        public void InputLinesClickALevelPawnAndTheLevelsItemsAndComeBackToTheMap()
+        {
+            // The README's example, then the map's pawn and the level's items, clicked with the
+            // mouse where the camera shows them. The seed gives the trials these items; each
+            // answer waits for the next trial.
+            UnityPlayer.Program.Run(new[] { "1600", "--seed", "1" }, new StringReader(NewPlayerLines
+                + "click MapLevelSelector/LevelCreator/LevelBatch(Clone) 0/LevelPawns(Clone)/Practice:1\n"
+                + "click ActiveTrialItems/ItemObject i\nwait 2\nclick ActiveTrialItems/ItemObject o\nwait 2\n"
+                + "click ActiveTrialItems/ItemObject e\nwait 2\nclick ActiveTrialItems/ItemObject a\n"
+                + "click ClassicGame/Level uGUI Holder/Canvas/LevelSummaryCorrectAndWrong(Clone)/EndButton\n"));
+
+            Assert.True(PlayerHandler.CurrentPlayer.playedLevels.IsPassed("Practice:1"));
+            Assert.Equal(SceneName.MapLevelSelector.ToString(), SceneManager.GetActiveScene().name);
         }
 
         [Fact]

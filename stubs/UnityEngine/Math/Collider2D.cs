@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine.Collider2D): not Unity's code. A plain stand-in: it
-// holds its fields; nothing is simulated.
+// Stand-in for the Unity engine (UnityEngine.Collider2D): not Unity's code. It holds its fields;
+// nothing is simulated; the shapes answer point queries (Physics2D.OverlapPoint) from their transform.
 namespace UnityEngine
 {
     public class Collider2D : Behaviour
@@ -10,6 +10,12 @@ namespace UnityEngine
         public Rigidbody2D attachedRigidbody
         {
             get { return GetComponentInParent<Rigidbody2D>(); }
+        }
+
+        /// <summary>True when the world point (in the XY plane) is in the shape.</summary>
+        internal virtual bool OverlapPointShape(Vector2 point)
+        {
+            return false;
         }
     }
 }

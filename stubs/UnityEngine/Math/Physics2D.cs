@@ -1,11 +1,14 @@
 // Stand-in for the Unity engine (UnityEngine.Physics2D): not Unity's code. Nothing is simulated
-// (Simulate does nothing); the settings are held.
+// (Simulate does nothing); the settings are held. OverlapPoint answers from the colliders that
+// exist, by their shapes (BoxCollider2D, CircleCollider2D).
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public static class Physics2D
     {
+        public const int DefaultRaycastLayers = ~(1 << 2);
+
         private static readonly HashSet<long> ignoredLayerPairs = new HashSet<long>();
         private static readonly List<KeyValuePair<Collider2D, Collider2D>> ignoredColliderPairs = new List<KeyValuePair<Collider2D, Collider2D>>();
 
@@ -58,6 +61,24 @@ namespace UnityEngine
         public static bool GetIgnoreLayerCollision(int layer1, int layer2)
         {
             return ignoredLayerPairs.Contains(LayerPairKey(layer1, layer2));
+        }
+
+        /// <summary>The enabled collider on the layers whose shape holds the point; of several, the one of the lowest z.</summary>
+        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
+        {
+            Collider2D found = null;
+            foreach (Collider2D collider in Object.FindObjectsOfType<Collider2D>())
+            {
+                if (collider == null || !collider.isActiveAndEnabled || ((1 << collider.gameObject.layer) & layerMask) == 0)
+                {
+                    continue;
+                }
+                if (collider.OverlapPointShape(point) && (found == null || collider.transform.position.z < found.transform.position.z))
+                {
+                    found = collider;
+                }
+            }
+            return found;
         }
 
         private static long LayerPairKey(int layer1, int layer2)

@@ -14,7 +14,7 @@ namespace GraphoGame.input
     /// a UI element over the pointer takes it, and gives it to the first dispatcher on it or its
     /// parents, else to none. Otherwise the cameras cast a ray through the pointer, the one in front
     /// (highest depth) first, each over the layers it renders; the first collider hit takes it in
-    /// the same way.
+    /// the same way, else a 2D collider under the pointer (of several, the one of the lowest z).
     /// </summary>
     public class TouchHandler : MonoBehaviour
     {
@@ -324,6 +324,12 @@ namespace GraphoGame.input
                 {
                     camera = cameras[i];
                     return RegisteredDispatcherOf(hit.collider.gameObject);
+                }
+                Collider2D hit2D = Physics2D.OverlapPoint(cameras[i].ScreenToWorldPoint(position), cameras[i].cullingMask);
+                if (hit2D != null)
+                {
+                    camera = cameras[i];
+                    return RegisteredDispatcherOf(hit2D.gameObject);
                 }
             }
             return null;
