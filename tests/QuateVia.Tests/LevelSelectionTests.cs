@@ -10,6 +10,7 @@ using System.IO;
 using QuateVia.adventuremap;
 using QuateVia.adventuremap.serialization;
 using QuateVia.adaptation;
+using QuateVia.avatar;
 using QuateVia.avatar.items;
 using QuateVia.Analysis;
 using QuateVia.game;
@@ -716,6 +717,13 @@ namespace QuateVia.Tests
             BaseLevelSelector.StartLevelSelector();
             Assert.True(Engine.RunUntil(() => MapScreen.Instance != null && MapScreen.Instance.levelCreator.LastLevel != null && MapScreen.Instance.EnableInputs, 1200));
             Assert.Equal(new[] { "CoinsCard" }, InventoryCardsFromItsButton());
+            // An avatar scaler shows the revert button, with its icon; the button's click removes it.
+            Game.Instance.gameObject.AddComponent<TimedAvatarScaler>().StartScaler(new Vector3(2f, 2f, 2f), 1f, AvatarBodyPart.Avatar, 0f);
+            Engine.Step();
+            GameObject.Find("Buttons/RevertAvatarScale").GetComponent<Button>().onClick.Invoke();
+            Engine.Step();
+            Assert.Null(UnityEngine.Object.FindObjectOfType<TimedAvatarScaler>());
+            Assert.False(MapScreen.Instance.revertAvatarScaleButton.activeSelf);
 
             // The first batch: three levels of the letters stream, as no letter is known yet.
             List<MapPawn> pawns = MapScreen.Instance.levelCreator.LastLevel.levels.Pawns;

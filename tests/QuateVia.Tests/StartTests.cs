@@ -138,19 +138,45 @@ namespace QuateVia.Tests
         }
 
         [Fact]
-        public void InputLinesClickALevelPawnAndTheLevelsItemsAndComeBackToTheMap()
+        public void InputLinesPlayTwoLevelsInARowFromTheMapsPawnsByClickingTheirItems()
         {
-            // The README's example, then the map's pawn and the level's items, clicked with the
+            // The README's example, then a pawn of the map and the level's items, clicked with the
             // mouse where the camera shows them. The seed gives the trials these items; each
-            // answer waits for the next trial.
-            UnityPlayer.Program.Run(new[] { "1600", "--seed", "1" }, new StringReader(NewPlayerLines
+            // answer waits for the next trial. Back on the map with coins, its camera has followed
+            // the scroll to the second batch, whose pawn starts the second level.
+            const string Item = "click ActiveTrialItems/ItemObject ";
+            UnityPlayer.Program.Run(new[] { "3000", "--seed", "1" }, new StringReader(NewPlayerLines
                 + "click MapLevelSelector/LevelCreator/LevelBatch(Clone) 0/LevelPawns(Clone)/Practice:1\n"
-                + "click ActiveTrialItems/ItemObject i\nwait 2\nclick ActiveTrialItems/ItemObject o\nwait 2\n"
-                + "click ActiveTrialItems/ItemObject e\nwait 2\nclick ActiveTrialItems/ItemObject a\n"
-                + "click ClassicGame/Level uGUI Holder/Canvas/LevelSummaryCorrectAndWrong(Clone)/EndButton\n"));
+                + Item + "i\nwait 2\n" + Item + "o\nwait 2\n" + Item + "e\nwait 2\n" + Item + "a\n"
+                + "click ClassicGame/Level uGUI Holder/Canvas/LevelSummaryCorrectAndWrong(Clone)/EndButton\n"
+                + "click MapLevelSelector/LevelCreator/LevelBatch(Clone) 1/LevelPawns(Clone)/Practice:2\n"
+                + Item + "s\nwait 3\n" + Item + "n\nwait 3\n" + Item + "m\nwait 3\n" + Item + "l\n"
+                + "click LetterSoundTest/Level uGUI Holder/Canvas/LevelSummaryCorrectAndWrong(Clone)/EndButton\n"));
 
             Assert.True(PlayerHandler.CurrentPlayer.playedLevels.IsPassed("Practice:1"));
+            Assert.True(PlayerHandler.CurrentPlayer.playedLevels.IsPassed("Practice:2"));
             Assert.Equal(SceneName.MapLevelSelector.ToString(), SceneManager.GetActiveScene().name);
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
+        }
+
+        [Fact]
+        public void InputLinesOpenTheMapsPauseMenuByItsButtonAndEscapeAndLeaveALevelByItsExitButton()
+        {
+            // The map's buttons take clicks once its levels have appeared. Each click on the pause
+            // menu's Continue waits for the menu to open. The level's exit button pauses the
+            // level, and the pause menu's Quit goes back to the map.
+            const string Continue = "click Pause Menu(Clone)/Buttons/ContinueButton\n";
+            List<string> logs = new List<string>();
+            Application.logMessageReceived += (message, stack, type) => logs.Add(message);
+            UnityPlayer.Program.Run(new[] { "1300" }, new StringReader(NewPlayerLines
+                + "wait 2\nclick MapLevelSelector/Buttons/MenuButton\n" + Continue + "key Escape\n" + Continue
+                + "click MapLevelSelector/LevelCreator/LevelBatch(Clone) 0/LevelPawns(Clone)/Practice:1\n"
+                + "click LevelExitButton(Clone)\nclick Pause Menu(Clone)/Buttons/QuitButton\n"));
+
+            Assert.Contains("Level aborted, starting level selector", logs);
+            Assert.Equal(SceneName.MapLevelSelector.ToString(), SceneManager.GetActiveScene().name);
+            Assert.False(MenuManager.Instance.InMenus());
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
         }
 
         [Fact]
