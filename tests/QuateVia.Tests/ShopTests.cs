@@ -310,8 +310,8 @@ namespace QuateVia.Tests
         /// <summary>
         /// The sticker book's buttons, clicked through the event system. A new page is offered once
         /// the last page holds five stickers: it is refused for too few coins, bought for its price
-        /// and turned to; the previous and next page buttons turn the pages (each turn ends with its
-        /// animation's last event); the shop's toggle opens the sticker shop.
+        /// and turned to; the previous and next page buttons turn the pages (each turn ends by
+        /// itself); the shop's toggle opens the sticker shop.
         /// </summary>
         [Fact]
         public void TheStickerBooksButtonsBuyAPageForItsPriceTurnThePagesAndOpenTheShop()
@@ -326,7 +326,6 @@ namespace QuateVia.Tests
             }
             full.Save();
             StickerBookModule module = OpenStickerBook();
-            PageTurnListener turn = module.frontPage.GetComponent<PageTurnListener>();
 
             Click(module.newPageButton);
             Assert.Equal(99, player.progress.CoinCount);
@@ -335,16 +334,29 @@ namespace QuateVia.Tests
             Assert.Equal(2, player.progress.GetSetting<StickerBook>(ProgressID.stickerBook, null).pages.Count);
             Assert.Equal(0, player.progress.CoinCount);
             Assert.Equal(1, module.lastVisitedPageNumber);
-            turn.OnPageTurned(1);
+            AssertTheTurnEnds(module, "Sea", 0);
             Click(module.previousPageButton);
             Assert.Equal(0, module.lastVisitedPageNumber);
-            turn.OnPageTurned(-1);
+            AssertTheTurnEnds(module, "Meadow", 5);
             Click(module.nextPageButton);
             Assert.Equal(1, module.lastVisitedPageNumber);
-            turn.OnPageTurned(1);
+            AssertTheTurnEnds(module, "Sea", 0);
 
             Click(module.stickerShop.toggleShopButton);
             Assert.True(module.stickerShop.IsOpen);
+        }
+
+        /// <summary>
+        /// A page turn ends by itself within a few seconds, through its animation's events: the front
+        /// leaf is hidden, the buttons answer again, and the main page shows the page turned to.
+        /// </summary>
+        private static void AssertTheTurnEnds(StickerBookModule module, string background, int stickers)
+        {
+            Assert.False(module.AllowInputs);
+            Assert.True(Engine.RunUntil(() => module.AllowInputs, 300));
+            Assert.False(module.frontPage.activeSelf);
+            Assert.Equal(background, module.pageBackground.material.mainTexture.name);
+            Assert.Equal(stickers, module.stickerObjectContainer.childCount);
         }
 
         /// <summary>

@@ -6,9 +6,11 @@ namespace UnityEngine
     /// <summary>
     /// An animator without a state machine. It keeps the parameters that the game sets (a
     /// trigger stays set for the frame it was set in, then is used up, as a transition would take
-    /// it) and, per layer, the state last given to Play or CrossFade. Until then a layer is in the
+    /// it) and, per layer, the state last given to Play or CrossFade, or a trigger that names a
+    /// state of the controller (the base layer enters it). Until then a layer is in the
     /// entry state, named "Idle". A state's normalizedTime is past 1 at once when its clip
     /// length is unknown, and grows with time, so loops that wait for a state to end do end.
+    /// Each frame, the events of a state's clip whose time has come are sent to the object's scripts.
     /// </summary>
     public class Animator : Behaviour
     {
@@ -32,6 +34,7 @@ namespace UnityEngine
             public string ShortName;
             public float StartTime;
             public float StartNormalizedTime;
+            public float EventTime = -1f;
         }
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
@@ -196,6 +199,16 @@ namespace UnityEngine
         {
             m_ParameterTypes[id] = AnimatorControllerParameterType.Trigger;
             m_Triggers[id] = Time.frameCount;
+            if (runtimeAnimatorController != null)
+            {
+                foreach (AnimationClip clip in runtimeAnimatorController.Clips)
+                {
+                    if (clip != null && StringToHash(clip.name) == id)
+                    {
+                        Enter(0, clip.name, 0, 0f);
+                    }
+                }
+            }
         }
 
         public void ResetTrigger(string name)
@@ -365,6 +378,29 @@ namespace UnityEngine
         }
 
         // --- evaluation ---------------------------------------------------------------------------
+
+        /// <summary>The frame's message: sends the events of each layer's clip up to the clip's time now.</summary>
+        private void Update()
+        {
+            foreach (int layer in m_States.Keys)
+            {
+                LayerState state = State(layer);
+                AnimationClip clip = ClipOf(state);
+                if (clip == null || !fireEvents)
+                {
+                    continue;
+                }
+                float time = state.StartNormalizedTime * clip.length + (Now - state.StartTime) * speed;
+                foreach (AnimationEvent e in clip.events)
+                {
+                    if (e.time > state.EventTime && e.time <= time && isActiveAndEnabled)
+                    {
+                        StandIn.MessageMethods.SendAnimationEvent(gameObject, e);
+                    }
+                }
+                state.EventTime = time;
+            }
+        }
 
         /// <summary>Moves the animator's own clock on by deltaTime (the states' time grows).</summary>
         public void Update(float deltaTime)

@@ -4,8 +4,9 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     /// <summary>
-    /// An animator controller: the stand-in knows its clips (for clip lengths and clip infos) and
-    /// its declared parameters, both lists that a loader or test may fill.
+    /// An animator controller: the stand-in knows its clips (for clip lengths, clip infos and
+    /// events; each names the state that plays it) and its declared parameters, both lists that a
+    /// loader or test may fill (a prefab file: {"fields": {"Clips": [{"fields": {"name": …}}]}}).
     /// </summary>
     public class RuntimeAnimatorController : Object
     {

@@ -152,6 +152,26 @@ namespace UnityEngine.StandIn
             return received;
         }
 
+        /// <summary>
+        /// An animation event: the method of its name on each MonoBehaviour of the object, given the
+        /// event's int or float parameter, the event itself, or nothing.
+        /// </summary>
+        internal static void SendAnimationEvent(GameObject go, AnimationEvent e)
+        {
+            foreach (Component c in go.m_Components.ToArray())
+            {
+                MethodInfo[] found = c.m_Destroyed || !(c is MonoBehaviour) ? new MethodInfo[0] : Lookup(c.GetType(), e.functionName);
+                if (found.Length == 0)
+                {
+                    continue;
+                }
+                ParameterInfo[] parameters = found[0].GetParameters();
+                Type type = parameters.Length == 1 ? parameters[0].ParameterType : null;
+                object argument = type == typeof(int) ? e.intParameter : type == typeof(float) ? e.floatParameter : (object)e;
+                Call(c, found[0], type != null ? new[] { argument } : null);
+            }
+        }
+
         internal static void CheckReceiver(GameObject go, string name, bool received, SendMessageOptions options)
         {
             if (!received && options == SendMessageOptions.RequireReceiver)
