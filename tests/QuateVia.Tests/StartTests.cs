@@ -4,9 +4,13 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using QuateVia.files;
+using QuateVia.game;
 using QuateVia.game.Logging;
 using QuateVia.levelselector;
 using QuateVia.player;
+using QuateVia.player.alerts;
+using QuateVia.player.stats;
+using QuateVia.Protobuf.Logging;
 using QuateVia.playerselector;
 using QuateVia.user;
 using QuateVia.ui.menus;
@@ -220,6 +224,38 @@ namespace QuateVia.Tests
             InputDriver.TapKey(KeyCode.Space);
             Engine.Step(2);
             Assert.False(Game.Paused);
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
+        }
+
+        [Fact]
+        public void InputLinesExpandTheCardOfAPlayerWhoPlayedOnTwoDaysToItsPlayTimeGraphAndLetterMistakes()
+        {
+            UnityPlayer.Program.Run(new[] { "1" }, TextReader.Null);
+            Player aino = new Player(PlayerHandler.GetUniqueTempPlayerID()) { playerName = "Aino" };
+            PlayerHandler.RegisterNewPlayer(aino, new List<long>(), (result, player, oldID, newID) => { });
+            // Levels played on two days, processed as the game does after a level; then the
+            // letters that the player mixes up, as LetterMistakeAlertProcessor saves them.
+            foreach (int day in new[] { 2, 4 })
+                aino.MiniLogs.miniLogs.Add(new ProtoMiniLog { startDate = new DateTimeOffset(2026, 3, day, 12, 0, 0, TimeSpan.Zero).ToUnixTimeMilliseconds(), levelTime = 300 });
+            GameSettings.PlayerDataProcessor.ProcessPlayerData(aino);
+            LetterMistakesAlert mistakes = new LetterMistakesAlert { AlertLevel = PlayerAlertLevel.HighAlert };
+            mistakes.Mistakes.Add(new LetterMistakeAlertProcessor.LetterMistake("b", "d", 0.5f));
+            mistakes.Mistakes.Add(new LetterMistakeAlertProcessor.LetterMistake("p", "q", 0.3f));
+            aino.Alerts.SetAlert(LetterMistakeAlertProcessor.ALERT_LETTER_MISTAKES_UPPERCASE, mistakes);
+            aino.Alerts.SerializeTo(aino.progressOverview);
+            aino.progressOverview.SaveToDisk(aino.playerID);
+
+            UnityPlayer.Program.Run(new[] { "300" }, new StringReader("click PlayerSelector/ButtonsCanvas/ButtonsPanel/PlayerManager\nclick PlayerManager/Cards/PlayerCard(Clone)\n"));
+            PlayerManager manager = GameModule.FindModule<PlayerManager>();
+            Assert.Equal("Aino", manager.expandedCard.playerName);
+            Assert.True(manager.expandedCard.gameObject.activeSelf);
+            // The play-time graph has a bar a day; the mistakes row a pair a mistake.
+            GraphRowBehaviour graph = manager.expandedCard.GetComponentInChildren<GraphRowBehaviour>();
+            Assert.Equal(Localization.Language.Get("playerManager_minutesPlayed"), graph.yNameText.text);
+            Assert.Equal(2, graph.graphArea.childCount);
+            LetterMistakePair[] pairs = manager.expandedCard.GetComponentsInChildren<LetterMistakePair>();
+            Assert.Equal(new[] { "b,d", "p,q" }, Array.ConvertAll(pairs, pair => pair.letterText.text));
+            Assert.Equal("50 %", pairs[0].percentageText.text);
             Assert.True(errors.Count == 0, string.Join("\n", errors));
         }
 
