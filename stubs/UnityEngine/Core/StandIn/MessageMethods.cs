@@ -160,7 +160,11 @@ namespace UnityEngine.StandIn
         {
             foreach (Component c in go.m_Components.ToArray())
             {
-                MethodInfo[] found = c.m_Destroyed || !(c is MonoBehaviour) ? new MethodInfo[0] : Lookup(c.GetType(), e.functionName);
+                if (c.m_Destroyed || !(c is MonoBehaviour))
+                {
+                    continue;
+                }
+                MethodInfo[] found = Lookup(c.GetType(), e.functionName);
                 if (found.Length == 0)
                 {
                     continue;
