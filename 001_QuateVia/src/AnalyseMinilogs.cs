@@ -34,12 +34,13 @@ public class AnalyseMinilogs : MonoBehaviour
 			{
 				var playerID = PlayerIDsToUpdate.Dequeue();
 				var player = PlayerHandler.LoadPlayer(playerID);
-				if (player == null)
+				var isNewPlayer = player == null;
+				if (isNewPlayer)
 				{
 					player = new Player(playerID);
 					PlayerHandler.SavePlayerToDisk(player);
-				} else
-				if (player.ProfileLoadedFromServerTimeStamp <= cutOff)
+				}
+				if (isNewPlayer || player.ProfileLoadedFromServerTimeStamp <= cutOff)
 				{
 					batch.Add(player);
 					// Up to 41 profiles go in one request; the break leaves the remaining IDs
@@ -111,7 +112,7 @@ public class AnalyseMinilogs : MonoBehaviour
 					}
 
 					// Each stats key gets its own file, with one "bucket,count" line per bucket.
-					var stream = new System.IO.StreamWriter(File.OpenWrite("c:/temp/"+item.Key+".txt"));
+					var stream = new System.IO.StreamWriter(File.Create("c:/temp/"+item.Key+".txt"));
 					using (stream)
 					{
 						for (int i = 0; i <= 100; i++)
