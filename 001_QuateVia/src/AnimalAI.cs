@@ -170,7 +170,7 @@ public class AnimalAI : MonoBehaviour {
 
 					if (!navMeshAgent.hasPath || speed <= 0f) {
 
-						if (currentState == walkHash || currentState == runHash) {
+						if (currentState == locomotionHash || currentState == walkHash || currentState == runHash) {
 							if(actionTimer <= 0f) {
 								
 								// do random idle or action
