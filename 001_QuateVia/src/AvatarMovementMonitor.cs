@@ -76,8 +76,11 @@ public class AvatarMovementMonitor : MonoBehaviour {
 
         // Animator speed scales with distance per physics step: moving 0.1 in a 0.02 s step gives
         // 0.15 * 0.1 / 0.02 = 0.75.
-        AvatarController.SetFloat(m_avatarAnimationSpeedId,
-            avatarWalkAnimationSpeed * dist / Time.fixedDeltaTime);
+        if (AvatarController != null)
+        {
+            AvatarController.SetFloat(m_avatarAnimationSpeedId,
+                avatarWalkAnimationSpeed * dist / Time.fixedDeltaTime);
+        }
 
         if (dist > 0.0f)
         {
@@ -88,7 +91,10 @@ public class AvatarMovementMonitor : MonoBehaviour {
         }
         else
         {
-            AvatarController.SetFloat(m_avatarAnimationSpeedId, 0.0f);
+            if (AvatarController != null)
+            {
+                AvatarController.SetFloat(m_avatarAnimationSpeedId, 0.0f);
+            }
 
             if (lookAtTarget != null && faceTargetWhenIdling)
             {
