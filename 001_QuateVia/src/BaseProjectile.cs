@@ -63,7 +63,7 @@ public abstract class BaseProjectile : MonoBehaviour
         }
 
         // Ratio is between 0 and 1
-        float ratio = time / flightDuration;
+        float ratio = flightDuration > 0f ? time / flightDuration : 1f;
 
         // Interpolating in a linear fashion along the x and z axis between the start and end position
         var newPos = startPos + (endPos - startPos) * ratio;
