@@ -473,7 +473,7 @@ public class BezierCurve : MonoBehaviour
     {
         t = Mathf.Clamp(t, 0f, 1f);
         // Answer to simple cases fast
-        if (Mathf.Abs(t) < Mathf.Epsilon)
+        if (Mathf.Abs(t) < Mathf.Epsilon || m_segmentRoot == null)
         {
             return new QuateVia.Tuple<CubicSegment, float>(m_segmentRoot, 0f);
         }
@@ -544,7 +544,7 @@ public class BezierCurve : MonoBehaviour
         }
         else
         {
-            Debug.LogError("BezierCurve has no points at t=" + t + ", curve points:\r\n" + m_segmentRoot.ToString());
+            Debug.LogError("BezierCurve has no points at t=" + t + ", curve points:\r\n" + m_segmentRoot);
             return Vector3.zero;
         }
     }
