@@ -48,9 +48,10 @@ public class BirdFlyAway : SaveableScript
         float alpha = 2.5f;
 
         float time = 0f;
-        // The loop exits only after the bird has been off-screen long enough. While visible, time
-        // keeps falling, so the loop keeps running.
-        while (time < 1)
+        float hiddenTime = 0f;
+        // The loop exits only after the bird has been off-screen long enough. While visible,
+        // hiddenTime stays put, so the loop keeps running.
+        while (hiddenTime < 1)
         {
             time -= Time.deltaTime;
             transform.position += direction * Time.deltaTime * Mathf.Abs(Mathf.Sin(time * 2) * 2);
@@ -71,7 +72,7 @@ public class BirdFlyAway : SaveableScript
 
             if (!renderer.isVisible)
             {
-                time += Time.deltaTime;
+                hiddenTime += Time.deltaTime;
             }
 
             yield return null;
