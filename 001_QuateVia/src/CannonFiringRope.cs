@@ -24,6 +24,7 @@ public class CannonFiringRope : UnityEngine.MonoBehaviour {
 
 	public void DetachFromCannon() {
 		cannonJointToRope.connectedBody = null;
+		Destroy (cannonJointToRope);
 		EnableColliders ();
 	}
 
