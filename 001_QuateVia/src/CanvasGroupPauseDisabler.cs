@@ -20,9 +20,11 @@ public class CanvasGroupPauseDisabler : BaseItemPauseDisabler
                 alphaBeforePause = canvasGroup.alpha;
                 interactable = canvasGroup.interactable;
                 blockRaycasts = canvasGroup.blocksRaycasts;
-                // Only alpha is changed on hide; interactable and raycast blocking are saved but
-                // left as they are until show restores them.
+                // On hide, alpha, interactable and raycast blocking are all turned off until show
+                // restores the saved values.
                 canvasGroup.alpha = 0.0f;
+                canvasGroup.interactable = false;
+                canvasGroup.blocksRaycasts = false;
             }
             else
             {
