@@ -149,7 +149,7 @@ public class CoinCollector : MonoBehaviour
                 var d = target - clickPos.coin.transform.position;
                 // Speed starts at 1 and acceleration grows by 7 per second, so the speed rises
                 // with the square of the flight time.
-                var updatedPos = clickPos.coin.transform.position + clickPos.speed * d.normalized * emitInterval;
+                var updatedPos = clickPos.coin.transform.position + Vector3.ClampMagnitude(clickPos.speed * d.normalized * emitInterval, d.magnitude);
 
                 clickPos.acceleration += emitInterval * acceleration;
 
