@@ -53,7 +53,8 @@ public class ColorUnlockEffect : MonoBehaviour {
         var parts = GetComponent<ParticleSystem>();
         var partsRenderer = GetComponent<ParticleSystemRenderer>();
 
-        partsRenderer.sortingLayerID = GetComponent<Renderer>().sortingLayerID - 2;
+        partsRenderer.sortingLayerID = GetComponent<Renderer>().sortingLayerID;
+        partsRenderer.sortingOrder = GetComponent<Renderer>().sortingOrder - 2;
 
 		var main = parts.main;
 		// Read once in Start. Changing Color later does not recolour particles already configured.
