@@ -49,14 +49,14 @@ public class DecoratorShadow : MonoBehaviour
         // Shadow stays at the offset height while following the target horizontally.
         position.y = offset.y;
 
+        _transform.position = position;
         if (ApplyOffset)
         {
             var localOffset = offset;
             localOffset.y = localOffset.z;
             localOffset.z = 0;
-            _transform.localPosition = localOffset;
+            _transform.localPosition += localOffset;
         }
-        _transform.position = position;
         // Alpha drops with target height: at 3 units above, 0.3 is removed from the original
         // alpha; from 6 units up the drop stays at 0.6.
         float num = Mathf.Clamp(Mathf.Abs(pos.y - position.y), 0f, FADE_DISTANCE);
