@@ -30,7 +30,7 @@ public class EkapeliQuestChooser : QuestChooser
                 {
                     // The feather flag at index 0 stops this quest from being offered again once
                     // set.
-                    if (!QuateVia.player.PlayerHandler.CurrentPlayer.progress.GetFromDictionary(QuateVia.player.ProgressID.BirdFeathers, 0, false) && allLettersDone && !allSkillsDone)
+                    if (!(QuateVia.player.PlayerHandler.CurrentPlayer?.progress?.GetFromDictionary(QuateVia.player.ProgressID.BirdFeathers, 0, false) ?? false) && allLettersDone && !allSkillsDone)
                     {
                         chosen = true;
                     }
@@ -38,7 +38,7 @@ public class EkapeliQuestChooser : QuestChooser
                 else if (quest.filter == "ekapeliWordsDone")
                 {
                     // It is gated on syllables being done.
-                    if (!QuateVia.player.PlayerHandler.CurrentPlayer.progress.GetFromDictionary(QuateVia.player.ProgressID.BirdFeathers, 1, false) && allSyllablesDone && !allSkillsDone)
+                    if (!(QuateVia.player.PlayerHandler.CurrentPlayer?.progress?.GetFromDictionary(QuateVia.player.ProgressID.BirdFeathers, 1, false) ?? false) && allSyllablesDone && !allSkillsDone)
                     {
                         chosen = true;
                     }
