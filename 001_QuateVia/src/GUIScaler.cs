@@ -54,6 +54,7 @@ public class GUIScaler
 	{
 		style.fixedWidth *= scale;
 		style.fixedHeight *= scale;
+		style.fontSize = (int)(style.fontSize * scale);
 		// Overflow values are truncated to whole pixels, so small offsets can round down to zero
 		// at scales below 1.
 		style.overflow = new RectOffset(
