@@ -81,6 +81,10 @@ public class Highlight : MonoBehaviour {
 
     private void CallListener()
     {
+        if (listener == null)
+        {
+            return;
+        }
         listener.Invoke(this.gameObject);
         // Cleared after the call so a later scheduled callback cannot fire the same listener
         // twice.
