@@ -277,6 +277,8 @@ public class HotAirBalloon : MonoBehaviour
             GoKitLite.instance.stopTween(m_droppingTweenId);
             GoKitLite.instance.stopTween(m_fleeingTweenId);
             GoKitLite.instance.stopTween(m_fadeTextTweenId);
+            GoKitLite.instance.stopTween(m_risingTweenId);
+            GoKitLite.instance.stopTween(m_driftingTweenId);
         }
     }
 
