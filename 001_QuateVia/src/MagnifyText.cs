@@ -26,26 +26,26 @@ public class MagnifyText : MonoBehaviour
             return;
         }
 
-        // When both kinds exist, sizes are sized and saved from the TextMesh list, but resizing
+        // When both kinds exist, sizes are sized and saved from the TMP list, as resizing
         // below uses the TMP list, so the two must not be mixed.
-        if (gotTexts)
-        {
-            origSize = new float[texts.Length];
-        }
-        else if (gotTMPTexts)
+        if (gotTMPTexts)
         {
             origSize = new float[tmpTexts.Length];
+        }
+        else if (gotTexts)
+        {
+            origSize = new float[texts.Length];
         }
 
         for (int i = 0; i < origSize.Length; i++)
         {
-            if (gotTexts)
-            {
-                origSize[i] = texts[i].characterSize;
-            }
-            else if (gotTMPTexts)
+            if (gotTMPTexts)
             {
                 origSize[i] = tmpTexts[i].fontSize;
+            }
+            else if (gotTexts)
+            {
+                origSize[i] = texts[i].characterSize;
             }
         }
         // Applied at once so the text doesn't show at normal size for a frame.
