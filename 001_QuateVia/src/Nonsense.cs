@@ -82,6 +82,8 @@ public class ButtonScaler : MonoBehaviour
 			transform.localScale = new Vector3(scale, scale, 1f);
 
 		}
+		else
+			transform.localScale = Vector3.one;
 	}
 }
 
