@@ -86,12 +86,12 @@ public class OneLineTextScaler : MonoBehaviour
 		{
 			// Ratio of squared diagonals, e.g. area 4x3 against text 8x6 gives 25/100 = 0.25.
 			float currRatio = area.sqrMagnitude / size.sqrMagnitude;  //neliöjuuren sijaan käytetään neliöiden suhdetta
-			float normalisedSize = initialCharSize / m_textMesh.fontSize;
+			float normalisedSize = initialCharSize;
 			// Cube then fifth root gives currRatio^0.6; with 0.25 that is about 0.435, a first
 			// guess that the loop then refines.
 			float newSize = normalisedSize * Mathf.Pow(currRatio * currRatio * currRatio, 0.2f);  //currRatio^0.6
 			// Never larger than the initial size, so the first guess can only shrink the text.
-			m_textMesh.characterSize = Mathf.Min(initialCharSize, newSize * m_textMesh.fontSize);
+			m_textMesh.characterSize = Mathf.Min(initialCharSize, newSize);
 
 			float safeFactor = Mathf.Min(scaleFactor, 0.99f); //iteroidun skaalaus ei toimi jos skaalauskerroin on 1.0
 			// At most 100 shrink steps; at 0.98 per step that is roughly a factor 0.13 below the
