@@ -54,11 +54,11 @@ public class ParallaxScroller : MonoBehaviour {
 		progression = Mathf.Clamp(progression, 0, 1);
 		for (int i = 0; i < this.items.Count; i++) {
 			var scrolling = items[i];
-			// When moveX or moveY is off, that axis goes to 0 rather than staying where it is. Z
-			// always keeps the start value, so moveZ has no effect here.
-			var x = (scrolling.moveX) ? scrolling.startPosition.x + (scrolling.endPosition.x - scrolling.startPosition.x) * progression : 0f;
-			var y = (scrolling.moveY) ? scrolling.startPosition.y + (scrolling.endPosition.y - scrolling.startPosition.y) * progression : 0f;
-			var z = scrolling.startPosition.z;
+			// When moveX, moveY or moveZ is off, that axis stays where it is.
+			var current = scrolling.item.position;
+			var x = (scrolling.moveX) ? scrolling.startPosition.x + (scrolling.endPosition.x - scrolling.startPosition.x) * progression : current.x;
+			var y = (scrolling.moveY) ? scrolling.startPosition.y + (scrolling.endPosition.y - scrolling.startPosition.y) * progression : current.y;
+			var z = (scrolling.moveZ) ? scrolling.startPosition.z + (scrolling.endPosition.z - scrolling.startPosition.z) * progression : current.z;
 			scrolling.Tween(time, new Vector3(x, y, z), easeFunction);
 		}
 		this.progression = progression;
