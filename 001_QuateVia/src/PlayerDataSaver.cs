@@ -60,9 +60,13 @@ public class PlayerDataSaver
 
 		try
 		{
-			// If the set changes mid-loop, the remaining records are not written this time and are
-			// cleared below.
-			foreach (var saveable in changedData)
+			var toSave = new List<ISaveablePlayerData>(changedData);
+			// Cleared before writing, so a record that fails to serialize or write is dropped until
+			// submitted again.
+			changedData.Clear();
+
+			// Records submitted mid-loop stay queued for the next save.
+			foreach (var saveable in toSave)
 			{
 				var saveData = saveable.Serialize();
 
@@ -90,9 +94,6 @@ public class PlayerDataSaver
 		{
 			Debug.LogException(e);
 		}
-		// Runs even after failures, so a record that failed to serialize or write is dropped until
-		// submitted again.
-		changedData.Clear();
 	}
 
 	public void SaveToDisk()
