@@ -18,6 +18,7 @@ public class PointsCounter : MonoBehaviour {
 	private int visibleValueLastInt = 0;
 	private int visibleValueTarget = 0;
 	private int valueBeforeLastIncrease = 0;
+	private bool scoreRead = false;
 
 	private RectTransform rect;
 	private float yValueWhenVisible;
@@ -28,8 +29,11 @@ public class PointsCounter : MonoBehaviour {
 	private PlayingSound playingSound;
 
 	private void Start() {
-		visibleValue = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.score, 0);
-		visibleValueTarget = (int) visibleValue;
+		if (!scoreRead) {
+			visibleValue = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.score, 0);
+			visibleValueTarget = (int) visibleValue;
+			scoreRead = true;
+		}
 
 		rect = GetComponent<RectTransform>();
 		yValueWhenVisible = rect.anchoredPosition.y;
@@ -119,6 +123,11 @@ public class PointsCounter : MonoBehaviour {
 		gameObject.SetActive(true);
 		
 		int pointsToAdd = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.score, 0);
+		if (!scoreRead) {
+			visibleValue = pointsToAdd;
+			visibleValueTarget = pointsToAdd;
+			scoreRead = true;
+		}
 		pointsToAdd += count;
 
 		valueBeforeLastIncrease = visibleValueTarget;
