@@ -129,6 +129,7 @@ namespace QuateVia.Analysis
                     {
                         FileInfo file = files[i];
                         List<ProtoMiniLog> logs = LoadMiniLogArchive(file);
+                        bool allSaved = logs != null && PlayerHandler.IsPlayerSelected;
                         if (logs != null)
                         {
                             for (int j = 0; j < logs.Count; j++)
@@ -137,11 +138,19 @@ namespace QuateVia.Analysis
                                 // Written to disk only, not added to the list, since the list may
                                 // not be loaded yet and the lazy load will read the new files.
                                 this.SaveMiniLog(miniLog, false);
+                                string fileName = string.Format("{0}/{1}{2}", UNSYNCHED_MINILOGS_DIR, miniLog.startDate, MINILOG_EXTENSION);
+                                if (!DataStorage.Instance.GetPlayerGameFile(playerID, fileName).Exists)
+                                {
+                                    allSaved = false;
+                                }
                             }
                         }
                         // Deleted only after all its logs were written; a failure leaves the
                         // archive to retry next time.
-                        file.Delete();
+                        if (allSaved)
+                        {
+                            file.Delete();
+                        }
                     }
                     catch (Exception ex)
                     {
