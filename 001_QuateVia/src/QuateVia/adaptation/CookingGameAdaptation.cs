@@ -307,8 +307,7 @@ namespace QuateVia.adaptation
 						if( currentRecipe != null)
 						{
 							// A blank line closes the recipe. A recipe that is still open at end
-							// of file is never added, so the file needs a trailing blank line
-							// after its last recipe.
+							// of file is added after the loop.
 							recipes.Add( currentRecipe);
 							currentRecipe = null;
 						}
@@ -341,6 +340,8 @@ namespace QuateVia.adaptation
 						ParseRecipeStepLine(line.Substring(1).Trim(), currentRecipe);
 					}
 				}
+				if( currentRecipe != null)
+					recipes.Add( currentRecipe);
 			}
 			Debug.Log("Parsed " + items.Count + " items.");
 			Debug.Log("Parsed " + recipes.Count + " recipes.");
