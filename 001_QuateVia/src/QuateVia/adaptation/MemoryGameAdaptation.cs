@@ -52,9 +52,9 @@ namespace QuateVia.adaptation
             // Works on a copy so the drawn words can be removed without emptying the shared pool;
             // a word is used at most once per round.
             var pool = new List<TrialItem>(itemPool);
-            // Needs at least currentPairs items in the pool, since Random.Range(0, 0) on an empty
+            // Stops early once the copy is empty, since Random.Range(0, 0) on an empty
             // copy gives an index that fails.
-            for (var i = 0; i < currentPairs; i++)
+            for (var i = 0; i < currentPairs && pool.Count > 0; i++)
             {
                 var index = UnityEngine.Random.Range(0,pool.Count);
                 var baseItem = pool[index];
