@@ -339,9 +339,8 @@ namespace QuateVia.adaptation
                     }
                 }
             }
-            // Distractor text is already spaced here, and Addhint runs the spacing pass again on
-            // the whole hint.
-            return HandleTextSpacingForHyphenation(hint);
+            // Spacing is left to Addhint, which runs the spacing pass on the whole hint.
+            return hint;
         }
 
         internal List<LocationBackground> GetBackgrounds()
