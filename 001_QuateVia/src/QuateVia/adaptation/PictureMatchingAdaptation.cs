@@ -73,8 +73,11 @@ namespace QuateVia.adaptation
 
         public override int GetTrialsLeft(bool includePracticeTrials = true)
         {
-            // The maximum count, without subtracting answers already counted correct.
-            return items.Count * correctPerItemNeeded;
+            // The correct answers each item still needs, summed over all items.
+            int left = 0;
+            foreach (var item in items)
+                left += Math.Max(0, correctPerItemNeeded - correctCounts[item.name]);
+            return left;
         }
 
         public override void SetContent(IList<String> content)
