@@ -71,6 +71,8 @@ namespace QuateVia.adaptation
 					// Taken before delimiters are removed, so it is also the length of the first
 					// syllable; e.g. "ta-lo" gives 2, missing "ta", given "lo".
 					int indexOfDelimeter = target.RichText.IndexOf(delimeter);
+					if (indexOfDelimeter < 0)
+						indexOfDelimeter = target.RichText.Length;
 					target.RichText = target.RichText.Replace(delimeter, string.Empty);
 					missingPart = target.RichText.Substring(0, indexOfDelimeter);
 					givenPart = target.RichText.Substring(indexOfDelimeter);
@@ -87,9 +89,8 @@ namespace QuateVia.adaptation
 					target.RichText = target.RichText.Replace(delimeter, string.Empty);
 					givenPart = givenPart.Replace(delimeter, string.Empty);
 					prefixIndex = 0;
-					// First match of the last syllable; if the same letters occur earlier in the
-					// word, this index points there.
-					middlePartIndex = target.RichText.IndexOf(missingPart);
+					// The last syllable starts right after the given part.
+					middlePartIndex = givenPart.Length;
 				}
 			}
 
