@@ -274,7 +274,7 @@ namespace QuateVia.adaptation.dimension
 			if(knownContent.Count > 0)
 			{
 				// Pick the content that has been shown the least amount of times
-				int selectedContent = 0;
+				int selectedContent = knownContent[0];
 				int selectedContentCount = PlayerKnowledge.GetShownCount(difficultyAdjustedContent[selectedContent].content);
 				for(int i = 0; i < knownContent.Count; i++)
 				{
