@@ -319,6 +319,7 @@ namespace QuateVia.adaptation.dimension
             }
 
             // Get total needed distractors 
+            points.RemoveRange(0, result.Count);
             for (int i = 0; i < distractorsCount && result.Count < distractorsCount && points.Count > 0; i++)
             {
                 // The loop also stops on result.Count, because the hard-distractor pass may
