@@ -45,8 +45,7 @@ namespace QuateVia.adventuremap
                 rightFootParticles = rightFootEffect.GetComponentInChildren<ParticleSystem>();
             }
 
-            // A parent is created only when both feet were found. Without it, the lines below and
-            // EnableEffect throw on footstepsParent.
+            // A parent is created only when both feet were found. Without it, no effect is shown.
             if (null != leftFootEffect && null != rightFootEffect)
             {
                 footstepsParent = new GameObject("Footstep Particles");
@@ -56,8 +55,11 @@ namespace QuateVia.adventuremap
                 rightFootEffect.transform.SetParent(footstepsParent.transform, true);
             }
             
-            EnableEffect(false);
-            footstepsParent.SetActive(false);
+            if (null != footstepsParent)
+            {
+                EnableEffect(false);
+                footstepsParent.SetActive(false);
+            }
         }
 
         /// <summary>
@@ -77,6 +79,9 @@ namespace QuateVia.adventuremap
 
         public void EnableEffect(bool enable)
         {
+            if (null == footstepsParent)
+                return;
+
             // The parent is only ever activated here, never deactivated, and disabling just stops
             // emission.
             if (!footstepsParent.activeSelf && enable)
