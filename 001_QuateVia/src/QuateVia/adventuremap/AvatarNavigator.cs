@@ -136,9 +136,8 @@ public class AvatarNavigator : MonoBehaviour {
 
   public void StopNavigating() {
     locomotion.StopMoving();
-    CallFinishedListener();
-    onNavigationFinished = null;
     navigationTargetClickable = null;
+    CallFinishedListener();
   }
 
   // only called when we know we want to move
