@@ -464,21 +464,21 @@ namespace QuateVia.adventuremap
 					case "L":
 					case "P": // player
 						talkingSide = TalkingSide.Left;
-						// One list entry is added per line only while the list is empty or has
-						// nulls. Null entries are later resolved to the right participant by
+						// One list entry is added per line while the list is shorter than the
+						// lines. Null entries are later resolved to the right participant by
 						// Talkinglist.
-						if (conversationersList.Contains(null) || conversationersList.Count < 1)
+						if (conversationersList.Count <= DialogueLines.Count)
 							conversationersList.Add(null);
 						break;
 					case "R":
 					case "C": // computer
 						talkingSide = TalkingSide.Right;
-						if (conversationersList.Contains(null) || conversationersList.Count < 1)
+						if (conversationersList.Count <= DialogueLines.Count)
 							conversationersList.Add(null);
 						break;
 					case "@INTRO":
 						talkingSide = TalkingSide.Intro;
-						if (conversationersList.Contains(null) || conversationersList.Count < 1)
+						if (conversationersList.Count <= DialogueLines.Count)
 							conversationersList.Add(AdventureMap.Instance.FindMapObjectByID(AdventureState.Instance.QuestState.ActiveQuest.introObjectID).gameObject);
 						break;
 					default:
