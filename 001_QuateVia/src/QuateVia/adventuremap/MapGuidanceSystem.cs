@@ -44,6 +44,8 @@ namespace QuateVia.adventuremap
         public List<MapPath> MainRoutePaths { get; private set; }
 
         private List<MapPath> currentlyPointedPath;
+        private readonly Dictionary<MapPath, Material> originalPathMaterials = new Dictionary<MapPath, Material>();
+        private readonly HashSet<MapPath> visuallyReversedPaths = new HashSet<MapPath>();
 
         private IdentifiableMapObject arrowsPointToNode;
         private Vector3 arrowsPointToNodeLastPosition;
@@ -157,8 +159,21 @@ namespace QuateVia.adventuremap
                         }
                     }
 
+                    foreach (KeyValuePair<MapPath, Material> pair in originalPathMaterials)
+                    {
+                        pair.Key.pathLineRenderer.sharedMaterial = pair.Value;
+                    }
+                    originalPathMaterials.Clear();
+
+                    foreach (MapPath reversedPath in visuallyReversedPaths)
+                    {
+                        ReverseVisualPath(reversedPath);
+                    }
+                    visuallyReversedPaths.Clear();
+
                     HashSet<MapPath> reversedPaths = new HashSet<MapPath>();
                     FixRoutePathDirections(pathToFollow, startNode, endNode, reversedPaths);
+                    visuallyReversedPaths.UnionWith(reversedPaths);
 
                     // construct new arrows
                     if (guideArrowPrefab != null)
@@ -168,6 +183,10 @@ namespace QuateVia.adventuremap
                         {
                             if (guidedPathMatInstance != null)
                             {
+                                if (!originalPathMaterials.ContainsKey(path))
+                                {
+                                    originalPathMaterials[path] = path.pathLineRenderer.sharedMaterial;
+                                }
                                 path.pathLineRenderer.sharedMaterial = guidedPathMatInstance;
                             }
 
