@@ -226,7 +226,7 @@ namespace QuateVia.adventuremap
                 // Cheaper pets get more weight: weight is 1.1 minus price over the top price, so
                 // the dearest still keeps 0.1. Example: prices 100 and 50 give 0.1 and 0.6, which
                 // normalize to about 0.14 and 0.86.
-                distribution[i] = 1.1f - (float)petCards[i].price / maxPetPrice;
+                distribution[i] = maxPetPrice > 0 ? 1.1f - (float)petCards[i].price / maxPetPrice : 1f;
                 maxDistributionValue += distribution[i];
             }
             for (int i = 0; i < distribution.Length; i++)
