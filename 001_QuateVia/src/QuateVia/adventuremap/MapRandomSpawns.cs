@@ -168,8 +168,8 @@ namespace QuateVia.adventuremap
                 spawnRequirements.Add(new SpawnRequirement(r));
 
                 // If a requirement has a max, but no spawns are allowed, immediately disable the type from spawning.
-                if (r.enforceMax && r.maxSpawns <= 0)
-                    spawnStates[r.spawnType].CanSpawn = false;
+                if (r.enforceMax && r.maxSpawns <= 0 && spawnStates.TryGetValue(r.spawnType, out SpawnState state))
+                    state.CanSpawn = false;
             }
 
             // Requirements with larger minimums are ordered first when both enforce a minimum.
@@ -233,8 +233,8 @@ namespace QuateVia.adventuremap
 
             Log("Allowed types for this random node: " + string.Join(", ", allowedTypeList));
 
-            // A single allowed type skips blacklist and weight logic and is used directly, though
-            // its max is still counted afterwards.
+            // A single allowed type skips weight logic and is used directly if it can still spawn,
+            // and its max is still counted afterwards.
             bool previousSpawnSelection = allowedTypeList.Count == 1;
             if (!previousSpawnSelection)
             {
@@ -257,6 +257,7 @@ namespace QuateVia.adventuremap
             else
             {
                 Log("Single type defined; not applying requirements, except for max values, of which none are defined.");
+                allowedTypeList.RemoveAll(type => !spawnStates.TryGetValue(type, out SpawnState state) || !state.CanSpawn);
             }
 
             // If after all filters, there are no allowed types, return null to fall back to default logic.
