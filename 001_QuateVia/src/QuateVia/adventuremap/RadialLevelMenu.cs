@@ -67,11 +67,12 @@ namespace QuateVia.adventuremap
 
 		void OnDestroy()
 		{
-			// Closing in OnDestroy restores the time scale and removes the escape handler; if an
-			// open or close tween is still running, Close returns early and neither is done.
-			Close(false);
+			// Closing in OnDestroy restores the time scale and removes the escape handler; a
+			// running open or close tween is stopped first so Close does not return early.
 			if (tweenID != 0 && GoKitLite.HasInstance)
 				GoKitLite.instance.stopTween(tweenID);
+			tweenID = 0;
+			Close(false);
 		}
 
 		public void PresentLevels(List<QuateVia.levels.GameLevel> levels, LevelChosen onLevelChosen, Vector3 worldPos, Camera mapCamera)
