@@ -133,6 +133,8 @@ namespace QuateVia.adventuremap
 		{
 			this.targetPosition = position;
 			canEnter = true;
+			if (navigatingToHome != null)
+				StopCoroutine(navigatingToHome);
 			navigatingToHome = StartCoroutine(NavigateTo(position));
 		}
 
