@@ -112,6 +112,9 @@ namespace QuateVia.adventuremap
             var avatarCollider = AvatarNavigator.Instance.GetComponent<Collider>();
             if (avatarCollider == null) return;
 
+            foreach (var terrainCollider in newcolliders.GetComponentsInChildren<MeshCollider>())
+                Physics.IgnoreCollision(avatarCollider, terrainCollider, true);
+
             foreach (var chunk in terrainChunks)
             {
                 Physics.IgnoreCollision(avatarCollider, chunk.GetComponentInChildren<Collider>(), true);
