@@ -22,7 +22,7 @@ namespace QuateVia.adventuremap
 
         private void Start()
         {
-            SetQuestState(this.CurrentState);
+            questStateEvents[this.CurrentState].Invoke();
         }
 
         public void SetQuestState(int value)
