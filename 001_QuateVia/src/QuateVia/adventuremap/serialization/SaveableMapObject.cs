@@ -164,9 +164,8 @@ namespace QuateVia.adventuremap.serialization
         /// </summary>
         public void ApplyChildLocalTransform()
         {
-            // This checks only the parent ID, so on a stationary child it applies localPos and
-            // localRot values that were not set by this load.
-            if (parentMapObjectID != 0)
+            // Stationary children have no saved local values, so they keep their own transform.
+            if (parentMapObjectID != 0 && !isStationary)
             {
                 transform.localPosition = this.localPos;
                 transform.localRotation = this.localRot;
