@@ -32,13 +32,15 @@ namespace QuateVia.avatar
 
         /// <summary>
         /// Switches to smoothed tracking; a lower time turns the head faster. The smoothed position
-        /// is seeded from the target only when there was no previous target, so switching targets
-        /// glides from the old point.
+        /// is seeded from the target when there was no previous target, and from the previous target
+        /// when it was followed instantly, so switching targets glides from the old point.
         /// </summary>
         public void StartLookingAt(Transform target, float headTrackingTime)
         {
             if (lookAtTarget == null)
                 currentLookAtTargetPos = target.position;
+            else if (!animatedLookAt)
+                currentLookAtTargetPos = lookAtTarget.position;
 
             this.lookAtTarget   = target;
             // Resetting velocity stops leftover motion from the previous target carrying into the
