@@ -1033,10 +1033,9 @@ namespace QuateVia.avatar
         // Target indicator looks lighter if calculated from whole model
         internal Bounds GetMinimalBounds()
         {
-            // The bounds start at the origin with zero size, so the origin is always inside the
-            // result, as is any part that returned default(Bounds).
-            Bounds bounds = new Bounds();
-            bounds.Encapsulate(GetBounds(headBone));
+            // The bounds start from the head bone's renderer. Any part that returned
+            // default(Bounds) still puts the origin inside the result.
+            Bounds bounds = GetBounds(headBone);
             bounds.Encapsulate(GetBounds(headModel));
             bounds.Encapsulate(GetBounds(leftFootBone));
             bounds.Encapsulate(GetBounds(rightFootBone));
