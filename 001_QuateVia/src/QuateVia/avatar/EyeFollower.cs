@@ -52,7 +52,7 @@ namespace QuateVia.avatar
 		public void DontBlinkNow(float time)
 		{
 			// The eyes are also reopened at once so a blink in progress isn't frozen shut.
-			eyeBlinkTime = time + UnityEngine.Random.Range(MIN_BLINK_INTERVAL, MAX_BLINK_INTERVAL);
+			eyeBlinkTime = UnityEngine.Random.Range(MIN_BLINK_INTERVAL, MAX_BLINK_INTERVAL);
 			RemoveBlink();
 		}
 
