@@ -104,7 +104,7 @@ public abstract class BaseColorChooser : MonoBehaviour {
 
         if (current == null) {
             Debug.LogWarning("Could not find current color " + defaultColor.prefabID);
-            current = colorsHolder.GetChild(0);
+            current = colorsHolder.GetChild(colorsHolder.childCount - unlockedColors.Count);
         }
 
         SetSelected(current);
