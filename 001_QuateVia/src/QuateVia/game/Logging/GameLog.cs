@@ -138,8 +138,7 @@ namespace QuateVia.game.Logging
             if (changed)
             {
                 // A .zip is updated in place, so other entries in it stay. Any other file is
-                // deleted and rebuilt through SaveLog. DeserializeToJSON always returns extras as
-                // null, so in that case no extra files are added.
+                // deleted and rewritten as UTF-8 text, the encoding DeserializeToJSON reads it with.
                 if (".zip".Equals(logFile.Extension, StringComparison.OrdinalIgnoreCase))
                 {
                     byte[] buffer = new byte[4096];
@@ -201,7 +200,7 @@ namespace QuateVia.game.Logging
                     logFile.Delete();
                     logFile.Refresh();
                     LogSaveParams savePars = new LogSaveParams(logRoot, logFile);
-                    SaveLog(savePars, extras);
+                    File.WriteAllText(savePars.file.FullName, savePars.json.ToString(true), Encoding.UTF8);
 
                 }
 
