@@ -109,8 +109,8 @@ namespace QuateVia.ingame
 				baseModule.trialBehaviour.EndTrial();
 				return;
 			}
-			// All items are locked first; only DisableAnswer re-enables them later, and only when
-			// scheduleEvents is true, otherwise the owner must unlock them.
+			// All items are locked first; DisableAnswer and ForceCorrect re-enable them later, and
+			// only when scheduleEvents is true, otherwise the owner must unlock them.
 			baseModule.trialBehaviour.SetTrialItemsClickable(false);
 
 			var clickedTrialObject = clickedObject.GetComponent<BaseTrialObject>();
@@ -473,13 +473,17 @@ namespace QuateVia.ingame
 		{
 			// A limit of zero or less forces the correct choice on the first wrong click. With
 			// limit 2, the first wrong click only disables that item and the second forces it.
-			// Until the limit is reached, items stay unclickable from HandleWrongAnswer.
+			// Until the limit is reached, items become clickable again after the usual wait.
 			if (baseModule.trialBehaviour.feedback.wrongAnswerCountLimitDuringForceCorrect <= 0 ||
 					(baseModule.trialBehaviour.feedback.wrongAnswerCountLimitDuringForceCorrect > 0 &&
 					baseModule.wrongAnswerClickedTimesOnTrial >= baseModule.trialBehaviour.feedback.wrongAnswerCountLimitDuringForceCorrect
 				))
 			{
 				MakePlayerClickCorrect();
+			}
+			else if (scheduleEvents)
+			{
+				StartCoroutine(EnableItemsAfterDelay(GameSettings.generalSettings.defaultWaitAfterWrong));
 			}
 		}
 
