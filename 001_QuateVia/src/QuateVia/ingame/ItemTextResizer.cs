@@ -17,6 +17,9 @@ namespace QuateVia.ingame {
         internal static void NormalizeTextSize<T>(IList<T> textObjects) where T : MonoBehaviour {
             var tmpTexts = new List<TMP_Text>();
             for (int i = 0; i < textObjects.Count; ++i) {
+                if (textObjects[i] == null) {
+                    continue;
+                }
                 GameObject obj = textObjects[i].gameObject;
                 var tmp = obj.GetComponentInChildrenRecursive<TMP_Text>();
                 if (tmp != null) {
