@@ -47,6 +47,7 @@ namespace QuateVia.ingame.balloongame
                 // originalScale and originalStubDistance are set in Awake.
                 if (Application.isPlaying == false)
                 {
+                    _scale = value;
                     return;
                 }
 
