@@ -118,11 +118,13 @@ namespace QuateVia.ingame.balloongame {
 		protected override void Awake() {
 			base.Awake();
 			balloonColorTint = new Color(1f, 1f, 1f);
-			LightmapManager.OnLightingChanged += (lm) => {
-				balloonColorTint = lm.globalTint;
-				backgroundGradient.gradient = lm.backgroundGradient.gradient;
-				backgroundGradient.enabled = true;
-			};
+			LightmapManager.OnLightingChanged += ApplyLighting;
+		}
+
+		private void ApplyLighting(LightmapManager lm) {
+			balloonColorTint = lm.globalTint;
+			backgroundGradient.gradient = lm.backgroundGradient.gradient;
+			backgroundGradient.enabled = true;
 		}
 
 		protected override void StartLevel() {
@@ -347,7 +349,7 @@ namespace QuateVia.ingame.balloongame {
 				float rowWidth = Mathf.Sin(balloonAngle * rowMaxBalloonCount * 0.5f) * balloonDistance * 2f + 2f * balloonRadius;
 				while (rowWidth > maxTopRowWidth && rowMaxBalloonCount > 0) {
 					int newRowBalloonCount = --rowMaxBalloonCount;
-					rowWidth = Mathf.Sin(balloonAngle * newRowBalloonCount) * balloonDistance + 2f * balloonRadius;
+					rowWidth = Mathf.Sin(balloonAngle * newRowBalloonCount * 0.5f) * balloonDistance * 2f + 2f * balloonRadius;
 				}
 
 				if (rowMaxBalloonCount > 0) {
@@ -587,6 +589,7 @@ namespace QuateVia.ingame.balloongame {
 		}
 
 		protected override void OnDestroy() {
+			LightmapManager.OnLightingChanged -= ApplyLighting;
 			if (GoKitLite.HasInstance) {
 				GoKitLite.instance.stopAllTweens(false);
 			}
