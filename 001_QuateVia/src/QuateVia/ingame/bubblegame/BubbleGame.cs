@@ -109,7 +109,8 @@ namespace QuateVia.ingame.bubblegame {
 			switch (LaunchConfig.Instance.gameID) {
 			case GameID.BubbleGame:
 				l = GameLevels.Instance.GetLevel ("Testing:BubbleGame", true);
-				l.settings.passSettings.levelTimeOut = 30;
+				if (l != null)
+					l.settings.passSettings.levelTimeOut = 30;
 				break;
 			}
 			if (l == null) {
