@@ -758,7 +758,9 @@ namespace QuateVia.ingame.cookinggame {
 			switch (effectIndex) {
 				case 0:
 					PlayerAvatarExpressions.SetCurrentExpression(UnityEngine.Random.value < 0.6f ? ExpressionName.Angry : ExpressionName.Sad, 5);
-					EventScheduler.Instance.ScheduleEvent(() => PlayerAvatarExpressions.SetCurrentExpression("Sigh"), (float) reactionAnim.duration * 0.6f);
+					if (reactionAnim != null) {
+						EventScheduler.Instance.ScheduleEvent(() => PlayerAvatarExpressions.SetCurrentExpression("Sigh"), (float) reactionAnim.duration * 0.6f);
+					}
 					EventScheduler.Instance.ScheduleEvent(() => {
 						AddColorToSoup(Color.Lerp(burntColor1, burntColor2, Random.value));
 						AddColorToSoup(Color.Lerp(burntColor1, burntColor2, Random.value));
@@ -778,7 +780,9 @@ namespace QuateVia.ingame.cookinggame {
 					break;
 				case 2:
 					PlayerAvatarExpressions.SetCurrentExpression(ExpressionName.Disappointed, 5);
-					EventScheduler.Instance.ScheduleEvent(() => PlayerAvatarExpressions.SetCurrentExpression("Sigh"), (float) reactionAnim.duration * 0.6f);
+					if (reactionAnim != null) {
+						EventScheduler.Instance.ScheduleEvent(() => PlayerAvatarExpressions.SetCurrentExpression("Sigh"), (float) reactionAnim.duration * 0.6f);
+					}
 					break;
 				default:
 					PlayerAvatarExpressions.SetRandomSadExpression(1.5f);
