@@ -315,7 +315,7 @@ namespace QuateVia.ingame.laddergame {
             Floor topFloor = null;
             // The floor above only takes items after floor 1, and only while at least two further
             // floors remain in the list.
-            if (CurrentFloorId > 1 && CurrentFloorId + 1 < floors.Count - 2) {
+            if (CurrentFloorId > 1 && CurrentFloorId + 1 < NumberOfFloors - 2) {
                 topFloor = GetFloor(CurrentFloorId + 1);
             }
 
