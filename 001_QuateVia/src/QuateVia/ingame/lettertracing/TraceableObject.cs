@@ -37,7 +37,7 @@ namespace QuateVia.ingame.lettertracing
                     textMat.SetColor(FACE_COLOR, origFaceColor);
                 }
                 if (fillRoutine != null) { 
-                    StopCoroutine(fillRoutine);
+                    Game.StopCoroutine(fillRoutine);
                     fillRoutine = null;
                 }
             }
