@@ -533,7 +533,8 @@ namespace QuateVia.ingame.levelsummary {
 			// Before the end phase a close only skips the animations; a second press then closes.
 			if ( (int)phase < (int)LevelSummaryPhase.end )
 			{
-				SkipUIAnimations();
+				if ( inPosition )
+					SkipUIAnimations();
 				return;
 			}
 
