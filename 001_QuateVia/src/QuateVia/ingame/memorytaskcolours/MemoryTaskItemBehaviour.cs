@@ -37,7 +37,7 @@ namespace QuateVia.ingame.memorytaskcolours
             		if (baseModule.WispInstance != null)
             		{
             			var target = baseModule.trialBehaviour.GetTargetAnswerObject(true);
-            			if (target.Item.isTarget)
+            			if (target != null && target.Item.isTarget)
             			{
             				baseModule.WispInstance.TrialStarted();
             			}
