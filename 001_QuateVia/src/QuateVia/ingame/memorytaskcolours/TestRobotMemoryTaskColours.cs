@@ -36,9 +36,9 @@ namespace QuateVia.ingame.memorytaskcolours
                             {
                                 Debug.LogError("Wisp/Robot didn't find a way to click an item!");
                             }
-                            // Execution continues after the error log, so a null dispatcher throws
-                            // here.
-                            if (eventDispatcher.enabled && targetGo.activeSelf)
+                            // Execution continues after the error log; a null dispatcher skips the
+                            // click.
+                            if (eventDispatcher != null && eventDispatcher.enabled && targetGo.activeSelf)
                             {
                                 if (!targetObject.GetComponent<ItemHolder>().item.isTarget)
                                     flower.GetComponent<EventDispatcher>().NotifyMouseClicked();
