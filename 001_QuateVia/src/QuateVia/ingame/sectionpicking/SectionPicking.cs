@@ -113,6 +113,11 @@ namespace QuateVia.ingame.sectionpicking {
             applyButton.gameObject.SetActive(true);
             sectionPickHandler.enabled = true; // enable clicks
             correctIndices.Clear();
+            selectedIndices.Clear();
+            foreach (GameObject marker in crossImages.Values) {
+                ObjectPool.Recycle(marker);
+            }
+            crossImages.Clear();
 
             List<TrialItem> items = activeTrial.Items;
             modelText = items[0].RichText;
