@@ -23,7 +23,9 @@ namespace QuateVia.ingame.segmentation
 		
 		public void OnBeginDrag (PointerEventData eventData)
 		{
-			// Each drag spawns a new pin under the container's parent.
+			if (!IsInteractable()) return;
+			
+			// Each drag on an interactable container spawns a new pin under the container's parent.
 			draggedPin = (Pin)Instantiate(pinPrefab);
 			draggedPin.transform.SetParent(transform.parent, false);
 			
