@@ -200,17 +200,17 @@ namespace QuateVia.levelchooser
                 fluencyLikelyHood = 1;
             }
 
-            // When fluency is possible, the batch always opens with one word level.
-            if (fluencyLikelyHood > 0)
+            // When fluency is possible, the batch opens with one word level if any remain.
+            if (fluencyLikelyHood > 0 && wordStream.streamLevels.Count > 0)
             {
                 // Always add one word, if some threshold is reached
                 availableLevels.Add(wordStream.streamLevels[0]);
                 wordStream.streamLevels.RemoveAt(0);
             }
 
-            // A letter level is included until fluency reaches 0.6, which means index 550 or the
-            // Fluency setting.
-            if (fluencyLikelyHood < 0.6f)
+            // A letter level, if any remain, is included until fluency reaches 0.6, which means
+            // index 550 or the Fluency setting.
+            if (fluencyLikelyHood < 0.6f && letterStream.streamLevels.Count > 0)
             {
                 availableLevels.Add(letterStream.streamLevels[0]);
                 letterStream.streamLevels.RemoveAt(0);
