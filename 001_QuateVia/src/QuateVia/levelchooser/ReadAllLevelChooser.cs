@@ -57,6 +57,7 @@ namespace QuateVia.levelchooser
             playedLevels = player.PlayerHandler.CurrentPlayer.playedLevels;
 
             GameLevel playLevel = HandleCustomPretests();
+            bool pretestsDone = playLevel == null;
 
             if(playLevel == null) {
                 playLevel = GetNextPlayLevel(gameLevels);
@@ -67,7 +68,7 @@ namespace QuateVia.levelchooser
             int randomLevelStartsFrom = streamNames.IndexOf("Stream 5");
 
             // from 'read all' streams we will add story levels, but only after randomly playing
-            bool storyPossible = (!UseCustomPretests || startStreamIndex > 0) && currentStreamIndex >= randomLevelStartsFrom;
+            bool storyPossible = (!UseCustomPretests || pretestsDone) && currentStreamIndex >= randomLevelStartsFrom;
 
             if (playLevel == null) { playLevel = GetRandomLevel(gameLevels, randomLevelStartsFrom); };
             if (playLevel == null) { Debug.LogError("Unable to get level to play!"); return null; }
