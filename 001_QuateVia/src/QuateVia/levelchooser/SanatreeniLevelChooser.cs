@@ -63,9 +63,8 @@ namespace QuateVia.levelchooser
             List<GameLevel> forcedWritingLevels = new List<GameLevel>();
             foreach (GameLevel level in levels)
             {
-                // && binds tighter than ||, so when the normal result is empty, every level is
-                // included, writing or not.
-                if (level.FullName.Contains("Writing") && streamNames.Contains(level.StreamName) || streamNames.Count == 0)
+                // When the normal result is empty, every writing level is included.
+                if (level.FullName.Contains("Writing") && (streamNames.Contains(level.StreamName) || streamNames.Count == 0))
                 {
                     forcedWritingLevels.Add(level.DeepCopy());
                 }
