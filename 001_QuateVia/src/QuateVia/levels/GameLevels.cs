@@ -452,10 +452,10 @@ namespace QuateVia.levels
 				{
 					throw new IOException("Error reading levels file:" + levelsFileName + "\n  Line: " + lineNumber + ". Referenced file " + level.referenceFile + " does not exist!");
 				}
-                // The nested parse runs on this same instance and shares the phase field. After it
-                // returns, phase holds whatever state the referenced file ended in, not
-                // LevelSettings.
+                // The nested parse runs on this same instance and shares the phase field, so the
+                // phase is set back to LevelSettings after it returns.
                 IList<GameLevelStream> levelStreams = LoadFileInternal(levelText, level.referenceFile);
+                phase = Phase.LevelSettings;
                 // This counts streams, not levels; only the first level of the single stream is
                 // used.
                 if(levelStreams.Count != 1 )
