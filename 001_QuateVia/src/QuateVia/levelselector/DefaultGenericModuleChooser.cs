@@ -28,6 +28,10 @@ namespace QuateVia.levelselector
                     module = modules[random.Next(modules.Length)];
                 }
                 level.settings.SetBaseSettings(module);
+                if (level.overrideSettingsRawData != null)
+                {
+                    level.settings.ApplyOverrideSettings(level.overrideSettingsRawData);
+                }
             }
         }
 
