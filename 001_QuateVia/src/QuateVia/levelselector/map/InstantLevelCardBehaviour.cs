@@ -152,6 +152,7 @@ namespace QuateVia.levelselector.map
             if (levelBatch == null)
             {
                 Debug.LogError("Couldn't find the levels from the MapScreen module!");
+                return false;
             }
 
             List<MapPawn> newPawns = new List<MapPawn>(levelIds.Length);
