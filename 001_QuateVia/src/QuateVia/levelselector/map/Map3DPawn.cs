@@ -173,10 +173,12 @@ namespace QuateVia.levelselector.map
             {
                 m_fakeAlpha = value;
                 // There is no real fading: any alpha below 1 hides both renderers and the value is
-                // only remembered. Both renderers must have been found by Content, or this throws.
+                // only remembered. Renderers that Content did not find are skipped.
                 bool enabled = value >= 1.0f;
-                m_contentObjectRenderer.enabled = enabled;
-                m_contentShadow.enabled = enabled;
+                if (m_contentObjectRenderer != null)
+                    m_contentObjectRenderer.enabled = enabled;
+                if (m_contentShadow != null)
+                    m_contentShadow.enabled = enabled;
             }
         }
 
