@@ -600,6 +600,7 @@ namespace QuateVia.levelselector.stars
                 }
                 else
                 {
+                    levelButton.levelStars = starsForLevel;
                     levelButton.starsPanel.SetActive(false);
                 }
 
