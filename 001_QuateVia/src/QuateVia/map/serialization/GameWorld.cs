@@ -242,7 +242,7 @@ namespace QuateVia.map.serialization
         {
             Dictionary<string, byte[]> savedContent = null;
 
-            PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.AdventureMapSaves, savedContent);
+            savedContent = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.AdventureMapSaves, savedContent);
 
             if (savedContent != null && savedContent.ContainsKey(worldName))
             {
