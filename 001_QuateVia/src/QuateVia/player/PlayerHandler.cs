@@ -676,7 +676,7 @@ namespace QuateVia.player
                                 PlayerGroup localUserGroup = User.LoadLocalUserPlayerGroup();
                                 // User 0's current group is reset only when the player was
                                 // actually removed from the local user group.
-                                if (localUserGroup.RemovePlayer(player.playerID))
+                                if (localUserGroup.RemovePlayer(oldPlayerID))
                                 {
                                     localUserGroup.SaveToFile();
 
