@@ -106,7 +106,7 @@ public class LetterMistakeAlertProcessor : IProcessPlayerData
         string target = trial.target;
 
         LearnedLettersScreen.LetterPerformance letterPerfT;
-        if (letterPerf.TryGetValue(target, out letterPerfT))
+        if (target != null && letterPerf.TryGetValue(target, out letterPerfT))
         {
             // A letter stops counting after 51 trials. On its next trial it is dropped from the
             // Temp map instead of being counted.
