@@ -60,9 +60,8 @@ namespace QuateVia.statistics
             this.correctPercentageObj.text = string.Format("{0}%", percentage);
             this.timesShown = trials.Count;
             this.timesShownObj.text = "x" + trials.Count;
-            // Evaluate takes 0 to 1, while percentage is 0 to 100, so any value of 1 or more
-            // samples the gradient's end colour.
-            itemNameObj.transform.parent.GetComponent<Image>().color = percentageGradient.Evaluate(percentage);
+            // Evaluate takes 0 to 1, while percentage is 0 to 100, so it is scaled down first.
+            itemNameObj.transform.parent.GetComponent<Image>().color = percentageGradient.Evaluate(percentage / 100f);
             // Hides blocks left over from a longer history shown earlier; they stay for reuse.
             for (int i = trials.Count; i < graph.childCount; i++)
             {
