@@ -36,6 +36,8 @@ namespace QuateVia.statistics
             // These start as "N/A". The graph overwrites them only when results exist.
             levelTime.text = "N/A";
             levelPercentage.text = "N/A";
+            time = 0f;
+            percentage = 0;
 
             played = player.playedLevels.GetTimesTried(level.FullName);
 
