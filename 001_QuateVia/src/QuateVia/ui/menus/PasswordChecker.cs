@@ -49,8 +49,12 @@ namespace QuateVia.ui.menus
 				TextFieldDialog.TextFieldDialogResult dialogCB = delegate (bool canceled, string password) 
 				{
 					// Set whatever the outcome, so a cancel or wrong password still records this
-					// user; the timestamp only moves on success, which keeps the reuse window
-					// closed.
+					// user; the timestamp is cleared when the user changes and only moves forward
+					// on success, which keeps the reuse window closed.
+					if(lastUserID != UserHandler.Instance.CurrentUser.UserID)
+					{
+						lastPWVerifiedTime = new DateTime(0);
+					}
 					lastUserID = UserHandler.Instance.CurrentUser.UserID;
 					// With no AuthServer instance the entered password cannot be checked, so it is
 					// reported as CANCELED rather than WRONG.
