@@ -163,11 +163,12 @@ namespace QuateVia.ui.menus
                         if (pparams.name == updatedParams.name)
                         {
                             progressItems[i] = updatedParams;
-                            return;
+                            updatedParams = null;
+                            break;
                         }
                     }
 
-                    if (!updatedParams.hide)
+                    if (updatedParams != null && !updatedParams.hide)
                     {
                         progressItems.Add(updatedParams);
                         updateSize = true;
