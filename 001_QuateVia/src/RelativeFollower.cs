@@ -19,6 +19,7 @@ public class RelativeFollower : MonoBehaviour {
 		m_yPlane = new Plane(Vector3.back, target.position);
 
 		// Set correct position in Awake just in case.
+		m_targetLastPosition = target.position + Vector3.one;
 		Update();
 	}
 	
