@@ -129,7 +129,10 @@ public class RelativePositioner : RelativeTransformerBase
 			{
 				// Margins are supported only for orthographic cameras; with no camera they are
 				// treated as zero.
-				throw new System.NotImplementedException();
+				if (margins.left != 0 || margins.right != 0 || margins.top != 0 || margins.bottom != 0)
+				{
+					throw new System.NotImplementedException();
+				}
 			}
 		}
 
