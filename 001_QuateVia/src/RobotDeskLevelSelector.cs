@@ -36,9 +36,20 @@ public class RobotDeskLevelSelector : Robot
         lastWatchdogTest = Time.time;
     }
 
+    private Coroutine _robotRoutine;
+
     private void OnEnable()
     {
-        StartCoroutine(RunRobot());
+        _robotRoutine = StartCoroutine(RunRobot());
+    }
+
+    private void OnDisable()
+    {
+        if (_robotRoutine != null)
+        {
+            StopCoroutine(_robotRoutine);
+            _robotRoutine = null;
+        }
     }
 
     private IEnumerator RunRobot()
