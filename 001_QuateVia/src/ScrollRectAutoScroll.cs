@@ -75,6 +75,8 @@ public class ScrollRectAutoScroll : UIBehaviour,
 
 		if (layoutGroup != null) {
 			padding = layoutGroup.padding;
+		} else {
+			padding = new RectOffset();
 		}
 
 		for (int i = 0; i < content.childCount; i++) {
