@@ -56,6 +56,7 @@ public class ShopContents : MonoBehaviour {
     /// ColorizePriceTags needs currentCards to exist by then.
     /// </summary>
     private void Awake() {
+        currentCards = new List<ShopCard>();
         PlayerHandler.CurrentPlayer.progress.CoinCountChangeListener += CoinsChanged;
         itemsrect = GetComponent<RectTransform>();
         viewPortRectWidth = ((RectTransform)itemsrect.parent).rect.width;
