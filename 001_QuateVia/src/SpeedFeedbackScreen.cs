@@ -180,8 +180,13 @@ public class SpeedFeedbackScreen : GameModule
             }
         }
         
-        // Reversing turns the newest-first order into oldest-first.
+        // Reversing turns the newest-first order into oldest-first, and the panels are reordered
+        // to match so each index maps to its grid position.
         graphElements.Reverse();
+        foreach (SpeedFeedbackGraph graphElement in graphElements)
+        {
+            graphElement.transform.SetAsLastSibling();
+        }
         
         // Six graphs or fewer fit in three columns of two rows, so scrolling is turned off.
         if (graphElements.Count <= 6)
