@@ -1050,7 +1050,9 @@ public class SpelEttLetterDistractorGenerator : SpelEttDistractorGenerator
             for (int i = 0; i < distractorsCountForCurrentTarget; i++)
             {
                 // Each chosen item is removed from the pool, so no item is used twice. If the pool
-                // runs out before enough are chosen, this index fails.
+                // runs out before enough are chosen, fewer distractors are returned.
+                if (useThese.Count == 0)
+                    break;
                 int chosen = useThese[RandRange.RandInt(0, useThese.Count)];
                 string distractorString = adjustedContentDimension[chosen].content;
 
