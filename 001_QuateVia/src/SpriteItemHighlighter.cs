@@ -46,8 +46,8 @@ public class SpriteItemHighlighter : ItemHighlighter
             if (!value)
             {
                 // When mouse monitoring is turned off, the sprite goes back to base, or to
-                // disabled if the component is disabled.
-                _spriteRenderer.sprite = enabled? baseSprite : disabledSprite;
+                // disabled if the component is disabled and a disabled sprite is assigned.
+                _spriteRenderer.sprite = (enabled || disabledSprite == null) ? baseSprite : disabledSprite;
             }
         }
     }
