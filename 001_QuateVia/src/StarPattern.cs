@@ -129,7 +129,7 @@ public class StarPattern : MonoBehaviour {
     /// </summary>
     private static List<Vector2> FilterOutNearPoints(StarPatternPoints pattern, float distance) {
         // Each distinct position maps to the later positions within distance. A repeated position
-        // keeps only its first entry, and its copies end up in that entry's list.
+        // keeps only its first entry, and its copies are not listed as near points.
         var nearPoints = new Dictionary<Vector2, List<Vector2>>(pattern.AllPoints.Count());
         List<Vector2> allPoints = pattern.AllPoints.Select(x => x.Position).ToList();
         for (int i = 0; i < allPoints.Count(); ++i) {
@@ -138,7 +138,7 @@ public class StarPattern : MonoBehaviour {
                 var near = new List<Vector2>();
                 for (int j = i + 1; j < allPoints.Count(); ++j) {
                     Vector2 other = allPoints[j];
-                    if (Vector2.Distance(other, p) <= distance && !near.Contains(other)) {
+                    if (!other.Equals(p) && Vector2.Distance(other, p) <= distance && !near.Contains(other)) {
                         near.Add(other);
                     }
                 }
