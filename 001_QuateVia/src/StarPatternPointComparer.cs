@@ -31,7 +31,7 @@ public class StarPatternPointComparer : IEqualityComparer<StarPatternPoints.Poin
             if (p1.Next != null && p2.Next != null)
             {
                 // The forward comparison does not follow Next into a root point.
-                if (!p1.Next.IsRoot && !Equals(p1.Next, p2.Next))
+                if (!p1.Next.IsRoot && !Equals(p1.Next, p2.Next, Direction.FORWARD))
                     return false;
             }
             else if (p1.Next != null || p2.Next != null)
