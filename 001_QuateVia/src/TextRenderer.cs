@@ -139,8 +139,13 @@ public class TextRenderer
 
 		if (textTransform != null)
 		{
-			// Assumes a child named "Text" carries a TextMesh; a child with only TextMeshPro would
-			// fail here.
+			// A child named "Text" may carry either TextMeshPro or a TextMesh.
+			TextMeshPro tmp = textTransform.GetComponent<TextMeshPro>();
+			if (tmp != null)
+			{
+				tmp.text = string.Empty;
+				return;
+			}
 			TextMesh textMesh = textTransform.GetComponent<TextMesh>();
 			textMesh.text = string.Empty;
 		}
@@ -250,7 +255,7 @@ public class TextRenderer
         else
         {
             // make an empty object and render the text into it
-            textObject = new GameObject("Text " + text);
+            textObject = new GameObject("Text");
 
             textObject.transform.parent = gameObject.transform;
             textObject.AddComponent<MeshRenderer>();
@@ -301,7 +306,7 @@ public class TextRenderer
     /// <param name="width"></param>
     public static void SetTextArea(GameObject gameObject, string text, Color frontColor, float textSizeWorldUnits, string font, float offsetX, float offsetY, float width, TextAnchor anchor = TextAnchor.MiddleCenter, TextAlignment alignment = TextAlignment.Left)
     {
-        float spaceWidth = CalculateTextSizePixels(" ", font).x * textSizeWorldUnits;
+        float spaceWidth = CalculateTextSizePixels(" ", font).x * textSizeWorldUnits / GetFontTextureSize();
         string[] lines = text.Split('\n');
         StringBuilder resultText = new StringBuilder();
 
@@ -314,7 +319,7 @@ public class TextRenderer
             for (int j = 0; j < lineText.Length; j++)
             {
                 string word = lineText[j];
-                float wordWidth = CalculateTextSizePixels(word, font).x * textSizeWorldUnits;
+                float wordWidth = CalculateTextSizePixels(word, font).x * textSizeWorldUnits / GetFontTextureSize();
 
                 if (j > 0)
                 {
