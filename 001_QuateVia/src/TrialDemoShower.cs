@@ -300,6 +300,7 @@ public class TrialDemoShower : MonoBehaviour
 		RectTransform objRectTransform = obj.GetComponent<RectTransform>();
 		objRectTransform.SetParent(canvas.transform, true);
 
+		textField.text = textToShow;
 		textField.ForceMeshUpdate();
 
 		objRectTransform.localScale = Vector3.one;
