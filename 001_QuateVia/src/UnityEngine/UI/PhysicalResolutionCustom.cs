@@ -27,9 +27,9 @@ namespace UnityEngine.UI
 		// The DPI to assume if the screen DPI is not known.
 		[SerializeField] protected float m_DefaultDPI = 96f;
 
-		public Unit unit { get { return m_Unit; } set { m_Unit = value; } }
+		public Unit unit { get { return m_Unit; } set { m_Unit = value; m_PrevDpi = -1f; } }
 
-		public float defaultDPI { get { return m_DefaultDPI; } set { m_DefaultDPI = value; } }
+		public float defaultDPI { get { return m_DefaultDPI; } set { m_DefaultDPI = value; m_PrevDpi = -1f; } }
 
 		private float m_PrevDpi = -1f;
 
