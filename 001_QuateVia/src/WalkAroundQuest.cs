@@ -209,6 +209,7 @@ public class WalkAroundQuest : QuateVia.adventuremap.serialization.SaveableScrip
 	/// </summary>
 	public void StartFollowing(GameObject targetObj)
 	{
+		followTarget = true;
 		target = targetObj.GetComponent<QuateVia.adventuremap.serialization.IdentifiableMapObject>();
 		if (target == null)
 		{
