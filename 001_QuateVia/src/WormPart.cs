@@ -19,6 +19,7 @@ public class WormPart : MonoBehaviour
     public Sprite[] finSprites;
     readonly int[,] colors = { { 0xc9ebca, 0xc9ebd7 }, { 0xefbfee, 0xdabfef }, { 0xefcabf, 0xefbfc6 }, { 0xbfd5ef, 0xbfc6ef }, { 0xefefbf, 0xefe7bf } };
     int myProgress = -1;
+    Color progressColor = Color.white;
     SpriteRenderer finsRenderer;
     Transform finsTrans;
 
@@ -114,7 +115,7 @@ public class WormPart : MonoBehaviour
             {
                 finsRenderer.sprite = finSprites[(PartId + 1) % 5 == 0 ? 1 : 0];
             }
-            finsRenderer.color = CreateColor(colors[ind, 0]);
+            finsRenderer.color = progressColor = CreateColor(colors[ind, 0]);
 
 
             wormPartRenderer.sprite = tailSprites[index % tailSprites.Length];
@@ -135,7 +136,7 @@ public class WormPart : MonoBehaviour
         float alpha = Mathf.Clamp(0.75f + glowQuantity * 0.5f, 0, 1);
         float clr = Mathf.Clamp(1f + glowQuantity * 0.25f, 0, 1);
 
-        finsRenderer.color = new Color(clr, clr, clr, alpha);
+        finsRenderer.color = progressColor * new Color(clr, clr, clr, alpha);
         if (Target)
         {
             float numF = numParts;
