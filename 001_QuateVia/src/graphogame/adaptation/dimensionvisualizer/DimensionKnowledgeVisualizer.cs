@@ -150,8 +150,7 @@ namespace graphogame.adaptation.dimensionvisualizer
                               letterContents, null
                               );
             
-            // Letter knowledge is divided by this limit to get a 0..1 fraction. Syllable and word
-            // knowledge is passed through raw and only clamped by ContentItem.
+            // Letter, syllable and word knowledge is divided by this limit to get a 0..1 fraction.
             float itemKnowledgeLimit = GeneralDimension.ItemKnowledgeLimit;
 
 
@@ -179,7 +178,7 @@ namespace graphogame.adaptation.dimensionvisualizer
                 DimensionInfo dimenInfo = syllablesTab.AddDimension(++dimensionIndex, syllableContents.syllableDimension.getContentPercentageKnown(contentData));
                 foreach(string item in contentData.instances)
                 {
-                    dimenInfo.AddItem(item, PlayerKnowledge.GetItemKnowledge(item));
+                    dimenInfo.AddItem(item, PlayerKnowledge.GetItemKnowledge(item)/itemKnowledgeLimit);
                 }
             }
             
@@ -193,7 +192,7 @@ namespace graphogame.adaptation.dimensionvisualizer
                 DimensionInfo dimenInfo = wordsTab.AddDimension(++dimensionIndex, wordContents.wordDimension.getContentPercentageKnown(contentData));
                 foreach (string item in contentData.instances)
                 {
-                    dimenInfo.AddItem(item, PlayerKnowledge.GetItemKnowledge(item));
+                    dimenInfo.AddItem(item, PlayerKnowledge.GetItemKnowledge(item)/itemKnowledgeLimit);
                 }
             }
 
