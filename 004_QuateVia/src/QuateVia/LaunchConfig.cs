@@ -393,6 +393,7 @@ public class LaunchConfig {
 		case GameID.SanatreeniD:
 		case GameID.SanatreeniE:
 			brandName = "Sanatreeni";
+			gameName = key == GameID.SanatreeniA ? "Sanatreeni A" : "Sanatreeni B";
 			executableName = "Sanatreeni";
 			// These checks are independent, and at most one matches. C changes only gameName, so
 			// its executable stays "Sanatreeni", while D and E change both.
