@@ -48,6 +48,8 @@ namespace QuateVia.compression
             }
 
             Running = true;
+            try
+            {
             progressListener = progressMethod;
 
             FastZip fz = null;
@@ -135,6 +137,11 @@ namespace QuateVia.compression
             Running = false;
 
             return ProcessDoneResult.OK;
+            }
+            finally
+            {
+                Running = false;
+            }
         }
 
         /** So we can update progress indicator, this is called when each file is processed */
