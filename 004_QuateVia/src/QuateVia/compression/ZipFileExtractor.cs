@@ -32,6 +32,7 @@ namespace QuateVia.compression
             }
 
             Running = true;
+            try {
             totalFiles = 0;
             processedFiles = 0;
             this.progressListener = progressListener;
@@ -46,8 +47,10 @@ namespace QuateVia.compression
                 // is requested.
                 foreach (ExtractInfo ei in extractInfos)
                 {
-                    ZipFile zip = new ZipFile(ei.archiveFile);
-                    totalFiles += zip.Count;
+                    using (ZipFile zip = new ZipFile(ei.archiveFile))
+                    {
+                        totalFiles += zip.Count;
+                    }
                 }
             }
             else
@@ -74,6 +77,10 @@ namespace QuateVia.compression
             }
 
             Running = false;
+            } catch {
+                Running = false;
+                throw;
+            }
         }
 
         /** So we can update progress indicator, this is called when each file is processed */
