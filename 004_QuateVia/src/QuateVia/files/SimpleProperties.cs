@@ -44,9 +44,9 @@ namespace QuateVia.files {
                     continue;
                 } // ignore invalid lines
 
-                // Split cuts at every '=', so only the text between the first and second '=' is
-                // kept; "a=b=c" stores "b" under "a".
-                var cells = line.Split(VALUE_DELIMITER);
+                // Split cuts only at the first '=', so the value keeps any further '=';
+                // "a=b=c" stores "b=c" under "a".
+                var cells = line.Split(new[] { VALUE_DELIMITER }, 2);
                 dict[cells[0]] = cells[1];
             }
             return dict;
