@@ -78,12 +78,13 @@ namespace QuateVia.http {
 				DownloadFileAsync (fd);
 			} catch (Exception ex) {
 				Debug.LogException (ex);
-				// try again if downloader is still running
+				// count as failed (or fail all with FAIL) if downloader is still running
 				if (running) {
-					lock (downloadQueue) {
-						downloadQueue.Enqueue (fd);
+					if (errorType == ErrorType.FAIL) {
+						DoCallback (false);
+					} else {
+						FileDownloadFinished (false);
 					}
-					ThreadPoolCallback (state);
 				}
 			}
 		}
@@ -198,12 +199,15 @@ namespace QuateVia.http {
 
 				// All done
 				response.Close ();
+				file.Refresh ();
 
 				// canceled while downloading -> delete file
 				if (!running && file.Exists && file.Length != size) {
 					Debug.LogWarning ("Canceled - deleting " + file.FullName);
 					file.Delete (); file.Refresh ();
 					FileDownloadFinished (false);
+				} else if (!file.Exists || file.Length != size) {
+					throw new IOException ("Incomplete download " + file.FullName);
 				} else {
 					FileDownloadFinished (true);
 				}
@@ -235,9 +239,9 @@ namespace QuateVia.http {
 		private void FileDownloadFinished (bool success)
 		{
 			if (success) {
-				downloaded++;
+				Interlocked.Increment (ref downloaded);
 			}
-			currentDownloading--;
+			Interlocked.Decrement (ref currentDownloading);
 
 			if (updateListener != null) {
 				updateListener (success);
@@ -249,8 +253,7 @@ namespace QuateVia.http {
 			}
 
 			// Start new download (DoCallback if all done)
-			_filesToDownload--;
-			if (_filesToDownload <= 0) {
+			if (Interlocked.Decrement (ref _filesToDownload) <= 0) {
 				DoCallback (true);
 			} else {
 				QueueNextDownload ();
