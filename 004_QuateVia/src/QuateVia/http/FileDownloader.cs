@@ -282,7 +282,7 @@ namespace QuateVia.http {
 			if (fd.downloadInfo.fileSize > 0 && fd.downloadInfo.fileSize != file.Length) {
 				return false;
 			}
-			if (fd.downloadInfo.fileCheckSum != null) {
+			if (!string.IsNullOrEmpty (fd.downloadInfo.fileCheckSum)) {
 				string md5 = EncryptionTool.CalculateFileMD5Hash (file);
 				if (fd.downloadInfo.fileCheckSum != md5) {
 					using (var crypoProvider = new SHA1Managed ()) {
