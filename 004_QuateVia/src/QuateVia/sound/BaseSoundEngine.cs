@@ -875,6 +875,11 @@ namespace QuateVia.sound
             // because this may be a different mixer.
             defaultAudioMixerGroup = mixer.FindMatchingGroups(groupName)[0];
 
+            var effectSnapshot = defaultAudioMixerGroup.audioMixer.FindSnapshot("Silent");
+            snapShots = effectSnapshot != null
+                ? new AudioMixerSnapshot[] { defaultAudioMixerGroup.audioMixer.FindSnapshot("Default"), effectSnapshot }
+                : new AudioMixerSnapshot[] { defaultAudioMixerGroup.audioMixer.FindSnapshot("Default") };
+
             var settings = LocalSettingsManager.Instance;
             defaultAudioMixerGroup.audioMixer.SetFloat("masterGain", VolumeToGain(settings.MasterVolume));
 
