@@ -77,8 +77,8 @@ namespace QuateVia.sound
         /// <param name="sound">Sound.</param>
         public void Play3D(AudioClip sound, GameObject gameObject)
         {
-            // Each call adds a new source to the target object, and it is never removed after the
-            // clip ends.
+            // Each call adds a new source to the target object, and it is removed once the clip
+            // has had time to finish.
             AudioSource source = gameObject.AddComponent<AudioSource>();
             source.outputAudioMixerGroup = defaultAudioMixerGroup;
             source.clip = sound;
@@ -89,6 +89,7 @@ namespace QuateVia.sound
             source.maxDistance = 30;
             source.spread = 160;
             source.Play();
+            Destroy(source, sound != null ? sound.length : 0f);
         }
 
         public void PlayClickEffect()
