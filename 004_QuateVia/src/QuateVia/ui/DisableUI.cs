@@ -34,10 +34,11 @@ namespace  QuateVia.ui{
 		}
 
 		/// <summary>
-		/// Disabling clears old entries first. Enabling restores only entries that were recorded,
+		/// Disabling from an enabled state clears old entries first. Enabling restores only entries that were recorded,
 		/// then forgets them.
 		/// </summary>
 		public void SetUIEnabled(bool value) {
+			bool wasProcessing = processing;
 			processing = !value;
 			if (value) {
 				foreach (CanvasGroup cg in canvasGroups) {
@@ -55,13 +56,19 @@ namespace  QuateVia.ui{
 
 				interactableValues.Clear();
 			} else {
-				interactableValues.Clear();
+				if (!wasProcessing) {
+					interactableValues.Clear();
+				}
 				foreach (CanvasGroup cg in canvasGroups) {
-					interactableValues[cg.GetHashCode()] = cg.interactable;
+					if (!wasProcessing) {
+						interactableValues[cg.GetHashCode()] = cg.interactable;
+					}
 					cg.interactable = false;
 				}
 				foreach (Selectable s in selectables) {
-					interactableValues[s.GetHashCode()] = s.interactable;
+					if (!wasProcessing) {
+						interactableValues[s.GetHashCode()] = s.interactable;
+					}
 					s.interactable = false;
 				}
 			}
