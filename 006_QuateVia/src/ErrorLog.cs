@@ -172,9 +172,10 @@ public class ErrorLog: MonoBehaviour {
 	private void SendErrorsWithoutWaiting() {
 		WWW www = SendErrors(LaunchConfig.Instance);
 		if (www != null) {
-			// This blocks the main thread so the upload can finish before the pause or quit goes
-			// ahead.
-			while(!www.isDone) {
+			// This blocks the main thread for at most 10 real seconds so the upload can finish
+			// before the pause or quit goes ahead.
+			float sendTimeout = Time.realtimeSinceStartup + 10;
+			while(!www.isDone && Time.realtimeSinceStartup < sendTimeout) {
 				if (Game.Exited) {
 					return;
 				}
