@@ -158,12 +158,13 @@ namespace QuateVia
 			if (_instance._paused != value)
 			{
 				_instance._paused = value;
+				// The cause is stored only when pausing. Unpausing keeps the last cause.
+				if (value)
+					_instance.pauseCause = cause;
 				_instance.InvokePauseEvent ();
 				
 				if (_instance._paused)
 				{
-					// The cause is stored only when pausing. Unpausing keeps the last cause.
-					_instance.pauseCause = cause;
 					Time.timeScale = 0.0f;
 				} else 
 				{
