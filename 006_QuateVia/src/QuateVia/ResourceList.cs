@@ -319,8 +319,8 @@ public class ResourceList {
 	
 	private void listDirectoryContents(string directory, Dictionary<string, List<ResourceVersion>> resources, List<string> files, bool includeSubDirectories)
 	{
-		// Scans every key. A "$"-numbered file is stored under two keys, so it is added to the
-		// list twice.
+		// Scans every key. A "$"-numbered file is stored under two keys, so a path already in the
+		// list is skipped.
 		foreach (var entry in resources.Values)
 		{
 			foreach (var version in entry)
@@ -328,7 +328,7 @@ public class ResourceList {
 				if ((includeSubDirectories && version.directoryPath.StartsWith(directory, StringComparison.OrdinalIgnoreCase)) ||
 					version.directoryPath.Equals(directory, StringComparison.OrdinalIgnoreCase))
 				{
-					files.Add(version.filePath);
+					if (!files.Contains(version.filePath)) files.Add(version.filePath);
 				}
 			}
 		}
