@@ -45,6 +45,7 @@ namespace QuateVia.ui
 		{
 
 			// True while the controls are locked.
+			bool wasLocked = processing;
 			processing = !value;
 
 			if(value)
@@ -72,6 +73,10 @@ namespace QuateVia.ui
 
 				interactableValues.Clear();
 			}else{
+				// Already locked: keep the states saved by the first lock.
+				if(wasLocked)
+					return;
+
 				interactableValues.Clear();
 
 				foreach(CanvasGroup i in canvasGroups)
