@@ -88,6 +88,7 @@ namespace QuateVia.ui
 					StoredRayCaster r = raycasters[i];
 					if (r.rayCaster != null)
 					{
+						r.wasEnabled = r.rayCaster.enabled;
 						if (r.rayCaster.enabled)
 						{
 							r.wasEnabled = r.rayCaster.enabled; 
@@ -124,7 +125,8 @@ namespace QuateVia.ui
 				GInput.inputEnabled = true;
 			}
 			
-			CurrentModalObject = null;
+			if (!modalObjects.Remove(modalObject))
+				CurrentModalObject = null;
 			// Clamped so an extra End with no modal open keeps the count at zero.
 			modalObjectStack = Mathf.Max(0, modalObjectStack - 1);
 		}
