@@ -111,6 +111,26 @@ namespace QuateVia.Tests
         }
 
         /// <summary>
+        /// The coin of a right answer flies from the click to the coin counter, gathering speed,
+        /// and adds its reward when it gets there, also from a click far from the counter.
+        /// </summary>
+        [Fact]
+        public void ACoinFromAFarClickReachesTheCounter()
+        {
+            Camera guiCamera = new GameObject("GUICamera").AddComponent<Camera>();
+            guiCamera.orthographic = true;
+            guiCamera.orthographicSize = 20;
+            GameObject collectorObject = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("CoinCollector"));
+            CoinCollector collector = collectorObject.GetComponentInChildren<CoinCollector>();
+            collector.guiCam = guiCamera;
+            Engine.Step();
+
+            InputDriver.SetMousePosition(new Vector3(Screen.width, Screen.height, 0f));
+            collector.CorrectClick();
+            Assert.True(Engine.RunUntil(() => collector.resultStats.rewardCoins == 1, 600));
+        }
+
+        /// <summary>
         /// A trial holding the item "skipTrial" shows the skip button instead of its items; the
         /// button skips the trial, hides itself, and the level goes on to its next trial.
         /// </summary>
