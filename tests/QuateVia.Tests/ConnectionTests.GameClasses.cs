@@ -727,5 +727,35 @@ namespace QuateVia.Tests
             Assert.Equal(ItemCase.UpperCase, analysed.progress.GetSetting(ProgressID.letterCase, ItemCase.LowerCase));
             Assert.Equal(120, analysed.LocalGraphoPoints);
         }
+
+        [Fact]
+        public void TheMinilogAnalysisLoadsThePlayersThatThisComputerHasNeverHad()
+        {
+            StartGameConnections();
+            StartGame();
+            RegisterThroughGame("researcher@school.example", "kissa123");
+            LoginThroughGame("researcher@school.example", "kissa123");
+            Player player = CreatePlayerWithProgress("Pekka", new List<long> { UserHandler.Instance.CurrentUser.CurrentGroup.groupID });
+            Assert.Equal(GraphoStatusCode.OK, Answer<GraphoStatusCode>(GameServer.Instance, done =>
+                GameServer.Instance.SetGameState(player, (result, p, lv, lt, lp, sv, st, sp) => done(result))));
+            long playerID = player.playerID;
+            // The player was made on another computer: this one has neither the player nor its data.
+            DataStorage.Instance.GetPlayerGameFile(playerID, PlayerProgress.PROGRESS_FILE_NAME).Delete();
+            PlayerHandler.GetPlayerFile(playerID).Delete();
+            PlayerHandler.ClearCacheForTesting();
+
+            GameObject tool = new GameObject("AnalyseMinilogs");
+            AnalyseMinilogs analysis = tool.AddComponent<AnalyseMinilogs>();
+            analysis.label = new GameObject("Label").AddComponent<Text>();
+            analysis.label2 = new GameObject("Label2").AddComponent<Text>();
+            analysis.Analyse();
+            Assert.True(RunFramesUntil(() => DataStorage.Instance.GetPlayerGameFile(playerID, PlayerProgress.PROGRESS_FILE_NAME).Exists && !GameServer.Instance.IsProcessing));
+
+            PlayerHandler.ClearCacheForTesting();
+            Player analysed = PlayerHandler.LoadPlayer(playerID);
+            analysed.LoadLocalData();
+            Assert.Equal("Pekka", analysed.playerName);
+            Assert.Equal(120, analysed.LocalGraphoPoints);
+        }
     }
 }
