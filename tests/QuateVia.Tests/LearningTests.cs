@@ -330,6 +330,26 @@ namespace QuateVia.Tests
         }
 
         [Fact]
+        public void ALetterWhoseDistractorCountOutgrowsItsDimensionGetsEveryOtherLetter()
+        {
+            // SpelEtt with up to four items (three distractors), a letter dimension of three
+            // letters, and a player whose distractor count for "a" has grown to three.
+            var generator = new SpelEttLetterDistractorGenerator(3, 3, 1, -1);
+            PlayerKnowledge.SetDistractorsCount("a", 3);
+            var letters = new List<QuateVia.adaptation.dimension.ContentData>();
+            foreach (string letter in new[] { "a", "e", "i" })
+            {
+                letters.Add(new QuateVia.adaptation.dimension.ContentData { content = letter });
+            }
+
+            List<TrialItem> distractors = generator.getDistractors(letters, new TrialItem("a", "a"), letters[0]);
+
+            List<string> names = distractors.ConvertAll(d => d.name);
+            names.Sort(StringComparer.Ordinal);
+            Assert.Equal(new List<string> { "e", "i" }, names);
+        }
+
+        [Fact]
         public void TheFlashingWordsAdaptationAsksForTheCategoryOfAWordFromItsContentFile()
         {
             // The words come from Resources/levels/FlashingWordsContent.txt.
