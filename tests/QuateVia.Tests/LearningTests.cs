@@ -15,6 +15,7 @@ using QuateVia.player;
 using QuateVia.Protobuf.Analysis;
 using QuateVia.Protobuf.Logging;
 using QuateVia.sound;
+using QuateVia.ValtaNix.serialization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -570,6 +571,22 @@ namespace QuateVia.Tests
                 Engine.Step();
             }
             Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == BaseLevelSelector.DefaultLevelSelectorType.ToString(), 3000));
+        }
+
+        [Fact]
+        public void AMinilogArchiveFoundWhileNoPlayerIsSelectedIsUnpackedOnceThePlayerIs()
+        {
+            DirectoryInfo dir = DataStorage.Instance.GetPlayerGameDir(player.playerID, MiniLogs.UNSYNCHED_MINILOGS_DIR);
+            dir.Create();
+            ProtoMiniLogArchive archive = new ProtoMiniLogArchive { playerID = player.playerID, miniLogs = new List<ProtoMiniLog> { new ProtoMiniLog { levelName = "Letters:1", startDate = 1000L } } };
+            FileOperations.WriteBinaryFileAuto(ProtoSerializer.SerializeProtoObject(archive), new FileInfo(Path.Combine(dir.FullName, "old.mla")));
+
+            // The player selector loads its players before any of them is chosen.
+            PlayerHandler.SetTestPlayer();
+            new MiniLogs(player.playerID);
+            PlayerHandler.CurrentPlayer = player;
+
+            Assert.Equal("Letters:1", Assert.Single(new MiniLogs(player.playerID).miniLogs).levelName);
         }
 
         [Theory]
