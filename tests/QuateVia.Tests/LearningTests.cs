@@ -589,6 +589,19 @@ namespace QuateVia.Tests
             Assert.Equal("Letters:1", Assert.Single(new MiniLogs(player.playerID).miniLogs).levelName);
         }
 
+        [Fact]
+        public void APlainTextLogStaysReadableWhenThePlayerGetsANewID()
+        {
+            DirectoryInfo dir = DataStorage.Instance.GetUnsynchedLogsDir(player.playerID);
+            dir.Create();
+            File.WriteAllText(Path.Combine(dir.FullName, "Level_1000.log"), "{\"logVersion\":14,\"player\":\"1001\",\"events\":[]}");
+
+            player.ChangePlayerID(player.playerID, 2002);
+
+            FileInfo moved = new FileInfo(Path.Combine(DataStorage.Instance.GetUnsynchedLogsDir(2002).FullName, "Level_1000.log"));
+            Assert.Equal("2002", GameLog.DeserializeToJSON(moved, out _).GetField("player").str);
+        }
+
         [Theory]
         // Letters:1 leaves the reward to the game (GameDefault); Letters:2 sets Coins.
         [InlineData("Letters:1", RewardType.StickerBook)]
