@@ -602,6 +602,24 @@ namespace QuateVia.Tests
             Assert.Equal("2002", GameLog.DeserializeToJSON(moved, out _).GetField("player").str);
         }
 
+        [Fact]
+        public void TheMemoryGameGrowsItsRoundsOnlyAsFarAsItsWordsGo()
+        {
+            GameLevels levels = new GameLevels();
+            levels.Load("[StreamSettings:Memory]\nsoundFolder: sound/letters\n\n#Memory:1\ntemplate: MemoryGame\ncontent:\na\ne\ni\n", "test");
+            AdaptationBase adaptation = AdaptationBase.CreateAdaptationInstance(levels.GetLevel("Memory:1"));
+            Assert.IsType<MemoryGameAdaptation>(adaptation);
+
+            // Rounds of 2, 3, 4 and 5 pairs; the last two have only the level's three words.
+            List<int> cards = new List<int>();
+            while (adaptation.GetTrialsLeft() > 0)
+            {
+                cards.Add(adaptation.GetNextTrial().Items.Count);
+                adaptation.TrialFinished(TrialResult.CorrectOnFirst, 1);
+            }
+            Assert.Equal(new[] { 4, 6, 6, 6 }, cards);
+        }
+
         [Theory]
         // Letters:1 leaves the reward to the game (GameDefault); Letters:2 sets Coins.
         [InlineData("Letters:1", RewardType.StickerBook)]
