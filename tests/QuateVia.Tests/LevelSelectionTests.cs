@@ -544,6 +544,47 @@ namespace QuateVia.Tests
             Assert.False(map.LoadContent());
         }
 
+        [Fact]
+        public void AStationaryObjectUnderAnotherKeepsItsPlaceWhenTheMapIsLoaded()
+        {
+            StartWithPlayer();
+            var map = new GameObject("Map").AddComponent<AdventureMap>();
+            map.SaveName = "Forest_1";
+            SaveableMapObject house = SceneObject("House", 501);
+            house.transform.position = new Vector3(5f, 0f, 0f);
+            StationaryChild("Sign", 502, house);
+            map.SaveContent();
+
+            // The scene puts the sign back on the house; a stationary object keeps no transform
+            // in the save, so it stays where the scene put it.
+            SceneManager.LoadScene("Forest");
+            Engine.Step();
+            map = new GameObject("Map").AddComponent<AdventureMap>();
+            map.SaveName = "Forest_1";
+            house = SceneObject("House", 501);
+            SaveableMapObject sign = StationaryChild("Sign", 502, house);
+            Assert.True(map.LoadContent());
+            Engine.Step();
+            Assert.Equal(new Vector3(5f, 1f, 0f), sign.transform.position);
+            Assert.Equal(new Vector3(0f, 1f, 0f), sign.transform.localPosition);
+            Assert.True(sign.transform.localRotation == Quaternion.identity);
+        }
+
+        /// <summary>
+        /// A stationary saveable object of the scene, one unit above its parent.
+        /// </summary>
+        static SaveableMapObject StationaryChild(string name, int mapObjectID, SaveableMapObject parent)
+        {
+            string description = "{ \"name\": \"" + name + "\", \"components\": [ { \"type\": \"QuateVia.adventuremap.serialization.SaveableMapObject\", \"fields\": { \"mapObjectID\": " + mapObjectID + ", \"isStationary\": true } } ] }";
+            using (JsonDocument doc = JsonDocument.Parse(description))
+            {
+                SaveableMapObject child = UnityEngine.Object.Instantiate(PrefabLoader.Build(doc.RootElement, name)).GetComponent<SaveableMapObject>();
+                child.transform.SetParent(parent.transform, false);
+                child.transform.localPosition = new Vector3(0f, 1f, 0f);
+                return child;
+            }
+        }
+
         /// <summary>
         /// An object of an islands scene with the ID that the scene holds for it: a saveable map
         /// object that moves by its saved timer.
