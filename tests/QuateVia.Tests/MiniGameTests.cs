@@ -206,6 +206,31 @@ namespace QuateVia.Tests
         }
 
         /// <summary>
+        /// Under ForceCorrect with a limit of two wrong clicks, the first wrong click leaves the
+        /// other items clickable again after the wait, so the trial goes on to its end.
+        /// </summary>
+        [Fact]
+        public void AWrongClickUnderTheForceCorrectLimitLeavesTheItemsClickable()
+        {
+            StartHost();
+            GameLevel level = new GameLevel("ClassicGame");
+            level.FullName = "Test:Classic";
+            level.settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
+            level.moduleSettings.AddModuleParam(BaseTrialGame.BaseModuleParams.WrongAnswerCountLimitDuringForceCorrect, 2);
+            ClassicGame game = (ClassicGame)StartLevel(level, 60);
+
+            Answer(game, false);
+            Answer(game, true);
+            Assert.Equal(TrialResult.Wrong, game.trialResult);
+            Answer(game, true);
+            Answer(game, true);
+
+            WaitForSummary();
+            Assert.Equal(2, game.correctTrialsInLevel);
+            Assert.Equal(1, game.wrongTrialsInLevel);
+        }
+
+        /// <summary>
         /// The modules whose scene needs no more than the module and its item factory run a level
         /// from its template to the settings' default summary (right and wrong answers counted),
         /// which its canvas switcher puts on the level's canvas; its end button (wired in the
