@@ -64,10 +64,12 @@ namespace QuateVia.levelchooser
             }
 
 
-            // The first shuffled letter level is always included, so the letter stream must not be
-            // empty.
-            newLevels.Add(letterStream.streamLevels[0]);
-            letterStream.streamLevels.RemoveAt(0);
+            // The first shuffled letter level is always included, if any remain.
+            if (letterStream.streamLevels.Count > 0)
+            {
+                newLevels.Add(letterStream.streamLevels[0]);
+                letterStream.streamLevels.RemoveAt(0);
+            }
 
             // Each pick removes the level so it is not repeated; the 100-iteration cap stops the
             // loop once both streams run dry.
