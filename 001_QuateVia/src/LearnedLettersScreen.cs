@@ -355,7 +355,7 @@ public class LearnedLettersScreen : GameModule
             for (var i = log.trials.Count - 1; i >= 0; i--)
             {
                 var miniLog = log.trials[i];
-                if (miniLog.answer != null)  //not a dull trial for some reason
+                if (miniLog.answer != null && miniLog.target != null)  //not a dull trial for some reason
                 {
                     var letter = FilterLetterCase(miniLog.target);
                     LetterPerformance performance;
