@@ -37,6 +37,7 @@ namespace QuateVia.levelselector.map
                     if (gameLevel.settings.moduleSettings.gameModule == IngameModule.Generic)
                     {
                         gameLevel.settings.SetBaseSettings(progress.module);
+                        gameLevel.settings.ApplyOverrideSettings(gameLevel.overrideSettingsRawData);
                     }
 
                     pawn = CreatePawn(gameLevel, grid, new Grid.Coordinate(progress.row, progress.column), clickHandler);
