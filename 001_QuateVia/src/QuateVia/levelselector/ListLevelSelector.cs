@@ -358,6 +358,7 @@ namespace QuateVia.levelselector
             // Sets the level's base settings to the chosen module; StartLevel is then called with
             // that module's settings.
             level.settings.SetBaseSettings(module);
+            level.settings.ApplyOverrideSettings(level.overrideSettingsRawData);
 
             StartLevel(level);
         }
