@@ -227,6 +227,37 @@ namespace QuateVia.Tests
             Assert.True(RunFramesUntil(() => verified != null && loggedOut));
         }
 
+        /// <summary>
+        /// A password verified by one user is not reused for the next user on the computer, even
+        /// after that user has cancelled the prompt once.
+        /// </summary>
+        [Fact]
+        public void APasswordVerifiedForOneUserIsAskedAgainFromTheNextUser()
+        {
+            StartGameConnections();
+            StartGame();
+            RegisterThroughGame("reader@school.example", "kissa123");
+            RegisterThroughGame("teacher@school.example", "hevonen789");
+            LoginThroughGame("reader@school.example", "kissa123");
+            PasswordChecker.PasswordResult? result = null;
+            PasswordChecker.PasswordCheck(r => result = r);
+            TopMenu<TextFieldDialog>().transform.Find("Input").GetComponent<TMP_InputField>().text = "kissa123";
+            Click(MenuManager.Instance.GetTopmostMenu(), "OkButton");
+            Assert.True(RunFramesUntil(() => result != null && !ProgressDialogUI.progressDialogVisible));
+            Assert.Equal(PasswordChecker.PasswordResult.OK, result);
+
+            LoginThroughGame("teacher@school.example", "hevonen789");
+            result = null;
+            PasswordChecker.PasswordCheck(r => result = r);
+            Click(MenuManager.Instance.GetTopmostMenu(), "CancelButton");
+            Assert.Equal(PasswordChecker.PasswordResult.CANCELED, result);
+
+            result = null;
+            PasswordChecker.PasswordCheck(r => result = r);
+            Assert.Null(result);
+            Assert.NotNull(TopMenu<TextFieldDialog>());
+        }
+
         [Fact]
         public void APlayersLogsArriveAtTheServer()
         {
