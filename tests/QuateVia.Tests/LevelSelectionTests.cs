@@ -354,6 +354,18 @@ namespace QuateVia.Tests
             Assert.Equal(lettersKnown ? new[] { "letters:b", "words:y" } : new[] { "letters:b" }, chosen.Select(level => level.FullName).OrderBy(name => name));
         }
 
+        [Fact]
+        public void TheStartEditionsChooserChoosesFromAListOfWordLevelsOnly()
+        {
+            StartWithPlayer(GameID.SPELLO_EKAPELI);
+            LoadLevels("Practice:1", "Words:1", "Words:2", "Fluency:1", "DurationPractice:1");
+            PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.readingLevelSetting, ReadingLevelSetting.Words);
+            LevelChooser chooser = GameSettings.levelSelection.levelChooser;
+
+            List<GameLevel> chosen = chooser.FindNextPlayLevels(3, new DefaultGenericModuleChooser(), new[] { "Words:1", "Words:2" });
+            Assert.Equal(new[] { "Words:1", "Words:2" }, chosen.Select(level => level.FullName).OrderBy(name => name));
+        }
+
         [Theory]
         [InlineData(false, 0, 0, 0)]
         [InlineData(true, 0, 0, 1)]
