@@ -39,9 +39,8 @@ namespace QuateVia.files {
 				// Ignore lines without separator
 				if (!l.Contains(VALUE_DELIMITER))
 					continue;
-				// Splits on every '=' and keeps only the first two parts, so "a=b=c" gives key "a"
-				// and value "b".
-				var keyValue = l.Split(VALUE_DELIMITER);
+				// Splits only at the first '=', so "a=b=c" gives key "a" and value "b=c".
+				var keyValue = l.Split(new[] { VALUE_DELIMITER }, 2);
 				// Key and value are not trimmed, and a later duplicate key overwrites an earlier
 				// one.
 				ret[keyValue[0]] = keyValue[1];
