@@ -226,7 +226,8 @@ public class ErrorLog : MonoBehaviour {
 		if (sending != null) {
 			//Wait for it to send -- it doesn't send to a thread because when the app is quitting, who knows if the thread would be cleaned up or not!
 
-			while (!sending.isDone) {
+			float end = Time.realtimeSinceStartup + 10;
+			while (!sending.isDone && Time.realtimeSinceStartup < end) {
 				if (Game.Exited) {
 					//App is exiting, no point in waiting or trying to send errors...
 					return;
