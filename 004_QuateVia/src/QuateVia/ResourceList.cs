@@ -314,7 +314,7 @@ namespace QuateVia {
                 foreach(var e in list) {
                     if((includeSubDirectories && e.directoryPath.StartsWith(directory, StringComparison.InvariantCultureIgnoreCase)) ||
                         e.directoryPath.Equals(directory, StringComparison.InvariantCultureIgnoreCase)) {
-                        files.Add(e.filePath);
+                        if(!files.Contains(e.filePath)) files.Add(e.filePath);
                     }
                 }
             }
