@@ -423,6 +423,23 @@ namespace QuateVia.Tests
             Assert.Equal("Passed", events[2].GetField("LevelResult").str);
         }
 
+        [Fact]
+        public void APauseIsLoggedWithItsOwnCause()
+        {
+            Engine.LogToConsole = false;
+            Ekapeli.CreateInstance();
+            ModuleTime.CreateInstance();
+            GameLogger logger = new GameLogger();
+            GameLog session = logger.CreateSession(7, player);
+            Game.Instance.PauseEvent += logger.PauseGame;
+
+            Game.SetPaused(true, PauseCause.INGAME_PAUSE);
+            Game.SetPaused(false, PauseCause.INGAME_PAUSE);
+
+            GameLogEvent pause = session.events.Find(e => e.eventType == GameLogEventType.PauseStart);
+            Assert.Equal("INGAME_PAUSE", pause.parameters[0].value);
+        }
+
         [Theory]
         // A failed set comes again; the level goes on through every set and is passed.
         [InlineData("repeatFailedTrials=true", "Wrong CorrectOnFirst CorrectOnFirst CorrectOnFirst", "a a o e", true)]
