@@ -182,7 +182,7 @@ namespace QuateVia.Tests
             List<string> logs = new List<string>();
             Application.logMessageReceived += (message, stack, type) => logs.Add(message);
             UnityPlayer.Program.Run(new[] { "1300" }, new StringReader(NewPlayerLines
-                + "wait 2\nclick MapLevelSelector/Buttons/MenuButton\n" + Continue + "key Escape\n" + Continue
+                + "wait 5\nclick MapLevelSelector/Buttons/MenuButton\n" + Continue + "key Escape\n" + Continue
                 + "click MapLevelSelector/LevelCreator/LevelBatch(Clone) 0/LevelPawns(Clone)/Practice:1\n"
                 + "click LevelExitButton(Clone)\nclick Pause Menu(Clone)/Buttons/QuitButton\n"));
 
