@@ -8,7 +8,7 @@ using Xunit;
 namespace QuateVia.Tests
 {
     /// <summary>
-    /// The components at the top of 001_QuateVia/src: the pulse highlight, the object pool and the
+    /// The components at the top of src: the pulse highlight, the object pool and the
     /// code numpad, through the frame loop of the stand-in.
     /// </summary>
     public class ComponentTests : IDisposable

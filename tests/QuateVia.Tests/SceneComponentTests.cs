@@ -14,17 +14,18 @@ using Xunit;
 namespace QuateVia.Tests
 {
     /// <summary>
-    /// The components of part 006 do what their Start and handlers say.
+    /// The scene components (text with images, the EULA form, timers, backgrounds, scales and bones,
+    /// particles, the modal object, pulses) do what their Start and handlers say.
     /// </summary>
-    public class Part006Tests : IDisposable
+    public class SceneComponentTests : IDisposable
     {
         private readonly string dataRoot;
 
-        public Part006Tests()
+        public SceneComponentTests()
         {
             Engine.ResourcesRoot = GameResources();
             Engine.Reset();
-            dataRoot = Path.Combine(Path.GetTempPath(), "quatevia-006-" + Guid.NewGuid().ToString("N"));
+            dataRoot = Path.Combine(Path.GetTempPath(), "quatevia-scene-" + Guid.NewGuid().ToString("N"));
             Engine.DataRoot = dataRoot;
         }
 
