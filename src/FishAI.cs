@@ -94,7 +94,7 @@ public class FishAI : MonoBehaviour
         }
 
         // Get the angle, and add some swimming motion (size 30)
-        float angle = Mathf.Atan2(diff.y, diff.x) * 57.29578f + Mathf.Sin(Time.time * 1.8f + this.sineMovement) * 30;
+        float angle = Mathf.Atan2(diff.y, diff.x) * Mathf.Rad2Deg + Mathf.Sin(Time.time * 1.8f + this.sineMovement) * 30;
 
         // Rotate a step in that direction
         float newAngle = Mathf.LerpAngle(this.myTransform.rotation.eulerAngles.z, angle, step);
