@@ -101,9 +101,9 @@ public class BirdFlyAway : SaveableScript
         {
             time -= Time.deltaTime;
             transform.position += new Vector3(Mathf.Sin(angle) * speed, 2, Mathf.Cos(angle) * speed) * Time.deltaTime;
-            // The angle is in radians; 57.29578 converts it to degrees, and 180 is added to face
+            // The angle is in radians; Rad2Deg converts it to degrees, and 180 is added to face
             // the direction of travel.
-            transform.eulerAngles = new Vector3(0, 57.29578f * angle + 180, 0);
+            transform.eulerAngles = new Vector3(0, Mathf.Rad2Deg * angle + 180, 0);
             angle += Time.deltaTime;
             speed += Time.deltaTime;
             yield return null;
