@@ -19,7 +19,7 @@ public class Arrow : BaseProjectile {
 
 		if (arrowPool == null) {
 			// The pool holds the five most recent arrows and is shared by all arrows.
-			arrowPool = new Arrow[5];
+			arrowPool = new Arrow[arrowPoolCount];
 		}
 
 		// Add all arrows to a single parent
@@ -38,7 +38,7 @@ public class Arrow : BaseProjectile {
 
 		arrowPool [arrowPoolIndex] = this;
 		// Wraps from 4 back to 0, so slots are reused in a ring.
-		arrowPoolIndex = (arrowPoolIndex + 1) % 5;
+		arrowPoolIndex = (arrowPoolIndex + 1) % arrowPoolCount;
 
 		// Firing sound plays on spawn, so every new arrow makes it once.
 		QuateVia.sound.SoundEngine.Instance.Play(bowFireSound, 1.0f, 1.0f);
