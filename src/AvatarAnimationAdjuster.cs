@@ -4,8 +4,8 @@ using QuateVia.avatar;
 public class AvatarAnimationAdjuster : MonoBehaviour
 {
     [Header("Animation speeds")]
-    public float avatarMovingSpeed = 30;
-    public float avatarRotatingSpeed = 6.2831855f;
+    public float avatarMovingSpeed = DEFAULT_AVATAR_MOVING_SPEED;
+    public float avatarRotatingSpeed = DEFAULT_AVATAR_ROTATING_SPEED;
 
     public bool followTarget = true;
 
