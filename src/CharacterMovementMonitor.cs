@@ -55,7 +55,7 @@ public class CharacterMovementMonitor : MonoBehaviour {
 					}
 				}
 				if (!m_walking) {
-					character.AnimationSide ("characterWalkSide", 1, 3f);
+					character.AnimationSide ("characterWalkSide", 1, avatarWalkAnimationSpeed);
 					m_walking = true;
 				}
 				// The last position is updated only when movement happened, so slow creep below
