@@ -98,7 +98,7 @@ public class InventoryContents : UIBehaviour
             if (parentCanvas != null && layout.constraintCount == layoutRows)
             {
                 // Get a cell size in centimetres
-                var currCentresCellSize = (currentCellSize * parentCanvas.scaleFactor / ScreenDPI.DPI) * 2.54F;
+                var currCentresCellSize = (currentCellSize * parentCanvas.scaleFactor / ScreenDPI.DPI) * ComponentDPIScaler.INCH_TO_CM;
                 if (currCentresCellSize > 3)
                 {
                     columnsChecked = false;
