@@ -151,16 +151,16 @@ public class CoinCounterNew : MonoBehaviour
         if (!(changeIndicatorPrefab == null))
         {
             TextMeshProUGUI indicator = UnityEngine.Object.Instantiate(changeIndicatorPrefab);
-            ((TMP_Text) indicator).transform.SetParent(targetText.transform);
-            ((TMP_Text) indicator).transform.localPosition = Vector3.zero;
-            ((TMP_Text) indicator).text = indicatorText;
+            indicator.transform.SetParent(targetText.transform);
+            indicator.transform.localPosition = Vector3.zero;
+            indicator.text = indicatorText;
             indicator.GetComponent<Animation>().Play();
             // The indicator is destroyed only after its animation finishes.
             while (indicator.GetComponent<Animation>().isPlaying)
             {
                 yield return null;
             }
-            UnityEngine.Object.Destroy(((Component) indicator).gameObject);
+            UnityEngine.Object.Destroy(indicator.gameObject);
         }
     }
 
