@@ -106,19 +106,19 @@ public class CoinCounterNew : MonoBehaviour
                 // Pending amounts add up, so a new change during an animation extends it rather
                 // than restarting it.
                 coinsToGive += changeAmount;
-                int num = Math.Abs(coinsToGive);
+                int pendingAmount = Math.Abs(coinsToGive);
                 // The speed sets how long the remaining amount takes: under 50 in 0.8 s, under 100
                 // in 1.2 s, over 500 in 3 s, otherwise a flat 166 per second (e.g. 300 takes about
                 // 1.8 s).
-                if (num < 50)
+                if (pendingAmount < 50)
                 {
                     changeSpeed = (float)coinsToGive / 0.8f;
                 }
-                else if (num < 100)
+                else if (pendingAmount < 100)
                 {
                     changeSpeed = (float)coinsToGive / 1.2f;
                 }
-                else if (num > 500)
+                else if (pendingAmount > 500)
                 {
                     changeSpeed = (float)coinsToGive / 3f;
                 }
@@ -182,19 +182,19 @@ public class CoinCounterNew : MonoBehaviour
             }
             // Fractional progress carries over between frames; only whole coins are applied.
             accumulated += changeSpeed * Time.deltaTime;
-            int num = (int)accumulated;
-            if (num != 0)
+            int wholeCoins = (int)accumulated;
+            if (wholeCoins != 0)
             {
                 // Clamps the step so a large frame delta never counts past the target.
-                if (Math.Abs(coinsToGive) < Math.Abs(num))
+                if (Math.Abs(coinsToGive) < Math.Abs(wholeCoins))
                 {
-                    num = coinsToGive;
+                    wholeCoins = coinsToGive;
                 }
-                accumulated -= num;
-                coinsToGive -= num;
+                accumulated -= wholeCoins;
+                coinsToGive -= wholeCoins;
                 // Writes the field directly so UpdateVisual runs once below, not also through the
                 // setter.
-                _coinCount += num;
+                _coinCount += wholeCoins;
                 UpdateVisual();
                 if (coinsToGive == 0)
                 {
