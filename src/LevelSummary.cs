@@ -129,7 +129,7 @@ public class LevelSummary : LevelSummaryBase
 
             // Maps 50–100% onto gradient positions 0–1. Anything below 50% clamps to 0, so 75%
             // gives 0.5.
-            var gradientt = Mathf.Lerp(0f, 1f, ((float) percentage - 50f) * 2 / 100);
+            var gradientt = Mathf.Lerp(0f, 1f, (percentage - 50f) * 2 / 100);
             percentageText.color = percentageGradient.Evaluate(gradientt);
             percentageText.gameObject.SetActive(true);
         }
