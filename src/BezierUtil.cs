@@ -17,9 +17,7 @@ public static class BezierUtil
         float tt = t * t;
         float ttt = tt * t;
 
-        Vector3 p = (uuu * p0) + (3 * uu * t * p1) + (3 * u * tt * p2) + (ttt * p3);
-
-        return p;
+        return (uuu * p0) + (3 * uu * t * p1) + (3 * u * tt * p2) + (ttt * p3);
     }
     
     /// <summary>
@@ -38,8 +36,6 @@ public static class BezierUtil
         float y = 3 * uu * (p1.y - p0.y) + 6 * u * t * (p2.y - p1.y) + 3 * tt * (p3.y - p2.y);
         float z = 3 * uu * (p1.z - p0.z) + 6 * u * t * (p2.z - p1.z) + 3 * tt * (p3.z - p2.z);
 
-        Vector3 p = new Vector3(x, y, z);
-
-        return p;
+        return new Vector3(x, y, z);
     }
 }
