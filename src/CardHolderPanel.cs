@@ -282,9 +282,7 @@ public class CardHolderPanel : MonoBehaviour {
 
 		// GetWorldCorners fills bottom-left, top-left, top-right, bottom-right. Width is [2].x -
 		// [0].x and height is [1].y - [0].y.
-		Vector2 bounds = new Vector2 (corners [2].x - corners [0].x, corners [1].y - corners [0].y);
-
-		return bounds;
+		return new Vector2 (corners [2].x - corners [0].x, corners [1].y - corners [0].y);
 	}
 
 	/// <summary>
