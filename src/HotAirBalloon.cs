@@ -135,9 +135,7 @@ public class HotAirBalloon : MonoBehaviour
         var bounds = balloon.gameObject.GetBounds();
         // The middle third of the balloon's bounds in each axis; bounds of 3 x 6 give an area of
         // about 1 x 2.
-        var area = new Shooter.ShootingArea(bounds.center, bounds.size.x * 0.333f, bounds.size.y * 0.333f);
-
-        return area;
+        return new Shooter.ShootingArea(bounds.center, bounds.size.x * 0.333f, bounds.size.y * 0.333f);
     }
 
     public void StopTextFade()
