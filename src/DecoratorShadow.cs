@@ -59,8 +59,8 @@ public class DecoratorShadow : MonoBehaviour
         }
         // Alpha drops with target height: at 3 units above, 0.3 is removed from the original
         // alpha; from 6 units up the drop stays at 0.6.
-        float num = Mathf.Clamp(Mathf.Abs(pos.y - position.y), 0f, FADE_DISTANCE);
-        float num2 = origAlpha - num / FADE_DISTANCE * FADE_AMOUNT;
-        spriteRenderer.color = new UnityEngine.Color(0f, 0f, 0f, num2 * SHADOW_ALPHA);
+        float height = Mathf.Clamp(Mathf.Abs(pos.y - position.y), 0f, FADE_DISTANCE);
+        float alpha = origAlpha - height / FADE_DISTANCE * FADE_AMOUNT;
+        spriteRenderer.color = new UnityEngine.Color(0f, 0f, 0f, alpha * SHADOW_ALPHA);
     }
 }
