@@ -89,34 +89,34 @@ public class ItemCaseCardBehaviour : ExpiringTrialCardBehaviour
                 continue;
             }
 
-            string text2 = string.Empty;
+            string itemText = string.Empty;
             if (tmp != null)
             {
-                text2 = tmp.text;
+                itemText = tmp.text;
             }
             else
             {
-                text2 = textMesh.text;
+                itemText = textMesh.text;
             }
             switch (changeTextCaseTo)
             {
                 case ItemCase.UpperCase:
                     // Invariant casing gives the same result on any device culture.
-                    text2 = text2.ToUpperInvariant();
+                    itemText = itemText.ToUpperInvariant();
                     break;
                 case ItemCase.LowerCase:
-                    text2 = text2.ToLowerInvariant();
+                    itemText = itemText.ToLowerInvariant();
                     break;
                 default:
                     break;
             }
             if (tmp != null)
             {
-                tmp.text = text2;
+                tmp.text = itemText;
             }
             else
             {
-                textMesh.text = text2;
+                textMesh.text = itemText;
             }
         }
     }
