@@ -87,10 +87,10 @@ public class ColorUnlockEffectUGUI : MonoBehaviour
     void Completed()
     {
         // Without an AvatarButton the badge only shrinks in place.
-        GameObject tobtnObj = GameObject.Find("AvatarButton");
-        if (tobtnObj)
+        GameObject avatarButton = GameObject.Find("AvatarButton");
+        if (avatarButton)
         {
-            var toPos = tobtnObj.transform.position;
+            var toPos = avatarButton.transform.position;
             // Keep the panel's own depth so only x and y move toward the button.
             toPos.z = this.panel.position.z;
 
