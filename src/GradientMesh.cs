@@ -55,20 +55,20 @@ public class GradientMesh : MonoBehaviour
 		}
 		mesh.name = meshName;
 
-		GradientColorKey[] gcols = gradient.colorKeys;
+		GradientColorKey[] colorKeys = gradient.colorKeys;
 		// Each colour key needs one row of two vertices; at least two rows are always built.
-		int arraySize = Mathf.Max(4, gcols.Length * 2);
+		int arraySize = Mathf.Max(4, colorKeys.Length * 2);
 
 		bool zeroStart = false;
 		bool oneStop = false;
 		// Extra rows are added so the mesh still spans the full height when the first key is after
 		// 0 or the last key is before 1.
-		if (gcols [0].time > 0.0f)
+		if (colorKeys [0].time > 0.0f)
 		{
 			arraySize += 2;
 			zeroStart = true;
 		}
-		if (gcols [gcols.Length - 1].time < 1.0f)
+		if (colorKeys [colorKeys.Length - 1].time < 1.0f)
 		{
 			arraySize += 2;
 			oneStop = true;
@@ -78,17 +78,17 @@ public class GradientMesh : MonoBehaviour
 		Color32[] colors = new Color32[arraySize];
 		Vector2[] uvs = generateUVs ? new Vector2[arraySize] : null;
 
-		int weRealyNeed = (arraySize / 2);
+		int rowCount = (arraySize / 2);
 
 		int gradientCounter = 0;
-		for (int i = 0; i < weRealyNeed; i++)
+		for (int i = 0; i < rowCount; i++)
 		{
 			float curY = 0.0f;
 			if (i == 0)
 			{
 				curY = height;
 			}
-			else if (oneStop && i == (weRealyNeed - 1))
+			else if (oneStop && i == (rowCount - 1))
 			{
 				curY = -height;
 			}
@@ -96,23 +96,23 @@ public class GradientMesh : MonoBehaviour
 			{
 				// Time runs from the top, so time 0.25 with a half-height of 1 places the row at y
 				// = 0.5.
-				curY = height - gcols[gradientCounter].time * height * 2.0f;
+				curY = height - colorKeys[gradientCounter].time * height * 2.0f;
 			}
 
 			vertices[i * 2] = new Vector3(-width, curY, 0);
 			vertices[i * 2 + 1] = new Vector3(width, curY, 0);
-			colors[i * 2] = gcols[gradientCounter].color;
-			colors[i * 2 + 1] = gcols[gradientCounter].color;
+			colors[i * 2] = colorKeys[gradientCounter].color;
+			colors[i * 2 + 1] = colorKeys[gradientCounter].color;
 
 			if (generateUVs)
 			{
 				// NOTE: realize this if this ever is used for textured vertex chagnes!!
-				float curUVy = 1.0f - gcols[gradientCounter].time;
+				float curUVy = 1.0f - colorKeys[gradientCounter].time;
 				if (i == 0)
 				{
 					curUVy = 1.0f;
 				}
-				else if (i == (weRealyNeed - 1))
+				else if (i == (rowCount - 1))
 				{
 					curUVy = 0.0f;
 				}
@@ -120,7 +120,7 @@ public class GradientMesh : MonoBehaviour
 				uvs[i * 2 + 1] = new Vector2(1, curUVy);
 			}
 
-			if (gradientCounter + 1 < gcols.Length)
+			if (gradientCounter + 1 < colorKeys.Length)
 			{
 				// When a zero-start row is added, the counter is held once so the first key
 				// colours both the top edge and its own row.
@@ -131,12 +131,12 @@ public class GradientMesh : MonoBehaviour
 			}
 		}
 
-		weRealyNeed--;
+		rowCount--;
 		// Each pair of neighbouring rows forms a quad made of two triangles, hence rows minus 1,
 		// times 6 indices.
-		int[] triangles = new int[weRealyNeed * 2 * 3];
+		int[] triangles = new int[rowCount * 2 * 3];
 		int ti = 0;
-		for (int i = 0; i < weRealyNeed; i++)
+		for (int i = 0; i < rowCount; i++)
 		{
 			triangles[ti++] = i * 2 + 0;
 			triangles[ti++] = i * 2 + 1;
