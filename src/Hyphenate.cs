@@ -13,9 +13,9 @@ internal static class Hyphenate {
 	private static string DIPHTHONGS = "ai au ei eu ey ie iu iy oi ou ui uo yi yö äi äy öi öy";
 
 	private static StringBuilder buf = new StringBuilder();
-	private static StringBuilder buf2 = new StringBuilder();
+	private static StringBuilder wordBuf = new StringBuilder();
 
-	private static List<string> tmpList = new List<string>();
+	private static List<string> syllableList = new List<string>();
 	
 	public static string AddHyphens(string sentence, string hyphenMark = "-") {
 		// Strings of two characters or fewer are returned unchanged, so "aa" is never split.
@@ -45,7 +45,7 @@ internal static class Hyphenate {
 			Debug.LogException(e);
 			return sentence;
 		} finally {
-			buf.Length = buf2.Length = 0;
+			buf.Length = wordBuf.Length = 0;
 		}
 	}
 	
@@ -88,13 +88,13 @@ internal static class Hyphenate {
 			Debug.LogException(e);
 			return sentence;
 		} finally {
-			buf.Length = buf2.Length = 0;
+			buf.Length = wordBuf.Length = 0;
 		}
 	}
 	
 	private static string AddHyphensToWord(string word, string hyphenMark) {
 		try {
-			List<string> syllables = tmpList;
+			List<string> syllables = syllableList;
 			
 			char[] chars = word.ToCharArray();
 			int[] vowelMarks = new int[chars.Length];
@@ -169,22 +169,22 @@ internal static class Hyphenate {
 
 			for (i = 0; i < syllables.Count; i++) {
 				if (i > 0) {
-					buf2.Append(hyphenMark);
+					wordBuf.Append(hyphenMark);
 				}
-				buf2.Append(syllables[i]);
+				wordBuf.Append(syllables[i]);
 			}
 
 			syllables.Clear();
 
-			string result = buf2.ToString();
-			buf2.Length = 0;
+			string result = wordBuf.ToString();
+			wordBuf.Length = 0;
 			return result;
 		} catch (Exception e) {
 			Debug.LogError("Error adding hyphens to word '" + word + "'");
 			// Rethrown so the calling method logs the whole sentence and returns it unhyphenated.
 			throw e;
 		} finally {
-			buf2.Length = 0;
+			wordBuf.Length = 0;
 		}
 	}
 }
