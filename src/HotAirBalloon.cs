@@ -248,11 +248,11 @@ public class HotAirBalloon : MonoBehaviour
         // skipped.
         for (var c = transform.childCount - 1; c >= 0; c--)
         {
-            var ctf = transform.GetChild(c);
+            var child = transform.GetChild(c);
 
-            if (ctf != contentWrapper.transform)
+            if (child != contentWrapper.transform)
             {
-                ctf.SetParent(contentWrapper.transform, true);
+                child.SetParent(contentWrapper.transform, true);
             }
         }
 
