@@ -80,9 +80,9 @@ public class DisableDistractorsCardBehaviour : ExpiringTrialCardBehaviour
         for (int i = 0; i < gameModule.trialItemFactory.activeTrialObjects.Count; i++)
         {
             BaseTrialObject to = gameModule.trialItemFactory.activeTrialObjects[i];
-            DelayedTrialItemResetter dis = to.GetComponent<DelayedTrialItemResetter>();
+            DelayedTrialItemResetter resetter = to.GetComponent<DelayedTrialItemResetter>();
             // Objects already resetting away are skipped and don't count toward the limit.
-            if (dis != null && dis.IsResetting)
+            if (resetter != null && resetter.IsResetting)
             {
                 // No need to make this object disabled since it's resetting away. Continue to the next one.
                 continue;
