@@ -155,10 +155,10 @@ public class LearnedLettersScreen : GameModule
         {
             // trialCount can be 0 here; the float division then gives NaN, and NaN fails the >
             // test, so those letters are ignored.
-            var letterPerformance = (float)kvPair.Value.wrongCount / (float)kvPair.Value.trialCount;
-            if (letterPerformance > letterPerformanceNormalisationValue)
+            var errorRate = (float)kvPair.Value.wrongCount / (float)kvPair.Value.trialCount;
+            if (errorRate > letterPerformanceNormalisationValue)
             {
-                letterPerformanceNormalisationValue = letterPerformance;
+                letterPerformanceNormalisationValue = errorRate;
             }
         }
 
@@ -217,12 +217,12 @@ public class LearnedLettersScreen : GameModule
                 float markAsProblematic = 0;
                 if (perf.trialCount > 0 && letterPerformanceNormalisationValue > 0.05f)
                 {
-                    var letterPerformance = (float)perf.wrongCount / (float)perf.trialCount;
+                    var errorRate = (float)perf.wrongCount / (float)perf.trialCount;
                     // Trust grows with sample size: 5 trials give 0.5, 10 or more give 1.
                     var sampleSizeWeight = Mathf.Min(1f, perf.trialCount*LearnedLettersScreen.WORST_PERFORMANCE);
                     // Example: 3 wrong in 6 trials (0.5) against a worst rate of 0.5 gives 0.5*1 =
                     // 0.5.
-                    markAsProblematic =  sampleSizeWeight * (letterPerformance/letterPerformanceNormalisationValue);
+                    markAsProblematic =  sampleSizeWeight * (errorRate/letterPerformanceNormalisationValue);
                 }
                 ll.MarkAsProblematic(markAsProblematic);
 
