@@ -415,7 +415,7 @@ public class LevelSummaryCorrectAndWrong : LevelSummaryBase
 
 		// Count-up speed grows with the answer total, for example 16 answers give 3 units per
 		// second, so long levels don't drag.
-		float detmult = 1 + (correctCount + wrongCount) * 0.125f;
+		float countUpSpeed = 1 + (correctCount + wrongCount) * 0.125f;
 
 		switch(phase) {
 			case LevelSummaryPhase.notstarted:
@@ -442,7 +442,7 @@ public class LevelSummaryCorrectAndWrong : LevelSummaryBase
 				break;
 			case LevelSummaryPhase.wrongAnswers:
 				if(wrongSlider.value < wrongCount) {
-					wrongSlider.value += Time.deltaTime * detmult;
+					wrongSlider.value += Time.deltaTime * countUpSpeed;
 				}
 				if(wrongSlider.value > wrongCount) {
 					wrongSlider.value = wrongCount;
@@ -467,7 +467,7 @@ public class LevelSummaryCorrectAndWrong : LevelSummaryBase
 				break;
 			case LevelSummaryPhase.correctAnswers:
 				if(correctSlider.value < correctCount) {
-					correctSlider.value += Time.deltaTime * detmult;
+					correctSlider.value += Time.deltaTime * countUpSpeed;
 				}
 				if(correctSlider.value > correctCount) {
 					correctSlider.value = correctCount;
