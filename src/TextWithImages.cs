@@ -22,8 +22,8 @@ public class TextWithImages : MonoBehaviour
 		// the template.
 		for (int i = this.rowLayout.childCount - 1; i >= 0; i--)
 		{
-			GameObject gameObject = this.rowLayout.GetChild(i).gameObject;
-			if (!(gameObject == this.rowModel))
+			GameObject child = this.rowLayout.GetChild(i).gameObject;
+			if (!(child == this.rowModel))
 			{
 				// Destroyed at once, so childCount is already correct when new rows are named.
 				UnityEngine.Object.DestroyImmediate(this.rowLayout.GetChild(i).gameObject);
@@ -36,9 +36,9 @@ public class TextWithImages : MonoBehaviour
 	public void LayoutText()
 	{
 		this.ClearLayout();
-		FlowLayoutGroup componentInChildren = this.rowModel.GetComponentInChildren<FlowLayoutGroup>();
+		FlowLayoutGroup flowRow = this.rowModel.GetComponentInChildren<FlowLayoutGroup>();
 		// Without a FlowLayoutGroup nothing is built and the rows stay cleared.
-		if (componentInChildren == null)
+		if (flowRow == null)
 		{
 			Debug.LogError("Row model needs to contain FlowLayoutGroup!");
 			return;
@@ -47,17 +47,17 @@ public class TextWithImages : MonoBehaviour
 		// the end.
 		this.rowModel.SetActive(true);
 		// Trim drops blank lines at both ends. Empty lines in between become empty spacer rows.
-		string[] array = this.text.Trim().Split(TextWithImages.LINE_SEPARATORS, StringSplitOptions.None);
-		for (int i = 0; i < array.Length; i++)
+		string[] splits = this.text.Trim().Split(TextWithImages.LINE_SEPARATORS, StringSplitOptions.None);
+		for (int i = 0; i < splits.Length; i++)
 		{
 			// A line that throws is logged and skipped so the other rows still build.
 			try
 			{
-				this.LayoutRow(array[i]);
+				this.LayoutRow(splits[i]);
 			}
 			catch (Exception ex)
 			{
-				Debug.LogError("Error parsing line: " + array[i] + "\n" + ex);
+				Debug.LogError("Error parsing line: " + splits[i] + "\n" + ex);
 			}
 		}
 		this.rowModel.SetActive(false);
@@ -71,12 +71,12 @@ public class TextWithImages : MonoBehaviour
 
 	private void LayoutRow(string line)
 	{
-		bool flag = false;
-		bool flag2 = false;
-		string[] array = null;
+		bool emptyLine = false;
+		bool highlightedRow = false;
+		string[] splits = null;
 		if (string.IsNullOrEmpty(line))
 		{
-			flag = true;
+			emptyLine = true;
 		}
 		else
 		{
@@ -84,111 +84,111 @@ public class TextWithImages : MonoBehaviour
 			// image on, larger font and 150x150 sprites.
 			if (line.StartsWith("(") && line.EndsWith(")"))
 			{
-				flag2 = true;
+				highlightedRow = true;
 				line = line.Substring(1, line.Length - 2);
 			}
-			array = line.Split(TextWithImages.SEPARATORS, StringSplitOptions.RemoveEmptyEntries);
+			splits = line.Split(TextWithImages.SEPARATORS, StringSplitOptions.RemoveEmptyEntries);
 		}
 		// A line of only spaces or tabs also gives an empty row.
-		if (array == null || array.Length <= 0)
+		if (splits == null || splits.Length <= 0)
 		{
-			flag = true;
+			emptyLine = true;
 		}
-		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.rowModel, this.rowLayout, false);
-		gameObject.name = "Row" + (this.rowLayout.childCount - 1);
-		FlowLayoutGroup component = gameObject.GetComponent<FlowLayoutGroup>();
+		GameObject rowGo = UnityEngine.Object.Instantiate<GameObject>(this.rowModel, this.rowLayout, false);
+		rowGo.name = "Row" + (this.rowLayout.childCount - 1);
+		FlowLayoutGroup rowFlow = rowGo.GetComponent<FlowLayoutGroup>();
 		// Scales the clone's spacing; the template keeps its own value, so repeated layouts do not
 		// compound.
-		component.Spacing *= this.wordSpacingMul;
-		if (flag2)
+		rowFlow.Spacing *= this.wordSpacingMul;
+		if (highlightedRow)
 		{
-			component.padding.top = 25;
-			component.padding.bottom = 25;
-			component.childAlignment = TextAnchor.MiddleCenter;
-			gameObject.GetComponent<Image>().enabled = true;
+			rowFlow.padding.top = 25;
+			rowFlow.padding.bottom = 25;
+			rowFlow.childAlignment = TextAnchor.MiddleCenter;
+			rowGo.GetComponent<Image>().enabled = true;
 		}
-		Transform transform = gameObject.transform;
+		Transform rowTr = rowGo.transform;
 		// The clone copies the template's children. They are removed so only this line's pieces
 		// remain.
-		for (int i = transform.childCount - 1; i >= 0; i--)
+		for (int i = rowTr.childCount - 1; i >= 0; i--)
 		{
-			UnityEngine.Object.DestroyImmediate(transform.GetChild(i).gameObject);
+			UnityEngine.Object.DestroyImmediate(rowTr.GetChild(i).gameObject);
 		}
-		if (flag)
+		if (emptyLine)
 		{
 			return;
 		}
-		for (int j = 0; j < array.Length; j++)
+		for (int j = 0; j < splits.Length; j++)
 		{
-			string text = array[j].Trim();
-			if (!string.IsNullOrEmpty(text))
+			string split = splits[j].Trim();
+			if (!string.IsNullOrEmpty(split))
 			{
-				string text2 = null;
-				string text3 = null;
-				string text4 = null;
+				string prefix = null;
+				string suffix = null;
+				string spriteName = null;
 				// Only the first {...} pair in a word is used. Text around it becomes separate
 				// pieces: "a{cat}s" gives "a", sprite cat, "s".
-				int num = text.IndexOf('{');
+				int openBrace = split.IndexOf('{');
 				// Max keeps the start index valid when there is no '{'.
-				int num2 = text.IndexOf('}', Mathf.Max(0, num));
-				if (num >= 0 && num2 > num)
+				int closeBrace = split.IndexOf('}', Mathf.Max(0, openBrace));
+				if (openBrace >= 0 && closeBrace > openBrace)
 				{
-					string text5 = text.Substring(num, num2 - num + 1);
-					text4 = text5.Substring(1, text5.Length - 2);
-					if (num > 0)
+					string spriteString = split.Substring(openBrace, closeBrace - openBrace + 1);
+					spriteName = spriteString.Substring(1, spriteString.Length - 2);
+					if (openBrace > 0)
 					{
-						text2 = text.Substring(0, num);
+						prefix = split.Substring(0, openBrace);
 					}
-					if (num2 < text.Length - 1)
+					if (closeBrace < split.Length - 1)
 					{
-						text3 = text.Substring(num2 + 1);
+						suffix = split.Substring(closeBrace + 1);
 					}
 				}
 				string goName = "Word" + j;
-				if (!string.IsNullOrEmpty(text2))
+				if (!string.IsNullOrEmpty(prefix))
 				{
-					this.AddTextPiece(transform, text2, goName, flag2);
+					this.AddTextPiece(rowTr, prefix, goName, highlightedRow);
 				}
-				if (text4 != null)
+				if (spriteName != null)
 				{
 					// The sprite collection is searched first, then Resources under the same name.
 					Sprite sprite = null;
 					if (this.spriteCollection != null)
 					{
-						sprite = this.spriteCollection.FindSprite(text4);
+						sprite = this.spriteCollection.FindSprite(spriteName);
 					}
 					if (sprite == null)
 					{
-						sprite = Resources.Load<Sprite>(text4);
+						sprite = Resources.Load<Sprite>(spriteName);
 					}
 					if (sprite != null)
 					{
-						GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(this.spriteModel, transform, false);
-						gameObject2.GetComponent<Image>().sprite = sprite;
-						gameObject2.name = "Img" + j;
-						if (flag2)
+						GameObject spriteGo = UnityEngine.Object.Instantiate<GameObject>(this.spriteModel, rowTr, false);
+						spriteGo.GetComponent<Image>().sprite = sprite;
+						spriteGo.name = "Img" + j;
+						if (highlightedRow)
 						{
-							LayoutElement component2 = gameObject2.GetComponent<LayoutElement>();
-							component2.preferredWidth = 150f;
-							component2.preferredHeight = 150f;
+							LayoutElement spriteLayout = spriteGo.GetComponent<LayoutElement>();
+							spriteLayout.preferredWidth = 150f;
+							spriteLayout.preferredHeight = 150f;
 						}
 					}
 					else
 					{
-						Debug.LogWarning("Didn't find text sprite '" + text4 + "'!");
+						Debug.LogWarning("Didn't find text sprite '" + spriteName + "'!");
 						// A missing sprite is shown as its name in red so the gap is visible in
 						// the layout.
-						this.AddTextPiece(transform, "<color=#ff0000>{" + text4 + "}", goName, flag2);
+						this.AddTextPiece(rowTr, "<color=#ff0000>{" + spriteName + "}", goName, highlightedRow);
 					}
 				}
 				else
 				{
 					// A word without a complete {...} pair is shown as is, stray braces included.
-					this.AddTextPiece(transform, text, goName, flag2);
+					this.AddTextPiece(rowTr, split, goName, highlightedRow);
 				}
-				if (!string.IsNullOrEmpty(text3))
+				if (!string.IsNullOrEmpty(suffix))
 				{
-					this.AddTextPiece(transform, text3, goName, flag2);
+					this.AddTextPiece(rowTr, suffix, goName, highlightedRow);
 				}
 			}
 		}
@@ -199,15 +199,15 @@ public class TextWithImages : MonoBehaviour
 	/// </summary>
 	private GameObject AddTextPiece(Transform rowTr, string word, string goName, bool wantBiggerFont)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.textModel, rowTr, false);
-		TMP_Text component = gameObject.GetComponent<TMP_Text>();
-		component.text = word;
-		gameObject.name = goName;
+		GameObject textGo = UnityEngine.Object.Instantiate<GameObject>(this.textModel, rowTr, false);
+		TMP_Text textComp = textGo.GetComponent<TMP_Text>();
+		textComp.text = word;
+		textGo.name = goName;
 		if (wantBiggerFont)
 		{
-			component.fontSize *= 1.1f;
+			textComp.fontSize *= 1.1f;
 		}
-		return gameObject;
+		return textGo;
 	}
 
 	private static readonly char[] SEPARATORS = new char[]
