@@ -54,15 +54,15 @@ public class SwipeEventTrigger : MonoBehaviour, IBeginDragHandler, IDragHandler,
 
         // About 0.333 of the normalised vector is roughly 19.5 degrees off an axis; anything
         // between counts as DIAGONAL.
-        bool rightAngle = Mathf.Abs(dir.x) < 0.333f;
-        bool left = Mathf.Abs(dir.y) < 0.333f;
-        if (left) {
+        bool straightX = Mathf.Abs(dir.x) < 0.333f;
+        bool straightY = Mathf.Abs(dir.y) < 0.333f;
+        if (straightY) {
             if (dir.x < 0) {
                 swipeDir = SwipeDirection.LEFT;
             } else if (dir.x > 0) {
                 swipeDir = SwipeDirection.RIGHT;
             }
-        } else if (rightAngle) {
+        } else if (straightX) {
             if (dir.y < 0) {
                 swipeDir = SwipeDirection.DOWN;
             } else if (dir.y > 0) {
