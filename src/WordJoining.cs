@@ -132,20 +132,20 @@ public class WordJoining : BaseTrialGame
 
             });
 
-            WordJoiningItem jopujou = item.GetComponent<WordJoiningItem>();
+            WordJoiningItem joiningItem = item.GetComponent<WordJoiningItem>();
 
-            jopujou.item = trialItem;
+            joiningItem.item = trialItem;
 
             if (i % 2 == 0)
             {
-                jopujou.pair = trialItems[i + 1];
-                jopujou.leftDot.SetActive(false);
+                joiningItem.pair = trialItems[i + 1];
+                joiningItem.leftDot.SetActive(false);
                 leftGroup.Add(item);
             }
             else
             {
-                jopujou.pair = trialItems[i - 1];
-                jopujou.rightDot.SetActive(false);
+                joiningItem.pair = trialItems[i - 1];
+                joiningItem.rightDot.SetActive(false);
                 rightGroup.Add(item);
                 // Parenting here only places the item for now; after the shuffle every item is
                 // parented again in shuffled order.
