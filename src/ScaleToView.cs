@@ -32,8 +32,8 @@ public class ScaleToView : MonoBehaviour {
 			// Distance from camera to this object along z, so viewport corners are projected onto
 			// this object's plane.
 			float z = transform.position.z - targetCamera.transform.position.z;
-			// Viewport (0,0) is the bottom-left corner, not the top-left.
-			Vector3 topLeft = targetCamera.ViewportToWorldPoint (new Vector3 (0, 0, z));
+			// Viewport (0,0) is the bottom-left corner.
+			Vector3 bottomLeft = targetCamera.ViewportToWorldPoint (new Vector3 (0, 0, z));
 			// Viewport (1,1) is the top-right corner.
 			Vector3 topRight = targetCamera.ViewportToWorldPoint (new Vector3 (1f, 1f, z));
 
@@ -47,8 +47,8 @@ public class ScaleToView : MonoBehaviour {
                         Bounds b = m_mesh.bounds;
                         // Scale that makes the mesh bounds span the full visible width, e.g. a
                         // view 10 units wide and a mesh 2 units wide give 5.
-                        float scaleX = (topRight.x - topLeft.x) / (b.size.x);
-                        float scaleY = (topRight.y - topLeft.y) / (b.size.y);
+                        float scaleX = (topRight.x - bottomLeft.x) / (b.size.x);
+                        float scaleY = (topRight.y - bottomLeft.y) / (b.size.y);
                         // Z scale stays 1; only x and y are fitted.
                         transform.localScale = new Vector3(scaleX, scaleY, 1);
                         break;
