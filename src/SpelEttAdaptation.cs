@@ -98,12 +98,12 @@ public class SpelEttAdaptation : AdaptationBase
         if (dimensions.Count < 2 )
             return 0;
 
-        int knownsCountUnused = getKnownLettersCount();
+        int knownLettersCount = getKnownLettersCount();
 
 
         // -1 means there is no letters dimension, so this rule is skipped. With fewer than 5
         // letters known, only the first dimension is used.
-        if (knownsCountUnused < 5 && knownsCountUnused != -1) // if <5, in collaboration with teacher assume that player only needs more training on letters
+        if (knownLettersCount < 5 && knownLettersCount != -1) // if <5, in collaboration with teacher assume that player only needs more training on letters
             return 0;
 
         var probs = new float[dimensions.Count];
@@ -120,9 +120,9 @@ public class SpelEttAdaptation : AdaptationBase
         // come up rarely.
         for (var i = 0; i < probs.Length; ++i)
         {
-            var tmp = (i == 1 && letterDimensionPtr != null)  ?  LETTERS_KNOWN_REQ : NORMAL_KNOWN_REQ;
+            var knownRequirement = (i == 1 && letterDimensionPtr != null)  ?  LETTERS_KNOWN_REQ : NORMAL_KNOWN_REQ;
 
-            if (i > 0 && percKnowns[i-1] < tmp)
+            if (i > 0 && percKnowns[i-1] < knownRequirement)
                 probs[i] = 0;
             else if (percKnowns[i] >= 0.99f)
                 probs[i] = 0.1f;
