@@ -125,7 +125,7 @@ public class ScrollRectAutoScroll : UIBehaviour,
 			if (autoScroll.totalTime > 0) {
 				UpdateAutoScroll();
 			} else if (mustSnap) {
-				CheckAutoSnap2();
+				CheckAutoSnap();
 			}
 		}
 	}
@@ -212,7 +212,7 @@ public class ScrollRectAutoScroll : UIBehaviour,
 		}
 	}
 
-	private void CheckAutoSnap2() {
+	private void CheckAutoSnap() {
 		float normalizedX = scrollRect.horizontalNormalizedPosition;
 		var velX = scrollRect.velocity.x;
 
@@ -330,29 +330,29 @@ public class ScrollRectAutoScroll : UIBehaviour,
 
 	public void OnEndDrag(PointerEventData eventData) {
 
-		var normalizedPos = GetCenterIndex();
+		var centerIndex = GetCenterIndex();
 		var startedNextOrPrevious = false;
 
 		// A drag that did not change the centred item still moves one item in the drag direction,
 		// so a short swipe always turns the page.
-		if (normalizedPos == dragStartIndex &&
+		if (centerIndex == dragStartIndex &&
 			scrollRect.horizontalNormalizedPosition > 0 && scrollRect.horizontalNormalizedPosition < 1) {
 
-			if (scrollRect.velocity.x < 0 && scrollRect.horizontalNormalizedPosition > GetNormalizedPos(normalizedPos)) {
-				ScrollToTarget(normalizedPos + 1);
+			if (scrollRect.velocity.x < 0 && scrollRect.horizontalNormalizedPosition > GetNormalizedPos(centerIndex)) {
+				ScrollToTarget(centerIndex + 1);
 				startedNextOrPrevious = true;
 			}
 
-			if (scrollRect.velocity.x > 0 && scrollRect.horizontalNormalizedPosition < GetNormalizedPos(normalizedPos)) {
-				ScrollToTarget(normalizedPos - 1);
+			if (scrollRect.velocity.x > 0 && scrollRect.horizontalNormalizedPosition < GetNormalizedPos(centerIndex)) {
+				ScrollToTarget(centerIndex - 1);
 				startedNextOrPrevious = true;
 			}
 		}
 
 		// Slow releases snap straight to the centred item; faster ones coast and snap later in
-		// CheckAutoSnap2.
+		// CheckAutoSnap.
 		if (!startedNextOrPrevious && Mathf.Abs(smoothedDragSpeed * ((768f / Screen.height))) < 500) {
-			ScrollToTarget(normalizedPos);
+			ScrollToTarget(centerIndex);
 			startedNextOrPrevious = true;
 		}
 
