@@ -122,19 +122,19 @@ public class PointsCounter : MonoBehaviour {
 	private void IncreaseInternal(int count) {
 		gameObject.SetActive(true);
 		
-		int pointsToAdd = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.score, 0);
+		int score = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.score, 0);
 		if (!scoreRead) {
-			visibleValue = pointsToAdd;
-			visibleValueTarget = pointsToAdd;
+			visibleValue = score;
+			visibleValueTarget = score;
 			scoreRead = true;
 		}
-		pointsToAdd += count;
+		score += count;
 
 		valueBeforeLastIncrease = visibleValueTarget;
-		visibleValueTarget = pointsToAdd;
+		visibleValueTarget = score;
 		velocity = 0f;
 
 		// The score is saved at once and the display catches up later.
-		PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.score, pointsToAdd);
+		PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.score, score);
 	}
 }
