@@ -62,17 +62,17 @@ public class RunningTimer : MonoBehaviour
 	private void UpdateText()
 	{
 		// 125.37 s gives 2, 5 and 37, shown as "02:05.37".
-		int num = (int)(this.timer / 60f);
-		int num2 = (int)(this.timer % 60f);
-		int num3 = (int)(this.timer * 100f) % 100;
+		int minutes = (int)(this.timer / 60f);
+		int seconds = (int)(this.timer % 60f);
+		int hundredths = (int)(this.timer * 100f) % 100;
 		// Minutes cap at 999 so the text fits buf.
-		num = Mathf.Min(999, num);
+		minutes = Mathf.Min(999, minutes);
 		int i = 0;
-		RunningTimer.AppendNum(this.buf, ref i, num);
+		RunningTimer.AppendNum(this.buf, ref i, minutes);
 		this.buf[i++] = ':';
-		RunningTimer.AppendNum(this.buf, ref i, num2);
+		RunningTimer.AppendNum(this.buf, ref i, seconds);
 		this.buf[i++] = '.';
-		RunningTimer.AppendNum(this.buf, ref i, num3);
+		RunningTimer.AppendNum(this.buf, ref i, hundredths);
 		// Sets the text from the reused buffer instead of building a new string each frame.
 		this.timerText.SetCharArray(this.buf, 0, i);
 	}
