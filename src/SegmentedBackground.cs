@@ -38,14 +38,14 @@ public class SegmentedBackground : MonoBehaviour
 	{
 		Vector3 position = this.backgroundCamera.transform.position;
 		// Strip index offset by half a strip. With total 16 and camera x 30: floor(22 / 16) = 1.
-		int num = Mathf.FloorToInt((position.x - this.m_segmentWidthSum * 0.5f) / this.m_segmentWidthSum);
+		int strip = Mathf.FloorToInt((position.x - this.m_segmentWidthSum * 0.5f) / this.m_segmentWidthSum);
 		for (int i = 0; i < this.m_backgroundSegments.Count; i++)
 		{
-			float num2 = this.m_segmentBounds[i].center.x + (float)num * this.m_segmentWidthSum;
-			float num3 = this.m_segmentBounds[i].center.x + (float)(num + 1) * this.m_segmentWidthSum;
-			// Picks the copy in strip num or num + 1 whose centre is nearer the camera; ties go to
-			// num + 1. For centre 5 that gives 21 or 37, and 37 at x 30.
-			float x = (num3 - position.x > position.x - num2) ? num2 : num3;
+			float centerInStrip = this.m_segmentBounds[i].center.x + (float)strip * this.m_segmentWidthSum;
+			float centerInNextStrip = this.m_segmentBounds[i].center.x + (float)(strip + 1) * this.m_segmentWidthSum;
+			// Picks the copy in strip or strip + 1 whose centre is nearer the camera; ties go to
+			// strip + 1. For centre 5 that gives 21 or 37, and 37 at x 30.
+			float x = (centerInNextStrip - position.x > position.x - centerInStrip) ? centerInStrip : centerInNextStrip;
 			this.m_backgroundSegments[i].position = new Vector3(x, this.m_backgroundSegments[i].position.y, this.m_backgroundSegments[i].position.z);
 		}
 	}
