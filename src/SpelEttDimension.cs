@@ -611,8 +611,8 @@ public class SpelEttDimension
             possibleTargets.Add(possibleTargets[0]);
         }
 
-        int rand = targetSelector.GetTarget(possibleTargets, this.rand);
-        return difficultyAdjustedContent[rand];
+        int targetIndex = targetSelector.GetTarget(possibleTargets, this.rand);
+        return difficultyAdjustedContent[targetIndex];
     }
 
     /**
@@ -660,9 +660,9 @@ public class SpelEttDimension
                 }
             }
 
-            int rand = targetSelector.GetTarget(knownTargets, this.rand);
+            int targetIndex = targetSelector.GetTarget(knownTargets, this.rand);
 
-            return difficultyAdjustedContent[rand];
+            return difficultyAdjustedContent[targetIndex];
         }
 
         return null;
