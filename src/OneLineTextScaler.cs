@@ -20,7 +20,7 @@ public class OneLineTextScaler : MonoBehaviour
 	Vector2 lastBounds;  //viimeksi tunnettu kuvan koko
 
 	private Transform _transform;  //cached transform
-	private Renderer tr;  //tekstin kokoa voidaan muuttaa järkevästi vasta kun sen kuvan kokoa saadaan tietää
+	private Renderer textRenderer;  //tekstin kokoa voidaan muuttaa järkevästi vasta kun sen kuvan kokoa saadaan tietää
 	private float initialCharSize;
 	/// <summary>
 	/// textAreaSize used by the last fit, in local units before lossyScale.
@@ -36,7 +36,7 @@ public class OneLineTextScaler : MonoBehaviour
 
 		if(m_textMesh != null)
 		{
-			Bounds bounds = tr.bounds;
+			Bounds bounds = textRenderer.bounds;
 			Gizmos.color = Color.yellow;
 			Gizmos.DrawWireCube(bounds.center, bounds.size);	
 		}
@@ -62,7 +62,7 @@ public class OneLineTextScaler : MonoBehaviour
 	{
 		m_textMesh = GetComponent<TextMesh>();
 		_transform = transform;
-		tr = m_textMesh.GetComponent<Renderer>();
+		textRenderer = m_textMesh.GetComponent<Renderer>();
 		initialCharSize = m_textMesh.characterSize;
 
 	}
@@ -79,7 +79,7 @@ public class OneLineTextScaler : MonoBehaviour
 		int numIterations = 0;
 
 		//tehdään ensimmäinen iteraatio, joka antaa hyvän tuloksen helposti kerralla
-		Vector2 size = tr.bounds.size;
+		Vector2 size = textRenderer.bounds.size;
 		lastBounds = size;
 
 		if (size.x > area.x || size.y > area.y)
@@ -99,7 +99,7 @@ public class OneLineTextScaler : MonoBehaviour
 			while (numIterations++ < 100)  //skaalataan skaalauskertoimilla kunnes se on mahdollisimman suuri ja teksti mahtuu laatikkoon
 			{
 				//laske tekstiboundingboksi uudelleen
-				size = tr.bounds.size;
+				size = textRenderer.bounds.size;
 				lastBounds = size;
 				if (size.x <= area.x && size.y <= area.y)
 					break;  //laatikko täyttyy
@@ -120,7 +120,7 @@ public class OneLineTextScaler : MonoBehaviour
 	{
 		//skaalataan uudelleen, jos alue tai tekstin koko on muuttunut
 		Vector2 area = textAreaSize;
-		Vector2 bounds = tr.bounds.size;
+		Vector2 bounds = textRenderer.bounds.size;
 		float changeX = area.x - lastTextArea.x;
 		float changeY = area.y - lastTextArea.y;
 		float boundX = bounds.x - lastBounds.x;
