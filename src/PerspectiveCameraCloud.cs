@@ -6,7 +6,7 @@ public class PerspectiveCameraCloud : MonoBehaviour
     private Camera renderingCamera;
     private float minCloudY;
     private float maxCloudY=1f;
-    private SpriteRenderer r;
+    private SpriteRenderer spriteRenderer;
     private float movedTime;
 
     public float Speed { get; set; }
@@ -55,10 +55,10 @@ public class PerspectiveCameraCloud : MonoBehaviour
         float scale = Random.Range(0.75f, 1f);
         transform.localScale = Vector3.one * scale * cloudSize;
         float opacity = Random.Range(0.9f, 1f);
-        r = GetComponent<SpriteRenderer>();
-        Color c = r.color;
+        spriteRenderer = GetComponent<SpriteRenderer>();
+        Color c = spriteRenderer.color;
         c.a *= opacity;
-        r.color = c;
+        spriteRenderer.color = c;
 
         // random speed
         Speed = Random.Range(0.01f, 0.05f) * scale;
@@ -113,7 +113,7 @@ public class PerspectiveCameraCloud : MonoBehaviour
         {
             // Shifting by half the sprite width puts the cloud fully off screen, so it slides in
             // rather than popping up at the edge.
-            float cloudHalfWidth = r.bounds.size.x*.5f;
+            float cloudHalfWidth = spriteRenderer.bounds.size.x*.5f;
             if (Speed<0)
             {
                 pos += new Vector3(cloudHalfWidth, 0, 0);
@@ -133,7 +133,7 @@ public class PerspectiveCameraCloud : MonoBehaviour
         transform.position += new Vector3(Speed * Time.deltaTime, 0, 0);
         // The 2 second grace stops a cloud that just spawned off screen from being recycled again
         // before it becomes visible.
-        if (!r.isVisible && movedTime > 2f)
+        if (!spriteRenderer.isVisible && movedTime > 2f)
         {
             Init(true);
         }
