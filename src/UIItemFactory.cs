@@ -43,10 +43,10 @@ public class UIItemFactory : ItemFactory
         UITrialObject trialObject = null;
         for (int i = 0; i < trialItemPool.Count; i++)
         {
-            UITrialObject trialObject2 = (UITrialObject) trialItemPool[i];
-            if (trialObject2.ItemState == BaseTrialObject.TrialItemState.DEACTIVATED)
+            UITrialObject pooledObject = (UITrialObject) trialItemPool[i];
+            if (pooledObject.ItemState == BaseTrialObject.TrialItemState.DEACTIVATED)
             {
-                trialObject = trialObject2;
+                trialObject = pooledObject;
                 trialObject.ResetTrialObject();
 
                 // Reused objects keep their world position when reparented. New instances do not,
@@ -138,7 +138,7 @@ public class UIItemFactory : ItemFactory
         int count = trialItems.Count;
         // Grid side length is ceil(sqrt(count)) with a minimum of 2; for example 5 items give a
         // 3x3 grid.
-        int num = Mathf.Max(2, Mathf.CeilToInt(Mathf.Sqrt(count)));
+        int gridSize = Mathf.Max(2, Mathf.CeilToInt(Mathf.Sqrt(count)));
 
         // The totals must be computed from the old constraint count before it is overwritten.
         // Cells shrink so the overall size stays the same, for example 2x100 across 3 columns
@@ -147,12 +147,12 @@ public class UIItemFactory : ItemFactory
 
         float cellHeightTotal = grid.constraintCount * grid.cellSize.y;
 
-        grid.constraintCount = num;
-        grid.cellSize = new Vector2(cellWidthTotal / num, cellHeightTotal / num);
+        grid.constraintCount = gridSize;
+        grid.cellSize = new Vector2(cellWidthTotal / gridSize, cellHeightTotal / gridSize);
 
         // With fillGrid set, every cell gets an object; for example 5 items make 9 objects, 4 of
         // them empty.
-        for (int j = fillGrid ? (num * num) : count, i = 0; i < j; i++)
+        for (int j = fillGrid ? (gridSize * gridSize) : count, i = 0; i < j; i++)
         {
             TrialItem trialItem = null;
             if (i < count)
