@@ -22,9 +22,9 @@ public static class TextComponentExtension
     {
         if (supportedComponentTypes == null)
         {
-            var instanceMethods = typeof(TextComponentExtension).GetMethods(BindingFlags.Public | BindingFlags.Static);
+            var staticMethods = typeof(TextComponentExtension).GetMethods(BindingFlags.Public | BindingFlags.Static);
             supportedComponentTypes = new List<Type>();
-            foreach (var method in instanceMethods)
+            foreach (var method in staticMethods)
             {
                 if (IsValidMethod(method))
                 {
