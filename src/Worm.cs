@@ -198,19 +198,19 @@ public class Worm : MonoBehaviour {
         int shouldBe = Mathf.Clamp(Level, 0, MAX_WORM_LENGTH);
         int wormPartCount = wormParts.Count;
         for (int i = wormPartCount; i <= shouldBe; i++) {
-            var pref = Instantiate(tailPrefab);
-            pref.gameObject.SetScale(0.01f);
-            pref.worm = this;
-            pref.wormPartRenderer.enabled = true;
+            var tailPart = Instantiate(tailPrefab);
+            tailPart.gameObject.SetScale(0.01f);
+            tailPart.worm = this;
+            tailPart.wormPartRenderer.enabled = true;
             // Ids start at 0 for the first tail part; each part follows the one before it.
-            pref.PartId = wormParts.Count - 1;
-            pref.name = "WormTail_" + pref.PartId;
-            pref.Target = wormParts[i - 1];
-            pref.transform.position = pref.Target.transform.position;
+            tailPart.PartId = wormParts.Count - 1;
+            tailPart.name = "WormTail_" + tailPart.PartId;
+            tailPart.Target = wormParts[i - 1];
+            tailPart.transform.position = tailPart.Target.transform.position;
             // A small z offset keeps each new part just behind the part it follows.
-            pref.transform.position += new Vector3(0, 0, 0.001f);
-            pref.transform.SetParent(wormHolder);
-            wormParts.Add(pref);
+            tailPart.transform.position += new Vector3(0, 0, 0.001f);
+            tailPart.transform.SetParent(wormHolder);
+            wormParts.Add(tailPart);
         }
     }
 
