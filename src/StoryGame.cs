@@ -532,17 +532,17 @@ public class StoryGame : QuateVia.ingame.BaseTrialGame
     private string ColorHyphenate(string text)
     {
         StringBuilder rebuilder = new StringBuilder();
-        string[] array = text.Split(new char[]
+        string[] syllables = text.Split(new char[]
         {
             '-'
         });
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < syllables.Length; i++)
         {
             /// Special character color tags
             rebuilder.Append("<#" + UnityEngine.ColorUtility.ToHtmlStringRGB(wordColors[this.colorIndex % wordColors.Length]));
             rebuilder.Append('>');
-            rebuilder.Append(array[i]);
-            if (i < array.Length - 1)
+            rebuilder.Append(syllables[i]);
+            if (i < syllables.Length - 1)
             {
                 // The hyphen is replaced by a black middle dot, and the next syllable reopens its
                 // color tag.
