@@ -46,17 +46,17 @@ public class Trajectory
         Vector3 toTarget = targetPoint - startPoint;
         toTarget.y = 0f;
         float dd = toTarget.magnitude;
-        float ddd = dd * dd;
+        float ddSquared = dd * dd;
 
         // Standard launch-angle solution: tan(theta) = (v^2 ± sqrt(v^4 - g(g*x^2 + 2*y*v^2))) /
         // (g*x). A negative root gives NaN when the target cannot be reached at speed v.
-        float tmp = Mathf.Sqrt(vvvv - gravity * ((gravity * ddd) + (2.0f * dy * vv)));
+        float root = Mathf.Sqrt(vvvv - gravity * ((gravity * ddSquared) + (2.0f * dy * vv)));
 
-        float ang1 = (vv + tmp) / (gravity * dd);
-        float ang2 = (vv - tmp) / (gravity * dd);
+        float tan1 = (vv + root) / (gravity * dd);
+        float tan2 = (vv - root) / (gravity * dd);
 
-        float angRad1 = Mathf.Atan(ang1);
-        float angRad2 = Mathf.Atan(ang2);
+        float angRad1 = Mathf.Atan(tan1);
+        float angRad2 = Mathf.Atan(tan2);
 
         // An unreachable target falls back to 45 degrees, the angle that gives the greatest range
         // on flat ground.
