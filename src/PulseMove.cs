@@ -30,13 +30,13 @@ public class PulseMove : MonoBehaviour
 		{
 			// PingPong runs 0 to 1 and back, so the offset swings between zero and moveMax. With
 			// animSpeed 4 a full out-and-back takes 0.5 s.
-			Vector3 vector = Mathf.PingPong(Time.time * this.animSpeed, 1f) * this.moveMax;
-			this._transform.localPosition = this.originalPosition + vector;
+			Vector3 syncedOffset = Mathf.PingPong(Time.time * this.animSpeed, 1f) * this.moveMax;
+			this._transform.localPosition = this.originalPosition + syncedOffset;
 			return;
 		}
 		this.timer += Time.deltaTime;
-		Vector3 vector2 = Mathf.PingPong(this.timer * this.animSpeed, 1f) * this.moveMax;
-		this._transform.localPosition = this.originalPosition + vector2;
+		Vector3 offset = Mathf.PingPong(this.timer * this.animSpeed, 1f) * this.moveMax;
+		this._transform.localPosition = this.originalPosition + offset;
 	}
 
 	public float animSpeed = 4f;
