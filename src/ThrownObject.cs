@@ -51,7 +51,7 @@ public class ThrownObject : MonoBehaviour {
 	void Start() {
 		// Each item gets its own copy of the hit effect, so it can be moved and played without
 		// touching the shared prefab.
-		hitParticles = (GameObject) Instantiate(hitParticles, hitParticles.transform.position, hitParticles.transform.rotation);
+		hitParticles = Instantiate(hitParticles, hitParticles.transform.position, hitParticles.transform.rotation);
 	}
 
 	public delegate void ItemHit(GameObject itemObject, GameObject collidedObject);
