@@ -9,7 +9,7 @@ public class Mist : MonoBehaviour {
 		GetComponent<MeshFilter> ().sharedMesh = Resources.Load<Mesh>("SimpleMesh");
 		// Instantiating gives each mist its own material, so setting its colour leaves the shared
 		// asset unchanged.
-		Material newMat =  (Material) Instantiate(mistMaterials[RandRange.RandInt(0,mistMaterials.Length-1)]);
+		Material newMat =  Instantiate(mistMaterials[RandRange.RandInt(0,mistMaterials.Length-1)]);
 		// visibility darkens only the RGB channels. Alpha is rolled on its own, from 0.1 to 0.25.
 		float visibility = RandRange.RandFloat (0f, 0.75f);
 		newMat.color = new Color(
