@@ -256,7 +256,7 @@ public class StarPattern : MonoBehaviour {
                 line.positionCount = group.Count();
                 line.loop = isLoop;
                 for (int i = 0; i < group.Count(); ++i) {
-                    var v = (Vector2)group.ElementAt(i).Position;
+                    var v = group.ElementAt(i).Position;
                     line.SetPosition(i, v);
                 }
             }
