@@ -14,7 +14,7 @@ public class RandomMeshColor : MonoBehaviour {
 			// time.
 			if (value.Equals(_color32))
 				return;
-			this._color32 = (Color32)value;
+			this._color32 = value;
 			this.SetMeshColor();
 		}
 	}
