@@ -111,7 +111,7 @@ public class MersenneTwister : Random
 	// generates a random number on [0,0x7fffffff]-interval
 	private long genrand_int31()
 	{
-		return (long)(genrand_int32() >> 1);
+		return genrand_int32() >> 1;
 	}
 	
 	// generates a random number on [0,1]-real-interval
