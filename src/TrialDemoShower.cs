@@ -28,7 +28,7 @@ public class TrialDemoShower : MonoBehaviour
 	protected internal virtual IEnumerator RunDemo(Trial trialDemo)
 	{
 		// The seen-demos count is raised when a demo starts, not when it is finished or skipped.
-		SeenDemosCount = QuateVia.player.PlayerHandler.CurrentPlayer.progress.GetSetting(QuateVia.player.ProgressID.SeenDemosCount, (int)0);
+		SeenDemosCount = QuateVia.player.PlayerHandler.CurrentPlayer.progress.GetSetting(QuateVia.player.ProgressID.SeenDemosCount, 0);
 		QuateVia.player.PlayerHandler.CurrentPlayer.progress.SetSetting(QuateVia.player.ProgressID.SeenDemosCount, SeenDemosCount + 1);
 		soundEngine = GameObject.FindObjectOfType<QuateVia.ingame.BaseTrialGame>().trialSoundEngine;
 		this.trialDemo = trialDemo;
