@@ -11,9 +11,9 @@ public class MeshItemHighlighter : ItemHighlighter {
 	/// Listeners are registered in Start, so they are set up once per component.
 	/// </summary>
 	private void Start() {
-		EventDispatcher.RegisterClickableItemComponent(this.gameObject, (MonoBehaviour)this);
-		this.gameObject.AddEventListener<MouseEnterEvent>((GameEventListener<MouseEnterEvent>)this.HandleMouseEnter);
-		this.gameObject.AddEventListener<MouseExitEvent>((GameEventListener<MouseExitEvent>)this.HandleMouseExit);
+		EventDispatcher.RegisterClickableItemComponent(this.gameObject, this);
+		this.gameObject.AddEventListener<MouseEnterEvent>(this.HandleMouseEnter);
+		this.gameObject.AddEventListener<MouseExitEvent>(this.HandleMouseExit);
 	}
 
 	private void OnEnable() {
