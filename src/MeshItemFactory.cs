@@ -82,7 +82,7 @@ public class MeshItemFactory : PositioningItemFactory {
                 trialItem = trialItemPool[i];
                 ResetItemObject(trialItem);
                 if (item.canClick) {
-                    ((Component)trialItem).gameObject.SetClickable(true);
+                    trialItem.gameObject.SetClickable(true);
                 }
                 break;
             }
