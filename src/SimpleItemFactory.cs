@@ -14,7 +14,7 @@ public class SimpleItemFactory : ItemFactory {
                 trialItem = trialItemPool[i];
                 ResetItemObject(trialItem);
                 if (item != null && item.canClick) {
-                    ((Component)trialItem).gameObject.SetClickable(true);
+                    trialItem.gameObject.SetClickable(true);
                 }
                 break;
             }
