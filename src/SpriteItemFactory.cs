@@ -85,7 +85,7 @@ public class SpriteItemFactory : PositioningItemFactory
             {
                 // POSTVIEW is set to ACTIVE a second time, after creation.
                 trialObject.ItemState = BaseTrialObject.TrialItemState.ACTIVE;
-                trialObject.gameObject.SetLogicalPosition(0.0f, (float) -0.5);
+                trialObject.gameObject.SetLogicalPosition(0.0f, -0.5f);
             }
             else trialObject.gameObject.SetLogicalPosition(item.logicalPosition.x, item.logicalPosition.y);
          
