@@ -235,8 +235,7 @@ public class StickerShop : MonoBehaviour {
             // truncates, so 7.9 becomes 7.
             float maxStickerPrice = Mathf.Max(10.0f, this.averageCorrectAnswers * 2.0f);
             float priceCoeff = (float) basePrice / (float) maxPrice;
-            int ret = (int)(priceCoeff * maxStickerPrice);
-            return ret;
+            return (int)(priceCoeff * maxStickerPrice);
         }
         return basePrice;
     }
