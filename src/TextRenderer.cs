@@ -112,9 +112,7 @@ public class TextRenderer
         tempStyle.font = metricsFont;
         tempStyle.fontSize = GetFontTextureSize();
 
-        Vector2 size = tempStyle.CalcSize(new GUIContent(text));
-
-        return size;
+        return tempStyle.CalcSize(new GUIContent(text));
     }
 
     /// <summary>
