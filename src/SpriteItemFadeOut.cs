@@ -68,8 +68,7 @@ public class SpriteItemFadeOut : ItemFadeOut {
 			enabled = false;
 			return;
 		}
-		float t = Mathf.Lerp(origAlpha, 0, timer / fadeTime);
-		SetAlpha(t);
+		SetAlpha(Mathf.Lerp(origAlpha, 0, timer / fadeTime));
 	}
 	
 	internal override void SetAlpha(float alpha)
@@ -106,8 +105,7 @@ public class SpriteItemFadeOut : ItemFadeOut {
 
 	void OnDisable()
 	{
-		var alpha = 0f;
-		SetAlpha(alpha);
+		SetAlpha(0f);
 		if (destroy)
 			Destroy(gameObject);
 		else
