@@ -56,8 +56,7 @@ public class TMPTextFadeOut : ItemFadeOut
 			enabled = false;
 			return;
 		}
-		float t = Mathf.Lerp(origAlpha, 0, timer / fadeTime);
-		SetAlpha(t);
+		SetAlpha(Mathf.Lerp(origAlpha, 0, timer / fadeTime));
 	}
 
 	internal override void SetAlpha(float alpha)
