@@ -59,8 +59,7 @@ public class StarPatternPointFactory
         }
         while (availableCount >= 2 && patternIndex == previousPatternIndex);
 
-        var p = availablePatterns[patternIndex];
-        return DeserializeFromBinary(p);
+        return DeserializeFromBinary(availablePatterns[patternIndex]);
     }
 
 
