@@ -53,10 +53,9 @@ public class SoundAssemblyTest : MonoBehaviour{
         StopSounds();
 
         print("Queuing with delay "+ delayInMs +" ms..");
-        var source = SoundEngine.Instance;
 
         // The gap is converted to seconds, e.g. 250 ms becomes 0.25f.
-        source.QueueSounds(new System.Collections.Generic.List<AudioClip>(this.audioParts), null, null, 0f, delayInMs / 1000f);
+        SoundEngine.Instance.QueueSounds(new System.Collections.Generic.List<AudioClip>(this.audioParts), null, null, 0f, delayInMs / 1000f);
     }
 
     public void PlayDelayed(int delayInMs) {
