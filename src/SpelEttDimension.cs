@@ -384,8 +384,7 @@ public class SpelEttDimension
             //Generate at most 2 random targets (ie. "wrong" answers which are still part of this dimension)
             for (i = 0; i < howMany; i++)
             {
-                string rnd = pickUniqueDistractor(target, distractors, wrongTargets, i, null);
-                wrongTargets[i] = rnd;
+                wrongTargets[i] = pickUniqueDistractor(target, distractors, wrongTargets, i, null);
             }
 
             for (int j = 0; j < howMany; j++)
@@ -489,8 +488,7 @@ public class SpelEttDimension
         {
             countLock++;
             // If no item lacks instances, the list is empty and this index fails.
-            ContentData tmp = potentialCandidates[RandRange.RandInt(0, potentialCandidates.Count)];
-            wrongTarget = tmp.content;
+            wrongTarget = potentialCandidates[RandRange.RandInt(0, potentialCandidates.Count)].content;
 
             if (wrongTarget.EqualsIgnoreCase(target))
                 continue;
