@@ -408,10 +408,9 @@ public class StoryGame : QuateVia.ingame.BaseTrialGame
             }
             else /// Shorter pause for words which have similar lengths typically
             {
-                int num = item.RichText.Length;
                 // Pause grows with length: a 10-character word waits 0.6 + 0.6 = 1.2 s, and a
                 // tenth of that under the test robot.
-                yield return new WaitForSeconds(GetWait(0.6f + (0.06f * num)));
+                yield return new WaitForSeconds(GetWait(0.6f + (0.06f * item.RichText.Length)));
             }
             // Only the newest call may clear the highlight. A tap during the waits increments
             // clickCount, and this older coroutine then leaves the newer highlight alone.
