@@ -110,12 +110,11 @@ public class WormPart : MonoBehaviour
         {
             myProgress = worm.Progress;
             int colorInd = worm.Progress % colors.GetLength(0);
-            int ind = colorInd;
             if (Target != null)
             {
                 finsRenderer.sprite = finSprites[(PartId + 1) % 5 == 0 ? 1 : 0];
             }
-            finsRenderer.color = progressColor = CreateColor(colors[ind, 0]);
+            finsRenderer.color = progressColor = CreateColor(colors[colorInd, 0]);
 
 
             wormPartRenderer.sprite = tailSprites[index % tailSprites.Length];
