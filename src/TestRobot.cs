@@ -164,8 +164,7 @@ public class TestRobot : Robot
                         {
                             if (obj.gameObject.activeInHierarchy)
                             {
-                                var go = obj.gameObject;
-                                this.ClickObject(go);
+                                this.ClickObject(obj.gameObject);
                             }
                         }
                     }
