@@ -310,8 +310,7 @@ public class TrialDemoShower : MonoBehaviour
 		// width plus half the padding, and as tall as the font size plus 40.
 		float width = textField.textInfo.lineInfo[0].length;
 		float padding = textField.fontSize + 40f;
-		float textAreaWidth = width;
-		objRectTransform.sizeDelta = new Vector2(textAreaWidth + padding * 0.5f, padding);
+		objRectTransform.sizeDelta = new Vector2(width + padding * 0.5f, padding);
 
 		return obj;
 	}
