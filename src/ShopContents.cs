@@ -80,9 +80,9 @@ public class ShopContents : MonoBehaviour {
     }
 
     private List<CardInfo> GetInventoryCards() {
-        // Casting -1 to a flags enum sets every bit. An inventory with every category and feature
-        // skips progression and shows its whole filtered list.
-        if (inventoryPrefab.categories == (CardCategory)(-1) && inventoryPrefab.features == (CardFeature)(-1)) {
+        // An inventory with every category and feature (ALL) skips progression and shows its whole
+        // filtered list.
+        if (inventoryPrefab.categories == CardCategory.ALL && inventoryPrefab.features == CardFeature.ALL) {
             var inventoryCards = inventoryPrefab.FilteredCards;
             ConvertCardPrices(inventoryCards);
             return inventoryCards;
