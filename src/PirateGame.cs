@@ -352,8 +352,7 @@ public class PirateGame : BaseTrialGame {
 			HotAirBalloon balloon = visibleBalloons[i];
 			
 			if (!balloon.isHit) {
-				// Balloons with a negative x get direction 0, all others get direction 1.
-				balloon.StartFleeingAnimation((HotAirBalloon.Direction)(balloon.transform.position.x < 0 ? 0 : 1));
+				balloon.StartFleeingAnimation(balloon.transform.position.x < 0 ? HotAirBalloon.Direction.LEFT : HotAirBalloon.Direction.RIGHT);
 			}
 		}
 
