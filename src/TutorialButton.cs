@@ -44,8 +44,8 @@ public class TutorialButton : MonoBehaviour
         }
 
         locked = false;
-        // A prereqKey of 0 means there is no prerequisite.
-        if (prereqKey != 0 && !progress.ListContains<TutorialKey>(ProgressID.playerTutorial, prereqKey))
+        // A prereqKey of NONE means there is no prerequisite.
+        if (prereqKey != TutorialKey.NONE && !progress.ListContains<TutorialKey>(ProgressID.playerTutorial, prereqKey))
             locked = true;
 
         if (isClickableMethod == null)
@@ -60,7 +60,7 @@ public class TutorialButton : MonoBehaviour
     /// </summary>
     private void Start()
     {
-        if (prereqKey != 0 && progress != null)
+        if (prereqKey != TutorialKey.NONE && progress != null)
             progress.ProgressChangeEvent += ProgressChanged;
     }
 
@@ -76,7 +76,7 @@ public class TutorialButton : MonoBehaviour
     private void OnDestroy()
     {
         // Skipped while the game is exiting.
-        if (prereqKey != 0 && !QuateVia.Game.Exited && progress != null)
+        if (prereqKey != TutorialKey.NONE && !QuateVia.Game.Exited && progress != null)
             progress.ProgressChangeEvent -= ProgressChanged;
     }
 
