@@ -8,7 +8,7 @@ public class Watchdog : MonoBehaviour
 {
 
     private float watchdogTimer;
-    public float timeoutValue = 1000;
+    public float timeoutValue = DEFAULT_WATCHDOG_TIMEOUT;
     private const float DEFAULT_WATCHDOG_TIMEOUT = 1000f;
 
     public delegate void WathdogHandler(Watchdog watchdog);
