@@ -100,16 +100,15 @@ namespace QuateVia.ingame {
 			var itemWorldCorners = new Vector3[4];
 			trans.GetWorldCorners(itemWorldCorners);
 
-			// Averages the four corners to get the centre point, despite the names left and
-			// bottom.
-			float left = 0;
-			float bottom = 0;
+			// Averages the four corners to get the centre point.
+			float centerX = 0;
+			float centerY = 0;
 			for (int c = 0; c < 4; c++) {
-				left += itemWorldCorners[c].x / 4;
-				bottom += itemWorldCorners[c].y / 4;
+				centerX += itemWorldCorners[c].x / 4;
+				centerY += itemWorldCorners[c].y / 4;
 			}
 
-			return new Vector2(left, bottom);
+			return new Vector2(centerX, centerY);
 		}
 
 		void IBeginDragHandler.OnBeginDrag(PointerEventData eventData) {
