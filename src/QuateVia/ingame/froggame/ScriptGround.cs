@@ -26,10 +26,10 @@ namespace QuateVia.ingame.froggame
             // shift equally so an ongoing move continues without a jump.
             if (transform.position.x < resetTreshold)
             {
-                float keskiarvo = transform.localScale.x * 2;
-                transform.position = transform.position + Vector3.right * keskiarvo;
-                movingTo = movingTo + Vector3.right * keskiarvo;
-                movingFrom = movingFrom + Vector3.right * keskiarvo;
+                float wrapDistance = transform.localScale.x * 2;
+                transform.position = transform.position + Vector3.right * wrapDistance;
+                movingTo = movingTo + Vector3.right * wrapDistance;
+                movingFrom = movingFrom + Vector3.right * wrapDistance;
             }
         }
 
