@@ -27,9 +27,9 @@ namespace QuateVia.ingame
 				// remaining types still get mapped.
 				try
 				{
-					var abapplClass = AdaptationFinder.GetAdaptationClass(value);
-					//find nested enum with templates for the given application class
-					var nestedEnums = abapplClass.GetNestedType("AdaptationParams");
+					var adaptationClass = AdaptationFinder.GetAdaptationClass(value);
+					//find nested enum with templates for the given adaptation class
+					var nestedEnums = adaptationClass.GetNestedType("AdaptationParams");
 					if (nestedEnums == null)
 					{
 						continue;
