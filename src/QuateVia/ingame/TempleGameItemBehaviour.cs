@@ -55,14 +55,14 @@ namespace QuateVia.ingame {
 		}
 
 		protected override void ScheduleForceCorrectAfterWrong() {
-			StartCoroutine(ScheduleForceForrectAfterWrongRoutine());
+			StartCoroutine(ScheduleForceCorrectAfterWrongRoutine());
 		}
 
 		/// <summary>
 		/// Waits the general wrong-answer pause, then also for any trial animation, before forcing
 		/// the correct answer.
 		/// </summary>
-		private IEnumerator ScheduleForceForrectAfterWrongRoutine() {
+		private IEnumerator ScheduleForceCorrectAfterWrongRoutine() {
 			yield return new UnityEngine.WaitForSeconds(QuateVia.game.GameSettings.generalSettings.defaultWaitAfterWrong);
 			while(templeGame.trialBehaviour.trialAnimPlaying) {
 				yield return null;
