@@ -373,15 +373,15 @@ namespace QuateVia.ingame.laddergame {
                     ladders = topFloor.ladders;
                     int n2 = numItems - n;
 
-                    int tmpI = 0;
+                    int firstLadderIndex = 0;
                     // A single overflow item on a floor with an odd ladder count goes to the
                     // middle ladder, e.g. index 1 of 3.
                     if (n2 == 1 && ladders.Count % 2 == 1) {
-                        tmpI = ladders.Count / 2;
+                        firstLadderIndex = ladders.Count / 2;
                     }
 
                     for (int i = 0; i < n2; i++) {
-                        var ladder = ladders[i + tmpI];
+                        var ladder = ladders[i + firstLadderIndex];
                         var itemHolder = itemObjects[i + n];
 
                         PositionOnLadder(itemHolder.gameObject, ladder, topFloor.gameObject.GetLogicalPositionY());
