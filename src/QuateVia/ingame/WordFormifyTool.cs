@@ -40,24 +40,24 @@ namespace QuateVia.ingame
 			// if no model found, search the longest item among the trial items
 			if (modelObject == null)
 			{
-				TrialItem tempObj = null;
+				TrialItem longestItem = null;
 				
 				foreach (TrialItem item in trial.Items)
 				{
-					if (tempObj == null)
+					if (longestItem == null)
 					{
-						tempObj = item;
+						longestItem = item;
 						continue;
 					}
 					
 					// Strict less-than keeps the first item among equally long ones.
-					if (tempObj.PlainText.Length < item.PlainText.Length)
+					if (longestItem.PlainText.Length < item.PlainText.Length)
 					{
-						tempObj = item;
+						longestItem = item;
 					}
 				}
 				
-				modelObject = tempObj;
+				modelObject = longestItem;
 			}
 			
 			// Throws if the trial has no items, because modelObject is still null here.
@@ -230,12 +230,12 @@ namespace QuateVia.ingame
 				    {
 				        string plainText = trialItem.PlainText;
 
-				        List<TrialItem> tempList = new List<TrialItem>(itemListClone);
-						tempList.Remove(trialItem);
+				        List<TrialItem> remainingItems = new List<TrialItem>(itemListClone);
+						remainingItems.Remove(trialItem);
 
 				        // Each candidate is tried on a copy that leaves it out, and is accepted
 				        // only if the rest of the word can still be completed.
-				        if (SortCorrectItemOrder(word.Substring(plainText.Length), tempList, startIndex) != null)
+				        if (SortCorrectItemOrder(word.Substring(plainText.Length), remainingItems, startIndex) != null)
 				        {
 					        itemListClone.Remove(trialItem);
 							returnList.Add(trialItem);
@@ -260,7 +260,7 @@ namespace QuateVia.ingame
 		/// </summary>
 		static List<TrialItem> FindCandidates(string word, List<TrialItem> items, int index)
 		{
-			List<TrialItem> tempList = new List<TrialItem>();
+			List<TrialItem> candidates = new List<TrialItem>();
 
 			foreach (TrialItem trialItem in items)
 			{
@@ -268,8 +268,8 @@ namespace QuateVia.ingame
                 if (targetWordIndex == index)
 			    {
 			        string plain = trialItem.PlainText;
-                    tempList.Add(trialItem);
-                    return tempList;
+                    candidates.Add(trialItem);
+                    return candidates;
 			    }
 			}
 
@@ -279,13 +279,13 @@ namespace QuateVia.ingame
 				string plain = trialItem.PlainText;
 				if(word.StartsWith(plain) && !previouslyAdded.Contains(plain))
                 {
-					tempList.Add(trialItem);
+					candidates.Add(trialItem);
                     previouslyAdded.Add(plain);
                 }
 					
 			}
 
-			return tempList;
+			return candidates;
 		}
 		
 	}
