@@ -11,7 +11,7 @@ namespace QuateVia.ingame.laddergame
 	/// </summary>
 	public class LadderGameItemBehaviour : BaseItemBehaviour {
 		internal override void ItemClicked (BaseEvent e) {
-            LadderGame base_module = (LadderGame)baseModule;
+            LadderGame ladderGame = (LadderGame)baseModule;
 			GameObject button = e.sender;
 			
 			if (baseModule.activeTrial == null) {
@@ -23,18 +23,18 @@ namespace QuateVia.ingame.laddergame
 
             // Set before the base handler runs, so anything it triggers already sees which holder
             // was tapped.
-            base_module.ClickedItem = trialBase.ItemHolder;
+            ladderGame.ClickedItem = trialBase.ItemHolder;
 
             base.ItemClicked (e);
 
             var isTarget = trialBase.Item.isTarget;
-            base_module.PlayAvatarReaction(isTarget);
+            ladderGame.PlayAvatarReaction(isTarget);
 
             // Ghost cinematics start only if the ghost is idle, so rapid taps do not stack
             // overlapping ghost routines.
-            if(base_module.ghost.GhostIdle())
+            if(ladderGame.ghost.GhostIdle())
             {
-                StartCoroutine(base_module.PlayGhostCinematics(false));
+                StartCoroutine(ladderGame.PlayGhostCinematics(false));
             }
 		}
 
