@@ -2496,8 +2496,8 @@ public abstract class BaseTrialGame : GameModule
                 GameLogger.instance.LogLevelEvent(GameLogEventType.LevelInstructionStart);
             }
 
-            GameObject levelInstructionstarlingObj = MenuManager.Instance.SwitchMenu("LevelInstructions");
-            LevelInstructions instructionMenu = levelInstructionstarlingObj.GetComponent<LevelInstructions>();
+            GameObject levelInstructionsObj = MenuManager.Instance.SwitchMenu("LevelInstructions");
+            LevelInstructions instructionMenu = levelInstructionsObj.GetComponent<LevelInstructions>();
             instructionMenu.ShowInstructions(text, clips);
             instructionMenu.finishedListener = listener;
             
@@ -2757,12 +2757,12 @@ public abstract class BaseTrialGame : GameModule
         // The result is only logged here and does not change the reward.
         if (activeTrial.Items.Count > 1 && trialResultBefore == TrialResult.Undetermined) // Get some extra info, when theres more multiple choices...
         {
-            float pro = DetermineSpeedClicking(true);
-            if (pro > 1f)
+            float speedClickingProbability = DetermineSpeedClicking(true);
+            if (speedClickingProbability > 1f)
             {
                 Debug.LogWarning("Speedclicking");
 
-                LogEventParameter probParam = new LogEventParameter("probability", pro);
+                LogEventParameter probParam = new LogEventParameter("probability", speedClickingProbability);
                 GameLogger.instance.LogLevelEvent(GameLogEventType.ClickThrough, probParam);
             }
         }
@@ -2853,8 +2853,8 @@ public abstract class BaseTrialGame : GameModule
 
         if (trialBehaviour.feedback.HasWrongTrialFeedback)
         {
-            float pro = DetermineSpeedClicking(false);
-            if (pro > 1f)
+            float speedClickingProbability = DetermineSpeedClicking(false);
+            if (speedClickingProbability > 1f)
             {
                 resultStats.speedClickedCount++;
 
@@ -2863,12 +2863,12 @@ public abstract class BaseTrialGame : GameModule
                 // A score above 1.2 gives 2 extra trials each time, until 15 or more have been
                 // given. Starting from 0 in steps of 2, that check lets through 8 grants, 16
                 // trials in all.
-                if (pro > 1.2f && extraTrialsForSpeedClickersGiven < 15)
+                if (speedClickingProbability > 1.2f && extraTrialsForSpeedClickersGiven < 15)
                 {
                     trialCountBehaviour.GiveExtraTrial(2);
                     extraTrialsForSpeedClickersGiven += 2;
                 }
-                LogEventParameter probParam = new LogEventParameter("probability", pro);
+                LogEventParameter probParam = new LogEventParameter("probability", speedClickingProbability);
                 GameLogger.instance.LogLevelEvent(GameLogEventType.ClickThrough, probParam);
             }
 
@@ -2896,7 +2896,7 @@ public abstract class BaseTrialGame : GameModule
 
             // The coin collector is charged for a wrong click only when it was judged as speed
             // clicking. Other wrong clicks cost no coins.
-            if (coinCollector != null && pro > 1)
+            if (coinCollector != null && speedClickingProbability > 1)
             {
                 coinCollector.WrongClick();
             }
