@@ -568,9 +568,9 @@ namespace QuateVia.ingame
         /// </summary>
         private void InitBlockItem(BaseTrialObject blockItem, TrialItem item)
         {
-            WordFormingItem blockItem2 = (WordFormingItem)blockItem;
-            blockItem2.Game = this;
-            blockItem2.enabled = true;
+            WordFormingItem wordFormingItem = (WordFormingItem)blockItem;
+            wordFormingItem.Game = this;
+            wordFormingItem.enabled = true;
 
             blockItem.gameObject.SetInternalData(OBJECT_TEXT, item.PlainText);
             blockItem.gameObject.layer = trialItemsLayer;
