@@ -32,13 +32,13 @@ namespace QuateVia.ingame
 			}
 
 			//wait a bit, then move the letters to the right positions
-			List<GameObject> answerO = new List<GameObject>();
+			List<GameObject> answerObjects = new List<GameObject>();
 
 			//for scaling the bottom copies
 			float answerY = 0f;
 
 			// Only letters from a judged answer are frozen, restyled and lined up. Otherwise
-			// answerO stays empty and no move or instruction follows.
+			// answerObjects stays empty and no move or instruction follows.
 			if (feedback.correct != default(TrialCorrectFeedback))
 			{
 				for (int i = 0; i < game.answer.Count; i++)
@@ -56,7 +56,7 @@ namespace QuateVia.ingame
 
 					key.BackSprite = whiteBackSprite;
 
-					answerO.Add(key.gameObject);
+					answerObjects.Add(key.gameObject);
 
 				}
 			}
@@ -69,8 +69,8 @@ namespace QuateVia.ingame
 				slot.SetActive(false);
 			}
 
-			if (answerO.Count > 0)
-				StartCoroutine(MoveLetters(answerO, answerY));
+			if (answerObjects.Count > 0)
+				StartCoroutine(MoveLetters(answerObjects, answerY));
 
 			// When no correct-answer instruction is set, this pause gives the letters time to
 			// settle before moving on.
@@ -84,9 +84,9 @@ namespace QuateVia.ingame
 
 			// The word display follows only a first-try success. It needs placed letters to clone
 			// and an instruction item.
-			if (answerO.Count > 0 && game.Instruction != null && game.trialResult == TrialResult.CorrectOnFirst)
+			if (answerObjects.Count > 0 && game.Instruction != null && game.trialResult == TrialResult.CorrectOnFirst)
 			{
-				yield return StartCoroutine(CreateInstruction(game.Instruction, game, answerO));
+				yield return StartCoroutine(CreateInstruction(game.Instruction, game, answerObjects));
 			}
 
 			// Runs after CreateInstruction has fully finished, because that routine clones
@@ -170,7 +170,7 @@ namespace QuateVia.ingame
 			return null;
 		}
 
-		IEnumerator CreateInstruction(TrialItem trialItem, BaseWritingGame game, List<GameObject> answerO)
+		IEnumerator CreateInstruction(TrialItem trialItem, BaseWritingGame game, List<GameObject> answerObjects)
 		{
 			string text = trialItem.PlainText;
 			int slotCount = text.Length;
@@ -289,11 +289,11 @@ namespace QuateVia.ingame
 
 			{
 				bool wait = true;
-				HighlightObjects(answerO, true);
+				HighlightObjects(answerObjects, true);
 				game.PlayTrialInstruction(0, delegate (QueuedSound sound)
 					{
 						wait = false;
-						HighlightObjects(answerO, false);
+						HighlightObjects(answerObjects, false);
 					});
 
 				while (wait)
@@ -326,11 +326,11 @@ namespace QuateVia.ingame
 
 			{
 				bool wait = true;
-				HighlightObjects(answerO, true);
+				HighlightObjects(answerObjects, true);
 				game.PlayTrialInstruction(0, delegate (QueuedSound sound)
 					{
 						wait = false;
-						HighlightObjects(answerO, false);
+						HighlightObjects(answerObjects, false);
 					});
 
 				while (wait)
