@@ -56,7 +56,7 @@ namespace QuateVia.ingame {
 		// --
 		public class PictureLocationGameBackground {
 			public PictureLocationGameAdaptation.LocationBackground model;
-			public GameObject o;
+			public GameObject backgroundObject;
 			public PictureLocationGameItem itemInSlot;
 		}
 
@@ -198,7 +198,7 @@ namespace QuateVia.ingame {
 
 				var backBehaviour = new PictureLocationGameBackground();
 				backBehaviour.model = be;
-				backBehaviour.o = back;
+				backBehaviour.backgroundObject = back;
 
 				this.backs.Add(backBehaviour);
 			}
@@ -269,7 +269,7 @@ namespace QuateVia.ingame {
 
 			// With checkCorrect set, the world position is kept so Update in the item eases it
 			// into the slot instead of jumping.
-			item.transform.SetParent(back.o.transform, true);
+			item.transform.SetParent(back.backgroundObject.transform, true);
 
 			if(!checkCorrect) {
 				item.transform.localPosition = new Vector3(0, 0, 0);
@@ -293,7 +293,7 @@ namespace QuateVia.ingame {
 			// when an item is first placed, and a free slot is then always chosen, so otherItem is
 			// null in that case.
 			if (otherItem != null) {
-				otherItem.transform.SetParent(oldSlot.o.transform);
+				otherItem.transform.SetParent(oldSlot.backgroundObject.transform);
 				otherItem.transform.localPosition = new Vector3(0, 0, 0);
 				otherItem.slot = oldSlot;
 				otherItem.itemModel.CurrentlyOnBackground = oldSlot.model;
@@ -402,7 +402,7 @@ namespace QuateVia.ingame {
 
 		public void RevertBackToOwnSlot(GameObject itemObject) {
 			var item = itemObject.GetComponent<PictureLocationGameItem>();
-			itemObject.transform.SetParent(item.slot.o.transform, true);
+			itemObject.transform.SetParent(item.slot.backgroundObject.transform, true);
 			itemObject.transform.position = itemObject.transform.parent.position;
 			HighlightActiveItems();
 		}
@@ -582,7 +582,7 @@ namespace QuateVia.ingame {
 
 		private IEnumerator MoveArrow(PictureLocationGameItem targetItem, PictureLocationGameBackground targetBack) {
 			Vector3 from = targetItem.transform.position;
-			Vector3 to = targetBack.o.transform.position;
+			Vector3 to = targetBack.backgroundObject.transform.position;
 			Vector3 middle = new Vector3(0, 0, 0);
 			// Both handles sit 10% of the way toward the world origin, which bends the path
 			// slightly toward the origin.

@@ -84,7 +84,7 @@ namespace QuateVia.ingame {
 			PictureLocationGame.PictureLocationGameBackground bestBack = null;
 
 			foreach (var back in gameModule.backs) {
-				Vector2 backWorldMiddle = GetWorldMiddle(back.o.transform as RectTransform);
+				Vector2 backWorldMiddle = GetWorldMiddle(back.backgroundObject.transform as RectTransform);
 				float dist = (itemWorldMiddle-backWorldMiddle).sqrMagnitude;
 				if(bestBack == null || dist < best) {
 					best = dist;
