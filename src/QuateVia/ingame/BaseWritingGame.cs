@@ -365,10 +365,10 @@ namespace QuateVia.ingame
             // The holder is looked up once and reused for later trials.
             if (slotHolder == null)
             {
-                slotHolder = GameObject.Find("SlotHolder");
+                slotHolder = GameObject.Find(SLOT_HOLDER_NAME);
                 if (slotHolder == null)
                 {
-                    slotHolder = new GameObject("SlotHolder");
+                    slotHolder = new GameObject(SLOT_HOLDER_NAME);
                 }
             }
 
