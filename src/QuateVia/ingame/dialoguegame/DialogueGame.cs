@@ -62,7 +62,7 @@ namespace QuateVia.ingame.dialoguegame
             return activeTrial.Items;
         }
 
-        internal override IEnumerator HideTrialItemsAfterDelay(bool showCorrect = true, float delay = 0.66f)
+        internal override IEnumerator HideTrialItemsAfterDelay(bool showCorrect = true, float delay = DelayBeforeTrialItemReset)
         {
             // Waits one second longer than the given delay, for example 0.66 s becomes 1.66 s,
             // before the answers and dialogue are removed.
