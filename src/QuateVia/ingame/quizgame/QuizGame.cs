@@ -191,7 +191,7 @@ namespace QuateVia.ingame.quizgame
             ItemTextResizer.NormalizeTextSize(trialItemFactory.activeTrialObjects);
         }
 
-        internal override IEnumerator HideTrialItemsAfterDelay(bool showCorrect = true, float delay = 0.66f)
+        internal override IEnumerator HideTrialItemsAfterDelay(bool showCorrect = true, float delay = DelayBeforeTrialItemReset)
         {
             float removeTime = 1.6f;
             // 1.6 s normally, 3.2 s when the trial was not correct on first try and wrong feedback
