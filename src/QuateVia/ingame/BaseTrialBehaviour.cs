@@ -698,7 +698,7 @@ namespace QuateVia.ingame
             // Loads the TrialDemoShower prefab from Resources and destroys the instance once the
             // demo coroutine finishes.
             GameObject prefab = Resources.Load<GameObject>("TrialDemoShower");
-            GameObject o = UnityEngine.Object.Instantiate(prefab) as GameObject;
+            GameObject o = UnityEngine.Object.Instantiate(prefab);
             TrialDemoShower demoScript = o.GetComponent<TrialDemoShower>();
             yield return demoScript.StartCoroutine(demoScript.RunDemo(trialDemo));
             UnityEngine.Object.Destroy(o);
