@@ -1021,7 +1021,7 @@ public abstract class BaseTrialGame : GameModule
             if (exitButton == null)
             {
                 GameObject exitButtonPrefab = Resources.Load<GameObject>("GUI/LevelExitButton");
-                exitButton = Instantiate(exitButtonPrefab) as GameObject;
+                exitButton = Instantiate(exitButtonPrefab);
             }
         }
 
