@@ -100,7 +100,7 @@ namespace QuateVia.ingame
                 this.stars = new GameObject[this.maxStars];
                 for (int i = 0; i < this.maxStars; i++)
                 {
-                    this.stars[i] = (GameObject)Instantiate(starPrefab, this._transform.position, Quaternion.identity);
+                    this.stars[i] = Instantiate(starPrefab, this._transform.position, Quaternion.identity);
                     // Stars are parented to follow the wisp, and they take its layer so the same
                     // camera renders them.
                     this.stars[i].transform.parent = this._transform;
@@ -116,7 +116,7 @@ namespace QuateVia.ingame
             // burst wisp particle
             if (this.starBurstEffect != null)
             {
-                this.burst = (GameObject)Instantiate(starBurstEffect, _transform.position + targetOffset, Quaternion.identity);
+                this.burst = Instantiate(starBurstEffect, _transform.position + targetOffset, Quaternion.identity);
                 this.burst.transform.SetParent(this._transform, true);
                 this.burst.layer = this.gameObject.layer;
                 burst.GetComponent<ParticleSystem>().Play();
