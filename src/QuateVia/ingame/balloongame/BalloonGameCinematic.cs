@@ -399,7 +399,7 @@ namespace QuateVia.ingame.balloongame
         void CreateCinematicSkipButton()
         {
             GameObject prefab = Resources.Load("graphics/controls2/SkipButton_old") as GameObject;
-            skipButton = (GameObject)GameObject.Instantiate(prefab);
+            skipButton = GameObject.Instantiate(prefab);
             skipButton.SetObjectLayer(ObjectLayer.LAYER_RAYCASTUI);
 
             skipButton.AddEventListener<MouseDownEvent>((e) =>
