@@ -26,7 +26,7 @@ namespace QuateVia.ingame.segmentation
 			if (!IsInteractable()) return;
 			
 			// Each drag on an interactable container spawns a new pin under the container's parent.
-			draggedPin = (Pin)Instantiate(pinPrefab);
+			draggedPin = Instantiate(pinPrefab);
 			draggedPin.transform.SetParent(transform.parent, false);
 			
 			draggedPin.segmentationModule = segmentationModule;
