@@ -188,7 +188,7 @@ namespace QuateVia.ingame {
 			backgrounds.Shuffle();
 
 			foreach (PictureLocationGameAdaptation.LocationBackground be in backgrounds) {
-				GameObject back = GameObject.Instantiate(BackgroundElement) as GameObject;
+				GameObject back = GameObject.Instantiate(BackgroundElement);
 				back.transform.GetChild(0).GetComponent<Image>().sprite = ResourceList.Instance.GetSprite(be.pictures[UnityEngine.Random.Range(0, be.pictures.Count)]);
 
 				back.transform.SetParent(contentGrid);
@@ -205,7 +205,7 @@ namespace QuateVia.ingame {
 
 			locationItems.Shuffle();
 			foreach (PictureLocationGameAdaptation.LocationItem locItem in locationItems) {
-				GameObject newElement = GameObject.Instantiate(ItemElement) as GameObject;
+				GameObject newElement = GameObject.Instantiate(ItemElement);
 				var itemBehaviour = newElement.GetComponent<PictureLocationGameItem>();
 				var imageComponent = itemBehaviour.itemImage;
 
@@ -601,7 +601,7 @@ namespace QuateVia.ingame {
 
 				float t = 0f;
 				while (t < maxTime) {
-					float percent = (float)(t / maxTime);
+					float percent = t / maxTime;
 
 					tutorialArrow.transform.position = MapPath.GetBezierPoint(from, fromHandle, toHandle, to, percent);
 
