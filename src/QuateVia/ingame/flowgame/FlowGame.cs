@@ -46,7 +46,7 @@ namespace QuateVia.ingame.flowgame {
 
             worm.gameObject.SetLogicalPosition(RandRange.RandFloat(-0.3f, 0.3f), RandRange.RandFloat(-0.3f, 0.3f));
             worm.gameObject.SetObjectLayer(ObjectLayer.Interactive);
-            ((Component)worm).transform.position -= new Vector3(0, 0, 0.01f);
+            worm.transform.position -= new Vector3(0, 0, 0.01f);
 
             worm.Progress = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.flowGameProgress, 0);
 
