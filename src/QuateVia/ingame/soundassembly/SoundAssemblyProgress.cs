@@ -47,8 +47,7 @@ namespace QuateVia.ingame.soundassembly
 
 					bin.Write(pauseMilliseconds);
 				}
-				var data = memory.ToArray();
-				return data;
+				return memory.ToArray();
 			}
 		}
 
