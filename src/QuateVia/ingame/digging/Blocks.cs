@@ -359,8 +359,7 @@ namespace QuateVia.ingame.digging
             // Rows are clamped at 0; columns may go negative.
             int topLeftRow = Mathf.Max(0, center.row - rowCount / 2);
             int topLeftColumn = center.column - columnCount / 2;
-            BlockGrid.Coordinate topLeft = new BlockGrid.Coordinate(topLeftRow, topLeftColumn);
-            return topLeft;
+            return new BlockGrid.Coordinate(topLeftRow, topLeftColumn);
         }
 
         static private BlockGrid.Coordinate BottomRight(BlockGrid.Coordinate center, int rowCount, int columnCount)
@@ -374,9 +373,7 @@ namespace QuateVia.ingame.digging
             int bottomRightRow = center.row + rowCount / 2 - (rowCount + 1 & 1) - upperRowsCount;
             // Example: center column 0 with count 20 gives columns -10..9.
             int bottomRightColumn = center.column + columnCount / 2 - (columnCount + 1 & 1);
-            BlockGrid.Coordinate bottomRight = new BlockGrid.Coordinate(bottomRightRow, bottomRightColumn);
-
-            return bottomRight;
+            return new BlockGrid.Coordinate(bottomRightRow, bottomRightColumn);
         }
 
         /// <summary>
