@@ -331,8 +331,7 @@ namespace QuateVia.ingame.flashlight
         newGroundX -= SPOTLIGHT_MAX_SIZE;
       }
 
-      Vector3 v = new Vector3(newGroundX, ground.position.y, ground.position.z);
-      ground.position = v;
+      ground.position = new Vector3(newGroundX, ground.position.y, ground.position.z);
 
       lightTarget.enabled = true;
       spotLightMask.gameObject.SetActive(true);
