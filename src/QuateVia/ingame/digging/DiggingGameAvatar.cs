@@ -149,8 +149,7 @@ namespace QuateVia.ingame.digging
       shovel.gameObject.SetActive(true);
       pick.gameObject.SetActive(false);
 
-      int animationId = DIG;
-      yield return StartCoroutine(Dig(animationId, direction, movementTime, blockSize, diggingParticles));
+      yield return StartCoroutine(Dig(DIG, direction, movementTime, blockSize, diggingParticles));
     }
 
     public IEnumerator DigRock(Transform rock, DigStep direction, float movementTime, float blockSize, Color rockColor)
@@ -161,8 +160,7 @@ namespace QuateVia.ingame.digging
       shovel.gameObject.SetActive(false);
       pick.gameObject.SetActive(true);
 
-      int animationId = ROCK;
-      yield return StartCoroutine(Dig(animationId, direction, movementTime, blockSize, rockDestroyParticles));
+      yield return StartCoroutine(Dig(ROCK, direction, movementTime, blockSize, rockDestroyParticles));
     }
 
     private IEnumerator Dig(int animationId, DigStep direction, float movementTime, float blockSize, ParticleSystem particles)
