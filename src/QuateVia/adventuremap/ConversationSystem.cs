@@ -565,12 +565,11 @@ namespace QuateVia.adventuremap
 			}
 
 			DialogueLine line = DialogueLines[index];
-			// Despite the variable's name, this is the right-side speaker for this line.
-			GameObject leftSide = RightSidePortrait(index);
+			GameObject rightSide = RightSidePortrait(index);
 
-			if (leftSide != null)
+			if (rightSide != null)
 			{
-				ConversationCamera tempCam = leftSide.GetComponentInChildren<ConversationCamera>(true);
+				ConversationCamera tempCam = rightSide.GetComponentInChildren<ConversationCamera>(true);
 				// Rebind the right render camera only when this line's speaker has a different
 				// ConversationCamera.
 				if (tempCam != null && tempCam != rightCam)
@@ -581,7 +580,7 @@ namespace QuateVia.adventuremap
 					rightCam = tempCam;
 					rightCam.RT = rightPortraitRT;
 					rightPortrait.GetComponentInChildren<RawImage>().material = rightCam.portraitMaterial;
-					rightCam.SetupRenderering(leftSide);
+					rightCam.SetupRenderering(rightSide);
 					rightCam.TargetLayer = LayerMask.NameToLayer(RIGHT_PORTRAIT_LAYER);
 				}
 			}
