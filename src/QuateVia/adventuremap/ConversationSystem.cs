@@ -455,11 +455,11 @@ namespace QuateVia.adventuremap
 						speakerlabel = speakerlabel.Substring(0, colonIndex);
 					}
 				}
-				string talkingPortair = speakerlabel.ToUpperInvariant();
+				string sideMarker = speakerlabel.ToUpperInvariant();
 				string text = lines[i + 1].Trim();
 
 				TalkingSide talkingSide = TalkingSide.Left;
-				switch (talkingPortair)
+				switch (sideMarker)
 				{
 					case "L":
 					case "P": // player
@@ -483,7 +483,7 @@ namespace QuateVia.adventuremap
 						break;
 					default:
 						// An unknown marker still adds the line, using the Left side.
-						Debug.LogWarning("Unknown side marker: '" + talkingPortair + "'! Should be L or P for left side, R or C or @ for right side.");
+						Debug.LogWarning("Unknown side marker: '" + sideMarker + "'! Should be L or P for left side, R or C or @ for right side.");
 						break;
 				}
 
@@ -635,27 +635,27 @@ namespace QuateVia.adventuremap
 
 				// A copy, so removing handled triggers leaves the line's own list intact for
 				// display and ToString.
-				List<string> usedTriggers = new List<string>(triggers);
+				List<string> unhandledTriggers = new List<string>(triggers);
 				if (speaker != null)
 				{
-					for (int i = 0; i < usedTriggers.Count; ++i)
+					for (int i = 0; i < unhandledTriggers.Count; ++i)
 					{
-						if (speaker.HandleTrigger(usedTriggers[i]))
+						if (speaker.HandleTrigger(unhandledTriggers[i]))
 						{
 							// Step back after a removal so the element that shifted into slot i is
 							// not skipped.
-							usedTriggers.RemoveAt(i);
+							unhandledTriggers.RemoveAt(i);
 							--i;
 						}
 					}
 				}
 				if (listener != null)
 				{
-					for (int i = 0; i < usedTriggers.Count; ++i)
+					for (int i = 0; i < unhandledTriggers.Count; ++i)
 					{
-						if (listener.HandleTrigger(usedTriggers[i]))
+						if (listener.HandleTrigger(unhandledTriggers[i]))
 						{
-							usedTriggers.RemoveAt(i);
+							unhandledTriggers.RemoveAt(i);
 							--i;
 						}
 					}
