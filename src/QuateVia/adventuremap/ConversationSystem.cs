@@ -239,7 +239,7 @@ namespace QuateVia.adventuremap
 			// Fill the speaker list from the right participant only when the list is empty or
 			// still has unresolved nulls. So SetParticipantPortraits must run before this.
 			if (conversationersList.Contains(null) || conversationersList.Count < 1)
-				Talkinglist();
+				FillMissingParticipants();
 
 			PrepareDialogue();
 
@@ -466,7 +466,7 @@ namespace QuateVia.adventuremap
 						talkingSide = TalkingSide.Left;
 						// One list entry is added per line while the list is shorter than the
 						// lines. Null entries are later resolved to the right participant by
-						// Talkinglist.
+						// FillMissingParticipants.
 						if (conversationersList.Count <= DialogueLines.Count)
 							conversationersList.Add(null);
 						break;
@@ -537,7 +537,7 @@ namespace QuateVia.adventuremap
 		}
 
 		//iterate list created by schemeText & set useless nulls to rightParticipant
-		private void Talkinglist()
+		private void FillMissingParticipants()
 		{
 			for (int i = 0; i < conversationersList.Count; i++)
 			{
