@@ -165,7 +165,7 @@ namespace QuateVia.adaptation
             trialNames = new List<string>(itemSets.Count);
             // -1 until a learned group is found; replaced after the loop.
             trialIndex = -1;
-            int firstKnownIndex = -1;
+            int firstUnknownIndex = -1;
 
             var invalidIndices = new HashSet<int>();
             for (int i = 0; i < itemSets.Count; i++)
@@ -262,12 +262,10 @@ namespace QuateVia.adaptation
                     invalidIndices.Add(i);
                     logger.AppendLine("<color=lime>All items known in " + name + "</color>");
                 }
-                else if (firstKnownIndex < 0)
+                else if (firstUnknownIndex < 0)
                 {
-                    // Despite its name, this holds the first group that still has an unknown item.
-                    // With groups 0 and 1 learned and 2 not, it is 2.
-                    firstKnownIndex = i;
-                    logger.AppendLine("First trial with unknown items: " + name + " @ " + firstKnownIndex);
+                    firstUnknownIndex = i;
+                    logger.AppendLine("First trial with unknown items: " + name + " @ " + firstUnknownIndex);
                 }
 
                 UnityEngine.Debug.Log(logger.ToString());
@@ -287,9 +285,9 @@ namespace QuateVia.adaptation
             }
             else
             {
-                if (firstKnownIndex >= 0)
+                if (firstUnknownIndex >= 0)
                 {
-                    trialIndex = firstKnownIndex;
+                    trialIndex = firstUnknownIndex;
                 }
                 else
                 {
