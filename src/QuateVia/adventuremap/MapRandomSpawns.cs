@@ -235,8 +235,8 @@ namespace QuateVia.adventuremap
 
             // A single allowed type skips weight logic and is used directly if it can still spawn,
             // and its max is still counted afterwards.
-            bool previousSpawnSelection = allowedTypeList.Count == 1;
-            if (!previousSpawnSelection)
+            bool singleTypeDefined = allowedTypeList.Count == 1;
+            if (!singleTypeDefined)
             {
                 Log("Disabling blacklisted content");
 
@@ -267,9 +267,9 @@ namespace QuateVia.adventuremap
                 return null;
             }
 
-            MapRandomNode.RandomNodeSpawnType spawnType = previousSpawnSelection ? allowedTypeList[0] : MapRandomNode.RandomNodeSpawnType.Shop;
+            MapRandomNode.RandomNodeSpawnType spawnType = singleTypeDefined ? allowedTypeList[0] : MapRandomNode.RandomNodeSpawnType.Shop;
 
-            if (!previousSpawnSelection)
+            if (!singleTypeDefined)
             {
                 bool hasMinRequirement = spawnRequirements.FindIndex((r) => r.enforceMin && allowedTypeList.Contains(r.spawnType)) >= 0;
                 foreach (MapRandomNode.RandomNodeSpawnType type in allowedTypeList)
