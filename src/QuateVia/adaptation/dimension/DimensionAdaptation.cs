@@ -139,13 +139,13 @@ namespace QuateVia.adaptation.dimension
 
             // Distractor generators get one less than this, because one item in a trial is the
             // target. For example, maxItems 6 gives 5 distractors.
-            int maxDistractorsCont = 6;
+            int maxItems = 6;
 
             LevelSettings.AdaptationSettings adaptationSettings = null;
             if (levelSettings != null && levelSettings.adaptationSettings != null)
             {
                 adaptationSettings = levelSettings.adaptationSettings;
-                maxDistractorsCont = adaptationSettings.maxItems;
+                maxItems = adaptationSettings.maxItems;
             }
 
             string dimension0Path = "levels/letters.txt";
@@ -206,7 +206,7 @@ namespace QuateVia.adaptation.dimension
                 Debug.Log("Init letter dimension " + dimension0Path);
                 // The required knowledge rises from letters to syllables to words. Each dimension
                 // shares the same targetSelector instance.
-                Dimension dimension1 = new Dimension(this, ContentType.Letters, "Kirjaimet", ResourceList.Instance.GetText(dimension0Path), RequirementType.knowsNothing, new LetterDistractorGenerator(maxDistractorsCont - 1, forceFixedDistractors), dimensionVariability0, specialTrials, targetSelector);
+                Dimension dimension1 = new Dimension(this, ContentType.Letters, "Kirjaimet", ResourceList.Instance.GetText(dimension0Path), RequirementType.knowsNothing, new LetterDistractorGenerator(maxItems - 1, forceFixedDistractors), dimensionVariability0, specialTrials, targetSelector);
                 dimensions[ContentType.Letters] = dimension1;
             }
 
