@@ -554,7 +554,7 @@ namespace QuateVia.levelselector.map
 
         private IEnumerator InitializeGame()
         {
-            IgnoreTerrainCollisions(true);
+            IgnoreDecoratorCollisions(true);
             // Started without waiting, so this scroll runs alongside the loading below.
             StartCoroutine(ScrollTo(SCROLL_EXTRA_COLUMNS));
             LoadLevels();
@@ -884,7 +884,7 @@ namespace QuateVia.levelselector.map
 
             // Decorators collide with each other only while the avatar walks; this is switched
             // back after the loop.
-            IgnoreTerrainCollisions(false);
+            IgnoreDecoratorCollisions(false);
 
             WaitForFixedUpdate delay = new WaitForFixedUpdate();
             while (Time.fixedTime <= endTime)
@@ -950,7 +950,7 @@ namespace QuateVia.levelselector.map
                 yield return delay;
             }
 
-            IgnoreTerrainCollisions(true);
+            IgnoreDecoratorCollisions(true);
             leftFootParticles.GetComponent<ParticleSystem>().Stop();
             rightFootParticles.GetComponent<ParticleSystem>().Stop();
             playerPositioner.SetPosition(path.PathCoordinates[path.PathCoordinates.Count - 1]);
@@ -989,7 +989,7 @@ namespace QuateVia.levelselector.map
             delayedSaveLevelRoutine = null;
         }
 
-        private static void IgnoreTerrainCollisions(bool ignore)
+        private static void IgnoreDecoratorCollisions(bool ignore)
         {
             // Player-to-decorator collisions are always enabled; only decorator-to-decorator
             // collisions follow the flag.
