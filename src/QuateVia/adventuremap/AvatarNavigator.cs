@@ -47,8 +47,8 @@ public class AvatarNavigator : MonoBehaviour {
     agent = GetComponent<NavMeshAgent>();
     locomotion = GetComponent<AvatarLocomotion>();
     _instance = this;
-    // Combines the Walkable area bit with area mask 16 (bit 4) for all sampling and path queries.
-    walkableMask = (1 << NavMesh.GetAreaFromName("Walkable")) | 16;
+    // Combines the Walkable area bit with the bit of area 4 for all sampling and path queries.
+    walkableMask = (1 << NavMesh.GetAreaFromName("Walkable")) | 1 << MapPath.PATH_AREA_WALKABLE;
   }
 
   void OnDisable() {
