@@ -85,9 +85,9 @@ namespace QuateVia.adventuremap
 
         private void Awake()
         {
-            // The NavMesh area index becomes a bit, and the extra 16 adds area 4 to the sampling
+            // The NavMesh area index becomes a bit, and the extra bit adds area 4 to the sampling
             // mask.
-            walkableMask = 1 << NavMesh.GetAreaFromName("Walkable") | 16;
+            walkableMask = 1 << NavMesh.GetAreaFromName("Walkable") | 1 << MapPath.PATH_AREA_WALKABLE;
             // Stays off until SpawnCollectibles turns it on, so Update does nothing before rewards
             // exist.
             enabled = false;
