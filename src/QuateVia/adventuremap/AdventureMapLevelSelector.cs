@@ -1262,11 +1262,11 @@ namespace QuateVia.adventuremap
 					Vector3 newPos = avatarPos + UnityEngine.Random.insideUnitSphere * 6f;
 					newPos.y = avatarPos.y;
 
-					// The mask combines the named "Walkable" area bit with a fixed bit value of
-					// 16. The pet is placed up to 6 units from the avatar at the avatar's height,
+					// The mask combines the named "Walkable" area bit with the bit of
+					// area 4. The pet is placed up to 6 units from the avatar at the avatar's height,
 					// then snapped to the nearest navmesh point within 7 units. If no point is
 					// found, the unsnapped position is kept.
-					int mask = 1 << NavMesh.GetAreaFromName("Walkable") | 16;
+					int mask = 1 << NavMesh.GetAreaFromName("Walkable") | 1 << MapPath.PATH_AREA_WALKABLE;
 					NavMeshHit hit;
 					if (NavMesh.SamplePosition(newPos, out hit, 7f, mask))
 					{
