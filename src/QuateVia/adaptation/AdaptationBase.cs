@@ -685,7 +685,7 @@ namespace QuateVia.adaptation
                     {
                         // Every whitespace run, tabs included, becomes one space. Lines starting
                         // with '#' are comments.
-                        line = Regex.Replace((string)line, @"\s+", " ").Trim();
+                        line = Regex.Replace(line, @"\s+", " ").Trim();
                         if (line.Length == 0 || line.StartsWith("#"))
                             continue;
                         group = ParseSimpleGroupedSet(line, itemCase, levelSettings);
