@@ -152,7 +152,7 @@ namespace QuateVia.adaptation
 		public override void SetupAdaptation()
 		{
 			base.SetupAdaptation();
-			missingPartType = (string)levelSettings.adaptationSettings.GetAdaptationParam(AdaptationParams.missingPartType, "letter");
+			missingPartType = levelSettings.adaptationSettings.GetAdaptationParam(AdaptationParams.missingPartType, "letter");
 		}
 	}
 }
