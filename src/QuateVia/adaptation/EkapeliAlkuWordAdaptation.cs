@@ -124,7 +124,7 @@ namespace QuateVia.adaptation
 
 				// Chance of one double-letter distractor grows with the distractor count: 1 gives
 				// 5%, 2 gives 45%, 3 gives 85%, and 4 or more always passes.
-				int doubleLetterDistractorChance = 5 + ((int)dcount - 1) * 40;
+				int doubleLetterDistractorChance = 5 + (dcount - 1) * 40;
 
 				if (UnityEngine.Random.Range(0, 100) < doubleLetterDistractorChance)
 				{
