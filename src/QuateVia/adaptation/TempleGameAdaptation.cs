@@ -368,7 +368,7 @@ namespace QuateVia.adaptation
             int prevTrialDiff = trialDifficulty;
             // Rounds half up by adding 0.5 before the cast. Changing group in either direction
             // resets the streak of correct answers at full difficulty.
-            int cur = (int)Mathf.Clamp((int)(PlayerDifficultyProgress + 0.5f), 0, groupedHints.Count-1);
+            int cur = Mathf.Clamp((int)(PlayerDifficultyProgress + 0.5f), 0, groupedHints.Count-1);
 
             Debug.Log(" - Trial diff: " + cur + ", progress: " + PlayerDifficultyProgress + " -> " + (int)(PlayerDifficultyProgress + 0.5f));
 
