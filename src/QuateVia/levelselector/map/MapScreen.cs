@@ -920,7 +920,7 @@ namespace QuateVia.levelselector.map
                             MeshRenderer meshRenderer = pawn.GetComponentInChildren<MeshRenderer>();
                             // The type pattern only introduces delta; a Vector3 value always
                             // matches it.
-                            if (meshRenderer && meshRenderer.enabled && (Vector3)pawn.transform.position - (Vector3)playerPawn.transform.position is Vector3 delta)
+                            if (meshRenderer && meshRenderer.enabled && pawn.transform.position - playerPawn.transform.position is Vector3 delta)
                             {
                                 delta.y = 0;
                                 float sqrDistance = delta.sqrMagnitude;
