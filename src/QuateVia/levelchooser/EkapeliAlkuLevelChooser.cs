@@ -193,7 +193,7 @@ namespace QuateVia.levelchooser
         {
             // Fluency starts above word index 250: 300 gives 0.1 and 550 gives 0.6. The Fluency
             // setting raises it to 1.
-            float fluencyLikelyHood = (float) Math.Max(0, (bestWordIndex - 250) * 0.002f);
+            float fluencyLikelyHood = Math.Max(0, (bestWordIndex - 250) * 0.002f);
 
             if (readingLevelSetting == ReadingLevelSetting.Fluency)
             {
