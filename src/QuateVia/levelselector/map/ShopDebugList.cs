@@ -20,7 +20,7 @@ namespace QuateVia.levelselector.map {
 
 		private void AddButton(MapShopPawn mapShopPawn) {
 			// Using clone to not restart this logic from itself in the later scene.
-			GameObject clone = Instantiate(buttonPrefab) as GameObject;
+			GameObject clone = Instantiate(buttonPrefab);
 			clone.transform.SetParent(transform, false);
 
 			// Set button text.
