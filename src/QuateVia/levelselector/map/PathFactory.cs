@@ -11,7 +11,7 @@ namespace QuateVia.levelselector.map {
 		/// coordinates are set.
 		/// </summary>
 		public MapPath CreatePath(IList<Grid.Coordinate> pathCoordinates, Grid grid) {
-			MapPath path = Instantiate(pathPrefab) as MapPath;
+			MapPath path = Instantiate(pathPrefab);
 			path.grid = grid;
 			path.PathCoordinates = pathCoordinates;
 			return path;
