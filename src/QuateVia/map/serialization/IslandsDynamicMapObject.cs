@@ -97,7 +97,7 @@ namespace QuateVia.map.serialization
             // until the saved state, including the ID, is applied.
             bool activeSelf = prefab.activeSelf;
             prefab.SetActive(false);
-            GameObject go = Instantiate(prefab) as GameObject;
+            GameObject go = Instantiate(prefab);
             if (go == null) throw new InvalidOperationException("Failed to instantiate Object " + prefab);
             if (initializer != null)
             {
@@ -122,7 +122,7 @@ namespace QuateVia.map.serialization
         {
             // Unlike the loader, this path neither checks the prefab for null nor defers Awake.
             var prefab = Resources.Load<GameObject>(prefabAssetPath);
-            var go = Instantiate(prefab) as GameObject;
+            var go = Instantiate(prefab);
             var im = go.GetComponent<IslandsDynamicMapObject>();
             if (im == null) im = go.AddComponent<IslandsDynamicMapObject>();
             im.prefabPath = prefabAssetPath;
