@@ -562,8 +562,7 @@ namespace QuateVia.adaptation
 			if( contentEnd-contentStart <= 0)
 				return string.Empty;
 
-			string content = input.Substring( contentStart, contentEnd-contentStart );
-			return content;
+			return input.Substring( contentStart, contentEnd-contentStart );
 		}
 
         public override int GetTrialsLeft(bool includePracticeTrials=true)
