@@ -52,8 +52,7 @@ namespace QuateVia.adaptation {
 
                     var resultingItem = new StringBuilder(); //Used to create item from the letters.
                     for (var letterIndex = 0; letterIndex < letters.Length; letterIndex++) {
-                        string aLetter = letters[letterIndex];
-                        string letter = aLetter.Trim();
+                        string letter = letters[letterIndex].Trim();
                         
                         if (letter.Length <= 0) continue;
 
