@@ -19,15 +19,13 @@ namespace QuateVia.adaptation
         {
             // Depends on PlayerHandler.CurrentPlayer being set; the overloads that take a player
             // do not.
-            ProtoItemKnowledge k = PlayerHandler.CurrentPlayer.analysisData.GetItemKnowledge(content);
-            return k;
+            return PlayerHandler.CurrentPlayer.analysisData.GetItemKnowledge(content);
         }
 
         // Get to an another profile/player
         private static ProtoItemKnowledge Get(Player player, string content)
         {
-            ProtoItemKnowledge k = player.analysisData.GetItemKnowledge(content);
-            return k;
+            return player.analysisData.GetItemKnowledge(content);
         }
 
         private static void Set(string content, ProtoItemKnowledge k)
