@@ -1371,8 +1371,7 @@ namespace QuateVia.adaptation
             // Slot indexes above 9 and longer form codes do not match and are left in the text as
             // written.
             var reg = new Regex(@"(\{\w\d\})", RegexOptions.IgnoreCase);
-            var matches = reg.Matches(text);
-            return matches;
+            return reg.Matches(text);
         }
 
         // hard-coded, doesnt handle abbrevation marker..
