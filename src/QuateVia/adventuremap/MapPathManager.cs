@@ -268,8 +268,7 @@ namespace QuateVia.adventuremap
                     {
                         var mpid = child.GetComponent<MapPathID>();
 
-                        MapPath path = GetPathBetween(mpid.from, mpid.to);
-                        return path;
+                        return GetPathBetween(mpid.from, mpid.to);
                     }
                 }
             }
