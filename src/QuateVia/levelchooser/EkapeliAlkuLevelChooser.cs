@@ -448,8 +448,7 @@ namespace QuateVia.levelchooser
                 }
             }
             // For example, 20 known letters out of 25 gives 0.8.
-            float letterPercentage = (float)knownLetters / (float)letters.Length;
-            return letterPercentage;
+            return (float)knownLetters / (float)letters.Length;
         }
 
         /// <summary>
