@@ -36,8 +36,7 @@ namespace QuateVia.levelchooser
                     }
                 }
             }
-            List<GameLevel> gameLevels = base.FindNextPlayLevels(preferredCount, genericModuleChooser, restrictToLevels);
-            return gameLevels;
+            return base.FindNextPlayLevels(preferredCount, genericModuleChooser, restrictToLevels);
         }
 
         /// <summary>
