@@ -150,8 +150,7 @@ namespace QuateVia.levels
                 if (moduleParams != null && moduleParams.ContainsKey(key))
                 {
                     object value = moduleParams[key];
-                    T ret = (T)Convert.ChangeType(value, typeof(T));
-                    return ret;
+                    return (T)Convert.ChangeType(value, typeof(T));
                 }
                 return defaultValue;
             }
