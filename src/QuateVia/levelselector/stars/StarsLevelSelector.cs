@@ -419,9 +419,7 @@ namespace QuateVia.levelselector.stars
 
             string chestIdentifier = currentStreamName + "_" + ((byte)chestLevel);
 
-            bool chestOpened = openedChests.Contains(chestIdentifier);
-
-            return chestOpened;
+            return openedChests.Contains(chestIdentifier);
         }
 
         void ChestOpened(string chestIdentifier)
