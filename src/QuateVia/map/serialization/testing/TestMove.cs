@@ -15,8 +15,7 @@ namespace QuateVia.map.serialization.testing {
 		/// sine position.
 		/// </summary>
 		public override byte[] SerializeBytes() {
-			var bytes = BitConverter.GetBytes(timer);
-			return bytes;
+			return BitConverter.GetBytes(timer);
 		}
 
 		public override void DeserializeBytes(byte[] bytes) {
