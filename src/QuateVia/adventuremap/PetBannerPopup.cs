@@ -40,8 +40,8 @@ namespace QuateVia.adventuremap
 			{
 				// With no banner yet, the prefab is loaded asynchronously; its Awake sets
 				// _instance before the callback opens it.
-				var asyncGoad = Resources.LoadAsync<GameObject>("PetBannerPopup");
-				asyncGoad.completed += (prefab) => 
+				var prefabRequest = Resources.LoadAsync<GameObject>("PetBannerPopup");
+				prefabRequest.completed += (prefab) => 
 				{
 					var go = Instantiate(((ResourceRequest)prefab).asset as GameObject);
 					if (go == null || _instance == null) {
