@@ -527,12 +527,12 @@ namespace QuateVia.adventuremap
                         if (disFromPlayerSqr < 20 * 20)
                         {
                             spr.enabled = true;
-                            float pathapha = arrowAlphaCurvePath.Evaluate(animTime);
+                            float pathAlpha = arrowAlphaCurvePath.Evaluate(animTime);
                             // animTime is reused here for the distance ratio after the
                             // path-position alpha has been read.
                             animTime = disFromPlayerSqr / (20 * 20);
                             Color color = spr.color;
-                            color.a = arrowAlphaCurve.Evaluate(animTime) * pathapha * fadeIn;
+                            color.a = arrowAlphaCurve.Evaluate(animTime) * pathAlpha * fadeIn;
                             spr.color = color;
                         }
                         else
