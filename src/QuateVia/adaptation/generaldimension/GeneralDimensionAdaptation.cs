@@ -427,8 +427,8 @@ public class GeneralDimensionAdaptation : AdaptationBase, IDimensionAdaptation {
 
 				const float weight = 1.0f - 0.33f;
 
-                float aterKnowledgeTrialProduct = letterKnowledgeWeight * letterTrialWeight;
-                letterWeight += weight - aterKnowledgeTrialProduct * weight;
+                float letterKnowledgeTrialProduct = letterKnowledgeWeight * letterTrialWeight;
+                letterWeight += weight - letterKnowledgeTrialProduct * weight;
             } else {
 				// 5% chance for letters when all known.
                 float letterChance = 0.05f;
