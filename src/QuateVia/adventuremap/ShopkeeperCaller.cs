@@ -53,10 +53,10 @@ namespace QuateVia.adventuremap
                 for (int i = 0; i < 20; i++)
                 {
 
-                    float movementangel = Random.Range(0, Mathf.PI * 2);
+                    float flyAwayAngle = Random.Range(0, Mathf.PI * 2);
                     float flyAwayRange = 35;
 
-                    shopKeeper.transform.position = transform.position + new Vector3(Mathf.Sin(movementangel) * flyAwayRange, 10, Mathf.Cos(movementangel) * flyAwayRange);
+                    shopKeeper.transform.position = transform.position + new Vector3(Mathf.Sin(flyAwayAngle) * flyAwayRange, 10, Mathf.Cos(flyAwayAngle) * flyAwayRange);
 
                     //Test for obstables between objects
 
