@@ -43,7 +43,7 @@ namespace QuateVia.user
 				{
 					// With nothing selected, including after RemoveAutoLogin, the local account
 					// becomes current.
-					this.currentUser = this.users[0L];
+					this.currentUser = this.users[UserHandler.LOCAL_USER_ID];
 				}
 				return this.currentUser;
 			}
@@ -80,17 +80,17 @@ namespace QuateVia.user
 			}
 			// The local account is created and saved at once when missing. When present, it is
 			// re-flagged local on every start, whatever the file held.
-			if (!UserHandler.instance.users.ContainsKey(0L))
+			if (!UserHandler.instance.users.ContainsKey(UserHandler.LOCAL_USER_ID))
 			{
-				User user = new User(0L, UserHandler.LOCAL_USERNAME);
+				User user = new User(UserHandler.LOCAL_USER_ID, UserHandler.LOCAL_USERNAME);
 				user.UserType = UserType.PARENT;
 				user.isLocal = true;
-				UserHandler.instance.users[0L] = user;
+				UserHandler.instance.users[UserHandler.LOCAL_USER_ID] = user;
 				UserHandler.instance.SaveToFile();
 			}
 			else
 			{
-				UserHandler.instance.users[0L].isLocal = true;
+				UserHandler.instance.users[UserHandler.LOCAL_USER_ID].isLocal = true;
 			}
 			UserHandler.instance.autoLoginManager = new AutoLoginManager();
 			ProtoUserAutoLogin autoLogin = UserHandler.instance.autoLoginManager.GetAutoLogin();
@@ -104,12 +104,12 @@ namespace QuateVia.user
 				else
 				{
 					Debug.LogError("Saved user " + autoLogin.userID + " not found");
-					UserHandler.instance.CurrentUser = UserHandler.instance.users[0L];
+					UserHandler.instance.CurrentUser = UserHandler.instance.users[UserHandler.LOCAL_USER_ID];
 				}
 			}
 			else
 			{
-				UserHandler.instance.CurrentUser = UserHandler.instance.users[0L];
+				UserHandler.instance.CurrentUser = UserHandler.instance.users[UserHandler.LOCAL_USER_ID];
 			}
 		}
 
