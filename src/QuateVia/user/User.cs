@@ -293,7 +293,7 @@ namespace QuateVia.user
         }
         public static player.PlayerGroup LoadLocalUserPlayerGroup()
         {
-            return player.PlayerGroup.LoadPlayerGroupByName(GetDefaultPlayerGroupName(0));
+            return player.PlayerGroup.LoadPlayerGroupByName(GetDefaultPlayerGroupName(UserHandler.LOCAL_USER_ID));
         }
 
         /// <summary>
