@@ -209,12 +209,12 @@ namespace QuateVia.user
         /// </summary>
         public static string GetDefaultPlayerGroupName(long userID)
         {
-            return userID + "_default";
+            return userID + player.PlayerGroup.DEFAULT_GROUP_SUFFIX;
         }
 
         public static string GetArchivedPlayerGroupName(long userID)
         {
-            return userID + "_archived";
+            return userID + player.PlayerGroup.ARCHIVED_GROUP_SUFFIX;
         }
 
         public void ResetCurrentPlayerGroup()
@@ -241,9 +241,9 @@ namespace QuateVia.user
         /// </summary>
         public player.PlayerGroup LoadPlayerGroup(long groupID)
         {
-            if (groupID == -1)
+            if (groupID == player.PlayerGroup.DEFAULT_GROUP_ID)
                 return LoadDefaultGroup();
-            if (groupID == -2)
+            if (groupID == player.PlayerGroup.ARCHIVED_GROUP_ID)
                 return LoadArchivedGroup();
 
             for (int i = 0; i < playerGroupRights.Count; i++)
@@ -267,11 +267,11 @@ namespace QuateVia.user
             if (defaultGroup == null)
             {
                 UnityEngine.Debug.Log("Creating local default players group.");
-                defaultGroup = CreatePlayerGroup(-1, GetDefaultPlayerGroupName(UserID));
+                defaultGroup = CreatePlayerGroup(player.PlayerGroup.DEFAULT_GROUP_ID, GetDefaultPlayerGroupName(UserID));
                 defaultGroup.SaveToFile();
             }
             else
-                defaultGroup.groupID = -1;
+                defaultGroup.groupID = player.PlayerGroup.DEFAULT_GROUP_ID;
 
             return defaultGroup;
         }
@@ -283,11 +283,11 @@ namespace QuateVia.user
             if (archivedGroup == null)
             {
                 UnityEngine.Debug.Log("Creating local archived players group.");
-                archivedGroup = CreatePlayerGroup(-2, GetArchivedPlayerGroupName(UserID));
+                archivedGroup = CreatePlayerGroup(player.PlayerGroup.ARCHIVED_GROUP_ID, GetArchivedPlayerGroupName(UserID));
                 archivedGroup.SaveToFile();
             }
             else
-                archivedGroup.groupID = -2;
+                archivedGroup.groupID = player.PlayerGroup.ARCHIVED_GROUP_ID;
 
             return archivedGroup;
         }
