@@ -228,7 +228,7 @@ namespace QuateVia.player
 		/// </summary>
 		public bool IsTestPlayer
 		{
-			get { return playerID == 0; }
+			get { return playerID == PlayerHandler.TEST_PLAYER_ID; }
 		}
 
 		public string ImmigrantContentLanguage
