@@ -740,7 +740,7 @@ namespace QuateVia.player
         {
             // ID 0 is the test player's ID, and GetAllPlayerIDs moves a directory with that ID
             // aside. So a fresh temp ID replaces it before anything is written.
-            if(player.playerID == 0)
+            if(player.playerID == TEST_PLAYER_ID)
             {
                 Debug.LogWarning("Trying to save a  player with ID 0 - changing to a temp ID.");
                 player.ChangePlayerID(player.playerID, GetUniqueTempPlayerID());
