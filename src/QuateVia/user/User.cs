@@ -185,7 +185,7 @@ namespace QuateVia.user
         {
             // ID 0 is never looked up in the group. It yields the current player only when that
             // player is a test player, and null otherwise.
-            if (playerID == 0)
+            if (playerID == player.PlayerHandler.TEST_PLAYER_ID)
             {
                 if (player.PlayerHandler.CurrentPlayer != null && player.PlayerHandler.CurrentPlayer.IsTestPlayer)
                     return player.PlayerHandler.CurrentPlayer;
