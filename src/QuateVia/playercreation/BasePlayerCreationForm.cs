@@ -154,7 +154,7 @@ namespace QuateVia.playercreation
         protected bool NameOK(string name) {
             // Rejects names under 3 characters, e.g. "Al", and names already used in the current
             // group.
-            return name.Length >= 3 && !UserHandler.Instance.CurrentUser.CurrentGroup.ContainsPlayerName(name);
+            return name.Length >= Player.MIN_NAME_LENGTH && !UserHandler.Instance.CurrentUser.CurrentGroup.ContainsPlayerName(name);
         }
 
         public void CleanAndValidate() {
