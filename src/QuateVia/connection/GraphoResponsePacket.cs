@@ -145,20 +145,18 @@ namespace QuateVia.connection
 
         public static DateTime ConvertJavaMilliSecondToDateTime(long javaMS)
         {
-            DateTime d1 = new System.DateTime(1970, 1, 1, 0,0,0,DateTimeKind.Utc);
+            DateTime unixEpoch = new System.DateTime(1970, 1, 1, 0,0,0,DateTimeKind.Utc);
             // 10000 ticks per millisecond; the result is UTC. Example: 1000 gives 1970-01-01
             // 00:00:01 UTC.
-            DateTime d = d1.Add(new System.TimeSpan(javaMS * 10000));
-            return d;
+            return unixEpoch.Add(new System.TimeSpan(javaMS * TimeSpan.TicksPerMillisecond));
         }
 
         public static long ConvertDateTimeToJavaMilliSecond(DateTime time)
         {
-            DateTime d1 = new System.DateTime(1970, 1, 1, 0,0,0,DateTimeKind.Utc);
+            DateTime unixEpoch = new System.DateTime(1970, 1, 1, 0,0,0,DateTimeKind.Utc);
             // A Local or Unspecified time is not converted to UTC first, so only UTC input gives a
             // true epoch offset.
-            Int64 retval = (time.Subtract(d1).Ticks / 10000);   //Divide by 10000 to convert to milliseconds.  
-            return retval;
+            return time.Subtract(unixEpoch).Ticks / TimeSpan.TicksPerMillisecond;
         }
 
         public bool HasMoreParameters {
