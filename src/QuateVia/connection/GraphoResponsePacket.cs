@@ -90,7 +90,7 @@ namespace QuateVia.connection
                 case 0x01:
                     // HostToNetworkOrder also reverses network to host order, since the byte swap
                     // is its own inverse.
-                    parameters.Add((int) IPAddress.HostToNetworkOrder(parameterData.ReadInt32()));
+                    parameters.Add(IPAddress.HostToNetworkOrder(parameterData.ReadInt32()));
                     break;
                 case 0x02:
                     // Four bytes, the size of a float, reversed from big-endian.
