@@ -501,11 +501,11 @@ namespace QuateVia.Analysis {
                             // The threshold is 85 % of the round's answers, rounded. Example: 20
                             // answers give 17, so 17 correct with 3 wrong earns two stars, while
                             // 16 correct does not.
-                            int fourFifth = Mathf.RoundToInt((float)wholeLevelCount * 0.85f);
+                            int twoStarMinCorrect = Mathf.RoundToInt((float)wholeLevelCount * 0.85f);
                             // The rounded threshold only reaches the whole count for rounds of 1
                             // to 3 answers, e.g. 3 * 0.85 = 2.55 rounds to 3. In that case one
                             // mistake is allowed instead.
-                            if (fourFifth >= wholeLevelCount) {
+                            if (twoStarMinCorrect >= wholeLevelCount) {
                                 // For short levels, allow at max 1 mistake
                                 if (bestResult.wrong <= 1) {
                                     state.stars = 2;
@@ -513,7 +513,7 @@ namespace QuateVia.Analysis {
                             } else {
                                 // Example: 5 answers give round(4.25) = 4, so at most one wrong
                                 // answer earns two stars.
-                                if (bestResult.correct >= fourFifth) {
+                                if (bestResult.correct >= twoStarMinCorrect) {
                                     state.stars = 2;
                                 }
                             }
