@@ -176,8 +176,8 @@ namespace QuateVia.ValtaNix.serialization
                                 {
                                     Type listType = typeof(System.Collections.Generic.List<>);
                                     Type[] typeArgs = { val.GetType() };
-                                    Type makeme = listType.MakeGenericType(typeArgs);
-                                    list = Activator.CreateInstance(makeme) as IList;
+                                    Type constructedType = listType.MakeGenericType(typeArgs);
+                                    list = Activator.CreateInstance(constructedType) as IList;
                                 }
                                 list.Add(val);
                             }
@@ -251,10 +251,10 @@ namespace QuateVia.ValtaNix.serialization
                             {
                                 if (dict == null)
                                 {
-                                    Type listType = typeof(System.Collections.Generic.Dictionary<,>);
+                                    Type dictionaryType = typeof(System.Collections.Generic.Dictionary<,>);
                                     Type[] typeArgs = { key.GetType(), val.GetType() };
-                                    Type makeme = listType.MakeGenericType(typeArgs);
-                                    dict = Activator.CreateInstance(makeme) as IDictionary;
+                                    Type constructedType = dictionaryType.MakeGenericType(typeArgs);
+                                    dict = Activator.CreateInstance(constructedType) as IDictionary;
                                 }
                                 dict[key] = val;
                             }
