@@ -203,17 +203,15 @@ namespace QuateVia.ui
 					CanvasChangedListeners();
 
 
-				// This local shadows the component's transform, so the panel is referred to as
-				// this.transform below.
-				var transform = defaultCanvasHolder.transform;
+				var holderTransform = defaultCanvasHolder.transform;
 
-				if (this.transform.IsChildOf(transform))
+				if (this.transform.IsChildOf(holderTransform))
 				{
 					this.transform.SetAsLastSibling();
 					return true;
 				}
 
-				this.transform.SetParent(transform, false);
+				this.transform.SetParent(holderTransform, false);
 				this.transform.SetAsLastSibling();
 				return true;
 			}
