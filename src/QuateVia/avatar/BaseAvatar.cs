@@ -365,12 +365,12 @@ namespace QuateVia.avatar
         public GameObject WearItem(GameObject itemPrefab, bool saveToProfile = false, bool updateColors = true)
         {
             // Wear item
-            GameObject itemtransform = Instantiate(itemPrefab) as GameObject;
-            itemtransform.SetLayerRecursively(gameObject.layer);
-            WearableItem item = itemtransform.GetComponent<WearableItem>();
+            GameObject itemObject = Instantiate(itemPrefab) as GameObject;
+            itemObject.SetLayerRecursively(gameObject.layer);
+            WearableItem item = itemObject.GetComponent<WearableItem>();
             if (item == null)
             {
-                throw new Exception("Item \"" + itemtransform.name + "\" does not contain WearableItem component!");
+                throw new Exception("Item \"" + itemObject.name + "\" does not contain WearableItem component!");
             }
 
             // The return value is true when something was removed. It is set whenever an item was
@@ -415,10 +415,10 @@ namespace QuateVia.avatar
             GameObject itemBone = GetBone(item.slot);
             if (itemBone != null)
             {
-                itemtransform.transform.parent = itemBone.transform;
-                itemtransform.transform.localPosition = Vector3.zero;
-                itemtransform.transform.localRotation = Quaternion.identity;
-                itemtransform.transform.localScale = Vector3.one;
+                itemObject.transform.parent = itemBone.transform;
+                itemObject.transform.localPosition = Vector3.zero;
+                itemObject.transform.localRotation = Quaternion.identity;
+                itemObject.transform.localScale = Vector3.one;
             }
 
             // Gloves and shoes are placed on the right bone by GetBone, and a mirrored copy goes
@@ -437,7 +437,7 @@ namespace QuateVia.avatar
                     GameObject defaultModel = GetClothModel(modelItem.defaultModel);
                     if (defaultModel == null)
                     {
-                        throw new Exception("Item \"" + itemtransform.name + "\" cloth model not found!");
+                        throw new Exception("Item \"" + itemObject.name + "\" cloth model not found!");
                     }
                     if (modelItem.clothMaterial != null)
                     {
@@ -482,13 +482,13 @@ namespace QuateVia.avatar
             {
                 // The hair collider is kept only so the hat can be fitted against it.
                 // SetHeadItemPosition enables it just for its raycast.
-                hairCollider = itemtransform.GetComponentInChildren<Collider>();
+                hairCollider = itemObject.GetComponentInChildren<Collider>();
             }
             if (item.slot == AvatarSlot.hat || item.slot == AvatarSlot.hair)
             {
                 SetHeadItemPosition();
             }
-            return itemtransform;
+            return itemObject;
         }
 
         public bool UnWearItem(AvatarSlot slot, bool saveToProfile = false)
@@ -664,8 +664,8 @@ namespace QuateVia.avatar
         private void WearMirrorItem(AvatarSlot slot, GameObject itemPrefab)
         {
             // Wear item
-            GameObject itemtransform = Instantiate(itemPrefab) as GameObject;
-            itemtransform.SetLayerRecursively(gameObject.layer);
+            GameObject itemObject = Instantiate(itemPrefab) as GameObject;
+            itemObject.SetLayerRecursively(gameObject.layer);
 
             Vector3 scaleMult = Vector3.one;
             scaleMult.x = -1;
@@ -673,10 +673,10 @@ namespace QuateVia.avatar
             GameObject itemBone = GetMirrorBone(slot);
             if (itemBone != null)
             {
-                itemtransform.transform.parent = itemBone.transform;
-                itemtransform.transform.localPosition = Vector3.zero;
-                itemtransform.transform.localRotation = Quaternion.identity;
-                itemtransform.transform.localScale = scaleMult;
+                itemObject.transform.parent = itemBone.transform;
+                itemObject.transform.localPosition = Vector3.zero;
+                itemObject.transform.localRotation = Quaternion.identity;
+                itemObject.transform.localScale = scaleMult;
             }
         }
 
