@@ -67,7 +67,7 @@ namespace QuateVia.avatar
             avatarSlotValues = Enum.GetValues(typeof(AvatarSlot)) as AvatarSlot[];
             removeSlots = new List<AvatarSlot>();
 
-            modelInstance = Instantiate(modelPrefab) as GameObject;
+            modelInstance = Instantiate(modelPrefab);
             modelInstance.name = "AvatarModel";
             modelInstance.SetLayerRecursively(gameObject.layer);
             modelInstance.transform.parent = transform;
@@ -365,7 +365,7 @@ namespace QuateVia.avatar
         public GameObject WearItem(GameObject itemPrefab, bool saveToProfile = false, bool updateColors = true)
         {
             // Wear item
-            GameObject itemObject = Instantiate(itemPrefab) as GameObject;
+            GameObject itemObject = Instantiate(itemPrefab);
             itemObject.SetLayerRecursively(gameObject.layer);
             WearableItem item = itemObject.GetComponent<WearableItem>();
             if (item == null)
@@ -664,7 +664,7 @@ namespace QuateVia.avatar
         private void WearMirrorItem(AvatarSlot slot, GameObject itemPrefab)
         {
             // Wear item
-            GameObject itemObject = Instantiate(itemPrefab) as GameObject;
+            GameObject itemObject = Instantiate(itemPrefab);
             itemObject.SetLayerRecursively(gameObject.layer);
 
             Vector3 scaleMult = Vector3.one;
