@@ -201,7 +201,7 @@ namespace QuateVia.game {
                 colorCardObject = Resources.Load("GenericHairColorUnlock") as GameObject;
             }
             // Instantiate clones the loaded prefab; the prefab asset itself is never changed.
-            colorCardObject = UnityEngine.Object.Instantiate(colorCardObject) as GameObject;
+            colorCardObject = UnityEngine.Object.Instantiate(colorCardObject);
             // Hidden from the hierarchy so generated color cards do not clutter the editor scene
             // view.
             colorCardObject.hideFlags = HideFlags.HideInHierarchy;
