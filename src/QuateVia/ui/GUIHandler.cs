@@ -199,7 +199,7 @@ namespace QuateVia.ui
 				{
 					if (guiHandlerObject == null)
 					{
-						guiHandlerObject = (GameObject)Instantiate(Resources.Load("GUI/GuiHandler")) as GameObject;
+						guiHandlerObject = (GameObject)Instantiate(Resources.Load("GUI/GuiHandler"));
 						guiHandlerObject.name = "GUIHandler";
 						DontDestroyOnLoad(guiHandlerObject);
 						
