@@ -295,7 +295,7 @@ namespace QuateVia.game.Logging {
 
 		public void LogLevelEvent(GameLogEventType eventType, params LogEventParameter[] parameters) {
 			if (levelLog != null)
-				levelLog.LogEvent(eventType, (IList<LogEventParameter>) parameters);
+				levelLog.LogEvent(eventType, parameters);
 		}
 
 		public void LogLevelEvent(GameLogEventType eventType, List<LogEventParameter> parameters) {
@@ -311,7 +311,7 @@ namespace QuateVia.game.Logging {
 
 		public void LogSessionEvent(GameLogEventType eventType, params LogEventParameter[] parameters) {
 			if (sessionLog != null)
-				sessionLog.LogEvent(eventType, (IList<LogEventParameter>) parameters);
+				sessionLog.LogEvent(eventType, parameters);
 		}
 
 		public void TrialItemsClickable(bool value) {
