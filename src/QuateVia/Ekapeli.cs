@@ -536,8 +536,7 @@ namespace QuateVia {
                 // Pitch is changed only when robotTimeScale is above 1. The reset when the robot
                 // is turned off uses the same condition.
                 if (robotTimeScale > 1f) {
-                    var sndEng = (BaseSoundEngine)SoundEngine.Instance;
-                    sndEng.defaultAudioMixerGroup.audioMixer.SetFloat("masterPitch", robotTimeScale);
+                    SoundEngine.Instance.defaultAudioMixerGroup.audioMixer.SetFloat("masterPitch", robotTimeScale);
                 }
 
             }
@@ -550,8 +549,7 @@ namespace QuateVia {
                 Time.timeScale = TimeScale;
                 
                 if (robotTimeScale > 1f) {
-                    var sndEng = (BaseSoundEngine)SoundEngine.Instance;
-                    sndEng.defaultAudioMixerGroup.audioMixer.SetFloat("masterPitch", 1f);
+                    SoundEngine.Instance.defaultAudioMixerGroup.audioMixer.SetFloat("masterPitch", 1f);
                 }
             }
             GameModule gameModule = GameModule.FindModule();
