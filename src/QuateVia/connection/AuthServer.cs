@@ -252,7 +252,7 @@ namespace QuateVia.connection {
                 ProgressDialogUI.HideDialog();
                 // The prompt runs on the main thread and the progress dialog is hidden while it is
                 // shown. Cancelling reports InvalidRefreshToken to the listener.
-                MenuManager.Instance.ShowTextFieldDialog(Language.Get("general_enter_password", (string)null), Language.Get("loginscreen_passfield", "Servers"), (bool canceled, string password) => {
+                MenuManager.Instance.ShowTextFieldDialog(Language.Get("general_enter_password", null), Language.Get("loginscreen_passfield", "Servers"), (bool canceled, string password) => {
                     ProgressDialogUI.RestoreDialog();
                     if (canceled) {
                         Debug.LogWarning("Relogging canceled");
