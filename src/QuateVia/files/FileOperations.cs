@@ -239,8 +239,7 @@ namespace QuateVia.files
 			}
 
 			if(fileLength <= 0) throw new IOException(String.Format("ReadBinaryFileRaw - File {0} is empty", fileInfo.FullName));
-			byte[] tmp = File.ReadAllBytes(fileInfo.FullName);
-			return tmp;
+			return File.ReadAllBytes(fileInfo.FullName);
 		}
 
 		public static string[] ReadTextLines(FileInfo file, bool trimmed = true)
