@@ -80,10 +80,9 @@ namespace QuateVia.statistics
                 img = go.AddComponent<Image>();
                 img.type = Image.Type.Sliced;
                 img.sprite = blockSprite;
-                Transform transform = go.transform;
                 go.AddComponent<ItemTrialTooltip>();
                 // worldPositionStays false keeps the block's local layout under the graph.
-                transform.SetParent(graph, false);
+                go.transform.SetParent(graph, false);
 
             } else
             {
