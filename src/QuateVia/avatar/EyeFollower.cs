@@ -67,7 +67,7 @@ namespace QuateVia.avatar
 
 		private void RemoveBlink()
 		{
-			if (((bool)(UnityEngine.Object)skin))
+			if (skin)
 			{
 				skin.SetBlendShapeWeight(0, 0f);
 			}
