@@ -243,11 +243,11 @@ namespace Assets.shared.Script.user
 						// The format byte is read past and not checked.
 						binaryReader.ReadByte();
 						userSettingsInternal.changeCount = binaryReader.ReadInt32();
-						int num = binaryReader.ReadInt32();
+						int settingCount = binaryReader.ReadInt32();
 						// Sized with 10 spare slots so a few new settings can be added without
 						// regrowing.
-						userSettingsInternal.settings = new Dictionary<short, object>(num + 10);
-						for (int i = 0; i < num; i++)
+						userSettingsInternal.settings = new Dictionary<short, object>(settingCount + 10);
+						for (int i = 0; i < settingCount; i++)
 						{
 							short key = binaryReader.ReadInt16();
 							DataType type = (DataType)binaryReader.ReadByte();
@@ -258,9 +258,9 @@ namespace Assets.shared.Script.user
 					}
 				}
 			}
-			catch (Exception message)
+			catch (Exception e)
 			{
-				Debug.Log(message);
+				Debug.Log(e);
 				result = null;
 			}
 			return result;
