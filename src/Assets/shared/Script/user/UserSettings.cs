@@ -84,7 +84,7 @@ namespace Assets.shared.Script.user
 			{
 				// Throws InvalidCastException if the stored value was saved under a different type
 				// than T.
-				return (T)((object)obj);
+				return (T)obj;
 			}
 			return defaultValue;
 		}
