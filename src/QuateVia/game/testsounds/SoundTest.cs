@@ -72,23 +72,23 @@ namespace QuateVia.game.testsounds
 		{
 			// The folder is the text between the first and last slash, so "sound/a/b/x" gives
 			// "a/b"; a path with one or no slash goes under the empty folder name.
-			int num = soundAssetPath.IndexOf('/');
-			int num2 = soundAssetPath.LastIndexOf('/');
-			string text = string.Empty;
-			if (num2 > 0 && num2 > num)
+			int firstSlash = soundAssetPath.IndexOf('/');
+			int lastSlash = soundAssetPath.LastIndexOf('/');
+			string folder = string.Empty;
+			if (lastSlash > 0 && lastSlash > firstSlash)
 			{
-				text = soundAssetPath.Substring(num + 1, num2 - (num + 1));
+				folder = soundAssetPath.Substring(firstSlash + 1, lastSlash - (firstSlash + 1));
 			}
 			List<string> list = null;
-			if (this.soundsMap.ContainsKey(text))
+			if (this.soundsMap.ContainsKey(folder))
 			{
-				list = this.soundsMap[text];
+				list = this.soundsMap[folder];
 			}
 			else
 			{
 				list = new List<string>();
-				this.soundsMap[text] = list;
-				this.folderNames.Add(text);
+				this.soundsMap[folder] = list;
+				this.folderNames.Add(folder);
 			}
 			list.Add(soundAssetPath);
 		}
