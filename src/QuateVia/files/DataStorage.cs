@@ -149,10 +149,9 @@ namespace QuateVia.files
                     Environment.SpecialFolder.MyDocuments
                 };
                 List<string> list = new List<string>();
-                Environment.SpecialFolder[] array2 = array;
-                for (int i = 0; i < array2.Length; i++)
+                for (int i = 0; i < array.Length; i++)
                 {
-                    Environment.SpecialFolder folder = array2[i];
+                    Environment.SpecialFolder folder = array[i];
                     // A folder that cannot be resolved is skipped instead of aborting the whole
                     // search.
                     try
