@@ -404,11 +404,11 @@ namespace QuateVia.files
                             DirectoryInfo directoryInfo = new DirectoryInfo(text);
                             // The older data folder is expected two levels above the current
                             // persistent path, under a sibling package folder.
-                            string text2 = directoryInfo.Parent.Parent + "/com.GameAnalytics.AndroidTest/files";
-                            if (Directory.Exists(text2))
+                            string oldDataPath = directoryInfo.Parent.Parent + "/com.GameAnalytics.AndroidTest/files";
+                            if (Directory.Exists(oldDataPath))
                             {
                                 Debug.Log("data migration from previous bundle");
-                                FileOperations.DirectoryCopy(text2, Application.persistentDataPath, true);
+                                FileOperations.DirectoryCopy(oldDataPath, Application.persistentDataPath, true);
                                 FileOperations.WriteTextFile(oldMigrationFile, "true");
                                 Debug.Log("migration finished");
                             }
