@@ -122,9 +122,9 @@ namespace QuateVia.http {
 			if (timedOut) {
 				// this causes the exception that gets logged
 				// there doesn't seem to be a better way to stop the Wait callback and get the exception
-				AyncDownloadRequestState sss = (AyncDownloadRequestState)state;
-				if (sss != null) {
-					sss.webRequest.Abort ();
+				AyncDownloadRequestState requestState = (AyncDownloadRequestState)state;
+				if (requestState != null) {
+					requestState.webRequest.Abort ();
 				}
 			} else {
 				RegisteredWaitHandle rwh = state as RegisteredWaitHandle;
