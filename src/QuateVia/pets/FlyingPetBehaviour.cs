@@ -79,13 +79,13 @@ namespace QuateVia.pets {
 							
 				Vector3 targetPos = GetTargetPos();
 
-				Vector3 insted = targetPos - currentPos;
-				Vector3 instedDir = insted.normalized;
-				if (insted.sqrMagnitude > maxAcceleration * maxAcceleration) {
-					insted = instedDir * maxAcceleration;
+				Vector3 toTarget = targetPos - currentPos;
+				Vector3 toTargetDir = toTarget.normalized;
+				if (toTarget.sqrMagnitude > maxAcceleration * maxAcceleration) {
+					toTarget = toTargetDir * maxAcceleration;
 				}
 				
-				currentSpeed += instedDir * flySpeed;
+				currentSpeed += toTargetDir * flySpeed;
 				if (currentSpeed.sqrMagnitude > maxMoveDistance * maxMoveDistance) {
 					currentSpeed = currentSpeed.normalized * maxMoveDistance;
 				}
@@ -108,13 +108,13 @@ namespace QuateVia.pets {
 				if (flyingMode == FlyingMode.Simple) {
 					Vector3 targetPos = GetTargetPos();
 
-					Vector3 insted = targetPos - currentPos;
+					Vector3 toTarget = targetPos - currentPos;
 					
-					if (insted.sqrMagnitude > maxMoveDistance * maxMoveDistance) {
-						insted = insted.normalized * maxMoveDistance;
+					if (toTarget.sqrMagnitude > maxMoveDistance * maxMoveDistance) {
+						toTarget = toTarget.normalized * maxMoveDistance;
 					}
 					
-					currentPos += insted * flySpeed * Time.deltaTime;
+					currentPos += toTarget * flySpeed * Time.deltaTime;
 
 					transform.position = currentPos;
 				}
