@@ -94,26 +94,26 @@ namespace QuateVia.Tests
         [Fact]
         public void TheGamesPacketsRegisterAndLogInAUserAtTheStandIn()
         {
-            GraphoResponsePacket registered = Send("authclient", 4, GameRequest(GraphoServerCommands.REGISTER_USER, "reader@school.example", "kissa123", "REGISTRATION_KEY_PLACEHOLDER", "SHORT_CODE_FI"));
+            GraphoResponsePacket registered = Send("authclient", AuthVersion, GameRequest(GraphoServerCommands.REGISTER_USER, "reader@school.example", "kissa123", "REGISTRATION_KEY_PLACEHOLDER", "SHORT_CODE_FI"));
             Assert.True(registered.IsValid);
             Assert.Equal(GraphoStatusCode.OK, registered.serverResult);
             long userID = registered.GetNextParameter<long>();
 
-            GraphoResponsePacket again = Send("authclient", 4, GameRequest(GraphoServerCommands.REGISTER_USER, "reader@school.example", "koira456", "REGISTRATION_KEY_PLACEHOLDER", "SHORT_CODE_FI"));
+            GraphoResponsePacket again = Send("authclient", AuthVersion, GameRequest(GraphoServerCommands.REGISTER_USER, "reader@school.example", "koira456", "REGISTRATION_KEY_PLACEHOLDER", "SHORT_CODE_FI"));
             Assert.Equal(GraphoStatusCode.UserAlreadyExists, again.serverResult);
 
-            GraphoResponsePacket refused = Send("authclient", 4, GameRequest(GraphoServerCommands.LOGIN_USER, "reader@school.example", "koira456", "classroom-pc", true, 1L, "Ekapeli-Alku"));
+            GraphoResponsePacket refused = Send("authclient", AuthVersion, GameRequest(GraphoServerCommands.LOGIN_USER, "reader@school.example", "koira456", "classroom-pc", true, 1L, "Ekapeli-Alku"));
             Assert.Equal(GraphoStatusCode.InvalidLogin, refused.serverResult);
             Assert.False(refused.HasMoreParameters);
 
-            GraphoResponsePacket login = Send("authclient", 4, GameRequest(GraphoServerCommands.LOGIN_USER, "reader@school.example", "kissa123", "classroom-pc", true, 1L, "Ekapeli-Alku"));
+            GraphoResponsePacket login = Send("authclient", AuthVersion, GameRequest(GraphoServerCommands.LOGIN_USER, "reader@school.example", "kissa123", "classroom-pc", true, 1L, "Ekapeli-Alku"));
             Assert.Equal(GraphoStatusCode.OK, login.serverResult);
             Assert.Equal(userID, login.GetNextParameter<long>());
             login.GetNextParameter<string>();
             string authToken = login.GetNextParameter<string>();
 
             // The reply to LIST_LOGINS is long enough to come gzipped, dates included.
-            GraphoResponsePacket logins = Send("authclient", 4, GameRequest(GraphoServerCommands.LIST_LOGINS, authToken));
+            GraphoResponsePacket logins = Send("authclient", AuthVersion, GameRequest(GraphoServerCommands.LIST_LOGINS, authToken));
             Assert.Equal(GraphoStatusCode.OK, logins.serverResult);
             Assert.Equal(1, logins.GetNextParameter<int>());
             Assert.Equal("classroom-pc", logins.GetNextParameter<string>());
