@@ -89,8 +89,7 @@ namespace STA.Settings
 		/// </summary>
 		public string GetValue(string section, string key, string defaultValue)
 		{
-			string value = Get(section, key);
-			return value ?? defaultValue;
+			return Get(section, key) ?? defaultValue;
 		}
 
 		/// <summary>
