@@ -19,7 +19,7 @@ using Xunit;
 namespace QuateVia.Tests
 {
     /// <summary>
-    /// The jobs of part 004, the shared library: settings, files, zip and gzip, encryption,
+    /// The jobs of the shared library: settings, files, zip and gzip, encryption,
     /// downloads from a server on 127.0.0.1, the sound engines, and the random generators.
     /// </summary>
     public class SharedLibraryTests : IDisposable
