@@ -137,13 +137,16 @@ namespace QuateVia.Tests
         [Fact]
         public void ASkipTrialIsSkippedFromItsButton()
         {
+            // The trials come in a random order; the seed gives one where the skip trial is not the
+            // last, so a trial follows it.
+            UnityEngine.Random.InitState(1);
             StartHost();
             GameLevel level = new GameLevel("ClassicGame");
             level.settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
             level.contentRawData.Add("skipTrial");
             ClassicGame game = (ClassicGame)StartLevel(level, 60);
             GameObject skip;
-            // The trials come in a random order: those before the skip trial are answered.
+            // Those before the skip trial are answered.
             while (!Engine.RunUntil(() => game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active, 1200)
                 || (skip = GameObject.Find("SkipButton uGUI(Clone)")) == null || !skip.activeSelf)
             {
