@@ -227,8 +227,7 @@ public class LevelSummaryCorrectAndWrong : LevelSummaryBase
 				Debug.LogError("No feedback, shouldn't happen");
 			}
 		}
-		// This reads CurrentPlayer without a null check, unlike the lookups above.
-		if (PlayerHandler.CurrentPlayer.progress.GetLetterCase() == ItemCase.UpperCase) {
+		if (PlayerHandler.CurrentPlayer != null && PlayerHandler.CurrentPlayer.progress.GetLetterCase() == ItemCase.UpperCase) {
 			passedText.text = passedText.text.ToUpperInvariant();
 		}
 		coinsText.text = "0";

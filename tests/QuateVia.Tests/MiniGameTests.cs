@@ -274,6 +274,24 @@ namespace QuateVia.Tests
         }
 
         /// <summary>
+        /// The default summary shown while no player is loaded runs to its end button and closes.
+        /// </summary>
+        [Fact]
+        public void TheDefaultSummaryWithNoPlayerReachesItsEndButtonAndCloses()
+        {
+            StartHost(false);
+            PlayerHandler.ExitPlayer();
+            GameObject canvas = new GameObject("Canvas", typeof(RectTransform));
+            LevelSummaryCorrectAndWrong summary = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("LevelSummaryCorrectAndWrong"), canvas.transform).GetComponent<LevelSummaryCorrectAndWrong>();
+            summary.ShowReward(null, new LevelResultStats { levelPassed = true, answersCorrect = 2 });
+
+            GameObject endButton = summary.transform.Find("EndButton").gameObject;
+            Assert.True(Engine.RunUntil(() => endButton.activeInHierarchy, 600));
+            summary.ClosePressed();
+            Assert.True(Engine.RunUntil(() => summary == null, 600));
+        }
+
+        /// <summary>
         /// The resources that the code loads by a fixed name, held in Resources, come through
         /// their callers in a level, the click sound too, with no error logged.
         /// </summary>
