@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json;
 using QuateVia.levelselector.map;
 using UnityEngine;
@@ -223,6 +224,30 @@ namespace QuateVia.Tests
             levels.Load(string.Join("\n", levelsAndTemplates.Select(level => "#" + level.name + "\ntemplate: " + level.template + "\nadaptationSettings.adaptation: PseudoRandomAdaptation\ncontent:\na\n")), "test");
             GameLevels.SetInstance(levels);
             return levels;
+        }
+
+        /// <summary>
+        /// A quest banner closed after a Coins reward adds its points to the player's score, and
+        /// one with no reward adds none.
+        /// </summary>
+        [Fact]
+        public void AQuestBannerGivesPointsOnlyForACoinsReward()
+        {
+            StartWithPlayer();
+            GameSettings.adventureMapSettings.collectPoints = true;
+            new GameObject("Points").AddComponent<PointsCounter>();
+            GameObject banner = new GameObject("Banner", typeof(RectTransform), typeof(CanvasGroup));
+            banner.SetActive(false);
+            banner.AddComponent<EmptyBlockingGraphic>();
+            QuestCompletionBanner popup = banner.AddComponent<QuestCompletionBanner>();
+            typeof(AnimatedBannerPopup).GetField("contents", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(popup, banner);
+
+            popup.OpenInternal(0f, QuestAsset.QuestRewardType.None);
+            popup.Close();
+            Assert.Equal(0, PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.score, 0));
+            popup.OpenInternal(0f, QuestAsset.QuestRewardType.Coins);
+            popup.Close();
+            Assert.Equal(5000, PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.score, 0));
         }
 
         [Fact]

@@ -47,8 +47,8 @@ namespace QuateVia.adventuremap
 
         public override void Close()
         {
-            // Every close of this banner awards 5000 points, whatever rewardType is.
-            global::PointsCounter.Increase(5000);
+            if (rewardType == QuestAsset.QuestRewardType.Coins)
+                global::PointsCounter.Increase(5000);
             base.Close();
         }
     }

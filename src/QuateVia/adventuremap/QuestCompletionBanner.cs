@@ -66,9 +66,9 @@ namespace QuateVia.adventuremap
 
         public override void Close()
         {
-            // Every close awards a flat 5000 points; the stored rewardType does not affect the
-            // amount.
-            PointsCounter.Increase(5000);
+            // A Coins reward awards a flat 5000 points; None awards nothing.
+            if (rewardType == QuestAsset.QuestRewardType.Coins)
+                PointsCounter.Increase(5000);
             base.Close();
         }
     }
