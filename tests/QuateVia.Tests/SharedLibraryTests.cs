@@ -213,6 +213,15 @@ namespace QuateVia.Tests
             Assert.Equal("first", File.ReadAllText(Path.Combine(target, "a.txt")));
             Assert.Equal("äänne", File.ReadAllText(Path.Combine(target, "päivä", "b.txt")));
 
+            string other = Path.Combine(root, "kuvat");
+            Directory.CreateDirectory(other);
+            File.WriteAllText(Path.Combine(other, "c.txt"), "second");
+            string both = Path.Combine(root, "both.zip");
+            new ZipFileCreator().CompressFiles(null, new ArchiveInfo { destinationArchivePath = both, sourceFolderPaths = source + "|" + other });
+            extractor.ExtractFiles(null, new ExtractInfo(both, Path.Combine(root, "both")));
+            Assert.Equal("äänne", File.ReadAllText(Path.Combine(root, "both", "päivä", "b.txt")));
+            Assert.Equal("second", File.ReadAllText(Path.Combine(root, "both", "c.txt")));
+
             FileInfo single = new FileInfo(Path.Combine(root, "one.zip"));
             ZipFileCreator.CreateZip(single, "hei maailma", "viesti.txt");
             Assert.Equal("hei maailma", ZipFileExtractor.ReadZipAsString(single, "viesti.txt"));

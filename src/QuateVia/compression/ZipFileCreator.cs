@@ -103,6 +103,7 @@ namespace QuateVia.compression
                 ArchiveInfo ai = archives[i];
 
                 string[] folderPaths = ai.sourceFolderPaths.Split('|');
+                bool firstFolder = true;
 
                 foreach (string path in folderPaths)
                 {
@@ -116,8 +117,13 @@ namespace QuateVia.compression
 
                     try
                     {
-                        // Recurses into all subfolders with no file filter.
-                        fz.CreateZip(ai.destinationArchivePath, inputDirectory.FullName, recurse:true, fileFilter:null);
+                        // Recurses into all subfolders with no file filter. The first folder makes
+                        // the archive, and each later one is added to it.
+                        if (firstFolder)
+                            fz.CreateZip(ai.destinationArchivePath, inputDirectory.FullName, recurse:true, fileFilter:null);
+                        else
+                            AddFolder(ai.destinationArchivePath, inputDirectory);
+                        firstFolder = false;
                     }
                     catch (Exception e)
                     {
@@ -141,6 +147,25 @@ namespace QuateVia.compression
             finally
             {
                 Running = false;
+            }
+        }
+
+        /// <summary>
+        /// Adds every file under the folder to an existing archive, named relative to the folder as
+        /// FastZip names them, with the same per-file progress and cancel.
+        /// </summary>
+        private void AddFolder(string archivePath, DirectoryInfo folder)
+        {
+            using (ZipFile zip = new ZipFile(archivePath))
+            {
+                zip.BeginUpdate();
+                foreach (FileInfo file in folder.GetFiles("*", SearchOption.AllDirectories))
+                {
+                    zip.Add(file.FullName, file.FullName.Substring(folder.FullName.Length + 1));
+                    if (progressListener != null)
+                        ProcessFileMethod(this, new ScanEventArgs(file.FullName));
+                }
+                zip.CommitUpdate();
             }
         }
 
