@@ -26,9 +26,9 @@ public class BezierCurve : MonoBehaviour
         /// </summary>
         [SerializeField]
         private const float CONTROL_POINT_RELATIVE_LENGTH = 0.3f;
-        [SerializeField]
+        [SerializeReference]
         private CubicSegment m_previous;
-        [SerializeField]
+        [SerializeReference]
         private CubicSegment m_next;
         [SerializeField]
         private Vector3[] m_points = new Vector3[4];
@@ -382,7 +382,7 @@ public class BezierCurve : MonoBehaviour
         }
     }
 
-    [SerializeField]
+    [SerializeReference]
     private CubicSegment m_segmentRoot;
 
     /// <summary>

@@ -171,6 +171,22 @@ namespace QuateVia.Tests
             Assert.Equal(1f, path.LastStepAlpha);
         }
 
+        /// <summary>
+        /// A copied curve keeps its chain of segments: the copy runs through the same points.
+        /// </summary>
+        [Fact]
+        public void ACopiedCurveOfSeveralSegmentsKeepsItsShape()
+        {
+            Engine.Reset();
+            var curve = new GameObject("Path").AddComponent<BezierCurve>();
+            curve.Points = new List<Vector3> { Vector3.zero, new Vector3(1f, 2f, 0f), new Vector3(3f, 0f, 0f), new Vector3(4f, 2f, 0f) };
+
+            BezierCurve copy = UnityEngine.Object.Instantiate(curve);
+            Assert.Equal(curve.Points, copy.Points);
+            Assert.Equal(curve.PointAt(0.1f), copy.PointAt(0.1f));
+            Assert.Equal(curve.PointAt(0.9f), copy.PointAt(0.9f));
+        }
+
         [Fact]
         public void PathsFadedOutToBeDestroyedLeaveTheMapsPaths()
         {

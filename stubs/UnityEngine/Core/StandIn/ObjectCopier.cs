@@ -6,7 +6,8 @@
 // are copied deeply, arrays and List<T> element by element, null ones come back empty); for the
 // stand-in's own components (this assembly) every field but delegates (so a UnityEvent keeps its
 // persistent listeners, not its runtime ones). References to objects inside the copied hierarchy
-// (persistent listeners' targets too) point at the copies.
+// (persistent listeners' targets too) point at the copies. A [SerializeReference] field's object is
+// copied once per Instantiate, so shared and circular links stay links and null stays null.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -22,6 +23,7 @@ namespace UnityEngine.StandIn
 
         private static readonly Dictionary<Type, FieldInfo[]> s_Fields = new Dictionary<Type, FieldInfo[]>();
         private static readonly Assembly s_EngineAssembly = typeof(Object).Assembly;
+        [ThreadStatic] private static Dictionary<object, object> s_References;
 
         internal static Object Instantiate(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation)
         {
@@ -36,6 +38,7 @@ namespace UnityEngine.StandIn
                 return CopyPlain(original);
             }
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
+            s_References = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             GameObject copy = CopyHierarchy(go, map);
             copy.name = go.name + "(Clone)";
             foreach (KeyValuePair<Object, Object> pair in new List<KeyValuePair<Object, Object>>(map))
@@ -141,6 +144,7 @@ namespace UnityEngine.StandIn
             Object copy;
             ConstructorInfo ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
             copy = ctor != null ? (Object)ctor.Invoke(null) : (Object)RuntimeHelpers.GetUninitializedObject(type);
+            s_References = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             CopyFields(original, copy, new Dictionary<Object, Object>());
             copy.name = original.name + "(Clone)";
             if (copy is ScriptableObject)
@@ -190,6 +194,10 @@ namespace UnityEngine.StandIn
             if (f.IsStatic || f.IsInitOnly || f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0)
             {
                 return false;
+            }
+            if (f.IsDefined(typeof(SerializeReference), false))
+            {
+                return true;
             }
             if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false))
             {
@@ -255,8 +263,25 @@ namespace UnityEngine.StandIn
             {
                 object value = f.GetValue(source);
                 bool gameField = f.DeclaringType.Assembly != s_EngineAssembly;
-                f.SetValue(target, CopyValue(value, f.FieldType, map, depth, gameField));
+                f.SetValue(target, f.IsDefined(typeof(SerializeReference), false) ? CopyReference(value, map) : CopyValue(value, f.FieldType, map, depth, gameField));
             }
+        }
+
+        private static object CopyReference(object value, Dictionary<Object, Object> map)
+        {
+            object copy;
+            if (value == null)
+            {
+                return null;
+            }
+            if (s_References.TryGetValue(value, out copy))
+            {
+                return copy;
+            }
+            copy = NewInstance(value.GetType());
+            s_References[value] = copy;
+            CopyFields(value, copy, map, 0);
+            return copy;
         }
 
         private static object CopyValue(object value, Type declared, Dictionary<Object, Object> map, int depth, bool fillNulls)
