@@ -5,6 +5,7 @@ using QuateVia.game;
 using QuateVia.levels;
 using QuateVia.player;
 using QuateVia.ui.menus;
+using QuateVia.ValtaNix.serialization;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -31,6 +32,18 @@ namespace QuateVia.Tests
             Player loaded = PlayerHandler.LoadPlayer(player.playerID);
             loaded.LoadLocalData();
             Assert.Equal(ReadingLevelSetting.Words, loaded.progress.GetReadingLevelSetting());
+        }
+
+        /// <summary>
+        /// A setting in that form makes only the types the game saves: one of another type is
+        /// refused when read.
+        /// </summary>
+        [Fact]
+        public void ASavedSettingOfATypeTheGameDoesNotSaveIsRefused()
+        {
+            Assert.Equal(ReadingLevelSetting.Words, GraphoSerializer.Deserialize<ReadingLevelSetting>(GraphoSerializer.Serialize(ReadingLevelSetting.Words)));
+            byte[] saved = GraphoSerializer.Serialize(new System.Text.StringBuilder("kala"));
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => GraphoSerializer.Deserialize<object>(saved));
         }
     }
 }

@@ -595,7 +595,33 @@ namespace QuateVia.ValtaNix.serialization
 			using (MemoryStream ms = new MemoryStream(bytes, 0, bytes.Length))
 			{
 				BinaryFormatter formatter = new BinaryFormatter();
+				formatter.Binder = new SavedTypesBinder();
 				return formatter.Deserialize(ms);
+			}
+		}
+
+		/// <summary>
+		/// Binds only the types that the game saves in this form: enums, primitives, strings, the
+		/// game's own types, and arrays and generic collections of them. Any other type named in the
+		/// data throws, so the data can't make objects of it.
+		/// </summary>
+		private sealed class SavedTypesBinder : System.Runtime.Serialization.SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type type = Type.GetType(typeName + ", " + assemblyName);
+				if (type == null || !IsSavedType(type))
+					throw new System.Runtime.Serialization.SerializationException("Type not allowed in saved data: " + typeName);
+				return type;
+			}
+
+			private static bool IsSavedType(Type type)
+			{
+				if (type.IsArray)
+					return IsSavedType(type.GetElementType());
+				if (type.IsGenericType && type.Namespace == "System.Collections.Generic")
+					return Array.TrueForAll(type.GetGenericArguments(), IsSavedType);
+				return type.IsEnum || type.IsPrimitive || type == typeof(string) || type.Assembly == typeof(GraphoSerializer).Assembly;
 			}
 		}
 
