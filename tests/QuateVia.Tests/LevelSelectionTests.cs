@@ -195,6 +195,31 @@ namespace QuateVia.Tests
             Assert.Equal(1f, kept.Alpha);
         }
 
+        [Fact]
+        public void EachScrollSegmentHasAMeshOfItsOwnWidth()
+        {
+            Engine.Reset();
+            ScrollSegment MakeSegment(ScrollSegment.SegmentType type)
+            {
+                var segmentObject = new GameObject("Segment");
+                segmentObject.SetActive(false);
+                var segment = segmentObject.AddComponent<ScrollSegment>();
+                // A square left end and a centre twice as wide as high.
+                segment.leftEndMaterial = new Material(Shader.Find("Standard")) { mainTexture = new Texture2D(100, 100) };
+                segment.centerMaterial = new Material(Shader.Find("Standard")) { mainTexture = new Texture2D(200, 100) };
+                segmentObject.SetActive(true);
+                segment.Type = type;
+                segment.SetSize(segment.GetTextureAspect(type) * 10f, 10f);
+                return segment;
+            }
+
+            ScrollSegment leftEnd = MakeSegment(ScrollSegment.SegmentType.LeftEnd);
+            ScrollSegment center = MakeSegment(ScrollSegment.SegmentType.Center);
+
+            Assert.Equal(10f, leftEnd.GetComponent<MeshFilter>().sharedMesh.bounds.size.x, 3);
+            Assert.Equal(20f, center.GetComponent<MeshFilter>().sharedMesh.bounds.size.x, 3);
+        }
+
         // The jobs' tests: the level choice, the stars and the adventure map's state, through
         // AdventureMap, AdventureState, the level choosers, GameLevels, PlayerHandler and
         // StarsLevelButton. As at the game's start, the settings (and with them the data storage)

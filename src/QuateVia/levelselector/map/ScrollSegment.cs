@@ -10,11 +10,10 @@ namespace QuateVia.levelselector.map {
 				-Vector3.forward, -Vector3.forward, -Vector3.forward, -Vector3.forward
 			};
 		/// <summary>
-		/// Both meshes are static and shared by every segment, so changing one segment's partial
-		/// mesh resizes it for all segments using it.
+		/// Each segment has its own meshes, sized for it, and destroys them with itself.
 		/// </summary>
-		private static Mesh fullSegmentMesh = null;
-		private static Mesh partialSegmentMesh = null;
+		private Mesh fullSegmentMesh = null;
+		private Mesh partialSegmentMesh = null;
 
 		public enum SegmentType { LeftEnd, Center };
 
@@ -104,6 +103,11 @@ namespace QuateVia.levelselector.map {
 
 			// Solve horizontal sorting issues by setting equal queue ids.
 			centerMaterial.renderQueue = leftEndMaterial.renderQueue = 2500;
+		}
+
+		private void OnDestroy() {
+			Destroy(fullSegmentMesh);
+			Destroy(partialSegmentMesh);
 		}
 		
 		private void UpdateMesh() {
