@@ -567,6 +567,18 @@ namespace QuateVia.Tests
         }
 
         [Fact]
+        public void ThePlayerSelectorSendsALocalUserToTheLoginScreenWhereLocalModeIsOffWithThePhysicsStepKept()
+        {
+            StartGameConnections();
+            StartGame();
+            GameSettings.onlineSettings.AllowLocalMode = false;
+            Game.Instance.ActivateModule(SceneName.PlayerSelector);
+
+            Assert.True(RunFramesUntil(() => GameModule.FindModule<LoginScreen>() != null));
+            Assert.Equal(0.02f, Time.fixedDeltaTime);
+        }
+
+        [Fact]
         public void AWrongPasswordIsRefusedWithTheLoginScreensMessage()
         {
             StartGameConnections();

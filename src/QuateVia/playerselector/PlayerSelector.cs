@@ -541,6 +541,7 @@ namespace QuateVia.playerselector
 		{
 			PlayerHandler.ExitPlayer();
 			PlayerAvatar.restoreScalerEffect = false;
+			physicsDeltaTimeWas = Time.fixedDeltaTime;
 
 			// Kill exit shake for now
 			TimedAvatarScaler shaker = FindObjectOfType<TimedAvatarScaler>();
@@ -582,9 +583,8 @@ namespace QuateVia.playerselector
 				Game.Instance.ActivateModule(SceneName.LoginScreen);
 				return;
 			}
-			physicsDeltaTimeWas = Time.fixedDeltaTime;
 			// A 10-second fixed step makes physics run almost never on this screen. OnDestroy puts
-			// back the value saved here and sets maximumDeltaTime to 20 times it.
+			// back the value saved in Awake and sets maximumDeltaTime to 20 times it.
 			Time.fixedDeltaTime = 10;
 			int expirationDays = GameSettings.generalSettings.expirationDays;
 			if (expirationDays > 0)
@@ -1384,8 +1384,11 @@ namespace QuateVia.playerselector
 							// Even after a successful download, a profile newer than version 3 is
 							// rejected and the selector restarts.
 							selectedPlayerDataLoaded = PlayerDataLoadedState.failed;
-							MenuManager.Instance.ShowErrorDialog(null, Language.Get("playerProfileIsTooNew", "GraphoUnity"),
-								() => StartPlayerSelector());
+							Loom.QueueOnMainThread(() =>
+							{
+								MenuManager.Instance.ShowErrorDialog(null, Language.Get("playerProfileIsTooNew", "GraphoUnity"),
+									() => StartPlayerSelector());
+							});
 							return;
 						}
 						if (succeeded)
