@@ -896,6 +896,29 @@ namespace QuateVia.Tests
             Assert.Empty(errors);
         }
 
+        /// <summary>
+        /// The stream's stats sorted in reverse and shown again reuse the moved rows; sorting them
+        /// back by the original order puts the levels in their stream order.
+        /// </summary>
+        [Fact]
+        public void TheStreamStatsShownAgainAfterASortSortBackToTheStreamsOrder()
+        {
+            var errors = new List<string>();
+            StarsLevelSelector screen = OpenStarsLevelSelector(errors, "Letters:1", "Letters:2", "Letters:3");
+            Transform levels = screen.transform.Find("StreamStats/Levels");
+            var stats = levels.parent.GetComponent<QuateVia.statistics.StreamStats>();
+            GameLevelStream stream = GameLevels.Instance.GetStream("Letters");
+            screen.ShowStreamStats(stream);
+            // The first press reverses the original order, the next one restores it.
+            stats.SortLevelsByIndex();
+            screen.ShowStreamStats(stream);
+            stats.SortLevelsByIndex();
+            Assert.Equal(new[] { "Letters:1", "Letters:2", "Letters:3" }, stream.streamLevels.Select(level => level.FullName));
+            Assert.Equal(stream.streamLevels.Select(level => level.LevelName),
+                stream.streamLevels.Select((level, i) => levels.GetChild(i).Find("Name").GetComponent<TextMeshProUGUI>().text));
+            Assert.Empty(errors);
+        }
+
         static void Click(Transform target)
         {
             ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);

@@ -173,9 +173,6 @@ namespace QuateVia.statistics {
 				var go = Instantiate(levelRowPrefab);
 				rowTrans = go.transform as RectTransform;
 				rowTrans.SetParent(levelStatsHolder, false);
-				// The index is written only when a row is created, and level comparers use it as
-				// the original order.
-				rowTrans.GetComponent<LevelStats>().index = index;
 			} else {
 				// use existing
 
@@ -183,6 +180,9 @@ namespace QuateVia.statistics {
 				rowTrans.gameObject.SetActive(true);
 			}
 			
+			// Written for reused rows too, as a sort may have moved them; level comparers use it as
+			// the original order.
+			rowTrans.GetComponent<LevelStats>().index = index;
 			return rowTrans.GetComponent<LevelStats>();
 		}
 
