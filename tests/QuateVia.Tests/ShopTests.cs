@@ -251,6 +251,25 @@ namespace QuateVia.Tests
             Assert.Equal(YELLOW_CLOTHES_COLOR, loaded.avatarSettings.ClothesColorPrefabID);
         }
 
+        [Fact]
+        public void AnotherPlayerGivenToTheColourChoosersIsShownItsOwnColour()
+        {
+            QuateVia.playercreation.BasePlayerCreationForm.newPlayer = StartGame();
+            Game.Instance.ActivateModule(SceneName.PlayerAvatarCustomization);
+            Assert.True(Engine.RunUntil(() => GameModule.FindModule<PlayerAvatarCustomization>() != null && GInput.inputEnabled, 600));
+            Engine.Step(2);
+            PlayerAvatarCustomization screen = GameModule.FindModule<PlayerAvatarCustomization>();
+            ClothesColorChooser chooser = screen.GetComponentInChildren<ClothesColorChooser>();
+            // Another player with as many clothes colours, wearing another of them than the first.
+            Player other = new Player(PlayerHandler.GetUniqueTempPlayerID());
+            other.avatarSettings.ClothesColorPrefabID = AvatarColors.DEFAULT_CLOTHES_COLOR_IDS[2];
+            screen.colorChoosers.SetPlayer(other);
+            screen.playerAvatar.playerAvatarSettings = other.avatarSettings;
+            chooser.gameObject.SetActive(false);
+            chooser.gameObject.SetActive(true);
+            Assert.Equal(AvatarColors.DEFAULT_CLOTHES_COLOR_IDS[2], chooser.selectionHighlight.parent.GetComponent<ColorSelectionButton>().colorUnlock.prefabID);
+        }
+
         private static System.Collections.Generic.List<ColorSelectionButton> ColorButtons(ClothesColorChooser chooser)
         {
             return new System.Collections.Generic.List<ColorSelectionButton>(chooser.colorsHolder.GetComponentsInChildren<ColorSelectionButton>());

@@ -17,10 +17,11 @@ public abstract class BaseColorChooser : MonoBehaviour {
     public RectTransform colorsHolder;
 
     /// <summary>
-    /// Number of buttons built last time. Buttons are rebuilt only when this count changes, so a
-    /// different player with the same count keeps the existing buttons.
+    /// Number of buttons built last time. Buttons are rebuilt when this count or the player changes.
     /// </summary>
     protected int lastUnlockedColors = 0;
+
+    private Player lastPlayer;
 
     private bool started = false;
 
@@ -55,7 +56,7 @@ public abstract class BaseColorChooser : MonoBehaviour {
     }
     
     protected virtual bool NeedToCreateColors(List<ColorUnlock> unlockedColors) {
-        return lastUnlockedColors != unlockedColors.Count;
+        return lastUnlockedColors != unlockedColors.Count || lastPlayer != playerData;
     }
     
     private void CreateColors(List<ColorUnlock> unlockedColors) {
@@ -73,6 +74,7 @@ public abstract class BaseColorChooser : MonoBehaviour {
         }
 
         lastUnlockedColors = unlockedColors.Count;
+        lastPlayer = playerData;
 
         // Expects at least one unlocked colour; an empty list throws here.
         ColorUnlock defaultColor = unlockedColors[0];
