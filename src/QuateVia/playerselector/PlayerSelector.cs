@@ -541,7 +541,6 @@ namespace QuateVia.playerselector
 		{
 			PlayerHandler.ExitPlayer();
 			PlayerAvatar.restoreScalerEffect = false;
-			physicsDeltaTimeWas = Time.fixedDeltaTime;
 
 			// Kill exit shake for now
 			TimedAvatarScaler shaker = FindObjectOfType<TimedAvatarScaler>();
@@ -576,6 +575,7 @@ namespace QuateVia.playerselector
 
 		void Start()
 		{
+			physicsDeltaTimeWas = Time.fixedDeltaTime;
 			if (!GameSettings.onlineSettings.AllowLocalMode && UserHandler.Instance.CurrentUser.isLocal)
 			{
 				// Something wrong with the application, local play is not allowed but we're anyway in the local user
@@ -584,7 +584,7 @@ namespace QuateVia.playerselector
 				return;
 			}
 			// A 10-second fixed step makes physics run almost never on this screen. OnDestroy puts
-			// back the value saved in Awake and sets maximumDeltaTime to 20 times it.
+			// back the value saved above and sets maximumDeltaTime to 20 times it.
 			Time.fixedDeltaTime = 10;
 			int expirationDays = GameSettings.generalSettings.expirationDays;
 			if (expirationDays > 0)
