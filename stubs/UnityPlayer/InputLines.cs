@@ -103,6 +103,12 @@ namespace UnityPlayer
                         shown = target;
                         shownSince = Time.frameCount;
                     }
+                    if (target == null)
+                    {
+                        // As a user waits for the screen in real time, the frames don't run ahead
+                        // of the game's work on other threads (a player's data being loaded).
+                        Thread.Sleep(1);
+                    }
                     if (target == null || Time.frameCount - shownSince < ShownFrames)
                     {
                         return;

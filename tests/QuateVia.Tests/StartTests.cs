@@ -146,7 +146,8 @@ namespace QuateVia.Tests
             UnityPlayer.Program.Run(new[] { "600" }, new StringReader("click PlayerSelector/ButtonsCanvas/ButtonsPanel/PlayerManager\n"
                 + "click PlayerManager/ExitButton\nclick PlayerManagerExitMenu(Clone)/ExitButton\nclick PlayerSelector/PlayersCanvas/Scroll/Players/Pekka\n"));
             Assert.Equal("Pekka", PlayerHandler.CurrentPlayer.playerName);
-            Assert.Equal(BaseLevelSelector.DefaultLevelSelectorType.ToString(), SceneManager.GetActiveScene().name);
+            // The player's data loads on another thread, which the frames don't wait for.
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == BaseLevelSelector.DefaultLevelSelectorType.ToString()));
             Assert.True(errors.Count == 0, string.Join("\n", errors));
         }
 
@@ -175,18 +176,19 @@ namespace QuateVia.Tests
         [Fact]
         public void InputLinesOpenTheMapsPauseMenuByItsButtonAndEscapeAndLeaveALevelByItsExitButton()
         {
-            // The map's buttons take clicks once its levels have appeared. Each click on the pause
-            // menu's Continue waits for the menu to open. The level's exit button pauses the
-            // level, and the pause menu's Quit goes back to the map.
+            // The level's exit button pauses the level, and the pause menu's Quit goes back to the
+            // map. The map's buttons take clicks once its levels have appeared. Each click on the
+            // pause menu's Continue waits for the menu to open.
             const string Continue = "click Pause Menu(Clone)/Buttons/ContinueButton\n";
             List<string> logs = new List<string>();
             Application.logMessageReceived += (message, stack, type) => logs.Add(message);
             UnityPlayer.Program.Run(new[] { "1300" }, new StringReader(NewPlayerLines
-                + "wait 5\nclick MapLevelSelector/Buttons/MenuButton\n" + Continue + "key Escape\n" + Continue
                 + "click MapLevelSelector/LevelCreator/LevelBatch(Clone) 0/LevelPawns(Clone)/Practice:1\n"
-                + "click LevelExitButton(Clone)\nclick Pause Menu(Clone)/Buttons/QuitButton\n"));
+                + "click LevelExitButton(Clone)\nclick Pause Menu(Clone)/Buttons/QuitButton\n"
+                + "wait 5\nclick MapLevelSelector/Buttons/MenuButton\n" + Continue + "key Escape\n" + Continue));
 
             Assert.Contains("Level aborted, starting level selector", logs);
+            Assert.Contains("ClickOnEsc", logs);
             Assert.Equal(SceneName.MapLevelSelector.ToString(), SceneManager.GetActiveScene().name);
             Assert.False(MenuManager.Instance.InMenus());
             Assert.True(errors.Count == 0, string.Join("\n", errors));
@@ -216,7 +218,8 @@ namespace QuateVia.Tests
             // In a new start, the right PIN chooses the player, and the level selector opens.
             UnityPlayer.Program.Run(new[] { "300" }, new StringReader(Tile + "key Alpha3\nkey Alpha1\nkey Alpha4\nkey Alpha1\nkey Return\n"));
             Assert.Equal(aino.playerID, PlayerHandler.CurrentPlayer.playerID);
-            Assert.Equal(SceneName.MapLevelSelector.ToString(), SceneManager.GetActiveScene().name);
+            // The player's data loads on another thread, which the frames don't wait for.
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == SceneName.MapLevelSelector.ToString()));
 
             // 60 idle seconds in the map pause the game; a key lifts the pause.
             Engine.RunFor(61);
