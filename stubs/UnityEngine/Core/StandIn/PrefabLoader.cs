@@ -468,7 +468,7 @@ namespace UnityEngine.StandIn
             return Resources.Load(path, type);
         }
 
-        /// <summary>Serialized fields left null get what the engine's deserialization would give.</summary>
+        /// <summary>Serialized fields left null get what the engine's deserialization would give ([SerializeReference] ones stay null).</summary>
         internal static void FillNulls(object target)
         {
             for (Type t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject)
@@ -480,7 +480,7 @@ namespace UnityEngine.StandIn
                 }
                 foreach (FieldInfo f in t.GetFields(MemberFlags | BindingFlags.DeclaredOnly))
                 {
-                    if (ObjectCopier.IsSerialized(f) && f.GetValue(target) == null)
+                    if (ObjectCopier.IsSerialized(f) && !f.IsDefined(typeof(SerializeReference), false) && f.GetValue(target) == null)
                     {
                         object empty = ObjectCopier.EmptyValue(f.FieldType);
                         if (empty != null)
